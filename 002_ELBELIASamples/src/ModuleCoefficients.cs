@@ -1,0 +1,116 @@
+using System;
+
+namespace ELBELIA.Samples
+{
+    /// <summary>
+    /// Twelve module calibration values, four (A to D) for each of the x, y and z groups.
+    /// </summary>
+    public struct ModuleCoefficients
+    {
+        public ModuleCoefficients(double ax, double bx, double cx, double dx, double ay, double by, double cy, double dy, double az, double bz, double cz, double dz)
+            : this()
+        {
+            Ax = ax;
+            Bx = bx;
+            Cx = cx;
+            Dx = dx;
+            Ay = ay;
+            By = by;
+            Cy = cy;
+            Dy = dy;
+            Az = az;
+            Bz = bz;
+            Cz = cz;
+            Dz = dz;
+        }
+
+        public double Ax { get; set; }
+
+        public double Bx { get; set; }
+
+        public double Cx { get; set; }
+
+        public double Dx { get; set; }
+
+        public double Ay { get; set; }
+
+        public double By { get; set; }
+
+        public double Cy { get; set; }
+
+        public double Dy { get; set; }
+
+        public double Az { get; set; }
+
+        public double Bz { get; set; }
+
+        public double Cz { get; set; }
+
+        public double Dz { get; set; }
+
+        public static ModuleCoefficients Default
+        {
+            // Ax, By and Cz are 1 and the other nine are 0. The emulator starts with this value.
+            get { return new ModuleCoefficients(1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0); }
+        }
+
+        /// <summary>
+        /// Exact double comparison of all twelve fields, with no tolerance. A value read back from
+        /// a device may not equal the value that was stored if it was rounded on the way.
+        /// </summary>
+        public bool Equals(ModuleCoefficients other)
+        {
+            return Ax.Equals(other.Ax) && Bx.Equals(other.Bx) && Cx.Equals(other.Cx) && Dx.Equals(other.Dx)
+                   && Ay.Equals(other.Ay) && By.Equals(other.By) && Cy.Equals(other.Cy) && Dy.Equals(other.Dy)
+                   && Az.Equals(other.Az) && Bz.Equals(other.Bz) && Cz.Equals(other.Cz) && Dz.Equals(other.Dz);
+        }
+
+        public override bool Equals(object obj)
+        {
+            if (obj is ModuleCoefficients)
+            {
+                var b = (ModuleCoefficients) obj;
+                return Equals(b);
+            }
+
+            return false;
+        }
+
+        public override int GetHashCode()
+        {
+            // Overflow wraps here. The same fields are used as in Equals, so equal values hash the
+            // same.
+            unchecked
+            {
+                var hashCode = Ax.GetHashCode();
+                hashCode = (hashCode*397) ^ Bx.GetHashCode();
+                hashCode = (hashCode*397) ^ Cx.GetHashCode();
+                hashCode = (hashCode*397) ^ Dx.GetHashCode();
+                hashCode = (hashCode*397) ^ Ay.GetHashCode();
+                hashCode = (hashCode*397) ^ By.GetHashCode();
+                hashCode = (hashCode*397) ^ Cy.GetHashCode();
+                hashCode = (hashCode*397) ^ Dy.GetHashCode();
+                hashCode = (hashCode*397) ^ Az.GetHashCode();
+                hashCode = (hashCode*397) ^ Bz.GetHashCode();
+                hashCode = (hashCode*397) ^ Cz.GetHashCode();
+                hashCode = (hashCode*397) ^ Dz.GetHashCode();
+                return hashCode;
+            }
+        }
+
+        public static bool operator ==(ModuleCoefficients left, ModuleCoefficients right)
+        {
+            return left.Equals(right);
+        }
+
+        public static bool operator !=(ModuleCoefficients left, ModuleCoefficients right)
+        {
+            return !left.Equals(right);
+        }
+
+        public override string ToString()
+        {
+            return string.Format("{0}: {1}, {2}: {3}, {4}: {5}, {6}: {7}, {8}: {9}, {10}: {11}, {12}: {13}, {14}: {15}, {16}: {17}, {18}: {19}, {20}: {21}, {22}: {23}", "Ax", Ax, "Bx", Bx, "Cx", Cx, "Dx", Dx, "Ay", Ay, "By", By, "Cy", Cy, "Dy", Dy, "Az", Az, "Bz", Bz, "Cz", Cz, "Dz", Dz);
+        }
+    }
+}

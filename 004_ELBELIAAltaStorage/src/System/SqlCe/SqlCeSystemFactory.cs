@@ -1,0 +1,48 @@
+using System.Text.RegularExpressions;
+using ELBELIA.Alta.Storage.Properties;
+using SELVEREN.Common.Data;
+using SELVEREN.Common.Data.SqlCe;
+
+namespace ELBELIA.Alta.Storage.System.SqlCe
+{
+  public class SqlCeSystemFactory
+  {
+    /// <summary>
+    /// The schema script is split on "GO" once and cached for later creations by this factory
+    /// instance. The split is plain text matching, so "GO" appearing inside a statement would also
+    /// split it.
+    /// </summary>
+    public SqlCeSystemDatabase CreateDatabase(string file)
+    {
+      if (_queries == null)
+        _queries = Regex.Split(DatabaseResource.SystemDataSchema, "GO");
+      
+      return _creator.CreateDatabase<SqlCeSystemDatabase>(file, _queries);
+    }
+
+    /// <summary>
+    /// Creates a new database file with the full schema and returns it already opened.
+    /// </summary>
+    public ISystemStorage CreateSystemData(string file)
+    {
+      SqlCeSystemDatabase database = CreateDatabase(file);
+      ((Database)database).Open();
+      return database;
+    }
+
+    /// <summary>
+    /// Opens an existing file; schema updates happen through the base open path.
+    /// </summary>
+    public ISystemStorage OpenSystemData(string file)
+    {
+      SqlCeSystemDatabase database = new SqlCeSystemDatabase(file);
+      ((Database)database).Open();
+      return database;
+    }
+
+    #region Private
+    private readonly SqlCeDatabaseCreator _creator = new SqlCeDatabaseCreator();
+    private string[] _queries;
+    #endregion
+  }
+}

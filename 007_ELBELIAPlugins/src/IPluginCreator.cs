@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+using ELBELIA.Alta.Devices.DeviceProperties;
+using ELBELIA.Devices;
+using ELBELIA.Devices.DeviceProperties;
+using ELBELIA.Plugins.Services;
+
+namespace ELBELIA.Plugins
+{
+    /// <summary>
+    /// Defines what a plugin creator must do.
+    /// </summary>
+    public interface IPluginCreator
+    {
+        /// <summary>
+        /// Gets data that should be used in the host configurations.
+        /// </summary>
+        /// <value>
+        /// The configuration data.
+        /// </value>
+        IReadOnlyDictionary<string, object> ConfigurationData { get; }
+
+        /// <summary>
+        /// Creates the plugin based off of the specified <see cref="PluginConfiguration" />
+        /// </summary>
+        /// <param name="configuration">The configuration.</param>
+        /// <returns></returns>
+        IEnableable CreatePlugin(PluginConfiguration configuration);
+
+        /// <summary>
+        /// Destroys the plugin.
+        /// </summary>
+        void DestroyPlugin();
+
+        /// <summary>
+        /// Registers the services.
+        /// </summary>
+        /// <param name="serviceRegistrar">The service registrar.</param>
+        void RegisterServices(IPluginServiceRegistrar serviceRegistrar);
+    }
+}

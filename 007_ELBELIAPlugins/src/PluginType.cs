@@ -1,0 +1,46 @@
+namespace ELBELIA.Plugins
+{
+    /// <summary>
+    /// Defines the items that can be returned from the built-in plugins.
+    /// </summary>
+    public enum PluginType
+    {
+        /// <summary>
+        /// Defines a GrainGage attachment plugin.
+        /// </summary>
+        GrainGageAttachment,
+
+        /// <summary>
+        /// Defines a Stand-alone device plugin - typically drives device (non-GrainGage attachment).
+        /// </summary>
+        /// <remarks>
+        /// Examples are: GPS Positionning System.
+        /// </remarks>
+        StandAloneDevice,
+
+        /// <summary>
+        /// Defines a GrainGage device plugin.
+        /// </summary>
+        GrainGage,
+
+        /// <summary>
+        /// Defines a plot collector plugin.
+        /// </summary>
+        PlotCollector,
+
+        /// <summary>
+        /// Defines an observation wedge plugin.
+        /// </summary>
+        ObservationWedge,
+
+        /// <summary>
+        /// Defines a device whose interface is shared and used on other components.
+        /// </summary>
+        SharedComponent,
+
+        /// <summary>
+        /// Defines a back-end service-like plugin that has no state held within a device interface.
+        /// </summary>
+        Service
+    }
+}

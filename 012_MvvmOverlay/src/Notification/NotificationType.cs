@@ -1,0 +1,11 @@
+namespace Mvvm.Overlay.Notification
+{
+    /// <summary>
+    /// Kind of notification.
+    /// </summary>
+    public enum NotificationType
+    {
+        Toast,
+        User
+    }
+}

@@ -1,0 +1,14 @@
+namespace Mvvm.Overlay
+{
+    /// <summary>
+    /// Yes starts at 6 and No is 7, so the values are not contiguous after Cancel.
+    /// </summary>
+    public enum OverlayMessageResult
+    {
+        None,
+        OK,
+        Cancel,
+        Yes=6,
+        No
+    }
+}

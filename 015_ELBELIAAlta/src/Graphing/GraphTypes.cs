@@ -1,0 +1,11 @@
+namespace ELBELIA.Alta.Graphing
+{
+    /// <summary>
+    /// Chart styles a graph can use.
+    /// </summary>
+    public enum GraphTypes
+    {
+        Bar,
+        Line
+    }
+}

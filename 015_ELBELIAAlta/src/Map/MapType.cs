@@ -1,0 +1,12 @@
+namespace ELBELIA.Alta.Map
+{
+    /// <summary>
+    /// Map layouts for plot addressing.
+    /// </summary>
+    public enum MapType
+    {
+        RangeRow,
+        FourRow,
+        PlotId
+    }
+}

@@ -1,0 +1,53 @@
+using System;
+using System.ComponentModel;
+
+namespace ELBELIA.Alta.Map
+{
+    public class MultiMapExporter : IMapExporter
+    {
+        private readonly IMapExporter[] _exporters;
+        /// <summary>
+        /// Counts exporters started so far; progress is scaled by this count.
+        /// </summary>
+        private int _startedExports;
+
+        public MultiMapExporter(IMapExporter[] exporters)
+        {
+            _exporters = exporters;
+
+            foreach (IMapExporter exporter in _exporters)
+            {
+                exporter.ProgressChanged += OnExporterProgressChanged;
+            }
+        }
+
+        private void OnExporterProgressChanged(object sender, ProgressChangedEventArgs e)
+        {
+            // With 4 exporters, 50% from the second gives 50*2/4 = 25%. The full span is credited
+            // to the running exporter, not the finished ones.
+            ProgressChanged?.Invoke(this, new ProgressChangedEventArgs((int)(((double)(e.ProgressPercentage * _startedExports)) / _exporters.Length), e.UserState));
+        }
+
+        public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
+
+        public void Export(string filepath)
+        {
+            _startedExports = 0;
+            foreach (IMapExporter exporter in _exporters)
+            {
+                _startedExports++;
+                // Every exporter writes to the same path, one after another.
+                exporter.Export(filepath);
+            }
+        }
+
+        public void Cancel()
+        {
+            // Cancels every exporter, including ones not yet started or already done.
+            foreach (IMapExporter exporter in _exporters)
+            {
+                exporter.Cancel();
+            }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace ELBELIA.Alta.Map
+{
+    /// <summary>
+    /// Where a trait value came from.
+    /// </summary>
+    public enum TraitDataSource
+    {
+        Keyboard,
+        Gps,
+        Device,
+        Dependency
+    }
+}

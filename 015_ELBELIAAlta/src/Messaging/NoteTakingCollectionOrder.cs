@@ -1,0 +1,11 @@
+namespace ELBELIA.Alta.Messaging
+{
+    /// <summary>
+    /// Order of note entry: all traits for a plot first, or one trait across plots first.
+    /// </summary>
+    public enum NoteTakingCollectionOrder
+    {
+        PlotFirst,
+        TraitFirst
+    }
+}

@@ -1,0 +1,5 @@
+#nullable enable
+using ELBELIA.Alta.Services;
+
+
+namespace ELBELIA.Alta;

@@ -1,0 +1,8 @@
+#pragma warning disable
+#nullable enable
+
+namespace ELBELIA.Alta.ViewModels.Setup;
+
+partial class ApplicationCachedSettingsViewModel
+{
+}

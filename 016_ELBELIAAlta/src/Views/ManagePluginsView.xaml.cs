@@ -1,0 +1,135 @@
+using ELBELIA.Alta.ViewModels;
+using DorneBex.Core;
+using DorneBex.Mvvm;
+using DorneBex.Mvvm.ViewModel;
+using DorneBex.Wpf;
+using System;
+using System.ComponentModel;
+using System.Windows.Controls;
+using System.Windows.Threading;
+
+
+namespace ELBELIA.Alta.Views
+{
+
+    [AutoView(typeof(ManagePluginsViewModel))]
+    public partial class ManagePluginsView : UserControl, IView<ManagePluginsViewModel>, IWinView<ManagePluginsViewModel>
+    {
+        /// <summary>
+        /// Set only by BindViewModel; while null, ViewModel falls back to whatever DataContext
+        /// holds.
+        /// </summary>
+        private ManagePluginsViewModel _boundViewModel;
+
+        #region Constructors
+        public ManagePluginsView()
+        {
+            InitializeComponent();
+        }
+        #endregion
+
+
+        #region IView<T> Interface
+        // Explicit Interface
+        IViewModel IView.ViewModel => ViewModel;
+
+        // IView<T>.ViewModel accessor
+        public ManagePluginsViewModel ViewModel
+        {
+            get
+            {
+                // The bound instance wins over DataContext, so a DataContext inherited from a
+                // parent does not replace it once bound.
+                return _boundViewModel ?? SafeCastDataContext();
+            }
+        }
+
+        // Exposed Methods
+        public void BindViewModel(ManagePluginsViewModel viewModel)
+        {
+            // Unsubscribe From View Model
+            if (ViewModel != null)
+            {
+                // Detaches from the previous view model before rebinding, so a repeat bind does
+                // not leave handlers on the old instance or add duplicates.
+                ViewModel.Disposed -= WhenViewModelDisposed;
+                ViewModel.PropertyChanged -= WhenViewModelPropertyChanged;
+            }
+
+
+            // Subscribe to View Model
+            if (Dispatcher.CheckAccess())
+            {
+                // Field, DataContext and subscriptions are set on the UI thread because
+                // DataContext is a dependency property that only its owning dispatcher may touch.
+                _boundViewModel = viewModel;
+                DataContext = viewModel;
+                if (viewModel is not null)
+                {
+                    // Passing null clears the binding and leaves nothing subscribed.
+                    viewModel.Disposed += WhenViewModelDisposed;
+                    viewModel.PropertyChanged += WhenViewModelPropertyChanged;
+                }
+            }
+            else Dispatcher.Invoke(() =>
+            {
+                // Same steps as the branch above, marshalled synchronously so the caller returns
+                // only after the bind is complete.
+                _boundViewModel = viewModel;
+                DataContext = viewModel;
+                if (viewModel is not null)
+                {
+                    viewModel.Disposed += WhenViewModelDisposed;
+                    viewModel.PropertyChanged += WhenViewModelPropertyChanged;
+                }
+            });
+        }
+
+        // Helper Methods
+        private ManagePluginsViewModel SafeCastDataContext()
+        {
+            // DataContext can only be read on the dispatcher thread, so calls from other threads
+            // block on Invoke.
+            if (Dispatcher.CheckAccess())
+                return DataContext as ManagePluginsViewModel;
+            else
+                return Dispatcher.Invoke(() =>
+                {
+                    return DataContext as ManagePluginsViewModel;
+                });
+        }
+
+        // Explicit Interface
+        void IView.BindViewModel(IViewModel viewModel)
+        {
+            // Throws InvalidCastException when given a view model of another type; null passes
+            // through and unbinds.
+            BindViewModel((ManagePluginsViewModel)viewModel);
+        }
+
+        #endregion
+
+
+
+        #region Event Handlers
+        /// <summary>
+        /// Removes only the Disposed handler; the PropertyChanged handler and the field keep their
+        /// hold on the disposed instance until the next bind.
+        /// </summary>
+        private void WhenViewModelDisposed(object sender, EventArgs e)
+        {
+            var viewModel = sender as ManagePluginsViewModel;
+            if (viewModel is null) return;
+
+            // Clean Up
+            viewModel.Disposed -= WhenViewModelDisposed;
+        }
+
+        private void WhenViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            var viewModel = sender as ManagePluginsViewModel;
+        }
+        #endregion
+
+    }
+}

@@ -1,0 +1,13 @@
+namespace ELBELIA.Alta.Views.SetupViews
+{
+    /// <summary>
+    /// Interaction logic for PreferencesDescription.xaml
+    /// </summary>
+    public partial class PreferencesDescription : IView
+    {
+        public PreferencesDescription()
+        {
+            InitializeComponent();
+        }
+    }
+}

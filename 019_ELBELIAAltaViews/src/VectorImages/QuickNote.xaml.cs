@@ -1,0 +1,37 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ELBELIA.Alta.Views.VectorImages
+{
+    /// <summary>
+    /// Interaction logic for QuickNote.xaml
+    /// </summary>
+    public partial class QuickNote : UserControl
+    {
+        // Using a DependencyProperty as the backing store for StrokeThickness.  This enables animation, styling, binding, etc...
+        public static DependencyProperty StrokeThicknessProperty =
+            DependencyProperty.Register("StrokeThickness", typeof(double), typeof(QuickNote), new PropertyMetadata((double)0));
+
+        public QuickNote()
+        {
+            this.InitializeComponent();
+        }
+
+        /// <summary>
+        /// Defaults to 0 until set. Bindings, styles and animations call SetValue directly and skip
+        /// this wrapper, so logic added here will not always run.
+        /// </summary>
+        public double StrokeThickness
+        {
+            get
+            {
+                return (double)this.GetValue(StrokeThicknessProperty);
+            }
+
+            set
+            {
+                this.SetValue(StrokeThicknessProperty, value);
+            }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace ELBELIA.Devices.HM800
+{
+    /// <summary>
+    /// States of the top script in the classic trap sequence.
+    /// </summary>
+    public enum ClassicTopState
+    {
+        Start,
+        WaitToOpen,
+        WaitToClose,
+        WaitingForScript,
+    }
+}

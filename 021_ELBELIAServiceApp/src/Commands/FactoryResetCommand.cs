@@ -1,0 +1,63 @@
+using System;
+using System.Threading.Tasks;
+using ELBELIA.Devices;
+using ELBELIA.Devices.Commands;
+using ELBELIA.Devices.VCG;
+using ELBELIA.Devices.VCG.VCG.Sdo;
+using JS.Common;
+
+namespace ELBELIA.ServiceApp.Commands
+{
+    public class FactoryResetCommand : StandaloneSDOCommand<CanSettings>, IFactoryResetCommand
+    {
+        private readonly ModuleInterface _module;
+
+        public FactoryResetCommand(ModuleInterface module) : base(0x5100, 18, module)
+        {
+            _module = module;
+            // Sent to the module's address plus 2, the legacy SDO node offset.
+            ReceiverNodeId = (byte)(module.Address + 2);
+        }
+
+        public IDeviceCommandResult ExecuteReset()
+        {
+            var result = new DeviceCommandResult(CommandKey);
+            Task.Run(async () =>
+            {
+                // The reset is sent with NoReply because the module restarts instead of answering;
+                // completion comes from its heartbeat.
+                var resetData = CanData.CreateSdoRequest(true, (short)0x5100, (byte)CanSettings.ResetToDefaults, ReceiverNodeId, EndianAwareBitConverter.GetBytes(8743, Endianness.Little));
+                Logger.Info("Executing factory reset.");
+                Send(false, CanCommandType.NoReply, resetData);
+
+                // Wait for heartbeat bootup command to resume.
+                var result1 = await _module.VcgCommands.Heartbeat.AwaitNext(NodeState.BootUp, TimeSpan.FromMilliseconds(5000));
+                if (!result1)
+                {
+                    var e = new TimeoutException("Timeout waiting for module to restart after factory reset.");
+                    result.Complete(e, false);
+                    return;
+                }
+
+                var result2 = await _module.VcgCommands.Heartbeat.AwaitNext(NodeState.PreOperational, TimeSpan.FromMilliseconds(2000));
+                if (!result2)
+                {
+                    var e = new TimeoutException("Timeout waiting for module to restart after factory reset.");
+                    result.Complete(e, false);
+                    return;
+                }
+
+                result.Complete();
+            });
+            return result;
+        }
+
+        protected override void ProcessSdoReply(CanDataReceivedEventArgs args)
+        {
+            if (args.Data.SubIndex !=  (byte)CanSettings.ResetToDefaults) return;
+
+            args.Handled = true;
+            CompleteCommand();
+        }
+    }
+}

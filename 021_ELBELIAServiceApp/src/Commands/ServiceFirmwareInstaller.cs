@@ -1,0 +1,428 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using ELBELIA.Devices;
+using ELBELIA.Devices.Firmware;
+using ELBELIA.Devices.VCG;
+using ELBELIA.Devices.VCG.Commands;
+using JS.Common;
+
+namespace ELBELIA.ServiceApp.Commands
+{
+	public class ServiceFirmwareInstaller : FirmwareInstaller
+	{
+		private readonly IVCGDevice _device;
+		private readonly VCGFirmwareCommands _firmwareCommands;
+		private Dictionary<IDeviceModule, FirmwareUpdateStatusChangedEventArgs> _lastModuleStatus;
+
+		public bool SupportActuatorModules { get; set; } = true;
+
+		public ServiceFirmwareInstaller(
+			IVCGDevice parentDevice,
+			FirmwareVersionRequirement versionRequirement,
+			List<IDeviceModule> pendingModules)
+			: base(parentDevice, versionRequirement)
+		{
+			_device = parentDevice;
+			_device.ThrowIfNull(new ArgumentException("Parent device must be a VCGDevice."));
+			_firmwareCommands = new VCGFirmwareCommands(_device, _device.Logger);
+			_device.CommandProcessor.ActivateCommand(_firmwareCommands);
+			_firmwareCommands.ErrorOccurred += OnErrorOccurred;
+			_firmwareCommands.UpdateComplete += OnUpdateComplete;
+			ModulesWithFirmware = pendingModules;
+		}
+
+		/// <inheritdoc />
+		public override string FirmwareFileExtension => ".enc";
+
+		/// <inheritdoc />
+		public override string FirmwareFilePrefix => null;
+
+		/// <inheritdoc />
+		public override string FirmwareName => "ELBELIA Firmware";
+
+		/// <inheritdoc />
+		public override IList<IDeviceModule> ModulesWithFirmware { get; }
+
+		private void OnErrorOccurred(object sender, FirmwareUpdateErrorEventArgs e)
+		{
+			// Progress is unsubscribed on both error and completion so that a later Install, which
+			// subscribes again, does not get duplicate progress events.
+			_firmwareCommands.ProgressChanged -= OnProgressChanged;
+			RaiseFirmwareUpdating(new FirmwareUpdatingEventArgs(e.Exception, _lastModuleStatus));
+			_device.Logger.Error((object)e.Exception.Message, (Exception)e.Exception);
+			_device.NotifyErrorOccurred(new ELBELIA.Devices.ErrorEventArgs(e.Exception.Message, (Exception)e.Exception));
+			// The device is disabled after a failed update so no further commands are sent to it.
+			if (_device.IsEnabled)
+			{
+				((IEnableable)_device).Disable(true);
+			}
+		}
+
+		private void OnUpdateComplete(object sender, EventArgs e)
+		{
+			_firmwareCommands.ProgressChanged -= OnProgressChanged;
+			RaiseFirmwareUpdateCompleted();
+		}
+
+		/// <inheritdoc />
+		public override FirmwareVersion GetFirmwareVersion(string firmwarePath)
+		{
+			try
+			{
+				VCGFirmware vcgFirmware = VCGFirmware.FromFile(firmwarePath);
+				return new FirmwareVersion(vcgFirmware.Version, vcgFirmware.BuildType.ToReleaseType());
+			}
+			catch (InvalidFirmwareException ex)
+			{
+				ParentDevice.Logger.Error((object)("File " + firmwarePath + " contains invalid firmware: " + ex.Message));
+				throw;
+			}
+		}
+
+		/// <inheritdoc />
+		public override FirmwareVersion GetInstalledVersion(IDeviceModule module)
+		{
+			VCGHardwareModule vcgHardwareModule = module as VCGHardwareModule;
+			if (vcgHardwareModule == null)
+			{
+				throw new ArgumentException("Module must be a VCGHardwareModule.");
+			}
+
+			// The version is queried only if it is missing or has no build number, and the module
+			// is out of the boot loader with an enabled command processor. A failed or timed out
+			// query leaves the version unknown.
+			if ((vcgHardwareModule.FirmwareVersion?.Version == (Version)null ||
+			     vcgHardwareModule.FirmwareVersion.Version.Build < 0) &&
+			    !vcgHardwareModule.IsInBootLoader && (vcgHardwareModule.CommandProcessor?.IsEnabled ?? false))
+			{
+				_device.Logger.Info((object)("Fetching firmware version for " + module.ModuleName));
+				// Waits up to 5 seconds for the reply.
+				vcgHardwareModule.FirmwareInfo.RetrieveFirmwareVersion(false).Wait(true, 5000);
+			}
+
+			// An unknown version is returned as 0.0 with release type Unknown, never null.
+			return vcgHardwareModule.FirmwareVersion ?? new FirmwareVersion(new Version(), FirmwareReleaseType.Unknown);
+		}
+
+		/// <inheritdoc />
+		public override void Install(FirmwareVersion version)
+		{
+			Install(version, _device.GetHardwareModules());
+		}
+
+		/// <inheritdoc />
+		public override void Install(FirmwareVersion version, IList<IDeviceModule> modules)
+		{
+			string str = MaybeGetFirmwarePath(version);
+			if (str == null)
+			{
+				_device.Logger.Warn((object)string.Format("Failed to find firmware version {0}", (object)version));
+				throw new FirmwareUpdateException("Temp Text");
+			}
+
+			Install(str, modules, version);
+		}
+
+		/// <inheritdoc />
+		public override void Install(string firmwarePath, IList<IDeviceModule> modules)
+		{
+			Install(firmwarePath, modules, (FirmwareVersion)null);
+		}
+
+		/// <summary>
+		/// Every VCG module in the list gets the same firmware image keyed by its address. Modules
+		/// of other types are skipped, and minimumRequirement is not used.
+		/// </summary>
+		public void Install(string firmwarePath, IList<IDeviceModule> modules, FirmwareVersion minimumRequirement)
+		{
+			VCGFirmware vcgFirmware = VCGFirmware.FromFile(firmwarePath);
+			IEnumerable<VCGHardwareModule> source = modules.OfType<VCGHardwareModule>();
+			List<Tuple<byte, VCGFirmware>> list = new List<Tuple<byte, VCGFirmware>>();
+			foreach (VCGHardwareModule vcgHardwareModule in source)
+			{
+				list.Add(new Tuple<byte, VCGFirmware>(vcgHardwareModule.Address, vcgFirmware));
+			}
+
+			Install(list);
+		}
+
+		private void Install(IList<Tuple<byte, VCGFirmware>> modules)
+		{
+			// Listeners hear that the update is starting before progress is subscribed and the
+			// update begins.
+			RaiseFirmwareUpdateStarting(new CancelEventArgs());
+			_firmwareCommands.ProgressChanged += OnProgressChanged;
+			_firmwareCommands.BeginUpdate(modules);
+		}
+
+		private string MaybeGetFirmwarePath(FirmwareVersion version)
+		{
+			// Candidates must be at least the requested version and share its major number, e.g. a
+			// request for 3.2 accepts 3.2 and 3.5 but not 4.0.
+			var list = FirmwareVersions.Where((f => f.Key.Version >= version.Version &&
+			                                        f.Key.Version.Major == version.Version.Major)).ToList();
+			// Sorts ascending by version. Equal versions with a known build date and release type
+			// are ordered by release type descending, then by build date ascending, so Last()
+			// picks the newest build of the lowest ranked release type.
+			list.Sort((v1, v2) =>
+			          {
+				          int num = v1.Key.Version.CompareTo(v2.Key.Version);
+				          if (num != 0 || !v1.Key.BuildDateTime.HasValue || !v1.Key.ReleaseType.HasValue ||
+				              !v2.Key.BuildDateTime.HasValue || !v2.Key.ReleaseType.HasValue)
+				          {
+					          return num;
+				          }
+
+				          num = v2.Key.ReleaseType.Value.CompareTo(v1.Key.ReleaseType.Value);
+				          if (num == 0)
+				          {
+					          return v1.Key.BuildDateTime.Value.CompareTo(v2.Key.BuildDateTime.Value);
+				          }
+
+				          return num;
+			          });
+			switch (list.Count)
+			{
+				case 0:
+					_device.Logger.Debug((object)string.Format("Failed to find a path for firmware version {0}",
+						                  (object)version.Version));
+					return null;
+				case 1:
+					return list.First().Value;
+				// With several candidates the last one after sorting, the highest version, is
+				// used.
+				default:
+					KeyValuePair<FirmwareVersion, string> keyValuePair = list.Last();
+					_device.Logger.Info((object)string.Format(
+						                    "Found multiple ({0}) firmware versions that satisfied requirement for {1}. Using {2}",
+						                    (object)list.Count, (object)version.Version, (object)keyValuePair.Key.Version));
+					return keyValuePair.Value;
+			}
+		}
+
+		private void OnProgressChanged(object sender, FirmwareUpdateProgressEventArgs e)
+		{
+			RaiseFirmwareUpdating(new FirmwareUpdatingEventArgs(e.Status, GetModuleStatus(e.ModuleStatus)));
+		}
+
+		private Dictionary<IDeviceModule, FirmwareUpdateStatusChangedEventArgs> GetModuleStatus(
+			IReadOnlyDictionary<byte, FirmwareUpdateProgressEventArgs> moduleStatus)
+		{
+			// Progress addresses are mapped to modules through ModulesWithFirmware, so an address
+			// reported for a module not in that list makes First throw.
+			VCGHardwareModule[] array = ModulesWithFirmware.OfType<VCGHardwareModule>().ToArray();
+			Dictionary<IDeviceModule, FirmwareUpdateStatusChangedEventArgs>
+				firmwareUpdateStatusChangedEventArgsDictionary =
+					new Dictionary<IDeviceModule, FirmwareUpdateStatusChangedEventArgs>();
+			if (array.Length != 0)
+			{
+				foreach (KeyValuePair<byte, FirmwareUpdateProgressEventArgs> item in moduleStatus)
+				{
+					FirmwareUpdateStatusChangedEventArgs eventArgs =
+						new FirmwareUpdateStatusChangedEventArgs(
+							100.0 * item.Value.CurrentFrame / item.Value.TotalFrames, item.Value.Status);
+					firmwareUpdateStatusChangedEventArgsDictionary.Add(
+						array.First((m => m.Address == item.Key)), eventArgs);
+				}
+			}
+
+			// Kept so that the error handler can report the last known per-module progress along
+			// with the exception.
+			_lastModuleStatus = firmwareUpdateStatusChangedEventArgsDictionary;
+			return firmwareUpdateStatusChangedEventArgsDictionary;
+		}
+
+		/// <inheritdoc />
+		public override void Install(string firmwarePath)
+		{
+			Install(firmwarePath, _device.GetHardwareModules());
+		}
+
+		/// <inheritdoc />
+		public override bool ModuleHasVersion(IDeviceModule module, FirmwareVersion firmwareVersion)
+		{
+			VCGHardwareModule vcgHardwareModule = module as VCGHardwareModule;
+			if (vcgHardwareModule?.FirmwareVersion == null)
+				return false;
+			return vcgHardwareModule.FirmwareVersion.Equals(firmwareVersion);
+		}
+
+		/// <inheritdoc />
+		public override void ValidateFirmwareVersionRequirement(IList<IDeviceModule> modulesToIgnoreIfMissing,int timeout)
+		{
+			// When SupportActuatorModules is false, modules whose address high nibble is 0x40 are
+			// dropped from every check in this method.
+			var array = _device.GetHardwareModules().OfType<VCGHardwareModule>().Where(
+				m => SupportActuatorModules || (m.Address & 240) != 64).ToArray();
+			// Only address groups 0x30 and 0x40 are queried for their version below; other modules
+			// are checked for boot loader state only. Masking with 240 keeps the high nibble, so
+			// address 0x43 falls in group 0x40.
+			VCGHardwareModule[] array1 = array.Where((m => (m.Address & 240) == 48 || (m.Address & 240) == 64)).ToArray();
+			foreach (VCGHardwareModule vcgHardwareModule in array)
+			{
+				// Any module in the boot loader ends validation at once with an update request
+				// that lists all boot loader modules.
+				if (vcgHardwareModule.FirmwareInfo.IsInBootLoader)
+				{
+					List<IDeviceModule> list = array.Where((m => m.IsInBootLoader)).Cast<IDeviceModule>().ToList();
+					throw new FirmwareUpdateRequiredException(this, list, VersionRequirement.RequiredVersion);
+				}
+
+				_device.Logger.DebugFormatted(
+					string.Format("VFVR:connected module {0:X} firmwareVersion:'{1}'", vcgHardwareModule.Address,
+						(object)vcgHardwareModule.FirmwareVersion?.Version));
+			}
+
+			var tupleArray = array1.Select(module =>
+			                               {
+				                               // FailSilently is set before each query, so failures
+				                               // show in the result and not as raised errors.
+				                               module.FirmwareInfo.FailSilently = true;
+				                               _device.Logger.DebugFormatted(
+					                               string.Format("VFVR:Retrieve firmware version module:{0:X}",
+						                               module.Address));
+				                               return new Tuple<VCGHardwareModule, DeviceCommandResult>(module,
+					                               module.FirmwareInfo.RetrieveFirmwareVersion(true));
+			                               }).ToArray();
+			_device.Logger.DebugFormatted("VFVR:Await results requesting firmware version.");
+			// Waits up to 12 seconds in total for all version queries.
+			tupleArray.Select((t => t.Item2)).ToArray().WaitAll(true, 12000);
+			var source1 =
+				tupleArray.Where((r => !r.Item2.CompletedSuccessfully &&
+				                       !modulesToIgnoreIfMissing.Contains(r.Item1)));
+			if (source1.Any())
+			{
+				foreach (Tuple<VCGHardwareModule, DeviceCommandResult> tuple in source1)
+				{
+					_device.Logger.DebugFormatted(
+						string.Format("VFVR:Failed to communication to address {0:X}. Try retreive legacy version.",
+							(object)tuple.Item1.Address));
+				}
+
+				// The legacy retry queries every module in the filtered set, not just the ones
+				// that failed, so tupleArray now covers all of them and the final version check
+				// uses the legacy results.
+				tupleArray = array.Select((module =>
+				                           {
+					                           module.FirmwareInfo.FailSilently = true;
+					                           return new Tuple<VCGHardwareModule, DeviceCommandResult>(module,
+						                           module.FirmwareInfo.RetrieveFirmwareVersionLegacy());
+				                           })).ToArray();
+				tupleArray.Select((t => t.Item2)).ToArray().WaitAll(true, 12000);
+				source1 = tupleArray.Where((r => !r.Item2.CompletedSuccessfully &&
+				                                 !modulesToIgnoreIfMissing.Contains(r.Item1)));
+				if (source1.Any())
+				{
+					foreach (Tuple<VCGHardwareModule, DeviceCommandResult> tuple in source1)
+					{
+						_device.Logger.DebugFormatted(
+							string.Format("VFVR:Failed to communication via legacy to address {0:X}. ",
+								(object)tuple.Item1.Address));
+						// A module that still fails after the legacy query and is in the boot
+						// loader needs an update, not a communication error.
+						if (tuple.Item1.FirmwareInfo.IsInBootLoader)
+						{
+							List<IDeviceModule> list = array.Where((m => m.IsInBootLoader)).Cast<IDeviceModule>()
+							                                .ToList();
+							throw new FirmwareUpdateRequiredException(this, list, VersionRequirement.RequiredVersion);
+						}
+					}
+
+					throw new ModuleCommunicationFailedException(
+						string.Format("Temp Text",
+							(object)string.Join(", ", source1.Select((m => m.Item1.DisplayName)))),
+						source1.Select((m => m.Item1)).Cast<DeviceModule>().ToArray());
+				}
+			}
+
+			// Modules whose query failed but were listed in modulesToIgnoreIfMissing are skipped
+			// here, because only successful results are compared with the requirement.
+			List<IDeviceModule> list1 = tupleArray
+			                            .Where((r =>
+				                                    r.Item2.CompletedSuccessfully &&
+				                                    !VersionRequirement.IsSatisfiedBy(
+					                                    r.Item1.FirmwareVersion?.Version)))
+			                            .Select((r => r.Item1)).Cast<IDeviceModule>().ToList();
+			if (list1.Any())
+			{
+				var array2 = list1.OfType<VCGHardwareModule>().ToArray();
+				foreach (VCGHardwareModule vcgHardwareModule in array2)
+				{
+					_device.Logger.WarnFormatted(
+						$"VFVR:incompatibale module {(($"{vcgHardwareModule.ModuleName} Version: '{vcgHardwareModule.FirmwareVersion?.Version}'"))}");
+				}
+
+				// Only legacy modules that report major version 7 get a reset and a second query;
+				// any other incompatible module goes straight into the exception.
+				foreach (VCGHardwareModule m in array2.Where(
+					         (m => m.FirmwareInfo.IsLegacyVersion && m.FirmwareVersion?.Version?.Major == 7)))
+				{
+					_device.Logger.Info(
+						(string.Format("VFVR:Resetting module {0:X} because it reported VCG firmware but did not respond to version SDO read.",
+							(object)m.Address)));
+					DeviceCommandResult deviceCommandResult = m.ResetNode.ResetNodeLegacy();
+					deviceCommandResult.Wait(true, 5000);
+					if (deviceCommandResult.CompletedSuccessfully)
+					{
+						// The version is queried again after the reset. The module leaves the
+						// incompatible list only if it is out of the boot loader and now meets the
+						// requirement.
+						DeviceCommandResult resultAsync = m.FirmwareInfo.RetrieveFirmwareVersion(true);
+						resultAsync.Wait(true, 5000);
+						if (!m.IsInBootLoader && m.FirmwareVersion != null &&
+						    VersionRequirement.IsSatisfiedBy(m.FirmwareVersion.Version))
+						{
+							if (!list1.Remove(m))
+							{
+								_device.Logger.WarnFormatted(
+									$"VFVR:Unable to remove after retrieve module {(($"{m.ModuleName} Version: '{m.FirmwareVersion?.Version}'"))}");
+							}
+							else
+							{
+								_device.Logger.InfoFormatted(
+									$"VFVR:Removed from incompatible list module {(($"{m.ModuleName} Version: '{m.FirmwareVersion?.Version}'"))}");
+							}
+						}
+					}
+					else
+					{
+						_device.Logger.WarnFormatted(
+							"VFVR: Reset Node didn't complete successfully. compairing major and minor version to see if we can continue ");
+						// A null version gives a null nullable, and the HasValue test keeps it
+						// from matching a required major of 0.
+						int? nullable = m.FirmwareVersion?.Version.Major;
+						int major = VersionRequirement.RequiredVersion.Version.Major;
+						// A failed reset is still accepted when major and minor both match the
+						// required version, so a module that differs only in build or revision
+						// does not force an update.
+						if ((nullable.GetValueOrDefault() == major & nullable.HasValue))
+						{
+							nullable = m.FirmwareVersion?.Version.Minor;
+							int minor = VersionRequirement.RequiredVersion.Version.Minor;
+							if (nullable.GetValueOrDefault() == minor & nullable.HasValue)
+							{
+								_device.Logger.InfoFormatted(
+									$"VFVR:Removing from incompatible list module {(($"{m.ModuleName} Version: '{m.FirmwareVersion?.Version}'"))}");
+								if (!list1.Remove(m))
+								{
+									_device.Logger.WarnFormatted(
+										$"VFVR:Unable to remove module {(($"{m.ModuleName} Version: '{m.FirmwareVersion?.Version}'"))}");
+								}
+							}
+						}
+					}
+				}
+			}
+
+			// Any module still incompatible after the reset attempts requires a firmware update.
+			if (list1.Any())
+			{
+				throw new FirmwareUpdateRequiredException(this, list1, VersionRequirement.RequiredVersion);
+			}
+
+			_device.Logger.Info((object)"VFVR: All modules compatiable.");
+		}
+	}
+}
