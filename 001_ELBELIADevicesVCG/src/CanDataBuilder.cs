@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JS.Common;
-using JS.Common.Extensions;
 
 namespace ELBELIA.Devices.VCG
 {

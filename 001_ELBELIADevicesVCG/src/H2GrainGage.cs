@@ -1,3 +1,4 @@
+using static ELBELIA.Devices.VCG.VCG;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -13,15 +14,13 @@ using ELBELIA.Devices.Commands;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.Firmware;
 using ELBELIA.Devices.Scripting;
-using ELBELIA.Devices.VCG.Actuators;
 using ELBELIA.Devices.VCG.Commands;
 using ELBELIA.Devices.VCG.DeviceProperties;
 using ELBELIA.Devices.VCG.Emulator.H2;
 using ELBELIA.Devices.VCG.Properties;
-using ELBELIA.Devices.VCG.Scripting;
 using JS.Common;
-using JS.Common.Core;
 using JS.Common.Units;
+using JetBrains.Annotations;
 using Resource = ELBELIA.Devices.Properties.Resource;
 
 namespace ELBELIA.Devices.VCG
@@ -772,7 +771,7 @@ namespace ELBELIA.Devices.VCG
 			RegisterProperty(TestWeight).AsDataSource();
 
 			// Simple self registrations
-			CycleTime = RegisterProperty(CreateProperty("CycleTime", new DevicePropertyMetadata(Resource.CycleTime), new DevicePropertyValueMetadata(new NumericPropertyValueValidator(), new NumericValueFormatter(), new DevicePropertyUnits(Unit.Milliseconds))));
+			CycleTime = RegisterProperty(CreateProperty<int>("CycleTime", new DevicePropertyMetadata(Resource.CycleTime), new DevicePropertyValueMetadata(new NumericPropertyValueValidator(), new NumericValueFormatter(), new DevicePropertyUnits(Unit.Milliseconds))));
 			CycleTime.AsDependency(Weight);
 		}
 
@@ -988,7 +987,7 @@ namespace ELBELIA.Devices.VCG
 		protected override string ConfigureGrainGageType()
 		{
 			GrainGageType type;
-			var ea = new ErrorEventArgs(VcgErrors.GrainGageTypeUnconfigured.ToDisplayName())
+			var ea = new ErrorEventArgs(H2Errors.GrainGageTypeUnconfigured.ToDisplayName())
 			{
 				RetryText = Devices.Properties.Resource.Yes,
 				IgnoreText = Devices.Properties.Resource.No,
@@ -1593,7 +1592,7 @@ namespace ELBELIA.Devices.VCG
 				GrainMeasurementAggregator.AddPlotData(CycleTime, GrainMeasurementAggregator.CurrentPlot, CurrentObserver, Convert.ToInt32(_plotTimer.Elapsed.TotalMilliseconds));
 
 				// If this was a single cycle calibration in harvest mode, warn when no cycle of the plot met the minimum weight
-				if (Commands.Calibration.CalibrationState == CalibrationState.NotCalibrated
+				if (Commands.Calibration.CalibrationState == CalibrationCommands.State.NotCalibrated
 					&& Commands.H2StateInfo.HarvestModeActive
 					&& !Commands.SystemSettings.OverrideThreshold.Value
 					&& !Enumerable.Range(1, CurrentCycle).Any(c => GrainMeasurementAggregator.WasCycleMinimumWeightMet(observer, c) == true))
@@ -1716,18 +1715,18 @@ namespace ELBELIA.Devices.VCG
 			{
 				// Warn if minimum weight not met when not flushing during a single cycle calibration, or when reported outside harvest mode
 				bool? minimumWeightMet = GrainMeasurementAggregator.WasCycleMinimumWeightMet(observer, CurrentCycle);
-				var singleCycleCalibration = Commands.Calibration.CalibrationState == CalibrationState.NotCalibrated && Commands.H2StateInfo.HarvestModeActive;
+				var singleCycleCalibration = Commands.Calibration.CalibrationState == CalibrationCommands.State.NotCalibrated && Commands.H2StateInfo.HarvestModeActive;
 				if ((singleCycleCalibration && !isFlush && minimumWeightMet == false) ||
 					(!Commands.H2StateInfo.HarvestModeActive && Commands.H2PlotData.MinWeightNotSatisfied.Value))
 				{
 					RaiseWarningOccurred(new WarningEventArgs(Resources.H2GrainGage_OnVCGCycleComplete_Moisture_and_test_weight_data_may_not_be_accurate_for_the_last_cycle__as_the_minimum_weight_threshold_was_not_met__Ensure_that_there_is_enough_grain_to_fill_the_measurement_chamber__as_well_as_the_chamber_calibration_is_correct_, Resources.H2GrainGage_OnVCGCycleComplete_Minimum_weight_threshold_not_met));
 				}
 
-				if (Commands.Errors.ErrorIdList.Contains(VcgErrors.ExcessVibration) && Commands.H2StateInfo.HarvestModeActive && GrainGageType == GrainGageType.Stationary)
+				if (Commands.Errors.ErrorIdList.Contains(H2Errors.ExcessVibration) && Commands.H2StateInfo.HarvestModeActive && GrainGageType == GrainGageType.Stationary)
 				{
 					RaiseWarningOccurred(new WarningEventArgs(Resources.H2GrainGage_OnVCGCycleComplete_Excessive_Vibration_has_occurred__This_may_result_in_invalid_data_));
 				}
-				else if (Commands.Errors.ErrorIdList.Contains(VcgErrors.LowSupplyVoltage))
+				else if (Commands.Errors.ErrorIdList.Contains(H2Errors.LowSupplyVoltage))
 				{
 					RaiseWarningOccurred(new WarningEventArgs(Resources.H2GrainGage_OnVCGCycleComplete_Power_supply_voltage_has_dropped_below_recommended_operating_voltage__Check_power_supply_));
 				}

@@ -10,8 +10,18 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
+// The modules the H2 scripts import ("from vcg import *", "from scriptutil import *"); the
+// script engine registers them when it loads this assembly.
+[assembly: PythonModule("vcg", typeof(ELBELIA.Devices.VCG.H2PythonControlModule))]
+[assembly: PythonModule("scriptutil", typeof(ELBELIA.Devices.VCG.ScriptUtilModule))]
+
 namespace ELBELIA.Devices.VCG
 {
+    /// <summary>The standard script helpers; the H2 scripts use none of them.</summary>
+    public static class ScriptUtilModule
+    {
+    }
+
     public static class H2PythonControlModule
     {
         /// <summary>

@@ -10,7 +10,6 @@ using ELBELIA.Devices.Scio.Api;
 using ELBELIA.Devices.VCG.Commands;
 using ELBELIA.Devices.VCG.Scio;
 using JS.Common;
-using JS.Common.Extensions;
 
 namespace ELBELIA.Devices.VCG
 {

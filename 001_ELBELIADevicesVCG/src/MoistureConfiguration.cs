@@ -17,6 +17,11 @@ namespace ELBELIA.Devices.VCG
     /// </summary>
     public class MoistureConfiguration : IMoistureCurveConfigurable, ICalibrationCycle
     {
+        public MoistureConfiguration(IH2GrainGage h2GrainGage, string moistureCurveDirectory)
+            : this(h2GrainGage, moistureCurveDirectory, null)
+        {
+        }
+
         public MoistureConfiguration(IH2GrainGage h2GrainGage, string moistureCurveDirectory, ICalibrator calibrator)
         {
             this.H2 = h2GrainGage;
@@ -71,7 +76,7 @@ namespace ELBELIA.Devices.VCG
 
         public void ActivateCurve(MoistureCurve curve)
         {
-            DeviceCommandResult result = this.CurveProvider.LoadMoistureCurve(curve);
+            IDeviceCommandResult result = this.CurveProvider.LoadMoistureCurve(curve);
             // Waits up to 5000 ms; the result of the wait is ignored, so a failed load is not
             // reported to the caller.
             CommandHandler.Wait(result, true, 5000);

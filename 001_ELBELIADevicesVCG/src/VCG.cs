@@ -26,6 +26,10 @@ namespace ELBELIA.Devices.VCG
         public const int DspNodeId = 48;
         public const int Dsp2NodeId = 56;
 
+        // The nodes that stream debug data: the gateway (machine interface) and the DSP.
+        public const int ProtocolNodeMachineInterface = GatewayNodeId;
+        public const int ProtocolNodeSystemMessaging = DspNodeId;
+
         // Error status PDO is always TPDO4 or RPDO4 on all nodes.
         internal const short ErrorPdoBase = 0x80;
 
@@ -51,6 +55,16 @@ namespace ELBELIA.Devices.VCG
             // message type, such as a Tpdo4 or Rpdo3 value, and the data follows it. The result is
             // lazy, so data is enumerated only when the sequence is read.
             return new byte[] { subindex }.Concat(data);
+        }
+
+        /// <summary>CANopen NMT state a node reports in its heartbeat.</summary>
+        public enum NodeState : byte {
+            BootUp = 0x00,
+            Initialized = 0x01,
+            Stopped = 0x04,
+            Operational = 0x05,
+            PreOperational = 0x7F,
+            Unknown = 0xFF
         }
 
         public static class Sdo {
@@ -321,6 +335,19 @@ namespace ELBELIA.Devices.VCG
                 TerminationEnabled
             }
 
+            /// <summary>
+            /// Sub-index layout under 0x513B: the low nibble is the field, the high nibble the
+            /// 1-based grain ordinal.
+            /// </summary>
+            public enum MoistureGrainTypeDiscovery : byte {
+                SupportedGrainTypeCount,
+                GrainTypeModelIdentifier,
+                NamePart1,
+                NamePart2,
+                NamePart3,
+                NamePart4
+            }
+
             public enum MoistureParameters {
                 /// <summary>
                 /// Sub-index positions follow declaration order starting at 0, so inserting or
@@ -351,7 +378,8 @@ namespace ELBELIA.Devices.VCG
                 MoistureTareVoltage,
                 MoistureTareVp,
                 MoistureTareFrequency,
-                Reset
+                Reset,
+                MoistureCommand = Reset
             }
 
             public enum SoftwareVersion {

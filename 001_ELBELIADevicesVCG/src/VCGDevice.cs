@@ -231,6 +231,12 @@ namespace ELBELIA.Devices.VCG
 
         public CciModule CciModule { get; protected set; }
 
+        /// <summary>An untyped detached property; its value is read back with GetValue&lt;T&gt;.</summary>
+        public DeviceProperty RegisterDetachedProperty(string propertyName, DevicePropertyMetadata propertyMetadata, DevicePropertyValueMetadata propertyValueMetadata)
+        {
+            return base.RegisterDetachedProperty<object>(propertyName, propertyMetadata, propertyValueMetadata);
+        }
+
         DeviceProperty IComponentContainer.RegisterDetachedProperty<T>(string propertyName,
             DevicePropertyMetadata propertyMetadata, DevicePropertyValueMetadata propertyValueMetadata)
         {
@@ -482,7 +488,7 @@ namespace ELBELIA.Devices.VCG
                     VcgCommands.H2ControlCommands.Send(GatewayCollectionMode.Plot).Wait();
                 }
                 // After glean, every tare is checked again on the gateway.
-                VcgCommands.H2ControlCommands.Send(VCG.Commands.Rpdo1Command.Commands.CheckTareAll).Wait();
+                VcgCommands.H2ControlCommands.Send(Devices.VCG.Commands.Rpdo1Command.Commands.CheckTareAll).Wait();
             }
             IsGleanModeActive = false;
             RaiseGleanStopped();
@@ -534,7 +540,7 @@ namespace ELBELIA.Devices.VCG
         }
 
 
-        internal void SetTareWarningFlag(TareType type, bool warning, double tareValue, bool isMaxTare, int? plotCounter = null)
+        internal void SetTareWarningFlag(TareType type, bool warning, double tareValue = 0, bool isMaxTare = false, int? plotCounter = null)
         {
             // A plot counter that is present and differs from the current plot means the warning
             // belongs to another plot, so it is dropped. A null counter always passes.
@@ -1267,7 +1273,7 @@ namespace ELBELIA.Devices.VCG
                         // resets the count.
                         if (failures > 3)
                         {
-                            throw new DeviceEnableException(VCG.Properties.Resources.VCGDevice_RefreshSettings_Too_many_command_failures_to_maintain_connection);
+                            throw new DeviceEnableException(Devices.VCG.Properties.Resources.VCGDevice_RefreshSettings_Too_many_command_failures_to_maintain_connection);
                         }
                     }
                     else
@@ -1314,7 +1320,7 @@ namespace ELBELIA.Devices.VCG
                         failures++;
                         if (failures > 3)
                         {
-                            throw new DeviceEnableException(VCG.Properties.Resources.VCGDevice_RefreshSettings_Too_many_command_failures_to_maintain_connection);
+                            throw new DeviceEnableException(Devices.VCG.Properties.Resources.VCGDevice_RefreshSettings_Too_many_command_failures_to_maintain_connection);
                         }
                     }
                     else
@@ -1761,13 +1767,13 @@ namespace ELBELIA.Devices.VCG
                 }
                 Thread.Sleep(30);
             }
-            List<VcgErrors> vcgErrorIds = VcgCommands.Errors.ErrorIdList;
+            List<H2Errors> vcgErrorIds = VcgCommands.Errors.ErrorIdList;
             // Uses the first error id, unless the first is None, in which case the last is used.
-            VcgErrors budgetError = vcgErrorIds.Count > 0
-                ? (vcgErrorIds.First() == VcgErrors.None ? vcgErrorIds.Last() : vcgErrorIds.First())
-                : VcgErrors.None;
+            H2Errors budgetError = vcgErrorIds.Count > 0
+                ? (vcgErrorIds.First() == H2Errors.None ? vcgErrorIds.Last() : vcgErrorIds.First())
+                : H2Errors.None;
 
-            if (budgetError == VcgErrors.None)
+            if (budgetError == H2Errors.None)
             {
                 if (IgnoredVcgErrors.Count > 0)
                 {
@@ -1787,9 +1793,9 @@ namespace ELBELIA.Devices.VCG
 
         protected List<ErrorEventArgs> PendingUserErrors { get; } = new List<ErrorEventArgs>();
 
-        protected List<VcgErrors> PendingVcgErrors { get; } = new List<VcgErrors>();
+        protected List<H2Errors> PendingVcgErrors { get; } = new List<H2Errors>();
 
-        protected List<VcgErrors> IgnoredVcgErrors { get; } = new List<VcgErrors>();
+        protected List<H2Errors> IgnoredVcgErrors { get; } = new List<H2Errors>();
 
         protected internal override void RaiseErrorOccurred(ErrorEventArgs e)
         {
@@ -1806,7 +1812,7 @@ namespace ELBELIA.Devices.VCG
             PendingUserErrors.Remove(e);
         }
 
-        public virtual string HandleError(VcgErrors error)
+        public virtual string HandleError(H2Errors error)
         {
             // An error already ignored or already awaiting a user answer is not prompted again.
             // The same sentinel is returned for both.
@@ -1829,9 +1835,9 @@ namespace ELBELIA.Devices.VCG
             {
                 switch (error)
                 {
-                    case VcgErrors.InitializeFailed:
+                    case H2Errors.InitializeFailed:
 
-                        var reinitializeArgs = new ErrorEventArgs(VCG.Properties.Resources.H2GrainGage_SetupForCollect_GrainGage_could_not_be_initialized_to_an_operational_state__)
+                        var reinitializeArgs = new ErrorEventArgs(Devices.VCG.Properties.Resources.H2GrainGage_SetupForCollect_GrainGage_could_not_be_initialized_to_an_operational_state__)
                         {
                             Caption = error.ToDisplayName(),
                             CanRetry = true,
@@ -1852,10 +1858,10 @@ namespace ELBELIA.Devices.VCG
                         {
                             // Declining the reinitialization is handled like an invalid collection
                             // mode, which aborts the enable.
-                            goto case VcgErrors.InvalidCollectionMode;
+                            goto case H2Errors.InvalidCollectionMode;
                         }
-                    case VcgErrors.InvalidGrainGageType:
-                    case VcgErrors.GrainGageTypeUnconfigured: // intentionally fall through
+                    case H2Errors.InvalidGrainGageType:
+                    case H2Errors.GrainGageTypeUnconfigured: // intentionally fall through
                         var unconfiguredArgs = new ErrorEventArgs(Properties.Resources.VCGDevice_HandleError_Unconfigured)
                         {
                             Caption = error.ToDisplayName(),
@@ -1876,13 +1882,13 @@ namespace ELBELIA.Devices.VCG
                         else
                         {
                             Logger.Warn("Unconfigured GrainGage type was not handled");
-                            goto case VcgErrors.InvalidCollectionMode;
+                            goto case H2Errors.InvalidCollectionMode;
                         }
-                    case VcgErrors.MissingActuatorModule1:
-                    case VcgErrors.MissingActuatorModule2:
-                    case VcgErrors.MissingActuatorModule3:
-                    case VcgErrors.MissingActuatorModule4:
-                    case VcgErrors.MissingActuatorModule5:
+                    case H2Errors.MissingActuatorModule1:
+                    case H2Errors.MissingActuatorModule2:
+                    case H2Errors.MissingActuatorModule3:
+                    case H2Errors.MissingActuatorModule4:
+                    case H2Errors.MissingActuatorModule5:
                         if (ActuatorModules.Count > 0)
                         {
                             // Missing-module errors map to addresses: error value minus 256 plus
@@ -1921,15 +1927,15 @@ namespace ELBELIA.Devices.VCG
                             IgnoredVcgErrors.Add(error);
                             return IgnoreErrors;
                         }
-                    case VcgErrors.ActuatorModule1Incompatible:
-                    case VcgErrors.ActuatorModule2Incompatible:
-                    case VcgErrors.ActuatorModule3Incompatible:
-                    case VcgErrors.ActuatorModule4Incompatible:
-                    case VcgErrors.ActuatorModule5Incompatible:
+                    case H2Errors.ActuatorModule1Incompatible:
+                    case H2Errors.ActuatorModule2Incompatible:
+                    case H2Errors.ActuatorModule3Incompatible:
+                    case H2Errors.ActuatorModule4Incompatible:
+                    case H2Errors.ActuatorModule5Incompatible:
                         throw ThrowFirmwareActuatorFirmwareUpdate();
-                    case VcgErrors.None:
+                    case H2Errors.None:
                         return null;
-                    case VcgErrors.MissingEM2:
+                    case H2Errors.MissingEM2:
                         {
                             if (!GrainGageType.Equals(GrainGageType.ELWS))
                             {
@@ -1943,11 +1949,11 @@ namespace ELBELIA.Devices.VCG
                             }
                             return null;
                         }
-                    case VcgErrors.InvalidCollectionMode:
-                    case VcgErrors.ExcessVibration:
-                    case VcgErrors.LowSupplyVoltage:
-                    case VcgErrors.PowerSupplyLowSpike:
-                    case VcgErrors.HighSupplyVoltage:
+                    case H2Errors.InvalidCollectionMode:
+                    case H2Errors.ExcessVibration:
+                    case H2Errors.LowSupplyVoltage:
+                    case H2Errors.PowerSupplyLowSpike:
+                    case H2Errors.HighSupplyVoltage:
                         throw new DeviceEnableException(error.ToDisplayName());
 
                     default:

@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using ELBELIA.Devices.Firmware;
+using JS.Common;
 
 namespace ELBELIA.Devices.VCG
 {

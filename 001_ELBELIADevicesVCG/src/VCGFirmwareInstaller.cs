@@ -70,7 +70,7 @@ namespace ELBELIA.Devices.VCG
             this.RaiseFirmwareUpdating(new FirmwareUpdatingEventArgs(e.Exception, this._lastModuleStatus));
 
             this._device.Logger.Error(e.Exception.Message, e.Exception);
-            this._device.NotifyErrorOccurred(new ErrorEventArgs(e.Exception.Message, e.Exception));
+            this._device.NotifyErrorOccurred(new Devices.ErrorEventArgs(e.Exception.Message, e.Exception));
 
             // The device is disabled after any update error, if it is currently enabled.
             if (this._device.IsEnabled)

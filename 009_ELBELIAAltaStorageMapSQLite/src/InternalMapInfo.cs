@@ -1,7 +1,7 @@
 using System;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Navigation;
-using SQLite.Net.Attributes;
+using SQLite;
 
 namespace ELBELIA.Alta.Storage.Map.SQLite
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Navigation;
-using SQLite.Net.Attributes;
+using SQLite;
 
 namespace ELBELIA.Alta.Storage.Map.SQLite
 {

@@ -1,6 +1,6 @@
 using ELBELIA.Alta.Map;
 
-using SQLite.Net.Attributes;
+using SQLite;
 
 namespace ELBELIA.Alta.Storage.Map.SQLite
 {

@@ -1,6 +1,6 @@
 using System;
 using ELBELIA.Alta.Map;
-using SQLite.Net.Attributes;
+using SQLite;
 
 namespace ELBELIA.Alta.Storage.Map.SQLite
 {
@@ -118,10 +118,10 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
             // column is not seen.
             switch (descriptorType)
             {
-                case DataType.Number:
-                    return new IdentifierData(dataKey, NumericData, DataType.Number);
-                case DataType.Decimal:
-                    return new IdentifierData(dataKey, DecimalData, DataType.Decimal);
+                case DataType.Int:
+                    return new IdentifierData(dataKey, NumericData, DataType.Int);
+                case DataType.Float:
+                    return new IdentifierData(dataKey, DecimalData, DataType.Float);
                 case DataType.DateTime:
                     return new IdentifierData(dataKey, DateTimeData, DataType.DateTime);
                 case DataType.String:
@@ -136,12 +136,12 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
             TraitData result;
             switch (descriptorType)
             {
-                case DataType.Number:
+                case DataType.Int:
                     // A null numeric, decimal or date column reads as 0 or DateTime.MinValue here,
                     // while ToIdentifierData keeps the null.
                     result = TraitData.Create(InternalPlot.GetPlotKey(PlotId), DescriptorName, RepId, NumericData.GetValueOrDefault());
                     break;
-                case DataType.Decimal:
+                case DataType.Float:
                     result = TraitData.Create(InternalPlot.GetPlotKey(PlotId), DescriptorName, RepId, DecimalData.GetValueOrDefault());
                     break;
                 case DataType.DateTime:

@@ -516,10 +516,10 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
          string key;
          switch (navigationOrder)
          {
-            case NavigationOrder.NoteTakingOrder:
+            case NavigationOrder.NoteTaking:
                key = CurrentNoteTakingSequenceNumberKey;
                break;
-            case NavigationOrder.HarvestOrder:
+            case NavigationOrder.Harvest:
                key = CurrentHarvestSequenceNumberKey;
                break;
             default:
@@ -588,10 +588,10 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
          InternalPlot plot;
          switch (navigationOrder)
          {
-            case NavigationOrder.NoteTakingOrder:
+            case NavigationOrder.NoteTaking:
                plot = GetOrNull<InternalPlot>(ip => ip.NoteTakingSequenceNumber == sequenceNumber);
                break;
-            case NavigationOrder.HarvestOrder:
+            case NavigationOrder.Harvest:
                plot = GetOrNull<InternalPlot>(ip => ip.HarvestSequenceNumber == sequenceNumber);
                break;
             default:
@@ -606,10 +606,10 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
          RangeRowResult result;
          switch (navigationOrder)
          {
-            case NavigationOrder.NoteTakingOrder:
+            case NavigationOrder.NoteTaking:
                result = QueryFirstOrDefault<RangeRowResult>("SELECT Range, Row FROM Plot WHERE NoteTakingSequenceNumber = ?", sequenceNumber);
                break;
-            case NavigationOrder.HarvestOrder:
+            case NavigationOrder.Harvest:
                result = QueryFirstOrDefault<RangeRowResult>("SELECT Range, Row FROM Plot WHERE HarvestSequenceNumber = ?", sequenceNumber);
                break;
             default:
@@ -642,14 +642,14 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
 
          switch (navigationOrder)
          {
-            case NavigationOrder.NoteTakingOrder:
+            case NavigationOrder.NoteTaking:
                // Plots with a null or zero number count as unsequenced and are left out. The rest
                // are returned in ascending sequence order.
                task =
                   connection.QueryAsync<IntResult>(
                      "SELECT Id AS Result FROM Plot WHERE NoteTakingSequenceNumber NOT NULL AND NoteTakingSequenceNumber != 0 ORDER BY NoteTakingSequenceNumber ASC");
                break;
-            case NavigationOrder.HarvestOrder:
+            case NavigationOrder.Harvest:
 
                task =
                   connection.QueryAsync<IntResult>(
@@ -710,9 +710,9 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
 
          switch (navigationOrder)
          {
-            case NavigationOrder.NoteTakingOrder:
+            case NavigationOrder.NoteTaking:
                return plot.NoteTakingSequenceNumber;
-            case NavigationOrder.HarvestOrder:
+            case NavigationOrder.Harvest:
                return plot.HarvestSequenceNumber;
             default:
                throw new ArgumentOutOfRangeException(nameof(navigationOrder));
@@ -727,10 +727,10 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
 
          switch (navigationOrder)
          {
-            case NavigationOrder.NoteTakingOrder:
+            case NavigationOrder.NoteTaking:
                sequenceNumber = "NoteTakingSequenceNumber";
                break;
-            case NavigationOrder.HarvestOrder:
+            case NavigationOrder.Harvest:
                sequenceNumber = "HarvestSequenceNumber";
                break;
             default:
@@ -1338,13 +1338,13 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
 
             switch (navigationOrder)
             {
-               case NavigationOrder.NoteTakingOrder:
+               case NavigationOrder.NoteTaking:
                   connection.Execute("UPDATE Plot SET NoteTakingSequenceNumber = ? WHERE Id = ?", sequenceNumber,
                      InternalPlot.GetId(plot.Position));
                   SetKeyValue(CurrentNoteTakingSequenceNumberKey, sequenceNumber, KeyValueStubs.IntIn);
                   plot.NoteTakingSequenceNumber = sequenceNumber;
                   break;
-               case NavigationOrder.HarvestOrder:
+               case NavigationOrder.Harvest:
                   connection.Execute("UPDATE Plot SET HarvestSequenceNumber = ? WHERE Id = ?", sequenceNumber,
                      InternalPlot.GetId(plot.Position));
                   SetKeyValue(CurrentHarvestSequenceNumberKey, sequenceNumber, KeyValueStubs.IntIn);
@@ -1475,7 +1475,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
          foreach (var traitDescriptor in
             links.Where(
                t =>
-                  t.DataSource.HasValue && t.DataSource.Value == TraitDataSource.Custom && t.Hidden.HasValue &&
+                  t.DataSource.HasValue && t.DataSource.Value == TraitDataSource.Keyboard && t.Hidden.HasValue &&
                   t.Hidden.Value == false))
          {
             result.CustomTraits.Add(traitDescriptor.ToTrait());
@@ -1579,7 +1579,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
          // The list is cached until InvalidateTraits. It holds custom trait names only.
          return _customTraitDescriptors ?? (_customTraitDescriptors =
             GetAllTraits()
-               .Where(t => t.DataSource == TraitDataSource.Custom)
+               .Where(t => t.DataSource == TraitDataSource.Keyboard)
                .Select(t => t.Name)
                .ToList());
       }
@@ -1819,7 +1819,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
          // A new row is built with the given cycle and no RepId.
          if (existing == null)
          {
-            existing = new PlotData(plotId, dataKey.IdentifierName, cycle);
+            existing = new PlotData(plotId, dataKey.IdentifierName, cycle: cycle);
             setAction(existing);
             Insert(existing);
          }

@@ -65,6 +65,8 @@ namespace SELVEREN.Installation
             this.Bootstrapper.DetectRelatedMsiPackage -= this.WhenRelatedMsiPackageIsDetected;
             this.Bootstrapper.DetectTargetMsiPackage -= this.WhenTargetMsiPackageIsDetected;
             this.Bootstrapper.DetectForwardCompatibleBundle -= this.WhenForwardCompatibleBundleIsDetected;
+            this.Bootstrapper.DetectUpdateBegin -= this.WhenUpdateDetectionBegins;
+            this.Bootstrapper.DetectUpdateComplete -= this.WhenUpdatedetectionCompletes;
         }
 
         /// <summary>

@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Threading;
+using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Application=System.Windows.Application;
 
 namespace SELVEREN.Installation

@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using Microsoft.Deployment.WindowsInstaller;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
-using SELVEREN.Common.Logging;
+using JS.Common.Logging;
 
 namespace SELVEREN.Installation
 {
@@ -50,7 +50,6 @@ namespace SELVEREN.Installation
             // Apply starts from the engine's PlanComplete, so no separate call is needed after
             // planning.
             _bootstrapper.PlanComplete += WhenPlanCompletes;
-            _logger.Info("Beginning unattended uninstall.");
         }
 
         public ActionResult PlanAndApply(LaunchAction launchAction)
@@ -58,9 +57,8 @@ namespace SELVEREN.Installation
             // Reset and clear the error flag so a prior run's result does not leak into this one.
             _event.Reset();
             _errorOccurred = false;
+            _logger.InfoFormatted("Beginning unattended {0}.", launchAction.ToString().ToLowerInvariant());
             _planner.Plan(launchAction);
-            // The engine is asked to plan again here after the planner's own Plan call.
-            _bootstrapper.Engine.Plan(launchAction);
             // Blocks until ApplyComplete signals; if apply never starts, this waits forever.
             _event.WaitOne();
 

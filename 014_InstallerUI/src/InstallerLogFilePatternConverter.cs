@@ -6,7 +6,7 @@ namespace InstallerUI
 {
 	public class InstallerLogFilePatternConverter : PatternConverter
 	{
-		protected override void Convert(TextWriter writer, object state)
+		public override void Convert(TextWriter writer, object state)
 		{
 			// The file name is fixed, so every run writes Melbevo_BA.txt inside the current run's
 			// log directory.

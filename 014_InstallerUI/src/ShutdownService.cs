@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.Messaging;
 using ELBELIA.Plugins;
-using ELBELIA.Plugins.Messages;
 
 namespace InstallerUI
 {

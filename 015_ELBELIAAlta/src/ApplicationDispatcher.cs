@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using Mvvm.Overlay.Notification;
 
 namespace ELBELIA.Alta
 {

@@ -1,3 +1,5 @@
+using ELBELIA.Devices.HM800.Modules.Actuators;
+
 namespace ELBELIA.Devices.HM800
 {
 	using System;

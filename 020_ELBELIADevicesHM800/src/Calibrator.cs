@@ -1,9 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
-using ELBELIA.Devices.HM800.CAN.DeviceBoards;
-using ELBELIA.Devices.HM800.Commands.DataCollection;
 using ELBELIA.Devices.HM800.Properties;
-using JS.Common.Diagnostics;
 using JS.Common.Units;
 
 namespace ELBELIA.Devices.HM800

@@ -10,17 +10,14 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using ELBELIA.Devices.Actuators;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.Firmware;
 using ELBELIA.Devices.HM800.CAN.IO;
-using ELBELIA.Devices.HM800.Message;
 using ELBELIA.Devices.HM800.Modules;
 using ELBELIA.Devices.HM800.Properties;
-using ELBELIA.Devices.Messages;
-using ELBELIA.Devices.Messages.StaticData;
 using ELBELIA.Devices.Properties;
 using ELBELIA.Devices.Scripting;
-using JS.Common.Core;
 
 namespace ELBELIA.Devices.HM800
 {

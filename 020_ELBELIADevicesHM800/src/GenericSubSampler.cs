@@ -332,13 +332,13 @@ namespace ELBELIA.Devices.HM800
             dspTestWeight.UnregisterDependency(DspModule.TestWeightBoardTemperaturePropertyName);
             testWeightBoardTemperature.AsDependency(_subWeightDataSource).AsDiagnostic(ReservedPropertyGroupings.WeightGroupings);
 
-            var testWeightSystemVoltage = DspModule.GetProperty(DspModule.TestWeightystemVoltagePropertyName);
+            var testWeightSystemVoltage = DspModule.GetProperty(DspModule.TestWeightSystemVoltagePropertyName);
             DspModule.UnregisterDiagnostic(testWeightSystemVoltage, ReservedPropertyGroupings.TestWeightGroupings);
             DspModule.OverrideMetadata(
-                DspModule.TestWeightystemVoltagePropertyName,
+                DspModule.TestWeightSystemVoltagePropertyName,
                 new DevicePropertyMetadata(
                     displayName: Resource.SubSampler_SubSampleSystemVoltage, isReadOnly: true));
-            dspTestWeight.UnregisterDependency(DspModule.TestWeightystemVoltagePropertyName);
+            dspTestWeight.UnregisterDependency(DspModule.TestWeightSystemVoltagePropertyName);
             testWeightSystemVoltage.AsDependency(_subWeightDataSource).AsDiagnostic(ReservedPropertyGroupings.WeightGroupings);
 
             var testWeightFiveVoltSupplyVoltage = DspModule.GetProperty(
@@ -413,8 +413,8 @@ namespace ELBELIA.Devices.HM800
             // The analog weight becomes the hopper weight. It is relabelled and removed as a data
             // source, and its readings are forwarded to _hopperWeightDataSource and the combined
             // total.
-            var hopperWeightProperty = AnalogModule.GetProperty(AnalogModule.AnalogWeightPropertyName);
-            AnalogModule.OverrideMetadata(AnalogModule.AnalogWeightPropertyName,
+            var hopperWeightProperty = AnalogModule.GetProperty(AnalogModule.WeightPropertyName);
+            AnalogModule.OverrideMetadata(AnalogModule.WeightPropertyName,
                 new DevicePropertyMetadata(displayName: Resource.SubSampler_HopperWeight));
             hopperWeightProperty.ValueReceived += WhenHopperWeightChanges;
             hopperWeightProperty.ValueReceived += WhenCombinedWeightValueChanges;
@@ -463,7 +463,7 @@ namespace ELBELIA.Devices.HM800
                     displayName: Resource.SubSampler_SubSamplerUncompensatedWeightEop, isReadOnly: true));
             AnalogModule.OverrideMetadata(AnalogModule.WeightErrorStatusPropertyName,
                 new DevicePropertyMetadata(displayName: Resource.SubSampler_HopperWeightErrorStatus, isReadOnly: true));
-            AnalogModule.OverrideMetadata(AnalogModule.WeightTareWarningThresholdPropertyName,
+            AnalogModule.OverrideMetadata(AnalogModule.WeightTareWarningPropertyName,
                 new DevicePropertyMetadata(displayName: Resource.SubSampler_HopperWeightTareWarning, isReadOnly: true));
 
             // Both analog test weight properties are removed from every test-weight grouping and
@@ -559,11 +559,11 @@ namespace ELBELIA.Devices.HM800
                 _hopperWeightDataSource.RegisterDependency(dependentProperty);
 
             var hopperDiagnosticsWeightStreamingRate = AnalogModule.GetProperty(
-                AnalogModule.DiagnosticsWeightStreamingRatePropertyName);
+                DspModule.DiagnosticsWeightStreamingRatePropertyName);
             DspModule.UnregisterSetting(hopperDiagnosticsWeightStreamingRate,
                 ReservedPropertyGroupings.WeightSensorGrouping);
             var hopperCollectionWeightStreamingRate = AnalogModule.GetProperty(
-                AnalogModule.CollectionWeightStreamingRatePropertyName);
+                DspModule.CollectionWeightStreamingRatePropertyName);
             DspModule.UnregisterSetting(hopperCollectionWeightStreamingRate,
                 ReservedPropertyGroupings.WeightSensorGrouping);
         }

@@ -10,7 +10,7 @@ using ELBELIA.Devices.HM800.Modules;
 using ELBELIA.Devices.HM800.Modules.Actuators;
 using ELBELIA.Devices.Properties;
 using ELBELIA.Devices.Scripting;
-using SELVEREN.Common.Units;
+using JS.Common.Units;
 
 namespace ELBELIA.Devices.HM800
 {

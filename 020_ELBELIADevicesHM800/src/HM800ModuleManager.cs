@@ -4,7 +4,6 @@ using ELBELIA.Devices.Firmware;
 using ELBELIA.Devices.HM800.CAN.IO;
 using ELBELIA.Devices.HM800.Modules;
 using System.Diagnostics;
-using ELBELIA.Devices.Internal;
 using ELBELIA.Devices.Actuators;
 using System.Collections.Generic;
 using System;
@@ -841,7 +840,7 @@ namespace ELBELIA.Devices.HM800
 			// Even when the provider fails to disable, modules still stop their updates, drop
 			// pending commands and are marked unavailable.
 			foreach (var module in Dispatcher.Modules) {
-				module.StopFirmwareUpdate();
+				(module as IHM800Module)?.StopFirmwareUpdate();
 				module.ResetCommands();
 				module.ConnectionAvailable = false;
 			}

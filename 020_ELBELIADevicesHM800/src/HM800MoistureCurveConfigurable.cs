@@ -97,7 +97,7 @@ namespace ELBELIA.Devices.HM800 {
             if (_device.MoistureCurveProvider.MoistureCurve == null || !MoistureCurve.AreSame(_device.MoistureCurveProvider.MoistureCurve, curve)) {
                 // Waits up to 5000 ms; the result of the wait is not checked, so a timeout or
                 // failure gives no error to the caller.
-                Commands.CommandHandler.WaitOnResult(_device.MoistureCurveProvider.LoadMoistureCurve(curve, null), false, 5000);
+                Devices.Commands.CommandHandler.WaitOnResult(_device.MoistureCurveProvider.LoadMoistureCurve(curve, null), false, 5000);
             } else {
                 _device.Logger.InfoFormatted("The active curve is already set to {0}", curve.Name);
             }
@@ -175,12 +175,12 @@ namespace ELBELIA.Devices.HM800 {
 
             // If we don't receive a response from the grainGage to set the moisture curve, retry one time
             // If the grainGage still doesnt respond, then come up with an error, but dont throw an exception as this is usually called from the enabled event
-            var commandHandlerWaitResult = Commands.CommandHandler.WaitOnResult(commandResult, false, 8000);
+            var commandHandlerWaitResult = Devices.Commands.CommandHandler.WaitOnResult(commandResult, false, 8000);
 
             // On an abort, the first call marks the result as handled and calls itself once with a
             // fresh command; a second abort of that call finds its own new result unhandled too,
             // so retries repeat until one does not abort.
-            if (commandHandlerWaitResult == Commands.CommandHandlerWaitResult.Aborted) {
+            if (commandHandlerWaitResult == Devices.Commands.CommandHandlerWaitResult.Aborted) {
                 // See if we should handle this ourselves.
                 if (!commandResult.ErrorDecisionHandled) {
                     _device.Logger.Warn("Retrying refresh of graingage moisture curve");
@@ -193,7 +193,7 @@ namespace ELBELIA.Devices.HM800 {
                 // curve was read.
                 _device.Logger.Warn("Somewhere else handled the retry of the moisture curve refresh");
                 return true;
-            } else if (commandHandlerWaitResult != Commands.CommandHandlerWaitResult.Completed) {
+            } else if (commandHandlerWaitResult != Devices.Commands.CommandHandlerWaitResult.Completed) {
                 _device.Logger.ErrorFormatted("Failed to refresh active moisture curve from graingage: {0}", commandHandlerWaitResult);
                 return false;
             }

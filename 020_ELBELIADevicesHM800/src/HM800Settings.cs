@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq.Expressions;
+using JS.Common.Extensions;
 using System.Xml.Serialization;
 
 namespace ELBELIA.Devices.HM800

@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq.Expressions;
-using SELVEREN.Common.Units;
+using JS.Common.Units;
 using ELBELIA.Devices.Actuators;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.Firmware;

@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 using ELBELIA.Devices.HM800.Modules;
 using ELBELIA.Devices.HM800.Modules.Actuators;
 
-using DorneBex.Common.Core;
 
 #endregion
 

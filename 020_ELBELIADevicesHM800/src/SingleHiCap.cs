@@ -5,7 +5,6 @@ using System.Reflection;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.HM800.CAN.IO;
 using ELBELIA.Devices.HM800.Commands.CAN;
-using ELBELIA.Devices.HM800.Commands.DataCollection;
 using ELBELIA.Devices.HM800.Modules;
 using ELBELIA.Devices.HM800.Modules.Actuators;
 using ELBELIA.Devices.Scripting;

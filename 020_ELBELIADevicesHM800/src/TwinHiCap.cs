@@ -4,7 +4,6 @@ using System.Reflection;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.HM800.CAN.IO;
 using ELBELIA.Devices.HM800.Commands.CAN;
-using ELBELIA.Devices.HM800.Commands.DataCollection;
 using ELBELIA.Devices.HM800.Modules;
 using ELBELIA.Devices.Scripting;
 

@@ -10,7 +10,7 @@ namespace ELBELIA.Devices.VCG.Calibration
         /// resources folder, and returns the first match. A pattern without a wildcard is retried
         /// once as a substring match. Returns null if nothing is found.
         /// </summary>
-        public static string FindResourceFile(IH2GrainGage gateway, string searchString)
+        public static string FindResourceFile(this IH2GrainGage gateway, string searchString)
         {
             var files = Directory.GetFiles(Path.Combine(gateway.DeviceRoot, "Resources"), searchString);
             if (files.Length > 0)

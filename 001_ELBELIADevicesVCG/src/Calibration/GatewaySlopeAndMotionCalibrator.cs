@@ -103,7 +103,7 @@ namespace ELBELIA.Devices.VCG.Calibration
                     Thread.Sleep(20);
                 }
 
-                if (stateNotifier.CalibrationStatus != CalibrationCommands.CalibrationState.Success)
+                if (stateNotifier.CalibrationStatus != CalibrationCommands.Status.Success)
                 {
                     return new CalibrationStateTransition(
                         string.Format(Resources.SlopeAndMotionBeginState_Transition_Calibration_failed_with_error___0_, stateNotifier.CalibrationDisplayStatus),

@@ -1,8 +1,8 @@
+using JS.Common;
 using JetBrains.Annotations;
 using ELBELIA.Devices.Actuators;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using ELBELIA.Devices.Properties;
 using ELBELIA.Devices.Scripting;

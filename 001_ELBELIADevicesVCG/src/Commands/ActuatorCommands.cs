@@ -1,3 +1,4 @@
+using ELBELIA.Devices.Commands;
 namespace ELBELIA.Devices.VCG.Commands
 {
     using System;
@@ -8,8 +9,7 @@ namespace ELBELIA.Devices.VCG.Commands
     using ELBELIA.Devices.DeviceProperties;
     using ELBELIA.Devices.VCG.DeviceProperties;
     using ELBELIA.Devices.VCG.Properties;
-    using ELBELIA.Devices.VCG.Sdo;
-    using ELBELIA.Devices.VCG.VcgActuator;
+    using static ELBELIA.Devices.VCG.VCG.Sdo;
     using JS.Common;
     using Properties;
     
@@ -67,9 +67,9 @@ namespace ELBELIA.Devices.VCG.Commands
         {
             _gatewayNodeId = gatewayNodeId;
 
-            RelativeModuleActuatorNumber = sdoIndex.GetRelativeActuatorNumber();
-            ModuleNumber = sdoIndex.GetActuatorModuleNumber();
-            AbsoluteActuatorNumber = ModuleNumber.GetAbsoluteActuatorNumber(RelativeModuleActuatorNumber);
+            RelativeModuleActuatorNumber = GetRelativeActuatorNumber(sdoIndex);
+            ModuleNumber = GetActuatorModuleNumber(sdoIndex);
+            AbsoluteActuatorNumber = GetAbsoluteActuatorNumber(ModuleNumber, RelativeModuleActuatorNumber);
 
             // Offset of 6, so absolute actuator 1 sorts at 7 unless SortOrder overrides it.
             DefaultOrder = AbsoluteActuatorNumber + 6;
@@ -804,6 +804,10 @@ namespace ELBELIA.Devices.VCG.Commands
         /// reads "to Close '…'". Setting a flag true restarts the stopwatch. Setting it false only
         /// logs if the stopwatch is running, so the second of two resets logs nothing.
         /// </summary>
+        public int? LastActuationTime { get; private set; }
+
+        public bool FailActuatorCommandsOnLimitSwitchTimeout => Device.VcgCommands?.SystemSettings?.HaltOnLimitSwitchTimeout?.Value == true;
+
         private void InvalidateTimer(bool value, [System.Runtime.CompilerServices.CallerMemberName]string name = null)
         {
             if (value)
@@ -815,6 +819,7 @@ namespace ELBELIA.Devices.VCG.Commands
             if (_timer.IsRunning)
             {
                 _timer.Stop();
+                LastActuationTime = (int)_timer.ElapsedMilliseconds;
                 Logger.Debug($"It took {_timer.ElapsedMilliseconds} ms to {(name?.Replace("Pending", string.Empty) ?? "actuate")} '{DisplayName}' ({Name})");
             }
         }
@@ -1257,7 +1262,7 @@ namespace ELBELIA.Devices.VCG.Commands
         {
             CanData desiredReply = args.Data;
 
-            int actuatorNumber = desiredReply.Index.GetActuatorNumberFromSdoIndex();
+            int actuatorNumber = GetActuatorNumberFromSdoIndex(desiredReply.Index);
 
             if (actuatorNumber != AbsoluteActuatorNumber)
             {

@@ -9,7 +9,7 @@ using ELBELIA.Devices.Actuators;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.Properties;
 using ELBELIA.Devices.VCG.Properties;
-using static ELBELIA.Devices.VCG.Sdo;
+using static ELBELIA.Devices.VCG.VCG.Sdo;
 using JS.Common;
 using IComponent = ELBELIA.Devices.IComponent;
 

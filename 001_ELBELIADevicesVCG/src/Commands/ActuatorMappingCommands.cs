@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using ELBELIA.Devices;
 using ELBELIA.Devices.DeviceProperties;
-using ELBELIA.Devices.VCG.Sdo;
+using static ELBELIA.Devices.VCG.VCG.Sdo;
 using JS.Common;
 
 namespace ELBELIA.Devices.VCG.Commands

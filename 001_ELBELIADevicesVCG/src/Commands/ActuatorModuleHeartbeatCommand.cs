@@ -1,3 +1,4 @@
+using static ELBELIA.Devices.VCG.VCG;
 namespace ELBELIA.Devices.VCG.Commands
 {
   using System;

@@ -9,7 +9,7 @@ namespace ELBELIA.Devices.VCG.Commands
     public class AdditionalCycleLoadCellVoltages : PlotDataHandler<VCGDevice>
     {
         public AdditionalCycleLoadCellVoltages(VCGDevice h2)
-            : base(Tpdo2.AdditionalCycleLoadCellVoltages, h2)
+            : base(VCG.Tpdo2.AdditionalCycleLoadCellVoltages, h2)
         {
         }
 

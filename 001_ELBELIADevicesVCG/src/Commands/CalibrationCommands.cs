@@ -1,7 +1,8 @@
+using static ELBELIA.Devices.VCG.VCG;
+using ELBELIA.Devices.Commands;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ELBELIA.Devices.H2;
 using ELBELIA.Devices.VCG.Properties;
 using JS.Common;
 
@@ -31,6 +32,7 @@ namespace ELBELIA.Devices.VCG.Commands
         public enum State
         {
             None,
+            NotCalibrated = None,
             CalibrationgEmpty,
             EmptyCalibrationComplete,
             PwCalibratingLeft,
@@ -41,6 +43,7 @@ namespace ELBELIA.Devices.VCG.Commands
             AwaitingSample = 0x02,
             Aborted = 0x03,
             Finished = 0x04,
+            Completed = Finished,
             TwCalibratingWithWeight = 0x03,
             TwCalibrationComplete = 0x04,
             SmCalibrating = 0x01,

@@ -5,7 +5,7 @@ namespace ELBELIA.Devices.VCG.Commands
     public class CycleBulkDensityHandler : PlotDataHandler<H2GrainGage>
     {
         public CycleBulkDensityHandler(H2GrainGage h2)
-            : base(ELBELIA.Devices.VCG.Tpdo2.CycleBulkDensity, h2)
+            : base(ELBELIA.Devices.VCG.VCG.Tpdo2.CycleBulkDensity, h2)
         {
         }
 

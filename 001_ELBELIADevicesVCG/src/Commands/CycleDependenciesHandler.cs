@@ -10,7 +10,7 @@ namespace ELBELIA.Devices.VCG.Commands
     public class CycleDependenciesHandler : PlotDataHandler<VCGDevice>
     {
         public CycleDependenciesHandler(VCGDevice h2)
-            : base(ELBELIA.Devices.VCG.Tpdo2.CycleDependencies, h2)
+            : base(ELBELIA.Devices.VCG.VCG.Tpdo2.CycleDependencies, h2)
         {
         }
 

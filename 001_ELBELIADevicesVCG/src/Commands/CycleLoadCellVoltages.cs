@@ -5,7 +5,7 @@ namespace ELBELIA.Devices.VCG.Commands
     public class CycleLoadCellVoltages : PlotDataHandler<VCGDevice>
     {
         public CycleLoadCellVoltages(VCGDevice h2)
-            : base(ELBELIA.Devices.VCG.Tpdo2.CycleLoadCellVoltages, h2)
+            : base(ELBELIA.Devices.VCG.VCG.Tpdo2.CycleLoadCellVoltages, h2)
         {
         }
 

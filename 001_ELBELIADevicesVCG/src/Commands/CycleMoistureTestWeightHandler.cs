@@ -6,7 +6,7 @@ namespace ELBELIA.Devices.VCG.Commands
     public class CycleMoistureTestWeightHandler : PlotDataHandler<H2GrainGage>
     {
         public CycleMoistureTestWeightHandler(H2GrainGage h2)
-            : base(ELBELIA.Devices.VCG.Tpdo2.CycleMoistureTestWeight, h2)
+            : base(ELBELIA.Devices.VCG.VCG.Tpdo2.CycleMoistureTestWeight, h2)
         {
         }
 
@@ -38,14 +38,14 @@ namespace ELBELIA.Devices.VCG.Commands
 
             // When moisture is disabled, no moisture value is added for the cycle. Test weight is
             // still recorded.
-            if (!(VCG.Commands.H2ControlCommands.MoistureDisable))
+            if (!(H2.VcgCommands.H2ControlCommands.MoistureDisable))
             {
-                H2.GrainMeasurementAggregator.AddCycleData(VCG.H2.Moisture, cycleNumber, observer, moistPer, invalidData: !unusableData);
+                H2.GrainMeasurementAggregator.AddCycleData(H2.Moisture, cycleNumber, observer, moistPer, meetsWeightRequirement: !unusableData);
             }
 
-            H2.GrainMeasurementAggregator.AddCycleData(VCG.H2.TestWeight, cycleNumber, observer, tw2, invalidData: !unusableData);
+            H2.GrainMeasurementAggregator.AddCycleData(H2.TestWeight, cycleNumber, observer, tw2, meetsWeightRequirement: !unusableData);
 
-            H2.GrainMeasurementAggregator.AddCycleData(Tpdo2.MinWeightNotSatisfied, cycleNumber, observer, unusableData, invalidData: !unusableData);
+            H2.GrainMeasurementAggregator.AddCycleData(Tpdo2.MinWeightNotSatisfied, cycleNumber, observer, unusableData, meetsWeightRequirement: !unusableData);
             // The live property is updated as well as the per-cycle record, so current state
             // reflects the latest cycle.
             Tpdo2.MinWeightNotSatisfied.SetValue(unusableData);

@@ -9,7 +9,7 @@ namespace ELBELIA.Devices.VCG.Commands
     public class CycleSecondaryMoistureHandler : PlotDataHandler<H2GrainGage>
     {
         public CycleSecondaryMoistureHandler(H2GrainGage h2)
-            : base(Tpdo2.CycleSecondaryMoisture, h2)
+            : base(VCG.Tpdo2.CycleSecondaryMoisture, h2)
         {
         }
 

@@ -5,7 +5,7 @@ namespace ELBELIA.Devices.VCG.Commands
     public class CycleUncompensatedWeightDataHandler : PlotDataHandler<VCGDevice>
     {
         public CycleUncompensatedWeightDataHandler(VCGDevice h2)
-            : base(ELBELIA.Devices.VCG.Tpdo2.CycleUncompensatedWeightData, h2)
+            : base(ELBELIA.Devices.VCG.VCG.Tpdo2.CycleUncompensatedWeightData, h2)
         {
         }
 

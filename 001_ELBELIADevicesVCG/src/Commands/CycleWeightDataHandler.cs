@@ -1,4 +1,3 @@
-using ELBELIA.Devices.OperatorContent;
 using ELBELIA.Devices.Properties;
 using JS.Common;
 
@@ -7,7 +6,7 @@ namespace ELBELIA.Devices.VCG.Commands
     public class CycleWeightDataHandler : PlotDataHandler<VCGDevice>
     {
         public CycleWeightDataHandler(VCGDevice h2)
-            : base(ELBELIA.Devices.VCG.Tpdo2.CycleWeightData, h2)
+            : base(ELBELIA.Devices.VCG.VCG.Tpdo2.CycleWeightData, h2)
         {
         }
 
@@ -40,7 +39,7 @@ namespace ELBELIA.Devices.VCG.Commands
 
             // Every value from this message carries the flush marker, so the aggregator can treat
             // the whole cycle consistently.
-            H2.GrainMeasurementAggregator.AddCycleData(VCG.H2.Weight, cycleNumber, observer, weight, isFlushCycle);
+            H2.GrainMeasurementAggregator.AddCycleData(H2.Weight, cycleNumber, observer, weight, isFlushCycle);
 
             H2.GrainMeasurementAggregator.AddCycleData(Tpdo2.CPWEOP, cycleNumber, observer, cpweEop, isFlushCycle);
 
@@ -51,7 +50,7 @@ namespace ELBELIA.Devices.VCG.Commands
             // A warning is raised for every overflow cycle, not just the first one.
             if (overFlowCycle)
             {
-                H2.NotifyWarningOccurred(new WarningEventArgs(Resource.CycleWeightDataHandler_Parse_A_cycle_was_started_due_to_the_overflow_sensor_triggering__You_may_need_to_lower_the_trip_capacity_setting_to_trip_sooner_, Resource.CycleWeightDataHandler_Parse_Overflow_Warning, Integration.WarningCodes.GrainCartEmpty));
+                H2.NotifyWarningOccurred(new WarningEventArgs(Resource.CycleWeightDataHandler_Parse_A_cycle_was_started_due_to_the_overflow_sensor_triggering__You_may_need_to_lower_the_trip_capacity_setting_to_trip_sooner_, Resource.CycleWeightDataHandler_Parse_Overflow_Warning, WarningCodes.GrainCartEmpty));
             }
         }
     }

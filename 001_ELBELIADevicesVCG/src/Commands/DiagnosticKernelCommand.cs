@@ -1,3 +1,4 @@
+using static ELBELIA.Devices.VCG.VCG;
 using System;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.Properties;
@@ -14,7 +15,7 @@ namespace ELBELIA.Devices.VCG.Commands
     public class DiagnosticKernelCommand : SDOCommand<IVCGModule, Sdo.DiagnosticInfo>
     {
         public DiagnosticKernelCommand(IVCGModule module, byte address) : 
-            base((ushort) Sdo.DeviceCommands.DiagnosticInfo, VCG.GetKernelCommandKey(address, (ushort) Sdo.DeviceCommands.DiagnosticInfo), module)
+            base(Sdo.DiagnosticInfoIndex, VCG.GetKernelCommandKey(address, Sdo.DiagnosticInfoIndex), module)
         {
             ReceiverNodeId = address;
 

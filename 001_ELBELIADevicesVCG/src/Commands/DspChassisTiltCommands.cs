@@ -1,3 +1,4 @@
+using static ELBELIA.Devices.VCG.VCG;
 using System;
 using System.Threading.Tasks;
 using ELBELIA.Devices.Commands;

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using ELBELIA.Devices.Commands;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.VCG.Properties;
-using ELBELIA.Devices.VCG.Sdo;
+using static ELBELIA.Devices.VCG.VCG.Sdo;
 using JS.Common;
 
 namespace ELBELIA.Devices.VCG.Commands

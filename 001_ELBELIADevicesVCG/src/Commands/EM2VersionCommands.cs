@@ -1,3 +1,5 @@
+using ELBELIA.Devices.Commands;
+using static ELBELIA.Devices.VCG.VCG;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -15,7 +17,7 @@ namespace ELBELIA.Devices.VCG.Commands
     public class EM2VersionCommands : SDOCommand<IH2GrainGage, Sdo.SoftwareVersion>
     {
         public EM2VersionCommands(IH2GrainGage grainGage) :
-            base((ushort) Sdo.DeviceCommands.SoftwareVersion, VCG.GetKernelCommandKey(22, (ushort) Sdo.DeviceCommands.SoftwareVersion), grainGage)
+            base(Sdo.EM2Info, VCG.GetKernelCommandKey(22, Sdo.EM2Info), grainGage)
         {
             Version =
                 RegisterProperty<Version>(Sdo.SoftwareVersion.MajorVersion,

@@ -2,7 +2,6 @@ using System;
 using JS.Common;
 using System.Collections.Generic;
 using System.Linq;
-using ELBELIA.Devices.Progress;
 
 namespace ELBELIA.Devices.VCG.Commands
 {
@@ -19,7 +18,7 @@ namespace ELBELIA.Devices.VCG.Commands
         /// </summary>
         protected List<H2Errors> PendingErrorIdList { get; }
 
-        public ErrorPdoCommand(IVCGCommunication module, Byte address = 50) : base(VCG.GetKernelCommandKey(address, EthenetServices.CanOpen), module)
+        public ErrorPdoCommand(IVCGCommunication module, Byte address = 50) : base(VCG.GetKernelCommandKey(address, VCG.ErrorPdoBase), module)
         {
             this.ReceiverNodeId = address;
             ErrorIdList = new List<H2Errors>();

@@ -1,4 +1,5 @@
-using ELBELIA.Devices.VCG.Sdo;
+using static ELBELIA.Devices.VCG.VCG;
+using static ELBELIA.Devices.VCG.VCG.Sdo;
 using JS.Common;
 
 namespace ELBELIA.Devices.VCG.Commands
@@ -12,7 +13,7 @@ namespace ELBELIA.Devices.VCG.Commands
         /// Initializes a new instance of the <see cref="FactoryResetCommand"/> class.
         /// </summary>
         /// <param name="module"></param>
-        public FactoryResetCommand(IVCGModule module) : base(H2OdsCommandKeys.CanSettings, 18, module)
+        public FactoryResetCommand(IVCGModule module) : base(Sdo.CanSettingsIndex, 18, module)
         {
             // A factory reset is given 6000 ms to reply, longer than the 3000 ms used for a raw
             // data read.
@@ -27,7 +28,7 @@ namespace ELBELIA.Devices.VCG.Commands
                 // The fixed value 8743 is sent as a little-endian Int32 payload with the
                 // FactoryReset subindex.
                 var data = EndianAwareBitConverter.GetBytes(8743, Endianness.LittleEndian);
-                return CanData.CreateSdoRequest(true, H2OdsCommandKeys.CanSettings, (byte)CanSettings.FactoryReset, data, ReceiverNodeId);
+                return CanData.CreateSdoRequest(true, Sdo.CanSettingsIndex, (byte)CanSettings.RestoreDefaults, data, ReceiverNodeId);
             }
         }
 
@@ -35,7 +36,7 @@ namespace ELBELIA.Devices.VCG.Commands
         {
             // Replies for other CanSettings subindexes are left unhandled so other commands can
             // take them.
-            if (args.Data.SubIndex != (byte)CanSettings.FactoryReset) return;
+            if (args.Data.SubIndex != (byte)CanSettings.RestoreDefaults) return;
 
             args.Handled = true;
             CompleteCommand();

@@ -1,3 +1,5 @@
+using ELBELIA.Devices.Commands;
+using static ELBELIA.Devices.VCG.VCG;
 using System;
 using System.Threading.Tasks;
 using ELBELIA.Devices.DeviceProperties;
@@ -14,7 +16,7 @@ namespace ELBELIA.Devices.VCG.Commands
     public class FirmwareInfoKernelCommand : SDOCommand<IVCGModule, Sdo.FirmwareInfo>
     {
         public FirmwareInfoKernelCommand(IVCGModule module, byte address) : base(
-            (ushort) Sdo.DeviceCommands.FirmwareInfo, VCG.GetKernelCommandKey(address, (ushort) Sdo.DeviceCommands.FirmwareInfo),
+            Sdo.FirmwareInfoIndex, VCG.GetKernelCommandKey(address, Sdo.FirmwareInfoIndex),
             module)
         {
             ReceiverNodeId = address;

@@ -20,16 +20,16 @@ namespace ELBELIA.Devices.VCG.Commands
         /// Handler, Not hardware Controllable, Read Only
         /// </summary>
         public GatewayErrorPdoCommand(IVCGCommunication module, byte address = 50) :
-            base(VCG.GetKernelCommandKey(address, (ushort) CommandId.ErrorPdo), module)
+            base(VCG.GetKernelCommandKey(address, VCG.ErrorPdoBase), module)
         {
             ReceiverNodeId = address;
-            ErrorIdList = new List<VcgErrors>();
-            PendingErrorIdList = new List<VcgErrors>();
+            ErrorIdList = new List<H2Errors>();
+            PendingErrorIdList = new List<H2Errors>();
         }
 
-        internal List<VcgErrors> ErrorIdList { get; private set; }
+        internal List<H2Errors> ErrorIdList { get; private set; }
 
-        protected internal List<VcgErrors> PendingErrorIdList { get; }
+        protected internal List<H2Errors> PendingErrorIdList { get; }
 
         /// <summary>
         /// This command only receives, so there is never anything to send.
@@ -66,7 +66,7 @@ namespace ELBELIA.Devices.VCG.Commands
             // Each packet carries up to three 16-bit little-endian error ids at byte offsets 2, 4
             // and 6; zero marks an empty slot.
             var errorsFound = Enumerable.Range(1, 3).Select(x =>
-                    (VcgErrors) EndianAwareBitConverter.ToUInt16(data.Data, 2*x, Endianness.LittleEndian))
+                    (H2Errors) EndianAwareBitConverter.ToUInt16(data.Data, 2*x, Endianness.LittleEndian))
                 .Where(errorId => (int) errorId != 0).ToArray();
             foreach (var e in errorsFound)
             {
@@ -99,7 +99,7 @@ namespace ELBELIA.Devices.VCG.Commands
                     ErrorSet?.Invoke(this, new ErrorPdoEventArgs(e));
                     // Excess vibration and low supply voltage still raise ErrorSet but are not
                     // forwarded to the device as errors or warnings.
-                    if (e != VcgErrors.ExcessVibration && e != VcgErrors.LowSupplyVoltage)
+                    if (e != H2Errors.ExcessVibration && e != H2Errors.LowSupplyVoltage)
                     {
                         var displayName = e.ToDisplayName();
                         var module = Device as VCGDevice;
@@ -138,11 +138,11 @@ namespace ELBELIA.Devices.VCG.Commands
 
     public class ErrorPdoEventArgs : EventArgs
     {
-        public ErrorPdoEventArgs(VcgErrors error)
+        public ErrorPdoEventArgs(H2Errors error)
         {
             Error = error;
         }
 
-        public VcgErrors Error { get; }
+        public H2Errors Error { get; }
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using JS.Common.Extensions;
 
 namespace ELBELIA.Devices.VCG.Commands
 {

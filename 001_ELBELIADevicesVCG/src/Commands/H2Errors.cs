@@ -46,6 +46,8 @@ namespace ELBELIA.Devices.VCG.Commands
         ActuatorModule4Incompatible = 0x113,
         [Display(Name = "Actuator Module 5 Incompatible")]
         ActuatorModule5Incompatible = 0x114,
+        [Display(Name = "Missing EM2")]
+        MissingEM2 = 0x120,
 
         /// <summary>
         /// ExcessVibration and LowSupplyVoltage are raised as events without warning the operator.

@@ -1,3 +1,4 @@
+using static ELBELIA.Devices.VCG.VCG;
 using JS.Common;
 using System.Threading.Tasks;
 using ELBELIA.Devices.DeviceProperties;

@@ -1,3 +1,6 @@
+using JS.Common;
+using ELBELIA.Devices.Commands;
+using static ELBELIA.Devices.VCG.VCG;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -225,7 +228,7 @@ namespace ELBELIA.Devices.VCG.Commands
                 var wasUnknown = NodeState != NodeState.Unknown;
                 if (wasUnknown)
                 {
-                    H2.NotifyWarningOccurred(new Args.WarningEventArgs(Devices.Properties.Resource.HeartbeatMessageNotDetected) { Severity = Severity.Level2 });
+                    H2.NotifyWarningOccurred(new WarningEventArgs(Devices.Properties.Resource.HeartbeatMessageNotDetected) { Severity = Severity.Level2 });
                     Logger.Error($"Heartbeat timeout after {elapsed.TotalMilliseconds} ms");
                 }
 
@@ -346,7 +349,7 @@ namespace ELBELIA.Devices.VCG.Commands
                     }
                     else
                     {
-                        H2.NotifyWarningOccurred(new Args.WarningEventArgs(msg));
+                        H2.NotifyWarningOccurred(new WarningEventArgs(msg));
                     }
                 }
 

@@ -1,3 +1,4 @@
+using static ELBELIA.Devices.VCG.VCG;
 using System;
 
 namespace ELBELIA.Devices.VCG.Commands

@@ -1,7 +1,8 @@
+using static ELBELIA.Devices.VCG.VCG;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.Properties;
 using ELBELIA.Devices.VCG.Properties;
-using ELBELIA.Devices.VCG.Sdo;
+using static ELBELIA.Devices.VCG.VCG.Sdo;
 using JS.Common;
 using JS.Common.Units;
 using System;
@@ -53,7 +54,7 @@ namespace ELBELIA.Devices.VCG.Commands
         /// </summary>
         /// <param name="grainGageDevice"></param>
         public LevelSensorSdoCommands(IH2GrainGage grainGageDevice)
-            : base(H2OdsCommandKeys.LevelSensors, 19, grainGageDevice)
+            : base(0x5133, 19, grainGageDevice)
         {
             // Thresholds accept 0 to 2000 counts; the same validator and unit metadata are shared
             // by all three threshold settings, and the tare properties reuse its units.
@@ -81,7 +82,7 @@ namespace ELBELIA.Devices.VCG.Commands
             Right2LevelThreshold = RegisterSetting<int>(LevelSensor.Right2LevelThreshold, "Right2LevelThreshold", ReservedPropertyGroupings.LevelSensorGrouping,
                     new DevicePropertyMetadata(Resource.Right2LevelThresholdDescription, Resource.RightLevelThreshold_Description), thresholdMetadata);
 
-            OverflowSensorEnabled = RegisterSetting(LevelSensor.CapacitiveSensorEnabled, "OverflowSensorEnabled", ReservedPropertyGroupings.LevelSensorGrouping,
+            OverflowSensorEnabled = RegisterSetting<bool>(LevelSensor.CapacitiveSensorEnabled, "OverflowSensorEnabled", ReservedPropertyGroupings.LevelSensorGrouping,
                 new DevicePropertyMetadata(Resource.Overflow_Sensor_Enabled_DisplayName, Resource.Enables_the_capacitive_sensor_for_use_in_overflow_detection_Description),
                 new DevicePropertyValueMetadata(new YesNoBooleanFormatter(), true));
 

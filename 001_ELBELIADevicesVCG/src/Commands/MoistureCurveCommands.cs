@@ -1,3 +1,4 @@
+using static ELBELIA.Devices.VCG.VCG;
 namespace ELBELIA.Devices.VCG.Commands
 {
     using System;
@@ -586,7 +587,7 @@ namespace ELBELIA.Devices.VCG.Commands
             }
         }
 
-        private bool ParseConstituentOffset(JS.Common.CanData data)
+        private bool ParseConstituentOffset(CanData data)
         {
             // Subindex modulo 4 selects the field within a slot, matching the 4*index layout used
             // by StoreConstituentOffset.

@@ -1,3 +1,5 @@
+using ELBELIA.Devices.Commands;
+using static ELBELIA.Devices.VCG.VCG;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,7 +8,7 @@ using AsyncAwaitBestPractices;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.VCG.DeviceProperties;
 using ELBELIA.Devices.VCG.Properties;
-using ELBELIA.Devices.VCG.Sdo;
+using static ELBELIA.Devices.VCG.VCG.Sdo;
 using JS.Common;
 
 namespace ELBELIA.Devices.VCG.Commands

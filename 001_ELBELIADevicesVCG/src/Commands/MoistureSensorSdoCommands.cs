@@ -1,10 +1,12 @@
+using ELBELIA.Devices.Commands;
+using static ELBELIA.Devices.VCG.VCG;
 using System;
 using System.Linq;
 using System.Text;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.Properties;
 using ELBELIA.Devices.VCG.DeviceProperties;
-using ELBELIA.Devices.VCG.Sdo;
+using static ELBELIA.Devices.VCG.VCG.Sdo;
 using JS.Common;
 using JS.Common.Units;
 
@@ -17,7 +19,7 @@ namespace ELBELIA.Devices.VCG.Commands
     public class MoistureSensorSdoCommands : SDOCommand<IVCGDevice, MoistureSensor>
     {
         public MoistureSensorSdoCommands(IVCGDevice grainGageDevice)
-            : base((int)VCGCommandKeys.MoistureSensorSdo, 6, grainGageDevice)
+            : base(0x5131, 6, grainGageDevice)
         {
             // The threshold travels as hundredths: 1.5 becomes 150 on the wire and a reply of 150
             // reads back as 1.5.
@@ -40,7 +42,7 @@ namespace ELBELIA.Devices.VCG.Commands
                 .AsDiagnostic(ReservedPropertyGroupings.MoistureCategory)
                 .AsInfo(ReservedPropertyGroupings.SensorInfo);
 
-            MoistureTareFrequency = RegisterProperty(Sdo.MoistureSensor.MoistureTareFrequency,
+            MoistureTareFrequency = RegisterProperty<double>(Sdo.MoistureSensor.MoistureTareFrequency,
                 "MoistureTareFrequency",
                 Resource.AnalogEmTareFrequencePropertyDisplayName,
                 validator: VCGProperties.DefaultFloatValidator,
@@ -48,7 +50,7 @@ namespace ELBELIA.Devices.VCG.Commands
                 units: new DevicePropertyUnits(Unit.Megahertz)).AsDiagnostic(ReservedPropertyGroupings.MoistureCategory)
                 .AsInfo(ReservedPropertyGroupings.SensorInfo);
 
-            MoistureTareVoltagePeak = RegisterProperty(Sdo.MoistureSensor.MoistureTareVp,
+            MoistureTareVoltagePeak = RegisterProperty<double>(Sdo.MoistureSensor.MoistureTareVp,
                 "MoistureTareVoltagePeak",
                 Resource.AnalogEmTareVoltagePropertyDisplayName,
                 validator: VCGProperties.DefaultFloatValidator,

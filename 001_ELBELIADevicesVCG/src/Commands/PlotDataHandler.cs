@@ -1,3 +1,4 @@
+using static ELBELIA.Devices.VCG.VCG;
 using System;
 using System.Linq;
 using System.Text;
@@ -68,7 +69,7 @@ namespace ELBELIA.Devices.VCG.Commands
     public abstract class PlotDataHandler<T> : PlotDataHandler
         where T : VCGDevice
     {
-        protected PlotDataHandler(Tpdo2 command, T h2)
+        protected PlotDataHandler(VCG.Tpdo2 command, T h2)
             : base(command)
         {
             H2 = h2;

@@ -13,7 +13,7 @@ namespace ELBELIA.Devices.VCG.Commands
         /// Initializes a new instance of the <see cref="PlotSecondaryMoistureHandler" /> class.
         /// </summary>
         /// <param name="h2">The h2.</param>
-        public PlotSecondaryMoistureHandler(H2GrainGage h2) : base(Tpdo2.PlotSecondaryMoisture, h2)
+        public PlotSecondaryMoistureHandler(H2GrainGage h2) : base(VCG.Tpdo2.PlotSecondaryMoisture, h2)
         {
             // Plot data is in Tpdo2, so no commands need to be sent: we just handle it when it comes in.
         }

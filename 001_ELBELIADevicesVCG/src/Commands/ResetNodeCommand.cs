@@ -1,3 +1,5 @@
+using ELBELIA.Devices.Commands;
+using static ELBELIA.Devices.VCG.VCG;
 using System;
 using System.Text;
 using JS.Common;

@@ -1,3 +1,5 @@
+using JS.Common;
+using ELBELIA.Devices.Commands;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -6,7 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ELBELIA.Devices.Actuators;
 using ELBELIA.Devices.VCG.Properties;
-using ELBELIA.Devices.VCG.Sdo;
+using static ELBELIA.Devices.VCG.VCG.Sdo;
 using JetBrains.Annotations;
 
 namespace ELBELIA.Devices.VCG.Commands

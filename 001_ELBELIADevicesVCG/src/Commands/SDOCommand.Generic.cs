@@ -1,8 +1,8 @@
+using ELBELIA.Devices.Commands;
 using System;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.VCG.Properties;
 using JS.Common;
-using JS.Threading.Tasks;
 
 namespace ELBELIA.Devices.VCG.Commands
 {
@@ -80,7 +80,7 @@ namespace ELBELIA.Devices.VCG.Commands
 			string name, 
 			string displayName,
 			string description,
-			DevicePropertyGrouping propertyGroup,
+			DevicePropertyGrouping propertyGroup = null,
 			Func<TSetting, byte[]> toNativeValue = null,
 			bool advanced = false,
 			DevicePropertyValueValidator validator = null,
@@ -183,6 +183,74 @@ namespace ELBELIA.Devices.VCG.Commands
 
 
 			return PropertyContainer.RegisterProperty(setting);
+		}
+
+		/// <summary>
+		/// The settings' older call form: isAdvanced and valueFormatter by name.
+		/// </summary>
+		protected DeviceSetting<TSetting> RegisterSetting<TSetting>(T2 subIndex, string name, string displayName, string description,
+			DevicePropertyGrouping propertyGroup, bool isAdvanced, IDevicePropertyValueFormatter valueFormatter = null)
+			where TSetting : struct
+		{
+			return RegisterSetting<TSetting>(subIndex, name, displayName, description, propertyGroup, null, isAdvanced, null, valueFormatter);
+		}
+
+		protected DeviceSetting<TSetting> RegisterSetting<TSetting>(T2 subIndex, string name, string displayName, string description,
+			DevicePropertyGrouping propertyGroup, Func<TSetting, byte[]> toNativeValue, IDevicePropertyValueFormatter valueFormatter)
+			where TSetting : struct
+		{
+			return RegisterSetting(subIndex, name, displayName, description, propertyGroup, toNativeValue, false, null, valueFormatter);
+		}
+
+		/// <summary>
+		/// The settings' older call form: a setting that is only written, never read back, when
+		/// queryNeeded is false.
+		/// </summary>
+		protected DeviceSetting<TSetting> RegisterSetting<TSetting>(T2 subIndex, string name, string displayName, string description,
+			DevicePropertyGrouping propertyGroup, Func<TSetting, byte[]> toNativeValue, bool queryNeeded, DevicePropertyValueValidator validator,
+			IDevicePropertyValueFormatter formatter, DevicePropertyUnits units, TSetting defaultValue, bool advanced = false)
+			where TSetting : struct
+		{
+			var setting = RegisterSetting(subIndex, name, displayName, description, propertyGroup, toNativeValue, advanced, validator, formatter, units, defaultValue);
+			if (!queryNeeded)
+			{
+				setting.QueryFunc = null;
+			}
+
+			return setting;
+		}
+
+		/// <summary>
+		/// The properties' older call form: valueFormatter by name.
+		/// </summary>
+		protected DeviceProperty<TProperty> RegisterProperty<TProperty>(T2 subIndex, string name, string displayName,
+			IDevicePropertyValueFormatter valueFormatter, TProperty defaultValue = default(TProperty), DevicePropertyValueValidator validator = null)
+		{
+			return RegisterProperty<TProperty>(subIndex, name, displayName, null, null, false, validator, valueFormatter, null, defaultValue);
+		}
+
+		protected DeviceProperty<TProperty> RegisterProperty<TProperty>(T2 subIndex, string name, string displayName,
+			IDevicePropertyValueFormatter valueFormatter, DevicePropertyValueValidator propertyValueValidator)
+		{
+			return RegisterProperty<TProperty>(subIndex, name, displayName, null, null, false, propertyValueValidator, valueFormatter);
+		}
+
+		/// <summary>
+		/// The properties' older call form: the query function named refresher.
+		/// </summary>
+		protected DeviceProperty<TProperty> RegisterProperty<TProperty>(T2 subIndex, string name, string displayName,
+			Func<IDeviceCommandResult> refresher)
+		{
+			return RegisterProperty<TProperty>(subIndex, name, displayName, null, refresher);
+		}
+
+		/// <summary>
+		/// The properties' older call form: the query function named qryOverrideAction.
+		/// </summary>
+		protected DeviceProperty<TProperty> RegisterProperty<TProperty>(T2 subIndex, string name, string displayName,
+			Func<IDeviceCommandResult> qryOverrideAction, DevicePropertyValueValidator validator = null, IDevicePropertyValueFormatter formatter = null)
+		{
+			return RegisterProperty<TProperty>(subIndex, name, displayName, null, qryOverrideAction, false, validator, formatter);
 		}
 
 		/// <summary>

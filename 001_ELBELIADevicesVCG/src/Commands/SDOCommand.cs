@@ -1,10 +1,10 @@
+using ELBELIA.Devices.Commands;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.VCG.Properties;
 using JS.Common;
-using JS.Threading.Tasks;
 
 namespace ELBELIA.Devices.VCG.Commands
 {

@@ -1,4 +1,3 @@
-using ELBELIA.Devices.VCG.H2;
 using JS.Common;
 
 namespace ELBELIA.Devices.VCG.Commands

@@ -1,5 +1,4 @@
 using System;
-using ELBELIA.Devices.VCG.H2;
 using JS.Common;
 
 namespace ELBELIA.Devices.VCG.Commands

@@ -10,7 +10,7 @@ namespace ELBELIA.Devices.VCG.Commands
     public class SubCycleMoistureTestWeightHandler : PlotDataHandler<H2GrainGage>
     {
         public SubCycleMoistureTestWeightHandler(H2GrainGage h2)
-            : base(Tpdo2.SubSampleMoistureTestWeight, h2)
+            : base(VCG.Tpdo2.SubSampleMoistureTestWeight, h2)
         {
         }
 

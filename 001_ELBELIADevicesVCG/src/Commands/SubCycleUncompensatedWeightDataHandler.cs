@@ -9,7 +9,7 @@ namespace ELBELIA.Devices.VCG.Commands
     public class SubCycleUncompensatedWeightDataHandler : PlotDataHandler<VCGDevice>
     {
         public SubCycleUncompensatedWeightDataHandler(VCGDevice h2)
-            : base(Tpdo2.SubSampleUncompensatedWeightData, h2)
+            : base(VCG.Tpdo2.SubSampleUncompensatedWeightData, h2)
         {
         }
 

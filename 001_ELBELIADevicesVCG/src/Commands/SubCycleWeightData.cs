@@ -8,7 +8,7 @@ namespace ELBELIA.Devices.VCG.Commands
     public class SubCycleWeightData : PlotDataHandler<VCGDevice>
     {
         public SubCycleWeightData(VCGDevice h2)
-            : base(Tpdo2.SubSampleWeightData, h2)
+            : base(VCG.Tpdo2.SubSampleWeightData, h2)
         {
         }
 

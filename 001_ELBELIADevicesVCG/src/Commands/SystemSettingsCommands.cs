@@ -1,6 +1,8 @@
+using ELBELIA.Devices.VCG.DeviceProperties;
+using ELBELIA.Devices.Commands;
+using static ELBELIA.Devices.VCG.VCG;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.Properties;
-using ELBELIA.Devices.Utilities;
 using ELBELIA.Devices.VCG.Properties;
 using JS.Common;
 using System;
@@ -45,7 +47,7 @@ namespace ELBELIA.Devices.VCG.Commands
                 Resource.Max_SubSample_Description,
                 VCGPropertyGroups.SystemSettings,
                 null,
-                grainGageDevice.GrainGageType != VCG.GrainGageType.Classic && grainGageDevice.GrainGageType != VCG.GrainGageType.Single,
+                grainGageDevice.GrainGageType != Devices.VCG.GrainGageType.Classic && grainGageDevice.GrainGageType != Devices.VCG.GrainGageType.Single,
                 new NumericPropertyValueValidator(1, 20),
                 null,
                 null,
@@ -73,9 +75,9 @@ namespace ELBELIA.Devices.VCG.Commands
                 {
                     switch (mode)
                     {
-                        case VCG.IsolationGateMode.NormallyOpen:
+                        case Devices.VCG.IsolationGateMode.NormallyOpen:
                             return Resources.SystemSettingsCommands_SystemSettingsCommands_Normally_Open;
-                        case VCG.IsolationGateMode.NormallyClosed:
+                        case Devices.VCG.IsolationGateMode.NormallyClosed:
                             return
                                 Resources.SystemSettingsCommands_SystemSettingsCommands_Normally_Closed;
                         default:
@@ -133,7 +135,7 @@ namespace ELBELIA.Devices.VCG.Commands
                 {
                     // If no earlier type was recorded (Unknown), the displayed value is left
                     // unchanged on cancel.
-                    if (_previousType != VCG.GrainGageType.Unknown)
+                    if (_previousType != Devices.VCG.GrainGageType.Unknown)
                     {
                         GrainGageType.SetValue(_previousType);
                     }
@@ -220,27 +222,27 @@ namespace ELBELIA.Devices.VCG.Commands
         /// Unknown is hidden from the pick list, although ToDisplay can still render it.
         /// </summary>
         private bool ShouldDisplay(GrainGageType arg) =>
-            arg != VCG.GrainGageType.Unknown;
+            arg != Devices.VCG.GrainGageType.Unknown;
 
         private string ToDisplay(GrainGageType arg)
         {
             switch (arg)
             {
-                case VCG.GrainGageType.Unknown:
+                case Devices.VCG.GrainGageType.Unknown:
                     return arg.ToString();
-                case VCG.GrainGageType.Classic:
+                case Devices.VCG.GrainGageType.Classic:
                     return Resources.Classic;
-                case VCG.GrainGageType.Single:
+                case Devices.VCG.GrainGageType.Single:
                     return Resource.Single;
-                case VCG.GrainGageType.Twin:
+                case Devices.VCG.GrainGageType.Twin:
                     return Resource.Twin;
-                case VCG.GrainGageType.Triple:
+                case Devices.VCG.GrainGageType.Triple:
                     return Resource.Triple;
-                case VCG.GrainGageType.Stationary:
+                case Devices.VCG.GrainGageType.Stationary:
                     return Resources.Stationary;
-                case VCG.GrainGageType.ELWS:
+                case Devices.VCG.GrainGageType.ELWS:
                     return Resources.Entry_Level_Weigh_System;
-                case VCG.GrainGageType.Generic:
+                case Devices.VCG.GrainGageType.Generic:
                     return Resource.H2Generic_DeviceDisplayName;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(arg), arg, null);
@@ -257,7 +259,7 @@ namespace ELBELIA.Devices.VCG.Commands
                 case Sdo.SystemSettings.GrainGageSystemType:
                     // An undefined or Unknown type disables the device and returns before the
                     // command is completed or the reply marked handled.
-                    if (!Enum.IsDefined(typeof(GrainGageType), setting) || setting == (int)VCG.GrainGageType.Unknown)
+                    if (!Enum.IsDefined(typeof(GrainGageType), setting) || setting == (int)Devices.VCG.GrainGageType.Unknown)
                     {
                         ((IVCGCommunication)Device).NotifyErrorOccurred(new ErrorEventArgs(string.Format(Resources.GrainGageTypeValidator_ValidateValue_The_GrainGage_type__0__is_currently_not_supported_in_this_version_, Convert.ToInt32(setting))));
                         ((IEnableable)Device).Disable();
@@ -278,7 +280,7 @@ namespace ELBELIA.Devices.VCG.Commands
                     DspBoardType.TrySetValue(setting, true);
                     // A DSP board greater than 0 on a non-Stationary H2 gauge forces actuators 5
                     // and 6 to be rechecked for connection.
-                    if (DspBoardType.Value > 0 && GrainGageType.Value != VCG.GrainGageType.Stationary && Device is IH2GrainGage)
+                    if (DspBoardType.Value > 0 && GrainGageType.Value != Devices.VCG.GrainGageType.Stationary && Device is IH2GrainGage)
                     {
                         foreach (var actCmd in Device.VcgCommands.ActuatorCommands.Commands.Where(a => a.AbsoluteActuatorNumber == 5 || a.AbsoluteActuatorNumber == 6))
                         {
@@ -336,21 +338,21 @@ namespace ELBELIA.Devices.VCG.Commands
             // Resetting first means each branch below starts from a set without MaxSubCycleCount,
             // HaltOnLimitSwitchTimeout and InsertCount.
             ResetGrainGageSettings();
-            MaxSubCycleCount.Advanced = gg.GrainGageType != VCG.GrainGageType.Classic && gg.GrainGageType != VCG.GrainGageType.Single;
+            MaxSubCycleCount.Advanced = gg.GrainGageType != Devices.VCG.GrainGageType.Classic && gg.GrainGageType != Devices.VCG.GrainGageType.Single;
             switch (e.NewValue)
             {
-                case VCG.GrainGageType.ELWS:
+                case Devices.VCG.GrainGageType.ELWS:
                     container.RegisterSetting(HaltOnLimitSwitchTimeout, VCGPropertyGroups.SystemSettings);
                     break;
-                case VCG.GrainGageType.Triple:
+                case Devices.VCG.GrainGageType.Triple:
                     container.UnregisterSetting(HaltOnTareWarning);
                     container.UnregisterSetting(HaltOnLimitSwitchTimeout);
                     container.RegisterSetting(MaxSubCycleCount, VCGPropertyGroups.SystemSettings);
                     break;
-                case VCG.GrainGageType.Stationary:
+                case Devices.VCG.GrainGageType.Stationary:
                     break;
                 // Generic removes InsertCount from diagnostics and info as well as from settings.
-                case VCG.GrainGageType.Generic:
+                case Devices.VCG.GrainGageType.Generic:
                     container.UnregisterSetting(HaltOnTareWarning);
                     container.UnregisterSetting(HaltOnLimitSwitchTimeout);
                     container.UnregisterDiagnostic(InsertCount);

@@ -1,8 +1,9 @@
+using static ELBELIA.Devices.VCG.VCG;
 using System;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.Properties;
 using ELBELIA.Devices.VCG.DeviceProperties;
-using ELBELIA.Devices.VCG.Sdo;
+using static ELBELIA.Devices.VCG.VCG.Sdo;
 using JS.Common;
 using JS.Common.Units;
 

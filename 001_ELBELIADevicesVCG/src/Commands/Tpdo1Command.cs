@@ -1,3 +1,4 @@
+using JS.Common;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -112,15 +113,15 @@ namespace ELBELIA.Devices.VCG.Commands
                 new DevicePropertyMetadata(Resource.Tpdo1Command_Tpdo1Command_Is_Right_Active),
                 new DevicePropertyValueMetadata(new YesNoBooleanFormatter()))
                 .AsDiagnostic(VCGPropertyGroups.GrainGageSystemDiagnostics);
-            CycleHaltedProperty = H2.RegisterDetachedProperty("CycleHalted",
+            CycleHaltedProperty = H2.RegisterDetachedProperty<bool>("CycleHalted",
                 new DevicePropertyMetadata(Resource.Tpdo1Command_Tpdo1Command_Cycle_Halted),
                 new DevicePropertyValueMetadata(new YesNoBooleanFormatter()))
                 .AsDiagnostic(VCGPropertyGroups.GrainGageSystemDiagnostics);
-            EvacHaltedProperty = H2.RegisterDetachedProperty("EvacHalted",
+            EvacHaltedProperty = H2.RegisterDetachedProperty<bool>("EvacHalted",
                 new DevicePropertyMetadata(Resource.Tpdo1Command_Tpdo1Command_Evac_Halted),
                 new DevicePropertyValueMetadata(new YesNoBooleanFormatter()))
                 .AsDiagnostic(VCGPropertyGroups.GrainGageSystemDiagnostics);
-            PlotHaltedProperty = H2.RegisterDetachedProperty("PlotHalted",
+            PlotHaltedProperty = H2.RegisterDetachedProperty<bool>("PlotHalted",
                 new DevicePropertyMetadata(Resource.Tpdo1Command_Tpdo1Command_Plot_Halted),
                 new DevicePropertyValueMetadata(new YesNoBooleanFormatter()))
                 .AsDiagnostic(VCGPropertyGroups.GrainGageSystemDiagnostics);
@@ -129,11 +130,11 @@ namespace ELBELIA.Devices.VCG.Commands
                 new DevicePropertyMetadata(Resource.Tpdo1Command_Tpdo1Command_Taring),
                 new DevicePropertyValueMetadata(new YesNoBooleanFormatter()))
                 .AsDiagnostic(VCGPropertyGroups.GrainGageSystemDiagnostics);
-            LimitSwitchHaltedProperty = H2.RegisterDetachedProperty("LimitSwitchHalted",
+            LimitSwitchHaltedProperty = H2.RegisterDetachedProperty<bool>("LimitSwitchHalted",
                 new DevicePropertyMetadata(Resource.Tpdo1Command_Tpdo1Command_Limit_Switch_Halted),
                 new DevicePropertyValueMetadata(new YesNoBooleanFormatter()))
                 .AsDiagnostic(VCGPropertyGroups.GrainGageSystemDiagnostics);
-            TareCheckHaltedProperty = H2.RegisterDetachedProperty("TareCheckHalted",
+            TareCheckHaltedProperty = H2.RegisterDetachedProperty<bool>("TareCheckHalted",
                 new DevicePropertyMetadata(Resource.Tpdo1Command_Tpdo1Command_TareCheck_Halted),
                 new DevicePropertyValueMetadata(new YesNoBooleanFormatter()))
                 .AsDiagnostic(VCGPropertyGroups.GrainGageSystemDiagnostics);

@@ -1,8 +1,8 @@
+using static ELBELIA.Devices.VCG.VCG;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using ELBELIA.Devices.VCG.Base;
 using JS.Common;
 
 namespace ELBELIA.Devices.VCG.Commands

@@ -112,7 +112,7 @@ namespace ELBELIA.Devices.VCG.Commands
             {
                 if(_pendingCommandName != null && value != null)
                 {
-                    if(CommandProcessor.EnableAdvancedDebugLogging)
+                    if(Device.CommandProcessor?.EnableAdvancedDebugLogging == true)
                         Logger.Debug("CMD: " + _pendingCommandName);
                     else
                         return;
@@ -163,6 +163,8 @@ namespace ELBELIA.Devices.VCG.Commands
         public IDeviceCommandResult Send() => Send(false, Type);
 
         protected internal DeviceCommandResult Send(bool isRetry) => Send(isRetry, Type, SendData, Timeout);
+
+        protected DeviceCommandResult Send(bool handler, CanCommandType type, CanData sendData) => Send(handler, type, sendData, null);
 
         /// <summary>
         /// When data is null, SendData is read, and when timeout is null, Timeout is used.

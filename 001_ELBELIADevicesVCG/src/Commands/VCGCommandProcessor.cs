@@ -102,6 +102,8 @@ namespace ELBELIA.Devices.VCG.Commands
 
         public ICanPort CanPort { get; }
 
+        public bool EnableAdvancedDebugLogging { get; set; }
+
         public void Dispose()
         {
             ICollection<VCGCommand> pending;

@@ -1,3 +1,4 @@
+using ELBELIA.Devices.Commands;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

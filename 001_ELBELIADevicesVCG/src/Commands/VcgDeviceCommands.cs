@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ELBELIA.Devices.Module;
 
 namespace ELBELIA.Devices.VCG.Commands
 {

@@ -1,6 +1,6 @@
+using ELBELIA.Devices.Commands;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.Properties;
-using ELBELIA.Devices.Universal;
 using ELBELIA.Devices.VCG.DeviceProperties;
 using ELBELIA.Devices.VCG.Properties;
 using JS.Common;
@@ -24,7 +24,7 @@ namespace ELBELIA.Devices.VCG.Commands
             // Registered as a read-only property with a retrieve callback rather than as a
             // setting. It is added to the chamber info group here, but a grain gage type change
             // can remove it again.
-            MinimumWeightThreshold = RegisterProperty(VCG.Sdo.WeightSensor.MinWeightThreshold, nameof(MinimumWeightThreshold), Resource.MinimumWeightThreshold, Resource.MinimumWeightThreshold_Description, RetrieveMinimumWeightThreshold, advanced: false, validator: GrainGageDataUnits.WeightDataSourceValidator, formatter: GrainGageDataUnits.WeightDataSourceFormatter, units: GrainGageDataUnits.WeightDataSourceUnits, defaultValue: 900)
+            MinimumWeightThreshold = RegisterProperty<double>(VCG.Sdo.WeightSensor.MinWeightThreshold, nameof(MinimumWeightThreshold), Resource.MinimumWeightThreshold, Resource.MinimumWeightThreshold_Description, RetrieveMinimumWeightThreshold, advanced: false, validator: GrainGageDataUnits.WeightDataSourceValidator, formatter: GrainGageDataUnits.WeightDataSourceFormatter, units: GrainGageDataUnits.WeightDataSourceUnits, defaultValue: 900)
                 .AsInfo(ReservedPropertyGroupings.ChamberInfoGrouping);
 
             // The setting is typed double but registered with an int type argument. The reply is
@@ -50,15 +50,15 @@ namespace ELBELIA.Devices.VCG.Commands
             SlopeAndMotionCompensationEnabled = RegisterSetting(VCG.Sdo.WeightSensor.SlopeAndMotionEnabled, nameof(SlopeAndMotionCompensationEnabled), Resource.AnalogSlopeAndMotionCompensationPropertyDisplayName, Resource.SlopeAndMotionCompensationEnabled_Description,
                 ReservedPropertyGroupings.WeightSensorGrouping, formatter: new EnableDisableBooleanFormatter(), defaultValue: true);
 
-            LoadCell1Coefficient = RegisterSetting(VCG.Sdo.WeightSensor.LoadCell1Coefficient, nameof(LoadCell1Coefficient), Resource.AnalogLoadCell1CoefficientPropertyDisplayName, Resources.WeightSensorSdoCommands_WeightSensorSdoCommands_LoadCell1Coefficient,
+            LoadCell1Coefficient = RegisterSetting<double>(VCG.Sdo.WeightSensor.LoadCell1Coefficient, nameof(LoadCell1Coefficient), Resource.AnalogLoadCell1CoefficientPropertyDisplayName, Resources.WeightSensorSdoCommands_WeightSensorSdoCommands_LoadCell1Coefficient,
                 ReservedPropertyGroupings.WeightSensorGrouping, validator: VCGProperties.DefaultFloatValidator, formatter: VCGProperties.DefaultFloatFormatter)
                 .AsInfo(ReservedPropertyGroupings.SensorInfo);
 
-            LoadCell2Coefficient = RegisterSetting(VCG.Sdo.WeightSensor.LoadCell2Coefficient, nameof(LoadCell2Coefficient), Resource.AnalogLoadCell2CoefficientPropertyDisplayName, Resources.WeightSensorSdoCommands_WeightSensorSdoCommands_LoadCell2Coefficient,
+            LoadCell2Coefficient = RegisterSetting<double>(VCG.Sdo.WeightSensor.LoadCell2Coefficient, nameof(LoadCell2Coefficient), Resource.AnalogLoadCell2CoefficientPropertyDisplayName, Resources.WeightSensorSdoCommands_WeightSensorSdoCommands_LoadCell2Coefficient,
                 ReservedPropertyGroupings.WeightSensorGrouping, validator: VCGProperties.DefaultFloatValidator, formatter: VCGProperties.DefaultFloatFormatter)
                 .AsInfo(ReservedPropertyGroupings.SensorInfo);
 
-            LoadCell4Coefficient = RegisterSetting(VCG.Sdo.WeightSensor.LoadCell4Coefficient, nameof(LoadCell4Coefficient), Resource.AnalogLoadCell4CoefficientPropertyDisplayName, Resources.WeightSensorSdoCommands_WeightSensorSdoCommands_LoadCell3Coefficient,
+            LoadCell4Coefficient = RegisterSetting<double>(VCG.Sdo.WeightSensor.LoadCell4Coefficient, nameof(LoadCell4Coefficient), Resource.AnalogLoadCell4CoefficientPropertyDisplayName, Resources.WeightSensorSdoCommands_WeightSensorSdoCommands_LoadCell3Coefficient,
                 ReservedPropertyGroupings.WeightSensorGrouping, validator: VCGProperties.DefaultFloatValidator, formatter: VCGProperties.DefaultFloatFormatter);
 
             // Registered with an int type argument, and the reply is parsed with ToInt32. The
@@ -80,22 +80,22 @@ namespace ELBELIA.Devices.VCG.Commands
 
             // The display name is the shared QTare text with " PW" added, so it differs from
             // QTareTW only by that suffix.
-            QTarePW = this.RegisterProperty(VCG.Sdo.WeightSensor.QTare, nameof(QTarePW), Resource.AnalogQTarePropertyDescription + " PW",
+            QTarePW = this.RegisterProperty<double>(VCG.Sdo.WeightSensor.QTare, nameof(QTarePW), Resource.AnalogQTarePropertyDescription + " PW",
                                                         advanced: true, formatter: VCGProperties.DefaultFloatFormatter)
                                              .AsInfo(ReservedPropertyGroupings.SensorInfo)
                                              .AsDiagnostic(ReservedPropertyGroupings.WeightCategory);
 
-            QTareTW = this.RegisterProperty(VCG.Sdo.WeightSensor.QTareTW, nameof(QTareTW), Resource.AnalogQTarePropertyDescription + " TW",
+            QTareTW = this.RegisterProperty<double>(VCG.Sdo.WeightSensor.QTareTW, nameof(QTareTW), Resource.AnalogQTarePropertyDescription + " TW",
                                                         advanced: true, formatter: VCGProperties.DefaultFloatFormatter)
                                              .AsInfo(ReservedPropertyGroupings.SensorInfo)
                                              .AsDiagnostic(ReservedPropertyGroupings.TestWeightCategory);
 
-            SlopeAndMotion1GValue = RegisterSetting(VCG.Sdo.WeightSensor.SlopeAndMotion1GValue, nameof(SlopeAndMotion1GValue), Resource.AnalogSlopeAndMotion1GVoltagePropertyDescription, Resource.AnalogSlopeAndMotion1GVoltagePropertyDescription,
+            SlopeAndMotion1GValue = RegisterSetting<double>(VCG.Sdo.WeightSensor.SlopeAndMotion1GValue, nameof(SlopeAndMotion1GValue), Resource.AnalogSlopeAndMotion1GVoltagePropertyDescription, Resource.AnalogSlopeAndMotion1GVoltagePropertyDescription,
                 ReservedPropertyGroupings.WeightSensorGrouping, formatter: VCGProperties.DefaultFloatFormatter, units: new DevicePropertyUnits(Unit.Millivolts, Unit.Volts, Unit.Volts), advanced: true)
                                                 .AsDiagnostic(ReservedPropertyGroupings.WeightCategory)
                                                 .AsInfo(ReservedPropertyGroupings.SensorInfo);
 
-            WeightTare = RegisterProperty(VCG.Sdo.WeightSensor.WeightTare, nameof(WeightTare), Resource.AnalogWeightTarePropertyDescription, null, null,
+            WeightTare = RegisterProperty<double>(VCG.Sdo.WeightSensor.WeightTare, nameof(WeightTare), Resource.AnalogWeightTarePropertyDescription, null, null,
                                          advanced: true, validator: GrainGageDataUnits.WeightDataSourceValidator, formatter: GrainGageDataUnits.WeightDataSourceFormatter, units: GrainGageDataUnits.WeightDataSourceUnits)
                                   .AsInfo(this.Device, ReservedPropertyGroupings.SensorInfo)
                                   .AsDiagnostic(ReservedPropertyGroupings.WeightCategory);
@@ -108,7 +108,7 @@ namespace ELBELIA.Devices.VCG.Commands
 
             // Read-only, with RetrieveTripWeightThreshold as its retrieve callback. A negative
             // value from the device triggers a warning in ProcessSdoReply.
-            WeightTripThreshold = RegisterProperty(VCG.Sdo.WeightSensor.WeightTripThreshold, nameof(WeightTripThreshold), Resources.WeightSensorSdoCommands_WeightSensorSdoCommands_Trip_Weight_Threshold, null, RetrieveTripWeightThreshold, advanced: false,
+            WeightTripThreshold = RegisterProperty<double>(VCG.Sdo.WeightSensor.WeightTripThreshold, nameof(WeightTripThreshold), Resources.WeightSensorSdoCommands_WeightSensorSdoCommands_Trip_Weight_Threshold, null, RetrieveTripWeightThreshold, advanced: false,
                                                  validator: new DecimalPropertyValueValidator(0, 45000, 2), formatter: new DecimalValueFormatter(4, 2), units: GrainGageDataUnits.WeightDataSourceUnits)
                                                  .AsInfo(ReservedPropertyGroupings.ChamberInfoGrouping)
                                                  .AsDiagnostic(ReservedPropertyGroupings.LevelCategory);

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using ELBELIA.Devices.VCG.CAN;
 using JS.Common;
 
 namespace ELBELIA.Devices.VCG.Emulator

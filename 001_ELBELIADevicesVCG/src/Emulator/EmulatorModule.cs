@@ -133,7 +133,7 @@ namespace ELBELIA.Devices.VCG.Emulator
                         var errorCode = e is InvalidSdoSubIndexException ? 0x06090011 : 0x06040043;
                         var response = CanData.CreateSdoResponse(CanOpenSdoCommandSpecifiers.TransferAbort, data.Index,
                             data.SubIndex, Address, data.Sender, EndianAwareBitConverter.GetBytes(errorCode, Endianness.LittleEndian));
-                        Parent.Write(response);
+                        Parent.Send(response);
                     }
                     break;
                 case PacketType.Rpdo1:

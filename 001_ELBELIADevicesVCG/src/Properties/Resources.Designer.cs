@@ -2138,5 +2138,60 @@ namespace ELBELIA.Devices.VCG.Properties {
                 return ResourceManager.GetString("WeightSensorSdoCommands_WeightSensorSdoCommands_Trip_Weight_Threshold", resourceCulture);
             }
         }
+    
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The script must call h2.cycle..
+        /// </summary>
+        internal static string H2GrainGage_NotEnoughH2CycleCountsMessage {
+            get {
+                return ResourceManager.GetString("H2GrainGage_NotEnoughH2CycleCountsMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The right flush script must not contain output plot commands..
+        /// </summary>
+        internal static string H2GrainGage_RightFlushScriptMustNotContainOutputPlotCommandsMessage {
+            get {
+                return ResourceManager.GetString("H2GrainGage_RightFlushScriptMustNotContainOutputPlotCommandsMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Supported Grain Model Count.
+        /// </summary>
+        internal static string MoistureGrainTypeDiscoverySdoCommands_Supported_Grain_Model_Count {
+            get {
+                return ResourceManager.GetString("MoistureGrainTypeDiscoverySdoCommands_Supported_Grain_Model_Count", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Supported Grain Models.
+        /// </summary>
+        internal static string MoistureGrainTypeDiscoverySdoCommands_Supported_Grain_Models {
+            get {
+                return ResourceManager.GetString("MoistureGrainTypeDiscoverySdoCommands_Supported_Grain_Models", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unsupported Grain Models.
+        /// </summary>
+        internal static string MoistureGrainTypeDiscoverySdoCommands_Unsupported_Grain_Models {
+            get {
+                return ResourceManager.GetString("MoistureGrainTypeDiscoverySdoCommands_Unsupported_Grain_Models", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Available Grain Models.
+        /// </summary>
+        internal static string MoistureGrainTypeDiscoverySdoCommands_Available_Grain_Models {
+            get {
+                return ResourceManager.GetString("MoistureGrainTypeDiscoverySdoCommands_Available_Grain_Models", resourceCulture);
+            }
+        }
     }
 }

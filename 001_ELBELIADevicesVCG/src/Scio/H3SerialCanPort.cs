@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Management;
 using System.Text.RegularExpressions;
-using ELBELIA.Devices.Modules;
 
 namespace ELBELIA.Devices.VCG.Scio
 {

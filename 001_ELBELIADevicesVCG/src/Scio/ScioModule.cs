@@ -275,7 +275,7 @@ namespace ELBELIA.Devices.VCG.Scio
 		}
 
 
-		public async Task<Tuple<ConnectResponse, Exception>> TryRetryConnect(int maxRetries, int retryInterval)
+		public async Task<Tuple<ConnectResponse, Exception>> TryRetryConnect(int maxRetries = MaxConnectRetries, int retryInterval = ConnectRetryInterval)
 		{
 			IsEnabled = true;
 			Logger.Info("Determining if SCiO IsConnected");
@@ -321,7 +321,7 @@ namespace ELBELIA.Devices.VCG.Scio
 		/// Sets IsEnabled to true, exports pending scans when due and connects to the sensor through the ApiClient.
 		/// </summary>
 		/// <returns>true if the connection was established</returns>
-		public async Task<bool> TryConnect(int maxRetries, int retryInterval)
+		public async Task<bool> TryConnect(int maxAttempts, int retryIntervalMS)
 		{
 			IsEnabled = true;
 

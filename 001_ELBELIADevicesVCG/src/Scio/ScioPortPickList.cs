@@ -2,6 +2,7 @@ using ELBELIA.Devices.DeviceProperties;
 using JS.Common;
 using System.Collections.Generic;
 using System.IO.Ports;
+using System.Linq;
 
 namespace ELBELIA.Devices.VCG.Scio
 {

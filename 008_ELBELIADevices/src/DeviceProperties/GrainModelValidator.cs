@@ -48,7 +48,7 @@ namespace ELBELIA.Devices.DeviceProperties
                     int i => (GrainModel)i,
                     string named => AvailableGrainTypeInformation.FirstOrDefault(i => i.Name == named)?.GrainModel
                                    ?? AvailableGrainTypeInformation.FirstOrDefault(i => i.InvariantName == named)?.GrainModel
-                                   ?? (GrainModel.TryParse(named, out var m) ? m : (GrainModel?)null),
+                                   ?? (GrainModel.TryParse<GrainModel>(named, out var m) ? m : (GrainModel?)null),
                     IComparable comparable => AvailableGrainTypeInformation.FirstOrDefault(i => comparable.CompareTo((int)i.GrainModel) == 0)?.GrainModel,
                     _ => (GrainModel)ConvertType(value)
                 };

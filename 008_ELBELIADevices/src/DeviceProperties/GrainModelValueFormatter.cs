@@ -39,7 +39,7 @@ namespace ELBELIA.Devices.DeviceProperties
                 ? GrainModel.None
                 : AvailableGrainTypeInformation?.FirstOrDefault(i => i.Name == value)?.GrainModel
                   ?? AvailableGrainTypeInformation?.FirstOrDefault(i => i.InvariantName == value)?.GrainModel
-                  ?? (GrainModel.TryParse(value, true, out var modelEnum) ? modelEnum : GrainModel.Unknown);
+                  ?? (GrainModel.TryParse<GrainModel>(value, true, out var modelEnum) ? modelEnum : GrainModel.Unknown);
         }
     }
 }

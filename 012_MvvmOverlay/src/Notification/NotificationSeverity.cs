@@ -8,6 +8,8 @@ namespace Mvvm.Overlay.Notification
         Success,
         Normal,
         Warning,
-        Error
+        Error,
+        Information,
+        Critical
     }
 }

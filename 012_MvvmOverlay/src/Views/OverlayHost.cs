@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using ELBELIA.Alta.Views;
 using ELBELIA.Alta.Views.Converters;
+using Mvvm.Overlay.Notification;
 using Mvvm.Overlay.ViewModels;
 
 namespace Mvvm.Overlay.Views

@@ -49,7 +49,7 @@ namespace InstallerUI.ViewModels
             InstallationNavigator.GoToNextSection(_section);
         }
         
-        protected void RaiseError(string errorMessage, Exception exception)
+        protected void RaiseError(string errorMessage, Exception exception = null)
         {
             if (exception != null)
             {

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using com.quinncurtis.chart2dwpf;
 using JS.Common.Logging;
+using Mvvm.Overlay.Notification;
 
 namespace ELBELIA.Alta.Graphing
 {

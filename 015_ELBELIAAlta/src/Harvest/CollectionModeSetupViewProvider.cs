@@ -1,8 +1,9 @@
 using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.Storage.Map;
+using ELBELIA.Alta.ViewModels;
 using ELBELIA.Alta.ViewModels.HarvestSetup;
+using ELBELIA.Alta.Views;
 using ELBELIA.Alta.Views.HarvestSetup;
-using ELBELIA.Alta.Views.TrialSetup;
 using ELBELIA.Devices;
 using JS.Common.Logging;
 
@@ -14,8 +15,23 @@ namespace ELBELIA.Alta.Harvest
     /// </summary>
     public class CollectionModeSetupViewProvider : HarvestSetupViewProvider
     {
-        private CollectionModeSelector _collectionModeSelector;
+        private readonly IViewFactory _viewFactory;
+        private readonly IViewModelLocator _locator;
+        private IView _collectionModeSelector;
         private CollectionModeSelectorViewModel _vm;
+
+        public CollectionModeSetupViewProvider()
+        {
+        }
+
+        /// <summary>
+        /// The view comes from the factory and its view model from the locator.
+        /// </summary>
+        public CollectionModeSetupViewProvider(IViewFactory viewFactory, IViewModelLocator locator)
+        {
+            _viewFactory = viewFactory ?? throw new System.ArgumentNullException(nameof(viewFactory));
+            _locator = locator ?? throw new System.ArgumentNullException(nameof(locator));
+        }
 
         public override string Caption
         {
@@ -29,8 +45,8 @@ namespace ELBELIA.Alta.Harvest
 
         protected override object BuildView()
         {
-            _collectionModeSelector = new CollectionModeSelector();
-            _vm = new CollectionModeSelectorViewModel();
+            _collectionModeSelector = _viewFactory != null ? _viewFactory.GetView<CollectionModeSelector>() : new CollectionModeSelector();
+            _vm = _locator != null ? _locator.GetFromKernel<CollectionModeSelectorViewModel>(MelbevoViewContext.HarvestSetup) : new CollectionModeSelectorViewModel();
             _collectionModeSelector.DataContext = _vm;
             return _collectionModeSelector;
         }

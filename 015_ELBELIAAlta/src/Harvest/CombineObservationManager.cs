@@ -2,7 +2,6 @@ using JS.Common.Logging;
 using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.Setup;
 using ELBELIA.Alta.Storage.Map;
-using ELBELIA.Alta.Storage.HQ;
 
 namespace ELBELIA.Alta.Harvest
 {

@@ -27,7 +27,7 @@ namespace ELBELIA.Alta.Harvest
         bool HasPostHarvestTraits { get; }
     }
 
-    public interface IObservationTracker
+    public interface IObservationTracker : System.IDisposable
     {
         System.Collections.Generic.IList<Map.PlotPosition> PopPostHarvestPositions();
         System.Collections.Generic.IList<Map.PlotPosition> GetPreHarvestPositions();

@@ -147,5 +147,10 @@ namespace ELBELIA.Alta.Harvest
         {
             _positions.Clear();
         }
+
+        public void Dispose()
+        {
+            Cleanup();
+        }
     }
 }

@@ -7,7 +7,6 @@ using ELBELIA.Alta.ViewModels;
 using ELBELIA.Alta.ViewModels.HarvestSetup;
 using ELBELIA.Alta.Views;
 using ELBELIA.Alta.Views.HarvestSetup;
-using JS.Common.Ninject;
 using Resource = ELBELIA.Alta.Properties.Resource;
 
 namespace ELBELIA.Alta.Harvest

@@ -36,6 +36,14 @@ namespace ELBELIA.Alta.Map
         private readonly Dictionary<string, Trait> _traits = new Dictionary<string, Trait>();
 
 
+        /// <summary>
+        /// For imports into a map the caller creates; only the storage overload of Import can be used.
+        /// </summary>
+        public CsvMapImporter(CsvImportAnalysis analysis, ILogger logger)
+            : this(analysis, null, null, logger)
+        {
+        }
+
         public CsvMapImporter(CsvImportAnalysis analysis, ISystemStorage systemStorage, IMapFactory mapFactory, ILogger logger)
 
         {
@@ -112,6 +120,11 @@ namespace ELBELIA.Alta.Map
         /// succeeds. Rows that are blank, short or have an unusable position are reported through
         /// ImportError and skipped. A bad cell value aborts the whole import.
         /// </summary>
+        public void Import(IMapStorage mapStorage, string rangeColumn, string rowColumn, CancellationToken token, IList<string> traitColumnNames)
+        {
+            Import(mapStorage, mapStorage.GetMapInfo(), rangeColumn, rowColumn, token, traitColumnNames);
+        }
+
         public void Import(IMapStorage mapStorage, MapInfo mapInfo, string rangeColumn, string rowColumn,
                            CancellationToken token, IList<string> traitColumnNames)
         {
@@ -346,9 +359,8 @@ namespace ELBELIA.Alta.Map
                 switch (trait.DataType)
                 {
                     case DataType.Int:
-                        // The value is parsed as an int, so a cell like "3.5" fails, even though
-                        // it is stored as a double.
-                        double intValue = string.IsNullOrEmpty(value)
+                        // The value is parsed as an int, so a cell like "3.5" fails.
+                        int intValue = string.IsNullOrEmpty(value)
                                        ? 0
                                        : int.Parse(value, CultureInfo.CurrentCulture);
                         mapStorage.SaveTraitData(intValue, new TraitDataKey(trait.Name, plot.Key));

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using ELBELIA.Alta.Services.PlotExportBuilder;
 using ELBELIA.Alta.Spatial;
 using ELBELIA.Alta.Storage.Map;
 using JS.Common.Logging;

@@ -115,11 +115,11 @@ namespace ELBELIA.Alta.Map
                     if (key.PlotRange == EndRange && key.PlotRow == EndRow)
                         return false;
                     // At the last range the scan wraps back to StartRange on a later row. Every
-                    // type except Interleaved moves two rows, one of which is the filler row.
+                    // type except AllData moves two rows, one of which is the filler row.
                     if (key.PlotRange == EndRange && key.PlotRow < EndRow)
                     {
                         key.PlotRow++;
-                        if(Type != ExportType.Interleaved)
+                        if(Type != ExportType.AllData)
                         {
                             //Skip the filler row for 4 row export types.
                             key.PlotRow++;

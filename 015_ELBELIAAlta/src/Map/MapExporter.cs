@@ -274,7 +274,7 @@ namespace ELBELIA.Alta.Map
             {
                 for (int row = dataExtractor.StartRow; row <= dataExtractor.EndRow; row++)
                 {
-                    Matrix.Data.Plot p = MapStorage.GetPlot(new Matrix.Data.PlotKey(range, row));
+                    Plot p = MapStorage.GetPlot(new PlotKey(range, row));
                     if (p == null)
                     {
                         continue;
@@ -283,7 +283,7 @@ namespace ELBELIA.Alta.Map
                     if (p.Cycles > 1)
                     {
                         // Checks cycle 2, the first cycle beyond the plot's own data.
-                        var cycleData = MapStorage.GetCycleDataForPlot(new Matrix.Data.PlotKey(range, row), 2);
+                        var cycleData = MapStorage.GetCycleDataForPlot(new PlotKey(range, row), 2);
 
                         if (cycleData != null && cycleData.Count > 0)
                         {

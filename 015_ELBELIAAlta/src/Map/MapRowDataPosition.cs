@@ -1,4 +1,3 @@
-using Matrix.Data;
 
 namespace ELBELIA.Alta.Map
 {

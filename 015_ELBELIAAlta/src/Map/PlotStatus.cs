@@ -1,13 +1,15 @@
 namespace ELBELIA.Alta.Map
 {
     /// <summary>
-    /// FillWithData has no explicit value, so it is 3.
+    /// FillWithData has no explicit value, so it is 3. None marks a plot made only to hold data
+    /// saved for a position that had no plot.
     /// </summary>
     public enum PlotStatus
     {
         Active = 0,
         NonActive = 1,
         Filler = 2,
-        FillWithData
+        FillWithData,
+        None
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using ELBELIA.Alta.Exceptions;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Devices.DeviceProperties;
-using ELBELIA.Devices.DeviceProperties.GrainGageDataUnits;
+using static ELBELIA.Devices.DeviceProperties.GrainGageDataUnits;
 
 namespace ELBELIA.Alta.Map
 {

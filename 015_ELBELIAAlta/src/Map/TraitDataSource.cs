@@ -8,6 +8,16 @@ namespace ELBELIA.Alta.Map
         Keyboard,
         Gps,
         Device,
-        Dependency
+        Dependency,
+
+        /// <summary>
+        /// A device trait, worked out from its dependency traits (the SQLite store's name for Device).
+        /// </summary>
+        Calculated = Device,
+
+        /// <summary>
+        /// Data that came in through an import feed rather than from the keyboard or a device.
+        /// </summary>
+        UdpImport
     }
 }

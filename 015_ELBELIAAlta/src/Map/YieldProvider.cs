@@ -2,7 +2,7 @@ using System;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Devices;
 using ELBELIA.Devices.DeviceProperties;
-using ELBELIA.Devices.DeviceProperties.GrainGageDataUnits;
+using static ELBELIA.Devices.DeviceProperties.GrainGageDataUnits;
 using JS.Common.Caching;
 
 namespace ELBELIA.Alta.Map

@@ -13,6 +13,23 @@ namespace ELBELIA.Alta.Navigation
     {
         private readonly NavigationPattern _pattern;
         private readonly IPatternNavigator _patternNavigator;
+        private readonly NavigationSoundPlayer _soundPlayer = new NavigationSoundPlayer();
+
+        public Navigator(NavigationSoundPlayer soundPlayer, MapSize size, NavigationPattern pattern, int collectors, NavigationOrder collectionOrder,
+                PlotPosition start, PlotPosition current, PlotPosition currrentPrimaryCollector,
+                NavigationDirection startPrimary, NavigationDirection startSecondary, int? leftBoundary, int? rightBoundary)
+            : this(size, pattern, collectors, collectionOrder, start, current, currrentPrimaryCollector, startPrimary, startSecondary, leftBoundary, rightBoundary)
+        {
+            _soundPlayer = soundPlayer ?? throw new ArgumentNullException(nameof(soundPlayer));
+        }
+
+        public Navigator(NavigationSoundPlayer soundPlayer, MapSize size, MapDimensions subMapDimensions, NavigationPattern pattern, int collectors,
+                NavigationOrder collectionOrder, PlotPosition start, PlotPosition current, PlotPosition currrentPrimaryCollector,
+                NavigationDirection startPrimary, NavigationDirection startSecondary, int? leftBoundary, int? rightBoundary)
+            : this(size, subMapDimensions, pattern, collectors, collectionOrder, start, current, currrentPrimaryCollector, startPrimary, startSecondary, leftBoundary, rightBoundary)
+        {
+            _soundPlayer = soundPlayer ?? throw new ArgumentNullException(nameof(soundPlayer));
+        }
 
         public Navigator(MapSize size,
                 NavigationPattern pattern,
@@ -278,7 +295,7 @@ namespace ELBELIA.Alta.Navigation
                 var newCollectorPieces = _patternNavigator.MoveNextPosition(this.Collectors);
                 if (newCollectorPieces != null)
                 {
-                    NavSounds.Play(newCollectorPieces.CurrentCollectorSound);
+                    _soundPlayer.Play(newCollectorPieces.CurrentCollectorSound);
                     this.Collectors = newCollectorPieces;
 
                     RaisePlotChanged(new PlotChangedEventArgs(false, this.CurrentObserverPlot));
@@ -289,7 +306,7 @@ namespace ELBELIA.Alta.Navigation
             // Reached when there is no piece or the pattern has ended. The same piece is reported
             // as both previous and current so that listeners refresh.
             RaisePlotChanged(new PlotChangedEventArgs(true, this.CurrentCollectorPiece.CurrentCollector));
-            NavSounds.Play(NavSounds.Sound.End);
+            _soundPlayer.Play(NavSounds.Sound.End);
             RaiseCurrentCollectorPieceChanged(new CurrentCollectorPieceChangedEventArgs(this.CurrentCollectorPiece, this.CurrentCollectorPiece, false));
 
             RaiseNavigationPathCompleted();
@@ -311,7 +328,7 @@ namespace ELBELIA.Alta.Navigation
             UpdateCollectorPiece(anyPositionCollectors, true);
 
             if (this.Collectors != null)
-                NavSounds.Play(this.Collectors.CurrentCollectorSound);
+                _soundPlayer.Play(this.Collectors.CurrentCollectorSound);
         }
 
         /// <summary>
@@ -325,7 +342,7 @@ namespace ELBELIA.Alta.Navigation
                 
             if (newCollectorPieces != null)
             {
-                NavSounds.Play(newCollectorPieces.CurrentCollectorSound);
+                _soundPlayer.Play(newCollectorPieces.CurrentCollectorSound);
 
                 // When the piece did not change or has no current collector, PlotChanged is still
                 // raised so a move always produces one.
@@ -343,7 +360,7 @@ namespace ELBELIA.Alta.Navigation
                 return true;
             }
 
-            NavSounds.Play(NavSounds.Sound.End);
+            _soundPlayer.Play(NavSounds.Sound.End);
             
             // Restores the collector that the failed move may have shifted, keeping the observer
             // on the last valid plot.
@@ -392,14 +409,14 @@ namespace ELBELIA.Alta.Navigation
             var newCollectorPieces = _patternNavigator.MovePreviousPosition(this.Collectors);
             if (newCollectorPieces != null)
             {
-                NavSounds.Play(newCollectorPieces.CurrentCollectorSound);
+                _soundPlayer.Play(newCollectorPieces.CurrentCollectorSound);
                 this.Collectors = newCollectorPieces;
 
                 RaisePlotChanged(new PlotChangedEventArgs(false, this.CurrentObserverPlot));
                 return true;
             }
 
-            NavSounds.Play(NavSounds.Sound.End);
+            _soundPlayer.Play(NavSounds.Sound.End);
             // Restores the collector the failed move may have shifted. No end-of-path events are
             // raised when moving backward.
             this.Collectors.CurrentCollector = previousCollectorPosition;

@@ -50,7 +50,7 @@ namespace ELBELIA.Alta.Spatial
 
             string numberFormat;
 
-            if (_dataType.HasValue && _dataType.Value == DataType.Integer)
+            if (_dataType.HasValue && _dataType.Value == DataType.Int)
                 numberFormat = "0";
             else
             {

@@ -177,7 +177,7 @@ namespace ELBELIA.Alta.Spatial
 
             // Traits that are neither Float nor Integer get no range settings, only the date
             // selector if they have one.
-            if (_trait.DataType != DataType.Float && _trait.DataType != DataType.Integer)
+            if (_trait.DataType != DataType.Float && _trait.DataType != DataType.Int)
                 return result;
 
             _minimum = new DecimalSpatialSetting(Resource.Minimum,
@@ -216,7 +216,7 @@ namespace ELBELIA.Alta.Spatial
             if (trait == ReservedTraits.TestWeightTrait || trait.Name == "TestWeight")
                 return (DecimalPropertyValueValidator) GrainGageDataUnits.TestWeightDataSourceValidator;
 
-            if (trait.DataType == DataType.Integer)
+            if (trait.DataType == DataType.Int)
                 return new NumericPropertyValueValidator(Int32.MinValue, Int32.MaxValue);
 
             // Three decimal places, and no range limit beyond what a double can hold.
@@ -232,7 +232,7 @@ namespace ELBELIA.Alta.Spatial
             if (_trait == ReservedTraits.TestWeightTrait || _trait.Name == "TestWeight")
                 return GrainGageDataUnits.TestWeightDataSourceFormatter;
 
-            if (_trait.DataType == DataType.Integer)
+            if (_trait.DataType == DataType.Int)
                 return new NumericValueFormatter();
 
             if (_trait.DataSource == TraitDataSource.Device)

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using ELBELIA.Alta.Properties;
+using Mvvm.Overlay.Notification;
 using Rectangle = System.Windows.Shapes.Rectangle;
 
 namespace ELBELIA.Alta.Spatial

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using GalaSoft.MvvmLight;
 using JS.Common.Logging;
-using JS.Mvvm.Data.Validation.Core;
 
 namespace ELBELIA.Alta.Spatial
 {

@@ -20,8 +20,8 @@ namespace ELBELIA.Alta.Storage
             : base(message, innerException)
         { }
 
-        protected StorageException(System.Runtime.Serialization.SerializationInfo info,
-            System.Runtime.Serialization.StreamingContext context)
+        protected StorageException(global::System.Runtime.Serialization.SerializationInfo info,
+            global::System.Runtime.Serialization.StreamingContext context)
             : base(info, context)
         { }
     }

@@ -143,9 +143,9 @@ namespace ELBELIA.Alta.ViewModels
         {
             base.Cleanup();
 
-            this._property.ValueReceived += PropertyValueReceived;
+            this._property.ValueReceived -= PropertyValueReceived;
 
-            this._property.QueryError += WhenPropertyQueryErrorOccurs;
+            this._property.QueryError -= WhenPropertyQueryErrorOccurs;
         }
 
         /// <summary>
@@ -171,6 +171,11 @@ namespace ELBELIA.Alta.ViewModels
             PropertyValue = DevicePropertyFormatter.GetConvertedValueAsStringInDisplayUnits(_property.Formatter, _property.DevicePropertyUnits, _property.Value);
         }
 
+
+        void PropertyValueReceived(object sender, DevicePropertyValueReceivedEventArgs e)
+        {
+            GetPropertyValue();
+        }
 
         void WhenPropertyQueryErrorOccurs(object sender, ExceptionEventArgs e)
         {

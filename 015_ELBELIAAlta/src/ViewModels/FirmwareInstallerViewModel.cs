@@ -83,7 +83,7 @@ namespace ELBELIA.Alta.ViewModels {
             });
 
             // This runs only after the background scan has completed.
-            msg.RequestHide(OverlayMessageResult.NoResult);
+            msg.RequestHide(OverlayMessageResult.None);
 
         }
 

@@ -13,6 +13,7 @@ using ELBELIA.Devices.Firmware;
 using ELBELIA.Alta.Properties;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Input;
 
 namespace ELBELIA.Alta.ViewModels
@@ -264,6 +265,16 @@ namespace ELBELIA.Alta.ViewModels
         }
 
         /// <summary>
+        /// The program's form: the prompt goes through the lightbox messages, so the view
+        /// navigation is not used.
+        /// </summary>
+        public static Task PromptUpdateFirmware(object viewNavigation, IFirmwareInstaller firmwareInstaller, IEnumerable<IncompatibleFirmwareModule> modulesToUpdate, FirmwareVersion firmwareVersion, string firmwarePath)
+        {
+            PromptUpdateFirmware(firmwareInstaller, modulesToUpdate.Select(module => module.Module).ToList(), firmwareVersion, firmwarePath);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
         /// Asks the user to confirm the update. The overlay is only shown when Yes runs the stored
         /// command.
         /// </summary>
@@ -308,13 +319,13 @@ namespace ELBELIA.Alta.ViewModels
 
         private static void ShowUpdatingFirmwareLightbox(IFirmwareInstaller device, IEnumerable<IDeviceModule> modules, FirmwareVersion firmwareVersion)
         {
-            MelbevoLightboxMessage<LightboxPayload>.ShowLightbox(MelbevoLightbox.FirmwareUpdating, GetLightboxBundle(device, firmwareVersion, null, modules.ToArray()));
+            MelbevoLightboxMessage<LightboxPayload>.ShowLightbox(MelbevoLightbox.Firmware, GetLightboxBundle(device, firmwareVersion, null, modules.ToArray()));
             _firmwareUpdateLightboxCommand = null;
         }
 
         private static void ShowUpdatingFirmwareLightbox(IFirmwareInstaller device, IEnumerable<IDeviceModule> modules, string firmwarePath)
         {
-            MelbevoLightboxMessage<LightboxPayload>.ShowLightbox(MelbevoLightbox.FirmwareUpdating, GetLightboxBundle(device, null, firmwarePath, modules.ToArray()));
+            MelbevoLightboxMessage<LightboxPayload>.ShowLightbox(MelbevoLightbox.Firmware, GetLightboxBundle(device, null, firmwarePath, modules.ToArray()));
             _firmwareUpdateLightboxCommand = null;
         }
 

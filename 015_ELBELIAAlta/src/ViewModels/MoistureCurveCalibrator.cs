@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
-using ELBELIA.Alta.Events;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Devices;
 using ELBELIA.Devices.Calibration;

@@ -2335,7 +2335,7 @@ namespace ELBELIA.Alta.ViewModels
                 grainMeasurer,
                 moistureCalibrationSamples
             );
-            new MelbevoLightboxMessage<LightboxPayload>(MelbevoLightbox.MoistureCurveEditScreen, bundle).Send();
+            new MelbevoLightboxMessage<LightboxPayload>(MelbevoLightbox.MoistureCurve, bundle).Send();
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using GalaSoft.MvvmLight;
@@ -27,6 +28,16 @@ namespace ELBELIA.Alta.ViewModels
         ListSortDirection _sortDirection;
         string _toolboxHeader;
         #endregion
+
+        public MoistureCurveListViewModel(IMoistureCurveConfigurable moistureCurveConfigurable)
+        {
+            _curveList = moistureCurveConfigurable.GetAvailableMoistureCurveNames()
+                .Select(name => new MoistureCurveViewModel(moistureCurveConfigurable.GetCurve(name)))
+                .ToList();
+            _toolboxHeader = Properties.Resource.MoistureCurveListViewModel__toolboxHeader_Moisture_Curve_List;
+            ItemsSource = _curveList;
+        }
+
         #region Public
         /// <summary>
         /// The visibility for the Add new Button, always collapsed.

@@ -301,7 +301,7 @@ namespace ELBELIA.Devices.HM800.Modules
             }
         }
 
-        protected virtual IDeviceCommandResult SetMode(DeviceCommandCallback callback)
+        protected virtual IDeviceCommandResult SetMode(DeviceCommandCallback callback = null)
         {
             // Nothing is sent when the mode last confirmed by the device already matches the
             // requested mode; an already completed result is returned instead.

@@ -7,9 +7,7 @@ namespace ELBELIA.Devices.HM800.Modules
     using Commands;
     using DevicePoll;
     using DeviceProperties;
-    using ELBELIA.Core.DeviceAbstractionLayer;
     using ELBELIA.Devices.Commands;
-    using ELBELIA.Devices.Commands.Handlers;
     using ELBELIA.Devices.HM800.Commands.Executors;
     using ELBELIA.Devices.HM800.Commands.Handlers;
     using JS.Common.Units;
@@ -1233,7 +1231,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// <returns>
         /// An <see cref="IDeviceCommandResult" /> representing the result of the command.
         /// </returns>
-        public virtual IDeviceCommandResult RetrieveSettings(DeviceCommandCallback callback)
+        public virtual IDeviceCommandResult RetrieveSettings(DeviceCommandCallback callback = null)
         {
             return CommandExecutor.RetrieveSettings(callback);
         }
@@ -1243,7 +1241,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// </summary>
         /// <param name="callback">The callback to invoke when the operation completes.</param>
         /// <returns>An <see cref="IDeviceCommandResult"/> for the check moisture tare command.</returns>
-        public IDeviceCommandResult CheckMoistureTare(DeviceCommandCallback callback)
+        public IDeviceCommandResult CheckMoistureTare(DeviceCommandCallback callback = null)
         {
             return CommandExecutor.CheckMoistureTare(callback);
         }
@@ -1253,7 +1251,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// </summary>
         /// <param name="callback">The callback to invoke when the operation completes.</param>
         /// <returns>An <see cref="IDeviceCommandResult"/> for the check weight tare command.</returns>
-        public IDeviceCommandResult CheckWeightTare(DeviceCommandCallback callback)
+        public IDeviceCommandResult CheckWeightTare(DeviceCommandCallback callback = null)
         {
             return CommandExecutor.CheckWeightTare(WeighTime, callback);
         }
@@ -1541,7 +1539,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// <param name="callback">The device command callback.</param>
         /// <returns>An <see cref="IDeviceCommandResult"/> for the load moisture curve command.</returns>
         /// <exception cref="ArgumentNullException">The <c>moistureCurve</c> parameter is <c>null</c>.</exception>
-        public IDeviceCommandResult LoadMoistureCurve(MoistureCurve moistureCurve, DeviceCommandCallback callback)
+        public IDeviceCommandResult LoadMoistureCurve(MoistureCurve moistureCurve, DeviceCommandCallback callback = null)
         {
             if (moistureCurve == null)
             {
@@ -1557,7 +1555,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// </summary>
         /// <param name="callback">The device command callback.</param>
         /// <returns>An <see cref="IDeviceCommandResult"/> for the reset moisture curve command.</returns>
-        public IDeviceCommandResult ResetMoistureCurve(DeviceCommandCallback callback)
+        public IDeviceCommandResult ResetMoistureCurve(DeviceCommandCallback callback = null)
         {
             return CommandExecutor.ResetMoistureCurve(GrainGageSystem, callback);
         }
@@ -1567,7 +1565,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// </summary>
         /// <param name="callback">The device command callback.</param>
         /// <returns>An <see cref="IDeviceCommandResult"/> for the reset settings command.</returns>
-        public IDeviceCommandResult ResetSettings(DeviceCommandCallback callback)
+        public IDeviceCommandResult ResetSettings(DeviceCommandCallback callback = null)
         {
             return CommandExecutor.ResetSettings(GrainGageSystem, callback);
         }
@@ -1577,7 +1575,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// </summary>
         /// <param name="callback">The device command callback.</param>
         /// <returns>An <see cref="IDeviceCommandResult"/> for the retrieve level readings command.</returns>
-        public IDeviceCommandResult RetrieveLevelReadings(DeviceCommandCallback callback)
+        public IDeviceCommandResult RetrieveLevelReadings(DeviceCommandCallback callback = null)
         {
             return CommandExecutor.RetrieveLevelReadings(callback);
         }
@@ -1587,7 +1585,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// </summary>
         /// <param name="callback">The device command callback.</param>
         /// <returns>An <see cref="IDeviceCommandResult"/> for the retrieve moisture curve command.</returns>
-        public IDeviceCommandResult RetrieveMoistureCurve(DeviceCommandCallback callback)
+        public IDeviceCommandResult RetrieveMoistureCurve(DeviceCommandCallback callback = null)
         {
             return CommandExecutor.RetrieveMoistureCurve(callback);
         }
@@ -1597,7 +1595,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// </summary>
         /// <param name="callback">The device command callback.</param>
         /// <returns>An <see cref="IDeviceCommandResult"/> for the retrieve moisture data command.</returns>
-        public IDeviceCommandResult RetrieveMoistureData(DeviceCommandCallback callback)
+        public IDeviceCommandResult RetrieveMoistureData(DeviceCommandCallback callback = null)
         {
             return CommandExecutor.RetrieveMoistureData(callback);
         }
@@ -1607,7 +1605,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// </summary>
         /// <param name="callback">The device command callback.</param>
         /// <returns>An <see cref="IDeviceCommandResult"/> for the retrieve weight data command.</returns>
-        public IDeviceCommandResult RetrieveWeightData(DeviceCommandCallback callback)
+        public IDeviceCommandResult RetrieveWeightData(DeviceCommandCallback callback = null)
         {
             return CommandExecutor.RetrieveWeightData(WeighTime, callback);
         }
@@ -1617,7 +1615,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// </summary>
         /// <param name="callback">The device command callback.</param>
         /// <returns>An <see cref="IDeviceCommandResult"/> for the store settings command.</returns>
-        public IDeviceCommandResult StoreSettings(DeviceCommandCallback callback)
+        public IDeviceCommandResult StoreSettings(DeviceCommandCallback callback = null)
         {
             // The settings are built from this module's current property values at the moment of
             // the call.
@@ -1631,7 +1629,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// <param name="tareOption">Indicates which tares to perform.</param>
         /// <param name="callback">The device command callback.</param>
         /// <returns>An <see cref="IDeviceCommandResult"/> for the tare command.</returns>
-        public IDeviceCommandResult Tare(TareOption tareOption, DeviceCommandCallback callback)
+        public IDeviceCommandResult Tare(TareOption tareOption, DeviceCommandCallback callback = null)
         {
             return CommandExecutor.Tare(WeighTime, tareOption, callback);
         }

@@ -51,7 +51,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// Abort does not check or clear the current step; the step is reset only when a 0x16
         /// completion or failure event arrives.
         /// </summary>
-        public override IDeviceCommandResult AbortCalibration(DeviceCommandCallback callback)
+        public override IDeviceCommandResult AbortCalibration(DeviceCommandCallback callback = null)
         {
             lock (CommandExecutor.Gate)
             {
@@ -59,7 +59,7 @@ namespace ELBELIA.Devices.HM800.Modules
             }
         }
 
-        public override IDeviceCommandResult CalibrateAccelerometer(DeviceCommandCallback callback)
+        public override IDeviceCommandResult CalibrateAccelerometer(DeviceCommandCallback callback = null)
         {
             lock (CommandExecutor.Gate)
             {
@@ -84,7 +84,7 @@ namespace ELBELIA.Devices.HM800.Modules
             }
         }
 
-        public override IDeviceCommandResult SaveAccelerometerCalibrationSettings(DeviceCommandCallback callback)
+        public override IDeviceCommandResult SaveAccelerometerCalibrationSettings(DeviceCommandCallback callback = null)
         {
             lock (CommandExecutor.Gate)
             {
@@ -106,7 +106,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// <summary>
         /// Same ordering rule as the other steps: refused while any other step is in progress.
         /// </summary>
-        public IDeviceCommandResult CalibrateEmptyBucket(DeviceCommandCallback callback)
+        public IDeviceCommandResult CalibrateEmptyBucket(DeviceCommandCallback callback = null)
         {
             lock (CommandExecutor.Gate)
             {
@@ -125,7 +125,7 @@ namespace ELBELIA.Devices.HM800.Modules
             }
         }
 
-        public IDeviceCommandResult CalibrateFirstSide(DeviceCommandCallback callback)
+        public IDeviceCommandResult CalibrateFirstSide(DeviceCommandCallback callback = null)
         {
             lock (CommandExecutor.Gate)
             {
@@ -144,7 +144,7 @@ namespace ELBELIA.Devices.HM800.Modules
             }
         }
 
-        public IDeviceCommandResult CalibrateSecondSide(DeviceCommandCallback callback)
+        public IDeviceCommandResult CalibrateSecondSide(DeviceCommandCallback callback = null)
         {
             lock (CommandExecutor.Gate)
             {
@@ -163,7 +163,7 @@ namespace ELBELIA.Devices.HM800.Modules
             }
         }
 
-        public IDeviceCommandResult CalibrateThirdSide(DeviceCommandCallback callback)
+        public IDeviceCommandResult CalibrateThirdSide(DeviceCommandCallback callback = null)
         {
             lock (CommandExecutor.Gate)
             {
@@ -182,7 +182,7 @@ namespace ELBELIA.Devices.HM800.Modules
             }
         }
 
-        public IDeviceCommandResult SaveWeightCalibrationSettings(DeviceCommandCallback callback)
+        public IDeviceCommandResult SaveWeightCalibrationSettings(DeviceCommandCallback callback = null)
         {
             lock (CommandExecutor.Gate)
             {

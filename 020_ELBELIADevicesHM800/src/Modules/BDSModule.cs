@@ -6,7 +6,6 @@ using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.HM800.Commands.Executors;
 using ELBELIA.Devices.HM800.Commands.Handlers;
 using ELBELIA.Devices.HM800.Modules.Actuators;
-using ELBELIA.Devices.HM800.Settings;
 using ELBELIA.Devices.Properties;
 using JS.Common.Units;
 
@@ -536,7 +535,7 @@ namespace ELBELIA.Devices.HM800.Modules {
         ///     Null can be passed for synchronous operations.
         /// </param>
         /// <returns>The result of attempting to retrieve the settings from the device.</returns>
-        public virtual IDeviceCommandResult RetrieveSettings(DeviceCommandCallback callback) {
+        public virtual IDeviceCommandResult RetrieveSettings(DeviceCommandCallback callback = null) {
             return CommandExecutor.RetrieveSettings(callback);
         }
 
@@ -548,7 +547,7 @@ namespace ELBELIA.Devices.HM800.Modules {
         ///     Null can be passed for synchronous operations.
         /// </param>
         /// <returns>The result of attempting to check the tare the device.</returns>
-        public IDeviceCommandResult CheckTare(DeviceCommandCallback callback) {
+        public IDeviceCommandResult CheckTare(DeviceCommandCallback callback = null) {
             // Tare, CheckTare and RetrieveData all pass the current WeighTime, so a WeighTime
             // changed locally but not yet stored takes effect on the next command's timing.
             // WeighTime is limited to WeighTimeLow to WeighTimeHigh, that is 200 to 2000 ms.
@@ -563,7 +562,7 @@ namespace ELBELIA.Devices.HM800.Modules {
         ///     Null can be passed for synchronous operations.
         /// </param>
         /// <returns>The result of attempting to reset the default settings on the device.</returns>
-        public IDeviceCommandResult ResetSettings(DeviceCommandCallback callback) {
+        public IDeviceCommandResult ResetSettings(DeviceCommandCallback callback = null) {
             return CommandExecutor.ResetSettings(callback);
         }
 
@@ -577,7 +576,7 @@ namespace ELBELIA.Devices.HM800.Modules {
         ///     Null can be passed for synchronous operations.
         /// </param>
         /// <returns>The result of attempting to retrieve the data from the device.</returns>
-        public IDeviceCommandResult RetrieveData(DeviceCommandCallback callback) {
+        public IDeviceCommandResult RetrieveData(DeviceCommandCallback callback = null) {
             return CommandExecutor.RetrieveData(WeighTime, callback);
         }
 
@@ -589,7 +588,7 @@ namespace ELBELIA.Devices.HM800.Modules {
         ///     Null can be passed for synchronous operations.
         /// </param>
         /// <returns>The result of attempting to store the settings on the device.</returns>
-        public IDeviceCommandResult StoreSettings(DeviceCommandCallback callback) {
+        public IDeviceCommandResult StoreSettings(DeviceCommandCallback callback = null) {
             BDSSettings toAssign = BDSSettings.GetSettingsFromModule(this);
 
             return CommandExecutor.StoreSettings(toAssign, callback);
@@ -603,7 +602,7 @@ namespace ELBELIA.Devices.HM800.Modules {
         ///     Null can be passed for synchronous operations.
         /// </param>
         /// <returns>The result of attempting to tare the device.</returns>
-        public IDeviceCommandResult Tare(DeviceCommandCallback callback) {
+        public IDeviceCommandResult Tare(DeviceCommandCallback callback = null) {
             return CommandExecutor.Tare(WeighTime, callback);
         }
 

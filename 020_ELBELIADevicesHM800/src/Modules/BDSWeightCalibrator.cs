@@ -65,12 +65,12 @@ namespace ELBELIA.Devices.HM800.Modules
         /// Sends the abort without the step check or the lock, so it is accepted whatever step is
         /// pending.
         /// </summary>
-        public override IDeviceCommandResult AbortCalibration(DeviceCommandCallback callback)
+        public override IDeviceCommandResult AbortCalibration(DeviceCommandCallback callback = null)
         {
             return _bdsCommandExecutor.AbortCalibration(callback);
         }
 
-        public override IDeviceCommandResult CalibrateAccelerometer(DeviceCommandCallback callback)
+        public override IDeviceCommandResult CalibrateAccelerometer(DeviceCommandCallback callback = null)
         {
             // The check and the update of the pending step share the executor's Gate. Two
             // concurrent calls therefore cannot both find no step pending.
@@ -97,7 +97,7 @@ namespace ELBELIA.Devices.HM800.Modules
             }
         }
 
-        public override IDeviceCommandResult SaveAccelerometerCalibrationSettings(DeviceCommandCallback callback)
+        public override IDeviceCommandResult SaveAccelerometerCalibrationSettings(DeviceCommandCallback callback = null)
         {
             lock (CommandExecutor.Gate)
             {
@@ -118,7 +118,7 @@ namespace ELBELIA.Devices.HM800.Modules
             }
         }
 
-        public IDeviceCommandResult CalibrateEmptyCup(int calibrationWeight, DeviceCommandCallback callback)
+        public IDeviceCommandResult CalibrateEmptyCup(int calibrationWeight, DeviceCommandCallback callback = null)
         {
             lock (CommandExecutor.Gate)
             {
@@ -138,7 +138,7 @@ namespace ELBELIA.Devices.HM800.Modules
             }
         }
 
-        public IDeviceCommandResult CalibrateWeightedCup(DeviceCommandCallback callback)
+        public IDeviceCommandResult CalibrateWeightedCup(DeviceCommandCallback callback = null)
         {
             lock (CommandExecutor.Gate)
             {
@@ -174,7 +174,7 @@ namespace ELBELIA.Devices.HM800.Modules
             return false;
         }
 
-        public IDeviceCommandResult SaveWeightCalibrationSettings(DeviceCommandCallback callback)
+        public IDeviceCommandResult SaveWeightCalibrationSettings(DeviceCommandCallback callback = null)
         {
             lock (CommandExecutor.Gate)
             {

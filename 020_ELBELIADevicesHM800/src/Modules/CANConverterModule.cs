@@ -3,7 +3,7 @@ using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.HM800.Commands.Executors;
 using ELBELIA.Devices.HM800.Commands.Handlers;
 using ELBELIA.Devices.Properties;
-using SELVEREN.Common.Units;
+using JS.Common.Units;
 
 namespace ELBELIA.Devices.HM800.Modules
 {
@@ -474,7 +474,7 @@ namespace ELBELIA.Devices.HM800.Modules
       /// The callback may be null, as it is for the property refresh actions; the returned result
       /// still reports the command.
       /// </summary>
-      public IDeviceCommandResult ResetFifo(DeviceCommandCallback callback)
+      public IDeviceCommandResult ResetFifo(DeviceCommandCallback callback = null)
       {
          return CommandExecutor.ResetFifo(callback);
       }
@@ -483,7 +483,7 @@ namespace ELBELIA.Devices.HM800.Modules
       /// This single request refreshes all eighteen buffer properties through the status reply
       /// handler.
       /// </summary>
-      public IDeviceCommandResult RetrieveFifoStatus(DeviceCommandCallback callback)
+      public IDeviceCommandResult RetrieveFifoStatus(DeviceCommandCallback callback = null)
       {
          return CommandExecutor.RetrieveFifoStatus(callback);
       }

@@ -1,4 +1,3 @@
-using ELBELIA.Devices.HM800.Samplers;
 
 namespace ELBELIA.Devices.HM800.Modules
 {

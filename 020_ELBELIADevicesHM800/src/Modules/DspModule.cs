@@ -9,7 +9,7 @@ using ELBELIA.Devices.HM800.Commands;
 using ELBELIA.Devices.HM800.Commands.Executors;
 using ELBELIA.Devices.HM800.Commands.Handlers;
 using ELBELIA.Devices.HM800.Modules.Actuators;
-using SELVEREN.Common.Units;
+using JS.Common.Units;
 using Expression = System.Linq.Expressions.Expression;
 using Resource = ELBELIA.Devices.Properties.Resource;
 
@@ -830,17 +830,17 @@ namespace ELBELIA.Devices.HM800.Modules
 
         #endregion
 
-        public virtual IDeviceCommandResult RetrieveDspFirmwareVersion(DeviceCommandCallback callback)
+        public virtual IDeviceCommandResult RetrieveDspFirmwareVersion(DeviceCommandCallback callback = null)
         {
             return CommandExecutor.RetrieveDspFirmwareVersion(callback);
         }
 
-        public virtual IDeviceCommandResult RetrieveM2FirmwareVersion(DeviceCommandCallback callback)
+        public virtual IDeviceCommandResult RetrieveM2FirmwareVersion(DeviceCommandCallback callback = null)
         {
             return CommandExecutor.RetrieveM2FirmwareVersion(callback);
         }
 
-        public virtual IDeviceCommandResult RetrieveTestWeightSettings(DeviceCommandCallback callback)
+        public virtual IDeviceCommandResult RetrieveTestWeightSettings(DeviceCommandCallback callback = null)
         {
             return CommandExecutor.RetrieveTestWeightSettings(callback);
         }
@@ -853,14 +853,14 @@ namespace ELBELIA.Devices.HM800.Modules
         /// <para>This is a synchronous method.</para>
         /// </remarks>
         /// <returns> A <see cref="IDeviceCommandResult"/> to determine if the command succeeded. </returns>
-        public IDeviceCommandResult CheckTestWeightTare(DeviceCommandCallback callback)
+        public IDeviceCommandResult CheckTestWeightTare(DeviceCommandCallback callback = null)
         {
             // Tare checks, weighs and tares all pass the same WeighTime to the executor.
             return CommandExecutor.CheckTestWeightTare(WeighTime, callback);
         }
 
         /// <summary> Disables the weight streaming. </summary>
-        public IDeviceCommandResult DisableWeightStreaming(DeviceCommandCallback callback)
+        public IDeviceCommandResult DisableWeightStreaming(DeviceCommandCallback callback = null)
         {
             // Sending 0 for both the enable flag and the rate turns streaming off.
             return CommandExecutor.ConfigureStreaming(0, 0, callback);
@@ -870,7 +870,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// <param name="rate">     The rate. </param>
         /// <param name="callback"> The callback. </param>
         /// <returns> An IDeviceCommandResult. </returns>
-        public IDeviceCommandResult EnableWeightStreaming(DspStreamingRate rate, DeviceCommandCallback callback)
+        public IDeviceCommandResult EnableWeightStreaming(DspStreamingRate rate, DeviceCommandCallback callback = null)
         {
             // Maps the enum to the rate in hertz sent to the device. For example, TenHertz becomes
             // 10 and TwentyHertz becomes 20.
@@ -908,7 +908,7 @@ namespace ELBELIA.Devices.HM800.Modules
             return CommandExecutor.ConfigureStreaming(1, value, callback);
         }
 
-        public IDeviceCommandResult ResetTestWeightSettings(DeviceCommandCallback callback)
+        public IDeviceCommandResult ResetTestWeightSettings(DeviceCommandCallback callback = null)
         {
             return CommandExecutor.ResetTestWeightSettings(callback);
         }
@@ -918,7 +918,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// <remarks>
         /// <para>This is a synchronous method.</para>
         /// </remarks>
-        public IDeviceCommandResult RetrieveTestWeightData(DeviceCommandCallback callback)
+        public IDeviceCommandResult RetrieveTestWeightData(DeviceCommandCallback callback = null)
         {
             return CommandExecutor.RetrieveTestWeight(WeighTime, callback);
         }
@@ -1059,7 +1059,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// <returns>
         /// A IDeviceCommandResult object.
         /// </returns>
-        public IDeviceCommandResult StoreTestWeightSettings(DeviceCommandCallback callback)
+        public IDeviceCommandResult StoreTestWeightSettings(DeviceCommandCallback callback = null)
         {
             // Takes a snapshot of the current property values at the moment of the call and sends
             // it to the device.
@@ -1076,17 +1076,17 @@ namespace ELBELIA.Devices.HM800.Modules
         /// <remarks>
         /// <para>This is a synchronous method.</para>
         /// </remarks>
-        public IDeviceCommandResult TareTestWeight(DeviceCommandCallback callback)
+        public IDeviceCommandResult TareTestWeight(DeviceCommandCallback callback = null)
         {
             return CommandExecutor.TareTestWeight(WeighTime, callback);
         }
 
-        internal IDeviceCommandResult AcquireSmartTestWeight(DeviceCommandCallback callback)
+        internal IDeviceCommandResult AcquireSmartTestWeight(DeviceCommandCallback callback = null)
         {
             return CommandExecutor.StartSmartTestWeightWeigh(WeighTime, callback);
         }
 
-        internal IDeviceCommandResult AcquireSmartWeight(DeviceCommandCallback callback)
+        internal IDeviceCommandResult AcquireSmartWeight(DeviceCommandCallback callback = null)
         {
             return CommandExecutor.StartSmartWeightWeigh(WeighTime, callback);
         }
@@ -1100,7 +1100,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// <remarks>
         /// <para>This is a synchronous method.</para>
         /// </remarks>
-        public IDeviceCommandResult RetrieveRawDspData(DeviceCommandCallback callback)
+        public IDeviceCommandResult RetrieveRawDspData(DeviceCommandCallback callback = null)
         {
             return CommandExecutor.RetrieveRawDspData(callback);
         }
@@ -1197,12 +1197,12 @@ namespace ELBELIA.Devices.HM800.Modules
             }
         }
 
-        internal IDeviceCommandResult RetrieveSmartTestWeight(DeviceCommandCallback callback)
+        internal IDeviceCommandResult RetrieveSmartTestWeight(DeviceCommandCallback callback = null)
         {
             return CommandExecutor.RetrieveSmartTestWeight(callback);
         }
 
-        internal IDeviceCommandResult RetrieveSmartWeight(DeviceCommandCallback callback)
+        internal IDeviceCommandResult RetrieveSmartWeight(DeviceCommandCallback callback = null)
         {
             return CommandExecutor.RetrieveSmartWeight(callback);
         }

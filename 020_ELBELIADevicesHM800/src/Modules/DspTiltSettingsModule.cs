@@ -500,7 +500,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// </summary>
         /// <param name="callback">The callback function that is invoked when the command has completed (optional).</param>
         /// <returns>The command result object that can be used to monitor the command progress and return value.</returns>
-        public IDeviceCommandResult ResetChassisCalibration(DeviceCommandCallback callback)
+        public IDeviceCommandResult ResetChassisCalibration(DeviceCommandCallback callback = null)
         {
             // The reset targets the DSP module's grain gage system, while retrieve and store do
             // not take it.
@@ -512,7 +512,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// </summary>
         /// <param name="callback">The callback function that is invoked when the command has completed (optional).</param>
         /// <returns>The command result object that can be used to monitor the command progress and return value.</returns>
-        public IDeviceCommandResult ResetModuleCalibration(DeviceCommandCallback callback)
+        public IDeviceCommandResult ResetModuleCalibration(DeviceCommandCallback callback = null)
         {
             return _commandExecutor.ResetModuleCalibration(_dspModule.GrainGageSystem, callback);
         }
@@ -522,7 +522,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// </summary>
         /// <param name="callback">The callback function that is invoked when the command has completed (optional).</param>
         /// <returns>The command result object that can be used to monitor the command progress and return value.</returns>
-        public IDeviceCommandResult RetrieveChassisCalibration(DeviceCommandCallback callback)
+        public IDeviceCommandResult RetrieveChassisCalibration(DeviceCommandCallback callback = null)
         {
             return _commandExecutor.RetrieveChassisCalibration(callback);
         }
@@ -532,7 +532,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// </summary>
         /// <param name="callback">The callback function that is invoked when the command has completed (optional).</param>
         /// <returns>The command result object that can be used to monitor the command progress and return value.</returns>
-        public IDeviceCommandResult RetrieveModuleCalibration(DeviceCommandCallback callback)
+        public IDeviceCommandResult RetrieveModuleCalibration(DeviceCommandCallback callback = null)
         {
             return _commandExecutor.RetrieveModuleCalibration(callback);
         }
@@ -542,7 +542,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// </summary>
         /// <param name="callback">The callback function that is invoked when the command has completed (optional).</param>
         /// <returns>The command result object that can be used to monitor the command progress and return value.</returns>
-        public IDeviceCommandResult StoreChassisCalibration(DeviceCommandCallback callback)
+        public IDeviceCommandResult StoreChassisCalibration(DeviceCommandCallback callback = null)
         {
             // The store sends whatever values the properties hold at call time, including unsaved
             // local edits.
@@ -554,7 +554,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// </summary>
         /// <param name="callback">The callback function that is invoked when the command has completed (optional).</param>
         /// <returns>The command result object that can be used to monitor the command progress and return value.</returns>
-        public IDeviceCommandResult StoreModuleCalibration(DeviceCommandCallback callback)
+        public IDeviceCommandResult StoreModuleCalibration(DeviceCommandCallback callback = null)
         {
             return _commandExecutor.StoreSettings(GetModuleCoefficients(), callback);
         }

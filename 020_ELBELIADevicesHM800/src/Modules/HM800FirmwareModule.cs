@@ -170,42 +170,42 @@ namespace ELBELIA.Devices.HM800.Modules
         /// </summary>
         /// <param name="callback">The callback.</param>
         /// <returns>A command handler for monitoring the results of this command.</returns>
-        public abstract IDeviceCommandResult ResetHard(DeviceCommandCallback callback);
+        public abstract IDeviceCommandResult ResetHard(DeviceCommandCallback callback = null);
 
         /// <summary>
         /// Performs a soft reset on this module.
         /// </summary>
         /// <param name="callback">The callback.</param>
         /// <returns>A command handler for monitoring the results of this command.</returns>
-        public abstract IDeviceCommandResult ResetSoft(DeviceCommandCallback callback);
+        public abstract IDeviceCommandResult ResetSoft(DeviceCommandCallback callback = null);
 
         /// <summary>
         /// Retrieves the build information for this module.
         /// </summary>
         /// <param name="callback">The callback.</param>
         /// <returns>A command handler for monitoring the results of this command.</returns>
-        public abstract IDeviceCommandResult RetrieveBuildInfo(DeviceCommandCallback callback);
+        public abstract IDeviceCommandResult RetrieveBuildInfo(DeviceCommandCallback callback = null);
 
         /// <summary>
         /// Retrieves the CAN status for the specified module.
         /// </summary>
         /// <param name="callback">The callback.</param>
         /// <returns>A command handler for monitoring the results of this command.</returns>
-        public abstract IDeviceCommandResult RetrieveCanStatus(DeviceCommandCallback callback);
+        public abstract IDeviceCommandResult RetrieveCanStatus(DeviceCommandCallback callback = null);
 
         /// <summary>
         /// Retrieves the hardware ids for this module.
         /// </summary>
         /// <param name="callback">The callback.</param>
         /// <returns>A command handler for monitoring the results of this command.</returns>
-        public abstract IDeviceCommandResult RetrieveHardwareId(DeviceCommandCallback callback);
+        public abstract IDeviceCommandResult RetrieveHardwareId(DeviceCommandCallback callback = null);
 
         /// <summary>
         /// Retrieves the serial number for this module.
         /// </summary>
         /// <param name="callback">The callback.</param>
         /// <returns>A command handler for monitoring the results of this command.</returns>
-        public abstract IDeviceCommandResult RetrieveSerialNumber(DeviceCommandCallback callback);
+        public abstract IDeviceCommandResult RetrieveSerialNumber(DeviceCommandCallback callback = null);
 
         /// <summary>
         /// Sets a module ID node address along with the module serial number.
@@ -213,7 +213,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// <param name="nodeId">The node id.</param>
         /// <param name="callback">The callback.</param>
         /// <returns>A command handler for monitoring the results of this command.</returns>
-        public abstract IDeviceCommandResult SetNodeId(byte nodeId, DeviceCommandCallback callback);
+        public abstract IDeviceCommandResult SetNodeId(byte nodeId, DeviceCommandCallback callback = null);
 
         /// <summary>
         /// Starts a device firmware update with the specified firmware build.

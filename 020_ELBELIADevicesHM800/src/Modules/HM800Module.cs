@@ -353,37 +353,37 @@ namespace ELBELIA.Devices.HM800.Modules
             _kernelCommands.ResetCommand(command);
         }
 
-        public override IDeviceCommandResult ResetHard(DeviceCommandCallback callback)
+        public override IDeviceCommandResult ResetHard(DeviceCommandCallback callback = null)
         {
             return _kernelCommands.ResetHard(callback);
         }
 
-        public override IDeviceCommandResult ResetSoft(DeviceCommandCallback callback)
+        public override IDeviceCommandResult ResetSoft(DeviceCommandCallback callback = null)
         {
             return _kernelCommands.ResetSoft(callback);
         }
 
-        public override IDeviceCommandResult RetrieveBuildInfo(DeviceCommandCallback callback)
+        public override IDeviceCommandResult RetrieveBuildInfo(DeviceCommandCallback callback = null)
         {
             return _kernelCommands.RetrieveBuildInfo(callback);
         }
 
-        public override IDeviceCommandResult RetrieveCanStatus(DeviceCommandCallback callback)
+        public override IDeviceCommandResult RetrieveCanStatus(DeviceCommandCallback callback = null)
         {
             return _kernelCommands.RetrieveCANStatus(callback);
         }
 
-        public override IDeviceCommandResult RetrieveHardwareId(DeviceCommandCallback callback)
+        public override IDeviceCommandResult RetrieveHardwareId(DeviceCommandCallback callback = null)
         {
             return _kernelCommands.RetrieveHardwareId(callback);
         }
 
-        public override IDeviceCommandResult RetrieveSerialNumber(DeviceCommandCallback callback)
+        public override IDeviceCommandResult RetrieveSerialNumber(DeviceCommandCallback callback = null)
         {
             return _kernelCommands.RetrieveSerialNumber(callback);
         }
 
-        public override IDeviceCommandResult SetNodeId(byte nodeId, DeviceCommandCallback callback)
+        public override IDeviceCommandResult SetNodeId(byte nodeId, DeviceCommandCallback callback = null)
         {
             //We need the serial number before we can set the node address.
             if (string.IsNullOrEmpty(SerialNumber))

@@ -776,7 +776,7 @@ namespace ELBELIA.Devices.HM800.Modules
             CommandExecutor.CommandCompleted += WhenCommandCompletes;
         }
 
-        public override IDeviceCommandResult AbortCalibration(DeviceCommandCallback callback)
+        public override IDeviceCommandResult AbortCalibration(DeviceCommandCallback callback = null)
         {
             // Clears the step before sending the abort, so a new calibration can start even if the
             // abort command fails.
@@ -784,17 +784,17 @@ namespace ELBELIA.Devices.HM800.Modules
             return _dspCommandExecutor.AbortTestWeightCalibration(callback);
         }
 
-        public override IDeviceCommandResult CalibrateAccelerometer(DeviceCommandCallback callback)
+        public override IDeviceCommandResult CalibrateAccelerometer(DeviceCommandCallback callback = null)
         {
             throw new System.NotSupportedException();
         }
 
-        public override IDeviceCommandResult SaveAccelerometerCalibrationSettings(DeviceCommandCallback callback)
+        public override IDeviceCommandResult SaveAccelerometerCalibrationSettings(DeviceCommandCallback callback = null)
         {
             throw new System.NotSupportedException();
         }
 
-        public IDeviceCommandResult CalibrateEmptyCup(int calibrationWeight, DeviceCommandCallback callback)
+        public IDeviceCommandResult CalibrateEmptyCup(int calibrationWeight, DeviceCommandCallback callback = null)
         {
             // Holding the executor gate makes the step check and the command send one atomic
             // action against other callers.
@@ -817,7 +817,7 @@ namespace ELBELIA.Devices.HM800.Modules
             }
         }
 
-        public IDeviceCommandResult CalibrateWeightedCup(DeviceCommandCallback callback)
+        public IDeviceCommandResult CalibrateWeightedCup(DeviceCommandCallback callback = null)
         {
             lock (CommandExecutor.Gate)
             {
@@ -850,7 +850,7 @@ namespace ELBELIA.Devices.HM800.Modules
             return false;
         }
 
-        public IDeviceCommandResult SaveWeightCalibrationSettings(DeviceCommandCallback callback)
+        public IDeviceCommandResult SaveWeightCalibrationSettings(DeviceCommandCallback callback = null)
         {
             lock (CommandExecutor.Gate)
             {

@@ -67,14 +67,14 @@ namespace ELBELIA.Devices.HM800.Modules
         /// </summary>
         /// <param name="callback">The callback.</param>
         /// <returns>IDeviceCommandResult.</returns>
-        public abstract IDeviceCommandResult AbortCalibration(DeviceCommandCallback callback);
+        public abstract IDeviceCommandResult AbortCalibration(DeviceCommandCallback callback = null);
 
         /// <summary>
         ///     Calibrates the weight accelerometer.
         /// </summary>
         /// <param name="callback">The callback.</param>
         /// <returns>IDeviceCommandResult.</returns>
-        public abstract IDeviceCommandResult CalibrateAccelerometer(DeviceCommandCallback callback);
+        public abstract IDeviceCommandResult CalibrateAccelerometer(DeviceCommandCallback callback = null);
 
         /// <summary>
         ///     Gets the load cell1 weight.
@@ -151,7 +151,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// </summary>
         /// <param name="callback">The callback.</param>
         /// <returns>IDeviceCommandResult.</returns>
-        public abstract IDeviceCommandResult SaveAccelerometerCalibrationSettings(DeviceCommandCallback callback);
+        public abstract IDeviceCommandResult SaveAccelerometerCalibrationSettings(DeviceCommandCallback callback = null);
 
         /// <summary>
         ///     Gets the module command executor.

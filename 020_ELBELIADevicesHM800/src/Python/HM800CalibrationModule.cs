@@ -2,7 +2,6 @@ using System;
 using ELBELIA.Devices.Commands;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.HM800.Modules;
-using ELBELIA.Devices.Observations;
 using ELBELIA.Devices.Properties;
 using JS.Common.Units;
 

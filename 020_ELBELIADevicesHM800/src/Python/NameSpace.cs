@@ -1,11 +1,6 @@
-using ELBELIA.Devices.DSP;
-using ELBELIA.Devices.DSP.Components;
-using ELBELIA.Devices.HM800.Data;
-using ELBELIA.Devices.HM800.ExternalModules;
 using ELBELIA.Devices.HM800.Modules;
 using ELBELIA.Devices.HM800.Properties;
 using ELBELIA.Devices.Scripting;
-using ELBELIA.Devices.Scripting.Attributes;
 using System;
 using System.Collections.Generic; 
 

@@ -1,6 +1,5 @@
 namespace ELBELIA.Devices.VCG.Emulator.H2
 {
-    using Sds;
 
     /// <summary>
     /// Represents collections of values loaded to a VCG actuator.

@@ -3,6 +3,7 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
     using JS.Common;
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Threading;
 
     /// <summary>
@@ -17,6 +18,10 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
         /// </summary>
         private readonly object _lock = new object();
         private Thread _thread;
+        private CancellationTokenSource _stop;
+
+        [ThreadStatic]
+        private static CancellationToken _controlThreadStop;
 
         /// <summary>
         /// Gets the command queue.
@@ -64,9 +69,11 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
                     Stop();
                 }
 
-                // A new Thread is a foreground thread by default, so a running ControlTask keeps
-                // the process alive until it is stopped.
-                _thread = new Thread(ControlTask);
+                // The control thread runs until Stop cancels its waits; it is a background
+                // thread so it never keeps the process alive.
+                _stop = new CancellationTokenSource();
+                var stop = _stop.Token;
+                _thread = new Thread(() => RunControlTask(stop)) { IsBackground = true };
                 _thread.Start();
             }
         }
@@ -83,11 +90,53 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
                     return;
                 }
 
-                // Thread.Abort exists only on .NET Framework. It raises ThreadAbortException
-                // inside ControlTask and does not wait for the thread to end. _thread is kept, so
-                // later Stop or Dispose calls abort the same thread again.
-                _thread.Abort();
+                // The thread ends by its own loop: the next wait sees the cancellation. A stop
+                // from the control thread itself returns at once; any other caller waits for it.
+                var thread = _thread;
+                _thread = null;
+                _stop.Cancel();
+                if (thread != Thread.CurrentThread)
+                {
+                    thread.Join(1000);
+                }
             }
+        }
+
+        private void RunControlTask(CancellationToken stop)
+        {
+            _controlThreadStop = stop;
+            try
+            {
+                ControlTask();
+            }
+            catch (Exception) when (stop.IsCancellationRequested)
+            {
+                // Stopped: the control loop ends here.
+            }
+        }
+
+        /// <summary>
+        /// Waits for the next command; throws OperationCanceledException once stopped.
+        /// </summary>
+        private TCommand NextCommand()
+        {
+            var stop = _controlThreadStop;
+            TCommand command;
+            while (!CommandQueue.TryWaitMessage(100, out command))
+            {
+                stop.ThrowIfCancellationRequested();
+            }
+
+            stop.ThrowIfCancellationRequested();
+            return command;
+        }
+
+        /// <summary>
+        /// Waits for any of the specified commands; other commands are consumed and lost.
+        /// </summary>
+        protected TCommand WaitAnyCommand(IEnumerable<TCommand> commands)
+        {
+            return WaitCommandWhere(c => commands.Contains(c));
         }
 
         /// <summary>
@@ -110,7 +159,7 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
             do
             {
                 // Commands that do not match are consumed and lost.
-                inbound = CommandQueue.WaitMessage();
+                inbound = NextCommand();
             }
             while (!inbound.Equals(command));
         }
@@ -120,7 +169,7 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
         /// </summary>
         protected TCommand WaitCommand()
         {
-            return CommandQueue.WaitMessage();
+            return NextCommand();
         }
 
         /// <summary>
@@ -133,7 +182,7 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
             TCommand inbound;
             do
             {
-                inbound = CommandQueue.WaitMessage();
+                inbound = NextCommand();
             }
             while (!predicate(inbound));
 
@@ -156,7 +205,7 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
         /// </param>
         protected virtual void Dispose(bool disposing)
         {
-            // Stop comes first, so the control thread is told to abort before the queue it waits
+            // Stop comes first, so the control thread is told to end before the queue it waits
             // on is disposed.
             Stop();
             CommandQueue.Dispose();

@@ -1,3 +1,4 @@
+using ELBELIA.Devices.HM800.Commands.Handlers;
 using JS.Common;
 using System;
 using System.Text;

@@ -26,7 +26,7 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
             {
                 TState oldValue = _state;
                 _state = value;
-                StateChanged?.Invoke(this, new ValueChangedEventArgs<TState>(oldValue, value));
+                StateChanged?.Invoke(this, new ValueChangedEventArgs<TState>(value, oldValue));
             }
         }
 

@@ -1,8 +1,8 @@
 using System;
 using System.Data;
 using ELBELIA.Devices;
-using SELVEREN.Common.Data;
-using SELVEREN.Common.Data.SqlCe;
+using JS.Common.Data;
+using JS.Common.Data.SqlCe;
 
 namespace ELBELIA.Alta.Storage.Map.SqlCe
 {

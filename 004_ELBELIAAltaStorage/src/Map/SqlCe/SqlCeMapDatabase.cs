@@ -2790,7 +2790,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
                 throw new ArgumentException("The plot key on the trait data key cannot be null.");
             }
 
-            ThrowIfInvalidTraitType(traitDataKey.TraitName, DataType.Decimal);
+            ThrowIfInvalidTraitType(traitDataKey.TraitName, DataType.Float);
 
             Guid? plotId = GetPlotId(traitDataKey.PlotKey);
             if (!plotId.HasValue)
@@ -2867,7 +2867,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
                 throw new ArgumentException("The plot key on the trait data key cannot be null.");
             }
 
-            ThrowIfInvalidTraitType(traitDataKey.TraitName, DataType.Numeric);
+            ThrowIfInvalidTraitType(traitDataKey.TraitName, DataType.Int);
 
             Guid? plotId = GetPlotId(traitDataKey.PlotKey);
             if (!plotId.HasValue)
@@ -3264,7 +3264,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
                 throw new ArgumentException("The plot key cannot be null.");
             }
 
-            ThrowIfInvalidIdentifierType(identifierDataKey.IdentifierName, DataType.Decimal);
+            ThrowIfInvalidIdentifierType(identifierDataKey.IdentifierName, DataType.Float);
 
             Guid? plotId = GetPlotId(identifierDataKey.PlotKey);
             if (!plotId.HasValue)
@@ -3342,7 +3342,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
                 throw new ArgumentException("The plot key cannot be null.");
             }
 
-            ThrowIfInvalidIdentifierType(identifierDataKey.IdentifierName, DataType.Numeric);
+            ThrowIfInvalidIdentifierType(identifierDataKey.IdentifierName, DataType.Int);
 
             Guid? plotId = GetPlotId(identifierDataKey.PlotKey);
             if (!plotId.HasValue)
@@ -3635,7 +3635,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
             {
                 // An older database without the Settings table gets it created on first save. The
                 // read methods simply return defaults when it is missing.
-                string[] schema = SettingsTableMapper.GetTableSchema();
+                string[] schema = SettingsTableMapper.GetTableSchema().ToArray();
                 LoadSchema(schema);
             }
 
@@ -4024,7 +4024,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
                 throw new ArgumentException("The plot key on the trait data key cannot be null.");
             }
 
-            ThrowIfInvalidTraitType(traitDataKey.TraitName, DataType.Decimal);
+            ThrowIfInvalidTraitType(traitDataKey.TraitName, DataType.Float);
 
             Guid? plotId = GetPlotId(traitDataKey.PlotKey);
             if (!plotId.HasValue)
@@ -4100,7 +4100,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
                 throw new ArgumentException("The plot key on the trait data key cannot be null.");
             }
 
-            ThrowIfInvalidTraitType(traitDataKey.TraitName, DataType.Numeric);
+            ThrowIfInvalidTraitType(traitDataKey.TraitName, DataType.Int);
 
             Guid? plotId = GetPlotId(traitDataKey.PlotKey);
             if (!plotId.HasValue)
@@ -4684,7 +4684,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
 
             // Hidden manual traits are left out of CustomTraits.
             IEnumerable<Trait> manualTraits = from t in traits
-                                              where (t.DataSource == TraitDataSource.Manual) && (!t.Hidden)
+                                              where (t.DataSource == TraitDataSource.Keyboard) && (!t.Hidden)
                                               select t;
             foreach (Trait manualTrait in manualTraits)
             {
@@ -4719,7 +4719,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
                 // clear it.
                 return _customTraits ??
                        (_customTraits =
-                        (from t in GetAllTraits() where t.DataSource == TraitDataSource.Manual select t.Name).ToArray());
+                        (from t in GetAllTraits() where t.DataSource == TraitDataSource.Keyboard select t.Name).ToArray());
             }
         }
 
@@ -4736,12 +4736,12 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
             TraitData traitData;
             switch (dataType)
             {
-                case DataType.Numeric:
+                case DataType.Int:
                     int intValue = _cycleDataTableMapper.GetNumericData(resultSet);
                     traitData = TraitData.Create(traitDataKey.PlotKey, traitDataKey.TraitName, traitDataKey.RepetitiveId,
                                                  intValue);
                     break;
-                case DataType.Decimal:
+                case DataType.Float:
                     double decimalValue = _cycleDataTableMapper.GetDecimalData(resultSet);
                     traitData = TraitData.Create(traitDataKey.PlotKey, traitDataKey.TraitName, traitDataKey.RepetitiveId,
                                                  decimalValue);
@@ -4808,10 +4808,10 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
             object data;
             switch (dataType)
             {
-                case DataType.Numeric:
+                case DataType.Int:
                     data = _identifierDataTableMapper.GetNumericData(resultSet);
                     break;
-                case DataType.Decimal:
+                case DataType.Float:
                     data = _identifierDataTableMapper.GetDecimalData(resultSet);
                     break;
                 case DataType.DateTime:
@@ -5002,12 +5002,12 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
             TraitData traitData;
             switch (dataType)
             {
-                case DataType.Numeric:
+                case DataType.Int:
                     int intValue = _traitDataTableMapper.GetNumericData(resultSet);
                     traitData = TraitData.Create(traitDataKey.PlotKey, traitDataKey.TraitName, traitDataKey.RepetitiveId,
                                                  intValue);
                     break;
-                case DataType.Decimal:
+                case DataType.Float:
                     double decimalValue = _traitDataTableMapper.GetDecimalData(resultSet);
                     traitData = TraitData.Create(traitDataKey.PlotKey, traitDataKey.TraitName, traitDataKey.RepetitiveId,
                                                  decimalValue);

@@ -84,14 +84,14 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
             {
                 switch (traitType)
                 {
-                    case DataType.Decimal:
+                    case DataType.Float:
                         float floatValue;
 
                         // A decimal trait's default is parsed as float, not double. For example,
                         // "2.5" becomes 2.5f.
                         if (float.TryParse(defaultValue,
-                                           System.Globalization.NumberStyles.Float,
-                                           System.Globalization.CultureInfo.InvariantCulture,
+                                           global::System.Globalization.NumberStyles.Float,
+                                           global::System.Globalization.CultureInfo.InvariantCulture,
                                            out floatValue))
                         {
                             scalarDefault = floatValue;
@@ -103,8 +103,8 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
                         DateTime dateTimeValue;
 
                         if (DateTime.TryParse(defaultValue,
-                                              System.Globalization.CultureInfo.InvariantCulture,
-                                              System.Globalization.DateTimeStyles.None,
+                                              global::System.Globalization.CultureInfo.InvariantCulture,
+                                              global::System.Globalization.DateTimeStyles.None,
                                               out dateTimeValue))
                         {
                             // The parsed date is converted to local time. A string without an
@@ -115,12 +115,12 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
 
                         break;
 
-                    case DataType.Numeric:
+                    case DataType.Int:
                         int intValue;
 
                         if (int.TryParse(defaultValue,
-                                         System.Globalization.NumberStyles.Integer,
-                                         System.Globalization.CultureInfo.InvariantCulture,
+                                         global::System.Globalization.NumberStyles.Integer,
+                                         global::System.Globalization.CultureInfo.InvariantCulture,
                                          out intValue))
                         {
                             scalarDefault = intValue;
@@ -180,7 +180,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
             // Convert.ToInt16 throw.
             if (Char.IsNumber(unitName[0]))
             {
-                unitName = ((DeviceProperties.OldUnit)Enum.ToObject(typeof(DeviceProperties.OldUnit), Convert.ToInt16(unitName))).ToString();
+                unitName = ((ELBELIA.Devices.DeviceProperties.OldUnit)Enum.ToObject(typeof(ELBELIA.Devices.DeviceProperties.OldUnit), Convert.ToInt16(unitName))).ToString();
             }
 
             // If the unit is unknown, the code tries to find and register it. If that fails, it
@@ -193,7 +193,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
                 {
                     return unit;
                 }
-                System.Diagnostics.Trace.WriteLine(String.Format("Could not find unit {0}", unitName));
+                global::System.Diagnostics.Trace.WriteLine(String.Format("Could not find unit {0}", unitName));
                 return Unit.Unknown(unitName);
             }
 

@@ -5,9 +5,9 @@ using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.Storage.Map.SqlCe;
 using ELBELIA.Alta.Storage.Properties;
-using SELVEREN.Common.Data;
-using SELVEREN.Common.Data.Schema;
-using SELVEREN.Common.Data.SqlCe;
+using JS.Common.Data;
+using JS.Common.Data.Schema;
+using JS.Common.Data.SqlCe;
 
 namespace ELBELIA.Alta.Storage.System.SqlCe
 {

@@ -1,7 +1,7 @@
 using System.Text.RegularExpressions;
 using ELBELIA.Alta.Storage.Properties;
-using SELVEREN.Common.Data;
-using SELVEREN.Common.Data.SqlCe;
+using JS.Common.Data;
+using JS.Common.Data.SqlCe;
 
 namespace ELBELIA.Alta.Storage.System.SqlCe
 {

@@ -1,6 +1,6 @@
 using System.Data;
-using SELVEREN.Common.Data;
-using SELVEREN.Common.Data.SqlCe;
+using JS.Common.Data;
+using JS.Common.Data.SqlCe;
 
 namespace ELBELIA.Alta.Storage.System.SqlCe
 {

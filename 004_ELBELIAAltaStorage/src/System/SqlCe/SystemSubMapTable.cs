@@ -2,8 +2,8 @@ using System;
 using System.Data;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Storage.Properties;
-using SELVEREN.Common.Data;
-using SELVEREN.Common.Data.SqlCe;
+using JS.Common.Data;
+using JS.Common.Data.SqlCe;
 
 namespace ELBELIA.Alta.Storage.System.SqlCe
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
-using Ninject.Planning.Targets;
 using OfficeOpenXml;
 
 namespace ELBELIA.Alta.Map.Excel

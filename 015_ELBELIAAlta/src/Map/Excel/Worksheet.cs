@@ -1,5 +1,4 @@
 using ELBELIA.Alta.Map.Excel;
-using ELBELIA.Alta.Map.Excel.Scripting;
 using OfficeOpenXml;
 
 namespace ELBELIA.Alta.Map.Excel

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
@@ -325,6 +326,8 @@ namespace ELBELIA.Alta.ViewModels.Setup
         /// <inheritdoc />
         public IPersistableSetupList Parent => _parent;
 
+        ISettingPanelItem IParentedSettingPanelItem.Parent => _parent as ISettingPanelItem;
+
         /// <summary>
         /// Gets a value indicating whether this instance is dirty.
         /// </summary>
@@ -397,6 +400,12 @@ namespace ELBELIA.Alta.ViewModels.Setup
                     Parent.RemoveDirtyChild(this);
                 }
             }
+        }
+
+        Task IPersistableSetupItem.Save()
+        {
+            Save();
+            return Task.CompletedTask;
         }
 
         /// <summary>

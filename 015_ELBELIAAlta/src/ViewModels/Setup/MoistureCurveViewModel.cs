@@ -1,11 +1,12 @@
 using System;
+using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using GalaSoft.MvvmLight;
 using ELBELIA.Devices;
 
 namespace ELBELIA.Alta.ViewModels.Setup
 {
-    public class MoistureCurveViewModel : ViewModelBase, IEquatable<MoistureCurveViewModel>
+    public class MoistureCurveViewModel : ViewModelBase, IEquatable<MoistureCurveViewModel>, INotifyPropertyChanging
     {
         private bool _isActive;
 
@@ -95,6 +96,13 @@ namespace ELBELIA.Alta.ViewModels.Setup
         public override int GetHashCode()
         {
             return (this.Curve != null ) ? ((object)Curve).GetHashCode() : 0;
+        }
+
+        public event PropertyChangingEventHandler PropertyChanging;
+
+        private void RaisePropertyChanging(string propertyName)
+        {
+            PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
         }
 
         public static bool operator ==(MoistureCurveViewModel left, MoistureCurveViewModel right)

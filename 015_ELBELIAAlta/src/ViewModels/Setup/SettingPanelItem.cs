@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using ELBELIA.Alta.Setup;
 using ELBELIA.Alta.Views;
 using ELBELIA.Alta.Views.Setup;
@@ -88,6 +89,11 @@ namespace ELBELIA.Alta.ViewModels.Setup
             }
         }
 
+        public virtual string Name
+        {
+            get { return DisplayName; }
+        }
+
         public virtual string SubTitle
         {
             get { return null; }
@@ -154,6 +160,12 @@ namespace ELBELIA.Alta.ViewModels.Setup
         {
         }
 
+        public ValueTask OnSelected()
+        {
+            OnItemSelected();
+            return default;
+        }
+
         /// <summary>
         /// The title shown is always DisplayName; the title argument is not used.
         /// </summary>
@@ -201,6 +213,11 @@ namespace ELBELIA.Alta.ViewModels.Setup
             }
             // Dropping the view means the next View access creates a fresh one.
             _view = null;
+        }
+
+        public void Dispose()
+        {
+            Cleanup();
         }
     }
 }

@@ -134,8 +134,7 @@ namespace ELBELIA.Alta.ViewModels.Setup
         public override void Cleanup()
         {
             base.Cleanup();
-            if (_viewModel != null)
-                _viewModel.Cleanup();
+            (_viewModel as ICleanup)?.Cleanup();
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using ELBELIA.Alta.Setup;
 using ELBELIA.Alta.Views;
 using ELBELIA.Alta.Views.Setup;
@@ -48,6 +49,11 @@ namespace ELBELIA.Alta.ViewModels.Setup
             get { return _parent; }
         }
 
+        ISettingPanelItem IParentedSettingPanelItem.Parent
+        {
+            get { return _parent as ISettingPanelItem; }
+        }
+
         public IList<IView> SettingViews
         {
             get { return _settingViews ?? (_settingViews = CreateSubViews()); }
@@ -60,7 +66,7 @@ namespace ELBELIA.Alta.ViewModels.Setup
             {
                 foreach (var vm in _viewModels)
                 {
-                    vm.Cleanup();
+                    (vm as ICleanup)?.Cleanup();
                 }
             }
         }
@@ -117,11 +123,11 @@ namespace ELBELIA.Alta.ViewModels.Setup
         /// Save and Undo throw if called before SettingViews has been read, because _viewModels is
         /// still null.
         /// </summary>
-        public void Save()
+        public async Task Save()
         {
             foreach (var vm in _viewModels)
             {
-                vm.Save();
+                await vm.Save();
             }
         }
 

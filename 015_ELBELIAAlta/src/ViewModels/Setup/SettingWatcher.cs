@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Threading.Tasks;
 using ELBELIA.Alta.Setup;
-using JS.Common.Model;
 
 namespace ELBELIA.Alta.ViewModels.Setup
 {
@@ -10,7 +10,7 @@ namespace ELBELIA.Alta.ViewModels.Setup
     /// Tracks which direct children are dirty or invalid for one setup list. The first child added
     /// to a set, or the last one removed, is passed up to Parent as the delegator.
     /// </summary>
-    public class SettingWatcher : IPersistableSetupList
+    public class SettingWatcher : IPersistableSetupList, IDisposable
     {
         private readonly IPersistableSetupList _delegator;
         private readonly IList<IPersistableSetupItem> _dirtySettings = new List<IPersistableSetupItem>();
@@ -68,6 +68,11 @@ namespace ELBELIA.Alta.ViewModels.Setup
             get { return _delegator == null ? null : _delegator.Parent; }
         }
 
+        ISettingPanelItem IParentedSettingPanelItem.Parent
+        {
+            get { return Parent as ISettingPanelItem; }
+        }
+
         public bool IsDirty
         {
             get { return _dirtySettings.Count > 0; }
@@ -81,13 +86,13 @@ namespace ELBELIA.Alta.ViewModels.Setup
         public event EventHandler IsDirtyChanged;
         public event EventHandler IsInvalidChanged;
 
-        public void Save()
+        public async Task Save()
         {
             // Works on copies because Save and Undo on a child may remove it from these lists
             // while the loop runs.
             foreach (var dirty in new List<IPersistableSetupItem>(DirtyChildren))
             {
-                dirty.Save();
+                await dirty.Save();
             }
         }
 
@@ -203,6 +208,11 @@ namespace ELBELIA.Alta.ViewModels.Setup
         {
             _onDirtyAction = null;
             _onInvalidAction = null;
+        }
+
+        public void Dispose()
+        {
+            Cleanup();
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Threading;
 namespace ELBELIA.Devices.HM800.CAN.IO {
     using System.Collections.Concurrent;
     using System.Collections.Generic;
+using System.Collections.ObjectModel;
     using System.Diagnostics;
     using System.Globalization;
     using System.Linq;
@@ -511,8 +512,8 @@ namespace ELBELIA.Devices.HM800.CAN.IO {
                     if (this._logger.IsDebugEnabled) {
                         var watchdogs = this._watchdogs[addressCommandKey];
                         if (watchdogs.Count > 0) {
-                            foreach (var watchdog in watchdogs) {
-                                this._logger.DebugFormatted("Pending watchdog status: Is timed out: {0}. Is waiting {1}", watchdog.IsTimedOut, watchdog.IsWaiting);
+                            foreach (var pending in watchdogs) {
+                                this._logger.DebugFormatted("Pending watchdog status: Is timed out: {0}. Is waiting {1}", pending.IsTimedOut, pending.IsWaiting);
                             }
                         }
                     }
@@ -849,7 +850,7 @@ namespace ELBELIA.Devices.HM800.CAN.IO {
                 }
             } catch (Exception ex) {
                 Logger.Error(ex.Message, ex);
-                RaiseErrorOccurred(new ErrorEventArgs("Failed to receive CAN data", ex));
+                RaiseErrorOccurred(new ExceptionEventArgs("Failed to receive CAN data", ex));
             }
         }
 

@@ -16,3 +16,21 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
         }
     }
 }
+
+namespace ELBELIA.Devices.HM800.Commands.CAN
+{
+    public partial class CanConverterCommands
+    {
+        /// <summary>Empties the converter's receive FIFO.</summary>
+        public CommandExecutionState ResetFifo()
+        {
+            return Execute(CANConverterCommandIds.ResetFifo);
+        }
+
+        /// <summary>Asks the converter how full its FIFO is.</summary>
+        public CommandExecutionState GetFifoStatus()
+        {
+            return Execute(CANConverterCommandIds.GetFifoStatus);
+        }
+    }
+}

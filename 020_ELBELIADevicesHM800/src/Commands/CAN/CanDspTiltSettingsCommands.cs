@@ -2,8 +2,6 @@ using ELBELIA.Devices.Commands;
 using ELBELIA.Devices.HM800.CAN.IO;
 using System.Collections.Generic;
 using System.Linq;
-using ELBELIA.Devices.Contracts.Commands;
-using ELBELIA.Devices.HM800._Extensions;
 using ELBELIA.Devices.HM800.Commands;
 using ELBELIA.Devices.HM800.Commands.CAN;
 using ELBELIA.Devices.HM800.Modules;

@@ -23,15 +23,15 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
 			// The transforms read _actuator only when a failure happens, so it may be set after
 			// construction.
 			RegisterExceptionTransform(Commands.Common.CloseActuator,
-				innerException => new HM800CommandFailedException(string.Format(CultureInfo.InvariantCulture, Properties.Resource.ActuatorCloseFailureFormat,
+				innerException => new HM800CommandFailedException(string.Format(CultureInfo.InvariantCulture, Devices.Properties.Resource.ActuatorCloseFailureFormat,
 					_actuator.DisplayName), innerException));
 
 			RegisterExceptionTransform(Commands.Common.OpenActuator,
-				innerException => new HM800CommandFailedException(string.Format(CultureInfo.InvariantCulture, Properties.Resource.ActuatorOpenFailureFormat,
+				innerException => new HM800CommandFailedException(string.Format(CultureInfo.InvariantCulture, Devices.Properties.Resource.ActuatorOpenFailureFormat,
 					_actuator.DisplayName), innerException));
 
 			RegisterExceptionTransform(Commands.Common.CycleActuator,
-				innerException => new HM800CommandFailedException(string.Format(CultureInfo.InvariantCulture, Properties.Resource.ActuatorCycleFailureFormat,
+				innerException => new HM800CommandFailedException(string.Format(CultureInfo.InvariantCulture, Devices.Properties.Resource.ActuatorCycleFailureFormat,
 					_actuator.DisplayName), innerException));
 		}
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using ELBELIA.Devices.Commands;
 using ELBELIA.Devices.HM800.Modules;
+using ELBELIA.Devices.HM800.Modules.Actuators;
 
 namespace ELBELIA.Devices.HM800.Commands.Executors
 {

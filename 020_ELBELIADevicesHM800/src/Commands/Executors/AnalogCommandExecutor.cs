@@ -76,66 +76,66 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
             this.RegisterExceptionTransform(
                 (int)AnalogCommandKey.RetrieveSettings,
                 exception => new HM800CommandFailedException(
-                    Properties.Resource.AnalogErrorRetrieveSettings,
+                    Devices.Properties.Resource.AnalogErrorRetrieveSettings,
                     exception));
             // Each transform maps a command key to a readable HM800CommandFailedException that
             // keeps the original failure as its inner exception.
             this.RegisterExceptionTransform(
                 (int)AnalogCommandKey.ResetMoistureCurve,
                 exception => new HM800CommandFailedException(
-                    Properties.Resource.AnalogErrorResetMoistureCurve,
+                    Devices.Properties.Resource.AnalogErrorResetMoistureCurve,
                     exception));
             this.RegisterExceptionTransform(
                 (int)AnalogCommandKey.ResetSettings,
                 exception => new HM800CommandFailedException(
-                    Properties.Resource.AnalogErrorResetSettings,
+                    Devices.Properties.Resource.AnalogErrorResetSettings,
                     exception));
             this.RegisterExceptionTransform(
                 (int)AnalogCommandKey.RetrieveLevelReadings,
                 exception => new HM800CommandFailedException(
-                    Properties.Resource.AnalogErrorRetrieveLevelReadings,
+                    Devices.Properties.Resource.AnalogErrorRetrieveLevelReadings,
                     exception));
             this.RegisterExceptionTransform(
                 (int)AnalogCommandKey.StoreSettings,
                 exception => new HM800CommandFailedException(
-                    Properties.Resource.AnalogErrorStoreSettings,
+                    Devices.Properties.Resource.AnalogErrorStoreSettings,
                     exception));
             // LoadMoistureCurve and RetrieveMoistureCurve have transforms because WhenCommandFails
             // reports step failures under these parent keys, not under the step keys.
             this.RegisterExceptionTransform(
                 (int)AnalogCommandKey.RetrieveMoistureCurve,
                 incomingException => new HM800CommandFailedException(
-                    Properties.Resource.AnalogErrorRetrieveMoistureCurve,
+                    Devices.Properties.Resource.AnalogErrorRetrieveMoistureCurve,
                     incomingException));
             this.RegisterExceptionTransform(
                 (int)AnalogCommandKey.Tare,
                 exception => new HM800CommandFailedException(
-                    Properties.Resource.AnalogErrorTare,
+                    Devices.Properties.Resource.AnalogErrorTare,
                     exception));
             this.RegisterExceptionTransform(
                 (int)AnalogCommandKey.CheckMoistureTare,
                 incomingException => new HM800CommandFailedException(
-                    Properties.Resource.AnalogErrorCheckMoistureTare,
+                    Devices.Properties.Resource.AnalogErrorCheckMoistureTare,
                     incomingException));
             this.RegisterExceptionTransform(
                 (int)AnalogCommandKey.RetrieveMoisture,
                 incomingException => new HM800CommandFailedException(
-                    Properties.Resource.AnalogErrorRetrieveMoisture,
+                    Devices.Properties.Resource.AnalogErrorRetrieveMoisture,
                     incomingException));
             this.RegisterExceptionTransform(
                 (int)AnalogCommandKey.RetrieveWeight,
                 incomingException => new HM800CommandFailedException(
-                    Properties.Resource.AnalogErrorRetrieveWeight,
+                    Devices.Properties.Resource.AnalogErrorRetrieveWeight,
                     incomingException));
             this.RegisterExceptionTransform(
                 (int)AnalogCommandKey.CheckWeightTare,
                 incomingException => new HM800CommandFailedException(
-                    Properties.Resource.AnalogErrorCheckWeightTare,
+                    Devices.Properties.Resource.AnalogErrorCheckWeightTare,
                     incomingException));
             this.RegisterExceptionTransform(
                 (int)AnalogCommandKey.LoadMoistureCurve,
                 incomingException => new HM800CommandFailedException(
-                    Properties.Resource.AnalogErrorLoadMoistureCurve,
+                    Devices.Properties.Resource.AnalogErrorLoadMoistureCurve,
                     incomingException));
 
             // Register exclusions
@@ -192,7 +192,7 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
                 (int)AnalogCommandKey.RetrieveSettings,
                 out currentKey))
             {
-                exception = new InvalidOperationException(Properties.Resource.SettingsResetInProcessErrorMessage);
+                exception = new InvalidOperationException(Devices.Properties.Resource.SettingsResetInProcessErrorMessage);
                 result = new DeviceCommandResult((int)AnalogCommandKey.RetrieveSettings);
             }
 
@@ -348,7 +348,7 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
                 (int)AnalogCommandKey.RetrieveMoisture,
                 (int)AnalogCommandKey.SilentCheckMoistureTare))
             {
-                exception = new InvalidOperationException(Properties.Resource.AnalogErrorCheckTareWhileRetrievingMoistureCurve);
+                exception = new InvalidOperationException(Devices.Properties.Resource.AnalogErrorCheckTareWhileRetrievingMoistureCurve);
                 result = new DeviceCommandResult((int)AnalogCommandKey.CheckMoistureTare);
             }
 
@@ -404,7 +404,7 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
                 timeout,
                 (int)AnalogCommandKey.RetrieveWeight))
             {
-                exception = new InvalidOperationException(Properties.Resource.AnalogErrorCheckTareWhileRetrievingWeight);
+                exception = new InvalidOperationException(Devices.Properties.Resource.AnalogErrorCheckTareWhileRetrievingWeight);
                 result = new DeviceCommandResult((int)AnalogCommandKey.CheckWeightTare);
             }
 
@@ -477,12 +477,12 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
                 // exception null and falls through to run the load.
                 if (currentKey == (int)AnalogCommandKey.RetrieveMoistureCurve)
                 {
-                    exception = new DeviceCommandException(Properties.Resource.AnalogErrorRetrieveCurveWhileLoadingCurve);
+                    exception = new DeviceCommandException(Devices.Properties.Resource.AnalogErrorRetrieveCurveWhileLoadingCurve);
                     result = new DeviceCommandResult((int)AnalogCommandKey.LoadMoistureCurve);
                 }
                 else if (currentKey == (int)AnalogCommandKey.LoadMoistureCurve)
                 {
-                    exception = new DeviceCommandException(Properties.Resource.AnalogErrorSaveCurveWhileSavingCurve);
+                    exception = new DeviceCommandException(Devices.Properties.Resource.AnalogErrorSaveCurveWhileSavingCurve);
                     result = new DeviceCommandResult((int)AnalogCommandKey.LoadMoistureCurve);
                 }
             }
@@ -566,7 +566,7 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
                 (int)AnalogCommandKey.ResetSettings,
                 out currentKey))
             {
-                exception = new InvalidOperationException(Properties.Resource.SettingsResetInProcessErrorMessage);
+                exception = new InvalidOperationException(Devices.Properties.Resource.SettingsResetInProcessErrorMessage);
                 result = new DeviceCommandResult((int)AnalogCommandKey.ResetSettings);
             }
 
@@ -640,7 +640,7 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
                 // ahead.
                 if (currentKey == (int)AnalogCommandKey.LoadMoistureCurve)
                 {
-                    exception = new DeviceCommandException(Properties.Resource.AnalogErrorRetrieveCurveWhileSavingCurve);
+                    exception = new DeviceCommandException(Devices.Properties.Resource.AnalogErrorRetrieveCurveWhileSavingCurve);
                     // The immediate failure result is keyed on step 1, while the failure itself is
                     // processed under the parent key.
                     result = new DeviceCommandResult((int)AnalogCommandKey.RetrieveMoistureCurve1);
@@ -709,7 +709,7 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
                 (int)AnalogCommandKey.CheckMoistureTare,
                 (int)AnalogCommandKey.SilentCheckMoistureTare))
             {
-                exception = new InvalidOperationException(Properties.Resource.AnalogErrorRetrieveMoistureWhileCheckingTare);
+                exception = new InvalidOperationException(Devices.Properties.Resource.AnalogErrorRetrieveMoistureWhileCheckingTare);
                 result = new DeviceCommandResult((int)AnalogCommandKey.RetrieveMoisture);
             }
 
@@ -769,7 +769,7 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
                 out currentKey,
                 (int)AnalogCommandKey.CheckWeightTare))
             {
-                exception = new InvalidOperationException(Properties.Resource.AnalogErrorRetrieveWeightWhileCheckingTare);
+                exception = new InvalidOperationException(Devices.Properties.Resource.AnalogErrorRetrieveWeightWhileCheckingTare);
                 result = new DeviceCommandResult((int)AnalogCommandKey.RetrieveWeight);
             }
 
@@ -899,7 +899,7 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
                 (int)AnalogCommandKey.StoreSettings,
                 out currentKey))
             {
-                exception = new InvalidOperationException(Properties.Resource.StoreSettingsMultipleTryErrorMessage);
+                exception = new InvalidOperationException(Devices.Properties.Resource.StoreSettingsMultipleTryErrorMessage);
                 result = new DeviceCommandResult((int)AnalogCommandKey.StoreSettings);
             }
 

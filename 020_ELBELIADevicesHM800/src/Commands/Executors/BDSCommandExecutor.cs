@@ -52,33 +52,33 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
             this.RegisterExceptionTransform(
                 (int)BDSCommandKey.RetrieveSettings,
                 exception => new HM800CommandFailedException(
-                    Properties.Resource.BDSErrorGetSettings,
+                    Devices.Properties.Resource.BDSErrorGetSettings,
                     exception));
             // No lock exclusions are registered, so every BDS command may overlap any other.
             this.RegisterExceptionTransform(
                 (int)BDSCommandKey.CheckTare,
                 exception => new HM800CommandFailedException(
-                    Properties.Resource.BDSErrorCheckTare,
+                    Devices.Properties.Resource.BDSErrorCheckTare,
                     exception));
             this.RegisterExceptionTransform(
                 (int)BDSCommandKey.Tare,
                 exception => new HM800CommandFailedException(
-                    Properties.Resource.BDSErrorTare,
+                    Devices.Properties.Resource.BDSErrorTare,
                     exception));
             this.RegisterExceptionTransform(
                 (int)BDSCommandKey.StoreSettings,
                 exception => new HM800CommandFailedException(
-                    Properties.Resource.BDSErrorSetSettings,
+                    Devices.Properties.Resource.BDSErrorSetSettings,
                     exception));
             this.RegisterExceptionTransform(
                 (int)BDSCommandKey.RetrieveData,
                 exception => new HM800CommandFailedException(
-                    Properties.Resource.BDSErrorGetData,
+                    Devices.Properties.Resource.BDSErrorGetData,
                     exception));
             this.RegisterExceptionTransform(
                 (int)BDSCommandKey.ResetSettings,
                 exception => new HM800CommandFailedException(
-                    Properties.Resource.BDSErrorResetSettings,
+                    Devices.Properties.Resource.BDSErrorResetSettings,
                     exception));
         }
         #region Properties

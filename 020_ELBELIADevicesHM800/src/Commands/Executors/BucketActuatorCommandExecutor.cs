@@ -66,7 +66,7 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
             // been called by then or the transform throws.
             this.RegisterExceptionTransform(
                 (int)ActuatorCommandKey.Pulse,
-                innerException => new HM800CommandFailedException(string.Format(CultureInfo.InvariantCulture, Properties.Resource.ActuatorCloseFailureFormat, this.BucketActuator.Name), innerException));
+                innerException => new HM800CommandFailedException(string.Format(CultureInfo.InvariantCulture, Devices.Properties.Resource.ActuatorCloseFailureFormat, this.BucketActuator.Name), innerException));
         }
         #endregion
 

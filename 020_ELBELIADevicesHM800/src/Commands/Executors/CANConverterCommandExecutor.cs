@@ -32,10 +32,10 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
             // the caller.
             this.RegisterExceptionTransform(
                 (int)CANConverterCommandKey.GetFifoStatus,
-                ex => new HM800CommandFailedException(Properties.Resource.CANModuleErrorGetFifo));
+                ex => new HM800CommandFailedException(Devices.Properties.Resource.CANModuleErrorGetFifo));
             this.RegisterExceptionTransform(
                 (int)CANConverterCommandKey.ResetFifo,
-                exception => new HM800CommandFailedException(Properties.Resource.CANModuleErrorResetFifo, exception));
+                exception => new HM800CommandFailedException(Devices.Properties.Resource.CANModuleErrorResetFifo, exception));
         }
         #region Properties
         /// <summary>

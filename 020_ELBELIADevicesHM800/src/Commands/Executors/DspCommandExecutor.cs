@@ -5,7 +5,6 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
     using System;
     using ELBELIA.Devices;
     using ELBELIA.Devices.Commands;
-    using ELBELIA.Devices.HM800.Modules.Dsps;
     using ELBELIA.Devices.Properties;
 
     #endregion

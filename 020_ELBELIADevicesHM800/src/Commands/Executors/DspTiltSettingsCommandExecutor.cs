@@ -98,7 +98,7 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
             {
                 // The same reset-in-progress message is used for retrieve and reset conflicts;
                 // store conflicts use their own message.
-                exception = new InvalidOperationException(Properties.Resource.SettingsResetInProcessErrorMessage);
+                exception = new InvalidOperationException(Devices.Properties.Resource.SettingsResetInProcessErrorMessage);
                 result = new DeviceCommandResult(DspTiltSettingsCommands.RetrieveChassisCalibration);
             }
 
@@ -127,7 +127,7 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
             int _key;
             if (!DspExecutor.CommandProcessor.TryLockKey(DspTiltSettingsCommands.RetrieveModuleCalibration, out _key))
             {
-                exception = new InvalidOperationException(Properties.Resource.SettingsResetInProcessErrorMessage);
+                exception = new InvalidOperationException(Devices.Properties.Resource.SettingsResetInProcessErrorMessage);
                 result = new DeviceCommandResult(DspTiltSettingsCommands.RetrieveModuleCalibration);
             }
 
@@ -148,7 +148,7 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
             int _key;
             if (!DspExecutor.CommandProcessor.TryLockKey(DspTiltSettingsCommands.ResetChassisCalibration, out _key))
             {
-                exception = new InvalidOperationException(Properties.Resource.SettingsResetInProcessErrorMessage);
+                exception = new InvalidOperationException(Devices.Properties.Resource.SettingsResetInProcessErrorMessage);
                 result = new DeviceCommandResult(DspTiltSettingsCommands.ResetChassisCalibration);
             }
 
@@ -169,7 +169,7 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
             int _key;
             if (!DspExecutor.CommandProcessor.TryLockKey(DspTiltSettingsCommands.ResetModuleCalibration, out _key))
             {
-                exception = new InvalidOperationException(Properties.Resource.SettingsResetInProcessErrorMessage);
+                exception = new InvalidOperationException(Devices.Properties.Resource.SettingsResetInProcessErrorMessage);
                 result = new DeviceCommandResult(DspTiltSettingsCommands.ResetModuleCalibration);
             }
 
@@ -193,7 +193,7 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
             int _key;
             if (!DspExecutor.CommandProcessor.TryLockKey(DspTiltSettingsCommands.StoreModuleCalibration, out _key))
             {
-                exception = new InvalidOperationException(Properties.Resource.StoreSettingsMultipleTryErrorMessage);
+                exception = new InvalidOperationException(Devices.Properties.Resource.StoreSettingsMultipleTryErrorMessage);
                 result = new DeviceCommandResult(DspTiltSettingsCommands.StoreModuleCalibration);
             }
 
@@ -214,7 +214,7 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
             int _key;
             if (!DspExecutor.CommandProcessor.TryLockKey(DspTiltSettingsCommands.StoreChassisCalibration, out _key))
             {
-                exception = new InvalidOperationException(Properties.Resource.StoreSettingsMultipleTryErrorMessage);
+                exception = new InvalidOperationException(Devices.Properties.Resource.StoreSettingsMultipleTryErrorMessage);
                 result = new DeviceCommandResult(DspTiltSettingsCommands.StoreChassisCalibration);
             }
 

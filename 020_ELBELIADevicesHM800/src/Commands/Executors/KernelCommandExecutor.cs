@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using ELBELIA.Devices.Commands;
-using ELBELIA.Devices.Contracts.Commands;
 using ELBELIA.Devices.HM800.Modules;
 using ELBELIA.Devices.Properties;
 

@@ -6,7 +6,6 @@ using ELBELIA.Devices.HM800.Modules.Actuators;
 using ELBELIA.Devices.Actuators;
 using ELBELIA.Devices.HM800.Properties;
 using System.Globalization;
-using ELBELIA.Devices.Diagnostics;
 
 namespace ELBELIA.Devices.HM800.Commands.Handlers
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using ELBELIA.Devices.HM800.Modules;
-using ELBELIA.Devices.Diagnostics;
 
 namespace ELBELIA.Devices.HM800.Commands.Handlers
 {

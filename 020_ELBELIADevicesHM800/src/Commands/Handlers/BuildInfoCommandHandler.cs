@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using ELBELIA.Devices.Firmware;
 using ELBELIA.Devices.HM800.Modules;
 using ELBELIA.Devices.Properties;
 
@@ -27,7 +28,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
             Module.NotifyPropertyQueryError(HM800Module.BuildVersionPropertyName, error);
             Module.NotifyPropertyQueryError(HM800Module.BuildDatePropertyName, error);
             Module.NotifyPropertyQueryError(HM800Module.BuildTypePropertyName, error);
-            commandFinalizer.Finalize(HM800Module.Command.GetBuildInfo, commandFinalizer.TransformException(HM800Module.Command.GetBuildInfo, error));
+            commandFinalizer.Finalize(CommandKey.RetrieveBuildInfo, commandFinalizer.TransformException(CommandKey.RetrieveBuildInfo, error));
             return true;
         }
 
@@ -90,7 +91,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
             Module.BuildVersion = version;
             Module.BuildDate = date;
             Module.BuildType = type;
-            commandFinalizer.Finalize(HM800Module.Command.GetBuildInfo);
+            commandFinalizer.Finalize(CommandKey.RetrieveBuildInfo);
             return true;
         }
     }

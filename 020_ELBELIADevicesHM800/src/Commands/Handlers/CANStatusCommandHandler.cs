@@ -25,7 +25,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
             Module.NotifyPropertyQueryError(HM800Module.CanErrorWarningLimitPropertyName, error);
             Module.NotifyPropertyQueryError(HM800Module.CanReceiveErrorsCountPropertyName, error);
             Module.NotifyPropertyQueryError(HM800Module.CanTransmitErrorsCountPropertyName, error);
-            commandFinalizer.Finalize(HM800Module.Command.GetCanStatus, commandFinalizer.TransformException(HM800Module.Command.GetCanStatus, error));
+            commandFinalizer.Finalize(CommandKey.RetrieveCanStatus, commandFinalizer.TransformException(CommandKey.RetrieveCanStatus, error));
             return true;
         }
 
@@ -41,7 +41,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
             Module.CanErrorWarningLimit = data[3];
             Module.CanReceiveErrorsCount = data[4];
             Module.CanTransmitErrorsCount = data[5];
-            commandFinalizer.Finalize(HM800Module.Command.GetCanStatus);
+            commandFinalizer.Finalize(CommandKey.RetrieveCanStatus);
             return true;
         }
     }

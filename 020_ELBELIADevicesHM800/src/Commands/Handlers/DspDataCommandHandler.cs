@@ -1,6 +1,5 @@
 using System;
 using ELBELIA.Devices.HM800.Modules;
-using JS.Common.Core;
 
 namespace ELBELIA.Devices.HM800.Commands.Handlers
 {

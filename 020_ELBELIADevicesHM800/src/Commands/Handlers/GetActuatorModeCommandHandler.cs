@@ -2,6 +2,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
 {
     using System;
     using ELBELIA.Devices.HM800.Modules;
+    using ELBELIA.Devices.HM800.Modules.Actuators;
     using JetBrains.Annotations;
     public class GetActuatorModeCommandHandler : ModuleCommandReplyHandler<ActuatorModule>
     {

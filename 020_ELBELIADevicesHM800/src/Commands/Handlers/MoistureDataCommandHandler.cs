@@ -4,9 +4,8 @@ using ELBELIA.Devices.HM800.Properties;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.Properties;
 using System.Text;
-using SELVEREN.Common.Logging;
+using JS.Common.Logging;
 using System.Linq;
-using SELVEREN.Common.Extensions;
 using System.Globalization;
 
 namespace ELBELIA.Devices.HM800.Commands.Handlers
@@ -43,15 +42,15 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
             var drfe = commandFinalizer.TransformException(commandId, error);
             // Every reading that a successful reply would set gets the same error, so no property
             // is left waiting on a query that will never answer.
-            Module.NotifyPropertyQueryError(AnalogModule.PROBE_TEMP_PROP_NAME, drfe);
-            Module.NotifyPropertyQueryError(AnalogModule.SUPPLY_VOLTAGE_PROP_NAME, drfe);
-            Module.NotifyPropertyQueryError(AnalogModule.EM_VOLTAGE_PROP_NAME, drfe);
-            Module.NotifyPropertyQueryError(AnalogModule.EM_FREQUENCY_PROP_NAME, drfe);
-            Module.NotifyPropertyQueryError(AnalogModule.MOISTURE_VOLTAGE_PROP_NAME, drfe);
-            Module.NotifyPropertyQueryError(AnalogModule.ABS_MOISTURE_VOLTAGE_PROP_NAME, drfe);
-            Module.NotifyPropertyQueryError(AnalogModule.MOISTURE_ERROR_STATUS_PROP_NAME, drfe);
-            Module.NotifyPropertyQueryError(AnalogModule.EM_WEIGHT_PROP_NAME, drfe);
-            Module.NotifyPropertyQueryError(AnalogModule.ANALOG_MOISTURE_PROP_NAME, drfe);
+            Module.NotifyPropertyQueryError(AnalogModule.ProbeTemperaturePropertyName, drfe);
+            Module.NotifyPropertyQueryError(AnalogModule.SupplyVoltagePropertyName, drfe);
+            Module.NotifyPropertyQueryError(AnalogModule.EMVoltagePropertyName, drfe);
+            Module.NotifyPropertyQueryError(AnalogModule.EMFrequencyPropertyName, drfe);
+            Module.NotifyPropertyQueryError(AnalogModule.MoistureVoltagePropertyName, drfe);
+            Module.NotifyPropertyQueryError(AnalogModule.AbsoluteMoistureVoltagePropertyName, drfe);
+            Module.NotifyPropertyQueryError(AnalogModule.MoistureErrorStatusPropertyName, drfe);
+            Module.NotifyPropertyQueryError(AnalogModule.EMTestWeightPropertyName, drfe);
+            Module.NotifyPropertyQueryError(AnalogModule.MoisturePropertyName, drfe);
             commandFinalizer.Finalize(commandId, drfe);
             return true;
         }
@@ -113,15 +112,15 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
                 // other path finishes DIAGNOSTIC_MODE.
                 if(commandFinalizer.HasCommand((int)DeviceCommands.GET_STATIC))
                 {
-                    Module.TrySetPropertyValue(AnalogModule.PROBE_TEMP_PROP_NAME, probeTemperature, true);
-                    Module.TrySetPropertyValue(AnalogModule.SUPPLY_VOLTAGE_PROP_NAME, supplyVoltage, true);
-                    Module.TrySetPropertyValue(AnalogModule.EM_VOLTAGE_PROP_NAME, emVoltage, true);
-                    Module.TrySetPropertyValue(AnalogModule.EM_FREQUENCY_PROP_NAME, emFrequency, true);
-                    Module.TrySetPropertyValue(AnalogModule.MOISTURE_VOLTAGE_PROP_NAME, moistureVoltage, true);
-                    Module.TrySetPropertyValue(AnalogModule.ABS_MOISTURE_VOLTAGE_PROP_NAME, absMoistureVoltage, true);
-                    Module.TrySetPropertyValue(AnalogModule.MOISTURE_ERROR_STATUS_PROP_NAME, errorStatus, true);
-                    Module.TrySetPropertyValue(AnalogModule.EM_WEIGHT_PROP_NAME, emTestWeight, true);
-                    Module.TrySetPropertyValue(AnalogModule.ANALOG_MOISTURE_PROP_NAME, analogMoisture, true);
+                    Module.TrySetPropertyValue(AnalogModule.ProbeTemperaturePropertyName, probeTemperature, true);
+                    Module.TrySetPropertyValue(AnalogModule.SupplyVoltagePropertyName, supplyVoltage, true);
+                    Module.TrySetPropertyValue(AnalogModule.EMVoltagePropertyName, emVoltage, true);
+                    Module.TrySetPropertyValue(AnalogModule.EMFrequencyPropertyName, emFrequency, true);
+                    Module.TrySetPropertyValue(AnalogModule.MoistureVoltagePropertyName, moistureVoltage, true);
+                    Module.TrySetPropertyValue(AnalogModule.AbsoluteMoistureVoltagePropertyName, absMoistureVoltage, true);
+                    Module.TrySetPropertyValue(AnalogModule.MoistureErrorStatusPropertyName, errorStatus, true);
+                    Module.TrySetPropertyValue(AnalogModule.EMTestWeightPropertyName, emTestWeight, true);
+                    Module.TrySetPropertyValue(AnalogModule.MoisturePropertyName, analogMoisture, true);
 
                     // Tests the module property just set above, so the TrySetPropertyValue calls
                     // must stay ahead of this check.
@@ -131,7 +130,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
                         // the display name, value and short unit of the moisture property.
                         if (Module.FailTareCommandOnWarning)
                         {
-                            var property = Module.GetProperty(AnalogModule.ANALOG_MOISTURE_PROP_NAME);
+                            var property = Module.GetProperty(AnalogModule.MoisturePropertyName);
                             string value = DevicePropertyFormatter.GetConvertedValueAsStringInDisplayUnits(property, analogMoisture);
                             string unit = DevicePropertyFormatter.ConvertToDisplayUnitsShort(property.DevicePropertyUnits);
                             commandFinalizer.Finalize((int) DeviceCommands.GET_STATIC,
@@ -145,7 +144,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
                         }
                         
                         // Raised after finalizing, whether or not the command was failed.
-                        Module.RaiseTareWarning(new TareWarningEventArgs(analogMoisture, Module.GetProperty(AnalogModule.ANALOG_MOISTURE_PROP_NAME), Module.ModuleName));
+                        Module.RaiseTareWarning(new TareWarningEventArgs(analogMoisture, Module.GetProperty(AnalogModule.MoisturePropertyName), Module.ModuleName));
                     }
                     else
                     {
@@ -158,15 +157,15 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
                     // runs assign the module's properties directly.
                     if(commandFinalizer.WasCommandExecutedInDiagnosticMode((int)DeviceCommands.DIAGNOSTIC_MODE))
                     {
-                        Module.TrySetPropertyValue(AnalogModule.PROBE_TEMP_PROP_NAME, probeTemperature, true);
-                        Module.TrySetPropertyValue(AnalogModule.SUPPLY_VOLTAGE_PROP_NAME, supplyVoltage, true);
-                        Module.TrySetPropertyValue(AnalogModule.EM_VOLTAGE_PROP_NAME, emVoltage, true);
-                        Module.TrySetPropertyValue(AnalogModule.EM_FREQUENCY_PROP_NAME, emFrequency, true);
-                        Module.TrySetPropertyValue(AnalogModule.MOISTURE_VOLTAGE_PROP_NAME, moistureVoltage, true);
-                        Module.TrySetPropertyValue(AnalogModule.ABS_MOISTURE_VOLTAGE_PROP_NAME, absMoistureVoltage, true);
-                        Module.TrySetPropertyValue(AnalogModule.MOISTURE_ERROR_STATUS_PROP_NAME, errorStatus, true);
-                        Module.TrySetPropertyValue(AnalogModule.EM_WEIGHT_PROP_NAME, emTestWeight, true);
-                        Module.TrySetPropertyValue(AnalogModule.ANALOG_MOISTURE_PROP_NAME, analogMoisture, true);
+                        Module.TrySetPropertyValue(AnalogModule.ProbeTemperaturePropertyName, probeTemperature, true);
+                        Module.TrySetPropertyValue(AnalogModule.SupplyVoltagePropertyName, supplyVoltage, true);
+                        Module.TrySetPropertyValue(AnalogModule.EMVoltagePropertyName, emVoltage, true);
+                        Module.TrySetPropertyValue(AnalogModule.EMFrequencyPropertyName, emFrequency, true);
+                        Module.TrySetPropertyValue(AnalogModule.MoistureVoltagePropertyName, moistureVoltage, true);
+                        Module.TrySetPropertyValue(AnalogModule.AbsoluteMoistureVoltagePropertyName, absMoistureVoltage, true);
+                        Module.TrySetPropertyValue(AnalogModule.MoistureErrorStatusPropertyName, errorStatus, true);
+                        Module.TrySetPropertyValue(AnalogModule.EMTestWeightPropertyName, emTestWeight, true);
+                        Module.TrySetPropertyValue(AnalogModule.MoisturePropertyName, analogMoisture, true);
                         Module.LogDiagnosticData();
                     }
                     else

@@ -2,9 +2,8 @@ using System;
 using ELBELIA.Devices.HM800.Modules;
 using ELBELIA.Devices.Properties;
 using System.Text;
-using SELVEREN.Common.Extensions;
 using System.Linq;
-using SELVEREN.Common.Units;
+using JS.Common.Units;
 
 namespace ELBELIA.Devices.HM800.Commands.Handlers
 {

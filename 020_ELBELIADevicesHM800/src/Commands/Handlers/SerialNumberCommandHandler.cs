@@ -1,5 +1,4 @@
 using ELBELIA.Devices.HM800.Modules;
-using SELVEREN.Common.Extensions;
 using System;
 using System.Linq;
 using System.Text;

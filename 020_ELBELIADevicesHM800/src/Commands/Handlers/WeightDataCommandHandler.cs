@@ -173,7 +173,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
 
                             commandFinalizer.Finalize(Commands.Common.GetWeight, new System.Exception(
                                 string.Format(System.Globalization.CultureInfo.CurrentCulture,
-                                Properties.Resource.TareWarning_OutOfTareFormatMessage, dp.DisplayName, convertedValue, units)));
+                                Devices.Properties.Resource.TareWarning_OutOfTareFormatMessage, dp.DisplayName, convertedValue, units)));
                         }
                         else
                         {

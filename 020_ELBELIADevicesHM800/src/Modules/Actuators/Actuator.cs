@@ -1,5 +1,4 @@
 using ELBELIA.Devices.Actuators;
-using JS.Common.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -350,7 +349,7 @@ namespace ELBELIA.Devices.HM800.Modules.Actuators
     /// Returns an object that may be used to wait for completion and then check the execstats/result
     /// returned from the GMA (such as device invalid or disconnection, etc...)
     /// </returns>
-    public virtual IDeviceCommandResult Close(DeviceCommandCallback callback)
+    public virtual IDeviceCommandResult Close(DeviceCommandCallback callback = null)
     {
       return CommandExecutor.Close(CloseActuator, callback);
     }
@@ -366,7 +365,7 @@ namespace ELBELIA.Devices.HM800.Modules.Actuators
     /// Returns an object that may be used to wait for completion and then check the execstats/result
     /// returned from the GMA (such as device invalid or disconnection, etc...)
     /// </returns>
-    public virtual IDeviceCommandResult Cycle(DeviceCommandCallback callback)
+    public virtual IDeviceCommandResult Cycle(DeviceCommandCallback callback = null)
     {
       return CommandExecutor.CycleOpen(CycleOpenActuator, callback);
     }
@@ -382,7 +381,7 @@ namespace ELBELIA.Devices.HM800.Modules.Actuators
     /// Returns an object that may be used to wait for completion and then check the execstats/result
     /// returned from the GMA (such as device invalid or disconnection, etc...)
     /// </returns>
-    public virtual IDeviceCommandResult Open(DeviceCommandCallback callback)
+    public virtual IDeviceCommandResult Open(DeviceCommandCallback callback = null)
     {
       return CommandExecutor.Open(OpenActuator, callback);
     }

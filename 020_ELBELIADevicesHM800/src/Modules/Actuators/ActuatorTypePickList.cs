@@ -27,24 +27,24 @@ namespace ELBELIA.Devices.HM800.Modules.Actuators
       // initializer throw.
       _actuatorTypesMap = new Dictionary<string, ActuatorType>
                             {
-                                {Properties.Resource.PneumaticActuator , ActuatorType.PneumaticType},
-                                {Properties.Resource.HighCapacityPneumatic, ActuatorType.HighCapacityPneumaticType},
-                                {Properties.Resource.GrainGagePneumaticActuator , ActuatorType.GrainGageType},
-                                {Properties.Resource.ElectorMechanicalActuator , ActuatorType.InductiveType},
-                                {Properties.Resource.HydraulicActuator , ActuatorType.HydraulicType},
-                                {Properties.Resource.WiperMotorActuator, ActuatorType.WiperMotorType},
-                                {Properties.Resource.DualActuatorType, ActuatorType.DualAirType},
-                                {Properties.Resource.DisabledActuator, ActuatorType.DisabledType},
+                                {Devices.Properties.Resource.PneumaticActuator , ActuatorType.PneumaticType},
+                                {Devices.Properties.Resource.HighCapacityPneumatic, ActuatorType.HighCapacityPneumaticType},
+                                {Devices.Properties.Resource.GrainGagePneumaticActuator , ActuatorType.GrainGageType},
+                                {Devices.Properties.Resource.ElectorMechanicalActuator , ActuatorType.InductiveType},
+                                {Devices.Properties.Resource.HydraulicActuator , ActuatorType.HydraulicType},
+                                {Devices.Properties.Resource.WiperMotorActuator, ActuatorType.WiperMotorType},
+                                {Devices.Properties.Resource.DualActuatorType, ActuatorType.DualAirType},
+                                {Devices.Properties.Resource.DisabledActuator, ActuatorType.DisabledType},
                             };
 
       // A unipolar module offers only the grain gage, dual air and disabled types.
       if (isUnipolar)
       {
-        _actuatorTypesMap.Remove(Properties.Resource.PneumaticActuator);
-        _actuatorTypesMap.Remove(Properties.Resource.HighCapacityPneumatic);
-        _actuatorTypesMap.Remove(Properties.Resource.ElectorMechanicalActuator);
-        _actuatorTypesMap.Remove(Properties.Resource.HydraulicActuator);
-        _actuatorTypesMap.Remove(Properties.Resource.WiperMotorActuator);
+        _actuatorTypesMap.Remove(Devices.Properties.Resource.PneumaticActuator);
+        _actuatorTypesMap.Remove(Devices.Properties.Resource.HighCapacityPneumatic);
+        _actuatorTypesMap.Remove(Devices.Properties.Resource.ElectorMechanicalActuator);
+        _actuatorTypesMap.Remove(Devices.Properties.Resource.HydraulicActuator);
+        _actuatorTypesMap.Remove(Devices.Properties.Resource.WiperMotorActuator);
       }
     }
     #endregion

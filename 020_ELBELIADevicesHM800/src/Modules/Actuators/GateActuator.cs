@@ -316,7 +316,7 @@ namespace ELBELIA.Devices.HM800.Modules.Actuators
         /// With type None no command reaches the module. A result completed with success is
         /// returned, so callers see no failure, only a logged warning.
         /// </summary>
-        public override IDeviceCommandResult Close(DeviceCommandCallback callback)
+        public override IDeviceCommandResult Close(DeviceCommandCallback callback = null)
         {
             if (ActuatorType == ActuatorType.None)
             {
@@ -336,7 +336,7 @@ namespace ELBELIA.Devices.HM800.Modules.Actuators
             return base.Close(callback);
         }
 
-        public override IDeviceCommandResult Cycle(DeviceCommandCallback callback)
+        public override IDeviceCommandResult Cycle(DeviceCommandCallback callback = null)
         {
             if (ActuatorType == ActuatorType.None)
             {
@@ -354,7 +354,7 @@ namespace ELBELIA.Devices.HM800.Modules.Actuators
             return base.Cycle(callback);
         }
 
-        public override IDeviceCommandResult Open(DeviceCommandCallback callback)
+        public override IDeviceCommandResult Open(DeviceCommandCallback callback = null)
         {
             if (ActuatorType == ActuatorType.None)
             {

@@ -7,17 +7,16 @@ using System.Threading;
 using System.Threading.Tasks;
 using ELBELIA.Devices.Actuators;
 using ELBELIA.Devices.DeviceProperties;
-using ELBELIA.Devices.ZALVEZO.CAN;
-using ELBELIA.Devices.ZALVEZO.CAN.IO;
-using ELBELIA.Devices.ZALVEZO.Commands.CAN;
-using ELBELIA.Devices.ZALVEZO.Data;
-using ELBELIA.Devices.ZALVEZO.Modules;
-using ELBELIA.Devices.ZALVEZO.Modules.Actuators;
-using ELBELIA.Devices.ZALVEZO.Properties;
+using ELBELIA.Devices.HM800.CAN;
+using ELBELIA.Devices.HM800.CAN.IO;
+using ELBELIA.Devices.HM800.Commands.CAN;
+using ELBELIA.Devices.HM800.Modules;
+using ELBELIA.Devices.HM800.Modules.Actuators;
+using ELBELIA.Devices.HM800.Properties;
 using ELBELIA.Devices.Properties;
 using ELBELIA.Devices.Scripting;
 
-namespace ELBELIA.Devices.ZALVEZO
+namespace ELBELIA.Devices.HM800
 {
     /// <summary>
     ///     A ZALVEZO device that represents a classic (pre-pro) device.

@@ -11,7 +11,7 @@ namespace ELBELIA.Devices.HM800.CAN.IO.Emulator.ISO11783Legacy
 	/// </summary>
 	[Serializable]
 	[XmlType(TypeName = "AdvancedReply")]
-	[XmlRoot(ElementName = "AdvancedReply", Namespace = "urn:juniper:alta:hm800emulator", IsNullable = false)]
+	[XmlRoot(ElementName = "AdvancedReply", Namespace = "urn:example:hm800emulator", IsNullable = false)]
 	public class AdvancedReply : EmulatorAction
 	{
 		/// <summary>

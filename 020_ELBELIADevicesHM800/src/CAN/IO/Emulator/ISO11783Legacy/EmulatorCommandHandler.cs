@@ -15,7 +15,7 @@ namespace ELBELIA.Devices.HM800.CAN.IO.Emulator.ISO11783Legacy
 	/// </summary>
 	[Serializable]
 	[XmlType(TypeName = "Handler")]
-	[XmlRoot(ElementName = "Handler", Namespace = "urn:juniper:alta:hm800emulator", IsNullable = false)]
+	[XmlRoot(ElementName = "Handler", Namespace = "urn:example:hm800emulator", IsNullable = false)]
 	public class EmulatorCommandHandler : EmulatorObject
 	{
 		private Dictionary<byte, Timer> _timers = new Dictionary<byte, Timer>();

@@ -11,7 +11,7 @@ namespace ELBELIA.Devices.HM800.CAN.IO.Emulator.ISO11783Legacy
     /// </summary>
     [Serializable]
     [XmlType("UnsolicitedResponse")]
-    [XmlRoot("UnsolicitedResponse", Namespace = "urn:velviza:alta:hm800emulator", IsNullable = false)]
+    [XmlRoot("UnsolicitedResponse", Namespace = "urn:example:hm800emulator", IsNullable = false)]
     public class UnsolicitedResponse : EmulatorObject
     {
         #region Properties

@@ -9,7 +9,7 @@ namespace ELBELIA.Devices.HM800.CAN.IO.Emulator.ISO11783Legacy
     /// </summary>
     [Serializable]
     [XmlType("Setter")]
-    [XmlRoot("Setter", Namespace = "urn:velviza:alta:hm800emulator", IsNullable = false)]
+    [XmlRoot("Setter", Namespace = "urn:example:hm800emulator", IsNullable = false)]
     public class VariableSetter : EmulatorAction
     {
         #region Properties

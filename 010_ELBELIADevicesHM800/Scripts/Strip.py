@@ -1,0 +1,9 @@
+# Strip cycle: weighs the grain without reading moisture, then empties the bucket.
+import clr
+clr.AddReference("ELBELIA.Devices.HM800")
+from ELBELIA.Devices.HM800.Python import HM800ActuatorControlModule, HM800DataControlModule
+
+gates = HM800ActuatorControlModule.ActuatorControl(device, logger)
+gates.cycle(actuator_module1.Actuator1)
+HM800DataControlModule.DataControl(device, logger).get_weight()
+gates.cycle(actuator_module1.Actuator2)

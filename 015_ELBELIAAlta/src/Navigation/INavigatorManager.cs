@@ -1,0 +1,14 @@
+using System;
+
+namespace ELBELIA.Alta.Navigation
+{
+    /// <summary>
+    /// Holds the navigator of the running harvest or note taking.
+    /// </summary>
+    public interface INavigatorManager
+    {
+        event EventHandler NavigatorChanged;
+
+        INavigator Navigator { get; }
+    }
+}

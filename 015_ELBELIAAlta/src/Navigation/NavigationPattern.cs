@@ -1,0 +1,10 @@
+namespace ELBELIA.Alta.Navigation
+{
+    public enum NavigationPattern
+    {
+        None,
+        Serpentine,
+        Sequential,
+        Circular
+    }
+}

@@ -1,0 +1,8 @@
+namespace ELBELIA.Alta.Navigation
+{
+    public enum NavigationSequenceDirection
+    {
+        Forward,
+        Backward
+    }
+}

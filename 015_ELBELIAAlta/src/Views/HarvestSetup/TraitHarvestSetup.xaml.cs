@@ -1,0 +1,10 @@
+namespace ELBELIA.Alta.Views.HarvestSetup
+{
+    public partial class TraitHarvestSetup : IView
+    {
+        public TraitHarvestSetup()
+        {
+            InitializeComponent();
+        }
+    }
+}

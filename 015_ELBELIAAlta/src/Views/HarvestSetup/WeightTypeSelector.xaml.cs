@@ -1,0 +1,10 @@
+namespace ELBELIA.Alta.Views.HarvestSetup
+{
+    public partial class WeightTypeSelector : IView
+    {
+        public WeightTypeSelector()
+        {
+            InitializeComponent();
+        }
+    }
+}

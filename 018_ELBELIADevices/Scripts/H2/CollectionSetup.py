@@ -1,0 +1,2 @@
+# Runs before collection starts; the H2 needs no set-up of its own.
+pass

@@ -1,0 +1,2 @@
+# Runs once the modules are validated: initializes the gateway.
+h2.initialize()

@@ -1,0 +1,2 @@
+# Flush cycle of the left side.
+h2.cycle(True)

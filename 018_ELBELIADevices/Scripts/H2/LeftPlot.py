@@ -1,0 +1,2 @@
+# Plot cycle of the left side.
+h2.cycle(True)

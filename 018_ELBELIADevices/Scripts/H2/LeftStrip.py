@@ -1,0 +1,2 @@
+# Strip cycle of the left side.
+h2.cycle(True)

@@ -1,0 +1,2 @@
+# Flush cycle of the right side.
+h2.cycle(True)

@@ -1,0 +1,2 @@
+# Strip cycle of the right side.
+h2.cycle(True, True)

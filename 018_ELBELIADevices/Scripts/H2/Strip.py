@@ -1,0 +1,2 @@
+# Strip cycle of a single gauge.
+h2.cycle(True)

@@ -1,0 +1,68 @@
+using ELBELIA.Alta.Map;
+using ELBELIA.Alta.Spatial;
+using ELBELIA.Alta.Storage.Map;
+using ELBELIA.Alta.Storage.Map.SQLite;
+using JS.Common.Csv;
+using Xunit;
+
+namespace ELBELIA.Tests.AltaCore;
+
+/// <summary>A CSV map imported into a SQLite map file and exported again, as the import and export screens do.</summary>
+public sealed class MapImportExportTests : IDisposable
+{
+    private readonly string _folder = Path.Combine(Path.GetTempPath(), "elbelia-csv-" + Guid.NewGuid().ToString("N"));
+    private readonly JS.Common.Logging.ILogger _logger = new JS.Common.DebugLogger();
+    private readonly IMapStorage _map;
+
+    public MapImportExportTests()
+    {
+        Directory.CreateDirectory(_folder);
+        var lines = new[] { "Range,Row,Entry,Weight,Height", "1,1,A,10.5,20", "1,2,B,11,21", "2,1,C,12,22", "2,2,D,13.5,23" };
+        var payload = new CsvPayload(lines[0].Split(','), lines.Skip(1).Select(l => (IList<string>)l.Split(',')).ToList());
+        var analysis = new CsvImportAnalysis(payload, _logger);
+        analysis.RunAnalysis();
+        var rangeRow = analysis.FindBestRangeRowCandidates();
+
+        var factory = new MapFactory();
+        factory.RegisterExtension(".hmf", new SQLiteMapFactory());
+        var size = new MapSize(analysis.DetermineSize(rangeRow.Item1), analysis.DetermineSize(rangeRow.Item2));
+        _map = factory.CreateMap(new MapInfo("Field", size, new PlotPosition(1, 1)), Path.Combine(_folder, "Field.hmf"));
+        new CsvMapImporter(analysis, _logger).Import(_map, rangeRow.Item1, rangeRow.Item2, CancellationToken.None, new List<string> { "Weight", "Height" });
+    }
+
+    public void Dispose()
+    {
+        _map.Dispose();
+        Directory.Delete(_folder, true);
+    }
+
+    [Fact]
+    public void Import_makes_a_plot_per_line_with_its_identifiers_and_traits()
+    {
+        Assert.Equal(new MapSize(2, 2), _map.GetMapInfo().MapSize);
+        Assert.All(new[] { new PlotKey(1, 1), new PlotKey(1, 2), new PlotKey(2, 1), new PlotKey(2, 2) }, key => Assert.NotNull(_map.GetPlot(key)));
+        Assert.Equal("B", _map.GetIdentifierData(new IdentifierDataKey("Entry", new PlotKey(1, 2))).Value);
+        Assert.Equal(DataType.Int, _map.GetTrait("Height").DataType);
+        Assert.Equal(22, _map.GetTraitData(new TraitDataKey("Height", new PlotKey(2, 1))).NumericValue);
+        // Weight is read in pounds and stored in grams.
+        Assert.Equal(11 * 453.59237, _map.GetWeightData(new PlotKey(1, 2)).Value, 3);
+    }
+
+    [Fact]
+    public void Export_writes_the_range_and_row_the_identifiers_and_the_traits_of_every_plot()
+    {
+        var attributes = new List<SpatialAttribute>
+        {
+            new SpatialAttribute(_map.GetIdentifier("RangeRow")),
+            new SpatialAttribute(_map.GetIdentifier("Entry")),
+            new SpatialAttribute(_map.GetTrait("Weight")),
+            new SpatialAttribute(_map.GetTrait("Height"))
+        };
+        var file = Path.Combine(_folder, "Field.csv");
+
+        new MapExporter(_map, null, attributes, _logger).Export(file);
+
+        Assert.Equal(new[] { "Range,Row,Entry,Weight (kg),Height", "1,1,A,4.76,20", "2,1,C,5.44,22", "1,2,B,4.99,21", "2,2,D,6.12,23" },
+            File.ReadAllLines(file));
+    }
+}

@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using ELBELIA.Devices;
+using ELBELIA.Devices.HM800;
+using ELBELIA.Devices.HM800.CAN.IO;
+using Xunit;
+
+namespace ELBELIA.Tests.Devices.HM800
+{
+    /// <summary>
+    /// Runs part 020's CAN layer on its legacy emulator, loaded from the Emulator.xml the HM800
+    /// plugin ships (010_ELBELIADevicesHM800/Settings), as a Single HiCap.
+    /// </summary>
+    public class HM800EmulatorTests : IDisposable
+    {
+        private const byte Analog = 0x30;
+        private readonly CanCommunication _can;
+        private readonly BlockingCollection<HM800CommandReplyEventArgs> _replies = new BlockingCollection<HM800CommandReplyEventArgs>();
+        private readonly BlockingCollection<HM800CommandErrorEventArgs> _errors = new BlockingCollection<HM800CommandErrorEventArgs>();
+
+        public HM800EmulatorTests()
+        {
+            _can = new CanCommunication(new NoDeviceChanges(), new CanCommunication.DefaultCanPortProvider(), new TraceDeviceLogger("HM800"))
+            {
+                EnableEmulator = true,
+                EmulatorDirectory = EmulatorFile(),
+            };
+            _can.CommandReplyReceived += (s, e) => _replies.Add(e);
+            _can.CommandErrorReceived += (s, e) => _errors.Add(e);
+            _can.Enable(new byte[] { 0x20, Analog, 0x40 });
+        }
+
+        public void Dispose() => _can.Disable();
+
+        private static string EmulatorFile([CallerFilePath] string sourceFile = "")
+        {
+            var dir = new DirectoryInfo(Path.GetDirectoryName(sourceFile));
+            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "ELBELIA.sln")))
+                dir = dir.Parent;
+            Assert.NotNull(dir);
+            return Path.Combine(dir.FullName, "010_ELBELIADevicesHM800", "Settings", "Emulator.xml");
+        }
+
+        private HM800CommandReplyEventArgs Send(byte commandId, params byte[] data)
+        {
+            Assert.Equal((int)HM800CommandCode.CommandAccepted, _can.SendCommand(Analog, commandId, data, 1000));
+            Assert.True(_replies.TryTake(out var reply, 2000), $"no reply to command {commandId:X2}");
+            return reply;
+        }
+
+        [Fact]
+        public void EnableOpensTheEmulatorWithTheGaugesModules()
+        {
+            Assert.True(_can.IsEnabled);
+            Assert.Equal(new byte[] { 0x20, 0x30, 0x40 }, _can.ConnectedModules.ToArray());
+        }
+
+        [Fact]
+        public void BuildInfoReplyCarriesAVersionThatMeetsTheFirmwareRequirement()
+        {
+            var reply = Send(CanKernelCommandIds.GetFirmwareBuildNumber);
+            var data = reply.GetData();
+
+            Assert.Equal(CanKernelCommandIds.GetFirmwareBuildNumber, reply.CommandId);
+            Assert.Equal(Analog, reply.Address);
+            Assert.Equal(6, data.Length);
+            Assert.True(new Version(data[1], data[2]) >= new Version(4, 76));
+        }
+
+        [Fact]
+        public void WeightAndMoistureRepliesDecodeToTheEmulatedReadings()
+        {
+            var weight = Send(0x7A, 0x03, 0xE8).GetData();
+            var moisture = Send(0x7B).GetData();
+
+            Assert.Equal(5.5f, EndianAwareBitConverter.ToSingle(weight, 0, Endianness.Little));
+            Assert.Equal(1550, EndianAwareBitConverter.ToInt16(moisture, 12, Endianness.Little));
+        }
+
+        [Fact]
+        public void MoistureCurvePartIsChosenByTheRequestedPart()
+        {
+            var part2 = Send(0x76, 2).GetData();
+
+            Assert.Equal(2, part2[0]);
+            Assert.Equal(1000, EndianAwareBitConverter.ToInt16(part2, 1, Endianness.Little));
+        }
+
+        [Fact]
+        public void CommandTheEmulatorDoesNotAnswerFailsWithATimeout()
+        {
+            Assert.Equal((int)HM800CommandCode.CommandAccepted, _can.SendCommand(Analog, 0x7C, new byte[6], 200));
+
+            Assert.True(_errors.TryTake(out var error, 3000));
+            Assert.Equal(0x7C, error.CommandId);
+            Assert.Equal((int)HM800CommandCode.AcknowledgeTimedOut, error.HMErrorCode);
+        }
+
+        private sealed class NoDeviceChanges : IDeviceChangeNotifier
+        {
+            public event EventHandler<DeviceChangedEventArgs> DeviceChanged { add { } remove { } }
+        }
+    }
+}
