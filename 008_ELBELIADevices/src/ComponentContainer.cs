@@ -156,6 +156,12 @@ namespace ELBELIA.Devices
             }
 
             property.Container = this;
+            if (property.Group != null)
+            {
+                // A setting made with its group is listed among the settings of that group.
+                RegisterSetting(property, property.Group);
+            }
+
             return property;
         }
 

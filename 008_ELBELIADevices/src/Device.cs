@@ -101,22 +101,23 @@ namespace ELBELIA.Devices
                         throw new DeviceEnableException(string.Format(Properties.Resource.DeviceCouldNotBeEnabled, DisplayName));
                     }
 
+                    IsEnabled = true;
                     OnEnabled();
                 }
                 catch (DeviceEnableException exception)
                 {
+                    IsEnabled = false;
                     Logger.Error(exception.Message, exception);
                     DisableAfterFailedEnable();
                     throw;
                 }
                 catch (Exception exception)
                 {
+                    IsEnabled = false;
                     Logger.Error(exception.Message, exception);
                     DisableAfterFailedEnable();
                     throw new DeviceEnableException(exception.Message, exception);
                 }
-
-                IsEnabled = true;
             }
 
             RaiseDeviceEnabled(new EnabledEventArgs(this, false));

@@ -122,16 +122,16 @@ namespace ELBELIA.Devices
     /// </summary>
     public enum GrainGageDataType
     {
-        Default,
         Plot,
-        PlotSummary,
+        Default = Plot,
+        PlotSummary = Plot,
         Cycle,
+        Final = Cycle,
+        Full = Cycle,
         SubCycle,
-        Sub,
-        SubSampleData,
-        Final,
-        Full,
-        LoadCell,
+        Sub = SubCycle,
+        SubSampleData = SubCycle,
+        LoadCell = SubCycle,
         Moisture,
         PrimaryMoisture
     }

@@ -24,6 +24,17 @@ namespace ELBELIA.Devices
     }
 
     /// <summary>
+    /// Thrown when a device cannot be set up for collection.
+    /// </summary>
+    public class CollectionSetupException : Exception
+    {
+        public CollectionSetupException(string message)
+            : base(message)
+        {
+        }
+    }
+
+    /// <summary>
     /// Thrown when modules did not answer while the device was being enabled.
     /// </summary>
     public class ModuleCommunicationFailedException : DeviceEnableException

@@ -427,14 +427,7 @@ namespace ELBELIA.Devices
 
             var observer = CurrentObserver;
             var flush = collectionMode == CollectionMode.Flush;
-            IsCycling = true;
-            CurrentCycle++;
-            if (CurrentCycle == 1)
-            {
-                OnPlotStarted(observer, CurrentCycle);
-            }
-
-            OnCycleStarted(observer, CurrentCycle, flush);
+            StartCycle(observer, flush);
             var scriptType = GetCycleScriptType(collectionMode);
             if (!QueueScript(scriptType, observer))
             {
@@ -456,8 +449,26 @@ namespace ELBELIA.Devices
             }
         }
 
+        private void StartCycle(int observer, bool flush)
+        {
+            IsCycling = true;
+            CurrentCycle++;
+            if (CurrentCycle == 1)
+            {
+                OnPlotStarted(observer, CurrentCycle);
+            }
+
+            OnCycleStarted(observer, CurrentCycle, flush);
+        }
+
+        /// <summary>A cycle script the device queued by itself (not through Cycle) starts a cycle.</summary>
         protected virtual void OnCycleScriptStarted(object sender, CycleScriptStartingEventArgs e)
         {
+            if (!IsCycling && e.Observer == CurrentObserver)
+            {
+                StartCycle(e.Observer, e.ScriptType == CycleScriptType.Flush);
+            }
+
             ForEachAttachment(a => a.PreScriptHook(e.Observer, e.ScriptType));
         }
 

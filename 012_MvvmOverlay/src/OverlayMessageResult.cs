@@ -9,6 +9,7 @@ namespace Mvvm.Overlay
         OK,
         Cancel,
         Yes=6,
-        No
+        No,
+        ExplicitStateChange
     }
 }

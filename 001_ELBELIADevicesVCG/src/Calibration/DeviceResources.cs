@@ -18,13 +18,13 @@ namespace ELBELIA.Devices.VCG.Calibration
                 return files.First();
             }
 
-            files = Directory.GetFiles(Path.GetFullPath(Path.Combine(gateway.DeviceRoot, @"..\..\HM800\Resources\Videos")), searchString);
+            files = Directory.GetFiles(Path.GetFullPath(Path.Combine(gateway.DeviceRoot, "..", "..", "HM800", "Resources", "Videos")), searchString);
             if (files.Length > 0)
             {
                 return files.First();
             }
 
-            files = Directory.GetFiles(Path.GetFullPath(Path.Combine(gateway.DeviceRoot, @"..\..\HM800\Resources")), searchString);
+            files = Directory.GetFiles(Path.GetFullPath(Path.Combine(gateway.DeviceRoot, "..", "..", "HM800", "Resources")), searchString);
             if (files.Length > 0)
             {
                 return files.First();

@@ -37,7 +37,7 @@ namespace ELBELIA.Devices.Actuators
     }
 
     /// <summary>How an actuation ended.</summary>
-    public enum ActuationResult
+    public enum ActuationResult : byte
     {
         Success,
         NormalCompletion,

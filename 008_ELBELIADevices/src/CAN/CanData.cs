@@ -94,7 +94,7 @@ namespace ELBELIA.Devices
         /// </summary>
         public byte NodeId { get; private set; }
 
-        public DateTime Timestamp { get; set; }
+        public DateTime? Timestamp { get; set; }
 
         /// <summary>
         /// The CANopen COB-ID: function code &lt;&lt; 7 | node id.

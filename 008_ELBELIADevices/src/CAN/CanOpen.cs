@@ -26,7 +26,6 @@ namespace ELBELIA.Devices
 
         Tpdo2 = 5,
         TransmitPdo2 = Tpdo2,
-        RPDO2PointValue = Tpdo2,
 
         Rpdo2 = 6,
 
@@ -38,6 +37,7 @@ namespace ELBELIA.Devices
 
         Tpdo4 = 9,
         TPDO4 = Tpdo4,
+        RPDO2PointValue = Tpdo4,
 
         Rpdo4 = 10,
 

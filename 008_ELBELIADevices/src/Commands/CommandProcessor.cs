@@ -23,6 +23,7 @@ namespace ELBELIA.Devices.Commands
         private readonly Dictionary<int, IDeviceCommandResult> _unobserved = new Dictionary<int, IDeviceCommandResult>();
         private readonly HashSet<DeviceCommandResult> _registeredResults = new HashSet<DeviceCommandResult>();
         private readonly HashSet<int> _diagnosticKeys = new HashSet<int>();
+        private readonly Dictionary<int, object> _expiringLocks = new Dictionary<int, object>();
 
         public CommandProcessor(IDeviceLogger logger)
         {
@@ -149,6 +150,15 @@ namespace ELBELIA.Devices.Commands
         public bool CompleteCommand(int key, Exception exception)
         {
             return CompleteCommand(key, exception, false);
+        }
+
+        /// <summary>
+        /// Completes every result pending under the key successfully, marked as completed
+        /// synchronously when asked.
+        /// </summary>
+        public bool CompleteCommand(int key, bool completedSynchronously)
+        {
+            return CompleteCommand(key, null, completedSynchronously);
         }
 
         private bool CompleteCommand(int key, Exception exception, bool completedSynchronously)
@@ -281,6 +291,33 @@ namespace ELBELIA.Devices.Commands
                 existingLockKey = key;
                 return true;
             }
+        }
+
+        /// <summary>
+        /// As TryLockKey; with expire, a command of the key still pending timeout ms after the
+        /// lock is taken fails as timed out, which frees the lock (unless the key was locked again).
+        /// </summary>
+        public bool TryLockKey(int key, out int existingLockKey, bool expire, int timeout, params int[] exclusiveKeys)
+        {
+            if (!TryLockKey(key, out existingLockKey, exclusiveKeys))
+                return false;
+            if (!expire)
+                return true;
+
+            var token = new object();
+            lock (_gate)
+                _expiringLocks[key] = token;
+            Task.Delay(timeout).ContinueWith(t =>
+            {
+                lock (_gate)
+                {
+                    if (!_expiringLocks.TryGetValue(key, out var current) || current != token)
+                        return;
+                    _expiringLocks.Remove(key);
+                }
+                CompleteCommand(key, new DeviceCommandTimedOutException($"The lock of command key {key} expired after {timeout} ms."), false);
+            }, TaskScheduler.Default);
+            return true;
         }
 
         /// <summary>

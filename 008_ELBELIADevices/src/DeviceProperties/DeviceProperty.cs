@@ -313,7 +313,17 @@ namespace ELBELIA.Devices.DeviceProperties
             var result = QueryPropertyValue();
             if (result != null)
             {
-                await Task.Run(() => result.CommandWaitHandle.WaitOne()).ConfigureAwait(false);
+                if (!result.IsComplete && !result.IsDisposed)
+                {
+                    try
+                    {
+                        await Task.Run(() => result.CommandWaitHandle.WaitOne()).ConfigureAwait(false);
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // The command disposed its handle once it completed.
+                    }
+                }
             }
         }
 
@@ -322,7 +332,17 @@ namespace ELBELIA.Devices.DeviceProperties
             var result = StorePropertyValue();
             if (result != null)
             {
-                await Task.Run(() => result.CommandWaitHandle.WaitOne()).ConfigureAwait(false);
+                if (!result.IsComplete && !result.IsDisposed)
+                {
+                    try
+                    {
+                        await Task.Run(() => result.CommandWaitHandle.WaitOne()).ConfigureAwait(false);
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // The command disposed its handle once it completed.
+                    }
+                }
                 IsStored = result.CompletedSuccessfully;
                 if (IsStored)
                 {

@@ -22,7 +22,7 @@ namespace ELBELIA.Devices.Firmware
     }
 
     /// <summary>The build type a module reports with its build info.</summary>
-    public enum BuildType : byte
+    public enum BuildType
     {
         None = 0,
         Debug = 1,

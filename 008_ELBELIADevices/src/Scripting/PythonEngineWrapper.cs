@@ -174,6 +174,8 @@ namespace ELBELIA.Devices.Scripting
             : base(logger)
         {
             ScriptRunner = scriptRunner;
+            ScriptRunner?.AddVariable(new ScriptVariable("device", this));
+            ScriptRunner?.AddVariable(new ScriptVariable("logger", Logger));
         }
 
         public IDeviceScriptRunner ScriptRunner { get; }

@@ -93,9 +93,9 @@ namespace Mvvm.Overlay.Lightboxes
         {
         }
 
-        protected void HideLightbox(OverlayMessageResult result = OverlayMessageResult.None, BundleEventArgs bundle=null)
+        protected void HideLightbox(OverlayMessageResult resultMessage = OverlayMessageResult.None, BundleEventArgs bundle=null)
         {
-            HideLightbox(new LightboxResult(result, bundle));
+            HideLightbox(new LightboxResult(resultMessage, bundle));
         }
 
         protected void HideLightbox(LightboxResult result)

@@ -153,9 +153,10 @@ namespace ELBELIA.Devices.HM800.Python
         {
             if (finalizer != null)
             {
-                if (result.CommandKey.HasValue)
+                int? commandKey = result?.CommandKey;
+                if (commandKey.HasValue)
                 {
-                    finalizer.Finalize(result.CommandKey.Value, ex);
+                    finalizer.Finalize(commandKey.Value, ex);
                 }
                 else
                 {

@@ -548,13 +548,22 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
         private void SendSubCycleData()
         {
             var data = DataAggregator.SubCycleData;
-            var sync = (ushort)((DataAggregator.CycleData.Counter << 8) | data.Counter);
+            var sync = (ushort)((data.PlotCycleCounter << 8) | data.Counter);
             SendTpdo2(Frame(Tpdo2.SubSampleWeightData, 0,
                 Concat(EndianAwareBitConverter.GetBytes((short)(data.RemainingWeight * 1000 / 5), Endianness.LittleEndian),
                        EndianAwareBitConverter.GetBytes((short)(data.Weight * 1000), Endianness.LittleEndian)), sync, Endianness.BigEndian));
             SendTpdo2(Frame(Tpdo2.SubSampleMoistureTestWeight, 0,
                 Concat(EndianAwareBitConverter.GetBytes((short)(data.Moisture * 100), Endianness.LittleEndian),
                        EndianAwareBitConverter.GetBytes((short)(data.TestWeight * 10), Endianness.LittleEndian)), sync, Endianness.BigEndian));
+            SendEmptyFrames(sync, Endianness.BigEndian, Tpdo2.SubSampleUncompensatedWeightData, Tpdo2.SubSampleLoadCellVoltages, Tpdo2.SubSampleBulkDensity,
+                Tpdo2.SubSampleDependencies1, Tpdo2.SubSampleDependencies2, Tpdo2.SubSampleDependencies3);
+        }
+
+        /// <summary>The frames the host requires of each data level, sent with no readings but the sync.</summary>
+        private void SendEmptyFrames(ushort sync, Endianness syncEndianness, params Tpdo2[] subindexes)
+        {
+            foreach (var subindex in subindexes)
+                SendTpdo2(Frame(subindex, 0, new byte[4], sync, syncEndianness));
         }
 
         private void SendCycleData()
@@ -571,6 +580,8 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
             SendTpdo2(Frame(Tpdo2.CycleMoistureTestWeight, flags,
                 Concat(EndianAwareBitConverter.GetBytes((short)(data.Moisture * 100), Endianness.BigEndian),
                        EndianAwareBitConverter.GetBytes((short)(data.TestWeight * 10), Endianness.BigEndian)), sync, Endianness.LittleEndian));
+            SendEmptyFrames(sync, Endianness.LittleEndian, Tpdo2.CycleUncompensatedWeightData, Tpdo2.CycleLoadCellVoltages, Tpdo2.CycleBulkDensity, Tpdo2.CycleDependencies,
+                Tpdo2.AdditionalCycleLoadCellVoltages);
         }
 
         private void SendPlotData()
@@ -582,6 +593,7 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
             SendTpdo2(Frame(Tpdo2.PlotMoistureTestWeight, 0,
                 Concat(EndianAwareBitConverter.GetBytes((short)(data.Moisture * 100), Endianness.LittleEndian),
                        EndianAwareBitConverter.GetBytes((short)(data.TestWeight * 10), Endianness.LittleEndian)), sync, Endianness.LittleEndian));
+            SendEmptyFrames(sync, Endianness.LittleEndian, Tpdo2.PlotUncompensatedWeightData, Tpdo2.PlotBulkDensity);
         }
 
         /// <summary>

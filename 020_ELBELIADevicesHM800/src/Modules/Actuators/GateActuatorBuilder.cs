@@ -105,6 +105,14 @@ namespace ELBELIA.Devices.HM800.Modules.Actuators
         }
 
         /// <summary>
+        ///     Builds an actuator with or without a stop; one without a stop is unipolar.
+        /// </summary>
+        public GateActuator BuildActuator(int moduleNumber, int actuatorNumber, bool withStop, Func<IActuatorCommands, byte, string, BucketActuatorCommandExecutor> createExecutorFunc = null)
+        {
+            return new GateActuator(moduleNumber, actuatorNumber, (createExecutorFunc ?? CreateBucketActuatorExecutor)(_actuatorCommands, _address, _moduleName), _logger, !withStop);
+        }
+
+        /// <summary>
         ///     Creates the actuator executor function delegate.
         /// </summary>
         /// <param name="actuatorCommands">The actuator commands.</param>

@@ -66,9 +66,7 @@ namespace ELBELIA.Tests.Devices.HM800
         [Fact]
         public void PlotCycleCollectsTheWeightAndMoisture()
         {
-            _device.ScriptRunner.LoadCycleScript(CycleScriptType.Plot, 1,
-                "import clr\nclr.AddReference('ELBELIA.Devices.HM800')\nfrom ELBELIA.Devices.HM800.Python import HM800DataControlModule\n" +
-                "HM800DataControlModule.DataControl(device, logger).get_weight_and_moisture()\n");
+            _device.ScriptRunner.LoadCycleScriptFromFile(CycleScriptType.Plot, 1, Script("Plot.py"));
             Enable();
             var plotted = new ManualResetEventSlim();
             _device.PlotCompleted += (s, e) => plotted.Set();

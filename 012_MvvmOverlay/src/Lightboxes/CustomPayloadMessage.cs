@@ -1,0 +1,24 @@
+using System;
+
+namespace Mvvm.Overlay.Lightboxes
+{
+    /// <summary>
+    /// Lightbox message that carries a payload to the lightbox's view model.
+    /// </summary>
+    public class CustomPayloadMessage<T> : LightboxMessage
+    {
+        public CustomPayloadMessage(T payload, Type viewType) : base(viewType)
+        {
+            Payload = payload;
+        }
+
+        public T Payload { get; }
+    }
+
+    /// <summary>
+    /// Base view model for a lightbox loaded with a <see cref="CustomPayloadMessage{T}"/>.
+    /// </summary>
+    public abstract class GenericLightboxViewModel<T> : LightboxViewModel<CustomPayloadMessage<T>>
+    {
+    }
+}

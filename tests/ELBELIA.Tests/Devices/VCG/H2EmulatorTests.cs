@@ -1,0 +1,166 @@
+using System;
+using System.IO;
+using System.Threading;
+using ELBELIA.Devices;
+using ELBELIA.Devices.VCG;
+using ELBELIA.Devices.VCG.Calibration;
+using Xunit;
+
+namespace ELBELIA.Tests.Devices.VCG
+{
+    /// <summary>
+    /// An H2GrainGage enabled on its own emulator, with the H2 scripts the plugin ships.
+    /// </summary>
+    public sealed class EmulatedH2 : IDisposable
+    {
+        public EmulatedH2(string root = null)
+        {
+            Root = root ?? Path.Combine(Path.GetTempPath(), "h2emu-" + Guid.NewGuid().ToString("N"));
+            // The installed layout: the calibration videos are looked up beside the device and under HM800.
+            var deviceRoot = Path.Combine(Root, "Devices", "H2", "H2GrainGage");
+            var scripts = Path.Combine(deviceRoot, "Scripts");
+            Directory.CreateDirectory(scripts);
+            Directory.CreateDirectory(Path.Combine(deviceRoot, "Resources"));
+            Directory.CreateDirectory(Path.Combine(Root, "Devices", "HM800", "Resources", "Videos"));
+            var shipped = Path.Combine(FindRepoRoot(), "018_ELBELIADevices", "Scripts", "H2");
+            foreach (var file in Directory.GetFiles(shipped, "*.py"))
+                File.Copy(file, Path.Combine(scripts, Path.GetFileName(file)), true);
+
+            Device = new H2GrainGage(Path.Combine(Root, "Config"), deviceRoot) { EnableEmulator = true };
+            Device.Load();
+            if (!Device.Enable().Wait(TimeSpan.FromSeconds(60)))
+                throw new TimeoutException("The emulated H2 was not enabled in time.");
+        }
+
+        public string Root { get; }
+
+        public H2GrainGage Device { get; }
+
+        private static string FindRepoRoot()
+        {
+            var dir = AppContext.BaseDirectory;
+            while (dir != null && !File.Exists(Path.Combine(dir, "ELBELIA.sln")))
+                dir = Path.GetDirectoryName(dir);
+            return dir ?? "/work/main";
+        }
+
+        public bool KeepFiles { get; set; }
+
+        public void Dispose()
+        {
+            Device.Disable().Wait(TimeSpan.FromSeconds(30));
+            Device.Dispose();
+            if (!KeepFiles)
+                try { Directory.Delete(Root, true); } catch (IOException) { }
+        }
+    }
+
+    public class H2EmulatorTests
+    {
+
+        [Fact]
+        public void EnablesWithModulesValidatedAndFirmwareMet()
+        {
+            using var h2 = new EmulatedH2();
+
+            Assert.True(h2.Device.IsEnabled);
+            Assert.True(h2.Device.NodeState.IsOperational());
+            Assert.True(H2GrainGage.FirmwareVersionRequirement.IsSatisfiedBy(h2.Device.DspModule.FirmwareVersion.Version));
+        }
+
+        [Fact]
+        public void HarvestCycleReceivesWeightMoistureAndTestWeight()
+        {
+            using var h2 = new EmulatedH2();
+            var received = new System.Collections.Concurrent.BlockingCollection<GrainGageCycleData>();
+            h2.Device.DataReceived += (s, e) => received.Add(e);
+            h2.Device.CollectionMode = CollectionMode.Harvest;
+            h2.Device.StartCollection();
+
+            h2.Device.Cycle();
+
+            GrainGageCycleData plot = null;
+            while (plot == null && received.TryTake(out var data, TimeSpan.FromSeconds(30)))
+                if (data.DataType == GrainGageDataType.Plot) plot = data;
+            Assert.NotNull(plot);
+            Assert.InRange(plot.Weight.Value, 7500, 8500);
+            Assert.InRange(plot.Moisture.Value, 9, 11);
+            Assert.NotNull(plot.TestWeight);
+        }
+
+        [Fact]
+        public void TareScriptStoresTheWeightTare()
+        {
+            using var h2 = new EmulatedH2();
+            var tare = h2.Device.Commands.WeightSensor.WeightTare;
+            tare.QueryAsync().Wait(5000);
+            var before = tare.Value;
+            var tared = false;
+            h2.Device.Tared += (s, e) => tared = true;
+
+            h2.Device.Tare();
+
+            Assert.True(tared);
+            tare.QueryAsync().Wait(5000);
+            Assert.NotEqual(before, tare.Value);
+        }
+
+        [Fact]
+        public void ActuatorOpensAndCloses()
+        {
+            using var h2 = new EmulatedH2();
+            var actuator = h2.Device.Actuators.Get(ActuatorRole.TopGate);
+
+            actuator.Open().Wait(5000);
+            Assert.True(SpinWait.SpinUntil(() => actuator.IsOpen, 5000));
+            actuator.Close().Wait(5000);
+            Assert.True(SpinWait.SpinUntil(() => actuator.IsClosed, 5000));
+        }
+
+        [Fact]
+        public void SettingIsReadBackAfterSaveAndReload()
+        {
+            string root;
+            double changed;
+            using (var h2 = new EmulatedH2() { KeepFiles = true })
+            {
+                root = h2.Root;
+                var setting = h2.Device.Commands.WeightSensor.WeightTareWarningThreshold;
+                changed = setting.Value + 100;
+                setting.SetValue(changed);
+                h2.Device.SaveSettings();
+            }
+
+            using var reloaded = new EmulatedH2(root);
+            Assert.Equal(changed, reloaded.Device.Commands.WeightSensor.WeightTareWarningThreshold.Value);
+        }
+
+        [Fact]
+        public void WeightCalibrationRunsItsStatesToNewCoefficients()
+        {
+            using var h2 = new EmulatedH2();
+            var weight = h2.Device.Commands.WeightSensor;
+            // Stale values on the host side: the summary state must read the gateway's new ones.
+            weight.LoadCell1Coefficient.TrySetValue(2.5);
+            weight.LoadCell2Coefficient.TrySetValue(2.5);
+            var calibration = new GatewayWeightCalibration(h2.Device);
+
+            var state = calibration.StartCalibration();
+            state.SettingProperties[0].SetValue(5000.0);
+            var states = 0;
+            while (state.CanTransition)
+            {
+                var transition = state.Transition();
+                Assert.Null(transition.Exception);
+                state = transition.NextState;
+                states++;
+            }
+            calibration.CompleteCalibration();
+
+            Assert.IsType<GatewayWeightCalibration.RemoveWeightState>(state);
+            Assert.Equal(5, states);
+            Assert.Equal(1.0, weight.LoadCell1Coefficient.Value);
+            Assert.Equal(1.0, weight.LoadCell2Coefficient.Value);
+        }
+    }
+}
