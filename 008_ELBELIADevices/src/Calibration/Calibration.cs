@@ -30,8 +30,18 @@ namespace ELBELIA.Devices.Calibration
         bool CanExecuteTransition();
     }
 
+    /// <summary>Names and describes a calibration step.</summary>
+    public interface IDescriptor
+    {
+        string Name { get; }
+
+        string DisplayName { get; }
+
+        string Description { get; }
+    }
+
     /// <summary>A moisture (chamber) calibration that can also start again from an existing curve.</summary>
-    public interface IChamberCalibrator : ICalibrator
+    public interface IChamberCalibrator : ICalibrator, IDescriptor
     {
         bool CanRecalibrate { get; }
 

@@ -1,8 +1,8 @@
-// Stand-in for JS.Common.Extensions.ExpressionExtensions: the name of the property an expression reads.
+// Stand-in for the maker's ExpressionExtensions (JS.Common, in System.Linq.Expressions where its callers look for it): the name of the property an expression reads.
 using System;
 using System.Linq.Expressions;
 
-namespace JS.Common.Extensions
+namespace System.Linq.Expressions
 {
     public static class ExpressionExtensions
     {

@@ -1,0 +1,57 @@
+using ELBELIA.Alta.Map;
+using ELBELIA.Alta.Storage.Map;
+using ELBELIA.Alta.Storage.System;
+using ELBELIA.Alta.ViewModels;
+using JS.Common.Logging;
+using Xunit;
+
+namespace ELBELIA.Tests.AltaCore;
+
+public class TraitEditTests
+{
+    private Recorder<ISystemStorage> _systemStorage;
+    private Recorder<IMapStorage> _mapStorage;
+
+    private TraitEditViewModel NewTraitEditor(params Trait[] existingTraits)
+    {
+        Recorder<ILogger>.Create(out var logger);
+        _systemStorage = Recorder<ISystemStorage>.Create(out var systemStorage);
+        _mapStorage = Recorder<IMapStorage>.Create(out var mapStorage);
+        var editor = new TraitEditViewModel(logger, systemStorage, mapStorage);
+        editor.Setup(TraitEditViewModel.EditType.New, null, existingTraits.ToList());
+        return editor;
+    }
+
+    [Theory]
+    [InlineData("")]
+    [InlineData("   ")]
+    [InlineData("Height")]
+    public void A_new_trait_without_a_free_name_is_refused(string name)
+    {
+        var editor = NewTraitEditor(new Trait("Height", "Height", DataType.Float));
+
+        editor.Name = name;
+
+        Assert.True(editor.IsNameInvalid);
+        Assert.False(editor.CanSave());
+        Assert.Throws<InvalidOperationException>(() => editor.Save());
+        Assert.Empty(_systemStorage.CallsTo(nameof(ISystemStorage.SaveTrait)));
+    }
+
+    [Fact]
+    public void A_new_trait_with_a_free_name_is_saved_to_the_system_storage()
+    {
+        var editor = NewTraitEditor(new Trait("Height", "Height", DataType.Float));
+
+        editor.Name = "Lodging";
+        editor.Length = 20;
+        editor.DefaultTraitValue = "none";
+        var trait = editor.Save();
+
+        Assert.Equal("Lodging", trait.Name);
+        Assert.Equal(20, trait.Length);
+        Assert.Equal("none", trait.DefaultValue);
+        Assert.Same(trait, Assert.Single(_systemStorage.CallsTo(nameof(ISystemStorage.SaveTrait)))[0]);
+        Assert.Empty(_mapStorage.CallsTo(nameof(IMapStorage.SaveTrait)));
+    }
+}
