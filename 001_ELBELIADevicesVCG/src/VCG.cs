@@ -64,6 +64,10 @@ namespace ELBELIA.Devices.VCG
             Stopped = 0x04,
             Operational = 0x05,
             PreOperational = 0x7F,
+            // The gateway's own states beside the CANopen ones: operating with TPDO4 held back,
+            // and disabled by the application.
+            OperationalProhibitTpdo4 = 0x85,
+            Disabled = 0x86,
             Unknown = 0xFF
         }
 

@@ -128,7 +128,7 @@ namespace ELBELIA.Devices.VCG
             get { return CanPortImplementation; }
         }
 
-        public IDeviceCommandResult ResetSettings(DeviceCommandCallback callback)
+        public IDeviceCommandResult ResetSettings(DeviceCommandCallback callback = null)
         {
             Logger.Info("Sending factory reset command");
             return VcgCommands.FactoryReset.Send();

@@ -11,7 +11,23 @@ namespace ELBELIA.Devices.VCG
         Triple = 4,
         Stationary = 5,
         ELWS = 6,
-        Generic = 7
+        Generic = 7,
+        // System types the chamber calibration and the diagnostics tell apart.
+        H2 = 8,
+        TwoSensor = 9,
+        FourSensor = 10,
+        FourSensorAdvanced = 11,
+        IHM = 12,
+        IHM2 = 13,
+        HM809 = 14,
+        M800 = 15,
+        H2Trac = 16,
+        MultiGrain = 17,
+        MultiGrainCement = 18,
+        ChamberM3 = 19,
+        UnloaderM3Chamber = 20,
+        SI = 21,
+        ASD = 22
     }
 
     /// <summary>The moisture sensor the gateway reports (SystemInfo MoistureSensorType).</summary>

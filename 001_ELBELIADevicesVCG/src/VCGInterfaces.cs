@@ -34,6 +34,11 @@ namespace ELBELIA.Devices.VCG
         bool IsEnabling { get; }
         GrainGageType GrainGageType { get; }
         IVcgCommands VcgCommands { get; }
+        bool IsGleanModeActive { get; }
+        CciModule CciModule { get; }
+        void EnterGlean();
+        void ExitGlean();
+        void Tare();
         string SettingsRoot { get; }
         string SettingsFilepath { get; }
         bool SkipInitialization { get; set; }
@@ -112,12 +117,17 @@ namespace ELBELIA.Devices.VCG
         IH2VCGCommands Commands { get; }
         string DeviceRoot { get; }
         bool SkipSettingsRefresh { get; set; }
+        int MaxSubSampleCount { get; }
+        IDiagnosticLogger CalibrationLogger { get; set; }
+        double TripWeightThreshold { get; }
         void RunCalibrationCycle();
+        void RunTripCycle();
     }
 
     /// <summary>An H3 grain gage (an H2 with a SCiO sensor).</summary>
     public interface IH3GrainGage : IH2GrainGage
     {
         Scio.ScioModule ScioModule { get; }
+        bool IsScioCommunicationDisabled { get; }
     }
 }

@@ -8,9 +8,7 @@ using ELBELIA.PluginManager.Properties;
 using ELBELIA.Plugins;
 using ELBELIA.Plugins.Hosting;
 using JS.Common;
-using JS.Common.IO.PackagedFiles;
 using JS.Common.Logging;
-using JS.Common.Logging.Appenders;
 
 namespace ELBELIA.PluginManager
 {

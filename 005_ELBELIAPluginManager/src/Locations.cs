@@ -13,7 +13,7 @@ namespace ELBELIA.PluginManager
         {
             get
             {
-                var root = Directory.GetDirectoryRoot(Environment.SystemDirectory);
+                var root = Alta.Locations.Root;
                 return Path.Combine(Path.Combine(root, "AllaLix"), "PluginInstaller");
             }
         }
@@ -38,7 +38,7 @@ namespace ELBELIA.PluginManager
         {
             get
             {
-                var root = Directory.GetDirectoryRoot(Environment.SystemDirectory);
+                var root = Alta.Locations.Root;
                 return Path.Combine(root, "AllaLix", "Melbevo");
             }
         }
@@ -47,7 +47,7 @@ namespace ELBELIA.PluginManager
         {
             get
             {
-                var root = Directory.GetDirectoryRoot(Environment.SystemDirectory);
+                var root = Alta.Locations.Root;
                 return Path.Combine(root, "AllaLix");
             }
         }
@@ -63,6 +63,16 @@ namespace ELBELIA.PluginManager
         public static string SystemFolderPath
         {
             get { return Path.Combine(MelbevoAppDataRoot, SystemFolderName); }
+        }
+
+        public static string MelbevoPluginDirectory
+        {
+            get { return Alta.Locations.MelbevoPluginDirectory; }
+        }
+
+        public static string MelbevoPluginManifests
+        {
+            get { return Alta.Locations.MelbevoPluginManifests; }
         }
 
         private const string SystemFolderName = "System";

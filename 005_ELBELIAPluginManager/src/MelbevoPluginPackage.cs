@@ -112,7 +112,7 @@ namespace ELBELIA.PluginManager
                         mpb.Open();
                         if (mpb.Manifest == null)
                         {
-                            Alta.Core.Logger.WarnFormatted("Failed to find manifest inside of {0}", entry.FileName);
+                            Core.Logger.WarnFormatted("Failed to find manifest inside of {0}", entry.FileName);
                             continue;
                         }
                         manifests.Add(mpb.Manifest);
@@ -154,7 +154,7 @@ namespace ELBELIA.PluginManager
             var start = DateTime.Now;
             var v = GetBundleType(_existingFilePath);
             var delta = DateTime.Now - start;
-            Alta.Core.Logger.DebugFormatted("Time to determine bundletype: {0} ms", delta.TotalMilliseconds);
+            Core.Logger.DebugFormatted("Time to determine bundletype: {0} ms", delta.TotalMilliseconds);
             return v;
         }
 
@@ -196,7 +196,7 @@ namespace ELBELIA.PluginManager
             
             if (File.Exists(filepath))
             {
-                Alta.Core.Logger.WarnFormatted("Overwritting existing file {0}", filepath);
+                Core.Logger.WarnFormatted("Overwritting existing file {0}", filepath);
                 File.Delete(filepath);
             }
             using (var multi = new ZipFile(filepath))
@@ -276,7 +276,7 @@ namespace ELBELIA.PluginManager
             var extractionLocation = singleBundle.ExtractionLocation;
             if (manifest == null)
                 return;
-            Alta.Core.Logger.Info("Beginning uninstall of plugin " + manifest.PluginId);
+            Core.Logger.Info("Beginning uninstall of plugin " + manifest.PluginId);
             var manifestInstallLocation = PluginManifestHelper.GetInstallPath(manifest);
             if (File.Exists(manifestInstallLocation))
                 File.Delete(manifestInstallLocation);
@@ -312,7 +312,7 @@ namespace ELBELIA.PluginManager
                                         catch (Exception ex)
                                         {
 
-                                            Alta.Core.Logger.Error(ex.Message, ex);
+                                            Core.Logger.Error(ex.Message, ex);
                                         }
                                     }
                                 }
@@ -347,7 +347,7 @@ namespace ELBELIA.PluginManager
                     }
                     catch (Exception ex)
                     {
-                        Alta.Core.Logger.Error(ex.Message, ex);
+                        Core.Logger.Error(ex.Message, ex);
                     }
                 }
             }
@@ -446,12 +446,12 @@ namespace ELBELIA.PluginManager
                 //Dependencies arent resolveable. throw an error if thats the case
                 foreach (var fail in packagesToInstall)
                 {
-                    Alta.Core.Logger.ErrorFormatted("Failed to install {0}:{1} because dependencies were not installed", fail.Manifest.PluginName, fail.Manifest.PluginId);
+                    Core.Logger.ErrorFormatted("Failed to install {0}:{1} because dependencies were not installed", fail.Manifest.PluginName, fail.Manifest.PluginId);
                     foreach (var dependency in fail.Manifest.Dependencies)
                     {
                         if (!EnsureDependencyInstalled(dependency, PluginManifestHelper.GetInstalledManifests()))
                         {
-                            Alta.Core.Logger.ErrorFormatted("Required dependency {2}:{3}:{4} was not installed.  Plugin {0}:{1} will not be installed",
+                            Core.Logger.ErrorFormatted("Required dependency {2}:{3}:{4} was not installed.  Plugin {0}:{1} will not be installed",
                                 fail.Manifest.PluginName, fail.Manifest.PluginVersion, dependency.ComponentName, dependency.MinimumComponentVersion,
                                 dependency.ComponentId);
                         }
@@ -478,13 +478,13 @@ namespace ELBELIA.PluginManager
             if (ExtractionLocation.Contains(Alta.Locations.AllaLixRoot) == false)
             {
                 var error = string.Format(Resources.MelbevoPluginPackage_InstallSingle_Invalid_install_path__0____Plugin_installer_will_only_install_to__1_, ExtractionLocation, Alta.Locations.AllaLixRoot);
-                Alta.Core.Logger.Error(error);
+                Core.Logger.Error(error);
                 throw new InvalidOperationException(error);
             }
             if (!Directory.Exists(Alta.Locations.AllaLixRoot))
             {
                 var error = Resources.MelbevoPluginPackage_InstallSingle_Melbevo_must_be_installed_before_plugins_can_be_installed;
-                Alta.Core.Logger.Error(error);
+                Core.Logger.Error(error);
                 throw new InvalidOperationException(error);
             }
             if (Manifest == null)
@@ -498,7 +498,7 @@ namespace ELBELIA.PluginManager
                     if (!EnsureDependencyInstalled(pluginDependency))
                     {
                         var error = string.Format(Resources.MelbevoPluginPackage_InstallSingle_Plugin_requires_dependency__0___1__which_is_not_installed, pluginDependency.ComponentName, pluginDependency.MinimumComponentVersion);
-                        Alta.Core.Logger.Error(error);
+                        Core.Logger.Error(error);
                         throw new DependencyNotInstalledException(error);
                     }
                 }
@@ -507,26 +507,26 @@ namespace ELBELIA.PluginManager
             if (File.Exists(manifestPath))
             {
                 //This plugin was previously installed... we should just do an upgrade?
-                Alta.Core.Logger.InfoFormatted("{0} was previously installed, Checking version for upgrade.", Manifest.PluginToken);
+                Core.Logger.InfoFormatted("{0} was previously installed, Checking version for upgrade.", Manifest.PluginToken);
                 try
                 {
                     var alreadyInstalledManifest = PluginManifest.FromFile(manifestPath);
                     if (alreadyInstalledManifest.PluginVersion > Manifest.PluginVersion)
                     {
-                        Alta.Core.Logger.Info("Version installed is greater. Skipping install of this version.");
+                        Core.Logger.Info("Version installed is greater. Skipping install of this version.");
                         return new RunWorkerCompletedEventArgs(null, null, false);
                     }
                     if (alreadyInstalledManifest.Disabled)
                     {
                         Manifest.Disabled = alreadyInstalledManifest.Disabled;
-                        Alta.Core.Logger.InfoFormatted("Updating disabled state for {0} to {1} because existing install had it disabled", Manifest.PluginName, Manifest.Disabled);
+                        Core.Logger.InfoFormatted("Updating disabled state for {0} to {1} because existing install had it disabled", Manifest.PluginName, Manifest.Disabled);
                     }
                     PluginManifestHelper.Uninstall(alreadyInstalledManifest);
                 }
                 catch (Exception ex)
                 {
-                    Alta.Core.Logger.ErrorFormatted("Error uninstalling plugin {0}", Manifest.PluginToken);
-                    Alta.Core.Logger.Error(ex.Message, ex);
+                    Core.Logger.ErrorFormatted("Error uninstalling plugin {0}", Manifest.PluginToken);
+                    Core.Logger.Error(ex.Message, ex);
                     return new RunWorkerCompletedEventArgs(null, ex, false);
                 }
             }
@@ -534,7 +534,7 @@ namespace ELBELIA.PluginManager
             {
                 if (Manifest.PluginUninstall)
                 {
-                    Alta.Core.Logger.Info("Skipping install of plugin " + Manifest.DisplayName + ", manifest marked as uninstall.");
+                    Core.Logger.Info("Skipping install of plugin " + Manifest.DisplayName + ", manifest marked as uninstall.");
                     //report everything as completed, otherwise theres no point adding this manifest to the plugins collection
                     ReportInstallProgress(100);
                     var e = new RunWorkerCompletedEventArgs(null, null, false);
@@ -542,7 +542,7 @@ namespace ELBELIA.PluginManager
                     return e;
                 }
                 var extractedFilenames = new List<string>();
-                Alta.Core.Logger.Info("Beginning package install to " + ExtractionLocation);
+                Core.Logger.Info("Beginning package install to " + ExtractionLocation);
                 if (token.IsCancellationRequested)
                 {
                     var e = new RunWorkerCompletedEventArgs(null, null, true);
@@ -588,12 +588,12 @@ namespace ELBELIA.PluginManager
                                         }
                                         catch (Exception ex)
                                         {
-                                            Alta.Core.Logger.Error(ex.Message, ex);
+                                            Core.Logger.Error(ex.Message, ex);
                                         }
                                         extractedFilenames.Add(Path.Combine(ExtractionLocation, e.FileName));
                                         if (token.IsCancellationRequested)
                                         {
-                                            Alta.Core.Logger.Info("Cleaning install files up after cancellation requested");
+                                            Core.Logger.Info("Cleaning install files up after cancellation requested");
                                             foreach (var file in extractedFilenames)
                                             {
                                                 File.Delete(file);
@@ -650,7 +650,7 @@ namespace ELBELIA.PluginManager
                         ReportInstallProgress(filesCopied * 100 / _pluginFiles.First().Value.Count);
                         if (token.IsCancellationRequested)
                         {
-                            Alta.Core.Logger.Info("Cleaning install files up after cancellation requested");
+                            Core.Logger.Info("Cleaning install files up after cancellation requested");
                             foreach (var del in extractedFilenames)
                             {
                                 File.Delete(del);
@@ -668,8 +668,8 @@ namespace ELBELIA.PluginManager
                 {
                     throw;
                 }
-                Alta.Core.Logger.Error(ex.Message, ex);
-                Alta.Core.Logger.Info("Uninstalling failed install");
+                Core.Logger.Error(ex.Message, ex);
+                Core.Logger.Info("Uninstalling failed install");
                 Uninstall();//clean up a failed install
                 var e = new RunWorkerCompletedEventArgs(null, ex, token.IsCancellationRequested);
                 ReportInstallCompleted(e);
@@ -785,7 +785,7 @@ namespace ELBELIA.PluginManager
             var savepath = Path.ChangeExtension(filepath, Extension);
             if (File.Exists(savepath))
             {
-                Alta.Core.Logger.InfoFormatted("Overwritting {0}", savepath);
+                Core.Logger.InfoFormatted("Overwritting {0}", savepath);
                 File.Delete(savepath);
             }
             var zip = new ZipFile(savepath);

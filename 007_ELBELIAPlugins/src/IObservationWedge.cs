@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ELBELIA.Alta.Map;
 using ELBELIA.Devices;
-using ELBELIA.Devices.DataCollection;
 using ELBELIA.Devices.DeviceProperties;
 
 namespace ELBELIA.Plugins

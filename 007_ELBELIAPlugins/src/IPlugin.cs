@@ -1,6 +1,6 @@
 using System;
+using System.Threading.Tasks;
 using ELBELIA.Devices;
-using ELBELIA.Devices.Info;
 
 namespace ELBELIA.Plugins
 {
@@ -128,7 +128,7 @@ namespace ELBELIA.Plugins
         /// <summary>
         /// Called when this instance gets loaded.
         /// </summary>
-        void Load();
+        Task Load();
     }
 
     /// <summary>

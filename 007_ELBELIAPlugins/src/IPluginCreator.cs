@@ -1,5 +1,6 @@
+using System;
 using System.Collections.Generic;
-using ELBELIA.Alta.Devices.DeviceProperties;
+using System.Threading.Tasks;
 using ELBELIA.Devices;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Plugins.Services;
@@ -17,19 +18,27 @@ namespace ELBELIA.Plugins
         /// <value>
         /// The configuration data.
         /// </value>
-        IReadOnlyDictionary<string, object> ConfigurationData { get; }
+        IReadOnlyDictionary<string, object> ConfigurationData => null;
 
         /// <summary>
         /// Creates the plugin based off of the specified <see cref="PluginConfiguration" />
         /// </summary>
         /// <param name="configuration">The configuration.</param>
         /// <returns></returns>
-        IEnableable CreatePlugin(PluginConfiguration configuration);
+        IEnableable CreatePlugin(PluginConfiguration configuration) => CreatePlugin(configuration, null).GetAwaiter().GetResult();
+
+        /// <summary>
+        /// The program's form: the plugin is created with the application's services. A creator
+        /// implements one of the two forms; each falls back on the other.
+        /// </summary>
+        Task<IEnableable> CreatePlugin(PluginConfiguration configuration, IServiceProvider serviceProvider) => Task.FromResult(CreatePlugin(configuration));
 
         /// <summary>
         /// Destroys the plugin.
         /// </summary>
-        void DestroyPlugin();
+        void DestroyPlugin()
+        {
+        }
 
         /// <summary>
         /// Registers the services.

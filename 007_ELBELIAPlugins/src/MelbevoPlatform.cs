@@ -1,4 +1,4 @@
-using JS.Common.Licensing;
+using DorneBex.Licensing;
 
 namespace ELBELIA.Plugins
 {

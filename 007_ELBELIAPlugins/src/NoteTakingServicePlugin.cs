@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Threading.Tasks;
 using System.Windows.Controls;
 using ELBELIA.Devices;
 
@@ -16,12 +17,14 @@ namespace ELBELIA.Plugins
         {
         }
 
-        public void Disable(bool raiseDisableEvents)
+        public Task Disable(bool raiseDisableEvents)
         {
+            return Task.CompletedTask;
         }
 
-        public void Enable()
+        public Task Enable()
         {
+            return Task.CompletedTask;
         }
 
         public event EventHandler<DisabledEventArgs> Disabled;

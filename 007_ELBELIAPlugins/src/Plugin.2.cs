@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Threading.Tasks;
 using ELBELIA.Devices;
 using ELBELIA.Plugins.Services;
 using JS.Common;
@@ -55,6 +56,16 @@ namespace ELBELIA.Plugins
         }
 
         /// <summary>
+        /// The program's form: the creator is given the application's services, and the plugin
+        /// logs to a Microsoft.Extensions.Logging logger.
+        /// </summary>
+        public Plugin(PluginConfiguration configuration, IServiceProvider serviceProvider, IPluginCreator creator, Microsoft.Extensions.Logging.ILogger logger)
+            : this(configuration, creator, new Hosting.MicrosoftLoggerAdapter(logger))
+        {
+            _serviceProvider = serviceProvider;
+        }
+
+        /// <summary>
         /// Wraps an already created interface; the creator just returns it, and destroying does
         /// nothing.
         /// </summary>
@@ -84,6 +95,7 @@ namespace ELBELIA.Plugins
 
         private readonly JsVersion _jsVersion;
         private readonly ILogger _logger;
+        private readonly IServiceProvider _serviceProvider;
         private string _pluginInstallerExePath =
             Path.Combine(Assembly.GetExecutingAssembly().RunningDirectory(), "PluginManager.exe");
 
@@ -216,7 +228,7 @@ namespace ELBELIA.Plugins
         /// Calling this again after a success does nothing; after a failure it tries again, which
         /// is how Repair and Activate retry.
         /// </summary>
-        public void Load()
+        public async Task Load()
         {
             ThrowIfDisposed();
 
@@ -243,7 +255,7 @@ namespace ELBELIA.Plugins
             {
                 // A created object that is not a T becomes null through the cast and is reported
                 // as a null-interface failure, not as an InvalidCastException.
-                PluginInterface = Creator.CreatePlugin(_configuration) as T;
+                PluginInterface = await Creator.CreatePlugin(_configuration, _serviceProvider) as T;
 
                 // This path sets no LoadError and sends no notification, unlike the catch blocks
                 // below.

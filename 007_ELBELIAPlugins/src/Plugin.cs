@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using ELBELIA.Devices;
@@ -49,7 +50,7 @@ namespace ELBELIA.Plugins
 
         public abstract void Dispose();
 
-        public abstract void Load();
+        public abstract Task Load();
 
         public const string DefaultImageName = @"_defaultplugin.png";
         /// <summary>

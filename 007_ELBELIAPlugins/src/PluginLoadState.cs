@@ -29,6 +29,10 @@ namespace ELBELIA.Plugins
         /// <summary>
         /// Defines that the plugin has been disposed.
         /// </summary>
-        Disposed
+        Disposed,
+
+        Failed = Failure,
+        Valid = Loaded,
+        ActivationRequired = NeedsToActivate
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using ELBELIA.Alta.Plugins.Licensing;
 using JS.Common.Licensing;
 
 namespace ELBELIA.Plugins
@@ -29,6 +30,12 @@ namespace ELBELIA.Plugins
             LicenseState = licenseState;
         }
 
+        public PluginNotLicensedException(PluginLicenseState pluginLicenseState, string message)
+            : base(message)
+        {
+            PluginLicenseState = pluginLicenseState;
+        }
+
         public PluginNotLicensedException(LicenseState licenseState, string message, Exception innerException)
             : base(message, innerException)
         {
@@ -44,5 +51,7 @@ namespace ELBELIA.Plugins
         }
 
         public LicenseState LicenseState { get; private set; }
+
+        public PluginLicenseState PluginLicenseState { get; private set; }
     }
 }

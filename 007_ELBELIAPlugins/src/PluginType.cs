@@ -41,6 +41,11 @@ namespace ELBELIA.Plugins
         /// <summary>
         /// Defines a back-end service-like plugin that has no state held within a device interface.
         /// </summary>
-        Service
+        Service,
+
+        /// <summary>
+        /// Defines a plugin that applies to the whole application and may carry no assemblies.
+        /// </summary>
+        GlobalPlugin
     }
 }

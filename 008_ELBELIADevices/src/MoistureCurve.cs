@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -88,13 +89,13 @@ namespace ELBELIA.Devices
 
         public GrainModel M2GrainModel { get; set; }
 
-        public double M2Offset { get; set; }
+        public float M2Offset { get; set; }
 
         public string ScioCrop { get; set; }
 
         public int SampleCount { get; set; }
 
-        public List<MoisturePoint> MoisturePoints { get; set; } = new List<MoisturePoint>();
+        public Collection<MoisturePoint> MoisturePoints { get; set; } = new Collection<MoisturePoint>();
 
         [XmlIgnore]
         public Dictionary<string, double> ConstituentOffsets { get; set; } = new Dictionary<string, double>();
@@ -193,7 +194,7 @@ namespace ELBELIA.Devices
             }
 
             var copy = (MoistureCurve)curve.MemberwiseClone();
-            copy.MoisturePoints = curve.MoisturePoints.Select(p => new MoisturePoint(p.Moisture, p.Voltage)).ToList();
+            copy.MoisturePoints = new Collection<MoisturePoint>(curve.MoisturePoints.Select(p => new MoisturePoint(p.Moisture, p.Voltage)).ToList());
             copy.ConstituentOffsets = new Dictionary<string, double>(curve.ConstituentOffsets);
             return copy;
         }

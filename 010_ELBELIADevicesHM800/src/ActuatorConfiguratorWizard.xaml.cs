@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using ELBELIA.Alta.Core.Views;
 
 using ELBELIA.Devices.HM800.Modules;
 

@@ -42,6 +42,7 @@ namespace ELBELIA.Devices.HM800
             _actuators = new List<ActuatorViewModel>();
             foreach (IActuator actuator in actuators)
             {
+                if (IsVcgKernelActuator(actuator)) continue;
                 GateActuator gateActuator = actuator as GateActuator;
                 // An actuator that is not a GateActuator is always included.
                 if (gateActuator == null || gateActuator.ActuatorType != Modules.Actuators.ActuatorType.PackageHolder)
@@ -121,7 +122,7 @@ namespace ELBELIA.Devices.HM800
                 return false;
             }
             var gateActuator = actuator as GateActuator;
-            if (gateActuator != null && gateActuator.ActuatorType == Modules.Actuators.ActuatorType.PackageHolder)
+            if (gateActuator != null && gateActuator.ActuatorType == Modules.Actuators.ActuatorType.PackageHolder || IsVcgKernelActuator(actuator))
             {
                 return false;
             }
@@ -135,7 +136,7 @@ namespace ELBELIA.Devices.HM800
                 return false;
             }
             var gateActuator = obj as GateActuator;
-            if (gateActuator != null && gateActuator.ActuatorType == Modules.Actuators.ActuatorType.PackageHolder)
+            if (gateActuator != null && gateActuator.ActuatorType == Modules.Actuators.ActuatorType.PackageHolder || IsVcgKernelActuator(obj))
             {
                 return false;
             }
@@ -178,8 +179,8 @@ namespace ELBELIA.Devices.HM800
 
                 // The same timeout is used twice, first to wait for the command result and then to
                 // wait for the pending flags, so the total wait can reach twice cmdTimeout.
-                var cmdHandlerResult = Commands.CommandHandler.WaitOnResult(result, true, cmdTimeout);
-                if (cmdHandlerResult != Commands.CommandHandlerWaitResult.Completed || result.Exception != null)
+                var cmdHandlerResult = ELBELIA.Devices.Commands.CommandHandler.WaitOnResult(result, true, cmdTimeout);
+                if (cmdHandlerResult != ELBELIA.Devices.Commands.CommandHandlerWaitResult.Completed || result.Exception != null)
                 {
                     _plotCollector.Logger.Warn(string.Format("Actuator command failed: {0}", cmdHandlerResult), result.Exception);
                     string msg = result.Exception != null ? result.Exception.Message : cmdHandlerResult.ToString();
@@ -240,6 +241,20 @@ namespace ELBELIA.Devices.HM800
         private void OnActuatorOpened(IDeviceCommandResult devicecommandresult)
         {
             Invalidate();
+        }
+
+        /// <summary>
+        /// VCG (H2) kernel actuators are not manual controls either.
+        /// </summary>
+        private static bool IsVcgKernelActuator(IActuator actuator)
+        {
+            var vcgActuator = actuator as VCG.IVCGActuator;
+            return vcgActuator != null && vcgActuator.ActuatorType == VCG.ActuatorType.Kernel;
+        }
+
+        private void Invalidate()
+        {
+            Application.Current.BeginInvokeOnUI(CommandManager.InvalidateRequerySuggested);
         }
 
         private void OpenActuator(IActuator obj)

@@ -5,11 +5,7 @@ using System.Windows.Media;
 
 using GalaSoft.MvvmLight.Command;
 
-using ELBELIA.Alta.Core.Views;
-using ELBELIA.Alta.Devices.HM800.LightboxMessages;
-using ELBELIA.Alta.Views.ViewUtils;
 
-using ELBELIA.Devices.HM800.LightboxMessages;
 using Mvvm.Overlay.Lightboxes;
 
 using ELBELIA.Devices.HM800.Modules;

@@ -5,7 +5,6 @@ using System.Windows.Input;
 
 using GalaSoft.MvvmLight.Command;
 
-using ELBELIA.Alta.Core.Views;
 using ELBELIA.Alta.Properties;
 
 using ELBELIA.Devices.HM800;

@@ -3,6 +3,7 @@ using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.HM800.Modules;
 using ELBELIA.Devices.HM800.Modules.Actuators;
 using ELBELIA.Devices.Properties;
+using ELBELIA.Devices.Scripting;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -32,6 +33,16 @@ namespace ELBELIA.Devices.HM800
         private MoistureCurve _curve;
         private double _lastDouble;
         private double _lastRand;
+
+        public DemoSingleDevice(IDeviceLogger logger)
+            : base(new DeviceScriptRunner("Demo"), SModuleBuilder = new TestModuleBuilder(logger), logger)
+        {
+            _deviceName = "Demo";
+            _weight = RegisterProperty(() => Weight, new DevicePropertyMetadata(Resource.Weight)).AsDataSource();
+            _moisture = RegisterProperty(() => Moisture, new DevicePropertyMetadata(Resource.Moisture)).AsDataSource();
+            _testWeight = RegisterProperty(() => TestWeight, new DevicePropertyMetadata(Resource.TestWeight)).AsDataSource();
+            _testWeightDependency = RegisterProperty(() => TestWeightDependency, new DevicePropertyMetadata(nameof(TestWeightDependency))).AsDependency(_testWeight);
+        }
 
         /// <summary>
         /// Shared by every demo device. Only this class can assign it.

@@ -6,7 +6,6 @@ using ELBELIA.Alta.Views;
 using ELBELIA.Plugins.Quad;
 using ELBELIA.Plugins.Services;
 using Mvvm.Overlay;
-using Mvvm.Overlay.ButtonDecorations;
 using Mvvm.Overlay.Notification;
 
 namespace ELBELIA.Devices.HM800

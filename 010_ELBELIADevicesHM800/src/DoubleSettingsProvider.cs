@@ -1,5 +1,4 @@
 using GalaSoft.MvvmLight;
-using ELBELIA.Alta.Extensions;
 using ELBELIA.Alta.Setup;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.Firmware;

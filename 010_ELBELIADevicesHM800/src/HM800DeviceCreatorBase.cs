@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Alta.Setup;
-using ELBELIA.Alta.Shell.StateManager;
 using ELBELIA.Alta.Views;
 using ELBELIA.Devices;
 using ELBELIA.Devices.Calibration;
@@ -16,7 +15,6 @@ using ELBELIA.Devices.Scripting;
 using ELBELIA.Plugins;
 using ELBELIA.Plugins.Services;
 using Newtonsoft.Json;
-using FileUtil = JS.Common.FileUtil;
 using Notifications = Mvvm.Overlay.Notification;
 
 namespace ELBELIA.Devices.HM800
@@ -165,7 +163,7 @@ namespace ELBELIA.Devices.HM800
         _device = GetDevice(configuration.Logger);
         _device.Enabling += WhenDeviceIsEnabling;
 
-        var defaultEmulatorFile = Path.Combine(configuration.ConfigurationRoot, @"Settings\Emulator.xml");
+        var defaultEmulatorFile = Path.Combine(configuration.ConfigurationRoot, "Settings", "Emulator.xml");
         // An existing emulator file in the configuration root is used as is; otherwise the
         // plugin's Settings files are copied there first.
         if (File.Exists(defaultEmulatorFile))
@@ -260,12 +258,14 @@ namespace ELBELIA.Devices.HM800
                   switch (result.Result)
                   {
                     case ScriptValidationResult.ErrorContentInvalid:
-                      sbScriptResults.AppendFormat(Resource.ContainIssue_InvalidContent_and_archived_under_old);
+                      sbScriptResults.AppendFormat(Resource.ContainIssue_InvalidContent_and_archived_under_old,
+                        Path.GetFileNameWithoutExtension(result.ScriptName), Path.GetExtension(result.ScriptName).TrimStart('.'));
                       break;
                     case ScriptValidationResult.ErrorContentMissing:
                       sbScriptResults.AppendFormat(
                         Resource.ContainIssue_MissingRequiredContent_archived_contact_support_via_phone,
-                        result.ScriptPath);
+                        Path.GetFileNameWithoutExtension(result.ScriptName), Path.GetExtension(result.ScriptName).TrimStart('.'),
+                        result.ScriptName, result.ScriptPath + Environment.NewLine, string.Empty);
                       break;
                     case ScriptValidationResult.ErrorDefaultScriptInvalid:
                       sbScriptResults.AppendFormat(Resource.ContainIssue_EmptyContent_replaced_withDefault, result.ScriptName);

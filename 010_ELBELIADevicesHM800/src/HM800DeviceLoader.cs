@@ -2,18 +2,11 @@ using System;
 using System.IO;
 using System.Xml.Serialization;
 using ELBELIA.Alta.Properties;
-using ELBELIA.AltaCore.Base;
 using ELBELIA.Devices;
-using ELBELIA.Devices.ApplicationConfiguration;
 using ELBELIA.Devices.Calibration;
-using ELBELIA.Devices.Common;
 using ELBELIA.Devices.DeviceProperties;
-using ELBELIA.Devices.Diagnostics;
 using ELBELIA.Devices.Properties;
-using ELBELIA.Devices.Validation;
-using ELBELIA.Framework;
 using Newtonsoft.Json;
-using FileUtil = JS.Common.FileUtil;
 
 namespace ELBELIA.Devices.HM800
 {

@@ -109,7 +109,7 @@ namespace ELBELIA.Devices.HM800
             // read back as JSON, giving the list of ScriptFileInfo that ScriptFilesValidator
             // checks script files against.
             string fileName = Path.GetTempFileName();
-            File.WriteAllBytes(fileName, Resource.ggDefaultScriptHashes);
+            File.WriteAllText(fileName, Resource.ggDefaultScriptHashes);
             var scriptFiles = JsonConvert.DeserializeObject<List<ScriptFileInfo>>(File.ReadAllText(fileName));
 
             // Every script lookup in this class goes through this helper, so all model loaders

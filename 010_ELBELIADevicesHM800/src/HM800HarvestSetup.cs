@@ -7,7 +7,6 @@ using ELBELIA.Alta.ViewModels;
 using ELBELIA.Alta.Views;
 using ELBELIA.Devices;
 using ELBELIA.Devices.DeviceProperties;
-using ELBELIA.Devices.DeviceProperties.Harvest;
 using ELBELIA.Devices.HM800.Modules;
 using ELBELIA.Devices.HM800.Modules.Actuators;
 using ELBELIA.Devices.Scripting;

@@ -7,7 +7,6 @@ namespace ELBELIA.Devices.HM800
     using GalaSoft.MvvmLight;
     using Plugins.Quad;
     using Plugins.Services;
-    using Plugins.ViewModels;
     using Alta.Properties;
 
     /// <summary>

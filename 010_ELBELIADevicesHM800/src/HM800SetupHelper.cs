@@ -6,6 +6,7 @@ using System.Xml;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.Properties;
 using ELBELIA.Devices.Scripting;
+using ELBELIA.Devices.VCG;
 
 namespace ELBELIA.Devices.HM800
 {
@@ -129,8 +130,8 @@ namespace ELBELIA.Devices.HM800
             {
                 // Reached only when the default file was missing too. The error is logged and
                 // thrown, and the additional files are not copied.
-                _logger.ErrorFormatted(CultureInfo.InvariantCulture, Properties.Resource.HM800SetupHelper_LoadHM800Settings_The_settings_file__0__was_not_found_, settingsFile);
-                throw new MissingSettingsException(string.Format(CultureInfo.InvariantCulture, Properties.Resource.HM800SetupHelper_LoadHM800Settings_The_settings_file__0__was_not_found_, settingsFile));
+                _logger.ErrorFormatted(CultureInfo.InvariantCulture, Devices.Properties.Resource.HM800SetupHelper_LoadHM800Settings_The_settings_file__0__was_not_found_, settingsFile);
+                throw new MissingSettingsException(string.Format(CultureInfo.InvariantCulture, Devices.Properties.Resource.HM800SetupHelper_LoadHM800Settings_The_settings_file__0__was_not_found_, settingsFile));
             }
 
             // Runs only after the main settings file exists. Every other missing default file, of

@@ -96,27 +96,27 @@ namespace ELBELIA.Devices.HM800
                 {
                     case 0x40:
                         {
-                            return Properties.Resource.ActuatorModule1Name;
+                            return Devices.Properties.Resource.ActuatorModule1Name;
                         }
                     case 0x41:
                         {
-                            return Properties.Resource.ActuatorModule2Name;
+                            return Devices.Properties.Resource.ActuatorModule2Name;
                         }
                     case 0x30:
                         {
-                            return Properties.Resource.AnalogModuleName;
+                            return Devices.Properties.Resource.AnalogModuleName;
                         }
                     case 0x50:
                         {
-                            return Properties.Resource.BDSModuleName;
+                            return Devices.Properties.Resource.BDSModuleName;
                         }
                     case 0x10:
                         {
-                            return Properties.Resource.CanConverterModuleName;
+                            return Devices.Properties.Resource.CanConverterModuleName;
                         }
                     case 0x20:
                         {
-                            return Properties.Resource.ConsoleModuleName;
+                            return Devices.Properties.Resource.ConsoleModuleName;
                         }
                     case 0x33:
                         {
@@ -128,13 +128,13 @@ namespace ELBELIA.Devices.HM800
                         }
                     default:
                         {
-                            string unknownFormat = Properties.Resource.UnknownFormatPrefix;
+                            string unknownFormat = Devices.Properties.Resource.UnknownFormatPrefix;
                             if (HM800ModuleAddresses.IsActuatorModule(_module))
                             {
                                 // Other actuator addresses are numbered from 0x40, for example
                                 // 0x43 gives number 4.
                                 int actuatorNumber = _module - 0x40 + 1;
-                                return $"{Properties.Resource.Actuator} {actuatorNumber}";
+                                return $"{Devices.Properties.Resource.Actuator} {actuatorNumber}";
                                 
                             }
 
@@ -143,17 +143,17 @@ namespace ELBELIA.Devices.HM800
                                 // Other families fill the family name into UnknownFormatPrefix. An
                                 // address in no known family returns the format string as it is,
                                 // with its placeholders.
-                                return string.Format(unknownFormat, Properties.Resource.AnalogModuleName);
+                                return string.Format(unknownFormat, Devices.Properties.Resource.AnalogModuleName);
                             }
 
                             if (HM800ModuleAddresses.IsConsoleModule(_module))
                             {
-                                return string.Format(unknownFormat, Properties.Resource.ConsoleModuleName);
+                                return string.Format(unknownFormat, Devices.Properties.Resource.ConsoleModuleName);
                             }
 
                             if (HM800ModuleAddresses.IsBDSModule(_module))
                             {
-                                return string.Format(unknownFormat, Properties.Resource.BDSModuleName);
+                                return string.Format(unknownFormat, Devices.Properties.Resource.BDSModuleName);
                             }
                             return unknownFormat;
                         }
@@ -429,7 +429,7 @@ namespace ELBELIA.Devices.HM800
             {
                 //NOTE:We are sending this warning from a ViewModel. This is a bad practice but ok for the moment
                 bool continueUpdate = false;
-                BlockingUserNotification.SendWarning(string.Format(Properties.Resource.AtypicalNodeIdConfiguration, NewNodeId),
+                BlockingUserNotification.SendWarning(string.Format(Devices.Properties.Resource.AtypicalNodeIdConfiguration, NewNodeId),
                     Resource.AreYouSure,
                     UserNotificationAction.ForAction(() => { continueUpdate = true; }, Resource.Yes),
                     UserNotificationAction.ForAction(() => { continueUpdate = false; }, Resource.No)).Wait();

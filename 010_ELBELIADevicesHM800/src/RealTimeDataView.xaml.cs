@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
+using Mvvm.Overlay.Notification;
 
 namespace ELBELIA.Devices.HM800
 {

@@ -12,6 +12,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Linq;
 using ELBELIA.Devices.DeviceProperties;
+using Mvvm.Overlay.Notification;
 
 namespace ELBELIA.Devices.HM800
 {

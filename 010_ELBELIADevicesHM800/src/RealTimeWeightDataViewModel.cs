@@ -13,6 +13,7 @@ using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Plugins;
 using ELBELIA.Plugins.Hosting;
 using JS.Common.Logging;
+using Mvvm.Overlay.Notification;
 
 namespace ELBELIA.Devices.HM800
 {

@@ -1,7 +1,6 @@
 using ELBELIA.Devices.HM800.CAN.IO;
 using ELBELIA.Devices.HM800.Commands.CAN;
 using ELBELIA.Devices.HM800.Modules;
-using ELBELIA.Devices.Hid;
 using ELBELIA.Devices.Properties;
 
 namespace ELBELIA.Devices.HM800

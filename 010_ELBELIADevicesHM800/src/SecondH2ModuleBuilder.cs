@@ -1,4 +1,3 @@
-using ELBELIA.Devices.Hid;
 using ELBELIA.Devices.HM800.CAN.IO;
 using ELBELIA.Devices.HM800.Commands.CAN;
 using ELBELIA.Devices.Properties;

@@ -8,8 +8,12 @@ namespace Mvvm.Overlay
         None,
         OK,
         Cancel,
+        Abort,
         Yes=6,
         No,
-        ExplicitStateChange
+        ExplicitStateChange,
+        Ok = OK,
+        NoAction = None,
+        PositiveAction = OK
     }
 }

@@ -10,7 +10,7 @@ namespace ELBELIA.PluginManager
     /// </summary>
     public class Log4NetFilePatternConverter : PatternConverter
     {
-        protected override void Convert(TextWriter writer, object state)
+        public override void Convert(TextWriter writer, object state)
         {
             writer.Write(Path.Combine(Locations.AppErrorLogRoot, string.Format("{0}_log.txt", "Melbevo")));
         }

@@ -13,7 +13,7 @@ namespace ELBELIA.Alta
     private static bool _ownMutex;
     private static readonly Mutex SingleInstanceMutex = new Mutex(false, "Global\\{BB435C67-8511-40C5-9A8E-1C69E5706649}");
 
-    public static bool LockSingleInstance(int timeout)
+    public static bool LockSingleInstance(int timeout = 0)
     {
       try
       {

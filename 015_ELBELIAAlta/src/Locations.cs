@@ -23,10 +23,23 @@ namespace ELBELIA.Alta
 
     public static string ActivationFile => Path.Combine(SystemFolderPath, ActivationFileName);
 
+    private static string _root;
+
     /// <summary>
-    /// Root of the system directory's drive, e.g. C:\AllaLix\Melbevo when Windows is on C:.
+    /// Root of the system directory's drive, e.g. C:\ when Windows is on C:; tests point it at a temporary folder.
     /// </summary>
-    public static string AppDataRoot => Path.Combine(Directory.GetDirectoryRoot(Environment.SystemDirectory), "AllaLix", "Melbevo");
+    public static string Root
+    {
+      get => _root ?? Directory.GetDirectoryRoot(Environment.SystemDirectory);
+      set => _root = value;
+    }
+
+    public static string AllaLixRoot => Path.Combine(Root, "AllaLix");
+
+    /// <summary>
+    /// e.g. C:\AllaLix\Melbevo when Windows is on C:.
+    /// </summary>
+    public static string AppDataRoot => Path.Combine(AllaLixRoot, "Melbevo");
 
     public static string AppErrorLogRoot => Path.Combine(ErrorLogsRoot, "Melbevo");
 

@@ -241,6 +241,37 @@ namespace ELBELIA.Alta
             return sb.ToString();
         }
 
+        private void OnApplicationStartup(object sender, StartupEventArgs e)
+        {
+            // A second instance closes at once; OnApplicationExit releases the lock only if this one holds it.
+            if (!AltaInstanceManager.LockSingleInstance(0))
+            {
+                Shutdown();
+                return;
+            }
+
+            AppDomain.CurrentDomain.UnhandledException += OnDomainUnhandledException;
+            TaskScheduler.UnobservedTaskException += OnUnobservedTaskException;
+
+            // Keys are the display names in the UI language, values the names stored in Settings.Language.
+            Supportedlanguages = new Dictionary<string, string>
+            {
+                {Resource.SupportedLanguageEnglish, "english"},
+                {Resource.SupportedLanguageFrench, "french"},
+                {Resource.SupportedLanguageSpanish, "spanish"},
+                {Resource.SupportedLanguageItalian, "italian"},
+                {Resource.SupportedLanguagePortuguese, "portuguese"},
+                {Resource.SupportedLanguageGerman, "german"},
+                {Resource.SupportedLanguageChinese, "chinese"}
+            };
+
+            CheckUserSettings();
+            DisablePenInput();
+            _logger!.LogInformation("Processor: {ProcessorInfo}", GetProcessorInfo());
+            _logger.LogInformation("Memory: {MemoryInfo}", GetMemoryInfo());
+            _logger.LogInformation("Video: {VideoControllerInfo}", GetVideoControllerInfo());
+        }
+
         private void OnApplicationExit(object sender, ExitEventArgs e)
         {
             AltaInstanceManager.UnlockSingleInstance();

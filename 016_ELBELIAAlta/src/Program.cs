@@ -34,6 +34,9 @@ using Microsoft.Extensions.Logging;
 using OpenTelemetry.Metrics;
 using Serilog;
 using DorneBex.Wpf;
+using IViewFactory = DorneBex.Mvvm.IViewFactory;
+using IViewModelLocator = DorneBex.Mvvm.IViewModelLocator;
+using ViewContext = DorneBex.Mvvm.ViewContext;
 using Exit = System.Environment;
 
 namespace ELBELIA.Alta;
@@ -316,7 +319,7 @@ public static partial class Program
             _serviceProvider = serviceProvider;
         }
 
-        IDispatcher IApplicationServiceProvider.Dispatcher => Dispatcher;
+        DorneBex.Mvvm.IDispatcher DorneBex.Core.IApplicationServiceProvider.Dispatcher => Dispatcher;
 
         public object GetService(Type type)
         {

@@ -2,8 +2,6 @@ using System;
 using ELBELIA.ConditionalActionPlugin.Properties;
 using ELBELIA.Devices;
 using ELBELIA.Devices.Actuators;
-using ELBELIA.Devices.PlotMapping;
-using ELBELIA.Devices.Service.Logic;
 
 namespace ELBELIA.ConditionalActionPlugin
 {

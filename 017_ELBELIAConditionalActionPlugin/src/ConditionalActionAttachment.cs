@@ -639,6 +639,38 @@ namespace ELBELIA.ConditionalActionPlugin
             }
         }
 
+        /// <summary>
+        /// Runs when a plot's summary arrives: keeps its totals and averages for the conditions,
+        /// waits until cycle actions in progress finish, then runs the before-plot-completes
+        /// actions and releases the evac lock they held.
+        /// </summary>
+        private void OnPlotDataRetrieved(double weightTotal, double moistureAverage, double testWeightAverage, int observer, int currentCycle)
+        {
+            LastWeightTotal = weightTotal;
+            LastMoistureAverage = moistureAverage;
+            LastTestWeightAverage = testWeightAverage;
+            _cycleActionsCompleteEvent.WaitOne();
+            lock (_plotLock)
+            {
+                _plotActionsCompleteEvent.Reset();
+                var hasPlotEndCondition = false;
+                foreach (var statement in ActiveConditionalActions)
+                {
+                    if (Equals(statement.EvaluationPoint, EvaluationPoint.BeforePlotCompletes.Id))
+                    {
+                        statement.Run(this, observer, currentCycle, currentCycle, true);
+                        hasPlotEndCondition = true;
+                    }
+                }
+
+                _plotActionsCompleteEvent.Set();
+                if (hasPlotEndCondition)
+                {
+                    LockAsserted &= ~CycleLock.EvacDelay;
+                }
+            }
+        }
+
         public void OnDataRetrieved(GrainGageCycleData data)
         {
             if (!AttachedParent.CollectionEnabled)

@@ -1,5 +1,4 @@
 using System;
-using ELBELIA.Alta.Core.Util.Extensions;
 using ELBELIA.Devices;
 using ELBELIA.Devices.Actuators;
 using ELBELIA.Devices.DeviceProperties;
@@ -44,7 +43,6 @@ namespace ELBELIA.ConditionalActionPlugin
                 // These variables are read from a grain gage, so any other attached device is
                 // rejected.
                 if (condition.Variable == ConditionVariables.IsFlush
-                    || condition.Variable == ConditionVariables.Temperature
                     || condition.Variable == ConditionVariables.Moisture
                     || condition.Variable == ConditionVariables.TestWeight)
                 {
@@ -68,7 +66,6 @@ namespace ELBELIA.ConditionalActionPlugin
                 // Cycle-dependent variables have no value yet on Enter press or plot start, so
                 // they are rejected there.
                 if (condition.Variable == ConditionVariables.IsFlush
-                    || condition.Variable == ConditionVariables.Temperature
                     || condition.Variable == ConditionVariables.Moisture
                     || condition.Variable == ConditionVariables.TestWeight
                     || condition.Variable == ConditionVariables.CycleCount)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ELBELIA.Alta.Core.Util.Extensions;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Devices;
 

@@ -6,10 +6,8 @@ namespace ELBELIA.Devices
     using ELBELIA.Devices.Commands;
     using ELBELIA.Devices.VCG;
     using ELBELIA.Devices.VCG.Commands;
-    using ELBELIA.Utility;
     using GalaSoft.MvvmLight;
     using GalaSoft.MvvmLight.Command;
-    using Misc;
     using System;
     using System.Collections.Generic;
     using System.Threading;

@@ -10,7 +10,7 @@ namespace ELBELIA.Devices.HM800
     /// Main scripted HM800 grain gauge contract; it combines plot collection, taring, actuators,
     /// measurement and firmware updates.
     /// </summary>
-    public interface IHM800Device : IHMGrainGage, IScriptedDevice, IPlotCollector, ITarableDevice, IActuatorProvider, IGrainMeasurer, IFirmwareInstallable, ICalibrationCycle, IHM800FirmwareUpdater
+    public interface IHM800Device : IDisposable, IHMGrainGage, IScriptedDevice, IPlotCollector, ITarableDevice, IActuatorProvider, IGrainMeasurer, IFirmwareInstallable, ICalibrationCycle, IHM800FirmwareUpdater
     {
         event EventHandler<PrintErrorEventArgs> PrintError;
 

@@ -128,9 +128,8 @@ namespace ELBELIA.ServiceApp
             ICanPort device = null;
             lock (_lock)
             {
-                // Enabled is false if GetPort stopped the timer after it fired, so a handle taken
-                // in that window keeps the port alive.
-                if (_releaseTimer.Enabled && !_outstandingHandles.Any())
+                // A handle taken after the timer fired keeps the port alive.
+                if (!_outstandingHandles.Any())
                 {
                     device = _port;
                     _port = null;

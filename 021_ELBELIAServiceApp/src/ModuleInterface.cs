@@ -128,7 +128,7 @@ namespace ELBELIA.ServiceApp
 		}
 
 		#region IVCGCommunication
-		public IVCGCommandRegistry CommandRegistry { get; private set; }
+		public VCGCommandRegistry CommandRegistry { get; private set; }
 
 		public IVCGCommandProcessor CommandProcessor => _commandProcessor;
 

@@ -89,15 +89,18 @@ namespace Ninject
             return IsSelfBindable(service);
         }
 
-        public object Get(Type service, params IParameter[] parameters)
+        public object Get(Type service, params IParameter[] parameters) => Get(service, null, parameters);
+
+        private object Get(Type service, IRequest parentRequest, IParameter[] parameters)
         {
+            var request = new Request(service, parentRequest);
             Binding binding;
             lock (_sync)
                 binding = _bindings.TryGetValue(service, out var list) && list.Count > 0 ? list[0] : null;
             if (binding != null)
-                return Resolve(binding, parameters);
+                return Resolve(binding, request, parameters);
             if (IsSelfBindable(service))
-                return Create(service, parameters);
+                return Create(service, request, parameters);
             throw new ActivationException($"Error activating {service.Name}: no matching bindings are available, and the type is not self-bindable.");
         }
 
@@ -106,10 +109,10 @@ namespace Ninject
             List<Binding> list;
             lock (_sync)
                 list = _bindings.TryGetValue(service, out var found) ? found.ToList() : new List<Binding>();
-            return list.Select(b => Resolve(b, parameters)).ToList();
+            return list.Select(b => Resolve(b, new Request(service, null), parameters)).ToList();
         }
 
-        private object Resolve(Binding binding, IParameter[] parameters)
+        private object Resolve(Binding binding, IRequest request, IParameter[] parameters)
         {
             if (binding.Singleton)
             {
@@ -117,7 +120,7 @@ namespace Ninject
                 {
                     if (!binding.HasInstance)
                     {
-                        binding.Instance = Activate(binding, parameters);
+                        binding.Instance = Activate(binding, request, parameters);
                         binding.HasInstance = true;
                         lock (_sync)
                             _singletons.Add(binding.Instance);
@@ -125,22 +128,22 @@ namespace Ninject
                     return binding.Instance;
                 }
             }
-            return Activate(binding, parameters);
+            return Activate(binding, request, parameters);
         }
 
-        private object Activate(Binding binding, IParameter[] parameters)
+        private object Activate(Binding binding, IRequest request, IParameter[] parameters)
         {
             if (binding.HasConstant)
                 return binding.Constant;
             if (binding.Method != null)
-                return binding.Method(new Context(this, binding.Service, parameters));
-            return Create(binding.Implementation ?? binding.Service, parameters);
+                return binding.Method(new Context(this, binding.Service, request, parameters));
+            return Create(binding.Implementation ?? binding.Service, request, parameters);
         }
 
         private static bool IsSelfBindable(Type type) =>
             type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters && type != typeof(string);
 
-        private object Create(Type type, IParameter[] parameters)
+        private object Create(Type type, IRequest request, IParameter[] parameters)
         {
             // Ninject's rule: the public constructor with the most parameters that can all be resolved.
             var constructors = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length);
@@ -154,7 +157,7 @@ namespace Ninject
                     if (given != null)
                         args.Add(given.Value);
                     else if (CanResolve(parameter.ParameterType))
-                        args.Add(Get(parameter.ParameterType));
+                        args.Add(Get(parameter.ParameterType, request, null));
                     else if (parameter.HasDefaultValue)
                         args.Add(parameter.DefaultValue);
                     else
@@ -196,10 +199,11 @@ namespace Ninject
 
         private sealed class Context : IContext
         {
-            public Context(IKernel kernel, Type service, IParameter[] parameters)
+            public Context(IKernel kernel, Type service, IRequest request, IParameter[] parameters)
             {
                 Kernel = kernel;
                 Service = service;
+                Request = request;
                 Parameters = parameters;
             }
 
@@ -208,6 +212,22 @@ namespace Ninject
             public Type Service { get; }
 
             public ICollection<IParameter> Parameters { get; }
+
+            public IRequest Request { get; }
+        }
+
+        /// <summary>One service asked for, and the request whose constructor asked for it.</summary>
+        private sealed class Request : IRequest
+        {
+            public Request(Type service, IRequest parentRequest)
+            {
+                Service = service;
+                ParentRequest = parentRequest;
+            }
+
+            public Type Service { get; }
+
+            public IRequest ParentRequest { get; }
         }
     }
 

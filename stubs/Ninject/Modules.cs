@@ -63,6 +63,13 @@ namespace Ninject.Activation
         IKernel Kernel { get; }
         Type Service { get; }
         ICollection<IParameter> Parameters { get; }
+        IRequest Request { get; }
+    }
+
+    public interface IRequest
+    {
+        IRequest ParentRequest { get; }
+        Type Service { get; }
     }
 }
 

@@ -48,7 +48,14 @@ namespace ELBELIA.Devices.VCG.Commands
             TwCalibrationComplete = 0x04,
             SmCalibrating = 0x01,
             SmSaving = 0x02,
-            SmFinished = 0x03
+            SmFinished = 0x03,
+            // Chamber calibration.
+            Idle = 0x00,
+            Scale = 0x01,
+            TareValues = 0x02,
+            SampleInputInProgress = 0x03,
+            SampleInputComplete = 0x04,
+            Complete = 0x05
         }
 
         public enum SlopeAndMotionCalibration
@@ -67,6 +74,7 @@ namespace ELBELIA.Devices.VCG.Commands
             Success = 0x00,
             CmdInvalid = 0x01,
             AbortRequested = 0x02,
+            Aborted = AbortRequested,
             Timeout = 0x03,
 
             UnstableReading = 0x04,

@@ -153,7 +153,7 @@ namespace ELBELIA.Devices.VCG.Commands
 
         public bool IsScio => !string.IsNullOrWhiteSpace(ScioCropProperty.Value);
 
-        public IDeviceCommandResult LoadMoistureCurve(MoistureCurve moistureCurve, DeviceCommandCallback callback)
+        public IDeviceCommandResult LoadMoistureCurve(MoistureCurve moistureCurve, DeviceCommandCallback callback = null)
         {
             // Checked before any device write so that an invalid curve never leaves the gauge
             // partly overwritten.

@@ -705,5 +705,127 @@ namespace ELBELIA.PluginManager.Properties {
                 return ResourceManager.GetString("ZipCode", resourceCulture);
             }
         }
+        /// <summary>
+        ///   Looks up a localized string similar to Activate.
+        /// </summary>
+        internal static string Activate {
+            get {
+                return ResourceManager.GetString("Activate", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Activate Online.
+        /// </summary>
+        internal static string ActivateOnline {
+            get {
+                return ResourceManager.GetString("ActivateOnline", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Activate Via Phone.
+        /// </summary>
+        internal static string ActivateViaPhone {
+            get {
+                return ResourceManager.GetString("ActivateViaPhone", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to &lt;log4net xmlns=&quot;urn:log4net&quot;&gt;
+        ///	&lt;appender name=&quot;FileAppender&quot; type=&quot;log4net.Appender.RollingFileAppender&quot;&gt;
+        ///		&lt;filter type=&quot;log4net.Filter.LogMatchFilter&quot;&gt;
+        ///			&lt;AcceptOnMatch value=&quot;false&quot; /&gt;
+        ///			&lt;regexToMatch value=&quot;TransparentProxy|mscorlib|BaseController|HttpResponseMessageEventSource|System.Core|CodedUIFramework|WpfApiChangeInfo|Microsoft.VisualStudio.EncodedLogger$|UITestStandard|SnoopUITestStandard|Microsoft.VisualStudio.TestTools.UnitTesting|MbUIAutomation|UITest.Extension|Microsoft.Web|Microsoft.WebDriver&quot; /&gt;
+        ///		&lt;/filter&gt;
+        ///	&lt;filter  [rest of string was truncated]&quot;;.
+        /// </summary>
+        internal static string DebugLogConfig {
+            get {
+                return ResourceManager.GetString("DebugLogConfig", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to FileType.
+        /// </summary>
+        internal static string FileType {
+            get {
+                return ResourceManager.GetString("FileType", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Member Id.
+        /// </summary>
+        internal static string Id {
+            get {
+                return ResourceManager.GetString("Id", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 4.3.
+        /// </summary>
+        internal static string MinimumMelbevoVersion {
+            get {
+                return ResourceManager.GetString("MinimumMelbevoVersion", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Desktop.
+        /// </summary>
+        internal static string MelbevoPlatform {
+            get {
+                return ResourceManager.GetString("MelbevoPlatform", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Melbevo Plugin Manager.
+        /// </summary>
+        internal static string MelbevoPluginManagerTitle {
+            get {
+                return ResourceManager.GetString("MelbevoPluginManagerTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Plugin.
+        /// </summary>
+        internal static string Plugin {
+            get {
+                return ResourceManager.GetString("Plugin", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Token.
+        /// </summary>
+        internal static string Token {
+            get {
+                return ResourceManager.GetString("Token", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Type.
+        /// </summary>
+        internal static string Type {
+            get {
+                return ResourceManager.GetString("Type", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Version.
+        /// </summary>
+        internal static string Version {
+            get {
+                return ResourceManager.GetString("Version", resourceCulture);
+            }
+        }
     }
 }

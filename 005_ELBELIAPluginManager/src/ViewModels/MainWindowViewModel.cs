@@ -170,12 +170,12 @@ namespace ELBELIA.PluginManager.ViewModels
 				}
 
                 // Only a package with a manifest can take the no-activation route: a matching
-                // developer key, or an Instrument plugin whose name lacks "H3GrainGage". && binds
-                // tighter than ||, so the name test applies only to the Instrument check.
+                // developer key, or a GrainGage plugin whose name lacks "H3GrainGage". && binds
+                // tighter than ||, so the name test applies only to the GrainGage check.
                 // Everything else, including a null manifest, goes to activation.
                 if (package.Manifest != null &&
                     (package.Manifest.DeveloperKey == "We Are Watching" ||
-                     package.Manifest.PluginType == PluginType.Instrument && !package.Manifest.PluginName.Contains("H3GrainGage")))
+                     package.Manifest.PluginType == PluginType.GrainGage && !package.Manifest.PluginName.Contains("H3GrainGage")))
                 {
 					// Proprietary license parameters, do not activate.
 					HandleMainScreenMessage(new MainScreenMessage("InstallPlugin"));

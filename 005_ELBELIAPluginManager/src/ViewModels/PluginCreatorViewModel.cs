@@ -231,7 +231,7 @@ namespace ELBELIA.PluginManager.ViewModels
 				}
 				if (ext == ".dll")
 				{
-					FileType = PluginFileType.DotNet;
+					FileType = PluginFileType.Dll;
 					break;
 				}
 			}

@@ -154,8 +154,11 @@ namespace ELBELIA.Plugins.Hosting
             plugin.PluginInterface.Disabled -= WhenDeviceIsDisabled;
             plugin.PluginInterface.ErrorOccurred -= WhenDeviceErrorOccurs;
             plugin.PluginInterface.WarningOccurred -= WhenDeviceWarningOccurs;
-            plugin.PluginInterface.Halted -= WhenDeviceHalts;
-            plugin.PluginInterface.Resumed -= WhenDeviceResumes;
+            if (plugin.PluginInterface is IPlotCollector collector)
+            {
+              collector.Halted -= WhenDeviceHalts;
+              collector.Resumed -= WhenDeviceResumes;
+            }
           }
         }
         _attachedPlugins.Clear();
@@ -183,8 +186,11 @@ namespace ELBELIA.Plugins.Hosting
         plugin.PluginInterface.Disabled += WhenDeviceIsDisabled;
         plugin.PluginInterface.ErrorOccurred += WhenDeviceErrorOccurs;
         plugin.PluginInterface.WarningOccurred += WhenDeviceWarningOccurs;
-        plugin.PluginInterface.Halted += WhenDeviceHalts;
-        plugin.PluginInterface.Resumed += WhenDeviceResumes;
+        if (plugin.PluginInterface is IPlotCollector collector)
+        {
+          collector.Halted += WhenDeviceHalts;
+          collector.Resumed += WhenDeviceResumes;
+        }
         _attachedPlugins.Add(plugin);
       }
     }

@@ -151,7 +151,7 @@ namespace ELBELIA.Plugins.Hosting
         // setting panel goes through a wrapper provider.
         serviceRegistrar.RegisterService<ICollectionAware>(_scriptPlugin);
         serviceRegistrar.RegisterService<IDataStorer>(_scriptPlugin);
-        serviceRegistrar.RegisterService(_scriptPlugin);
+        serviceRegistrar.RegisterService<ELBELIA.Devices.DeviceProperties.IDiagnosticsProvider>(_scriptPlugin);
         serviceRegistrar.RegisterService<IKeyHandler>(_scriptPlugin);
         serviceRegistrar.RegisterService<ILocalizable>(_scriptPlugin);
         serviceRegistrar.RegisterService<IMapDataConsumer>(_scriptPlugin);

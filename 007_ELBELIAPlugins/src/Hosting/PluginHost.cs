@@ -9,6 +9,11 @@ namespace ELBELIA.Plugins.Hosting
   using System;
   using System.Collections.Generic;
   using System.Linq;
+  using System.Threading.Tasks;
+  using ELBELIA.Alta.Plugins;
+  using Microsoft.Extensions.DependencyInjection;
+  using Microsoft.Extensions.Logging;
+  using ILogger = JS.Common.Logging.ILogger;
 
   /// <summary>
   /// This class acts a container for the facades used to access PluginRegistry instances and their enclosed plugins.
@@ -27,6 +32,7 @@ namespace ELBELIA.Plugins.Hosting
     private PluginRegistryServiceFacade<IKeyHandler> _keyHandlerServices;
     private PluginRegistryServiceFacade<IMapButtonProvider> _mapButtonProviderServices;
     private PluginRegistryServiceFacade<IMapDataConsumer> _mapDataConsumerServices;
+    private PluginAccessor _accessor;
     private DevicePluginFacade<IObservationWedge> _observationWedgePlugins;
     private DevicePluginFacade<IPlotCollectorAttachment> _plotCollectorAttachmentPlugins;
     private PlotCollectorPluginFacade _plotCollectorPlugins;
@@ -111,9 +117,33 @@ namespace ELBELIA.Plugins.Hosting
       this.CreateFacades();
     }
 
+    /// <summary>
+    /// The program's form: the host is given the application's services and logs to a
+    /// Microsoft.Extensions.Logging logger.
+    /// </summary>
+    public PluginHost(
+      PluginHostConfiguration pluginHostConfiguration,
+      IServiceProvider serviceProvider,
+      IServiceCollection serviceCollection,
+      ILoggerFactory loggerFactory)
+      : this(pluginHostConfiguration, new MicrosoftLoggerAdapter(loggerFactory.CreateLogger(nameof(PluginHost))))
+    {
+      this.ServiceProvider = serviceProvider;
+      this.ServiceCollection = serviceCollection;
+    }
+
     #endregion Constructors
 
     #region Properties
+
+    /// <summary>
+    /// Gets the accessor through which the application reads the plugins.
+    /// </summary>
+    public PluginAccessor Accessor => this._accessor ??= new PluginAccessor(this);
+
+    protected IServiceProvider ServiceProvider { get; }
+
+    protected IServiceCollection ServiceCollection { get; }
 
     /// <summary>
     /// Gets the MapButtonProvider service
@@ -406,8 +436,8 @@ namespace ELBELIA.Plugins.Hosting
       get
       {
         // If the plugin host has an active plot collector then the appropriate
-        // order is PLOT-point else its plain POINT order.
-        return this.PlotCollectorPlugins.ActivePlotCollectorInterface != null ? NavigationOrder.PlotPoint : NavigationOrder.Point;
+        // order is Harvest else its NoteTaking order.
+        return this.PlotCollectorPlugins.ActivePlotCollectorInterface != null ? NavigationOrder.Harvest : NavigationOrder.NoteTaking;
       }
     }
 
@@ -485,8 +515,9 @@ namespace ELBELIA.Plugins.Hosting
     /// <summary>
     /// Loads the plugins. The base implementation does nothing.
     /// </summary>
-    public virtual void LoadPlugins()
+    public virtual Task LoadPlugins()
     {
+      return Task.CompletedTask;
     }
 
     #endregion IPluginHost Members

@@ -13,6 +13,8 @@ using JS.Common;
 using JS.Common.Licensing;
 using JS.Common.Logging;
 using JS.Common.Web;
+using Platform = DorneBex.Licensing.Platform;
+using ELBELIA.Alta.Plugins.Licensing;
 using Mvvm.Overlay.Notification;
 
 namespace ELBELIA.Plugins.Hosting
@@ -214,6 +216,17 @@ namespace ELBELIA.Plugins.Hosting
                 _logger.Debug($"Loading {deferredPlugins.Count} plugins that required dependencies to be loaded first");
                 LoadPlugins(deferredPlugins, platform, pythonPluginConfigurations);
             }
+        }
+
+        /// <summary>
+        /// The program's form: loads for the licence manager's current platform, and the licence
+        /// manager decides whether each plugin is licensed.
+        /// </summary>
+        public Task LoadPlugins(IPluginLicenseManager licenseManager)
+        {
+            if (licenseManager == null) throw new ArgumentNullException(nameof(licenseManager));
+            _pluginVerifier.LicenseManager = licenseManager;
+            return Task.Run(() => LoadPlugins(licenseManager.CurrentPlatform));
         }
 
         public MelbevoPlatform CurrentPlatform { get; set; }

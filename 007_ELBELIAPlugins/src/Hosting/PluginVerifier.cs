@@ -12,6 +12,10 @@ namespace ELBELIA.Plugins.Hosting
     {
         private readonly ILogger _logger;
 
+        /// <summary>
+        /// Set when the program loads through its licence manager; the licence files are then not read.
+        /// </summary>
+        public ELBELIA.Alta.Plugins.Licensing.IPluginLicenseManager LicenseManager { get; set; }
 
         public PluginVerifier(ILogger logger)
         {
@@ -41,6 +45,12 @@ namespace ELBELIA.Plugins.Hosting
         {
             if (configuration.PluginManifest.PluginType != PluginType.GrainGage && configuration.PluginManifest.DeveloperKey != "We Are Watching")
             {
+                if (LicenseManager != null)
+                {
+                    LicenseManager.CheckLicenseValidity(configuration.PluginManifest).GetAwaiter().GetResult();
+                    return;
+                }
+
                 JS.Common.Licensing.LicenseProvision<PluginLicense> storedLicenseProvision = configuration.LicenseProvider.GetStoredLicenseProvision(false);
                 if (storedLicenseProvision is null)
                 {
@@ -68,7 +78,7 @@ namespace ELBELIA.Plugins.Hosting
                     throw new InvalidPluginManifestException(string.Format(Resource.PluginVerifier_VerifyManifest_Plugin_Manifest___0___Error__The_fully_qualified_creator_name_cannot_be_null_, configuration.PluginManifest.PluginName));
                 }
             }
-            else if (configuration.PluginManifest.PluginFileType == PluginFileType.Script)
+            else if (configuration.PluginManifest.PluginFileType == PluginFileType.Python)
             {
                 if (string.IsNullOrEmpty(configuration.PluginManifest.ScriptFileName))
                 {

@@ -32,7 +32,7 @@ namespace ELBELIA.Plugins.Listeners
                 throw new ArgumentNullException(nameof(facade));
             }
 
-            facade.WarningOccurred += this.OnDeviceWarningOccurred;
+            facade.WarningOccurred += OnDeviceWarningOccurred;
             this._proxies.Add(facade);
         }
 
@@ -41,7 +41,7 @@ namespace ELBELIA.Plugins.Listeners
         {
             foreach (IDevicePluginProviderFacade proxy in this._proxies)
             {
-                proxy.WarningOccurred -= this.OnDeviceWarningOccurred;
+                proxy.WarningOccurred -= OnDeviceWarningOccurred;
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using ELBELIA.Alta;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Navigation;
@@ -42,6 +43,17 @@ namespace ELBELIA.Plugins.Managers
             // Only the position is set here; the identifier configuration stays null until storage
             // or identifiers change.
             UpdatePosition();
+        }
+
+        /// <summary>
+        /// Recomputes identifiers and position and pushes them to every service.
+        /// </summary>
+        public Task Sync()
+        {
+            UpdateIdentifierConfiguration();
+            UpdatePosition();
+            UpdateAllServices();
+            return Task.CompletedTask;
         }
 
         protected override void Dispose(bool disposing)
@@ -111,7 +123,7 @@ namespace ELBELIA.Plugins.Managers
         {
             // The position is null unless a navigator is active and storage is loaded, or when
             // there is no current collector.
-            if (_navigatorManager.IsNavigatorActive && _storageManager.IsStorageLoaded)
+            if (_navigatorManager.Navigator != null && _storageManager.IsStorageLoaded)
             {
                 var navigator = _navigatorManager.Navigator;
                 var mapAccess = _storageManager.MapAccess;

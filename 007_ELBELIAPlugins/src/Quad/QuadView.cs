@@ -24,6 +24,14 @@ namespace ELBELIA.Plugins.Quad
 
 
         /// <summary>
+        /// The form with no order: the view is offered while harvesting.
+        /// </summary>
+        public QuadView(ButtonIcons icon, string name, string displayName, bool isSingleInstance)
+            : this(icon, name, displayName, isSingleInstance, NavigationOrder.Harvest)
+        {
+        }
+
+        /// <summary>
         /// Single-order form; the order is also passed as the params array, so it appears twice in
         /// the supported list.
         /// </summary>

@@ -1,7 +1,6 @@
 using ELBELIA.Alta.Map;
 using ELBELIA.Devices;
 using ELBELIA.Devices.DeviceProperties;
-using ELBELIA.Devices.Diagnostics;
 using ELBELIA.Devices.Scripting;
 using System;
 using System.Collections.Generic;
@@ -29,10 +28,10 @@ namespace ELBELIA.Plugins.Scripting
         {
             get
             {
-                int value = 0;
+                object value;
                 if (this.EngineWrapper.TryGetMember(this.ScriptInstance, ScriptedObservationWedge.ObserverCountMemberName, out value))
                 {
-                    return new int?(value);
+                    return new int?(Convert.ToInt32(value));
                 }
                 return default(int?);
             }

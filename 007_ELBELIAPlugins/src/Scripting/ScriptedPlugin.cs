@@ -19,6 +19,7 @@ using JS.Common;
 using Microsoft.Scripting;
 using Microsoft.Scripting.Hosting;
 using Resources = ELBELIA.Plugins.Properties.Resources;
+using ErrorEventArgs = ELBELIA.Devices.ErrorEventArgs;
 
 namespace ELBELIA.Plugins.Scripting
 {
@@ -781,7 +782,7 @@ namespace ELBELIA.Plugins.Scripting
         /// </param>
         /// <exception cref="IndexOutOfRangeException">Thrown when the method cannot be found.</exception>
         /// <param name="parameters">The list of optional parameters to include while executing the method.</param>
-        protected object ExecuteMethod(string methodName, bool raiseErrorInsteadOfThrowing, params object[] parameters)
+        protected object ExecuteMethod(string methodName, bool raiseErrorInsteadOfThrowing = false, params object[] parameters)
         {
             object returnValue = null;
             WrapExecution(() => returnValue = EngineWrapper.InvokeMember(ScriptInstance, methodName, parameters), raiseErrorInsteadOfThrowing);
@@ -930,7 +931,7 @@ namespace ELBELIA.Plugins.Scripting
         /// <param name="action">The action that is being performed.</param>
         /// <param name="raiseErrorInsteadOfThrowing"><c>true</c> to raise an error event instead of throwing an exception, else
         /// <c>false</c> to have it throw.</param>
-        protected void WrapExecution(Action action, bool raiseErrorInsteadOfThrowing)
+        protected void WrapExecution(Action action, bool raiseErrorInsteadOfThrowing = false)
         {
             try
             {

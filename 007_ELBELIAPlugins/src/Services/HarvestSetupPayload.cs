@@ -30,9 +30,8 @@ namespace ELBELIA.Plugins.Services
             PlotCollector = plotCollector;
             CustomTraitsEnabled = customTraitsEnabled;
             NavigationData = navigationData;
-            // With no plot collector, navigation falls back to manual order; otherwise it follows
-            // the collector.
-            NavigationOrder = PlotCollector == null ? NavigationOrder.Manual : NavigationOrder.Collector;
+            // With no plot collector the run is note taking; otherwise it is a harvest.
+            NavigationOrder = PlotCollector == null ? NavigationOrder.NoteTaking : NavigationOrder.Harvest;
             NavigationServiceProvider = navigationService;
         }
 

@@ -28,5 +28,6 @@ namespace ELBELIA.Plugins.Services
         void RegisterService(INavigationServiceProvider navigationService);
         void RegisterService(IMainMenuButtonProvider mainMenuButtonService);
         void RegisterService(IMapImportServiceProvider mapImportService);
+        void RegisterService<T>(T service) where T : class;
     }
 }

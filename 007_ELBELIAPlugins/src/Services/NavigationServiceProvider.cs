@@ -1,6 +1,5 @@
 using ELBELIA.Alta;
 using ELBELIA.Alta.Navigation;
-using ELBELIA.Alta.Navigation.Routes;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Alta.Storage.Map;
 

@@ -1,5 +1,4 @@
 using ELBELIA.Alta.Navigation;
-using ELBELIA.Alta.Navigation.Routes;
 using Mvvm.Overlay;
 using Mvvm.Overlay.Notification;
 using System;
@@ -12,7 +11,7 @@ namespace ELBELIA.Plugins.Services
     /// </summary>
     public abstract class NavigationSetupMessage : OverlayMessage<NavigationSetupResult>
     {
-        protected NavigationSetupMessage(Type viewType, Type viewModelType = null, NotificationPriority priority = NotificationPriority.Medium) :
+        protected NavigationSetupMessage(Type viewType, Type viewModelType = null, NotificationPriority priority = NotificationPriority.Normal) :
             base(viewType, viewModelType, priority)
         {
         }

@@ -1,7 +1,4 @@
 using System;
-using ELBELIA.Alta.Devices.DeviceProperties;
-using ELBELIA.Alta.Devices.Harvesting.HarvestData;
-using ELBELIA.Alta.Devices.Harvesting.HarvestManagement;
 using ELBELIA.Devices;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Plugins.Hosting;
@@ -50,6 +47,12 @@ namespace ELBELIA.Plugins.Services
             // ServiceInterfaceType follows the chosen overload, not the object's runtime type.
             _registry.RegisterService(new PluginService<ICollectionAware>(_plugin, collectionAware));
             _logger.DebugFormatted("{0} registered a collectionAware service.", _plugin.Name);
+        }
+
+        public void RegisterService<T>(T service) where T : class
+        {
+            _registry.RegisterService(new PluginService<T>(_plugin, service));
+            _logger.DebugFormatted("{0} registered a {1} service.", _plugin.Name, typeof(T).Name);
         }
 
         public void RegisterService(IDataStorer dataStorer)

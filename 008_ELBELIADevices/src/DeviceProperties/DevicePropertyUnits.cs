@@ -50,6 +50,8 @@ namespace ELBELIA.Devices.DeviceProperties
 
         public object GetConvertedValueInDisplayUnits(object value) => DevicePropertyFormatter.GetConvertedValueInDisplayUnits(this, value);
 
+        public double GetConvertedValueInDisplayUnits(double? value) => GetConvertedValueInDisplayUnits(value ?? double.NaN);
+
         public string ConvertToDisplayUnitsShort() => DevicePropertyFormatter.ConvertToDisplayUnitsShort(this);
 
         public override string ToString() => $"{DefaultUnit}/{MetricUnit}/{EnglishUnit}";

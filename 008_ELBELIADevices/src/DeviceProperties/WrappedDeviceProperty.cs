@@ -16,6 +16,12 @@ namespace ELBELIA.Devices.DeviceProperties
         {
             return new WrappedDeviceProperty(property, name, displayName);
         }
+
+        /// <summary>Formats <paramref name="value"/> in the property's display units.</summary>
+        public static string GetConvertedValueAsStringInDisplayUnits(this IDeviceProperty property, object value)
+        {
+            return DevicePropertyFormatter.GetConvertedValueAsStringInDisplayUnits(property.Formatter, property.DevicePropertyUnits, value);
+        }
     }
 
     /// <summary>A device property seen under another name.</summary>

@@ -46,6 +46,24 @@ namespace ELBELIA.Devices.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Node id {0} is not a typical actuator node id.
+        /// </summary>
+        public static string AtypicalNodeIdConfiguration {
+            get {
+                return ResourceManager.GetString("AtypicalNodeIdConfiguration", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Unknown {0}.
+        /// </summary>
+        public static string UnknownFormatPrefix {
+            get {
+                return ResourceManager.GetString("UnknownFormatPrefix", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to A calibration with this name already exists.
         /// </summary>
         public static string ACalibrationWithThisNameAlreadyExists {

@@ -136,7 +136,7 @@ namespace ELBELIA.Devices.HM800.Configuration
                 // blocks.
                 var tareNotification = new Mvvm.Overlay.Notification.UserNotification(
                     String.Format("{0}...", ELBELIA.Devices.Properties.Resource.Taring),
-                    ELBELIA.Devices.Properties.Resource.AutoTare, Mvvm.Overlay.Notification.NotificationSeverity.Info)
+                    ELBELIA.Devices.Properties.Resource.AutoTare, Mvvm.Overlay.Notification.NotificationSeverity.Information)
                     {
                         Processing = true
                     };

@@ -1,4 +1,5 @@
 using ELBELIA.Alta.Properties;
+using ELBELIA.Alta.Setup;
 using ELBELIA.Alta.Views;
 using ELBELIA.Alta.ViewModels;
 using ELBELIA.Alta.ViewModels.Setup;

@@ -29,13 +29,13 @@ namespace ELBELIA.PluginManager.Views
         }
 
 	    /// <summary>
-	    /// Only CloseWindow is acted on; any other message type is ignored.
+	    /// Only Close is acted on; any other message type is ignored.
 	    /// </summary>
 	    private void WhenMainWindowMsgReceived(MainWindowMsg msg)
 	    {
 	        switch (msg.MsgType)
 	        {
-                case MainWindowMsgType.CloseWindow:
+                case MainWindowMsgType.Close:
 	                if (Application.Current != null)
 	                {
                         Application.Current.Shutdown();

@@ -202,15 +202,9 @@ namespace InstallerUI.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {
-        ///  &quot;LogToConsole&quot;: false,
-        ///  &quot;LogLevel&quot;: &quot;DEBUG&quot;,
-        ///  &quot;LogFileName&quot;: &quot;log-installer.log&quot;,
-        ///  &quot;StoreCredentialInMemory&quot;: true,
-        ///  &quot;IsViewEnabled&quot;: true,
-        ///  &quot;SuppressAutoShutdown&quot;: true,
-        ///  &quot;IsUpgrade&quot;: true
-        ///}.
+        ///   Looks up a localized string similar to &lt;log4net&gt;
+        ///  &lt;appender name=&quot;FileAppender&quot; type=&quot;log4net.Appender.FileAppender&quot;&gt;
+        ///    &lt;file type=&quot;log4net.Util.PatternString&quot;&gt; [rest of string was truncated]&quot;;.
         /// </summary>
         public static string LogConfig {
             get {

@@ -2,6 +2,7 @@ using ELBELIA.Alta.Views;
 using GalaSoft.MvvmLight;
 using ELBELIA.PluginManager.ViewModel;
 using InstallerUI.ViewModels;
+using ViewModelLocator = InstallerUI.ViewModels.ViewModelLocator;
 
 namespace InstallerUI.Views
 {

@@ -33,6 +33,15 @@ namespace ELBELIA.Alta.Harvest
             _locator = locator ?? throw new System.ArgumentNullException(nameof(locator));
         }
 
+        /// <summary>
+        /// The program's form: the selector and its view model need no services, so they are
+        /// built directly.
+        /// </summary>
+        public CollectionModeSetupViewProvider(DorneBex.Mvvm.IViewFactory viewFactory, DorneBex.Mvvm.IViewModelLocator locator)
+            : this()
+        {
+        }
+
         public override string Caption
         {
             get { return Properties.Resource.SelectCollectionMode_CollectionModeSetupViewProvider_Caption; }

@@ -1,5 +1,3 @@
-using Mvvm.Overlay.Lightboxes;
-
 namespace ELBELIA.Alta.Harvest
 {
     /// <summary>
@@ -19,8 +17,8 @@ namespace ELBELIA.Alta.Harvest
     /// </summary>
     public interface ICombineObservationButton
     {
-        LightboxMessage ShowDialog();
-        LightboxMessage ShowDialog(System.Collections.Generic.IList<Map.PlotPosition> plots, Harvest.TraitCollectionTime collectionTime);
+        System.Threading.Tasks.Task<DorneBex.Mvvm.IScreenChangeMessage> ShowDialog();
+        System.Threading.Tasks.Task<DorneBex.Mvvm.IScreenChangeMessage> ShowDialog(System.Collections.Generic.IList<Map.PlotPosition> plots, Harvest.TraitCollectionTime collectionTime);
 
         bool HasCustomTraits { get; }
         bool HasPreHarvestTraits { get; }

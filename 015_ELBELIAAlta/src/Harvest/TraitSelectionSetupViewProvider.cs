@@ -19,11 +19,13 @@ namespace ELBELIA.Alta.Harvest
     {
         private readonly IconButtonViewModel _addButton;
         private readonly IApplicationServiceProvider _applicationServiceProvider;
+        private readonly DorneBex.Mvvm.IViewModelLocator _viewModelLocator;
         private IReadOnlyList<IconButtonViewModel> _buttons;
 
         private IView _traitSetup;
 
         public TraitSelectionSetupViewProvider(IApplicationServiceProvider applicationServiceProvider)
+            : this()
         {
             if (applicationServiceProvider == null)
             {
@@ -31,7 +33,19 @@ namespace ELBELIA.Alta.Harvest
             }
 
             _applicationServiceProvider = applicationServiceProvider;
+        }
 
+        /// <summary>
+        /// The program's form: the page's view model comes from the program's view model locator.
+        /// </summary>
+        public TraitSelectionSetupViewProvider(DorneBex.Mvvm.IViewFactory viewFactory, DorneBex.Mvvm.IViewModelLocator viewModelLocator, Microsoft.Extensions.Logging.ILoggerFactory loggerFactory)
+            : this()
+        {
+            _viewModelLocator = viewModelLocator ?? throw new ArgumentNullException(nameof(viewModelLocator));
+        }
+
+        private TraitSelectionSetupViewProvider()
+        {
             _addButton = new IconButtonViewModel()
             {
                 Command = new GalaSoft.MvvmLight.Command.RelayCommand(ShowAddNewTrait),
@@ -175,6 +189,14 @@ namespace ELBELIA.Alta.Harvest
         /// </summary>
         protected override object BuildView()
         {
+            if (_applicationServiceProvider == null)
+            {
+                _traitSetup = new TraitHarvestSetup();
+                ViewModel = _viewModelLocator.GetViewModel<TraitHarvestSetupViewModel>(new DorneBex.Mvvm.ViewContext(MelbevoViewContext.HarvestSetup.Name));
+                _traitSetup.DataContext = ViewModel;
+                return _traitSetup;
+            }
+
             var locator = _applicationServiceProvider.GetService<IViewModelLocator>();
             var factory = _applicationServiceProvider.GetService<IViewFactory>();
 

@@ -21,6 +21,11 @@ namespace ELBELIA.Alta.Map
             _logger = logger;
         }
 
+        public CsvImportAnalysis(CsvPayload payload, Microsoft.Extensions.Logging.ILogger<CsvImportAnalysis> logger)
+            : this(payload, new Logging.MicrosoftLoggerAdapter(logger))
+        {
+        }
+
         internal CsvPayload Payload { get; }
 
         public bool AnalysisRan

@@ -44,6 +44,11 @@ namespace ELBELIA.Alta.Map
         {
         }
 
+        public CsvMapImporter(CsvImportAnalysis analysis, Microsoft.Extensions.Logging.ILogger<CsvMapImporter> logger)
+            : this(analysis, new Logging.MicrosoftLoggerAdapter(logger))
+        {
+        }
+
         public CsvMapImporter(CsvImportAnalysis analysis, ISystemStorage systemStorage, IMapFactory mapFactory, ILogger logger)
 
         {

@@ -10,6 +10,13 @@ namespace ELBELIA.Alta.Messaging
         public bool InCountdownMode { set; get; }
         public bool InRightPosition { set; get; }
         public bool IsFixedStyle { set; get; }
+        public CountdownDisplay CountdownDisplay { set; get; }
+
+        public CountdownCycleData(bool inCountdownMode, CountdownDisplay countdownDisplay, bool isFixedStyle, ButtonSize floatingSize, bool inRightPosition, ushort countdownTime)
+            : this(inCountdownMode, isFixedStyle, floatingSize, inRightPosition, countdownTime)
+        {
+            CountdownDisplay = countdownDisplay;
+        }
 
         public CountdownCycleData(bool countdownChecked, bool fixedStyleChecked, ButtonSize floatingSize, bool rightPositionChecked, ushort countdownTime)
         {
@@ -47,7 +54,13 @@ namespace ELBELIA.Alta.Messaging
 
         protected bool Equals(CountdownCycleData other)
         {
-            return CountdownTime == other.CountdownTime && InCountdownMode.Equals(other.InCountdownMode) && FloatingSize == other.FloatingSize && IsFixedStyle.Equals(other.IsFixedStyle) && InRightPosition.Equals(other.InRightPosition);
+            return CountdownTime == other.CountdownTime && InCountdownMode.Equals(other.InCountdownMode) && FloatingSize == other.FloatingSize && IsFixedStyle.Equals(other.IsFixedStyle) && InRightPosition.Equals(other.InRightPosition) && CountdownDisplay == other.CountdownDisplay;
         }
+    }
+
+    /// <summary>How the cycle button shows the countdown; the program stores it as a number.</summary>
+    public enum CountdownDisplay
+    {
+        Seconds
     }
 }

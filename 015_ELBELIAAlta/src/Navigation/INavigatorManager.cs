@@ -5,10 +5,8 @@ namespace ELBELIA.Alta.Navigation
     /// <summary>
     /// Holds the navigator of the running harvest or note taking.
     /// </summary>
-    public interface INavigatorManager
+    public interface INavigatorManager : INavigatorChangeWatcher
     {
-        event EventHandler NavigatorChanged;
-
         INavigator Navigator { get; }
     }
 }

@@ -6,6 +6,12 @@ namespace ELBELIA.Alta.Navigation
     public enum NavigationOrder
     {
         Harvest,
-        NoteTaking
+        NoteTaking,
+
+        // The program names the orders a quad view supports by position: note taking's keypad and
+        // notes are First, the harvest graph and real-time weight are Second.
+        First = NoteTaking,
+        Second = Harvest,
+        Third
     }
 }

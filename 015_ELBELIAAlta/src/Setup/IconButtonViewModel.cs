@@ -24,6 +24,16 @@ namespace ELBELIA.Alta.Setup {
 
 		#endregion Fields
 
+		public IconButtonViewModel() {
+		}
+
+		/// <summary>
+		/// The program's form: a button for the command (the button itself logs nothing).
+		/// </summary>
+		public IconButtonViewModel(ICommand command, Microsoft.Extensions.Logging.ILoggerFactory loggerFactory) {
+			_command = command;
+		}
+
 		public ICommand Command {
 			get {
 				return _command;

@@ -36,6 +36,17 @@ namespace ELBELIA.Alta.Spatial
             StorageAccess.TraitDataChanged += WhenTraitDataChanges;
         }
 
+        /// <summary>
+        /// The program's form: the settings load in the constructor, so <see cref="Load"/> has no
+        /// more to do; the symbols are built on the application's UI dispatcher.
+        /// </summary>
+        public HeatMapSpatialProvider(IMapStorageAccess storageAccess, Trait trait, DorneBex.Mvvm.IAsyncDispatcher dispatcher, Microsoft.Extensions.Logging.ILoggerFactory loggerFactory)
+            : this(storageAccess, trait)
+        {
+        }
+
+        public System.Threading.Tasks.Task Load() => System.Threading.Tasks.Task.CompletedTask;
+
         private void WhenTraitDataChanges(object sender, PlotDataChangedEventArgs<TraitDataKey> e)
         {
             // Only plots whose data changed for this trait are redrawn.

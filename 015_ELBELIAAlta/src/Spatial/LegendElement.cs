@@ -35,6 +35,20 @@ namespace ELBELIA.Alta.Spatial
             
         }
 
+        /// <summary>
+        /// The program's forms: the symbol is built on the application's UI dispatcher, as in the
+        /// forms without one.
+        /// </summary>
+        public LegendElement(Color color, string description, DorneBex.Mvvm.IAsyncDispatcher dispatcher)
+            : this(color, description)
+        {
+        }
+
+        public LegendElement(SpatialStyle style, string description, DorneBex.Mvvm.IAsyncDispatcher dispatcher)
+            : this(style, description)
+        {
+        }
+
         public LegendElement(SpatialStyle style, string description)
         {
             _description = description;

@@ -11,7 +11,6 @@ using ELBELIA.Devices.Calibration;
 using ELBELIA.Devices.DeviceProperties;
 using JS.Common.Extensions;
 using JS.Common.Logging;
-using JS.Common.Serialization;
 using JS.Common.Units;
 using Mvvm.Overlay;
 using Mvvm.Overlay.Notification;

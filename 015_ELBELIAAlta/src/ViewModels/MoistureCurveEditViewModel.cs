@@ -1514,7 +1514,7 @@ namespace ELBELIA.Alta.ViewModels
                         // Weight comes from the aggregator's material test record when there is
                         // one; otherwise it falls back to the live weight data source. Both are in
                         // display units.
-                        weight = _grainMeasurer?.GrainMeasurementAggregator?.GetWeightData((ushort)CycleIds.Material, (ushort)CycleSubType.Test).NullableMap2(p=>p.Units.GetConvertedValueInDisplayUnits(p.Data)) ??
+                        weight = _grainMeasurer?.GrainMeasurementAggregator?.GetWeightData((ushort)CycleIds.Material, (ushort)CycleSubType.Test).NullableFlatMap2(p=>p.Units.GetConvertedValueInDisplayUnits(p.Data)) ??
                                  _grainMeasurer.WeightDataSource.DevicePropertyUnits
                                      .GetConvertedValueInDisplayUnits((double)_grainMeasurer.WeightDataSource.Value);
                     }
@@ -1522,7 +1522,7 @@ namespace ELBELIA.Alta.ViewModels
                     double testWeight = 0;
                     if (_grainMeasurer != null)
                     {
-                        testWeight = _grainMeasurer?.GrainMeasurementAggregator?.GetTestWeightData((ushort) CycleIds.Material, (ushort) CycleSubType.Test).NullableMap2(p=>p.Units.GetConvertedValueInDisplayUnits(p.Data)) ??
+                        testWeight = _grainMeasurer?.GrainMeasurementAggregator?.GetTestWeightData((ushort) CycleIds.Material, (ushort) CycleSubType.Test).NullableFlatMap2(p=>p.Units.GetConvertedValueInDisplayUnits(p.Data)) ??
                                      _grainMeasurer.TestWeightDataSource.DevicePropertyUnits
                                          .GetConvertedValueInDisplayUnits((double)_grainMeasurer.TestWeightDataSource
                                              .Value);
@@ -1534,10 +1534,10 @@ namespace ELBELIA.Alta.ViewModels
                         // Chamber weight is taken from the aggregated test-weight record's
                         // "ChamberWeight" dependency, then from the live "BDSWeight" dependency,
                         // and otherwise is 0.
-                        chamberWeight = _grainMeasurer?.GrainMeasurementAggregator?.GetTestWeightData((ushort) CycleIds.Material, (ushort) CycleSubType.Test)?.DependencyValues.FirstOrDefault(p => p.Key.Name == "ChamberWeight").Key.NullableMap2(p=>p.DevicePropertyUnits.GetConvertedValueInDisplayUnits((double)p.Value))
+                        chamberWeight = _grainMeasurer?.GrainMeasurementAggregator?.GetTestWeightData((ushort) CycleIds.Material, (ushort) CycleSubType.Test)?.DependencyValues.FirstOrDefault(p => p.Key.Name == "ChamberWeight").Key.NullableFlatMap2(p=>p.DevicePropertyUnits.GetConvertedValueInDisplayUnits((double)p.Value))
                                                                  ?? _grainMeasurer.TestWeightDataSource.Dependencies
                                                                     .FirstOrDefault(p => p.Name == "BDSWeight")
-                                                                    .NullableMap2(p => p.DevicePropertyUnits
+                                                                    .NullableFlatMap2(p => p.DevicePropertyUnits
                                                                         .GetConvertedValueInDisplayUnits(
                                                                             (double)p.Value)) ?? 0;
                     }

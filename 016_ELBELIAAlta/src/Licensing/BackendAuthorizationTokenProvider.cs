@@ -1,3 +1,12 @@
+using DorneBex.Core;
+using DorneBex.DataSync;
+using DorneBex.Licensing;
+using DorneBex.Licensing.Model.Interfaces;
+using DorneBex.Licensing.Services;
+using DorneBex.Licensing.Services.Interfaces;
+using DorneBex.Licensing.Subscription.Interfaces;
+using Microsoft.Extensions.Logging;
+
 namespace ELBELIA.Alta.Licensing;
 
 /// <summary>

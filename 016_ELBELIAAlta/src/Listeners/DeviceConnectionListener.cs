@@ -1,3 +1,11 @@
+using DorneBex.Core;
+using DorneBex.Mvvm.Notification;
+using ELBELIA.Alta.Plugins;
+using ELBELIA.Devices;
+using ELBELIA.Plugins.Hosting;
+using ELBELIA.Plugins.Listeners;
+using Microsoft.Extensions.Logging;
+
 namespace ELBELIA.Alta.Listeners;
 
 [Injectable(InjectAs.Singleton)]

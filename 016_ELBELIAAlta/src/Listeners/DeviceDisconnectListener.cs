@@ -1,3 +1,9 @@
+using DorneBex.Core;
+using DorneBex.Mvvm;
+using ELBELIA.Alta.Plugins;
+using ELBELIA.Devices;
+using ELBELIA.Plugins.Listeners;
+
 namespace ELBELIA.Alta.Listeners;
 
 [Injectable(InjectAs.Singleton)]

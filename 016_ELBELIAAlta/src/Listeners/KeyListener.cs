@@ -1,3 +1,9 @@
+using DorneBex.Core;
+using DorneBex.Mvvm.Notification;
+using ELBELIA.Alta.Messaging;
+using ELBELIA.Plugins;
+using ELBELIA.Plugins.Services;
+
 namespace ELBELIA.Alta.Listeners;
 
 [Injectable(InjectAs.Singleton)]

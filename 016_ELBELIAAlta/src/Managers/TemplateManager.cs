@@ -1,3 +1,15 @@
+using System.Collections.Concurrent;
+using System.Windows.Media;
+using AsyncAwaitBestPractices;
+using DorneBex.Core;
+using DorneBex.Mvvm;
+using ELBELIA.Alta.Map;
+using ELBELIA.Alta.Navigation;
+using ELBELIA.Alta.Plugins;
+using ELBELIA.Alta.Storage.Map;
+using ELBELIA.Devices.DeviceProperties;
+using Microsoft.Extensions.Logging;
+
 namespace ELBELIA.Alta.Managers;
 
 /// <summary>

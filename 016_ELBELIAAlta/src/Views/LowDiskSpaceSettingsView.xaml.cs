@@ -1,3 +1,5 @@
+using DorneBex.Core;
+
 namespace ELBELIA.Alta.Views;
 /// <summary>
 /// The view to display Setup.LowDiskSpaceSettings

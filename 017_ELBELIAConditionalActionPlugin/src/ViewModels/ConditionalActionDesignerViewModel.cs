@@ -192,8 +192,7 @@ namespace ELBELIA.ConditionalActionPlugin.ViewModels
                 {
                     foreach (var condition in Conditions)
                     {
-                        if (condition.Variable == ConditionVariables.LotId ||
-                            condition.Variable == ConditionVariables.Moisture ||
+                        if (condition.Variable == ConditionVariables.Moisture ||
                             condition.Variable == ConditionVariables.TestWeight)
                         {
                             AddError(Resources.InvalidEvaluationPointForConditions);

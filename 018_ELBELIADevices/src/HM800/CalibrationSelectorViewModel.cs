@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using GalaSoft.MvvmLight.Command;
-using ELBELIA.Alta.Factory;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Devices;
 using Mvvm.Overlay;

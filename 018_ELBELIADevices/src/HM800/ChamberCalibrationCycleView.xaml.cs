@@ -11,6 +11,7 @@ using ELBELIA.Alta.Views;
 using ELBELIA.Alta.Views.VectorImages;
 using ELBELIA.Devices.Plugin.H2.ViewModels;
 using ELBELIA.Devices.Plugin.H2.Views;
+using Mvvm.Overlay.Notification;
 
 namespace ELBELIA.Devices.HM800
 {

@@ -30,9 +30,9 @@ namespace ELBELIA.Devices.HM800
                          bool showPlotColumn,
                          int plotNumber,
                          CycleType type,
-                         int maxSubSampleCount,
-                         int observer,
-                         int totalObservers)
+                         int maxSubSampleCount = 255,
+                         int observer = 1,
+                         int totalObservers = 1)
         {
             ShowPlotColumn = showPlotColumn;
             MeetsMinimumWeight = meetsMinimumWeight;

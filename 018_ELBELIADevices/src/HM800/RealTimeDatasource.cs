@@ -3,6 +3,7 @@ using ELBELIA.Alta.Views.Controls.LinearGauge;
 using System.Linq.Expressions;
 using System.Windows;
 using System.Windows.Media;
+using ELBELIA.Alta;
 
 namespace ELBELIA.Devices.HM800
 {

@@ -62,6 +62,13 @@ namespace ELBELIA.Devices.HM800.Modules
 
         public static FirmwareVersion ExtractVersion(string firmwarePath)
         {
+            var infoTag = ExtractInfo(firmwarePath);
+            return new FirmwareVersion(infoTag.Version, (FirmwareReleaseType?)BuildTypeExtensions.ToReleaseType(infoTag.BuildType));
+        }
+
+        /// <summary>Reads the INFOTAG at the head of an HM800 firmware file.</summary>
+        public static InfoTag ExtractInfo(string firmwarePath)
+        {
             if(string.IsNullOrEmpty(firmwarePath))
                 throw new ArgumentNullException("firmwarePath");
             if(!File.Exists(firmwarePath))
@@ -81,8 +88,7 @@ namespace ELBELIA.Devices.HM800.Modules
                     reader.Read(tagChars, LegacyInfoTagSize, InfoTagSize - LegacyInfoTagSize);
                 }
 
-                var infoTag = ParseInfoTag(new string(tagChars));
-                return new FirmwareVersion(infoTag.Version, (FirmwareReleaseType?)BuildTypeExtensions.ToReleaseType(infoTag.BuildType));
+                return ParseInfoTag(new string(tagChars));
             }
         }
 
@@ -314,7 +320,7 @@ namespace ELBELIA.Devices.HM800.Modules
             }
         }
 
-        private struct InfoTag
+        public struct InfoTag
         {
             public DateTime CompileTimestamp;
             public int ProductNumber;

@@ -1,6 +1,6 @@
 using ELBELIA.Devices;
 using ELBELIA.Devices.Commands;
-using ELBELIA.Devices.VCG.VCG.Sdo;
+using static ELBELIA.Devices.VCG.VCG.Sdo;
 using JS.Common;
 using ELBELIA.Devices.VCG;
 

@@ -3,12 +3,12 @@ using System.Threading.Tasks;
 using ELBELIA.Devices;
 using ELBELIA.Devices.Commands;
 using ELBELIA.Devices.VCG;
-using ELBELIA.Devices.VCG.VCG.Sdo;
+using Sdo = ELBELIA.Devices.VCG.VCG.Sdo;
 using JS.Common;
 
 namespace ELBELIA.ServiceApp.Commands
 {
-    public class ChassisCoefficientsCommand : StandaloneSDOCommand<ChassisCoefficients>, IChassisCoefficientsCommand
+    public class ChassisCoefficientsCommand : StandaloneSDOCommand<Sdo.ChassisCoefficients>, IChassisCoefficientsCommand
     {
         private ChassisCoefficients _pendingCoefficients;
 
@@ -31,14 +31,14 @@ namespace ELBELIA.ServiceApp.Commands
                 Logger.Info("Retrieving all DSP chassis tilt coefficients.");
                 // Skip the last entry of CommitIndex
                 var values = new[]{
-                    ChassisCoefficients.Ap,
-                    ChassisCoefficients.Bp,
-                    ChassisCoefficients.Cp,
-                    ChassisCoefficients.Dp,
-                    ChassisCoefficients.At,
-                    ChassisCoefficients.Bt,
-                    ChassisCoefficients.Ct,
-                    ChassisCoefficients.Dt
+                    Sdo.ChassisCoefficients.Ap,
+                    Sdo.ChassisCoefficients.Bp,
+                    Sdo.ChassisCoefficients.Cp,
+                    Sdo.ChassisCoefficients.Dp,
+                    Sdo.ChassisCoefficients.At,
+                    Sdo.ChassisCoefficients.Bt,
+                    Sdo.ChassisCoefficients.Ct,
+                    Sdo.ChassisCoefficients.Dt
                 };
                 // Reads run one at a time; each reply fills one field of _pendingCoefficients, and
                 // the first failed wait aborts the retrieve.
@@ -76,14 +76,14 @@ namespace ELBELIA.ServiceApp.Commands
             {
                 Logger.Info($"Storing all DSP chassis tilt coefficients: {coefficients}.");
                 var values = new[] { 
-                    (ChassisCoefficients.Ap, _pendingCoefficients.Ap),
-                    (ChassisCoefficients.Bp, _pendingCoefficients.Bp),
-                    (ChassisCoefficients.Cp, _pendingCoefficients.Cp),
-                    (ChassisCoefficients.Dp, _pendingCoefficients.Dp), 
-                    (ChassisCoefficients.At, _pendingCoefficients.At), 
-                    (ChassisCoefficients.Bt, _pendingCoefficients.Bt), 
-                    (ChassisCoefficients.Ct, _pendingCoefficients.Ct), 
-                    (ChassisCoefficients.Dt, _pendingCoefficients.Dt) 
+                    (Sdo.ChassisCoefficients.Ap, _pendingCoefficients.Ap),
+                    (Sdo.ChassisCoefficients.Bp, _pendingCoefficients.Bp),
+                    (Sdo.ChassisCoefficients.Cp, _pendingCoefficients.Cp),
+                    (Sdo.ChassisCoefficients.Dp, _pendingCoefficients.Dp), 
+                    (Sdo.ChassisCoefficients.At, _pendingCoefficients.At), 
+                    (Sdo.ChassisCoefficients.Bt, _pendingCoefficients.Bt), 
+                    (Sdo.ChassisCoefficients.Ct, _pendingCoefficients.Ct), 
+                    (Sdo.ChassisCoefficients.Dt, _pendingCoefficients.Dt) 
                 };
                 // Writes run in order Ap to Dt; a failed wait stops before the commit, so the
                 // module never receives a commit for a partial set.
@@ -101,7 +101,7 @@ namespace ELBELIA.ServiceApp.Commands
 
                 // Writing to CommitIndex after all eight values makes the module apply them; the
                 // outcome of this wait is not checked, so the store reports success regardless.
-                var commitResult = Write(4660, ChassisCoefficients.CommitIndex);
+                var commitResult = Write(4660, Sdo.ChassisCoefficients.CommitIndex);
                 CommandHandler.Wait(commitResult);
 
                 result.Complete();
@@ -113,37 +113,38 @@ namespace ELBELIA.ServiceApp.Commands
         protected override void ProcessSdoReply(CanDataReceivedEventArgs args)
         {
             var data = args.Data;
-            var value = EndianAwareBitConverter.ToSingle(data.Data, 0, Endianness.Little);
+            // The module answers this object most significant byte first.
+            var value = EndianAwareBitConverter.ToSingle(data.Data, 0, Endianness.Big);
             Logger.Debug($"Chassis coefficient SDO reply: {data.SubIndex} = {value}.");
             // Each coefficient case falls through to CommitIndex, which marks the reply handled
             // and completes the pending command; an unknown subindex throws.
-            switch ((ChassisCoefficients)data.SubIndex)
+            switch ((Sdo.ChassisCoefficients)data.SubIndex)
             {
-                case ChassisCoefficients.Ap:
+                case Sdo.ChassisCoefficients.Ap:
                     _pendingCoefficients.Ap = value;
-                    goto case ChassisCoefficients.CommitIndex;
-                case ChassisCoefficients.Bp:
+                    goto case Sdo.ChassisCoefficients.CommitIndex;
+                case Sdo.ChassisCoefficients.Bp:
                     _pendingCoefficients.Bp = value;
-                    goto case ChassisCoefficients.CommitIndex;
-                case ChassisCoefficients.Cp:
+                    goto case Sdo.ChassisCoefficients.CommitIndex;
+                case Sdo.ChassisCoefficients.Cp:
                     _pendingCoefficients.Cp = value;
-                    goto case ChassisCoefficients.CommitIndex;
-                case ChassisCoefficients.Dp:
+                    goto case Sdo.ChassisCoefficients.CommitIndex;
+                case Sdo.ChassisCoefficients.Dp:
                     _pendingCoefficients.Dp = value;
-                    goto case ChassisCoefficients.CommitIndex;
-                case ChassisCoefficients.At:
+                    goto case Sdo.ChassisCoefficients.CommitIndex;
+                case Sdo.ChassisCoefficients.At:
                     _pendingCoefficients.At = value;
-                    goto case ChassisCoefficients.CommitIndex;
-                case ChassisCoefficients.Bt:
+                    goto case Sdo.ChassisCoefficients.CommitIndex;
+                case Sdo.ChassisCoefficients.Bt:
                     _pendingCoefficients.Bt = value;
-                    goto case ChassisCoefficients.CommitIndex;
-                case ChassisCoefficients.Ct:
+                    goto case Sdo.ChassisCoefficients.CommitIndex;
+                case Sdo.ChassisCoefficients.Ct:
                     _pendingCoefficients.Ct = value;
-                    goto case ChassisCoefficients.CommitIndex;
-                case ChassisCoefficients.Dt:
+                    goto case Sdo.ChassisCoefficients.CommitIndex;
+                case Sdo.ChassisCoefficients.Dt:
                     _pendingCoefficients.Dt = value;
-                    goto case ChassisCoefficients.CommitIndex;
-                case ChassisCoefficients.CommitIndex:
+                    goto case Sdo.ChassisCoefficients.CommitIndex;
+                case Sdo.ChassisCoefficients.CommitIndex:
                     args.Handled = true;
                     CompleteCommand();
                     break;

@@ -3,8 +3,9 @@ using System.Threading.Tasks;
 using ELBELIA.Devices;
 using ELBELIA.Devices.Commands;
 using ELBELIA.Devices.VCG;
-using ELBELIA.Devices.VCG.VCG.Sdo;
+using static ELBELIA.Devices.VCG.VCG.Sdo;
 using JS.Common;
+using NodeState = ELBELIA.Devices.VCG.VCG.NodeState;
 
 namespace ELBELIA.ServiceApp.Commands
 {
@@ -26,7 +27,7 @@ namespace ELBELIA.ServiceApp.Commands
             {
                 // The reset is sent with NoReply because the module restarts instead of answering;
                 // completion comes from its heartbeat.
-                var resetData = CanData.CreateSdoRequest(true, (short)0x5100, (byte)CanSettings.ResetToDefaults, ReceiverNodeId, EndianAwareBitConverter.GetBytes(8743, Endianness.Little));
+                var resetData = CanData.CreateSdoRequest(true, (short)0x5100, (byte)CanSettings.RestoreDefaults, ReceiverNodeId, EndianAwareBitConverter.GetBytes(8743, Endianness.Little));
                 Logger.Info("Executing factory reset.");
                 Send(false, CanCommandType.NoReply, resetData);
 
@@ -54,7 +55,7 @@ namespace ELBELIA.ServiceApp.Commands
 
         protected override void ProcessSdoReply(CanDataReceivedEventArgs args)
         {
-            if (args.Data.SubIndex !=  (byte)CanSettings.ResetToDefaults) return;
+            if (args.Data.SubIndex !=  (byte)CanSettings.RestoreDefaults) return;
 
             args.Handled = true;
             CompleteCommand();

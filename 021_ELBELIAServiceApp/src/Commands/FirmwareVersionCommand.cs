@@ -21,14 +21,14 @@ namespace ELBELIA.ServiceApp.Commands
 
         public bool InBootLoader { get => Module.InBootLoader; set => Module.InBootLoader = value; }
         public Version Version { get => Module.FirmwareVersion; set => Module.FirmwareVersion = value; }
-        public override CanData SendData { get; }
+        protected internal override CanData SendData { get; }
         protected override CanCommandType Type => CanCommandType.Normal;
 
         /// <inheritdoc />
         public override bool IsHandler => true;
 
         /// <inheritdoc />
-        public override void ProcessReply(CanDataReceivedEventArgs args)
+        protected internal override void ProcessReply(CanDataReceivedEventArgs args)
         {
             // Replies are ignored unless a request is pending and they come from this module's
             // node.

@@ -3,8 +3,9 @@ using System.Threading.Tasks;
 using ELBELIA.Devices;
 using ELBELIA.Devices.Commands;
 using ELBELIA.Devices.VCG;
-using ELBELIA.Devices.VCG.VCG.Sdo;
+using static ELBELIA.Devices.VCG.VCG.Sdo;
 using JS.Common;
+using NodeState = ELBELIA.Devices.VCG.VCG.NodeState;
 
 namespace ELBELIA.ServiceApp.Commands
 {

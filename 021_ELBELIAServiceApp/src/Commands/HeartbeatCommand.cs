@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 using ELBELIA.Devices;
 using ELBELIA.Devices.VCG;
+using NodeState = ELBELIA.Devices.VCG.VCG.NodeState;
 
 namespace ELBELIA.ServiceApp.Commands
 {
@@ -19,7 +20,7 @@ namespace ELBELIA.ServiceApp.Commands
 
         public NodeState State { get; private set; }
 
-        public override CanData SendData { get; }
+        protected internal override CanData SendData { get; }
 
         protected override CanCommandType Type => CanCommandType.Normal;
 
@@ -30,7 +31,7 @@ namespace ELBELIA.ServiceApp.Commands
         /// Only NMT packets from this module's address that carry a data byte update State; byte 0
         /// is the node state.
         /// </summary>
-        public override void ProcessReply(CanDataReceivedEventArgs args)
+        protected internal override void ProcessReply(CanDataReceivedEventArgs args)
         {
             if (args.Data.Sender != ReceiverNodeId) return;
             if (args.Data.PacketType != PacketType.Nmt) return;

@@ -24,7 +24,7 @@ namespace ELBELIA.ServiceApp.Commands
             ReceiverNodeId = module.Address;
         }
 
-        public override CanData SendData { get; }
+        protected internal override CanData SendData { get; }
 
         protected override CanCommandType Type => CanCommandType.Normal;
 
@@ -65,7 +65,7 @@ namespace ELBELIA.ServiceApp.Commands
             return Send(false, CanCommandType.Normal, data, 250);
         }
 
-        public override void ProcessReply(CanDataReceivedEventArgs args)
+        protected internal override void ProcessReply(CanDataReceivedEventArgs args)
         {
             // Only a pending command takes replies. Any reply with fewer than 2 data bytes is
             // ignored before the command id is checked.

@@ -23,7 +23,7 @@ namespace ELBELIA.ServiceApp.Commands
             ReceiverNodeId = module.Address;
         }
 
-        public override CanData SendData { get; }
+        protected internal override CanData SendData { get; }
 
         protected override CanCommandType Type => CanCommandType.Normal;
 
@@ -76,7 +76,7 @@ namespace ELBELIA.ServiceApp.Commands
             return result;
         }
 
-        public override void ProcessReply(CanDataReceivedEventArgs args)
+        protected internal override void ProcessReply(CanDataReceivedEventArgs args)
         {
             // Replies are matched on command id alone, because both reset steps share command 113.
             if (!IsPending) return;

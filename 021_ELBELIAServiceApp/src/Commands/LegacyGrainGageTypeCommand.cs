@@ -19,7 +19,7 @@ namespace ELBELIA.ServiceApp.Commands
             ReceiverNodeId = module.Address;
         }
 
-        public override CanData SendData { get; }
+        protected internal override CanData SendData { get; }
 
         protected override CanCommandType Type => CanCommandType.Normal;
 
@@ -41,7 +41,7 @@ namespace ELBELIA.ServiceApp.Commands
             return Module.LegacyCommands.FactoryReset.ExecuteReset();
         }
 
-        public override void ProcessReply(CanDataReceivedEventArgs args)
+        protected internal override void ProcessReply(CanDataReceivedEventArgs args)
         {
             if (!IsPending) return;
 

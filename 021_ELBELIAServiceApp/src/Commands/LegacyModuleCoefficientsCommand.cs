@@ -23,7 +23,7 @@ namespace ELBELIA.ServiceApp.Commands
             ReceiverNodeId = module.Address;
         }
 
-        public override CanData SendData { get; }
+        protected internal override CanData SendData { get; }
 
         protected override CanCommandType Type => CanCommandType.Normal;
 
@@ -67,7 +67,7 @@ namespace ELBELIA.ServiceApp.Commands
             return Send(false, CanCommandType.Normal, data, 250);
         }
 
-        public override void ProcessReply(CanDataReceivedEventArgs args)
+        protected internal override void ProcessReply(CanDataReceivedEventArgs args)
         {
             // Replies shorter than 2 bytes are dropped before the command id is checked.
             if (!IsPending || args.Data.Data.Length < 2) return;

@@ -2,7 +2,7 @@ using System;
 using ELBELIA.Devices;
 using ELBELIA.Devices.Commands;
 using ELBELIA.Devices.VCG;
-using ELBELIA.Devices.VCG.VCG;
+using Sdo = ELBELIA.Devices.VCG.VCG.Sdo;
 using JS.Common;
 
 namespace ELBELIA.ServiceApp.Commands

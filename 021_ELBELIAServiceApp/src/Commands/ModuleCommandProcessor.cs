@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using ELBELIA.Devices;
+using ELBELIA.Devices.VCG;
 using ELBELIA.Devices.VCG.Commands;
 using JS.Common;
 
@@ -16,11 +17,11 @@ namespace ELBELIA.ServiceApp.Commands
 	{
 		private readonly HighPrecisionTimer _cyclicalTimer;
 		private readonly ICanPortManager _portManager;
-		private readonly List<IVCGCommand> _cyclicalCommands = new List<IVCGCommand>();
-		private readonly List<IVCGCommand> _handlers = new List<IVCGCommand>();
-		private IVCGCommand[] _handlersCache;
+		private readonly List<VCGCommand> _cyclicalCommands = new List<VCGCommand>();
+		private readonly List<VCGCommand> _handlers = new List<VCGCommand>();
+		private VCGCommand[] _handlersCache;
 
-		private readonly List<IVCGCommand> _pendingCommands = new List<IVCGCommand>();
+		private readonly List<VCGCommand> _pendingCommands = new List<VCGCommand>();
 
 		private PortHandle _portHandle;
 
@@ -66,9 +67,11 @@ namespace ELBELIA.ServiceApp.Commands
 
 		public bool IsEnabled => CanPort?.IsOpen ?? false;
 
+		public bool EnableAdvancedDebugLogging { get; set; }
+
 		public void Dispose()
 		{
-			ICollection<IVCGCommand> cmds;
+			ICollection<VCGCommand> cmds;
 			lock (_pendingCommands)
 			{
 				// Work on a snapshot because FailCommand can call back into NotifyCommandFailed,
@@ -97,7 +100,7 @@ namespace ELBELIA.ServiceApp.Commands
 			_cyclicalTimer.Dispose();
 			Logger.Debug("Disposed command processor");
 		}
-		public void DeactivateCommand(IVCGCommand command)
+		public void DeactivateCommand(VCGCommand command)
 		{
 			lock (_handlers)
 			{
@@ -130,7 +133,7 @@ namespace ELBELIA.ServiceApp.Commands
 			remove { CanPort.CanErrorReceived -= value; }
 		}
 
-		public int Send(IVCGCommand command, CanData data = null, CanCommandType? type = null)
+		public int Send(VCGCommand command, CanData data = null, CanCommandType? type = null)
 		{
 			lock (_pendingCommands)
 			{
@@ -146,7 +149,7 @@ namespace ELBELIA.ServiceApp.Commands
 				return CanPort.Write(data ?? command.SendData);
 			}
 		}
-		public Task<ErrorEventArgs> NotifyCommandFailed(IVCGCommand vcgCommand)
+		public Task<ErrorEventArgs> NotifyCommandFailed(VCGCommand vcgCommand)
 		{
 			lock (_pendingCommands)
 			{
@@ -159,7 +162,7 @@ namespace ELBELIA.ServiceApp.Commands
 				"Command '" + vcgCommand.Name + "(" + vcgCommand.PendingCommandName + ")' failed."));
 			return Task.FromResult(new ErrorEventArgs("Command failed.", vcgCommand.Exception));
 		}
-		public void ActivateCommands(IVCGCommandRegistry commandRegistry)
+		public void ActivateCommands(VCGCommandRegistry commandRegistry)
 		{
 			var commands = 0;
 			foreach (var command in commandRegistry)
@@ -170,7 +173,7 @@ namespace ELBELIA.ServiceApp.Commands
 
 			Logger.Debug($"Activated {commands} VCG commands");
 		}
-		public void ActivateCommand(IVCGCommand command)
+		public void ActivateCommand(VCGCommand command)
 		{
 			if (command.IsHandler)
 			{
@@ -214,7 +217,7 @@ namespace ELBELIA.ServiceApp.Commands
 			await Task.Run(() => { Parent.ProcessCanError(e); });
 		}
 
-		protected internal void RegisterCommandHandler(IVCGCommand handler)
+		protected internal void RegisterCommandHandler(VCGCommand handler)
 		{
 			if (!handler.IsHandler)
 			{
@@ -266,7 +269,7 @@ namespace ELBELIA.ServiceApp.Commands
 				return;
 			}
 			var sw = Stopwatch.StartNew();
-			IVCGCommand handler = null;
+			VCGCommand handler = null;
 			try
 			{
 				// Pending commands come first, so a reply goes to the waiting command before any
@@ -290,9 +293,9 @@ namespace ELBELIA.ServiceApp.Commands
 			}
 		}
 
-		private IVCGCommand ProcessCommandHandlers(CanDataReceivedEventArgs e)
+		private VCGCommand ProcessCommandHandlers(CanDataReceivedEventArgs e)
 		{
-			ICollection<IVCGCommand> handlers;
+			ICollection<VCGCommand> handlers;
 			lock (_handlers)
 			{
 				// The cached array is rebuilt only after a change or a count mismatch, so
@@ -324,9 +327,9 @@ namespace ELBELIA.ServiceApp.Commands
 			return null;
 		}
 
-		private IVCGCommand ProcessPendingCommands(CanDataReceivedEventArgs e)
+		private VCGCommand ProcessPendingCommands(CanDataReceivedEventArgs e)
 		{
-			IVCGCommand[] cmds;
+			VCGCommand[] cmds;
 			lock (_pendingCommands)
 			{
 				cmds = _pendingCommands.ToArray();

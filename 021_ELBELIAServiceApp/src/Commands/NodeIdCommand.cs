@@ -20,13 +20,13 @@ namespace ELBELIA.ServiceApp.Commands
 			ReceiverNodeId = 0;
 		}
 
-		public override CanData SendData { get; }
+		protected internal override CanData SendData { get; }
 
 		protected override CanCommandType Type => CanCommandType.Normal;
 
 		public override bool IsHandler => true;
 
-		public override void ProcessReply(CanDataReceivedEventArgs args)
+		protected internal override void ProcessReply(CanDataReceivedEventArgs args)
 		{
 			if (!IsPending)
 			{

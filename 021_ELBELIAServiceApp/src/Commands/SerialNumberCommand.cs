@@ -19,13 +19,13 @@ namespace ELBELIA.ServiceApp.Commands
 
 		internal string RawSerial { get; private set; }
 
-		public override CanData SendData { get; }
+		protected internal override CanData SendData { get; }
 
 		protected override CanCommandType Type => CanCommandType.Normal;
 
 		public override bool IsHandler => true;
 
-		public override void ProcessReply(CanDataReceivedEventArgs args)
+		protected internal override void ProcessReply(CanDataReceivedEventArgs args)
 		{
 			if (!IsPending)
 			{

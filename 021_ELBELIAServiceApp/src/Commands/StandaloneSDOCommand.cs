@@ -63,7 +63,7 @@ namespace ELBELIA.ServiceApp.Commands
         /// Sets a pending name from the setting, but the overload it calls then replaces it with
         /// the sub-index name.
         /// </summary>
-        protected DeviceCommandResult Write<TSetting>(DeviceProperties.DeviceSetting<TSetting> setting, T2 subIndex)
+        protected DeviceCommandResult Write<TSetting>(ELBELIA.Devices.DeviceProperties.DeviceSetting<TSetting> setting, T2 subIndex)
             where TSetting : struct
         {
             PendingCommandName = $"WRITE {Name}({setting.Name})";

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.IO;
 using ELBELIA.Alta.Views;
 using ELBELIA.Devices;
-using ELBELIA.Devices.HM800.CAN.IO.CanCommunication;
+using static ELBELIA.Devices.HM800.CAN.IO.CanCommunication;
 using ELBELIA.ServiceApp.ViewModel;
 using log4net;
 using log4net.Config;

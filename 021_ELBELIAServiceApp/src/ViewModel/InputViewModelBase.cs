@@ -102,6 +102,11 @@ namespace ELBELIA.ServiceApp.ViewModel
             SavedValue = value;
         }
 
+        protected void InvalidateHasChanges()
+        {
+            HasChanges = !System.Collections.Generic.EqualityComparer<T>.Default.Equals(Value, SavedValue);
+        }
+
         protected void InvalidateIsInvalid()
         {
             // With no validator every value counts as valid.

@@ -252,11 +252,11 @@ namespace ELBELIA.ServiceApp.ViewModel
         /// <summary>
         ///     Refresh module info.
         /// </summary>
-        public async void ExecuteRefresh(bool full)
+        public async void ExecuteRefresh(bool refresh)
         {
             // PerformIo catches and reports failures, so this async void never throws to the
             // caller.
-            await PerformIo("Failed to refresh module info.", () => Refresh(full));
+            await PerformIo("Failed to refresh module info.", () => Refresh(refresh));
         }
 
         /// <summary>
@@ -273,7 +273,7 @@ namespace ELBELIA.ServiceApp.ViewModel
             await UpdateFirmware(firmwarePath);
         }
 
-        public async Task UpdateFirmware(string file)
+        public async Task UpdateFirmware(string updateFile)
         {
             await PerformIo("Failed to update firmware.", async () =>
             {
@@ -284,7 +284,7 @@ namespace ELBELIA.ServiceApp.ViewModel
                     // this runs.
                     FirmwareUpdateInProgress = true;
                     UpdateFirmwareCommand.RaiseCanExecuteChanged();
-                    await Module.UpdateFirmwareVersion(file);
+                    await Module.UpdateFirmwareVersion(updateFile);
                 }
                 finally
                 {

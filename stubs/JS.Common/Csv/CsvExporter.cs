@@ -57,7 +57,7 @@ namespace JS.Common.Csv
             _idle.Wait(timeout);
         }
 
-        private static string GetDelimitedCsvRow(IEnumerable<string> fields)
+        public static string GetDelimitedCsvRow(IEnumerable<string> fields)
         {
             return string.Join(",", fields.Select(Quote));
         }

@@ -3,5 +3,17 @@ namespace JS.Common.IO
 {
     public class FileSystem
     {
+        public FileSystem(IFile file, IDirectory directory, IPath path)
+        {
+            File = file;
+            Directory = directory;
+            Path = path;
+        }
+
+        public IFile File { get; }
+
+        public IDirectory Directory { get; }
+
+        public IPath Path { get; }
     }
 }

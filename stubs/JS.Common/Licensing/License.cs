@@ -52,5 +52,9 @@ namespace JS.Common.Licensing
     public class LicenseResponse
     {
         public string RegistrationNumber { get; set; }
+
+        public RequestResult RequestResult { get; set; }
+
+        public string UnlockCode { get; set; }
     }
 }

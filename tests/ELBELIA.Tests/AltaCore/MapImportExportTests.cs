@@ -1,8 +1,11 @@
 using ELBELIA.Alta.Map;
+using ELBELIA.Alta.Map.Excel;
 using ELBELIA.Alta.Spatial;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.Storage.Map.SQLite;
 using JS.Common.Csv;
+using Microsoft.Extensions.Logging.Abstractions;
+using OfficeOpenXml;
 using Xunit;
 
 namespace ELBELIA.Tests.AltaCore;
@@ -19,7 +22,7 @@ public sealed class MapImportExportTests : IDisposable
         Directory.CreateDirectory(_folder);
         var lines = new[] { "Range,Row,Entry,Weight,Height", "1,1,A,10.5,20", "1,2,B,11,21", "2,1,C,12,22", "2,2,D,13.5,23" };
         var payload = new CsvPayload(lines[0].Split(','), lines.Skip(1).Select(l => (IList<string>)l.Split(',')).ToList());
-        var analysis = new CsvImportAnalysis(payload, _logger);
+        var analysis = new CsvImportAnalysis(payload, NullLogger<CsvImportAnalysis>.Instance);
         analysis.RunAnalysis();
         var rangeRow = analysis.FindBestRangeRowCandidates();
 
@@ -27,7 +30,7 @@ public sealed class MapImportExportTests : IDisposable
         factory.RegisterExtension(".hmf", new SQLiteMapFactory());
         var size = new MapSize(analysis.DetermineSize(rangeRow.Item1), analysis.DetermineSize(rangeRow.Item2));
         _map = factory.CreateMap(new MapInfo("Field", size, new PlotPosition(1, 1)), Path.Combine(_folder, "Field.hmf"));
-        new CsvMapImporter(analysis, _logger).Import(_map, rangeRow.Item1, rangeRow.Item2, CancellationToken.None, new List<string> { "Weight", "Height" });
+        new CsvMapImporter(analysis, NullLogger<CsvMapImporter>.Instance).Import(_map, rangeRow.Item1, rangeRow.Item2, CancellationToken.None, new List<string> { "Weight", "Height" });
     }
 
     public void Dispose()
@@ -64,5 +67,32 @@ public sealed class MapImportExportTests : IDisposable
 
         Assert.Equal(new[] { "Range,Row,Entry,Weight (kg),Height", "1,1,A,4.76,20", "2,1,C,5.44,22", "1,2,B,4.99,21", "2,2,D,6.12,23" },
             File.ReadAllLines(file));
+    }
+
+    /// <summary>
+    /// The heat and yield map exports colour their cells through System.Windows.Media.Color, which cannot load
+    /// here; this follows the worksheet writer they fill the workbook with.
+    /// </summary>
+    [Fact]
+    public void Excel_export_cells_keep_their_value_style_and_colour_in_the_saved_workbook()
+    {
+        var file = Path.Combine(_folder, "Field.xlsx");
+        using (var package = new ExcelPackage(new FileInfo(file)))
+        {
+            var sheet = new Worksheet(package.Workbook.Worksheets.Add("Height"));
+            var address = sheet.Cells[5, 4].SetValue("2", bold: true).SetAlignment(System.Drawing.ContentAlignment.MiddleRight)
+                .SetBackground(System.Drawing.Color.FromArgb(255, 0, 128, 0)).Range;
+            sheet.Cells[address.NextRow, address.From.Column].SetValue(20.5);
+            package.Save();
+        }
+
+        using var saved = new ExcelPackage(new FileInfo(file));
+        var cells = saved.Workbook.Worksheets["Height"].Cells;
+        Assert.Equal("2", cells[5, 4].Text);
+        Assert.True(cells[5, 4].Style.Font.Bold);
+        Assert.Equal(OfficeOpenXml.Style.ExcelHorizontalAlignment.Right, cells[5, 4].Style.HorizontalAlignment);
+        Assert.Equal(OfficeOpenXml.Style.ExcelVerticalAlignment.Center, cells[5, 4].Style.VerticalAlignment);
+        Assert.Equal("FF008000", cells[5, 4].Style.Fill.BackgroundColor.Rgb);
+        Assert.Equal(20.5, cells[6, 4].Value);
     }
 }

@@ -1,3 +1,4 @@
+using System.Xml;
 using JS.Common.Logging;
 using Microsoft.Deployment.WindowsInstaller;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
@@ -119,6 +120,38 @@ public class UnattendedInstallTests
         Assert.Equal(PackageState.Absent, host.PackageStates["Main"]);
     }
 
+    [Fact]
+    public void InstallersDetectorAndPlannerRepairTheProductButOnlyKeepTheDriversPresent()
+    {
+        var host = new BurnHost(new Version(4, 2)) { BundleInstalled = true };
+        foreach (var package in Packages)
+        {
+            host.PackageStates[package] = PackageState.Present;
+        }
+
+        var application = new QuietBootstrapper(
+            planner: (ba, bundle) => new MelbevoPlanner(ba, bundle, LogManager.GetLogger("MelbevoPlanner")),
+            detector: (ba, bundle) => new MelbevoInstallDetector(ba, bundle, LogManager.GetLogger("MelbevoInstallDetector")));
+
+        Assert.Equal((int)ActionResult.Success, Run(host, application, "-quiet", "-repair"));
+
+        Assert.True(application.Bundle.Installed);
+        Assert.Equal(RequestState.Repair, application.Planned["Main"]);
+        Assert.Equal(RequestState.Present, application.Planned["FTDI64"]);
+        Assert.Equal(RequestState.Present, application.Planned["SyncCore86"]);
+        Assert.All(Packages, p => Assert.Equal(PackageState.Present, host.PackageStates[p]));
+    }
+
+    [Fact]
+    public void InstallerLogConfigurationIsLog4NetXmlWritingThroughTheInstallerLogFile()
+    {
+        var configuration = new XmlDocument();
+        configuration.LoadXml(InstallerUI.Properties.Resources.LogConfig);
+
+        Assert.Equal("log4net", configuration.DocumentElement.Name);
+        Assert.Equal(typeof(InstallerLogFilePatternConverter), Type.GetType(configuration.SelectSingleNode("//file/converter/type/@value").Value));
+    }
+
     private static int Run(BurnHost host, BootstrapperApplication application, params string[] commandLine)
     {
         var run = Task.Run(() => host.Run(application, commandLine));
@@ -131,7 +164,7 @@ public class UnattendedInstallTests
     /// from the application's folder, detect, let the caller select features, install unattended
     /// and quit with the result.
     /// </summary>
-    private sealed class QuietBootstrapper(Action<Bundle> select = null, Func<BootstrapperApplication, Bundle, Planner> planner = null) : BootstrapperApplication
+    private sealed class QuietBootstrapper(Action<Bundle> select = null, Func<BootstrapperApplication, Bundle, Planner> planner = null, Func<BootstrapperApplication, Bundle, Detector> detector = null) : BootstrapperApplication
     {
         public Dictionary<string, RequestState> Planned { get; } = new();
 
@@ -141,7 +174,7 @@ public class UnattendedInstallTests
         {
             var folder = Path.GetDirectoryName(GetType().Assembly.Location);
             Bundle = new Bundle(File.ReadAllText(Path.Combine(folder, "BootstrapperApplicationData.xml")), new Version(4, 2));
-            new Detector(this, Bundle).Detect();
+            (detector?.Invoke(this, Bundle) ?? new Detector(this, Bundle)).Detect();
             select?.Invoke(Bundle);
             PlanPackageComplete += (_, e) => Planned[e.PackageId] = e.Requested;
             var result = new UnattendedInstaller(this, planner?.Invoke(this, Bundle) ?? new Planner(this, Bundle), LogManager.GetLogger("UnattendedInstallTests")).PlanAndApply(Command.Action);

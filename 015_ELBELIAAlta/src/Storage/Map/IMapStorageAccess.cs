@@ -41,6 +41,8 @@ namespace ELBELIA.Alta.Storage.Map
 
         bool IsDisposed { get; }
 
+        bool IsLoaded { get; }
+
         MapContext MapContext { get; }
 
         PhysicalToDisplayConverter PlotDisplayConverter { get; }

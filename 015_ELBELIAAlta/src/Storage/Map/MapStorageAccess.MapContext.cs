@@ -53,6 +53,10 @@ namespace ELBELIA.Alta.Storage.Map
 
         public MapContext SubmapContext { get; private set; }
 
+        public MapContext SubMapContext => SubmapContext;
+
+        public string Name => MapName;
+
         public override bool Equals(object obj)
         {
             if (obj == null)

@@ -74,17 +74,9 @@ namespace ELBELIA.Alta.Storage.Map
         #region Access
 
         /// <summary>
-        /// True only when the given instance is the one currently wrapped, by reference.
+        /// True while an access is wrapped.
         /// </summary>
-        public bool IsLoaded(MapStorageAccess access)
-        {
-            if (ReferenceEquals(_access, access))
-            {
-                return true;
-            }
-
-            return false;
-        }
+        public bool IsLoaded => _access != null;
 
         /// <summary>
         /// Loading the same instance again does nothing, so its handlers are not doubled and it is

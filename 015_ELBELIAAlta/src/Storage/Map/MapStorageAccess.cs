@@ -16,6 +16,7 @@ namespace ELBELIA.Alta.Storage.Map
         {
         }
         public bool IsDisposed { get; private set; }
+        public bool IsLoaded => !IsDisposed;
         /// <summary>
         /// With fake set, IsDisposed starts true, storage is never queried and a 10 by 10 RangeRow
         /// context is used, so Dispose becomes a no-op.

@@ -8,7 +8,7 @@ namespace ELBELIA.Alta.ViewModels.HarvestSetup
     /// Harvest-setup page that holds a trait selector and a trait editor, both resolved for the
     /// same view context.
     /// </summary>
-    public class TraitHarvestSetupViewModel : ViewModelBase
+    public class TraitHarvestSetupViewModel : ViewModelBase, DorneBex.Mvvm.ViewModel.IViewModel
     {
         private readonly TraitSelectorViewModel _traitSelector;
         private readonly TraitEditViewModel _traitEditor;
@@ -31,6 +31,8 @@ namespace ELBELIA.Alta.ViewModels.HarvestSetup
         {
             get { return _traitEditor; }
         }
+
+        public void Dispose() => Cleanup();
 
         public bool ShowTraitEditor
         {

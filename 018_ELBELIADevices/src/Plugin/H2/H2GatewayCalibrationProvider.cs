@@ -1,4 +1,5 @@
 using ELBELIA.Devices.Calibration;
+using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.Plugin.H2.ChamberCalibration;
 using ELBELIA.Devices.VCG;
 using ELBELIA.Devices.VCG.Calibration;
@@ -74,13 +75,6 @@ namespace ELBELIA.Devices.Plugin.H2
                         _calibrators.Add(new GatewayWeightCalibration(_grainGage));
                         _calibrators.Add(new GatewayTestWeightLoadCellCalibration(_grainGage));
                         _calibrators.Add(new H2ChamberCalibration(_grainGage, _configuration));
-
-                        // The self test is offered only when the gauge also implements
-                        // IH3GrainGage.
-                        if (_grainGage is IH3GrainGage sci)
-                        {
-                            _calibrators.Add(new ScioSelfTestCalibrator(sci, _configuration.ApplicationServiceProvider.GetDeviceLogger("ScioSelfTestCalibrator")));
-                        }
                         break;
                 }
 

@@ -2,6 +2,7 @@ using ELBELIA.Alta.Messaging;
 using ELBELIA.Alta.Setup;
 using ELBELIA.Alta.Storage;
 using ELBELIA.Devices.Plugin.H2;
+using ELBELIA.Devices.Plugin.H2.ChamberCalibration;
 using ELBELIA.Devices.VCG;
 using ELBELIA.Plugins;
 using ELBELIA.Plugins.Services;

@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight;
 using ELBELIA.Alta;
-using ELBELIA.Alta.Complications;
 using ELBELIA.Alta.Harvest;
 using ELBELIA.Alta.Logging;
 using ELBELIA.Alta.Map;

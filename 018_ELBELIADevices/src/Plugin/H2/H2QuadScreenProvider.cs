@@ -9,7 +9,6 @@ using ELBELIA.Devices.VCG;
 using ELBELIA.Plugins.Quad;
 using ELBELIA.Plugins.Services;
 using GalaSoft.MvvmLight;
-using IDeviceService = ELBELIA.Alta.IDeviceService;
 
 namespace ELBELIA.Devices.Plugin.H2
 {
@@ -86,7 +85,7 @@ namespace ELBELIA.Devices.Plugin.H2
 
             var rtvm = new QuadView<RealTimeDataView>(ButtonIcons.Weight, RealTimeDataQuadName, Resource.RealTimeWeightQuadName, true, NavigationOrder.Second)
             {
-                ViewModelType = typeof(RealTimeWeightDataViewModel)
+                ViewModelType = typeof(ViewModels.RealTimeWeightDataViewModel)
             };
             toReturn.Add(rtvm);
 

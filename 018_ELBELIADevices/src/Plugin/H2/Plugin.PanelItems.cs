@@ -1,7 +1,5 @@
 namespace ELBELIA.Devices.Plugin.H2
 {
-    using ComponentModel;
-    using ViewModels.Setup;
     using VCG;
     using Alta.Properties;
     using Views;
@@ -10,7 +8,7 @@ namespace ELBELIA.Devices.Plugin.H2
     using Alta.Views;
     using Alta.Views.Setup;
     using GalaSoft.MvvmLight.Command;
-    using SELVEREN.Common.Logging;
+    using JS.Common.Logging;
     using System;
     using System.Collections.Generic;
     using System.Windows.Input;
@@ -18,7 +16,7 @@ namespace ELBELIA.Devices.Plugin.H2
     using Mvvm.Overlay;
     using Mvvm.Overlay.Notification;
     using System.Threading.Tasks;
-    using Utility;
+    using static ELBELIA.Devices.VCG.VCG;
 
     public class FactoryResetPanelItem
         : SettingPanelItem

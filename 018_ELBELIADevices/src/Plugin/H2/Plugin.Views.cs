@@ -7,7 +7,6 @@ namespace ELBELIA.Devices.Plugin.H2
     using Alta.Views;
     using Actuators;
     using Alta.Properties;
-    using Alta.IoC;
     using HM800;
     using Plugins.Services;
     using GalaSoft.MvvmLight.Command;

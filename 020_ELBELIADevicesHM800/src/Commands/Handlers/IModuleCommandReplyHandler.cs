@@ -60,6 +60,8 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
 
         object Gate { get; }
 
+        CommandProcessor CommandProcessor { get; }
+
         bool InDiagnosticMode { get; set; }
 
         byte ModuleAddress { get; }

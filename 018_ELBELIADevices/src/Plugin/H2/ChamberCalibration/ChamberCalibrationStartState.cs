@@ -24,6 +24,7 @@ using ELBELIA.Devices.VCG.Commands;
 using ELBELIA.Plugins;
 using JetBrains.Annotations;
 using AltaResource = ELBELIA.Alta.Properties.Resource;
+using Mvvm.Overlay.Notification;
 
 namespace ELBELIA.Devices.Plugin.H2.ChamberCalibration
 {

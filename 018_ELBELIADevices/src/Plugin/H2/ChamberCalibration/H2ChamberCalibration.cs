@@ -14,8 +14,8 @@ using ELBELIA.Devices.VCG.Calibration;
 using ELBELIA.Devices.VCG.Commands;
 using ELBELIA.Devices.VCG.Scio;
 using ELBELIA.Plugins;
-using JS.Common.ViewModels;
 using Mvvm.Overlay.Notification;
+using ELBELIA.Devices.Scio.Api;
 
 namespace ELBELIA.Devices.Plugin.H2.ChamberCalibration
 {
@@ -159,9 +159,9 @@ namespace ELBELIA.Devices.Plugin.H2.ChamberCalibration
 			MoistureCurveEditViewModel.ShowLightbox(_grainGage.MoistureCurveConfigurable,
 				_grainGage,
 				_grainGage.MoistureCurveProvider.MoistureCurve,
-				tareOnExit: false,
-				showWeightCalibrationConfirmation: !_isRecalibration,
-				sampleData: samples);
+				false,
+				!_isRecalibration,
+				samples);
 		}
 
 		private void SetSampleMoisture(MoistureCurveSample sample, CycleInfo cycle)

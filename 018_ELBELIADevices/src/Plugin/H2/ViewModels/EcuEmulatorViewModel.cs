@@ -2,6 +2,7 @@ using System;
 using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
+using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.VCG;
 using ELBELIA.Plugins.Hosting;
 

@@ -12,7 +12,8 @@ using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.HM800;
 using ELBELIA.Devices.VCG;
 using ELBELIA.Plugins.Hosting;
-using SELVEREN.Common.Logging;
+using JS.Common.Logging;
+using Mvvm.Overlay.Notification;
 
 namespace ELBELIA.Devices.Plugin.H2.ViewModels
 {

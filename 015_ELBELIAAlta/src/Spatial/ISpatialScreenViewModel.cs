@@ -1,0 +1,6 @@
+namespace ELBELIA.Alta.Spatial
+{
+    public interface ISpatialScreenViewModel
+    {
+    }
+}

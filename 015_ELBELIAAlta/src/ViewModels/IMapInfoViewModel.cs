@@ -1,0 +1,6 @@
+namespace ELBELIA.Alta.ViewModels
+{
+    public interface IMapInfoViewModel
+    {
+    }
+}
