@@ -2290,12 +2290,13 @@ namespace ELBELIA.Devices.VCG
                     syncValueToWaitFor = expectedCounter;
                     break;
                 case GrainGageDataType.Cycle:
-                    // Cycle sync puts the plot counter, truncated to one byte, in bits 8-15 and
-                    // adds the cycle counter. Example: plot 300 (0x12C) becomes 0x2C, and cycle 5
-                    // gives 0x2C05. A cycle counter above 255 spills into the plot byte.
+                    // Cycle sync is the cycle frames' bytes 6-7 read little-endian, as the cycle
+                    // handlers store it: the cycle counter (byte 7) in bits 8-15 and the plot
+                    // counter, truncated to one byte, in bits 0-7. Example: plot 300 (0x12C) and
+                    // cycle 5 give 0x052C.
                     syncValueToWaitFor =
-                        (((byte) CurrentPlot) << 8) +
-                        expectedCounter;
+                        (expectedCounter << 8) +
+                        (byte) CurrentPlot;
                     break;
                 case GrainGageDataType.SubCycle:
                     // Sub-cycle sync packs plot low nibble into bits 12-15 and VCG cycle low

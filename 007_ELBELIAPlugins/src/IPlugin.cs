@@ -101,7 +101,7 @@ namespace ELBELIA.Plugins
         /// <value>
         /// The repair function.
         /// </value>
-        Func<string> RepairFunction { get; }
+        Func<Task<string>> RepairFunction { get; }
 
         /// <summary>
         /// Gets a message addressing how to repair the plugin if it is required to do so.

@@ -166,7 +166,7 @@ namespace ELBELIA.Plugins
             get { return typeof(T); }
         }
 
-        public Func<string> RepairFunction { get; private set; }
+        public Func<Task<string>> RepairFunction { get; private set; }
         public string RepairMessage { get; private set; }
         public bool RequiresGrainGage { get; private set; }
 
@@ -296,7 +296,7 @@ namespace ELBELIA.Plugins
                 LoadError = ex;
                 LoadErrorMessage = Resource.CorruptPluginErrorMessage;
                 RepairMessage = Resource.CorruptPluginRepairMessage;
-                RepairFunction = Repair;
+                RepairFunction = () => Task.Run(Repair);
 
                 ToastNotification.Send(
                     string.Format(
@@ -365,7 +365,7 @@ namespace ELBELIA.Plugins
                 LoadState = PluginLoadState.NeedsToActivate;
                 LoadError = ex;
                 RepairMessage = Resource.PluginActivationRepairMessage;
-                RepairFunction = Activate;
+                RepairFunction = () => Task.Run(Activate);
                 LoadErrorMessage = Resource.PluginNotActivatedErrorMessage;
 
                 // Plugins whose token is "MPNT" still get the activation action but no

@@ -40,7 +40,7 @@ namespace ELBELIA.Plugins
 
         public abstract Type PluginInterfaceType { get; }
 
-        public abstract Func<string> RepairFunction { get; }
+        public abstract Func<Task<string>> RepairFunction { get; }
 
         public abstract string RepairMessage { get; }
 

@@ -398,4 +398,15 @@ namespace ELBELIA.Devices
 
         public int SubSampleNumber => CurrentSubCycle;
     }
+
+    /// <summary>
+    /// Carries the numbers of a completed sub-cycle of a sub-cycle device.
+    /// </summary>
+    public class SubCycleEventArgs : SubSampleEventArgs
+    {
+        public SubCycleEventArgs(int observer, int currentCycle, int completedCycles, bool isFlush, int currentSubCycle, int completedSubCycles)
+            : base(observer, currentCycle, completedCycles, isFlush, currentSubCycle, completedSubCycles)
+        {
+        }
+    }
 }

@@ -93,7 +93,7 @@ namespace ELBELIA.Devices.HM800
                                                                   string className)
         {
             var scriptConfig = new ScriptConfiguration(scriptPath, _logger) {ClassName = className};
-            scriptConfig.AddAssemblyRequirement("ELBELIA.HM800");
+            scriptConfig.AddAssemblyRequirement("ELBELIA.Devices.HM800");
             scriptConfig.AddHeaderItem("from ELBELIA.Devices.HM800 import *");
             scriptConfig.AddHeaderItem("from ELBELIA.Devices.HM800.Modules import *");
             return scriptConfig;

@@ -14,6 +14,9 @@ namespace Mvvm.Overlay
         ExplicitStateChange,
         Ok = OK,
         NoAction = None,
-        PositiveAction = OK
+        PositiveAction = OK,
+        Do = OK,
+        OperationCompleted = OK,
+        Canceled = Cancel
     }
 }

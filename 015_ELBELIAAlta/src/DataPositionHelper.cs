@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.Storage.Map;
@@ -11,12 +12,12 @@ namespace ELBELIA.Alta
     /// Builds the position for a physical plot. Logical range and row come from the "RangeRow"
     /// identifier.
     /// </summary>
-    public static DataPosition GetDataPosition(int physicalRange, int physicalRow, IMapStorageAccess mapStorageAccess, IIdentifierContext identifierContext, INavigator navigator)
+    public static async Task<DataPosition> GetDataPosition(int physicalRange, int physicalRow, IMapStorageAccess mapStorageAccess, IIdentifierContext identifierContext, INavigator navigator)
     {
       var plotKey = new PlotKey(physicalRange, physicalRow);
-      var id1Value = identifierContext.GetId1Value(plotKey);
-      var id2Value = identifierContext.GetId2Value(plotKey);
-      var id3Value = identifierContext.GetId3Value(plotKey);
+      var id1Value = await identifierContext.GetId1Value(plotKey).ConfigureAwait(false);
+      var id2Value = await identifierContext.GetId2Value(plotKey).ConfigureAwait(false);
+      var id3Value = await identifierContext.GetId3Value(plotKey).ConfigureAwait(false);
 
       var rangeRowString = mapStorageAccess.DataExtractor.GetIdentifierValue("RangeRow",
         plotKey,

@@ -20,7 +20,7 @@ namespace ELBELIA.Alta
         /// <param name="state">
         /// The state.
         /// </param>
-        protected override void Convert(TextWriter writer, object state)
+        public override void Convert(TextWriter writer, object state)
         {
             // Builds the abridged log path from the same root as the main log, so both files
             // always sit side by side.

@@ -3,6 +3,7 @@ using ELBELIA.Alta.ViewModels;
 using DorneBex.Core;
 using DorneBex.Mvvm;
 using DorneBex.Mvvm.ViewModel;
+using ViewModelLocator = DorneBex.Mvvm.ViewModelLocator;
 using Microsoft.Extensions.Logging;
 using static DorneBex.Mvvm.ViewContextHub;
 

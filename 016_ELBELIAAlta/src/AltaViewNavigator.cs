@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using AsyncAwaitBestPractices;
+using WeakEventManager = AsyncAwaitBestPractices.WeakEventManager;
 using DorneBex.Core;
 using DorneBex.Mvvm;
 using ELBELIA.Alta.Views;

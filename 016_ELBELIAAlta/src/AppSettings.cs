@@ -194,7 +194,7 @@ namespace ELBELIA.Alta
         {
             // A new instance is built on every read, so changing the returned object does not
             // change the stored settings.
-            get => new YieldSettings(StandardBulkDensity: Settings.Default.YieldSettings_StandardBulkDensity,
+            get => new YieldSettings(standardBulkDensity: Settings.Default.YieldSettings_StandardBulkDensity,
                 Settings.Default.YieldSettings_StandardMoisture,
                 Settings.Default.YieldSettings_PlotWidth, Settings.Default.YieldSettings_PlotDepth) {
                     EnglishMaximumYield = Settings.Default.YieldSettings_EnglishMaximumYield,

@@ -10,7 +10,7 @@ namespace ELBELIA.Alta
         #region Methods
 
         [SuppressMessage("Microsoft.Globalization", "CA1303:Do not pass literals as localized parameters", MessageId = "System.IO.TextWriter.Write(System.String)")]
-        protected override void Convert(TextWriter writer, object state)
+        public override void Convert(TextWriter writer, object state)
         {
             // Always writes the same fixed diagnostics file path under the error log root,
             // whatever the logging event.

@@ -1,4 +1,5 @@
 using ELBELIA.Alta.Plugins;
+using ELBELIA.Plugins.Services;
 using ELBELIA.Alta.ViewModels;
 using DorneBex.Core;
 using Microsoft.Extensions.DependencyInjection;

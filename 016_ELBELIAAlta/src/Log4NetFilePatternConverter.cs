@@ -22,7 +22,7 @@ namespace ELBELIA.Alta
         /// <param name="state">
         /// The state.
         /// </param>
-        protected override void Convert(TextWriter writer, object state)
+        public override void Convert(TextWriter writer, object state)
         {
             // Builds the log file path from the application error-log root plus the file name
             // "Melbevo_log.txt".

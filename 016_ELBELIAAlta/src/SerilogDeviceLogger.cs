@@ -2,7 +2,6 @@ namespace ELBELIA.Alta
 {
     using System;
     using Devices;
-    using Diagnostics;
     using Serilog;
 
     /// <summary>

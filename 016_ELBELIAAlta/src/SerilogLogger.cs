@@ -2,8 +2,6 @@ namespace ELBELIA.Alta
 {
     using System;
 
-    using ELBELIA.Alta.Common.Diagnostics;
-    using ELBELIA.Alta.Diagnostics;
     using ELBELIA.Alta.Views;
 
     using log4net;
@@ -11,7 +9,6 @@ namespace ELBELIA.Alta
     using log4net.Repository.Hierarchy;
 
     using Serilog;
-    using Serilog.Enrichers;
 
     using JS.Common.Logging;
 

@@ -22,7 +22,6 @@ namespace ELBELIA.Alta
     using Storage.Map.SQLite;
     using Storage.System.SqlCe;
     using System.Windows.Controls;
-    using CommandEventArgs = Devices.CommandEventArgs;
     using System.Diagnostics.CodeAnalysis;
     using System.Globalization;
     using ELBELIA.Alta.Map;

@@ -935,7 +935,7 @@ namespace ELBELIA.ConditionalActionPlugin
                 var identifierContext = PluginConfiguration.ApplicationServiceProvider.GetService<IIdentifierContext>();
                 var storage = PluginConfiguration.ApplicationServiceProvider.GetService<IMapStorageAccess>();
                 var navigator = PluginConfiguration.ApplicationServiceProvider.GetService<INavigator>();
-                DataPosition =DataPositionHelper.GetDataPosition(navigator.CurrentObserverPlot.Range, navigator.CurrentObserverPlot.Row, storage, identifierContext, navigator);
+                DataPosition =DataPositionHelper.GetDataPosition(navigator.CurrentObserverPlot.Range, navigator.CurrentObserverPlot.Row, storage, identifierContext, navigator).GetAwaiter().GetResult();
             }
             if (DataPosition == null)
             {

@@ -35,6 +35,8 @@ namespace ELBELIA.Alta.Views
             get { return _name; }
         }
 
+        public static implicit operator DorneBex.Mvvm.ViewContext(ViewContext context) => context is null ? null : new DorneBex.Mvvm.ViewContext(context.Name);
+
         public override bool Equals(object obj)
         {
             var other = obj as ViewContext;

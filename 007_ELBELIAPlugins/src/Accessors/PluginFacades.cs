@@ -25,7 +25,7 @@ namespace ELBELIA.Alta.Plugins
 
         public IDevicePluginProviderFacade<IObservationWedge> ObservationWedges => _host.ObservationWedgePlugins;
 
-        public IPluginRegistryServiceFacade<INavigationServiceProvider> NavigationServices => _host.NavigationServices;
+        public INavigationServicesFacade NavigationServices => _host.NavigationServices;
 
         public IPluginRegistryServiceFacade<ISettingPanelProvider> SettingsProviderServices => _host.SettingsProviderServices;
 

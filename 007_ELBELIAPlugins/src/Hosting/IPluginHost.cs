@@ -23,7 +23,7 @@ namespace ELBELIA.Plugins.Hosting
         IPlotCollectorPluginFacade PlotCollectorPlugins { get; }
         IPluginRegistryServiceFacade<ISpatialScreenServiceProvider> SpatialScreenServices { get; }
         IPluginRegistryServiceFacade<IQuadViewProvider> QuadViewProviderServices { get; }
-        IPluginRegistryServiceFacade<INavigationServiceProvider> NavigationServices { get; }
+        INavigationServicesFacade NavigationServices { get; }
         IPluginRegistryServiceFacade<IHarvestSetup> HarvestSetupServices { get; }
         IPluginRegistryServiceFacade<IHarvestService> HarvestServices { get; }
         IPluginRegistryServiceFacade<IMapButtonProvider> MapButtonProviderServices { get; }

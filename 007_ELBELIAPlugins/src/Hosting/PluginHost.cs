@@ -37,7 +37,7 @@ namespace ELBELIA.Plugins.Hosting
     private DevicePluginFacade<IPlotCollectorAttachment> _plotCollectorAttachmentPlugins;
     private PlotCollectorPluginFacade _plotCollectorPlugins;
     private PluginRegistryServiceFacade<IQuadViewProvider> _quadViewProviderServices;
-    private PluginRegistryServiceFacade<INavigationServiceProvider> _navigationServices;
+    private NavigationServicesFacade _navigationServices;
     private PluginRegistryServiceFacade<ISettingPanelProvider> _settingsProviderServices;
     private PluginRegistryServiceFacade<ISpatialScreenServiceProvider> _spatialScreenServices;
     private DevicePluginFacade<IDevice> _standaloneDevicePlugins;
@@ -363,7 +363,7 @@ namespace ELBELIA.Plugins.Hosting
     /// <value>
     /// The navigation services.
     /// </value>
-    public IPluginRegistryServiceFacade<INavigationServiceProvider> NavigationServices
+    public INavigationServicesFacade NavigationServices
     {
       get
       {
@@ -714,9 +714,10 @@ namespace ELBELIA.Plugins.Hosting
         this.Registry,
         this.Logger);
 
-      this._navigationServices = new PluginRegistryServiceFacade<INavigationServiceProvider>(
+      this._navigationServices = new NavigationServicesFacade(
         this.Registry,
-        this.Logger);
+        this.Logger,
+        () => this.NavigationOrder);
 
       this._mainMenuButtonServices = new PluginRegistryServiceFacade<IMainMenuButtonProvider>(
         this.Registry,

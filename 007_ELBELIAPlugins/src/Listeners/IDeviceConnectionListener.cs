@@ -4,12 +4,14 @@ using ELBELIA.Devices;
 namespace ELBELIA.Plugins.Listeners
 {
     /// <summary>
-    /// IsDeviceStateChanging lets a listener ignore transient states while an enable, disable, halt
+    /// IsDeviceBusy lets a listener ignore transient states while an enable, disable, halt
     /// or resume is in progress.
     /// </summary>
     public interface IDeviceConnectionListener
     {
-        bool IsDeviceStateChanging { get; }
+        bool IsDeviceBusy { get; }
+
+        event EventHandler IsDeviceBusyChanged;
 
         event EventHandler<DisabledEventArgs> DeviceDisabled;
         event EventHandler<EnabledEventArgs> DeviceEnabled;

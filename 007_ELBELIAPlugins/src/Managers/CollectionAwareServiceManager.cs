@@ -135,7 +135,7 @@ namespace ELBELIA.Plugins.Managers
                         position.Row,
                         mapAccess,
                         _identifierContext,
-                        navigator);
+                        navigator).GetAwaiter().GetResult();
             }
             else
             {

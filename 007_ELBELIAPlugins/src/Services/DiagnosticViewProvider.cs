@@ -1,3 +1,4 @@
+using System;
 using ELBELIA.Alta.Views;
 
 namespace ELBELIA.Plugins.Services
@@ -5,7 +6,7 @@ namespace ELBELIA.Plugins.Services
 	/// <summary>
 	/// Provides a view that can be used for diagnostics
 	/// </summary>
-	public abstract class DiagnosticViewProvider : IDiagnosticViewProvider
+	public abstract class DiagnosticViewProvider : IDiagnosticViewProvider, IDisposable
 	{
 		#region IDiagnosticViewProvider implementation
 
@@ -40,6 +41,8 @@ namespace ELBELIA.Plugins.Services
 		/// When implemented in a derived class, cleans the up the provider
 		/// </summary>
 		public abstract void Cleanup();
+
+		public void Dispose() => Cleanup();
 
 		#endregion IDiagnosticViewProvider implementation
 	}

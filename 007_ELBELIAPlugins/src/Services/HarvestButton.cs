@@ -1,8 +1,8 @@
-using System.Linq.Expressions;
+using System.Threading.Tasks;
 using System.Windows.Input;
-using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
-using ELBELIA.Alta.Setup;
+using CommunityToolkit.Mvvm.Input;
+using DorneBex.Wpf.ViewModels;
+using Microsoft.Extensions.Logging;
 
 namespace ELBELIA.Plugins.Services
 {
@@ -25,7 +25,13 @@ namespace ELBELIA.Plugins.Services
         {
             // The command is built in the base constructor, before any derived constructor body
             // has run.
-            Command = new RelayCommand(OnClick, CanClick);
+            Command = new AsyncRelayCommand(OnClick, CanClick);
+        }
+
+        protected HarvestButton(ILoggerFactory loggerFactory)
+            : base(loggerFactory)
+        {
+            Command = new AsyncRelayCommand(OnClick, CanClick);
         }
 
         #endregion
@@ -36,8 +42,6 @@ namespace ELBELIA.Plugins.Services
 
         public abstract bool IsHarvestScreenRequester { get; }
 
-        public int SortOrder { get; protected set; }
-
         public abstract string Name { get; }
 
         public bool IsRightClickable
@@ -45,8 +49,7 @@ namespace ELBELIA.Plugins.Services
             get { return _isRightClickable; }
             set
             {
-                _isRightClickable = value;
-                RaisePropertyChanged(() => IsRightClickable);
+                SetProperty(ref _isRightClickable, value);
             }
         }
 
@@ -75,7 +78,11 @@ namespace ELBELIA.Plugins.Services
 
         protected abstract bool CanClick();
 
-        protected abstract void OnClick();
+        protected abstract override Task OnClick();
+
+        public virtual void Cleanup()
+        {
+        }
 
         #endregion Methods
     }

@@ -29,7 +29,7 @@ namespace ELBELIA.Plugins.Services
             _name = name;
             _onHideAction = onHideAction;
             SortOrder = sortOrder;
-            Icon = icon;
+            Icon = System.Enum.Parse<DorneBex.Wpf.ButtonIcons>(icon.ToString());
         }
 
         #endregion Constructors
@@ -51,7 +51,7 @@ namespace ELBELIA.Plugins.Services
             return true;
         }
 
-        protected override void OnClick()
+        protected override System.Threading.Tasks.Task OnClick()
         {
             // A second click while selected cancels the open lightbox; the hide callback then also
             // clears IsSelected.
@@ -75,6 +75,8 @@ namespace ELBELIA.Plugins.Services
                 _message.WhenHidden(WhenLightboxIsHidden);
                 LightboxMessage.ShowLightbox(_message);
             }
+
+            return System.Threading.Tasks.Task.CompletedTask;
         }
 
         public override void Cleanup()

@@ -27,7 +27,7 @@ namespace ELBELIA.Plugins.Services
             _viewFactory = viewFactory;
             _onHideAction = onHideAction;
             SortOrder = sortOrder;
-            Icon = icon;
+            Icon = System.Enum.Parse<DorneBex.Wpf.ButtonIcons>(icon.ToString());
         }
 
         #endregion Constructors
@@ -54,12 +54,13 @@ namespace ELBELIA.Plugins.Services
             return true;
         }
 
-        protected override void OnClick()
+        protected override System.Threading.Tasks.Task OnClick()
         {
             // The screen is not built here; the manager gets GetScreen as a factory and calls it
             // only if it handles the request.
             HarvestScreenRequest request = new HarvestScreenRequest(this, GetScreen, OnScreenHide);
             request.Send();
+            return System.Threading.Tasks.Task.CompletedTask;
         }
 
         private IView GetScreen()

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using ELBELIA.Alta.Setup;
 using ELBELIA.Alta.Views;
 using ELBELIA.Devices.DeviceProperties;
@@ -17,6 +19,19 @@ namespace ELBELIA.Plugins.Services
 		/// </summary>
 		IReadOnlyDictionary<string, IList<DiagnosticViewProvider>> CustomGroupViews { get; }
 		IReadOnlyList<IconButtonViewModel> DiagnosticsButtons { get; }
+
+		IReadOnlyDictionary<string, IList<DiagnosticViewProvider>> GetCustomGroupViews() => CustomGroupViews;
+
+		IReadOnlyList<IDiagnosticViewProvider> GetCustomCategoryViews() => CustomCategoryViews;
+
+		/// <summary>
+		/// The buttons in the program's button form, sharing each button's command, icon and name.
+		/// </summary>
+		IReadOnlyList<DorneBex.Wpf.ViewModels.IconButtonViewModel> GetDiagnosticsButtons() =>
+			(DiagnosticsButtons ?? Array.Empty<IconButtonViewModel>()).Select(b => new DorneBex.Wpf.ViewModels.IconButtonViewModel
+			{
+				Command = b.Command, Icon = Enum.Parse<DorneBex.Wpf.ButtonIcons>(b.Icon.ToString()), DisplayName = b.DisplayName, IsVisible = b.IsVisible
+			}).ToList();
 
 		/// <summary>
 		/// Must run before the view lists are read; DestroyViews releases what it built.

@@ -1,22 +1,19 @@
 using System;
 using System.Collections.Generic;
-using JS.Common.Logging;
-using ELBELIA.Plugins.Hosting;
-using ELBELIA.Alta;
+using System.Threading.Tasks;
 
 namespace ELBELIA.Plugins.Services
 {
     /// <summary>
-    /// OnLoad hands over the host and logger before Buttons is read; raise ButtonsChanged whenever
+    /// OnLoad hands over the main menu before Buttons is read; raise ButtonsChanged whenever
     /// Buttons changes so the menu rebuilds.
     /// </summary>
     public interface IMainMenuButtonProvider
     {
-        void OnLoad(IMainMenuViewModel parent, IPluginHost host, IApplicationServiceProvider applicationServices, ILogger logger);
-        IEnumerable<MainMenuButton> Buttons { get; }
+        Task OnLoad(IMainMenuViewModel parent);
+        IReadOnlyList<MainMenuButton> Buttons { get; }
 
-        event EventHandler ButtonsChanged;
-        void Cleanup();
+        event EventHandler<AsyncEventArgs> ButtonsChanged;
     }
 
     /// <summary>
@@ -24,6 +21,6 @@ namespace ELBELIA.Plugins.Services
     /// </summary>
     public interface IMainMenuViewModel
     {
-        IEnumerable<MainMenuButton> MainButtons { get; }
+        IReadOnlyList<MainMenuButton> MainButtons { get; }
     }
 }

@@ -1,10 +1,7 @@
 using System.Collections.Generic;
-using ELBELIA.Plugins.Hosting;
-using ELBELIA.Alta;
+using System.Threading.Tasks;
+using DorneBex.Wpf.ViewModels;
 using ELBELIA.Alta.Storage.Map;
-using ELBELIA.Alta.Setup;
-using ELBELIA.Alta.Storage.System;
-using ELBELIA.Alta.Views;
 
 namespace ELBELIA.Plugins.Services
 {
@@ -14,6 +11,6 @@ namespace ELBELIA.Plugins.Services
     /// </summary>
     public interface IMapButtonProvider
     {
-        IReadOnlyList<IconButtonViewModel> GetButtons(IPluginHost pluginHost, ISystemStorage systemStorage, IApplicationServiceProvider serviceProvider, IViewModelLocator locator, MapContext context);
+        Task<IReadOnlyList<IconButtonViewModel>> GetButtons(MapProjectContext context);
     }
 }

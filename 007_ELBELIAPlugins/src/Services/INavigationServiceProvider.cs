@@ -1,3 +1,5 @@
+using System;
+using System.Threading.Tasks;
 using ELBELIA.Alta;
 using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.Storage.Map;
@@ -11,14 +13,13 @@ namespace ELBELIA.Plugins.Services
     {
         string DisplayName { get; }
         string Name { get; }
-        NavigationSetupMessage GetSetupMessage(IApplicationServiceProvider applicationServices, bool isRelocation);
+        INavigationSetupMessage GetSetupMessage(bool isRelocation);
         /// <summary>
         /// Rebuilds navigation data from the string form produced earlier for this provider.
         /// </summary>
         NavigationData DeserializeNavigationData(string serializedNavigationData);
-        INavigator CreateNavigator(NavigationData navigationData, MapContext mapContext, IApplicationServiceProvider applicationServices);
+        Task<INavigator> CreateNavigator(NavigationData navigationData, MapProjectContext mapContext, IServiceProvider services);
         NavigationData GetCurrentNavigationData();
-        void Cleanup();
     }
 
     /// <summary>

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using ELBELIA.Alta.Navigation;
 
 namespace ELBELIA.Plugins.Services
@@ -10,7 +11,7 @@ namespace ELBELIA.Plugins.Services
         INavigationServiceProvider ActiveNavigationService { get; }
         NavigationData ActiveNavigationData { get; }
 
-        void ActivateNavigator(INavigationServiceProvider navigationService, NavigationData currentNavigationData, INavigator navigator);
+        Task ActivateNavigator(INavigationServiceProvider navigationService, NavigationData currentNavigationData, INavigator navigator);
         void DeactivateNavigator();
     }
 }

@@ -1,7 +1,7 @@
 using System.ComponentModel;
-using System.Linq.Expressions;
-using GalaSoft.MvvmLight;
-using ELBELIA.Alta.Setup;
+using CommunityToolkit.Mvvm.Input;
+using DorneBex.Wpf.ViewModels;
+using Microsoft.Extensions.Logging;
 
 namespace ELBELIA.Plugins.Services
 {
@@ -14,7 +14,6 @@ namespace ELBELIA.Plugins.Services
         #region Fields
 
         private readonly string _name;
-        private int _sortOrder;
         private string _subText;
 
         #endregion Fields
@@ -30,19 +29,15 @@ namespace ELBELIA.Plugins.Services
             _name = name;
         }
 
+        public MainMenuButton([Localizable(false)]string name, ILoggerFactory loggerFactory)
+            : base(loggerFactory)
+        {
+            _name = name;
+        }
+
         #endregion Constructors
 
         #region Properties
-
-        public int SortOrder
-        {
-            get { return _sortOrder; }
-            set
-            {
-                _sortOrder = value;
-                RaisePropertyChanged(() => SortOrder);
-            }
-        }
 
         public string Name { get { return _name; } }
 
@@ -51,12 +46,19 @@ namespace ELBELIA.Plugins.Services
             get { return _subText; }
             set
             {
-                _subText = value;
-                RaisePropertyChanged(() => SubText);
+                SetProperty(ref _subText, value);
             }
         }
 
         #endregion Properties
+
+        /// <summary>
+        /// Has the button's command query its can-execute again.
+        /// </summary>
+        protected void InvalidateCommand()
+        {
+            (Command as IRelayCommand)?.NotifyCanExecuteChanged();
+        }
 
     }
 }

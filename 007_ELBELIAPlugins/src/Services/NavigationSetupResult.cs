@@ -25,6 +25,11 @@ namespace ELBELIA.Plugins.Services
             _noteTakingCollectionOrder = noteTakingCollectionOrder;
         }
 
+        public NavigationSetupResult(NavigationData navigationData, NoteTakingCollectionOrder? noteTakingCollectionOrder)
+            : this(OverlayMessageResult.OK, navigationData, noteTakingCollectionOrder)
+        {
+        }
+
 
 
 

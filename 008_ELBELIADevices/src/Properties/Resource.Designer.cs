@@ -7075,7 +7075,7 @@ namespace ELBELIA.Devices.Properties {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Gg default script hashes.
+        ///   Looks up a localized string similar to the checksums of the default grain gage scripts (JSON).
         /// </summary>
         public static string ggDefaultScriptHashes {
             get {

@@ -24,6 +24,14 @@ namespace ELBELIA.Alta.Harvest
 	    {
 	    }
 
+        System.Threading.Tasks.Task IHarvestSetupViewProvider.OnMoveNext(HarvestSetupAction args)
+        {
+            OnMoveNext(args);
+            return System.Threading.Tasks.Task.CompletedTask;
+        }
+
+        System.Threading.Tasks.Task<object> IHarvestSetupViewProvider.BuildView() => System.Threading.Tasks.Task.FromResult(View);
+
         public virtual void OnMovePrevious(HarvestSetupAction args)
         {
         }

@@ -70,6 +70,8 @@ namespace ELBELIA.Alta.Harvest
 
         object View { get; }
 
+        System.Threading.Tasks.Task<object> BuildView();
+
         string Caption { get; }
 
         System.Collections.Generic.IReadOnlyList<Setup.IconButtonViewModel> Buttons { get; }
@@ -77,7 +79,7 @@ namespace ELBELIA.Alta.Harvest
         /// <summary>
         /// Implementations can set Handled on the action to keep the move inside the step.
         /// </summary>
-        void OnMoveNext(HarvestSetupAction args);
+        System.Threading.Tasks.Task OnMoveNext(HarvestSetupAction args);
 
         void OnMovePrevious(HarvestSetupAction args);
 

@@ -8,6 +8,18 @@ namespace ELBELIA.Alta.Map
         Int,
         Float,
         DateTime,
-        String
+        String,
+
+        // The program's names for the same types.
+        Integer = Int,
+        Double = Float,
+        Number = Float,
+        Real = Float,
+        Numeric = Float,
+        Date = DateTime,
+        Text = String,
+        Character = String,
+        ASCII = String,
+        INFO = String
     }
 }

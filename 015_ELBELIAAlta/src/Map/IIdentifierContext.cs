@@ -1,3 +1,6 @@
+using System;
+using System.Threading.Tasks;
+
 namespace ELBELIA.Alta.Map
 {
     /// <summary>
@@ -5,24 +8,24 @@ namespace ELBELIA.Alta.Map
     /// </summary>
     public interface IIdentifierContext
     {
-        event System.EventHandler SelectedIdChanged;
+        event EventHandler<AsyncEventArgs> SelectedIdChanged;
 
         Identifier Id1 { get; }
         Identifier Id2 { get; }
         bool Id2Visible { get; }
         Identifier Id3 { get; }
         bool Id3Visible { get; }
-        void ChangeId1(string identifierName);
-        void ChangeId2(string identifierName);
-        void ChangeId2Visibility(bool visible);
-        void ChangeId3(string identifierName);
-        void ChangeId3Visibility(bool visible);
+        Task ChangeId1(string identifierName);
+        Task ChangeId2(string identifierName);
+        Task ChangeId2Visibility(bool visible);
+        Task ChangeId3(string identifierName);
+        Task ChangeId3Visibility(bool visible);
 
         /// <summary>
         /// Each getter reads the value of the currently selected identifier for a plot.
         /// </summary>
-        string GetId1Value(PlotKey plotKey);
-        string GetId2Value(PlotKey plotKey);
-        string GetId3Value(PlotKey plotKey);
+        Task<string> GetId1Value(PlotKey plotKey);
+        Task<string> GetId2Value(PlotKey plotKey);
+        Task<string> GetId3Value(PlotKey plotKey);
     }
 }

@@ -7,6 +7,12 @@ namespace ELBELIA.Alta.Map
     {
         RangeRow,
         FourRow,
-        PlotId
+        PlotId,
+        CustomVariableSize,
+
+        // The program's names for the same types.
+        RangesRows = RangeRow,
+        ZigZag = RangeRow,
+        StandardPlots = PlotId
     }
 }

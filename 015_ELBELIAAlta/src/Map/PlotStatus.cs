@@ -10,6 +10,8 @@ namespace ELBELIA.Alta.Map
         NonActive = 1,
         Filler = 2,
         FillWithData,
-        None
+        None,
+        HasData,
+        Inactive = NonActive
     }
 }

@@ -7,6 +7,7 @@ namespace ELBELIA.Alta.Map
     {
         RangeRow,
         Trait,
-        Identifier
+        Identifier,
+        Easement
     }
 }

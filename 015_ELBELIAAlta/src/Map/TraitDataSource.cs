@@ -18,6 +18,8 @@ namespace ELBELIA.Alta.Map
         /// <summary>
         /// Data that came in through an import feed rather than from the keyboard or a device.
         /// </summary>
-        UdpImport
+        UdpImport,
+        MonitorX,
+        MonitorZ
     }
 }

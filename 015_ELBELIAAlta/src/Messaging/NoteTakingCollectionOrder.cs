@@ -6,6 +6,9 @@ namespace ELBELIA.Alta.Messaging
     public enum NoteTakingCollectionOrder
     {
         PlotFirst,
-        TraitFirst
+        TraitFirst,
+        Position = PlotFirst,
+        Trait = TraitFirst,
+        ByTrait = TraitFirst
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using ELBELIA.Alta.Map;
 
 namespace ELBELIA.Alta.Navigation
@@ -17,7 +18,7 @@ namespace ELBELIA.Alta.Navigation
         /// <summary>
         /// Occurs when the navigation path is completed.
         /// </summary>
-        public event EventHandler NavigationPathCompleted;
+        public event EventHandler<AsyncEventArgs> NavigationPathCompleted;
 
         /// <summary>
         /// Occurs when the current plot changes for the given observer.
@@ -27,7 +28,7 @@ namespace ELBELIA.Alta.Navigation
         /// <summary>
         /// Occurs when the row is completed.
         /// </summary>
-        public event EventHandler RowCompleted;
+        public event EventHandler<AsyncEventArgs> RowCompleted;
 
         /// <summary>
         /// Gets the <seealso cref="ICollectorPiece"/> that the <seealso cref="INavigator"/> is currently situated at.
@@ -88,6 +89,16 @@ namespace ELBELIA.Alta.Navigation
         /// </summary>
         /// <value>The <seealso cref="NavigationDirection"/>.</value>
         public abstract NavigationDirection CurrentPrimaryDirection { get; }
+
+        public abstract PlotPosition CurrentPrimaryObserverPlot { get; }
+
+        public abstract NavigationDirection CurrentSecondaryDirection { get; }
+
+        public abstract NavigationPattern Pattern { get; }
+
+        public abstract NavigationDirection StartingPrimaryDirection { get; }
+
+        public abstract NavigationDirection StartingSecondaryDirection { get; }
 
         /// <summary>
         /// Gets the number of observers contained in the <seealso cref="ICollectorPiece"/>.
@@ -192,6 +203,18 @@ namespace ELBELIA.Alta.Navigation
         /// <returns></returns>
         public abstract bool MoveCollectorPieceNext();
 
+        ValueTask<bool> INavigator.MoveCollectorPieceNext() => new(MoveCollectorPieceNext());
+
+        ValueTask INavigator.MoveToAnyLocation(PlotPosition position, bool resetObserver)
+        {
+            MoveToAnyLocation(position, resetObserver);
+            return default;
+        }
+
+        ValueTask<bool> INavigator.MoveToNextLocation() => new(MoveToNextLocation());
+
+        ValueTask<bool> INavigator.MoveToPreviousLocation() => new(MoveToPreviousLocation());
+
         /// <summary>
         /// Raises the <see cref="BaseNavigator.CurrentCollectorPieceChanged"/> event.
         /// </summary>
@@ -217,7 +240,7 @@ namespace ELBELIA.Alta.Navigation
             var handler = this.NavigationPathCompleted;
             if (handler != null)
             {
-                handler(this, EventArgs.Empty);
+                handler(this, new AsyncEventArgs());
             }
         }
 
@@ -242,7 +265,7 @@ namespace ELBELIA.Alta.Navigation
             var handler = this.RowCompleted;
             if (handler != null)
             {
-                handler(this, EventArgs.Empty);
+                handler(this, new AsyncEventArgs());
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using ELBELIA.Alta.Map;
 
 namespace ELBELIA.Alta.Navigation
@@ -11,11 +12,11 @@ namespace ELBELIA.Alta.Navigation
     {
         event EventHandler<CurrentCollectorPieceChangedEventArgs> CurrentCollectorPieceChanged;
 
-        event EventHandler NavigationPathCompleted;
+        event EventHandler<AsyncEventArgs> NavigationPathCompleted;
 
         event EventHandler<PlotChangedEventArgs> PlotChanged;
 
-        event EventHandler RowCompleted;
+        event EventHandler<AsyncEventArgs> RowCompleted;
 
         ICollectorPiece CurrentCollectorPiece { get; }
 
@@ -24,6 +25,16 @@ namespace ELBELIA.Alta.Navigation
         PlotPosition CurrentObserverPlot { get; }
 
         NavigationDirection CurrentPrimaryDirection { get; }
+
+        PlotPosition CurrentPrimaryObserverPlot { get; }
+
+        NavigationDirection CurrentSecondaryDirection { get; }
+
+        NavigationPattern Pattern { get; }
+
+        NavigationDirection StartingPrimaryDirection { get; }
+
+        NavigationDirection StartingSecondaryDirection { get; }
 
         NavigationOrder NavigationOrder { get; }
 
@@ -35,13 +46,13 @@ namespace ELBELIA.Alta.Navigation
 
         IList<PlotPosition> GetPreviousList(PlotPosition startingPlot, int numberOfItems);
 
-        bool MoveCollectorPieceNext();
+        ValueTask<bool> MoveCollectorPieceNext();
 
-        void MoveToAnyLocation(PlotPosition position, bool resetObserver = false);
+        ValueTask MoveToAnyLocation(PlotPosition position, bool resetObserver = false);
 
-        bool MoveToNextLocation();
+        ValueTask<bool> MoveToNextLocation();
 
-        bool MoveToPreviousLocation();
+        ValueTask<bool> MoveToPreviousLocation();
 
         PlotPosition PeekNext();
 

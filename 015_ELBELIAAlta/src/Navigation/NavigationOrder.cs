@@ -12,6 +12,17 @@ namespace ELBELIA.Alta.Navigation
         // notes are First, the harvest graph and real-time weight are Second.
         First = NoteTaking,
         Second = Harvest,
-        Third
+        Third,
+
+        // The program's further orders; the initial trait group is numbered in the note taking order.
+        InitialTraitGroup = NoteTaking,
+        Note = NoteTaking,
+        None = -1,
+        Backcheck = 10,
+        ExecutionOrder,
+        Scanning,
+        Playback,
+        Visited,
+        NotVisited
     }
 }

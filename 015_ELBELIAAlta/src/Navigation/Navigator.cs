@@ -143,12 +143,12 @@ namespace ELBELIA.Alta.Navigation
             get { return _patternNavigator.CurrentPrimaryDirection; }
         }
 
-        public PlotPosition CurrentPrimaryObserverPlot
+        public override PlotPosition CurrentPrimaryObserverPlot
         {
             get { return ApplySubMapOffset(this.Collectors.CurrentPrimaryCollector); }
         }
 
-        public NavigationDirection CurrentSecondaryDirection
+        public override NavigationDirection CurrentSecondaryDirection
         {
             get { return _patternNavigator.CurrentSecondaryDirection; }
         }
@@ -169,7 +169,7 @@ namespace ELBELIA.Alta.Navigation
             }
         }
 
-        public NavigationPattern Pattern
+        public override NavigationPattern Pattern
         {
             get { return _pattern; }
         }
@@ -187,11 +187,11 @@ namespace ELBELIA.Alta.Navigation
             }
         }
 
-        public NavigationDirection StartingPrimaryDirection
+        public override NavigationDirection StartingPrimaryDirection
         {
             get { return _patternNavigator.StartingPrimaryDirection; }
         }
-        public NavigationDirection StartingSecondaryDirection
+        public override NavigationDirection StartingSecondaryDirection
         {
             get { return _patternNavigator.StartingSecondaryDirection; }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using ELBELIA.Alta.Exceptions;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Properties;
@@ -126,14 +127,26 @@ namespace ELBELIA.Alta.Navigation
         /// </summary>
         public event EventHandler<CurrentCollectorPieceChangedEventArgs> CurrentCollectorPieceChanged;
         public event EventHandler CollectorPieceMoved;
-        public event EventHandler NavigationPathCompleted;
+        public event EventHandler<AsyncEventArgs> NavigationPathCompleted;
         public event EventHandler<PlotChangedEventArgs> PlotChanged;
-        public event EventHandler RowCompleted;
+        public event EventHandler<AsyncEventArgs> RowCompleted;
 
         public bool MoveCollectorPieceNext()
         {
             throw new NotSupportedException();
         }
+
+        ValueTask<bool> INavigator.MoveCollectorPieceNext() => new(MoveCollectorPieceNext());
+
+        ValueTask INavigator.MoveToAnyLocation(PlotPosition position, bool resetObserver)
+        {
+            MoveToAnyLocation(position, resetObserver);
+            return default;
+        }
+
+        ValueTask<bool> INavigator.MoveToNextLocation() => new(MoveToNextLocation());
+
+        ValueTask<bool> INavigator.MoveToPreviousLocation() => new(MoveToPreviousLocation());
 
         public NavigationDirection CurrentSecondaryDirection
         {
@@ -143,6 +156,16 @@ namespace ELBELIA.Alta.Navigation
         public NavigationPattern Pattern
         {
             get { return NavigationPattern.None; }
+        }
+
+        public NavigationDirection StartingPrimaryDirection
+        {
+            get { throw new NotSupportedException(); }
+        }
+
+        public NavigationDirection StartingSecondaryDirection
+        {
+            get { throw new NotSupportedException(); }
         }
 
         /// <summary>

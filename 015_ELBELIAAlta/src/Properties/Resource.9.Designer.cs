@@ -1053,5 +1053,905 @@ namespace ELBELIA.Alta.Properties {
                 return ResourceManager.GetString("ZToASort", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Abort.
+        /// </summary>
+        public static string Abort {
+            get {
+                return ResourceManager.GetString("Abort", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Sign in or select an account.
+        /// </summary>
+        public static string AboutScreenViewModel_SignInOrSelectAccountToastMessageText {
+            get {
+                return ResourceManager.GetString("AboutScreenViewModel_SignInOrSelectAccountToastMessageText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Admin.
+        /// </summary>
+        public static string Admin {
+            get {
+                return ResourceManager.GetString("Admin", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Something went wrong while importing the file.
+        /// </summary>
+        public static string AppDropTarget_Drop_Something_went_wrong_while_importing_the_file {
+            get {
+                return ResourceManager.GetString("AppDropTarget_Drop_Something_went_wrong_while_importing_the_file", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Backup logging will not occur during data collection..
+        /// </summary>
+        public static string BackupLogManager_Backup_logging_will_not_occur_during_data_collection_ {
+            get {
+                return ResourceManager.GetString("BackupLogManager_Backup_logging_will_not_occur_during_data_collection_", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Session ID.
+        /// </summary>
+        public static string BuiltInSessionService_BuiltInSessionService_Session_ID {
+            get {
+                return ResourceManager.GetString("BuiltInSessionService_BuiltInSessionService_Session_ID", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cancel.
+        /// </summary>
+        public static string Cancel {
+            get {
+                return ResourceManager.GetString("Cancel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to External User.
+        /// </summary>
+        public static string CloudUserItem_External_User {
+            get {
+                return ResourceManager.GetString("CloudUserItem_External_User", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Collection Setup.
+        /// </summary>
+        public static string Collection_Setup {
+            get {
+                return ResourceManager.GetString("Collection_Setup", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Create New.
+        /// </summary>
+        public static string Create_New {
+            get {
+                return ResourceManager.GetString("Create_New", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cycling.
+        /// </summary>
+        public static string Cycling {
+            get {
+                return ResourceManager.GetString("Cycling", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Data Sources.
+        /// </summary>
+        public static string Data_Sources {
+            get {
+                return ResourceManager.GetString("Data_Sources", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to TestWeight data was expected but was not received.
+        /// </summary>
+        public static string DatasourceAggregator_OnPlotCompleted_TestWeight_data_was_expected_but_was_not_received {
+            get {
+                return ResourceManager.GetString("DatasourceAggregator_OnPlotCompleted_TestWeight_data_was_expected_but_was_not_received", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delete From Cloud.
+        /// </summary>
+        public static string DeleteFromCloud {
+            get {
+                return ResourceManager.GetString("DeleteFromCloud", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delete Local Copy.
+        /// </summary>
+        public static string Delete_Local_Copy {
+            get {
+                return ResourceManager.GetString("Delete_Local_Copy", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Discard.
+        /// </summary>
+        public static string Discard {
+            get {
+                return ResourceManager.GetString("Discard", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Download.
+        /// </summary>
+        public static string Download {
+            get {
+                return ResourceManager.GetString("Download", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Editor.
+        /// </summary>
+        public static string Editor {
+            get {
+                return ResourceManager.GetString("Editor", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error Notifying Plot Data Saved.
+        /// </summary>
+        public static string ErrorNotifyingPlotDataSaved {
+            get {
+                return ResourceManager.GetString("ErrorNotifyingPlotDataSaved", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error Notifying Sub Cycle Data Saved.
+        /// </summary>
+        public static string ErrorNotifyingSubCycleDataSaved {
+            get {
+                return ResourceManager.GetString("ErrorNotifyingSubCycleDataSaved", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error Saving Cycle Data.
+        /// </summary>
+        public static string ErrorSavingCycleData {
+            get {
+                return ResourceManager.GetString("ErrorSavingCycleData", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error Saving Cycle Data To Backup Log.
+        /// </summary>
+        public static string ErrorSavingCycleDataToBackupLog {
+            get {
+                return ResourceManager.GetString("ErrorSavingCycleDataToBackupLog", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error Saving Cycle Data To Map.
+        /// </summary>
+        public static string ErrorSavingCycleDataToMap {
+            get {
+                return ResourceManager.GetString("ErrorSavingCycleDataToMap", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error Saving Plot Data.
+        /// </summary>
+        public static string ErrorSavingPlotData {
+            get {
+                return ResourceManager.GetString("ErrorSavingPlotData", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error Saving Plot Data To Backup Log.
+        /// </summary>
+        public static string ErrorSavingPlotDataToBackupLog {
+            get {
+                return ResourceManager.GetString("ErrorSavingPlotDataToBackupLog", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error Saving Plot Data To Map.
+        /// </summary>
+        public static string ErrorSavingPlotDataToMap {
+            get {
+                return ResourceManager.GetString("ErrorSavingPlotDataToMap", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error Saving Sub Cycle Data.
+        /// </summary>
+        public static string ErrorSavingSubCycleData {
+            get {
+                return ResourceManager.GetString("ErrorSavingSubCycleData", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error Saving Sub Cycle Data To Backup Log.
+        /// </summary>
+        public static string ErrorSavingSubCycleDataToBackupLog {
+            get {
+                return ResourceManager.GetString("ErrorSavingSubCycleDataToBackupLog", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error Saving Sub Cycle Data To Map.
+        /// </summary>
+        public static string ErrorSavingSubCycleDataToMap {
+            get {
+                return ResourceManager.GetString("ErrorSavingSubCycleDataToMap", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Importing.
+        /// </summary>
+        public static string Importing {
+            get {
+                return ResourceManager.GetString("Importing", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Failed to load the users that share your organization.
+        /// </summary>
+        public static string InviteUsersToProjectViewModel_Failed_to_load_the_users_that_share_your_organization {
+            get {
+                return ResourceManager.GetString("InviteUsersToProjectViewModel_Failed_to_load_the_users_that_share_your_organization", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Loading users.
+        /// </summary>
+        public static string InviteUsersToProjectViewModel_Loading_users {
+            get {
+                return ResourceManager.GetString("InviteUsersToProjectViewModel_Loading_users", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Users haven't been invited yet. Are you sure you want to cancel?.
+        /// </summary>
+        public static string InviteUsersToProjectViewModel_Users_haven_t_been_invited_yet__Are_you_sure_you_want_to_cancel_ {
+            get {
+                return ResourceManager.GetString("InviteUsersToProjectViewModel_Users_haven_t_been_invited_yet__Are_you_sure_you_want_to_cancel_", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Subscription users could not be loaded. You may need to sign in to your account again..
+        /// </summary>
+        public static string InviteUsersToProjectViewModels_Subscription_users_could_not_be_loaded__You_may_need_to_sign_in_to_your_account_again_ {
+            get {
+                return ResourceManager.GetString("InviteUsersToProjectViewModels_Subscription_users_could_not_be_loaded__You_may_need_to_sign_in_to_your_account_again_", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Keep In Cloud.
+        /// </summary>
+        public static string KeepInCloud {
+            get {
+                return ResourceManager.GetString("KeepInCloud", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Leave Cloud Project.
+        /// </summary>
+        public static string LeaveCloudProject {
+            get {
+                return ResourceManager.GetString("LeaveCloudProject", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Exit harvest to manage the logged in user.
+        /// </summary>
+        public static string LicensingViewModel_Exit_harvest_to_manage_the_logged_in_user {
+            get {
+                return ResourceManager.GetString("LicensingViewModel_Exit_harvest_to_manage_the_logged_in_user", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select Account.
+        /// </summary>
+        public static string LicensingViewModel_Select_Account {
+            get {
+                return ResourceManager.GetString("LicensingViewModel_Select_Account", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select License.
+        /// </summary>
+        public static string LicensingViewModel_Select_License {
+            get {
+                return ResourceManager.GetString("LicensingViewModel_Select_License", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Loading map project.
+        /// </summary>
+        public static string Loading_map_project {
+            get {
+                return ResourceManager.GetString("Loading_map_project", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Diagnostic check: collection may continue.
+        /// </summary>
+        public static string MainMenuViewModel_DiagnosticCheck_MayContinue {
+            get {
+                return ResourceManager.GetString("MainMenuViewModel_DiagnosticCheck_MayContinue", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Diagnostic check.
+        /// </summary>
+        public static string MainMenuViewModel_DiagnosticCheck_MayContinue_Title {
+            get {
+                return ResourceManager.GetString("MainMenuViewModel_DiagnosticCheck_MayContinue_Title", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Home.
+        /// </summary>
+        public static string MainWindowViewModel_Home {
+            get {
+                return ResourceManager.GetString("MainWindowViewModel_Home", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Manage Users.
+        /// </summary>
+        public static string ManageUsers {
+            get {
+                return ResourceManager.GetString("ManageUsers", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Manage users error.
+        /// </summary>
+        public static string ManageUsers_Error {
+            get {
+                return ResourceManager.GetString("ManageUsers_Error", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Successfully imported {0}.
+        /// </summary>
+        public static string MapProjectImportService_Successfully_imported__0_ {
+            get {
+                return ResourceManager.GetString("MapProjectImportService_Successfully_imported__0_", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Sync Later.
+        /// </summary>
+        public static string MapProjectManager_Sync_Later {
+            get {
+                return ResourceManager.GetString("MapProjectManager_Sync_Later", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Sync Now.
+        /// </summary>
+        public static string MapProjectManager_Sync_Now {
+            get {
+                return ResourceManager.GetString("MapProjectManager_Sync_Now", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Sync in Background.
+        /// </summary>
+        public static string MapProjectManager_Sync_in_Background {
+            get {
+                return ResourceManager.GetString("MapProjectManager_Sync_in_Background", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The map project could not be opened.
+        /// </summary>
+        public static string MapProjectManager_The_map_project_could_not_be_opened {
+            get {
+                return ResourceManager.GetString("MapProjectManager_The_map_project_could_not_be_opened", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The map project is ready to open. Additional data may need to be synchronized. Would you like to synchronize now?.
+        /// </summary>
+        public static string MapProjectManager_The_map_project_is_ready_to_open__Additional_data_may_need_to_be_synchronized__Would_you_like_to_synchronize_now_ {
+            get {
+                return ResourceManager.GetString("MapProjectManager_The_map_project_is_ready_to_open__Additional_data_may_need_to_be_synchronized__Would_you_like_to_synchronize_now_", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to License required to create cloud projects.
+        /// </summary>
+        public static string MapProjectManager__License_required_to_create_cloud_projects {
+            get {
+                return ResourceManager.GetString("MapProjectManager__License_required_to_create_cloud_projects", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Plugin license not found.
+        /// </summary>
+        public static string MelbevoLicenseManager_PluginLicenseNotFoundCaption {
+            get {
+                return ResourceManager.GetString("MelbevoLicenseManager_PluginLicenseNotFoundCaption", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} version {1} is not supported by the selected license, which only supports up to version {2}..
+        /// </summary>
+        public static string MelbevoLicenseManager_PluginVersionMismatchErrorMessage {
+            get {
+                return ResourceManager.GetString("MelbevoLicenseManager_PluginVersionMismatchErrorMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Plugin version not supported.
+        /// </summary>
+        public static string MelbevoLicenseManager_PluginVersionNotSupportedCaption {
+            get {
+                return ResourceManager.GetString("MelbevoLicenseManager_PluginVersionNotSupportedCaption", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Melbevo Plugin.
+        /// </summary>
+        public static string MelbevoPlugin {
+            get {
+                return ResourceManager.GetString("MelbevoPlugin", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Move To Cloud.
+        /// </summary>
+        public static string MoveToCloud {
+            get {
+                return ResourceManager.GetString("MoveToCloud", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No active synchronization.
+        /// </summary>
+        public static string No_active_synchronization {
+            get {
+                return ResourceManager.GetString("No_active_synchronization", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No data was available for sub cycle {0}.
+        /// </summary>
+        public static string PlotDataManager_No_data_was_available_for_sub_cycle__0_ {
+            get {
+                return ResourceManager.GetString("PlotDataManager_No_data_was_available_for_sub_cycle__0_", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Harvest Cycle Button.
+        /// </summary>
+        public static string PreferencesSetupViewModel_Harvest_Cycle_Button {
+            get {
+                return ResourceManager.GetString("PreferencesSetupViewModel_Harvest_Cycle_Button", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cloud Sync.
+        /// </summary>
+        public static string PreferencesSetupViewModel_OnSelected_Clound_Sync {
+            get {
+                return ResourceManager.GetString("PreferencesSetupViewModel_OnSelected_Clound_Sync", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This project already exists in the cloud.
+        /// </summary>
+        public static string ProjectImportService_RecreateProjectForCloudImport_This_project_already_exists_in_the_cloud {
+            get {
+                return ResourceManager.GetString("ProjectImportService_RecreateProjectForCloudImport_This_project_already_exists_in_the_cloud", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Would you like to push this project into the cloud again as a separate new project?.
+        /// </summary>
+        public static string ProjectImportService_RecreateProjectForCloudImport_Would_you_like_to_push_this_project_into_the_cloud_again_as_a_separate_new_project_ {
+            get {
+                return ResourceManager.GetString("ProjectImportService_RecreateProjectForCloudImport_Would_you_like_to_push_this_project_into_the_cloud_again_as_a_separate_new_project_", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Would you like to delete the project from the cloud?.
+        /// </summary>
+        public static string PromptForCloudDeletion_Would_you_like_to_delete_the_project_from_the_cloud {
+            get {
+                return ResourceManager.GetString("PromptForCloudDeletion_Would_you_like_to_delete_the_project_from_the_cloud", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Would you like to download the map project?.
+        /// </summary>
+        public static string PromptForCloudDownload_Would_you_like_to_download_the_map_project {
+            get {
+                return ResourceManager.GetString("PromptForCloudDownload_Would_you_like_to_download_the_map_project", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Do Nothing.
+        /// </summary>
+        public static string PromptForCloudLeave_Do_Nothing {
+            get {
+                return ResourceManager.GetString("PromptForCloudLeave_Do_Nothing", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Are you sure you want to remove map project access for {0}?.
+        /// </summary>
+        public static string SelectProjectUserRolesViewModel_Are_you_sure_you_want_to_remove_map_project_access_for__0_ {
+            get {
+                return ResourceManager.GetString("SelectProjectUserRolesViewModel_Are_you_sure_you_want_to_remove_map_project_access_for__0_", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to At least 1 user must remain assigned to the map project.
+        /// </summary>
+        public static string SelectProjectUserRolesViewModel_At_least_1_user_must_remain_assigned_to_the_map_project {
+            get {
+                return ResourceManager.GetString("SelectProjectUserRolesViewModel_At_least_1_user_must_remain_assigned_to_the_map_project", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to At least 1 user must be assigned as an administrator for the map project.
+        /// </summary>
+        public static string SelectProjectUserRolesViewModel_At_least_1_user_user_must_be_assigned_as_an_administrator_for_the_map_project {
+            get {
+                return ResourceManager.GetString("SelectProjectUserRolesViewModel_At_least_1_user_user_must_be_assigned_as_an_administrator_for_the_map_project", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Permissions could not be verified to enable managing users.
+        /// </summary>
+        public static string SelectProjectUserRolesViewModel_Permissions_could_not_be_verified_to_enable_managing_users {
+            get {
+                return ResourceManager.GetString("SelectProjectUserRolesViewModel_Permissions_could_not_be_verified_to_enable_managing_users", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Retain Local Copy.
+        /// </summary>
+        public static string SelectProjectUserRolesViewModel_Retain_Local_Copy {
+            get {
+                return ResourceManager.GetString("SelectProjectUserRolesViewModel_Retain_Local_Copy", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Revoke Access.
+        /// </summary>
+        public static string SelectProjectUserRolesViewModel_Revoke_Access {
+            get {
+                return ResourceManager.GetString("SelectProjectUserRolesViewModel_Revoke_Access", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Successfully updated project user access.
+        /// </summary>
+        public static string SelectProjectUserRolesViewModel_Successfully_updated_project_user_access {
+            get {
+                return ResourceManager.GetString("SelectProjectUserRolesViewModel_Successfully_updated_project_user_access", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The changes were not successfully completed. Verify that a valid internet connection is available and retry.
+        /// </summary>
+        public static string SelectProjectUserRolesViewModel_The_changes_were_not_successfully_completed__Verify_that_a_valid_internet_connection_is_available_and_retry {
+            get {
+                return ResourceManager.GetString("SelectProjectUserRolesViewModel_The_changes_were_not_successfully_completed__Verify_that_a_valid_internet_connection_is_available_and_retry", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Updating user permissions.
+        /// </summary>
+        public static string SelectProjectUserRolesViewModel_Updating_user_permissions {
+            get {
+                return ResourceManager.GetString("SelectProjectUserRolesViewModel_Updating_user_permissions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Users haven't been invited yet. Are you sure you want to cancel?.
+        /// </summary>
+        public static string SelectProjectUserRolesViewModel_Users_haven_t_been_invited_yet__Are_you_sure_you_want_to_cancel_ {
+            get {
+                return ResourceManager.GetString("SelectProjectUserRolesViewModel_Users_haven_t_been_invited_yet__Are_you_sure_you_want_to_cancel_", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to You have not been granted access to make changes to this project..
+        /// </summary>
+        public static string SelectProjectUserRolesViewModel_You_have_not_been_granted_access_to_make_changes_to_this_project_ {
+            get {
+                return ResourceManager.GetString("SelectProjectUserRolesViewModel_You_have_not_been_granted_access_to_make_changes_to_this_project_", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to You have removed yourself from this project.
+        /// </summary>
+        public static string SelectProjectUserRolesViewModel_You_have_removed_yourself_from_this_project {
+            get {
+                return ResourceManager.GetString("SelectProjectUserRolesViewModel_You_have_removed_yourself_from_this_project", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your account does not have the necessary permissions to manage users.
+        /// </summary>
+        public static string SelectProjectUserRolesViewModel_Your_account_does_not_have_the_necessary_permissions_to_manage_users {
+            get {
+                return ResourceManager.GetString("SelectProjectUserRolesViewModel_Your_account_does_not_have_the_necessary_permissions_to_manage_users", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select Navigation.
+        /// </summary>
+        public static string Select_Navigation {
+            get {
+                return ResourceManager.GetString("Select_Navigation", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The shared item could not be processed.
+        /// </summary>
+        public static string ShareException_GetFriendlyMessage_The_shared_item_could_not_be_processed {
+            get {
+                return ResourceManager.GetString("ShareException_GetFriendlyMessage_The_shared_item_could_not_be_processed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Sharing files is not supported.
+        /// </summary>
+        public static string ShareService_ShareFile_Sharing_files_is_not_supported {
+            get {
+                return ResourceManager.GetString("ShareService_ShareFile_Sharing_files_is_not_supported", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Stop.
+        /// </summary>
+        public static string Stop {
+            get {
+                return ResourceManager.GetString("Stop", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Sync.
+        /// </summary>
+        public static string Sync {
+            get {
+                return ResourceManager.GetString("Sync", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A project backup snapshot has been created.
+        /// </summary>
+        public static string SynchronizationController_A_project_backup_snapshot_has_been_created {
+            get {
+                return ResourceManager.GetString("SynchronizationController_A_project_backup_snapshot_has_been_created", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Failed to synchronize database with cloud. Check internet connection..
+        /// </summary>
+        public static string SynchronizationController_Failed_to_synchronize_database_with_cloud__Check_internet_connection_ {
+            get {
+                return ResourceManager.GetString("SynchronizationController_Failed_to_synchronize_database_with_cloud__Check_internet_connection_", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Synchronizing with cloud.
+        /// </summary>
+        public static string SynchronizationController_Synchronizing_with_cloud {
+            get {
+                return ResourceManager.GetString("SynchronizationController_Synchronizing_with_cloud", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to You don't seem to have access to this project. Please confirm your access level and if you still have problems try logging out and back into your account..
+        /// </summary>
+        public static string SynchronizationController_You_don_t_seem_to_have_access_to_this_project__Please_confirm_your_access_level_and_if_you_still_have_problems_try_logging_out_and_back_into_your_account_ {
+            get {
+                return ResourceManager.GetString("SynchronizationController_You_don_t_seem_to_have_access_to_this_project__Please_confirm_your_access_level_and_if_you_still_have_problems_try_logging_out_and_back_into_your_account_", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Would you like to stop synchronization?.
+        /// </summary>
+        public static string SynchronizationSessionViewModel_Would_you_like_to_stop_synchronization_ {
+            get {
+                return ResourceManager.GetString("SynchronizationSessionViewModel_Would_you_like_to_stop_synchronization_", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Do this for this and all subsequent items ({0}).
+        /// </summary>
+        public static string SynchronizationSession_HandleSyncFailure_Do_this_for_this_and_all_subsequent_items___0__ {
+            get {
+                return ResourceManager.GetString("SynchronizationSession_HandleSyncFailure_Do_this_for_this_and_all_subsequent_items___0__", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to because {0}.
+        /// </summary>
+        public static string SynchronizationSession_HandleSyncFailure_because__0_ {
+            get {
+                return ResourceManager.GetString("SynchronizationSession_HandleSyncFailure_because__0_", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to error message.
+        /// </summary>
+        public static string SynchronizationSession_HandleSyncFailure_error_message {
+            get {
+                return ResourceManager.GetString("SynchronizationSession_HandleSyncFailure_error_message", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to on table {0} with item name {1}.
+        /// </summary>
+        public static string SynchronizationSession_HandleSyncFailure_on_table__0__with_item_name__1_ {
+            get {
+                return ResourceManager.GetString("SynchronizationSession_HandleSyncFailure_on_table__0__with_item_name__1_", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cancelling data synchronization.
+        /// </summary>
+        public static string SynchronizationStatusViewModel_Cancelling_data_synchronization {
+            get {
+                return ResourceManager.GetString("SynchronizationStatusViewModel_Cancelling_data_synchronization", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Data is being synchronized. Would you like to stop and exit the application?.
+        /// </summary>
+        public static string SynchronizationStatusViewModel_Data_is_being_synchronized__Would_you_like_to_stop_and_exit_the_application_ {
+            get {
+                return ResourceManager.GetString("SynchronizationStatusViewModel_Data_is_being_synchronized__Would_you_like_to_stop_and_exit_the_application_", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Synchronization in progress.
+        /// </summary>
+        public static string Synchronization_in_progress {
+            get {
+                return ResourceManager.GetString("Synchronization_in_progress", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Syncing.
+        /// </summary>
+        public static string Syncing {
+            get {
+                return ResourceManager.GetString("Syncing", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Something went wrong when loading the view.
+        /// </summary>
+        public static string ViewModel_Something_went_wrong_when_loading_the_view {
+            get {
+                return ResourceManager.GetString("ViewModel_Something_went_wrong_when_loading_the_view", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0}, {1}, {2}, {3} will be imported as trait data if they are available.
+        /// </summary>
+        public static string _0___1___2__3__will_be_imported_as_trait_data_if_they_are_available {
+            get {
+                return ResourceManager.GetString("_0___1___2__3__will_be_imported_as_trait_data_if_they_are_available", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Retry.
+        /// </summary>
+        public static string retry {
+            get {
+                return ResourceManager.GetString("retry", resourceCulture);
+            }
+        }
     }
 }

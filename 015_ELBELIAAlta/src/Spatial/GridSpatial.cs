@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using GalaSoft.MvvmLight;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Navigation;
@@ -237,7 +238,9 @@ namespace ELBELIA.Alta.Spatial
         }
 
 
-        public SpatialStyle GetPlotStyle(PlotKey plotKey)
+        public ValueTask<SpatialStyle> GetPlotStyle(PlotKey plotKey) => new(GetPlotStyleNow(plotKey));
+
+        private SpatialStyle GetPlotStyleNow(PlotKey plotKey)
         {
             if (_storageAccess != null)
             {
@@ -352,9 +355,22 @@ namespace ELBELIA.Alta.Spatial
             }
         }
 
-        public string GetPlotText(PlotKey plotKey)
+        public ValueTask<string> GetPlotText(PlotKey plotKey)
         {
-            return _plotText != null ? _plotText.GetPlotText(plotKey) : string.Empty;
+            return new(_plotText != null ? _plotText.GetPlotText(plotKey) : string.Empty);
+        }
+
+        ISpatialLegendViewModel ISpatialProvider.Legend => Legend;
+
+        ISpatialSettingsViewModel ISpatialProvider.Settings => Settings;
+
+        /// <summary>
+        /// The program's form: builds the grid provider for the map, text and navigator given.
+        /// </summary>
+        public static Task<GridSpatial> Create(IMapStorageAccess storageAccess, GridPlotText plotText, INavigator navigator,
+            DorneBex.Mvvm.IAsyncDispatcher dispatcher, Microsoft.Extensions.Logging.ILoggerFactory loggerFactory)
+        {
+            return Task.FromResult(new GridSpatial(storageAccess, plotText, navigator));
         }
 
         public void NotifyPlotsInvalidated(params PlotKey[] invalidatedPlots)

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using ELBELIA.Alta.Map;
 
 namespace ELBELIA.Alta.Spatial
@@ -12,15 +13,15 @@ namespace ELBELIA.Alta.Spatial
 
         event EventHandler<SpatialPlotInvalidatedEventArgs> PlotInvalidated;
 
-        SpatialLegendViewModel Legend { get; }
+        ISpatialLegendViewModel Legend { get; }
 
-        SpatialSettingsViewModel Settings { get; }
+        ISpatialSettingsViewModel Settings { get; }
 
         Tuple<string, string> GetDisplayPlot(PlotKey plotKey);
 
-        SpatialStyle GetPlotStyle(PlotKey plotKey);
+        ValueTask<SpatialStyle> GetPlotStyle(PlotKey plotKey);
 
-        string GetPlotText(PlotKey plotKey);
+        ValueTask<string> GetPlotText(PlotKey plotKey);
 
         void NotifyMapInvalidated();
 

@@ -8,7 +8,7 @@ namespace ELBELIA.Alta.Spatial
     /// <summary>
     /// Base for map legends; subclasses fill LegendElements in CreateLegend.
     /// </summary>
-    public abstract class SpatialLegendViewModel : LightboxViewModel<LightboxMessage>
+    public abstract class SpatialLegendViewModel : LightboxViewModel<LightboxMessage>, ISpatialLegendViewModel
     {
         private readonly MapContext _mapContext;
         private ReadOnlyCollection<LegendElement> _legendElements;

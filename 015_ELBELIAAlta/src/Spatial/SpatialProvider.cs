@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Threading.Tasks;
 using System.Windows.Controls;
 using GalaSoft.MvvmLight;
 using ELBELIA.Alta.Map;
@@ -49,6 +50,14 @@ namespace ELBELIA.Alta.Spatial
         public abstract SpatialStyle GetPlotStyle( PlotKey plotKey );
 
         public abstract string GetPlotText( PlotKey plotKey );
+
+        ISpatialLegendViewModel ISpatialProvider.Legend => Legend;
+
+        ISpatialSettingsViewModel ISpatialProvider.Settings => Settings;
+
+        ValueTask<SpatialStyle> ISpatialProvider.GetPlotStyle(PlotKey plotKey) => new(GetPlotStyle(plotKey));
+
+        ValueTask<string> ISpatialProvider.GetPlotText(PlotKey plotKey) => new(GetPlotText(plotKey));
 
         /// <summary>
         /// Gets the settings.

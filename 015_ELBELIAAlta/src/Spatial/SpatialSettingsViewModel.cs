@@ -9,7 +9,7 @@ using Mvvm.Overlay.Notification;
 
 namespace ELBELIA.Alta.Spatial
 {
-    public abstract class SpatialSettingsViewModel : LightboxViewModel<LightboxMessage>
+    public abstract class SpatialSettingsViewModel : LightboxViewModel<LightboxMessage>, ISpatialSettingsViewModel
     {
         private ICommand _okCommand;
 

@@ -19,6 +19,7 @@ using System.Threading.Tasks;
 using ELBELIA.Alta.ViewModels;
 using ELBELIA.Alta.Views.Menu;
 using DorneBex.Wpf;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Builtins;
 

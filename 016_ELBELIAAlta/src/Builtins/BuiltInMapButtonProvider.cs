@@ -4,6 +4,7 @@ using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.Storage.System;
 using ELBELIA.Alta.ViewModels;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Builtins;
 

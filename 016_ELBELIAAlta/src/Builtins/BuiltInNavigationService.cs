@@ -6,6 +6,7 @@ using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.Storage.Map;
 
 using static Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Builtins;
 

@@ -5,14 +5,13 @@ using System.Threading.Tasks;
 using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.Storage;
 using ELBELIA.Alta.Storage.Map;
-using ELBELIA.Alta.Storage.Session;
-using ELBELIA.Alta.ViewModels.Session;
 using ELBELIA.Devices;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Plugins;
 using ELBELIA.Plugins.Listeners;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Builtins;
 

@@ -5,11 +5,11 @@ using System.Threading.Tasks;
 using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.ViewModels;
-using ELBELIA.Alta.ViewModels.GraphViewer;
 using ELBELIA.Alta.ViewModels.NoteTaking;
 using ELBELIA.Alta.ViewModels.Spatial;
 using ELBELIA.Alta.Views;
 using DorneBex.Wpf;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Builtins;
 

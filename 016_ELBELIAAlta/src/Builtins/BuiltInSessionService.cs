@@ -11,6 +11,7 @@ using ELBELIA.Alta.Plugins; // For IPluginAccessor
 using ELBELIA.Devices; // For ISessionDataProvider, IPlotCollector
 using Newtonsoft.Json; // For JSON serialization of session data
 using Microsoft.Extensions.Logging;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Builtins
 {

@@ -3,6 +3,7 @@ using ELBELIA.Alta.ViewModels;
 using ELBELIA.Alta.ViewModels.Maps;
 using DorneBex.Core.IO;
 using Microsoft.Extensions.Logging;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Builtins;
 

@@ -9,6 +9,7 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Builtins;
 

@@ -14,6 +14,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.ViewModels;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Builtins
 {

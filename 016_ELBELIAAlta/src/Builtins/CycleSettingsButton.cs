@@ -5,6 +5,7 @@ using DorneBex.Wpf;
 using Microsoft.Extensions.Logging;
 using System.ComponentModel;
 using System.Threading.Tasks;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Builtins
 {

@@ -17,6 +17,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Builtins
 {

@@ -8,6 +8,8 @@ using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Devices.Metadata;
 using DorneBex.Wpf;
 using System;
+using ELBELIA.Plugins.Quad;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Builtins
 {

@@ -20,6 +20,7 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Builtins
 {

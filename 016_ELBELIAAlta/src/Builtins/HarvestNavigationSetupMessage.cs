@@ -7,6 +7,7 @@ using ELBELIA.Alta.ViewModels;
 using DorneBex.Core;
 using DorneBex.Mvvm;
 using DorneBex.Mvvm.ViewModel;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Builtins;
 

@@ -11,6 +11,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Threading.Tasks;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Builtins
 {

@@ -3,6 +3,7 @@ using ELBELIA.Alta.Views;
 using DorneBex.Core;
 using DorneBex.Mvvm;
 using Microsoft.Extensions.Logging;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Builtins;
 

@@ -12,6 +12,7 @@ using DorneBex.Core;
 using DorneBex.Mvvm;
 using DorneBex.Mvvm.Notification;
 using Microsoft.Extensions.Logging;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Builtins;
 

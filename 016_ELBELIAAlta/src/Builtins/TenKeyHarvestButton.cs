@@ -3,6 +3,7 @@ using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.Views;
 using DorneBex.Core;
 using Microsoft.Extensions.Logging;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Builtins;
 

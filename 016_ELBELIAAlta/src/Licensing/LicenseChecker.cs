@@ -5,6 +5,7 @@ using DorneBex.Licensing.Subscription.Interfaces;
 using DorneBex.Mvvm;
 using DorneBex.Mvvm.Notification;
 using DorneBex.WebApi.Shared.Models.Enums;
+using ELBELIA.Plugins.Hosting;
 
 namespace ELBELIA.Alta.Licensing;
 

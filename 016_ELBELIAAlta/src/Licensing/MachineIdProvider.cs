@@ -1,6 +1,7 @@
 using DorneBex.Core;
 using DorneBex.Core.Windows;
 using Microsoft.Extensions.Logging;
+using System.IO;
 using System.Management;
 using System.Runtime.Versioning;
 using System.Text;

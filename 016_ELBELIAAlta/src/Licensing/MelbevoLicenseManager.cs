@@ -8,6 +8,7 @@ using DorneBex.Licensing.Model;
 using DorneBex.Licensing.Subscription.Interfaces;
 using DorneBex.WebApi.Shared.Models.Token;
 using Microsoft.Extensions.Logging;
+using ELBELIA.Plugins;
 
 namespace ELBELIA.Alta.Licensing;
 

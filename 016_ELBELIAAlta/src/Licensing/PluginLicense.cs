@@ -1,5 +1,6 @@
 using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.Plugins.Licensing;
+using ELBELIA.Plugins;
 
 namespace ELBELIA.Alta.Licensing;
 

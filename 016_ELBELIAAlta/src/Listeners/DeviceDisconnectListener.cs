@@ -1,3 +1,6 @@
+using DorneBex.Mvvm.Notification;
+using ELBELIA.Alta.Properties;
+using ELBELIA.Alta.ViewModels;
 using DorneBex.Core;
 using DorneBex.Mvvm;
 using ELBELIA.Alta.Plugins;

@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.Messaging;
 using DorneBex.Core;
 using DorneBex.Mvvm.Notification;
 using ELBELIA.Alta.Messaging;

@@ -4,6 +4,7 @@ using ELBELIA.Alta.ViewModels;
 using DorneBex.Core;
 using DorneBex.Mvvm;
 using Microsoft.Extensions.Logging;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Managers;
 

@@ -1,4 +1,5 @@
 using ELBELIA.Alta.Navigation;
+using ELBELIA.Alta.NoteTaking;
 using DorneBex.Core;
 using Microsoft.Extensions.DependencyInjection;
 

@@ -9,7 +9,6 @@ using ELBELIA.Alta.ViewModels;
 using ELBELIA.Devices;
 using DorneBex.Core;
 using DorneBex.Mvvm;
-using DorneBex.Threading;
 using AsyncEventArgs = System.AsyncEventArgs;
 
 namespace ELBELIA.Alta.Managers;

@@ -4,6 +4,8 @@ using ELBELIA.Alta.NoteTaking;
 using ELBELIA.Alta.Plugins;
 using DorneBex.Core;
 using DorneBex.Mvvm;
+using ELBELIA.Plugins;
+using ELBELIA.Plugins.Hosting;
 
 namespace ELBELIA.Alta.Managers;
 

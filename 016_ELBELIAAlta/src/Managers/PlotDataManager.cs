@@ -23,6 +23,7 @@ using DorneBex.Mvvm.Notification;
 using Microsoft.Extensions.Logging;
 using Polly;
 using Polly.Retry;
+using ELBELIA.Plugins.Services;
 
 // ReSharper disable InconsistentlySynchronizedField
 namespace ELBELIA.Alta.Managers

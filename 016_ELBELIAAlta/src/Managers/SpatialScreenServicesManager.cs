@@ -1,5 +1,7 @@
+using DorneBex.Core;
 using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.Spatial;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Managers;
 

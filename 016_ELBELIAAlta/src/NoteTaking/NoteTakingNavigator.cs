@@ -11,6 +11,7 @@ using System.Windows.Input;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Messaging;
 using ELBELIA.Alta.Views;
+using Mvvm.Overlay.Notification;
 using Mvvm.Overlay.ViewModels;
 
 namespace ELBELIA.Alta.NoteTaking
@@ -30,13 +31,13 @@ namespace ELBELIA.Alta.NoteTaking
         private IList<INoteTakingEditor> _valueEditors;
         private INoteTakingEditor _previous;
 
-        public event EventHandler CollectionOrderChanged;
+        public event EventHandler<AsyncEventArgs> CollectionOrderChanged;
 
         public event EventHandler<CurrentEditorChangedEventArgs> CurrentEditorChanged;
 
-        public event EventHandler ReachedEnd;
+        public event EventHandler<AsyncEventArgs> ReachedEnd;
 
-        public event EventHandler NavigateBackRequested;
+        public event EventHandler<AsyncEventArgs> NavigateBackRequested;
 
         public INoteTakingEditor Previous
         {
@@ -319,6 +320,31 @@ namespace ELBELIA.Alta.NoteTaking
             return true;
         }
 
+        public Task ChangeCollectionOrder(NoteTakingCollectionOrder order)
+        {
+            if (_noteTakingCollectionOrder == order)
+            {
+                return Task.CompletedTask;
+            }
+
+            _noteTakingCollectionOrder = order;
+            return CollectionOrderChanged.InvokeAsync(this);
+        }
+
+        Task<bool> INoteTakingNavigator.MoveDown() => Task.FromResult(MoveDown());
+
+        Task<bool> INoteTakingNavigator.MoveLeft() => Task.FromResult(MoveLeft());
+
+        Task INoteTakingNavigator.MoveNext()
+        {
+            MoveNext();
+            return Task.CompletedTask;
+        }
+
+        Task<bool> INoteTakingNavigator.MoveRight() => Task.FromResult(MoveRight());
+
+        Task<bool> INoteTakingNavigator.MoveUp() => Task.FromResult(MoveUp());
+
         public void SetCurrent(TraitDataKey currentTraitDataKey)
         {
             if (_valueEditors == null)
@@ -393,11 +419,7 @@ namespace ELBELIA.Alta.NoteTaking
 
         private void RaiseCollectionOrderChanged()
         {
-            EventHandler handler = CollectionOrderChanged;
-            if (handler != null)
-            {
-                handler(this, EventArgs.Empty);
-            }
+            CollectionOrderChanged?.Invoke(this, new AsyncEventArgs());
         }
 
         private void UpdateLists()
@@ -442,20 +464,12 @@ namespace ELBELIA.Alta.NoteTaking
         /// </summary>
         protected virtual void RaiseNavigateBackRequest()
         {
-            EventHandler handler = NavigateBackRequested;
-            if (handler != null)
-            {
-                handler(this, EventArgs.Empty);
-            }
+            NavigateBackRequested?.Invoke(this, new AsyncEventArgs());
         }
 
         protected virtual void RaiseReachedEnd()
         {
-            EventHandler handler = ReachedEnd;
-            if (handler != null)
-            {
-                handler(this, EventArgs.Empty);
-            }
+            ReachedEnd?.Invoke(this, new AsyncEventArgs());
         }
     }
 }

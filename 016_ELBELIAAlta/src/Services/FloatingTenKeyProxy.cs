@@ -3,6 +3,7 @@ using ELBELIA.Alta.Views;
 using DorneBex.Core;
 using DorneBex.Messaging;
 using DorneBex.Mvvm;
+using IViewModelLocator = DorneBex.Mvvm.IViewModelLocator;
 using System;
 using System.Windows;
 

@@ -2,7 +2,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ELBELIA.Alta.Properties;
-using ELBELIA.Alta.ViewModels.Licensing;
 using DorneBex.Core;
 using DorneBex.Licensing.Subscription.Interfaces;
 using DorneBex.Mvvm.ViewModel;
@@ -19,7 +18,7 @@ namespace ELBELIA.Alta.ViewModels
 	/// every access.
 	/// </summary>
 	[Injectable(InjectAs.Transient)]
-	public sealed class AboutScreenViewModel : ViewModelBase
+	public sealed partial class AboutScreenViewModel : ViewModelBase
 	{
 		private readonly IAccountManager _accountManager;
 		private readonly IHostEnvironment _hostEnvironment;

@@ -1,7 +1,6 @@
 using ELBELIA.Alta.Managers;
 using ELBELIA.Alta.Views;
 using ELBELIA.Alta.Views.Controls;
-using ELBELIA.Alta.Views.Popups;
 using Mvvm.Overlay.Lightboxes;
 
 namespace ELBELIA.Alta.ViewModels

@@ -1,5 +1,4 @@
 using ELBELIA.Alta.Navigation;
-using ELBELIA.Alta.Storage.ViewModel;
 using ELBELIA.Alta.Views;
 using ELBELIA.Plugins.Hosting;
 using ELBELIA.Plugins.Services;

@@ -23,6 +23,7 @@ using DorneBex.Mvvm;
 using DorneBex.Mvvm.Notification;
 using DorneBex.Mvvm.ViewModel;
 using Microsoft.Extensions.Logging;
+using IViewModelLocator = DorneBex.Mvvm.IViewModelLocator;
 
 namespace ELBELIA.Alta.ViewModels;
 

@@ -16,6 +16,8 @@ using DorneBex.Mvvm.Notification;
 using DorneBex.Mvvm.ViewModel;
 using DorneBex.Mvvm.ViewModel.Validation;
 using Microsoft.Extensions.Logging;
+using ELBELIA.Plugins.Services;
+using IView = DorneBex.Mvvm.IView;
 
 namespace ELBELIA.Alta.ViewModels;
 

@@ -5,7 +5,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ELBELIA.Alta.Messaging;
 using ELBELIA.Alta.Navigation;
-using ELBELIA.Alta.Navigation.ViewModels;
 using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Devices;

@@ -4,18 +4,13 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using System.Windows.Input;
 using System.ComponentModel;
-using ELBELIA.Alta.Data;
-using ELBELIA.Alta.CrossCutting;
-using ELBELIA.Alta.Performance;
 using System.Windows.Threading;
 using JS.Common.Logging;
 using ELBELIA.Plugins.Hosting;
 using ELBELIA.Alta.Messaging;
-using ELBELIA.Alta.Types;
 using ELBELIA.Alta.Views;
 using ELBELIA.Alta.Map;
 using ELBELIA.Devices;
-using ELBELIA.Devices.Harvest;
 
 namespace ELBELIA.Alta.ViewModels
 {

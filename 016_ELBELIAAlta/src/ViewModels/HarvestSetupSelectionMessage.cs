@@ -9,6 +9,7 @@ using DorneBex.Core;
 using DorneBex.Mvvm;
 using DorneBex.Mvvm.ViewModel;
 using DorneBex.Wpf.ViewModels;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.ViewModels;
 

@@ -13,6 +13,7 @@ using DorneBex.Mvvm.Notification;
 using DorneBex.Mvvm.ViewModel;
 using DorneBex.Wpf.ViewModels;
 using Microsoft.Extensions.Logging;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.ViewModels;
 

@@ -14,8 +14,6 @@ namespace ELBELIA.Alta.ViewModels
     using GalaSoft.MvvmLight;
     using GalaSoft.MvvmLight.Command;
     using GalaSoft.MvvmLight.Messaging;
-
-    using ELBELIA.Alta.Devices.Settings;
     using ELBELIA.Alta.Map;
     using ELBELIA.Alta.Messaging;
     using ELBELIA.Alta.Navigation;

@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.Input;
 
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Storage.Map;
-using ELBELIA.Alta.Storage.WellKnownCollections;
 
 using DorneBex.Core;
 using DorneBex.Mvvm;

@@ -6,19 +6,17 @@ using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using ELBELIA.Alta.Navigation;
-using ELBELIA.Alta.ViewModels.Licensing;
-using ELBELIA.Alta.ViewModels.Tools;
 using ELBELIA.Alta.Messaging;
 using DorneBex.Core;
 using DorneBex.Licensing.Subscription.Interfaces;
 using DorneBex.Mvvm;
-using DorneBex.Mvvm.Events;
 using DorneBex.Mvvm.ViewModel;
 using Microsoft.Extensions.Logging;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Alta.Licensing;
 using DorneBex.Mvvm.Notification;
 using DorneBex.WebApi.Shared.Models.Token;
+using ELBELIA.Alta.ViewModels.Licensing;
 
 namespace ELBELIA.Alta.ViewModels;
 

@@ -1,3 +1,20 @@
+using System.Collections.ObjectModel;
+using System.Windows;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using DynamicData;
+using ELBELIA.Alta.Map;
+using ELBELIA.Alta.Navigation;
+using ELBELIA.Alta.NoteTaking;
+using ELBELIA.Alta.Plugins;
+using ELBELIA.Alta.Storage.Map;
+using DorneBex.Core;
+using DorneBex.Mvvm;
+using DorneBex.Mvvm.Notification;
+using DorneBex.Mvvm.ViewModel;
+using Microsoft.Extensions.Logging;
+using JS.Common.Serialization;
+
 namespace ELBELIA.Alta.ViewModels;
 
 /// <summary>

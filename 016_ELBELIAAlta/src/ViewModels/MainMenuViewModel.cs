@@ -16,13 +16,11 @@ using System.Linq;
 using System.Reactive;
 using System.Reactive.Disposables;
 using System.Threading.Tasks;
-using ELBELIA.Alta.Plugins.Collectors;
-using ELBELIA.Alta.Plugins.Collectors.Properties;
 using ELBELIA.Alta.ViewModels.Maps;
 using ELBELIA.Alta.ViewModels.Setup;
-using ELBELIA.Alta.ViewModels.Systems;
 using ELBELIA.Plugins.Listeners;
 using Resource = ELBELIA.Alta.Properties.Resource;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.ViewModels;
 

@@ -31,6 +31,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using System.Windows.Threading;
+using ELBELIA.Plugins.Hosting;
 
 namespace ELBELIA.Alta.ViewModels;
 

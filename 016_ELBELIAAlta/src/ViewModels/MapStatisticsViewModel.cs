@@ -3,7 +3,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Devices.DeviceProperties;
-using DorneBex.Core.Units;
+using JS.Common.Units;
 using DorneBex.Mvvm.ViewModel;
 
 namespace ELBELIA.Alta.ViewModels;

@@ -11,15 +11,12 @@ using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-
-using ELBELIA.Alta.Definitions.Plugins;
 using ELBELIA.Alta.Managers;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Messaging;
 using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.Storage.System;
-using ELBELIA.Alta.ViewModels.Converters;
 using ELBELIA.Alta.Views;
 using ELBELIA.Alta.Views.Controls;
 using ELBELIA.Plugins.Hosting;

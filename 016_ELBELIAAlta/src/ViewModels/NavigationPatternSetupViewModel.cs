@@ -6,7 +6,6 @@ using CommunityToolkit.Mvvm.Input;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.Plugins;
-using ELBELIA.Alta.Settings;
 using DorneBex.Mvvm.ViewModel;
 using ELBELIA.Alta.Builtins;
 
@@ -25,28 +24,24 @@ public sealed partial class NavigationPatternSetupViewModel : ViewModelBase
     /// Gets or sets whether random navigation should be used.
     /// </summary>
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     private bool _enableRandomNavigation;
 
     /// <summary>
     /// Gets or sets the navigation pattern selection.
     /// </summary>
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     private NavigationPatternSelection _patternSelection;
 
     /// <summary>
     /// Gets or sets the primary direction.
     /// </summary>
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     private NavigationDirection _primaryDirection;
 
     /// <summary>
     /// Gets or sets the secondary direction.
     /// </summary>
     [ObservableProperty]
-    [property: ExcludeFromCodeCoverage]
     private NavigationDirection _secondaryDirection;
 
     private bool _showCircularPatterns;

@@ -14,9 +14,9 @@ using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.ViewModels.Spatial;
 using DorneBex.Core;
 using DorneBex.Mvvm;
-using DorneBex.Mvvm.Navigation;
 using DorneBex.Mvvm.Notification;
 using DorneBex.Mvvm.ViewModel;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.ViewModels;
 

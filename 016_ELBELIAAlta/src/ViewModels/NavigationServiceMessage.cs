@@ -5,6 +5,7 @@ using ELBELIA.Alta.Plugins;
 using DorneBex.Core;
 using DorneBex.Mvvm;
 using DorneBex.Mvvm.ViewModel;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.ViewModels;
 

@@ -1,6 +1,7 @@
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Plugins;
 using ELBELIA.Devices;
+using ELBELIA.Plugins;
 
 namespace ELBELIA.Alta.ViewModels;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CommunityToolkit.Mvvm.ComponentModel;
-using ELBELIA.Alta.Core.ViewModels;
 using ELBELIA.Alta.Plugins;
 using ELBELIA.Plugins;
 using DorneBex.Core;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using CommunityToolkit.Mvvm.Input;
-using ELBELIA.Alta.Core.ViewModels;
 using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Plugins;

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Reactive.Linq;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ELBELIA.Alta.Core;
 using ELBELIA.Alta.Managers;
 using ELBELIA.Alta.Messaging;
 using ELBELIA.Alta.Plugins;
@@ -15,6 +14,7 @@ using DorneBex.Mvvm.Notification;
 using DorneBex.Mvvm.ViewModel;
 using Microsoft.Extensions.Logging;
 using Resource = ELBELIA.Alta.Properties.Resource;
+using ELBELIA.Plugins;
 
 // ReSharper disable ConvertToAutoProperty
 

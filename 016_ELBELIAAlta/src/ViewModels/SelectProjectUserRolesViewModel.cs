@@ -2,7 +2,6 @@ using AsyncAwaitBestPractices;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ELBELIA.Alta.Cloud;
-using ELBELIA.Alta.Gnss;
 using ELBELIA.Alta.Licensing;
 using ELBELIA.Alta.Storage;
 using DorneBex.Core;

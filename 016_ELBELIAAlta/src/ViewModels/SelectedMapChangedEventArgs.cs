@@ -3,8 +3,6 @@ using System.Windows.Forms;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using ELBELIA.Alta.CrossCutting;
-using ELBELIA.Alta.Data;
 using ELBELIA.Alta.Messaging;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Alta.Storage.System;
@@ -14,7 +12,6 @@ using Mvvm.Overlay;
 using Mvvm.Overlay.Lightboxes;
 using MessageBox = System.Windows.MessageBox;
 using System.Windows.Threading;
-using ELBELIA.Alta.Supports;
 using ELBELIA.Alta.Map;
 
 namespace ELBELIA.Alta.ViewModels

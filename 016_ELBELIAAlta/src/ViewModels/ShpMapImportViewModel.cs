@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using ELBELIA.Alta.Gnss;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.Properties;
@@ -21,6 +20,8 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using ELBELIA.Plugins.Services;
+using IView = DorneBex.Mvvm.IView;
 
 namespace ELBELIA.Alta.ViewModels
 {

@@ -7,11 +7,12 @@ using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.ViewModels.Helpers;
 using ELBELIA.Alta.ViewModels.Maps;
 using ELBELIA.Alta.Views;
-using ELBELIA.Alta.Gnss;
 using ELBELIA.Alta.Storage.Map;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using ELBELIA.Plugins.Services;
+using IView = DorneBex.Mvvm.IView;
 
 namespace ELBELIA.Alta.ViewModels;
 

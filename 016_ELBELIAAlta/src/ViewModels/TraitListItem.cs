@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows;
 using CommunityToolkit.Mvvm.ComponentModel;
-using ELBELIA.Alta.Helpers;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Setup;
 using ELBELIA.Alta.Storage.Map;
@@ -15,6 +14,7 @@ using DorneBex.Mvvm.ViewModel;
 using DorneBex.Wpf.ViewModels;
 using DorneBex.Wpf.Views;
 using Microsoft.Extensions.Logging;
+using IconButtonViewModel = ELBELIA.Alta.Setup.IconButtonViewModel;
 
 namespace ELBELIA.Alta.ViewModels;
 

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Input;
 using DynamicData;
-using ELBELIA.Alta.Helpers;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Alta.Storage.Map;

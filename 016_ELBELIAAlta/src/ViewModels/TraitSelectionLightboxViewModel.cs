@@ -274,7 +274,7 @@ namespace ELBELIA.Alta.ViewModels
                 return null;
             }
 
-            return GetSelectedTraits(e.Bundle);
+            return GetSelectedTraits(e.Bundle?.AsReadOnly());
         }
 
         public class TraitSelectionMessage : LightboxMessage<TraitSelectionLightbox>

@@ -12,7 +12,7 @@ namespace ELBELIA.Alta.Views
 	/// Interaction logic for CalibrationToolbox.xaml
 	/// </summary>
 	[AutoView(typeof(ViewModels.CalibratorViewModel))]
-	public partial class CalibrationToolbox : UserControl, IView<ViewModels.CalibratorViewModel>
+	public partial class CalibrationToolbox : UserControl, DorneBex.Wpf.IWinView<ViewModels.CalibratorViewModel>
 	{
 		#region VARIABLES
 
@@ -95,7 +95,7 @@ namespace ELBELIA.Alta.Views
 		/// <summary>
 		/// the bound <see cref="IWinView{TModel}.ViewModel"/>, or <see langword="default"/> if not bound
 		/// </summary>
-		DorneBex.Mvvm.ViewModel.IViewModel IView.ViewModel => ViewModel;
+		DorneBex.Mvvm.ViewModel.IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
 		#endregion PROPERTIES
 
@@ -171,7 +171,7 @@ namespace ELBELIA.Alta.Views
 		/// binds <paramref name="viewModel"/> to this <see cref="CalibrationToolbox"/> (i.e. does not set <see cref="UserControl.DataContext"/>)
 		/// </summary>
 		/// <param name="viewModel"></param>
-		void IView.BindViewModel(DorneBex.Mvvm.ViewModel.IViewModel viewModel)
+		void DorneBex.Mvvm.IView.BindViewModel(DorneBex.Mvvm.ViewModel.IViewModel viewModel)
 			=> BindViewModel((ViewModels.CalibratorViewModel)viewModel);
 
 		/// <summary>

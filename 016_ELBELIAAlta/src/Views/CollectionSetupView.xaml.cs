@@ -10,7 +10,7 @@ namespace ELBELIA.Alta.Views
 	/// Interaction logic for CollectionSetupView.xaml
 	/// </summary>
 	[AutoView(typeof(ViewModels.CollectionSetupViewModel))]
-	public partial class CollectionSetupView : UserControl, IView<ViewModels.CollectionSetupViewModel>
+	public partial class CollectionSetupView : UserControl, DorneBex.Wpf.IWinView<ViewModels.CollectionSetupViewModel>
 	{
 		#region VARIABLES
 
@@ -45,7 +45,7 @@ namespace ELBELIA.Alta.Views
 		/// <summary>
 		/// the bound <see cref="IWinView{TModel}.ViewModel"/>, or <see langword="default"/> if not bound
 		/// </summary>
-		DorneBex.Mvvm.ViewModel.IViewModel IView.ViewModel => ViewModel;
+		DorneBex.Mvvm.ViewModel.IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
 		#endregion PROPERTIES
 
@@ -119,7 +119,7 @@ namespace ELBELIA.Alta.Views
 		/// binds <paramref name="viewModel"/> to this <see cref="CollectionSetupView"/> (i.e. does not set <see cref="UserControl.DataContext"/>)
 		/// </summary>
 		/// <param name="viewModel"></param>
-		void IView.BindViewModel(DorneBex.Mvvm.ViewModel.IViewModel viewModel)
+		void DorneBex.Mvvm.IView.BindViewModel(DorneBex.Mvvm.ViewModel.IViewModel viewModel)
 			=> BindViewModel((ViewModels.CollectionSetupViewModel)viewModel);
 
 		/// <summary>

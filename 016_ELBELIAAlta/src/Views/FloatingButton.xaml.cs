@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using GalaSoft.MvvmLight.Messaging;
 using ELBELIA.Alta.Properties;
 using ReactiveUI;
-using IView = ELBELIA.Alta.Plugins.Wpf.IView;
 
 namespace ELBELIA.Alta.Views {
 	public partial class FloatingButton : IWindowView, IView {

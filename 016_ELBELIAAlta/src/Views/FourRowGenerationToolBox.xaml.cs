@@ -1,4 +1,3 @@
-using ELBELIA.Alta.Core.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -3,7 +3,6 @@ using System.CodeDom.Compiler;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
-using IView = ELBELIA.Alta.Plugins.Wpf.IView;
 
 namespace ELBELIA.Alta.Views
 {

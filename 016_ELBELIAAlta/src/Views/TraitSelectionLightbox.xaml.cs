@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using IView = ELBELIA.Alta.Plugins.Wpf.IView;
 
 namespace ELBELIA.Alta.Views
 {

@@ -442,8 +442,9 @@ namespace ELBELIA.Devices.HM800.Modules
         {
             get
             {
-                // Falls back to the resource name when the executor has no module name.
-                return CommandExecutor.ModuleName ?? Resource.DspAnalogModuleName;
+                // Falls back to the resource name when the executor has no module name. The base
+                // class's executor is the same one and is already set while the base constructor runs.
+                return base.CommandExecutor.ModuleName ?? Resource.DspAnalogModuleName;
             }
         }
 

@@ -59,7 +59,7 @@ namespace DorneBex.Core.IO
                 ? ReferenceEquals(a, b)
                 : string.Equals(Path.TrimEndingDirectorySeparator(Path.GetFullPath(a.FullPath)), Path.TrimEndingDirectorySeparator(Path.GetFullPath(b.FullPath)), comparison);
 
-        public static explicit operator string(DirectoryPath path) => path.FullPath;
+        public static implicit operator string(DirectoryPath path) => path.FullPath;
 
         public static explicit operator DirectoryPath(string path) => new(path);
 

@@ -86,13 +86,17 @@ namespace DorneBex.Core.IO
             return destination;
         }
 
+        public async Task<FilePath> CopyToAsync(FilePath destination, bool overwrite = false, CancellationToken cancellationToken = default)
+        {
+            await using var source = File.OpenRead(FullPath);
+            await using var target = new FileStream(destination.FullPath, overwrite ? FileMode.Create : FileMode.CreateNew);
+            await source.CopyToAsync(target, cancellationToken).ConfigureAwait(false);
+            return destination;
+        }
+
         public async Task<FilePath> MoveToAsync(FilePath destination, bool overwrite = false, CancellationToken cancellationToken = default)
         {
-            await using (var source = File.OpenRead(FullPath))
-            await using (var target = new FileStream(destination.FullPath, overwrite ? FileMode.Create : FileMode.CreateNew))
-            {
-                await source.CopyToAsync(target, cancellationToken).ConfigureAwait(false);
-            }
+            await CopyToAsync(destination, overwrite, cancellationToken).ConfigureAwait(false);
             File.Delete(FullPath);
             return destination;
         }
@@ -111,7 +115,7 @@ namespace DorneBex.Core.IO
         public static bool IsSamePath(FilePath? a, FilePath? b, StringComparison comparison = StringComparison.Ordinal)
             => a is null || b is null ? ReferenceEquals(a, b) : string.Equals(Path.GetFullPath(a.FullPath), Path.GetFullPath(b.FullPath), comparison);
 
-        public static explicit operator string(FilePath path) => path.FullPath;
+        public static implicit operator string(FilePath path) => path.FullPath;
 
         public static explicit operator FilePath(string path) => new(path);
 

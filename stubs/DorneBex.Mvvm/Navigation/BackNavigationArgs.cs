@@ -15,5 +15,11 @@ namespace DorneBex.Mvvm
         }
 
         public ScreenChangeMessage? Screen { get; }
+
+        /// <summary>Set by a screen that dealt with the back request itself; the host then leaves its stack alone.</summary>
+        public bool Handled { get; set; }
+
+        /// <summary>With <see cref="Handled"/>: whether the screen did go back (e.g. a level inside itself).</summary>
+        public bool DidNavigate { get; set; }
     }
 }

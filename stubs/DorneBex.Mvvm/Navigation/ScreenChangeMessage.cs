@@ -3,11 +3,12 @@ using System;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Threading.Tasks;
+using CommunityToolkit.Mvvm.ComponentModel;
 using DorneBex.Mvvm.ViewModel;
 
 namespace DorneBex.Mvvm
 {
-    public abstract class ScreenChangeMessage : IScreenChangeMessage
+    public abstract class ScreenChangeMessage : ObservableObject, IScreenChangeMessage
     {
         private TaskCompletionSource _hidden = new(TaskCreationOptions.RunContinuationsAsynchronously);
 
@@ -45,6 +46,12 @@ namespace DorneBex.Mvvm
         public bool IsReshow { get; internal set; }
 
         internal IViewModel? AttachedViewModel { get; private set; }
+
+        /// <summary>The view model given to the message when it was made, if any.</summary>
+        internal IViewModel? PresetViewModel { get; set; }
+
+        /// <summary>Raised each time the screen has appeared.</summary>
+        public event EventHandler? Shown;
 
         public event EventHandler? Hidden;
 
@@ -101,9 +108,6 @@ namespace DorneBex.Mvvm
             _hidden.TrySetResult();
             return Task.CompletedTask;
         }
-
-        /// <summary>Runs once the screen has appeared.</summary>
-        public event EventHandler? Shown;
 
         internal virtual void Attach(IViewModel viewModel)
         {

@@ -16,6 +16,16 @@ namespace DorneBex.Mvvm
         {
         }
 
+        /// <summary>A message for a view model that already exists: the host shows that one and leaves its disposal to its owner.</summary>
+        protected ScreenChangeMessage(TViewModel viewModel, ViewContext context)
+            : base(context)
+        {
+            if (viewModel == null) throw new ArgumentNullException(nameof(viewModel));
+            PresetViewModel = viewModel;
+            NewInstance = false;
+            ViewModel = viewModel;
+        }
+
         public TViewModel? ViewModel { get; private set; }
 
         public override Type GetViewModelType() => typeof(TViewModel);

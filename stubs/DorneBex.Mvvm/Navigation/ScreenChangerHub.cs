@@ -64,7 +64,12 @@ namespace DorneBex.Mvvm
 
             ViewNavigationHandler? handler;
             lock (Sync) handler = Handlers.FirstOrDefault(h => h.Host.Contains(request.Message));
-            return handler?.Hide(request) ?? Task.CompletedTask;
+            if (handler == null)
+            {
+                request.Message.CancelHideRequest();
+                return Task.CompletedTask;
+            }
+            return handler.Hide(request);
         }
 
         internal static void RaiseFailed(ScreenRequest request, Exception exception)

@@ -16,5 +16,6 @@ namespace DorneBex.Mvvm
         Other,
         OpenNew,
         Navigation,
+        Home,
     }
 }

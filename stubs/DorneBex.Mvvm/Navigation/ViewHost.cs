@@ -80,6 +80,7 @@ namespace DorneBex.Mvvm
         /// <summary>The stack is changed under a lock; the screens' own hooks run outside it, so a hook may show or hide other screens.</summary>
         internal async Task ShowView(ScreenRequest request, bool raiseFailure)
         {
+            IViewModel? created = null;
             try
             {
                 var message = request.Message;
@@ -94,7 +95,8 @@ namespace DorneBex.Mvvm
 
                 if (entry == null)
                 {
-                    var viewModel = _viewModelLocator.GetViewModel(message.GetViewModelType(), message.ViewContext, message.NewInstance);
+                    var viewModel = message.PresetViewModel ?? _viewModelLocator.GetViewModel(message.GetViewModelType(), message.ViewContext, message.NewInstance);
+                    if (message.NewInstance && message.PresetViewModel == null) created = viewModel;
                     var view = _viewFactory.GetViewForViewModel(message.GetViewModelType());
                     view.BindViewModel(viewModel);
                     entry = new Entry(message, view, viewModel);
@@ -114,6 +116,7 @@ namespace DorneBex.Mvvm
             catch (Exception ex)
             {
                 _logger.LogError(ex, "Showing {Screen} failed", request.Message.GetType().Name);
+                if (created != null && !Contains(request.Message)) created.Dispose();
                 if (raiseFailure) ScreenChangerHub.RaiseFailed(request, ex);
                 return;
             }
@@ -182,6 +185,7 @@ namespace DorneBex.Mvvm
                 if (!screen.CanNavigateBack()) return false;
                 var args = new BackNavigationArgs(top);
                 await screen.OnNavigateBack(args).ConfigureAwait(false);
+                if (args.Handled) return args.DidNavigate;
                 if (args.Cancel) return false;
             }
 

@@ -14,9 +14,28 @@ namespace DorneBex.Mvvm.Notification
             TimeStamp = DateTime.Now;
         }
 
-        public string Message { get; set; }
+        private string _message = string.Empty;
+        private string _caption = string.Empty;
 
-        public string Caption { get; set; }
+        public string Message
+        {
+            get => _message;
+            set
+            {
+                _message = value ?? string.Empty;
+                RaiseChanged();
+            }
+        }
+
+        public string Caption
+        {
+            get => _caption;
+            set
+            {
+                _caption = value ?? string.Empty;
+                RaiseChanged();
+            }
+        }
 
         public NotificationSeverity Severity { get; }
 
@@ -26,8 +45,21 @@ namespace DorneBex.Mvvm.Notification
 
         public event EventHandler? DismissRequested;
 
+        /// <summary>Raised when the text or state of the notification changes.</summary>
+        public event EventHandler? Changed;
+
         public abstract void Send();
 
         public virtual void Dismiss() => DismissRequested?.Invoke(this, EventArgs.Empty);
+
+        /// <summary>Replaces the text of a notification that may already be on screen.</summary>
+        public void Update(string message, string caption)
+        {
+            _message = message ?? string.Empty;
+            _caption = caption ?? string.Empty;
+            RaiseChanged();
+        }
+
+        protected void RaiseChanged() => Changed?.Invoke(this, EventArgs.Empty);
     }
 }

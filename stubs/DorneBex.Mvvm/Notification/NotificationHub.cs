@@ -18,7 +18,13 @@ namespace DorneBex.Mvvm.Notification
         internal static void Send(UserNotification notification)
         {
             Interlocked.Increment(ref _visibleUserNotifications);
-            notification.Completed += (_, _) => Interlocked.Decrement(ref _visibleUserNotifications);
+            EventHandler? once = null;
+            once = (_, _) =>
+            {
+                notification.Completed -= once;
+                Interlocked.Decrement(ref _visibleUserNotifications);
+            };
+            notification.Completed += once;
             UserNotificationRequest?.Invoke(notification, new NotificationEventArgs<UserNotification>(notification));
             if (ScreenChangerHub.HasHost) _ = ScreenChangerHub.RequestShow(new ScreenRequest(new UserNotificationMessage(notification), ScreenRequestType.UserInterface), raiseFailure: false);
         }

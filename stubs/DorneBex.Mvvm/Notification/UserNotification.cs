@@ -10,8 +10,9 @@ namespace DorneBex.Mvvm.Notification
 {
     public class UserNotification : Notification
     {
-        private readonly TaskCompletionSource<NotificationAction?> _answer = new(TaskCreationOptions.RunContinuationsAsynchronously);
+        private TaskCompletionSource<NotificationAction?> _answer = new(TaskCreationOptions.RunContinuationsAsynchronously);
         private int _completed;
+        private bool _processing;
 
         public UserNotification(string message, string caption, NotificationSeverity severity = NotificationSeverity.Normal, NotificationPriority priority = NotificationPriority.Default)
             : base(message, caption, severity, priority)
@@ -25,11 +26,31 @@ namespace DorneBex.Mvvm.Notification
 
         public bool IsCompleted => Volatile.Read(ref _completed) == 1;
 
+        /// <summary>True once the notification left the screen, answered or dismissed, until it is sent again.</summary>
+        public bool IsDismissed => IsCompleted;
+
+        /// <summary>Shows the notification as busy (e.g. while a device recovers).</summary>
+        public bool Processing
+        {
+            get => _processing;
+            set
+            {
+                _processing = value;
+                RaiseChanged();
+            }
+        }
+
         public event EventHandler? Completed;
 
         public virtual void SetUserActions(IEnumerable<NotificationAction> actions) => Actions = actions.ToList();
 
-        public override void Send() => NotificationHub.Send(this);
+        /// <summary>Sending an answered or dismissed notification again puts it back on screen for a new answer.</summary>
+        public override void Send()
+        {
+            if (Interlocked.Exchange(ref _completed, 0) == 1) _answer = new(TaskCreationOptions.RunContinuationsAsynchronously);
+            SelectedAction = null;
+            NotificationHub.Send(this);
+        }
 
         /// <summary>Runs the chosen action and completes the notification.</summary>
         public async Task Select(NotificationAction action)

@@ -1,4 +1,5 @@
 // Stands in for the screen message of the maker's MVVM library that puts a user notification on screen until it is answered.
+using System;
 using DorneBex.Mvvm.ViewModel;
 
 namespace DorneBex.Mvvm.Notification
@@ -10,7 +11,13 @@ namespace DorneBex.Mvvm.Notification
         {
             Notification = notification;
             Type = ScreenRequestType.UserInterface;
-            notification.Completed += (_, _) => _ = TryHide();
+            EventHandler? once = null;
+            once = (_, _) =>
+            {
+                notification.Completed -= once;
+                _ = TryHide();
+            };
+            notification.Completed += once;
         }
 
         public UserNotification Notification { get; }

@@ -1,19 +1,21 @@
-// Stands in for the InvalidateCanExecute command helper of the maker's MVVM library.
+// Stands in for the InvalidateCanExecute command helper of the maker's MVVM library (namespace System, where every 016 caller sees it).
+using System.Windows.Input;
 using CommunityToolkit.Mvvm.Input;
 
-namespace DorneBex.Mvvm.ViewModel
+namespace System
 {
-    public static class RelayCommandExtensions
+    public static class CommandInvalidationExtensions
     {
-        /// <summary>Raises CanExecuteChanged, on the application's dispatcher when called from another thread.</summary>
-        public static void InvalidateCanExecute(this IRelayCommand command)
+        /// <summary>Asks a toolkit command to raise CanExecuteChanged, on the application's dispatcher when called from another thread.</summary>
+        public static void InvalidateCanExecute(this ICommand command)
         {
-            if (Mvvm.Current?.Dispatcher is { } dispatcher && !dispatcher.CheckAccess())
+            if (command is not IRelayCommand relayCommand) return;
+            if (DorneBex.Mvvm.Mvvm.Current?.Dispatcher is { } dispatcher && !dispatcher.CheckAccess())
             {
-                dispatcher.BeginInvoke(command.NotifyCanExecuteChanged);
+                dispatcher.BeginInvoke(relayCommand.NotifyCanExecuteChanged);
                 return;
             }
-            command.NotifyCanExecuteChanged();
+            relayCommand.NotifyCanExecuteChanged();
         }
     }
 }

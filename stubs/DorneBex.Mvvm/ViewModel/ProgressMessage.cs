@@ -16,12 +16,12 @@ namespace DorneBex.Mvvm.ViewModel
         {
         }
 
-        public ProgressMessage(string? status, string? caption = null, bool isCancellable = false, CancellationTokenSource? cancellation = null, CancellationToken cancellationToken = default)
+        public ProgressMessage(string? status, string? caption = null, bool isCancelable = false, CancellationTokenSource? cancellation = null, CancellationToken cancellationToken = default)
             : base(ViewContext.Application)
         {
             _status = status ?? string.Empty;
             Caption = caption ?? string.Empty;
-            IsCancellable = isCancellable;
+            IsCancellable = isCancelable;
             _cancellation = cancellation ?? (cancellationToken.CanBeCanceled ? CancellationTokenSource.CreateLinkedTokenSource(cancellationToken) : null);
             Type = ScreenRequestType.UserInterface;
         }
@@ -40,9 +40,9 @@ namespace DorneBex.Mvvm.ViewModel
 
         public CancellationToken CancellationToken => _cancellation?.Token ?? CancellationToken.None;
 
-        public static async Task<ProgressMessage> ShowAsync(string? status = null, string? caption = null, bool isCancellable = false, CancellationTokenSource? cancellationToken = null)
+        public static async Task<ProgressMessage> ShowAsync(string? status = null, string? caption = null, bool isCancelable = false, CancellationTokenSource? cancellationToken = null)
         {
-            var message = new ProgressMessage(status, caption, isCancellable, cancellationToken);
+            var message = new ProgressMessage(status, caption, isCancelable, cancellationToken);
             await message.Show().ConfigureAwait(false);
             return message;
         }

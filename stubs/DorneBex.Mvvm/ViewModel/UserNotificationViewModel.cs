@@ -1,4 +1,5 @@
 // Stands in for DorneBex.Mvvm.ViewModel.UserNotificationViewModel of the maker's MVVM library: the user notification on screen and the choice of one of its actions.
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Input;
@@ -20,11 +21,10 @@ namespace DorneBex.Mvvm.ViewModel
             get => _notification;
             internal set
             {
+                if (_notification != null) _notification.Changed -= WhenNotificationChanged;
                 if (!SetProperty(ref _notification, value)) return;
-                OnPropertyChanged(nameof(Caption));
-                OnPropertyChanged(nameof(Message));
-                OnPropertyChanged(nameof(Severity));
-                OnPropertyChanged(nameof(Actions));
+                if (value != null) value.Changed += WhenNotificationChanged;
+                WhenNotificationChanged(this, EventArgs.Empty);
             }
         }
 
@@ -36,7 +36,24 @@ namespace DorneBex.Mvvm.ViewModel
 
         public IReadOnlyList<NotificationAction> Actions => _notification?.Actions ?? new List<NotificationAction>();
 
+        public bool Processing => _notification?.Processing ?? false;
+
         public IAsyncRelayCommand<NotificationAction> SelectActionCommand { get; }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && _notification != null) _notification.Changed -= WhenNotificationChanged;
+            base.Dispose(disposing);
+        }
+
+        private void WhenNotificationChanged(object? sender, EventArgs e)
+        {
+            OnPropertyChanged(nameof(Caption));
+            OnPropertyChanged(nameof(Message));
+            OnPropertyChanged(nameof(Severity));
+            OnPropertyChanged(nameof(Actions));
+            OnPropertyChanged(nameof(Processing));
+        }
 
         private Task SelectAction(NotificationAction? action)
             => _notification == null || action == null ? Task.CompletedTask : _notification.Select(action);

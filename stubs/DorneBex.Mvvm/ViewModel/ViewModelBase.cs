@@ -1,4 +1,4 @@
-// Stands in for DorneBex.Mvvm.ViewModel.ViewModelBase of the maker's MVVM library: observable, disposable view model base.
+// Stands in for DorneBex.Mvvm.ViewModel.ViewModelBase of the maker's MVVM library: observable, validating, disposable view model base.
 using System;
 using System.Collections.Generic;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -7,7 +7,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 
 namespace DorneBex.Mvvm.ViewModel
 {
-    public abstract class ViewModelBase : ObservableObject, IViewModel
+    public abstract class ViewModelBase : ObservableValidator, IViewModel
     {
         private readonly List<IDisposable> _ownedDisposables = new();
         private bool _isBusy;

@@ -1,4 +1,5 @@
 // Stands in for DorneBex.Wpf.Views.NavigationViewControl of the maker's WPF library: shows a view host's screens and attaches its presenter to a view model that drives one.
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using DorneBex.Mvvm;
@@ -7,6 +8,7 @@ namespace DorneBex.Wpf.Views
 {
     public class NavigationViewControl : ContentControl
     {
+        private static readonly ConditionalWeakTable<IViewPresenterAttachable, IViewPresenter> Attached = new();
         private readonly ContentControl _content = new();
         private readonly ContentControl _dialog = new();
         private readonly ContentControl _notification = new();
@@ -24,9 +26,23 @@ namespace DorneBex.Wpf.Views
 
         public IViewPresenter Presenter { get; }
 
+        /// <summary>
+        /// The view model in the DataContext drives this control's presenter, unless it already drives another control's
+        /// (a DataContext inherited from an outer view); the one it replaces lets go of this presenter.
+        /// </summary>
         private void WhenDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (e.NewValue is IViewPresenterAttachable attachable) attachable.AttachViewPresenter(Presenter);
+            if (ReferenceEquals(e.OldValue, e.NewValue)) return;
+            if (e.OldValue is IViewPresenterAttachable previous && Attached.TryGetValue(previous, out var held) && ReferenceEquals(held, Presenter))
+            {
+                Attached.Remove(previous);
+                previous.AttachViewPresenter(null!);
+            }
+            if (e.NewValue is IViewPresenterAttachable attachable && !Attached.TryGetValue(attachable, out _))
+            {
+                Attached.Add(attachable, Presenter);
+                attachable.AttachViewPresenter(Presenter);
+            }
         }
     }
 }

@@ -39,6 +39,10 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
         private const int TestWeightSensorIndex = 0x5132;
         private const int LevelSensorIndex = 0x5133;
         private const int SystemSettingsIndex = 0x5137;
+        private const int MoistureParametersIndex = 0x5134;
+        private const int MoisturePercentIndex = 0x5135;
+        private const int MoistureVoltageIndex = 0x5136;
+        private const int ConstituentOffsetIndex = 0x513A;
 
         private readonly EmulatedDspModule _dsp;
         private readonly ControlHandler _control;
@@ -293,6 +297,35 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
             set => DataAggregator.Reset();
         }
 
+        /// <summary>Moisture curve 0x5134 (VCG.Sdo.MoistureParameters), each 4-byte value as written.</summary>
+        [IndexedSdo(MoistureParametersIndex)]
+        public int[] MoistureParameters { get; } = new int[18];
+
+        /// <summary>Moisture curve percents (hundredths) and voltages (mV), 22 points.</summary>
+        [IndexedSdo(MoisturePercentIndex)]
+        public int[] MoisturePercents { get; } = new int[22];
+        [IndexedSdo(MoistureVoltageIndex)]
+        public int[] MoistureVoltages { get; } = new int[22];
+
+        /// <summary>Six constituent slots of three name parts and an offset, as written.</summary>
+        [IndexedSdo(ConstituentOffsetIndex)]
+        public int[] ConstituentOffsets { get; } = new int[24];
+
+        private int _moistureCurveTransfer;
+
+        /// <summary>Writing 1111 makes the gateway send its moisture curve back to the host.</summary>
+        [Sdo(Sdo.CanSettingsIndex, (int)Sdo.CanSettings.InitiateMoistureCurveTransfer, PersistToFile = false)]
+        public int InitiateMoistureCurveTransfer
+        {
+            get => _moistureCurveTransfer;
+            set
+            {
+                _moistureCurveTransfer = value;
+                if (value == 1111)
+                    Task.Delay(50).ContinueWith(t => SendMoistureCurve());
+            }
+        }
+
         #endregion
 
         #region Commands
@@ -305,14 +338,36 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
         }
 
         /// <summary>These objects are answered most significant byte first, as the host reads them.</summary>
-        private static readonly int[] BigEndianIndexes = { Sdo.ActuatorMappingIndex, WeightSensorIndex, 0x5138, 0x513B };
+        private static readonly int[] BigEndianIndexes = { Sdo.ActuatorMappingIndex, WeightSensorIndex, 0x5138, 0x513B, MoisturePercentIndex, MoistureVoltageIndex };
+
+        /// <summary>The numbers of 0x5134 (temperature, coefficient, grain model, offset, sample count); its name and crop parts go as written.</summary>
+        private static readonly int[] MoistureParameterNumbers = { 0, 1, 7, 8, 9 };
 
         protected override byte[] HandleSdoRead(int index, int subindex)
         {
             var value = base.HandleSdoRead(index, subindex);
-            if (BigEndianIndexes.Contains(index))
+            if (BigEndianIndexes.Contains(index) || (index == MoistureParametersIndex && MoistureParameterNumbers.Contains(subindex)))
                 Array.Reverse(value);
             return value;
+        }
+
+        /// <summary>
+        /// Sends the stored curve in the order the host assembles it: constituent slots, parameters,
+        /// then each percent with its voltage, up to the zero percent that ends the curve.
+        /// </summary>
+        private void SendMoistureCurve()
+        {
+            for (var i = 0; i < ConstituentOffsets.Length; i++)
+                SendUnsolicitedSdoReadResponse(ConstituentOffsetIndex, i);
+            for (var i = 0; i < MoistureParameters.Length; i++)
+                SendUnsolicitedSdoReadResponse(MoistureParametersIndex, i);
+            for (var i = 0; i < MoisturePercents.Length; i++)
+            {
+                SendUnsolicitedSdoReadResponse(MoisturePercentIndex, i);
+                if (i > 0 && MoisturePercents[i] <= 0)
+                    break;
+                SendUnsolicitedSdoReadResponse(MoistureVoltageIndex, i);
+            }
         }
 
         protected override void HandleRpdo1(byte[] data)

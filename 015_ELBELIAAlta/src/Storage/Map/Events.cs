@@ -18,7 +18,7 @@ namespace ELBELIA.Alta.Storage.Map
     /// Raised when a plot's quick note changes; Note holds the new text as passed in, which may be
     /// null or empty.
     /// </summary>
-    public class QuickNoteChangedEventArgs : EventArgs
+    public class QuickNoteChangedEventArgs : AsyncEventArgs
     {
         public PlotKey PlotKey { get; private set; }
         public string Note { get; private set; }
@@ -100,7 +100,7 @@ namespace ELBELIA.Alta.Storage.Map
         public DataType DataType { get; private set; }
         public object Value { get; private set; }
     }
-    public class TraitSavedEventArgs : EventArgs
+    public class TraitSavedEventArgs : AsyncEventArgs
     {
         public ELBELIA.Alta.Map.Trait Trait { get; private set; }
         public TraitSavedEventArgs(ELBELIA.Alta.Map.Trait t)

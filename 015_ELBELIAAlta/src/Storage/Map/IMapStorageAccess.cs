@@ -35,6 +35,8 @@ namespace ELBELIA.Alta.Storage.Map
 
         event EventHandler<TraitSavedEventArgs> TraitSaved;
 
+        event EventHandler<SequenceNumberChangedEventArgs> SequenceNumberChanged;
+
         IMapStorage CachedStorage { get; }
 
         IMapDataExtractor DataExtractor { get; }
@@ -43,7 +45,7 @@ namespace ELBELIA.Alta.Storage.Map
 
         bool IsLoaded { get; }
 
-        MapContext MapContext { get; }
+        MapProjectContext MapContext { get; }
 
         PhysicalToDisplayConverter PlotDisplayConverter { get; }
 

@@ -57,6 +57,12 @@ namespace ELBELIA.Alta.Storage.Map
 
         public string Name => MapName;
 
+        public MapContext MapBounds => this;
+
+        public PlotPosition StartPosition => new PlotPosition(StartRange, StartRow);
+
+        public PlotPosition EndPosition => new PlotPosition(EndRange, EndRow);
+
         public override bool Equals(object obj)
         {
             if (obj == null)
@@ -104,7 +110,7 @@ namespace ELBELIA.Alta.Storage.Map
         public void AttachSubmap(SubMapInfo subMapInfo)
         {
             var mapSize = new MapSize(subMapInfo.EndPlotPosition.Range - subMapInfo.StartPlotPosition.Range + 1, subMapInfo.EndPlotPosition.Row - subMapInfo.StartPlotPosition.Row + 1);
-            var mapContext = new MapContext(subMapInfo.Name, mapSize, MapType);
+            var mapContext = new SubMapContext(subMapInfo.Name, mapSize, MapType);
             // Overrides the one-past-end bounds set by the constructor with the submap's inclusive
             // start and end positions, so submap bounds are absolute map positions.
             mapContext.SetMapBounds(subMapInfo.StartPlotPosition.Range, subMapInfo.StartPlotPosition.Row, subMapInfo.EndPlotPosition.Range, subMapInfo.EndPlotPosition.Row);

@@ -53,6 +53,8 @@ namespace ELBELIA.Alta.Storage.Map
 
         public event EventHandler<TraitSavedEventArgs> TraitSaved;
 
+        public event EventHandler<SequenceNumberChangedEventArgs> SequenceNumberChanged;
+
         /// <summary>
         /// Gets the cached storage.
         /// </summary>
@@ -60,7 +62,7 @@ namespace ELBELIA.Alta.Storage.Map
 
         public IMapDataExtractor DataExtractor => _access.DataExtractor;
 
-        public MapContext MapContext => _access.MapContext;
+        public MapProjectContext MapContext => _access.MapContext;
 
         public PhysicalToDisplayConverter PlotDisplayConverter => _access.PlotDisplayConverter;
 
@@ -106,6 +108,7 @@ namespace ELBELIA.Alta.Storage.Map
                 _access.TraitDataChanged -= WhenTraitDataChanged;
                 _access.TraitDeleted -= WhenTraitDeleted;
                 _access.TraitSaved -= WhenTraitSaved;
+                _access.SequenceNumberChanged -= WhenSequenceNumberChanged;
                 _access.Dispose();
             }
 
@@ -127,6 +130,7 @@ namespace ELBELIA.Alta.Storage.Map
                 _access.TraitDataChanged += WhenTraitDataChanged;
                 _access.TraitDeleted += WhenTraitDeleted;
                 _access.TraitSaved += WhenTraitSaved;
+                _access.SequenceNumberChanged += WhenSequenceNumberChanged;
             }
         }
 
@@ -203,6 +207,11 @@ namespace ELBELIA.Alta.Storage.Map
             TraitSaved?.Invoke(sender, e);
         }
 
+        void WhenSequenceNumberChanged(object sender, SequenceNumberChangedEventArgs e)
+        {
+            SequenceNumberChanged?.Invoke(sender, e);
+        }
+
         #endregion
 
         #region Disposable
@@ -228,6 +237,7 @@ namespace ELBELIA.Alta.Storage.Map
                 _access.TraitDataChanged -= WhenTraitDataChanged;
                 _access.TraitDeleted -= WhenTraitDeleted;
                 _access.TraitSaved -= WhenTraitSaved;
+                _access.SequenceNumberChanged -= WhenSequenceNumberChanged;
                 _access.Dispose();
                 _access = null;
             }
@@ -240,7 +250,7 @@ namespace ELBELIA.Alta.Storage.Map
     /// Carries the key of the plot data that changed; T is the key type, such as a trait or
     /// identifier data key.
     /// </summary>
-    public class PlotDataChangedEventArgs<T> : EventArgs
+    public class PlotDataChangedEventArgs<T> : AsyncEventArgs
     {
         public PlotDataChangedEventArgs(T dataKey)
         {
@@ -250,7 +260,7 @@ namespace ELBELIA.Alta.Storage.Map
         public T DataKey { get; private set; }
     }
 
-    public class SettingChangedEventArgs : EventArgs
+    public class SettingChangedEventArgs : AsyncEventArgs
     {
         public SettingChangedEventArgs(string name)
         {

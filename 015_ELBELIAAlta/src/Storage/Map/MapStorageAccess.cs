@@ -41,7 +41,7 @@ namespace ELBELIA.Alta.Storage.Map
             }
             // A null map info, from a fake instance or from storage returning none, falls back to
             // the placeholder context.
-            MapContext = mapInfo != null ? new MapContext(mapInfo.Name, mapInfo.MapSize, mapInfo.MapType) : new MapContext("Fake Map", new MapSize(10, 10), MapType.RangeRow);
+            MapContext = mapInfo != null ? new MapProjectContext(mapInfo.Name, mapInfo.MapSize, mapInfo.MapType) : new MapProjectContext("Fake Map", new MapSize(10, 10), MapType.RangeRow);
             // MapContext is never null here, so only the sub-map name decides whether a sub-map is
             // attached.
             if (MapContext != null && !string.IsNullOrEmpty(subMapName))
@@ -122,6 +122,12 @@ namespace ELBELIA.Alta.Storage.Map
             add { _storage.TraitDeleted += value; }
             remove { _storage.TraitDeleted -= value; }
         }
+        public event EventHandler<SequenceNumberChangedEventArgs> SequenceNumberChanged
+        {
+            add { _storage.SequenceNumberChanged += value; }
+            remove { _storage.SequenceNumberChanged -= value; }
+        }
+
         public event EventHandler<TraitSavedEventArgs> TraitSaved
         {
             add { _storage.TraitSaved += value; }
@@ -129,7 +135,7 @@ namespace ELBELIA.Alta.Storage.Map
         }
         public IMapStorage CachedStorage { get { return _cachedStorage; } }
         public IMapDataExtractor DataExtractor { get { return _extractor; } }
-        public MapContext MapContext { get; private set; }
+        public MapProjectContext MapContext { get; private set; }
         public PhysicalToDisplayConverter PlotDisplayConverter { get; private set; }
         public IMapStorage Storage { get { return _storage; } }
         /// <summary>

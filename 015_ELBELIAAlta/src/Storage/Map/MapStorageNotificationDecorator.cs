@@ -820,7 +820,7 @@ namespace ELBELIA.Alta.Storage.Map {
     /// Carries the plot's key and the order whose sequence number was set. The new number itself is
     /// not included, so listeners read it with GetSequenceNumber.
     /// </summary>
-    public class SequenceNumberChangedEventArgs : EventArgs {
+    public class SequenceNumberChangedEventArgs : AsyncEventArgs {
         #region Constructors
 
         public SequenceNumberChangedEventArgs(PlotKey plotKey, NavigationOrder navigationOrder) {
@@ -897,7 +897,7 @@ namespace ELBELIA.Alta.Storage.Map {
     /// <summary>
     /// MapInfo is the caller's object passed to the update, not a value re-read from the store.
     /// </summary>
-    public class MapInfoUpdatedEventArgs : EventArgs {
+    public class MapInfoUpdatedEventArgs : AsyncEventArgs {
         #region Constructors
 
         public MapInfoUpdatedEventArgs(MapInfo mapInfo) {

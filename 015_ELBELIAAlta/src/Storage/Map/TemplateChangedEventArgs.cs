@@ -5,7 +5,7 @@ namespace ELBELIA.Alta.Storage.Map
 	/// <summary>
 	/// Carries both the new and the previous template so handlers can compare what changed.
 	/// </summary>
-	public class TemplateChangedEventArgs : EventArgs
+	public class TemplateChangedEventArgs : AsyncEventArgs
 	{
 		public Template Template { get; private set; }
 		public TemplateChangedEventArgs(Template template, Template previous)

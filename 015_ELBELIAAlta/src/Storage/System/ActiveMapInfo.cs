@@ -11,6 +11,14 @@ namespace ELBELIA.Alta.Storage.System
             SubMapInfo = subMapInfo;
         }
 
+        public ActiveMapInfo(MapProjectIdentifier mapIdentifier, SubMapIdentifier subMapIdentifier)
+        {
+            MapIdentifier = mapIdentifier;
+            SubMapIdentifier = subMapIdentifier;
+        }
+
+        public MapProjectIdentifier MapIdentifier { get; }
+        public SubMapIdentifier SubMapIdentifier { get; }
         public SystemMapInfo MapInfo { get; private set; }
         public SystemSubMapInfo SubMapInfo { get; private set; }
 

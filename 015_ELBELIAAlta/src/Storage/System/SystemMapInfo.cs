@@ -27,6 +27,16 @@ namespace ELBELIA.Alta.Storage.System
             CreationDate = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second);
         }
 
+        public SystemMapInfo(MapProjectIdentifier mapProjectIdentifier, string description, DateTime? creationDate)
+            : this(mapProjectIdentifier.Name, mapProjectIdentifier.TryGetLegacyFilePath(out var file) ? file.FullPath : string.Empty)
+        {
+            MapProjectIdentifier = mapProjectIdentifier;
+            Description = description;
+            CreationDate = creationDate ?? CreationDate;
+        }
+
+        public MapProjectIdentifier MapProjectIdentifier { get; }
+
         public DateTime CreationDate { get; set; }
 
         public string Description

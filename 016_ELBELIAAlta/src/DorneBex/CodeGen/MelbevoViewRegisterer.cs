@@ -1,5 +1,6 @@
 using DorneBex.Mvvm;
 using DorneBex.Mvvm.ViewModel;
+using IViewFactory = DorneBex.Mvvm.IViewFactory;
 using ELBELIA.Alta.Spatial;
 using ELBELIA.Alta.ViewModels.NoteTaking;
 using ELBELIA.Alta.ViewModels;

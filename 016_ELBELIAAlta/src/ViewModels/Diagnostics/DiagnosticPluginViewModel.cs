@@ -11,6 +11,7 @@ using DorneBex.Mvvm.ViewModel;
 using DorneBex.Wpf.ViewModels;
 
 using Microsoft.Extensions.Logging;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.ViewModels.Diagnostics;
 

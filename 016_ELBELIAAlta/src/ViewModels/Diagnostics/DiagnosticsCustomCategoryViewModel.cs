@@ -4,6 +4,7 @@ using DorneBex.Mvvm;
 using System;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.ViewModels.Diagnostics;
 

@@ -7,6 +7,7 @@ using DorneBex.Wpf;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.ViewModels.Diagnostics;
 

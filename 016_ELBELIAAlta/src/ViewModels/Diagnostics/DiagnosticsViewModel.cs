@@ -15,6 +15,8 @@ using DorneBex.Mvvm;
 using DorneBex.Mvvm.ViewModel;
 
 using Microsoft.Extensions.Logging;
+using CommunityToolkit.Mvvm.Input;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.ViewModels.Diagnostics;
 

@@ -1,6 +1,6 @@
 using AsyncAwaitBestPractices;
 using DorneBex.Core.Csv;
-using DorneBex.Core.Units;
+using JS.Common.Units;
 using DorneBex.Mvvm;
 using ELBELIA.Alta.Exceptions;
 using ELBELIA.Alta.Map;

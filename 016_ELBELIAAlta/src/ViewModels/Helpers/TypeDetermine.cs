@@ -2,8 +2,6 @@ using System.Text.RegularExpressions;
 
 using ELBELIA.Alta.Map;
 
-using DorneBex.Wpf.Services;
-
 namespace ELBELIA.Alta.ViewModels.Helpers;
 
 /// <summary>

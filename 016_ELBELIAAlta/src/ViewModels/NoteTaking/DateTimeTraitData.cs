@@ -1,5 +1,4 @@
 using GalaSoft.MvvmLight.Command;
-using ELBELIA.Alta.FloatingTenKey;
 using ELBELIA.Alta.Logging;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.NoteTaking;

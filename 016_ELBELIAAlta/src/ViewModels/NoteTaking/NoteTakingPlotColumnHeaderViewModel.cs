@@ -2,20 +2,14 @@ using System;
 using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using ELBELIA.Alta.Collections.Generic;
 
 using ELBELIA.Alta.Map;
-using ELBELIA.Alta.Mapping;
 using ELBELIA.Alta.Storage.Map;
 using Mvvm.Overlay.Lightboxes;
-using ELBELIA.Alta.Mapping.Layers;
 using ELBELIA.Alta.Views;
 using System.Windows;
-using ELBELIA.Alta.Geometry;
 using ELBELIA.Alta.Spatial;
 using ELBELIA.Alta.Storage;
-using ELBELIA.Alta.Support;
-using ELBELIA.Alta.Mapping.Contours;
 
 namespace ELBELIA.Alta.ViewModels.NoteTaking
 {

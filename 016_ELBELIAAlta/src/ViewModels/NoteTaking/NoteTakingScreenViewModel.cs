@@ -4,9 +4,7 @@ using System.Linq;
 using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using ELBELIA.Alta.Collections.Generic;
 using ELBELIA.Alta.Map;
-using ELBELIA.Alta.Mapping.Layers;
 using ELBELIA.Alta.NoteTaking;
 using ELBELIA.Alta.Spatial;
 using ELBELIA.Alta.Storage;
@@ -17,7 +15,6 @@ using ELBELIA.Alta.Navigation;
 using Mvvm.Overlay.Lightboxes;
 using ELBELIA.Alta.Messaging;
 using ELBELIA.Alta.Storage.Map;
-using ELBELIA.Alta.Views.Overlay;
 
 namespace ELBELIA.Alta.ViewModels.NoteTaking
 {

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Linq.Expressions;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using ELBELIA.Alta.Mapping;
 using ELBELIA.Alta.Views;
 using ELBELIA.Alta.Map;
 using Mvvm.Overlay.Lightboxes;

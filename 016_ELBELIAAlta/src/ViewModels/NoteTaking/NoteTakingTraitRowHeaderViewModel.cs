@@ -2,12 +2,10 @@ using System;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using ELBELIA.Alta.Map;
-using ELBELIA.Alta.Mapping;
 using ELBELIA.Alta.Storage.Map;
 using System.Windows.Input;
 using ELBELIA.Alta.Views;
 using ELBELIA.Alta.ViewModels.Spatial;
-using ELBELIA.Alta.Support;
 
 namespace ELBELIA.Alta.ViewModels.NoteTaking
 {

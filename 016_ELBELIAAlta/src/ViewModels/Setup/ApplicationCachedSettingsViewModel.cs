@@ -6,9 +6,7 @@ using ELBELIA.Alta.Properties;
 
 using DorneBex.Core;
 using DorneBex.Mvvm.Notification;
-using DorneBex.Mvvm.Threading;
 using DorneBex.Mvvm.ViewModel;
-using DorneBex.Mvvm.ViewModel.MessageBox;
 
 using MaterialDesignThemes.Wpf;
 

@@ -6,11 +6,11 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 
 using DorneBex.Core;
-using DorneBex.Mvvm.Threading;
 using DorneBex.Mvvm.ViewModel;
 
 using System.IO;
 using System.Threading.Tasks;
+using DorneBex.Mvvm.Notification;
 
 namespace ELBELIA.Alta.ViewModels.Setup;
 

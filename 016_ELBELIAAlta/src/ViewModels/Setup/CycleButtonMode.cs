@@ -1,9 +1,6 @@
 #nullable enable
 using System.ComponentModel.DataAnnotations;
-
-using ELBELIA.Alta.Helpers;
 using ELBELIA.Alta.Properties;
-using ELBELIA.Alta.Services;
 
 using DorneBex.Mvvm;
 

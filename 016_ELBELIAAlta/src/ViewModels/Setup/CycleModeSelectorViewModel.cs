@@ -1,10 +1,7 @@
 #nullable enable
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-
-using ELBELIA.Alta.Helpers;
 using ELBELIA.Alta.Properties;
-using ELBELIA.Alta.Services;
 using ELBELIA.Plugins;
 
 using DorneBex.Mvvm;

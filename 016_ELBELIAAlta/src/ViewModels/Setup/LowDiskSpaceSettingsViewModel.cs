@@ -92,6 +92,7 @@ namespace ELBELIA.Alta.ViewModels.Setup
         }
 
         public IPersistableSetupList Parent { get; private set; }
+        ISettingPanelItem IParentedSettingPanelItem.Parent => Parent as ISettingPanelItem;
 
         /// <summary>
         /// Gets or sets the free disk space recommendations from the text box (field is assumed to be a number)
@@ -197,7 +198,7 @@ namespace ELBELIA.Alta.ViewModels.Setup
         /// <summary>
         /// Save the free disk settings
         /// </summary>
-        public void Save()
+        public Task Save()
         {
             // Nothing is written while either field is invalid, so long.Parse below always gets a
             // positive number.
@@ -214,6 +215,7 @@ namespace ELBELIA.Alta.ViewModels.Setup
                 // through the IsDirty setter.
                 IsDirty = HasChanges();
             }
+            return Task.CompletedTask;
         }
 
         /// <summary>

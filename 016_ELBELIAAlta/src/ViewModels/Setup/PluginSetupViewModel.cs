@@ -16,6 +16,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using IconButtonViewModel = DorneBex.Wpf.ViewModels.IconButtonViewModel;
 
 namespace ELBELIA.Alta.ViewModels.Setup;
 

@@ -11,6 +11,9 @@ using ELBELIA.Alta.Setup;
 using ELBELIA.Alta.Storage.DataSync.Services;
 using ELBELIA.Alta.Views;
 using DorneBex.Mvvm.ViewModel;
+using IViewModelLocator = DorneBex.Mvvm.IViewModelLocator;
+using IViewFactory = DorneBex.Mvvm.IViewFactory;
+using IconButtonViewModel = DorneBex.Wpf.ViewModels.IconButtonViewModel;
 
 namespace ELBELIA.Alta.ViewModels.Setup
 {

@@ -6,11 +6,9 @@ using System.Net;
 using System.Threading.Tasks;
 using DorneBex.Core;
 using DorneBex.Core.IO;
-using DorneBex.Core.Pagination;
 using DorneBex.Mvvm;
 using DorneBex.Mvvm.ViewModel;
 using ELBELIA.Alta.ViewModels;
-using DorneBex.Wpf.Services;
 
 namespace ELBELIA.Alta.ViewModels.Setup
 {

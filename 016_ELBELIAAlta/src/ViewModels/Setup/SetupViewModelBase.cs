@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using ELBELIA.Alta.Setup;
-using DorneBex.Common;
 using DorneBex.Mvvm;
 using DorneBex.Mvvm.ViewModel;
 using CommunityToolkit.Mvvm.ComponentModel;

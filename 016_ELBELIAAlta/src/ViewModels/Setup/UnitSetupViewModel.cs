@@ -9,8 +9,6 @@ using DorneBex.Core;
 using DevicePropertyFormatter = ELBELIA.Devices.DeviceProperties.DevicePropertyFormatter;
 using ELBELIA.Alta.Setup;
 using DorneBex.Mvvm.ViewModel;
-using ELBELIA.Alta.Device;
-using DorneBex.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace ELBELIA.Alta.ViewModels.Setup;

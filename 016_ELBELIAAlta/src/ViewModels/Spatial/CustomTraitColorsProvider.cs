@@ -16,7 +16,6 @@ using ELBELIA.Alta.Managers;
 using ELBELIA.Alta.Navigation;
 using DorneBex.Mvvm;
 using DorneBex.Mvvm.ViewModel;
-using DorneBex.Mvvm.Settings;
 using DorneBex.Wpf;
 namespace ELBELIA.Alta.ViewModels.Spatial
 {

@@ -2,7 +2,6 @@ using System.Collections.Specialized;
 using System.Net;
 using DorneBex.Core;
 using DorneBex.Mvvm.ViewModel;
-using DorneBex.Mvvm.Navigation;
 using DorneBex.Mvvm;
 using System.ComponentModel;
 

@@ -10,7 +10,6 @@ using ELBELIA.Alta.Map;
 using ELBELIA.Alta.NoteTaking;
 using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.Spatial;
-using ELBELIA.Alta.Storage.Misc;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.Views;
 using ELBELIA.Devices;

@@ -7,7 +7,7 @@ using ELBELIA.Alta.Spatial;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Devices;
 using ELBELIA.Devices.DeviceProperties;
-using DorneBex.Core.Units;
+using JS.Common.Units;
 using DorneBex.Mvvm;
 using DorneBex.Mvvm.ViewModel;
 using Microsoft.Extensions.Logging;

@@ -1,5 +1,4 @@
 #nullable enable
-using ELBELIA.Alta.Helpers;
 using ELBELIA.Alta.ViewModels;
 
 using System.Windows;

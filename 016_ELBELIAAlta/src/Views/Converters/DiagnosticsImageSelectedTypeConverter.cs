@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
-using ELBELIA.Alta.Storage.Helper;
 using ELBELIA.Alta.Views.VectorImages;
 using Weight = global::ELBELIA.Alta.Views.VectorImages.Weight;
 using Moisture = global::ELBELIA.Alta.Views.VectorImages.Moisture;

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Reflection;
 using System.Windows.Data;
-using ELBELIA.Alta.Utilities;
 
 namespace ELBELIA.Alta.Views.Converters
 {

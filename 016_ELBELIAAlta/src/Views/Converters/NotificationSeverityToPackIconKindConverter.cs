@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Windows.Data;
-using ELBELIA.Alta.Utilities;
 using DorneBex.Mvvm.Notification;
 using MaterialDesignThemes.Wpf;
 

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Interop;
 
 using Windows.Win32.Foundation;
+using ELBELIA.Alta;
 
 namespace Windows.Win32;
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using ELBELIA.Devices;
 using ELBELIA.Devices.VCG;
@@ -89,6 +90,27 @@ namespace ELBELIA.Tests.Devices.VCG
         }
 
         [Fact]
+        public void SecondHarvestPlotAwaitsCycleDataWithoutTimeout()
+        {
+            using var h2 = new EmulatedH2();
+            var plots = new System.Collections.Concurrent.BlockingCollection<GrainGageCycleData>();
+            var errors = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            h2.Device.DataReceived += (s, e) => { if (e.DataType == GrainGageDataType.Plot) plots.Add(e); };
+            h2.Device.ErrorOccurred += (s, e) => errors.Enqueue(e.Caption);
+            h2.Device.CollectionMode = CollectionMode.Harvest;
+            h2.Device.StartCollection();
+
+            // Plot 2 runs cycle 1: its cycle frames carry a sync where plot and cycle differ.
+            for (var i = 0; i < 2; i++)
+            {
+                h2.Device.Cycle();
+                Assert.True(plots.TryTake(out _, TimeSpan.FromSeconds(30)));
+            }
+
+            Assert.Empty(errors);
+        }
+
+        [Fact]
         public void TareScriptStoresTheWeightTare()
         {
             using var h2 = new EmulatedH2();
@@ -103,6 +125,31 @@ namespace ELBELIA.Tests.Devices.VCG
             Assert.True(tared);
             tare.QueryAsync().Wait(5000);
             Assert.NotEqual(before, tare.Value);
+        }
+
+        [Fact]
+        public void MoistureCurveLoadedIntoTheGageReadsBack()
+        {
+            using var h2 = new EmulatedH2();
+            var commands = h2.Device.Commands.MoistureCurve;
+            var curve = new MoistureCurve("Wheat 2026", 22.5) { TemperatureCoefficient = 0.1, SampleCount = 3 };
+            curve.MoisturePoints.Add(new MoisturePoint(10, 1.2));
+            curve.MoisturePoints.Add(new MoisturePoint(20, 2.4));
+            curve.ConstituentOffsets.Add("Protein", 1.5);
+
+            var load = commands.LoadMoistureCurve(curve);
+            load.Wait(true, 30000);
+            Assert.True(load.CompletedSuccessfully, load.Exception?.Message);
+            var retrieve = commands.RetrieveMoistureCurve(null);
+            retrieve.Wait(true, 10000);
+            Assert.True(retrieve.CompletedSuccessfully, retrieve.Exception?.Message);
+
+            var read = commands.MoistureCurve;
+            Assert.Equal("Wheat 2026", read.Name);
+            Assert.Equal(22.5, read.CalibrationTemperature, 3);
+            Assert.Equal(3, read.SampleCount);
+            Assert.Equal(new[] { (10.0, 1.2), (20.0, 2.4) }, read.MoisturePoints.Select(p => (p.Moisture, p.Voltage)));
+            Assert.Equal(1.5, read.ConstituentOffsets["Protein"], 3);
         }
 
         [Fact]

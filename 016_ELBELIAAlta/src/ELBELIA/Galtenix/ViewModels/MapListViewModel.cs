@@ -9,16 +9,16 @@ using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using ELBELIA.Galtenix.Messaging;
-using ELBELIA.Galtenix.Properties;
-using ELBELIA.Galtenix.Storage;
-using ELBELIA.Galtenix.Storage.Map;
-using ELBELIA.Galtenix.Storage.System;
-using ELBELIA.Galtenix.Views;
+using ELBELIA.Alta.Messaging;
+using ELBELIA.Alta.Properties;
+using ELBELIA.Alta.Storage;
+using ELBELIA.Alta.Storage.Map;
+using ELBELIA.Alta.Storage.System;
+using ELBELIA.Alta.Views;
 using JS.Common.Logging;
 using Mvvm.Overlay.Notification;
 
-namespace ELBELIA.Galtenix.ViewModels
+namespace ELBELIA.Alta.ViewModels
 {
     /// <summary>
     /// View model for the stored map list: keeps a master list of every top-level map (sub-maps

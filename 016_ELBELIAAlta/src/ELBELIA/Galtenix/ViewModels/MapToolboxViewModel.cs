@@ -3,10 +3,10 @@ using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using ELBELIA.Galtenix.Messaging;
-using ELBELIA.Galtenix.Views;
+using ELBELIA.Alta.Messaging;
+using ELBELIA.Alta.Views;
 
-namespace ELBELIA.Galtenix.ViewModels
+namespace ELBELIA.Alta.ViewModels
 {
     /// <summary>
     /// Hosts the map list and the new-map view, switching between them and exposing header, back,
