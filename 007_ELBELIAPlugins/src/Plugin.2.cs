@@ -60,7 +60,7 @@ namespace ELBELIA.Plugins
         /// logs to a Microsoft.Extensions.Logging logger.
         /// </summary>
         public Plugin(PluginConfiguration configuration, IServiceProvider serviceProvider, IPluginCreator creator, Microsoft.Extensions.Logging.ILogger logger)
-            : this(configuration, creator, new Hosting.MicrosoftLoggerAdapter(logger))
+            : this(configuration, creator, new ELBELIA.Alta.Logging.MicrosoftLoggerAdapter(logger))
         {
             _serviceProvider = serviceProvider;
         }

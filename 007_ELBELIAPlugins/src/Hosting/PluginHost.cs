@@ -126,7 +126,7 @@ namespace ELBELIA.Plugins.Hosting
       IServiceProvider serviceProvider,
       IServiceCollection serviceCollection,
       ILoggerFactory loggerFactory)
-      : this(pluginHostConfiguration, new MicrosoftLoggerAdapter(loggerFactory.CreateLogger(nameof(PluginHost))))
+      : this(pluginHostConfiguration, new ELBELIA.Alta.Logging.MicrosoftLoggerAdapter(loggerFactory.CreateLogger(nameof(PluginHost))))
     {
       this.ServiceProvider = serviceProvider;
       this.ServiceCollection = serviceCollection;
