@@ -7,8 +7,17 @@ namespace ELBELIA.Plugins
     /// <summary>
     /// Defines what a plugin must "do".
     /// </summary>
-    public interface IPlugin : IDisposable
+    public interface IPlugin : IDisposable, IAsyncDisposable
     {
+        /// <summary>
+        /// The program's form: a plugin that has nothing to release asynchronously is disposed at once.
+        /// </summary>
+        ValueTask IAsyncDisposable.DisposeAsync()
+        {
+            Dispose();
+            return ValueTask.CompletedTask;
+        }
+
         /// <summary>
         /// Called when this plugin is disposed.
         /// </summary>

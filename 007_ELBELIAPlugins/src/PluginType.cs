@@ -46,6 +46,21 @@ namespace ELBELIA.Plugins
         /// <summary>
         /// Defines a plugin that applies to the whole application and may carry no assemblies.
         /// </summary>
-        GlobalPlugin
+        GlobalPlugin,
+
+        /// <summary>
+        /// The program's name for a grain gage device plugin.
+        /// </summary>
+        GrainGageDevice = GrainGage,
+
+        /// <summary>
+        /// Defines a moisture probe device plugin.
+        /// </summary>
+        MoistureProbeDevice = GlobalPlugin + 1,
+
+        /// <summary>
+        /// Defines a plot sensor plugin, a device that senses plots for the active plot collector.
+        /// </summary>
+        PlotSensor
     }
 }

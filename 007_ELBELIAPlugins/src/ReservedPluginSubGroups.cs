@@ -15,6 +15,15 @@ namespace ELBELIA.Plugins
         public static PluginGrouping HM800Configurator => new PluginGrouping("hm800-config", "HM800 Configurator");
 
         public static PluginGrouping H2Configurator => new PluginGrouping("h2-config", "H2 Configurator");
+        public static PluginGrouping GrainGage => new PluginGrouping("grain-gage", "Grain Gages");
+
+        public static PluginGrouping GrainGageDevice => new PluginGrouping("grain-gage-device", "Devices");
+
+        public static PluginGrouping Gnss => new PluginGrouping("gnss", "GNSS");
+
+        public static PluginGrouping Data => new PluginGrouping("data", "Data");
+
+        public static PluginGrouping GrainGageDerivative => new PluginGrouping("grain-gage-derivative", "Grain Gage Derivatives");
         // replicate for more devices we want to bundle with plugins
     }
 }

@@ -101,7 +101,7 @@ namespace ELBELIA.Devices
 
         void Cycle();
 
-        void NotifyCountdownTimerStarted();
+        Task NotifyCountdownTimerStarted();
 
         Task NotifyCountdownTimerExpired();
 
@@ -215,7 +215,7 @@ namespace ELBELIA.Devices
     }
 
     /// <summary>A grain gage in the HM family.</summary>
-    public interface IHMGrainGage : IPlotCollector, IScriptedDevice, IGrainMeasurer, ITarableDevice, IActuatorProvider
+    public interface IHMGrainGage : IPlotCollector, IScriptedDevice, IGrainMeasurer, ITarableDevice, IActuatorProvider, ICollectionInfo
     {
         IMoistureCurveProvider MoistureCurveProvider { get; }
 

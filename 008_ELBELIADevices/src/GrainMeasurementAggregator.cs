@@ -291,7 +291,7 @@ namespace ELBELIA.Devices
     /// An aggregator whose cycles are made of sub-samples: a cycle's weight is the sum of its
     /// sub-sample weights, its moisture and test weight their average.
     /// </summary>
-    public class SubSampleGrainMeasurementAggregator : GrainMeasurementAggregator, ISubSampleGrainMeasurementAggregator
+    public class SubSampleGrainMeasurementAggregator : GrainMeasurementAggregator, ISubSampleGrainMeasurementAggregator, ISubCycleGrainMeasurementAggregator
     {
         private readonly Dictionary<(int Observer, int Cycle, int Sub), Dictionary<string, DevicePropertyValueReceivedEventArgs>> _subSamples =
             new Dictionary<(int, int, int), Dictionary<string, DevicePropertyValueReceivedEventArgs>>();
@@ -369,6 +369,50 @@ namespace ELBELIA.Devices
         public GrainGageCycleValue GetSubSampleMoistureData(int observer, int cycle, int subSample) => GetSubSample("Moisture", observer, cycle, subSample, MoistureUnits);
 
         public GrainGageCycleValue GetSubSampleTestWeightData(int observer, int cycle, int subSample) => GetSubSample("TestWeight", observer, cycle, subSample, TestWeightUnits);
+
+        public GrainGageCycleValue GetSubCycleWeightData(int observer, int cycle, int subCycle) => GetSubSampleWeightData(observer, cycle, subCycle);
+
+        public GrainGageCycleValue GetSubCycleMoistureData(int observer, int cycle, int subCycle) => GetSubSampleMoistureData(observer, cycle, subCycle);
+
+        public GrainGageCycleValue GetSubCycleTestWeightData(int observer, int cycle, int subCycle) => GetSubSampleTestWeightData(observer, cycle, subCycle);
+
+        /// <summary>
+        /// The value a property (a reading or one of its dependencies) had in sub-cycle
+        /// <paramref name="count"/> of the observer's latest cycle; null for other data types or when
+        /// it was not read.
+        /// </summary>
+        public object GetValue(IDeviceProperty property, int observer, GrainGageDataType dataType, int count)
+        {
+            if (dataType != GrainGageDataType.SubCycle || property == null)
+            {
+                return null;
+            }
+
+            lock (SyncRoot)
+            {
+                var readings = _subSamples.Where(p => p.Key.Observer == observer && p.Key.Sub == count)
+                    .OrderBy(p => p.Key.Cycle).Select(p => p.Value).LastOrDefault();
+                if (readings == null)
+                {
+                    return null;
+                }
+
+                foreach (var e in readings.Values)
+                {
+                    if (e.Property != null && e.Property.Name == property.Name)
+                    {
+                        return e.Value;
+                    }
+
+                    if (e.DependencyValues != null && e.DependencyValues.TryGetValue(property.Name, out var value))
+                    {
+                        return value;
+                    }
+                }
+
+                return null;
+            }
+        }
 
         /// <summary>The weight of the last sub-sample of a cycle; null when none.</summary>
         public double? GetLastWeightSubSampleValue(int observer, int cycle)

@@ -548,9 +548,10 @@ namespace ELBELIA.Devices
             CurrentCycle = 0;
         }
 
-        public void NotifyCountdownTimerStarted()
+        public Task NotifyCountdownTimerStarted()
         {
             NotifyCountdownTimerStarted(CollectionMode);
+            return Task.CompletedTask;
         }
 
         protected virtual void NotifyCountdownTimerStarted(CollectionMode collectionMode)

@@ -23,6 +23,19 @@ namespace ELBELIA.Alta
         }
 
         /// <summary>
+        /// The colour as "#AARRGGBB", the form <see cref="ConvertStringToColor"/> reads back.
+        /// </summary>
+        public static string ConvertColorToString(this Color color)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "#{0:X2}{1:X2}{2:X2}{3:X2}", color.A, color.R, color.G, color.B);
+        }
+
+        public static Color ConvertStringToColor(this string value)
+        {
+            return value.GetColorFromHexString();
+        }
+
+        /// <summary>
         /// Moves each channel the given share (0 to 1) of the way toward black.
         /// </summary>
         public static Color DarkenColorByAmount(this Color color, double amount)

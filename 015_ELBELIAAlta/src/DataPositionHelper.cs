@@ -37,7 +37,7 @@ namespace ELBELIA.Alta
       }
 
       int sequenceNumber;
-      var plot = mapStorageAccess.CachedStorage.GetPlot(new PlotKey(physicalRange, physicalRow));
+      var plot = mapStorageAccess.CachedStorage.AsMapStorage().GetPlot(new PlotKey(physicalRange, physicalRow));
 
       if (plot != null)
       {
@@ -49,7 +49,7 @@ namespace ELBELIA.Alta
       else
       {
         // A plot not yet in storage gets the next number: if the last is 57, it gets 58.
-        sequenceNumber = mapStorageAccess.CachedStorage.GetLastSequenceNumber(navigator.NavigationOrder) + 1;
+        sequenceNumber = mapStorageAccess.CachedStorage.AsMapStorage().GetLastSequenceNumber(navigator.NavigationOrder) + 1;
       }
 
       return new DataPosition(physicalRange, physicalRow, logicalRange, logicalRow, navigator.CurrentObserver, sequenceNumber, id1Value, id2Value, id3Value);

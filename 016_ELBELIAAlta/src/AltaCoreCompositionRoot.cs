@@ -36,10 +36,16 @@ namespace ELBELIA.Alta
             serviceCollection.AddSingleton<IAuthenticationService, AuthenticationService>();
             serviceCollection.AddSingleton<ILicenseManagerService, LicenseManagerService>();
             serviceCollection.AddSingleton<IAnalytics, LoggingAnalytics>();
+            serviceCollection.AddSingleton<IProjectRegistry>(s => new ProjectRegistry(s.GetRequiredService<IMelbevoPathsProvider>().Current.GetSpecialPath(MelbevoPaths.SpecialPath.ApplicationData).Combine("Projects")));
 
             // The lightbox factory of the overlays is the program's view factory of the older generation.
             serviceCollection.AddSingleton<ViewFactory>();
             serviceCollection.AddSingleton<ILightboxFactory>(s => s.GetRequiredService<ViewFactory>());
+            serviceCollection.AddSingleton<ELBELIA.Alta.Views.IViewFactory>(s => s.GetRequiredService<ViewFactory>());
+
+            // The older generation's screens and overlays find their view models through its locator.
+            serviceCollection.AddSingleton<ELBELIA.Alta.Views.IViewModelLocator, ContainerViewModelLocator>();
+            serviceCollection.AddTransient<JS.Common.Logging.ILogger>(s => new SerilogLogger("Melbevo"));
         }
     }
 }

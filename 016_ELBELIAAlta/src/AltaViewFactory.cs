@@ -14,9 +14,9 @@ namespace ELBELIA.Alta;
 public class AltaViewFactory : IViewFactory
 {
     private readonly IAsyncDispatcher _dispatcher;
-    private readonly ViewFactory _factory;
+    private readonly DorneBex.Mvvm.ViewFactory _factory;
 
-    public AltaViewFactory(IAsyncDispatcher dispatcher, ILogger<ViewFactory> logger)
+    public AltaViewFactory(IAsyncDispatcher dispatcher, ILogger<DorneBex.Mvvm.ViewFactory> logger)
     {
         _dispatcher = dispatcher ?? throw new ArgumentNullException(nameof(dispatcher));
         _factory = new(logger);

@@ -52,7 +52,7 @@ namespace ELBELIA.Alta
             // Remembers the file so that a later OpenMap call for it can reuse the loaded storage.
             _currentStorage = file;
 
-            return _storageManager.MapAccess.Storage;
+            return _storageManager.MapAccess.Storage.AsMapStorage();
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace ELBELIA.Alta
             {
                 if (_storageManager.MapAccess.MapContext?.SubMapInfo == null)
                 {
-                    return _storageManager.MapAccess.Storage;
+                    return _storageManager.MapAccess.Storage.AsMapStorage();
                 }
             }
 
@@ -76,7 +76,7 @@ namespace ELBELIA.Alta
             _storageManager.ChangeStorage(store, string.Empty);
             _currentStorage = file;
 
-            return _storageManager.MapAccess.Storage;
+            return _storageManager.MapAccess.Storage.AsMapStorage();
         }
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace ELBELIA.Alta
                 if (_storageManager.MapAccess.MapContext.SubMapInfo?.Name == subMapName ||
                     _storageManager.MapAccess.MapContext.SubmapContext?.SubMapInfo?.Name == subMapName)
                 {
-                    return _storageManager.MapAccess.Storage;
+                    return _storageManager.MapAccess.Storage.AsMapStorage();
                 }
             }
 
@@ -103,7 +103,7 @@ namespace ELBELIA.Alta
             _storageManager.ChangeStorage(store, subMapName);
             _currentStorage = file;
 
-            return _storageManager.MapAccess.Storage;
+            return _storageManager.MapAccess.Storage.AsMapStorage();
         }
 
         #endregion Methods

@@ -28,7 +28,7 @@ public sealed class MelbevoPaths
     private readonly DirectoryPath _commonDocumentsMaps;
     private readonly string _migrationFolderName;
 
-    private MelbevoPaths(DirectoryPath applicationData, DirectoryPath commonDocumentsMaps, string migrationFolderName)
+    public MelbevoPaths(DirectoryPath applicationData, DirectoryPath commonDocumentsMaps, string migrationFolderName)
     {
         _applicationData = applicationData;
         _commonDocumentsMaps = commonDocumentsMaps;

@@ -1,7 +1,10 @@
 using ELBELIA.Plugins.Hosting;
 using MaterialDesignThemes.Wpf;
 using Dapplo.Microsoft.Extensions.Hosting.Wpf;
+using DorneBex.Core;
+using DorneBex.Core.IO;
 using DorneBex.Mvvm;
+using DorneBex.Mvvm.ViewModel;
 using AsyncAwaitBestPractices;
 using GongSolutions.Wpf.DragDrop;
 using ELBELIA.Alta;
@@ -205,6 +208,7 @@ namespace ELBELIA.Alta
             serviceCollection.AddSingleton<ShareService>();
             serviceCollection.AddSingleton(MelbevoPaths.Current);
             serviceCollection.AddSingleton<IMelbevoPathsProvider, MelbevoPathsProvider>();
+            serviceCollection.AddSingleton<IMelbevoAnalytics, MelbevoAnalytics>();
             serviceCollection.AddSingleton<ISynchronizationController>(s => s.GetRequiredService<SynchronizationController>());
             serviceCollection.AddSingleton<SynchronizationController>();
 
@@ -219,6 +223,9 @@ namespace ELBELIA.Alta
 
             // The cycle button state machine is transient, so each consumer gets its own state.
             serviceCollection.AddTransient<CycleButtonStateMachine>();
+            serviceCollection.AddTransient<FloatingCycleButtonViewModel>();
+            serviceCollection.AddTransient<HarvestViewModel>();
+            serviceCollection.AddTransient<QuadScreenViewModel>();
             serviceCollection.AddTransient<DatasourceSetupViewModel>();
             serviceCollection.AddTransient<DiagnosticsMessage>();
             serviceCollection.AddTransient<DiagnosticsViewModel>();
@@ -251,6 +258,9 @@ namespace ELBELIA.Alta
             serviceCollection.AddTransient<SetupViewModel>();
             serviceCollection.AddTransient<SyncSettingsViewModel>();
             serviceCollection.AddTransient<UnitSetupViewModel>();
+            serviceCollection.AddTransient<LowDiskSpaceSettingsViewModel>();
+            serviceCollection.AddTransient<ViewModels.Licensing.AccountDetailsViewModel>();
+            serviceCollection.AddTransient<ViewModels.Licensing.SelectLicenseViewModel>();
 
             serviceCollection.AddTransient<StartingLocationSetupViewModel>();
             serviceCollection.AddTransient<SynchronizationStatusViewModel>();
@@ -258,6 +268,22 @@ namespace ELBELIA.Alta
             serviceCollection.AddTransient<TemplateDataPlotHeaderViewModel>();
             serviceCollection.AddTransient<TemplateDataTraitCellViewModel>();
             serviceCollection.AddTransient<TraitManagerViewModel>();
+            serviceCollection.AddTransient<ViewModels.Maps.MapsViewModel>();
+            serviceCollection.AddTransient<ViewModels.Maps.ImportMapViewModel>();
+            serviceCollection.AddTransient<ViewModels.Maps.NewMapViewModel>();
+            serviceCollection.AddTransient<ViewModels.Maps.CopyMapViewModel>();
+            serviceCollection.AddTransient<ViewModels.Maps.MapTraitEditorViewModel>();
+
+            // The older generation's screens and lightboxes resolved through the view model locator
+            serviceCollection.AddSingleton<TenKeyViewModel>();
+            serviceCollection.AddTransient<PlotSelectorViewModel>();
+            serviceCollection.AddTransient<ViewModels.Spatial.SpatialScreenViewModel>();
+            serviceCollection.AddSingleton<ViewModels.Spatial.CustomTraitColorsSettingsViewModel>();
+            serviceCollection.AddTransient<ViewModels.Spatial.IdentifierFilterSettingsViewModel>();
+            serviceCollection.AddTransient<ViewModels.NoteTaking.NoteTakingScreenViewModel>();
+            serviceCollection.AddTransient<ViewModels.NoteTaking.NoteTakingTraitValueViewModel>();
+            serviceCollection.AddTransient<ViewModels.NoteTaking.NoteTakingPlotColumnHeaderViewModel>();
+            serviceCollection.AddTransient<ViewModels.NoteTaking.NoteTakingTraitRowHeaderViewModel>();
 
             // Views
             serviceCollection.AddSingleton<MainWindow>();

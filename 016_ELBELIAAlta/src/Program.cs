@@ -116,46 +116,7 @@ public static partial class Program
                                  wpfBuilder.UseApplication<App>();
                                  wpfBuilder.UseWindow<MainWindow>();
                              })
-                             .ConfigureServices((context, services) =>
-                             {
-                                 // Compose DI
-                                 DorneBex.Core.JsCommonCompositionRoot.Compose(services);
-                                 DorneBex.Mvvm.JsMvvmCompositionRoot.Compose(services);
-                                 DorneBex.Wpf.JsWpfCompositionRoot.Compose(services);
-                                 AltaCoreCompositionRoot.Compose(services);
-                                 HmPluginsCompositionRoot.Compose(services);
-                                 HmDevicesPythonCompositionRoot.Compose(services);
-                                 AltaCompositionRoot.Compose(services);
-
-                                 // Add laziness
-                                 services.AddTransient(typeof(Lazy<>), typeof(LazyService<>));
-
-                                 // Add migrate-able view registers
-                                 services.AddViewRegisterer<DorneBexWpfViewRegisterer>();
-                                 // View registerers are run in registration order in
-                                 // AppConfigurer.Initialize, so a later registerer may override
-                                 // views registered by an earlier one.
-                                 services.AddViewRegisterer<HMAltaCoreViewRegisterer>();
-                                 services.AddViewRegisterer<MelbevoViewRegisterer>();
-
-                                 // Add hosted services
-                                 services.AddHostedService<BuiltinPluginService>();
-                                 services.AddHostedService<NotificationService>();
-                                 services.AddHostedService<SettingsService>();
-                                 services.AddHostedService<DataService>();
-                                 services.AddHostedService<DeviceListenerService>();
-                                 services.AddHostedService<KeyListenerService>();
-                                 services.AddHostedService<HarvestService>();
-                                 services.AddHostedService<DataManagerService>();
-                                 services.AddHostedService<NonActiveMapSyncService>();
-
-                                 // Add configuration
-                                 services.Configure<BackendSettings>(context.Configuration.GetSection(nameof(BackendSettings)));
-                                 services.Configure<LicensingSettings>(context.Configuration.GetSection(nameof(LicensingSettings)));
-                                 // This section is named "BackgroundSync", not after the settings
-                                 // type like the two sections above.
-                                 services.Configure<BackgroundSyncSettings>(context.Configuration.GetSection("BackgroundSync"));
-                             })
+                             .ConfigureServices(ConfigureServices)
                              .ConfigureOpenTelemetry(metrics => metrics.AddRuntimeInstrumentation())
                              .UseWpfLifetime()
                              .Build();
@@ -187,6 +148,51 @@ public static partial class Program
             // normally or rethrows.
             await Log.CloseAndFlushAsync();
         }
+    }
+
+    /// <summary>
+    /// The program's services: the composition roots, the view registerers, the hosted services and
+    /// the configuration sections.
+    /// </summary>
+    public static void ConfigureServices(HostBuilderContext context, IServiceCollection services)
+    {
+        // Compose DI
+        DorneBex.Core.JsCommonCompositionRoot.Compose(services);
+        DorneBex.Mvvm.JsMvvmCompositionRoot.Compose(services);
+        DorneBex.Wpf.JsWpfCompositionRoot.Compose(services);
+        AltaCoreCompositionRoot.Compose(services);
+        HmPluginsCompositionRoot.Compose(services);
+        HmDevicesPythonCompositionRoot.Compose(services);
+        AltaCompositionRoot.Compose(services);
+
+        // Add laziness
+        services.AddTransient(typeof(Lazy<>), typeof(LazyService<>));
+
+        // Add migrate-able view registers
+        services.AddViewRegisterer<DorneBexWpfViewRegisterer>();
+        // View registerers are run in registration order in
+        // AppConfigurer.Initialize, so a later registerer may override
+        // views registered by an earlier one.
+        services.AddViewRegisterer<HMAltaCoreViewRegisterer>();
+        services.AddViewRegisterer<MelbevoViewRegisterer>();
+
+        // Add hosted services
+        services.AddHostedService<BuiltinPluginService>();
+        services.AddHostedService<NotificationService>();
+        services.AddHostedService<SettingsService>();
+        services.AddHostedService<DataService>();
+        services.AddHostedService<DeviceListenerService>();
+        services.AddHostedService<KeyListenerService>();
+        services.AddHostedService<HarvestService>();
+        services.AddHostedService<DataManagerService>();
+        services.AddHostedService<NonActiveMapSyncService>();
+
+        // Add configuration
+        services.Configure<BackendSettings>(context.Configuration.GetSection(nameof(BackendSettings)));
+        services.Configure<LicensingSettings>(context.Configuration.GetSection(nameof(LicensingSettings)));
+        // This section is named "BackgroundSync", not after the settings
+        // type like the two sections above.
+        services.Configure<BackgroundSyncSettings>(context.Configuration.GetSection("BackgroundSync"));
     }
 
     /// <summary>
@@ -308,8 +314,12 @@ public static partial class Program
         }
     }
 
+    /// <summary>
+    /// Serves both the maker's service provider and the app core's older one, which the plugin host
+    /// and the older screens are given.
+    /// </summary>
     [Injectable<IAsyncApplicationServiceProvider>(InjectAs.Singleton)]
-    internal sealed class ApplicationServiceProvider : IAsyncApplicationServiceProvider
+    internal sealed class ApplicationServiceProvider : IAsyncApplicationServiceProvider, IApplicationServiceProvider
     {
         private readonly IServiceProvider _serviceProvider;
         private ApplicationDispatcher _dispatcher;
@@ -334,6 +344,23 @@ public static partial class Program
         public IAsyncDispatcher Dispatcher => _dispatcher ?? (_dispatcher = new ApplicationDispatcher());
 
         public T GetService<T>() where T : class => _serviceProvider.GetRequiredService<T>();
+
+        IDispatcher IApplicationServiceProvider.Dispatcher => (IDispatcher)Dispatcher;
+
+        void IApplicationServiceProvider.InvalidateCommandManager()
+            => Application.Current?.Dispatcher.BeginInvoke(System.Windows.Input.CommandManager.InvalidateRequerySuggested);
+
+        /// <summary>
+        /// The host's services are composed once at start; nothing can be bound afterwards.
+        /// </summary>
+        void IApplicationServiceProvider.LoadModule(params global::Ninject.Modules.INinjectModule[] modules)
+            => throw new NotSupportedException("The program's services are composed at start; modules cannot be loaded later.");
+
+        JS.Common.Logging.ILogger IApplicationServiceProvider.GetLogger(string name) => new SerilogLogger(name);
+
+        IDeviceLogger IDeviceLoggerProvider.GetDeviceLogger(string name) => _serviceProvider.GetRequiredService<IDeviceLoggerProvider>().GetDeviceLogger(name);
+
+        IDeviceLogger IDeviceLoggerProvider.GetDeviceLogger(Type type) => _serviceProvider.GetRequiredService<IDeviceLoggerProvider>().GetDeviceLogger(type);
     }
 
     [Injectable<IWpfService>(InjectAs.Singleton)]

@@ -1,5 +1,6 @@
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Navigation;
+using ELBELIA.Alta.NoteTaking;
 using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.Spatial;
 using ELBELIA.Alta.Storage.Map;

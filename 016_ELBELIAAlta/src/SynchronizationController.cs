@@ -1,5 +1,4 @@
 using ELBELIA.Alta.Cloud;
-using ELBELIA.Alta.Internal;
 using ELBELIA.Alta.Storage;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.Storage.System;

@@ -52,9 +52,11 @@ namespace ELBELIA.Alta
                 }
                 else
                 {
-                    // The window is built lazily and never recreated here, so a window that has
-                    // been closed stays in this field.
-                    return _10Key ?? (_10Key = new FloatingTenKeyWindow());
+                    // The running program's ten-key is its one registered IFloatingTenKey, so old and
+                    // new callers share one window. Without a running program the window is built
+                    // lazily and never recreated here, so a window that has been closed stays in
+                    // this field.
+                    return DorneBex.Mvvm.Mvvm.Current?.Container.Get<IFloatingTenKey>() ?? (_10Key ?? (_10Key = new FloatingTenKeyWindow()));
                 }
             }
         }

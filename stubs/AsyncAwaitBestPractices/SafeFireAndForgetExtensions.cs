@@ -7,6 +7,16 @@ namespace AsyncAwaitBestPractices
     public static class SafeFireAndForgetExtensions
     {
         private static Action<Exception> _defaultExceptionHandler;
+        private static bool _shouldAlwaysRethrowException;
+
+        /// <summary>
+        /// With <paramref name="shouldAlwaysRethrowException"/> true, an exception of a fire-and-forget task is
+        /// thrown again after the handlers ran, which ends the process.
+        /// </summary>
+        public static void Initialize(bool shouldAlwaysRethrowException = false)
+        {
+            _shouldAlwaysRethrowException = shouldAlwaysRethrowException;
+        }
 
         /// <summary>
         /// Sets the handler that receives the exceptions of every fire-and-forget task, beside the
@@ -28,10 +38,11 @@ namespace AsyncAwaitBestPractices
             {
                 await task.ConfigureAwait(continueOnCapturedContext);
             }
-            catch (Exception ex) when (_defaultExceptionHandler != null || onException != null)
+            catch (Exception ex) when (_defaultExceptionHandler != null || onException != null || _shouldAlwaysRethrowException)
             {
                 _defaultExceptionHandler?.Invoke(ex);
                 onException?.Invoke(ex);
+                if (_shouldAlwaysRethrowException) throw;
             }
         }
 
@@ -42,10 +53,11 @@ namespace AsyncAwaitBestPractices
             {
                 await task.ConfigureAwait(continueOnCapturedContext);
             }
-            catch (TException ex) when (_defaultExceptionHandler != null || onException != null)
+            catch (TException ex) when (_defaultExceptionHandler != null || onException != null || _shouldAlwaysRethrowException)
             {
                 _defaultExceptionHandler?.Invoke(ex);
                 onException?.Invoke(ex);
+                if (_shouldAlwaysRethrowException) throw;
             }
         }
 

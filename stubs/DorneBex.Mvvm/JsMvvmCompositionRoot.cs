@@ -12,6 +12,7 @@ namespace DorneBex.Mvvm
         {
             services.AddSingleton<IMessenger>(WeakReferenceMessenger.Default);
             services.AddTransient<ProgressViewModel>();
+            services.AddTransient<SimpleNoteViewModel>();
             services.AddTransient<BannerViewModel>();
             services.AddTransient<ToastHistoryPanelViewModel>();
             services.AddTransient<UserNotificationViewModel>();

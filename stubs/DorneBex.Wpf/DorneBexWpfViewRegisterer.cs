@@ -10,6 +10,7 @@ namespace DorneBex.Wpf
         public void RegisterViews(IViewFactory factory)
         {
             factory.Register<ProgressViewModel, ProgressView>(static () => new ProgressView());
+            factory.Register<SimpleNoteViewModel, SimpleNoteView>(static () => new SimpleNoteView());
         }
     }
 }

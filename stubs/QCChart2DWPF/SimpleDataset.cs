@@ -1,11 +1,36 @@
 // Stand-in for the QuinnCurtis charting library's datasets (com.quinncurtis.chart2dwpf): it keeps the points; it draws nothing.
 using System.Collections.Generic;
+using System.Windows.Media;
 
 namespace com.quinncurtis.chart2dwpf
 {
     /// <summary>How a dataset is drawn.</summary>
     public class ChartAttribute
     {
+        public ChartAttribute()
+        {
+        }
+
+        public ChartAttribute(Color color, double linewidth)
+            : this(color, linewidth, DashStyles.Solid, color)
+        {
+        }
+
+        public ChartAttribute(Color color, double linewidth, DashStyle linestyle, Color fillcolor)
+        {
+            PrimaryColor = color;
+            LineWidth = linewidth;
+            LineStyle = linestyle;
+            FillColor = fillcolor;
+        }
+
+        public Color PrimaryColor { get; set; }
+
+        public double LineWidth { get; set; }
+
+        public DashStyle LineStyle { get; set; }
+
+        public Color FillColor { get; set; }
     }
 
     /// <summary>A named series of X and Y values.</summary>
@@ -26,6 +51,8 @@ namespace com.quinncurtis.chart2dwpf
         public double[] XData => _x.ToArray();
 
         public double[] YData => _y.ToArray();
+
+        public int NumberDatapoints => _x.Count;
 
         public void AddDataPoint(double x, double y)
         {

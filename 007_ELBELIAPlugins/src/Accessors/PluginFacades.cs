@@ -34,6 +34,7 @@ namespace ELBELIA.Alta.Plugins
         public IPluginRegistryServiceFacade<IMainMenuButtonProvider> MainMenuButtonServices => _host.MainMenuButtonServices;
 
         public IPluginRegistryServiceFacade<IHarvestSetup> HarvestSetupServices => _host.HarvestSetupServices;
+        public IPluginRegistryServiceFacade<ISessionDataProvider> HarvestSessionDataProviders => _host.HarvestSessionDataProviders;
 
         public IPluginRegistryServiceFacade<ISpatialScreenServiceProvider> SpatialScreenServices => _host.SpatialScreenServices;
 

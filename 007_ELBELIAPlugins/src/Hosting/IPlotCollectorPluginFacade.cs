@@ -11,7 +11,7 @@ namespace ELBELIA.Plugins.Hosting
         /// <summary>
         /// Occurs when the active device changes.
         /// </summary>
-        event EventHandler ActiveCollectorChanged;
+        event EventHandler<AsyncEventArgs> ActiveCollectorChanged;
 
         /// <summary>
         /// Gets the active plot collector device interface.

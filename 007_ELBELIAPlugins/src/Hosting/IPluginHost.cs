@@ -25,6 +25,7 @@ namespace ELBELIA.Plugins.Hosting
         IPluginRegistryServiceFacade<IQuadViewProvider> QuadViewProviderServices { get; }
         INavigationServicesFacade NavigationServices { get; }
         IPluginRegistryServiceFacade<IHarvestSetup> HarvestSetupServices { get; }
+        IPluginRegistryServiceFacade<ISessionDataProvider> HarvestSessionDataProviders { get; }
         IPluginRegistryServiceFacade<IHarvestService> HarvestServices { get; }
         IPluginRegistryServiceFacade<IMapButtonProvider> MapButtonProviderServices { get; }
         IPluginRegistryServiceFacade<IMainMenuButtonProvider> MainMenuButtonServices { get; }

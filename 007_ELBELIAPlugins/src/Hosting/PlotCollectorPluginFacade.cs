@@ -38,7 +38,7 @@ namespace ELBELIA.Plugins.Hosting
     /// <summary>
     /// Implementation of <see cref="IPlotCollectorPluginFacade.ActiveCollectorChanged"/>.
     /// </summary>
-    public event EventHandler ActiveCollectorChanged;
+    public event EventHandler<AsyncEventArgs> ActiveCollectorChanged;
     /// <summary>
     /// Implementation of <see cref="IPlotCollectorPluginFacade.AttachmentFailed"/>
     /// </summary>
@@ -58,7 +58,7 @@ namespace ELBELIA.Plugins.Hosting
 
         _activePlotCollectorInterface = value;
         if (ActiveCollectorChanged != null)
-          ActiveCollectorChanged(this, EventArgs.Empty);
+          ActiveCollectorChanged(this, new AsyncEventArgs());
       }
     }
 

@@ -29,6 +29,7 @@ namespace ELBELIA.Plugins.Hosting
     private PluginRegistryServiceFacade<IDiagnosticsProvider> _diagnosticsProviderServices;
     private PluginRegistryServiceFacade<IHarvestService> _harvestServices;
     private PluginRegistryServiceFacade<IHarvestSetup> _harvestSetupServices;
+    private PluginRegistryServiceFacade<ISessionDataProvider> _harvestSessionDataProviders;
     private PluginRegistryServiceFacade<IKeyHandler> _keyHandlerServices;
     private PluginRegistryServiceFacade<IMapButtonProvider> _mapButtonProviderServices;
     private PluginRegistryServiceFacade<IMapDataConsumer> _mapDataConsumerServices;
@@ -385,6 +386,8 @@ namespace ELBELIA.Plugins.Hosting
       }
     }
 
+    public IPluginRegistryServiceFacade<ISessionDataProvider> HarvestSessionDataProviders => this._harvestSessionDataProviders;
+
     /// <summary>
     /// Gets the services facade that works with the discovered IHarvestService plugins.
     /// </summary>
@@ -606,6 +609,9 @@ namespace ELBELIA.Plugins.Hosting
           this._harvestSetupServices = null;
         }
 
+        this._harvestSessionDataProviders?.Dispose();
+        this._harvestSessionDataProviders = null;
+
         if (this._harvestServices != null)
         {
           this._harvestServices.Dispose();
@@ -695,6 +701,10 @@ namespace ELBELIA.Plugins.Hosting
         this.Logger);
 
       this._harvestSetupServices = new PluginRegistryServiceFacade<IHarvestSetup>(
+        this.Registry,
+        this.Logger);
+
+      this._harvestSessionDataProviders = new PluginRegistryServiceFacade<ISessionDataProvider>(
         this.Registry,
         this.Logger);
 

@@ -35,6 +35,12 @@ namespace ELBELIA.Plugins.Services
             NavigationServiceProvider = navigationService;
         }
 
+        /// <summary>The program's form: custom traits are off until set.</summary>
+        public HarvestSetupPayload(IPlotCollector plotCollector, INavigationServiceProvider navigationService, NavigationData navigationData, bool isResume)
+            : this(plotCollector, navigationData, navigationService, false, isResume)
+        {
+        }
+
         #endregion Constructors
 
         #region Properties
@@ -53,7 +59,7 @@ namespace ELBELIA.Plugins.Services
         /// </summary>
         public ReadOnlyCollection<Trait> CustomTraits { get { return _customTraits.AsReadOnly(); } }
 
-        public bool CustomTraitsEnabled { get; private set; }
+        public bool CustomTraitsEnabled { get; set; }
 
         public ReadOnlyCollection<string> DataSources { get { return _dataSources.AsReadOnly(); } }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using ELBELIA.Alta;
 using ELBELIA.Alta.Spatial;
 using ELBELIA.Alta.Storage.Map;
@@ -10,16 +11,15 @@ namespace ELBELIA.Plugins.Services
     /// Call Initialize before the other members; raise InvalidateSpatialAttributes so the host
     /// calls GetSpatialAttributes again.
     /// </summary>
-    public interface ISpatialScreenServiceProvider
+    public interface ISpatialScreenServiceProvider : IDisposable
     {
-        IEnumerable<SpatialAttribute> GetSpatialAttributes();
-        void Initialize(ISpatialScreenViewModel viewModel, IApplicationServiceProvider services, IMapStorageAccess mapStorage);
+        Task<IEnumerable<SpatialAttribute>> GetSpatialAttributes();
+        void Initialize(ISpatialScreenViewModel viewModel);
         /// <summary>
-        /// rank lets the host choose among several providers for the same attribute.
+        /// The result's rank lets the host choose among several providers for the same attribute.
         /// </summary>
-        ISpatialProvider GetSpatialProvider(SpatialAttribute spatialAttribute, out int rank);
+        Task<SpatialProviderResult> GetRankedSpatialProvider(SpatialAttribute spatialAttribute);
 
-        event EventHandler InvalidateSpatialAttributes;
-        void CleanUp();
+        event EventHandler<AsyncEventArgs> InvalidateSpatialAttributes;
     }
 }

@@ -114,7 +114,7 @@ namespace ELBELIA.Plugins.Services
         /// </summary>
         protected IList<string> GetExistingMapNames()
         {
-            var systemMapInfos = SystemStorage.GetAllMaps();
+            var systemMapInfos = System.Threading.Tasks.TaskAsyncEnumerableExtensions.ToBlockingEnumerable(SystemStorage.GetAllMaps());
 
             var existingMaps = new List<string>();
             if (systemMapInfos != null)

@@ -35,6 +35,12 @@ namespace ELBELIA.Plugins.Services
             _name = name;
         }
 
+        public MainMenuButton([Localizable(false)]string name, System.Windows.Input.ICommand command, ILoggerFactory loggerFactory)
+            : base(command, loggerFactory)
+        {
+            _name = name;
+        }
+
         #endregion Constructors
 
         #region Properties

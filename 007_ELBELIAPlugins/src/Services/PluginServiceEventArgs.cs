@@ -6,7 +6,7 @@ namespace ELBELIA.Plugins.Services
     /// <summary>
     /// Typed notice for one service of interface T.
     /// </summary>
-    public class PluginServiceEventArgs<T> : EventArgs where T : class
+    public class PluginServiceEventArgs<T> : AsyncEventArgs where T : class
     {
 
         public PluginServiceEventArgs(IPluginService<T> service)

@@ -18,7 +18,17 @@ namespace Mvvm.Overlay.Lightboxes
     /// <summary>
     /// Base view model for a lightbox loaded with a <see cref="CustomPayloadMessage{T}"/>.
     /// </summary>
-    public abstract class GenericLightboxViewModel<T> : LightboxViewModel<CustomPayloadMessage<T>>
+    public abstract class GenericLightboxViewModel<T> : LightboxViewModel<CustomPayloadMessage<T>>, DorneBex.Mvvm.ViewModel.IViewModel
     {
+        /// <summary>
+        /// Raised once the program's view model locator has let this view model go; the program's views listen for it.
+        /// </summary>
+        public event EventHandler Disposed;
+
+        public void Dispose()
+        {
+            Cleanup();
+            Disposed?.Invoke(this, EventArgs.Empty);
+        }
     }
 }

@@ -41,6 +41,10 @@ namespace ELBELIA.Alta.Harvest
         Both = 0,
         PreHarvest = 1,
         PostHarvest = 2,
+        // The program's names for the same times.
+        None = Both,
+        PrePlot = PreHarvest,
+        PostPlot = PostHarvest,
     }
 
     /// <summary>

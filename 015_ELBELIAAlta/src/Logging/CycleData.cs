@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using ELBELIA.Devices;
 using ELBELIA.Devices.DeviceProperties;
 
@@ -7,12 +8,23 @@ namespace ELBELIA.Alta.Logging
   public class CycleData
   {
     /// <summary>
-    /// AdditionalData is never null. A passed dictionary is kept as given, not copied, so later
-    /// changes by the caller show here.
+    /// AdditionalData is never null; each entry of a passed dictionary becomes one value.
     /// </summary>
     public CycleData(Dictionary<IDeviceProperty, object> additionData = null)
     {
-      AdditionalData = additionData ?? new Dictionary<IDeviceProperty, object>();
+      AdditionalData = (additionData ?? new Dictionary<IDeviceProperty, object>())
+        .Select(p => new DataSourceCycleValue(new DevicePropertyValueCapture(p.Key, p.Value), new Dictionary<IDeviceProperty, object>())).ToList();
+    }
+
+    public CycleData(GrainGageCycleValue weight, GrainGageCycleValue moisture, GrainGageCycleValue testWeight,
+      int cycleNumber, bool isFlush, IReadOnlyList<DataSourceCycleValue> additionalData)
+    {
+      Weight = weight;
+      Moisture = moisture;
+      TestWeight = testWeight;
+      CycleNumber = cycleNumber;
+      FlushCycle = isFlush;
+      AdditionalData = additionalData ?? new List<DataSourceCycleValue>();
     }
 
     /// <summary>
@@ -29,9 +41,13 @@ namespace ELBELIA.Alta.Logging
       FlushCycle = flushCycle;
     }
 
-    public Dictionary<IDeviceProperty, object> AdditionalData { get; }
+    public IReadOnlyList<DataSourceCycleValue> AdditionalData { get; }
+
+    public int CycleNumber { get; }
 
     public bool FlushCycle { get; set; }
+
+    public bool IsFlush => FlushCycle;
 
     public GrainGageCycleValue Moisture { get; set; }
 
@@ -49,6 +65,13 @@ namespace ELBELIA.Alta.Logging
     public SubSampleData(GrainGageCycleValue weight, GrainGageCycleValue moisture, GrainGageCycleValue testWeight,
                    bool flushCycle, int sampleNumber, Dictionary<IDeviceProperty, object> additionalData)
       : base(weight, moisture, testWeight, flushCycle, additionalData)
+    {
+      SampleNumber = sampleNumber;
+    }
+
+    public SubSampleData(GrainGageCycleValue weight, GrainGageCycleValue moisture, GrainGageCycleValue testWeight,
+                   int cycleNumber, bool isFlush, int sampleNumber, IReadOnlyList<DataSourceCycleValue> additionalData)
+      : base(weight, moisture, testWeight, cycleNumber, isFlush, additionalData)
     {
       SampleNumber = sampleNumber;
     }

@@ -6,21 +6,29 @@ namespace ELBELIA.Alta.Logging
 {
   public class PlotData
   {
+    /// <summary>A plot with no readings and no additional data.</summary>
+    public static readonly PlotData Empty = new PlotData(null, null, null);
+
     /// <summary>
-    /// AdditionalData always starts as a new empty dictionary. Callers fill it after construction.
+    /// AdditionalData always starts empty.
     /// </summary>
     public PlotData(GrainGagePlotValue weight, GrainGagePlotValue moisture, GrainGagePlotValue testWeight)
+      : this(weight, moisture, testWeight, new List<DataSourcePlotValue>())
+    {
+    }
+
+    public PlotData(GrainGagePlotValue weight, GrainGagePlotValue moisture, GrainGagePlotValue testWeight, IReadOnlyList<DataSourcePlotValue> additionalData)
     {
       Weight = weight;
       Moisture = moisture;
       TestWeight = testWeight;
-      AdditionalData = new Dictionary<IDeviceProperty, object>();
+      AdditionalData = additionalData ?? new List<DataSourcePlotValue>();
     }
 
     /// <summary>
-    /// The reference is fixed, but its contents can still be changed.
+    /// The values of the other data sources read for the plot.
     /// </summary>
-    public Dictionary<IDeviceProperty, object> AdditionalData { get; private set; }
+    public IReadOnlyList<DataSourcePlotValue> AdditionalData { get; private set; }
 
     public GrainGagePlotValue Moisture { get; private set; }
 

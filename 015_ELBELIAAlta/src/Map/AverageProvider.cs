@@ -74,7 +74,7 @@ namespace ELBELIA.Alta.Map
 
             _units = units;
             _storageAccess = storageAccess;
-            _storage = storageAccess.Storage;
+            _storage = storageAccess.Storage.AsMapStorage();
 
             // A null sub-map context means every plot counts toward the averages.
             _subMapContext = storageAccess.MapContext.SubmapContext;

@@ -25,6 +25,9 @@ namespace ELBELIA.Alta.Map
         public object Icon { get; set; }
         public Brush Color { get; set; } 
 
+        /// <summary>The program's name for <see cref="Color"/>.</summary>
+        public Brush Brush { get => Color; set => Color = value; }
+
         private readonly string _traitName;
         private readonly string _template;
     }

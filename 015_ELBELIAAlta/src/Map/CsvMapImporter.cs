@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using ELBELIA.Alta.Exceptions;
 using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.Properties;
@@ -113,7 +114,7 @@ namespace ELBELIA.Alta.Map
                 throw;
             }
 
-            _systemStorage.SaveMap(new SystemMapInfo(mapInfo.Name, mapPath) {Description = mapInfo.Description});
+            // The system store lists map files from their folder, so the new file needs no entry.
         }
 
 
@@ -128,6 +129,16 @@ namespace ELBELIA.Alta.Map
         public void Import(IMapStorage mapStorage, string rangeColumn, string rowColumn, CancellationToken token, IList<string> traitColumnNames)
         {
             Import(mapStorage, mapStorage.GetMapInfo(), rangeColumn, rowColumn, token, traitColumnNames);
+        }
+
+        /// <summary>
+        /// The program's form: imports into the new map's storage off the calling thread, reporting
+        /// progress to the notifier and stopping when its token is cancelled.
+        /// </summary>
+        public Task Import(IGeoMapStorage mapStorage, string rangeColumn, string rowColumn, DorneBex.Mvvm.IProgressNotifier progressNotifier, IList<string> traitColumnNames)
+        {
+            ProgressChanged += (_, args) => progressNotifier.UpdateProgress(DorneBex.Mvvm.Progress.FromRatio(args.ProgressPercent / 100));
+            return Task.Run(() => Import(mapStorage.AsMapStorage(), rangeColumn, rowColumn, progressNotifier.CancellationToken, traitColumnNames));
         }
 
         public void Import(IMapStorage mapStorage, MapInfo mapInfo, string rangeColumn, string rowColumn,

@@ -10,7 +10,7 @@ namespace ELBELIA.Alta.Map
     /// <summary>
     /// The active template: custom and harvest traits, their order, icons and colours.
     /// </summary>
-    public interface ITemplateContext
+    public interface ITemplateContext : ITemplateProvider, ITraitProvider, ITraitSelection, ITraitVisualRegistry, IHarvestDisplaySettings, ITemplateLifecycle
     {
         event EventHandler SelectedTraitChanged;
         event EventHandler<TemplateChangedEventArgs> TemplateChanged;

@@ -169,6 +169,12 @@ namespace ELBELIA.Alta.Map
 
         public MapType MapType { get; set; }
 
+        /// <summary>
+        /// The last observation sequence number each device used in the map's cloud project; a map
+        /// of this device alone has none.
+        /// </summary>
+        public System.Collections.Generic.Dictionary<Guid, long> SequenceNumberBundle { get; set; } = new System.Collections.Generic.Dictionary<Guid, long>();
+
         public string Name
         {
             get { return _name; }

@@ -10,9 +10,17 @@ namespace ELBELIA.Alta.Map
         PlotId,
         CustomVariableSize,
 
+        // Further layouts the program reads.
+        Grid,
+        Search,
+        Serpentine,
+        Filler,
+
         // The program's names for the same types.
         RangesRows = RangeRow,
+        Range = RangeRow,
         ZigZag = RangeRow,
-        StandardPlots = PlotId
+        StandardPlots = PlotId,
+        CSV4Row = FourRow
     }
 }

@@ -41,6 +41,11 @@ namespace ELBELIA.Alta.Map
 		public const string ZOOM_LEVEL = "_ZoomLevel__";
 
 		/// <summary>
+		/// the key the custom traits' colour palette is saved at
+		/// </summary>
+		public const string TraitColorPalette = "TraitColorPalette";
+
+		/// <summary>
 		/// the yield traits repetitive key
 		/// </summary>
 		public const string YieldSpatialRepetitiveId = "Yield__Spatial__RepId";
@@ -73,8 +78,8 @@ namespace ELBELIA.Alta.Map
         {
             // The HasSetting check makes a missing setting read as false instead of going to the
             // converter.
-            return storageAccess.CachedStorage.HasSetting(RandomNavigation) &&
-                storageAccess.CachedStorage.GetSetting<bool>(RandomNavigation, Convert.ToBoolean);
+            return storageAccess.CachedStorage.AsMapStorage().HasSetting(RandomNavigation) &&
+                storageAccess.CachedStorage.AsMapStorage().GetSetting<bool>(RandomNavigation, Convert.ToBoolean);
         }
 
         /// <summary>
@@ -86,7 +91,7 @@ namespace ELBELIA.Alta.Map
         {
             // The flag is stored as bool.ToString text, which Convert.ToBoolean reads back in
             // IsRandomNavigationEnabled.
-            storageAccess.CachedStorage.SaveSetting(RandomNavigation, isEnabled.ToString());
+            storageAccess.CachedStorage.AsMapStorage().SaveSetting(RandomNavigation, isEnabled.ToString());
         }
 
 		/// <summary>

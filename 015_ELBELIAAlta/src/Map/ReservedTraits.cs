@@ -171,6 +171,16 @@ namespace ELBELIA.Alta.Map
         }
 
         /// <summary>
+        /// A new trait for a device property under the given name and display name, with the data
+        /// type and precision the property's registered trait has.
+        /// </summary>
+        public static Trait CreateTraitForProperty(IDeviceProperty property, TraitDataSource source, string name, string displayName)
+        {
+            var registered = GetTraitForProperty(property, source != TraitDataSource.Device, source, out _);
+            return new Trait(name, displayName, registered.DataType) { Precision = registered.Precision, DataSource = source };
+        }
+
+        /// <summary>
         /// Gets a trait for the data dependency.
         /// </summary>
         /// <param name="property"></param>

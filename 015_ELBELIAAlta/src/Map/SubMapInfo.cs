@@ -76,6 +76,8 @@ namespace ELBELIA.Alta.Map
         /// <exception cref="MapException"> Thrown when assigned a name length of zero. </exception>
         /// <exception cref="MapException"> Thrown when assigned a name length greater than Resource.NameLengthError.Length</exception>
         /// <value> The name of the map. </value>
+        public SubMapIdentifier Identifier => Name;
+
         public string Name
         {
             get { return _name; }

@@ -62,6 +62,9 @@ namespace ELBELIA.Alta.Map
         /// </value>
         public Dictionary<Trait, IList<Trait>> DataSources { get; private set; }
 
+        /// <summary>The program's name for <see cref="DataSources"/>.</summary>
+        public Dictionary<Trait, IList<Trait>> DataSourcesAndDependencies => DataSources;
+
         /// <summary>
         /// Gets or sets the template description.
         /// </summary>

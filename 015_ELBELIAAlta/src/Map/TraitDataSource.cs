@@ -14,6 +14,7 @@ namespace ELBELIA.Alta.Map
         /// A device trait, worked out from its dependency traits (the SQLite store's name for Device).
         /// </summary>
         Calculated = Device,
+        DeviceProperty = Device,
 
         /// <summary>
         /// Data that came in through an import feed rather than from the keyboard or a device.

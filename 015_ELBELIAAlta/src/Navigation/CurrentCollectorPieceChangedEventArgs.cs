@@ -11,8 +11,9 @@ namespace ELBELIA.Alta.Navigation
         private readonly ICollectorPiece _previous;
         private readonly bool _isLocationChange;
 
-        public CurrentCollectorPieceChangedEventArgs(ICollectorPiece previous, ICollectorPiece current, bool isLocationChange = false)
+        public CurrentCollectorPieceChangedEventArgs(ICollectorPiece previous, ICollectorPiece current, bool isLocationChange = false, bool primaryChanged = false)
         {
+            PrimaryChanged = primaryChanged;
             _previous = previous;
             _current = current;
             _isLocationChange = isLocationChange;
@@ -31,6 +32,9 @@ namespace ELBELIA.Alta.Navigation
         /// <summary>
         /// Set for jumps through MoveToAnyLocation and false for step moves.
         /// </summary>
+        /// <summary>Whether the primary observer's piece changed.</summary>
+        public bool PrimaryChanged { get; }
+
         public bool IsLocationChange
         {
             get { return _isLocationChange; }

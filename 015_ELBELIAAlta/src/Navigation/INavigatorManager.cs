@@ -8,5 +8,7 @@ namespace ELBELIA.Alta.Navigation
     public interface INavigatorManager : INavigatorChangeWatcher
     {
         INavigator Navigator { get; }
+
+        bool IsNavigatorActive { get; }
     }
 }

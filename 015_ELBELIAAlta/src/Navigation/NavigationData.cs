@@ -145,6 +145,8 @@ namespace ELBELIA.Alta.Navigation
         }
 
         #region Serialization
+        public string Serialize() => SerializeToString();
+
         public virtual string SerializeToString()
         {
             return HelperMethods.SerializeToString(this, true);

@@ -12,17 +12,33 @@ namespace ELBELIA.Alta.Navigation
         // notes are First, the harvest graph and real-time weight are Second.
         First = NoteTaking,
         Second = Harvest,
+        // A plot collector gives the run a sequence.
+        Sequenced = Harvest,
+        Unsequenced = NoteTaking,
         Third,
 
         // The program's further orders; the initial trait group is numbered in the note taking order.
         InitialTraitGroup = NoteTaking,
         Note = NoteTaking,
+        // Older names of the same two orders that the program still reads.
+        Sequential = Harvest,
+        RandomNavigation = Harvest,
+        Playback = Harvest,
+        Serpentine = NoteTaking,
+        Guided = NoteTaking,
+        Scanning = NoteTaking,
+        // The program's names: a harvest's free (random) order and its sequence numbers, and note
+        // taking's straight order.
+        Free = Harvest,
+        Random = Harvest,
+        Sequence = Harvest,
+        Straight = NoteTaking,
         None = -1,
         Backcheck = 10,
         ExecutionOrder,
-        Scanning,
-        Playback,
         Visited,
-        NotVisited
+        NotVisited,
+        // The order of a navigator that has no map loaded.
+        ScanThenResult
     }
 }

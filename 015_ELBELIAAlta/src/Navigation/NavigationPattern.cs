@@ -4,6 +4,7 @@ namespace ELBELIA.Alta.Navigation
     {
         None,
         Serpentine,
+        RowSerpentine = Serpentine,
         Sequential,
         Circular
     }

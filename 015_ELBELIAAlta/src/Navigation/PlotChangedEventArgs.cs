@@ -3,7 +3,7 @@ using ELBELIA.Alta.Map;
 
 namespace ELBELIA.Alta.Navigation
 {
-    public class PlotChangedEventArgs : EventArgs
+    public class PlotChangedEventArgs : AsyncEventArgs
     {
         public PlotChangedEventArgs(bool isPatternComplete, PlotPosition currentObserverPlot)
         {

@@ -26,7 +26,7 @@ namespace ELBELIA.Alta.Spatial
 
             _storageAccess = storageAccess;
             // Map info is read once here, so later map changes are not reflected in MapInfo.
-            _mapInfo = _storageAccess.CachedStorage.GetMapInfo();
+            _mapInfo = _storageAccess.CachedStorage.AsMapStorage().GetMapInfo();
         }
 
         /// <summary>

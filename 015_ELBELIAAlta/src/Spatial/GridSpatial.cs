@@ -69,7 +69,7 @@ namespace ELBELIA.Alta.Spatial
             _storageAccess.TraitDataChanged += OnTraitDataChanged;
             _storageAccess.QuickNoteChanged += OnQuickNoteChanged;
 
-            _currentTemplate = _storageAccess.CachedStorage.GetCurrentTemplate();
+            _currentTemplate = _storageAccess.CachedStorage.AsMapStorage().GetCurrentTemplate();
             // With no template yet, both repetitive flags are set true (see InvalidateTemplate).
             InvalidateTemplate();
         }
@@ -261,7 +261,7 @@ namespace ELBELIA.Alta.Spatial
                                            ? (DateTime)_plotText.SpatialSettings.RepetitiveIds.DisplayValue
                                            : DateTime.Today;
 
-                        var traitData = _storageAccess.CachedStorage.GetTraitData(new TraitDataKey(trait.Name,
+                        var traitData = _storageAccess.CachedStorage.AsMapStorage().GetTraitData(new TraitDataKey(trait.Name,
                                                                                                    dateTime,
                                                                                                    plotKey));
                         if (traitData == null)

@@ -77,7 +77,7 @@ namespace ELBELIA.Alta.Spatial
                 repId = (DateTime) _settings.RepetitiveIds.DisplayValue;
             }
 
-            var value = StorageAccess.CachedStorage.GetTraitData(new TraitDataKey(_trait.Name, repId, plotKey));
+            var value = StorageAccess.CachedStorage.AsMapStorage().GetTraitData(new TraitDataKey(_trait.Name, repId, plotKey));
 
             // Plots with no value keep the default style rather than an out-of-range colour.
             return value == null
@@ -93,7 +93,7 @@ namespace ELBELIA.Alta.Spatial
                 repId = (DateTime) _settings.RepetitiveIds.DisplayValue;
             }
 
-            var value = StorageAccess.CachedStorage.GetTraitData(new TraitDataKey(_trait.Name, repId, plotKey));
+            var value = StorageAccess.CachedStorage.AsMapStorage().GetTraitData(new TraitDataKey(_trait.Name, repId, plotKey));
 
             return value == null
                        ? string.Empty

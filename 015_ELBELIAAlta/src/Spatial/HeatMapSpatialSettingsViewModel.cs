@@ -47,13 +47,13 @@ namespace ELBELIA.Alta.Spatial
             // the stored value differs from the current one.
             if (e.Name.Equals(MinimumKey))
             {
-                var value = GetSavedMinimum(_trait, _storageAccess.CachedStorage);
+                var value = GetSavedMinimum(_trait, _storageAccess.CachedStorage.AsMapStorage());
                 if (Math.Abs(_minimum.Value - value) > double.Epsilon)
                     UpdateSettings();
             }
             else if (e.Name.Equals(MaximumKey))
             {
-                var value = GetSavedMaximum(_trait, _storageAccess.CachedStorage);
+                var value = GetSavedMaximum(_trait, _storageAccess.CachedStorage.AsMapStorage());
                 if (Math.Abs(_maximum.Value - value) > double.Epsilon)
                     UpdateSettings();
             }
@@ -166,7 +166,7 @@ namespace ELBELIA.Alta.Spatial
 
             if (_trait.Repetitive)
             {
-                var repIds = _storageAccess.CachedStorage.GetRepetitiveIds(_trait.Name, true);
+                var repIds = _storageAccess.CachedStorage.AsMapStorage().GetRepetitiveIds(_trait.Name, true);
 
                 _repetitiveIds = new SelectableMapSetting(Resource.RepetitiveIdentifierDisplayName,
                     _trait.Name + "-repId", repIds.Cast<object>().ToList(), () => GetSavedRepetitiveId(),
@@ -183,7 +183,7 @@ namespace ELBELIA.Alta.Spatial
             _minimum = new DecimalSpatialSetting(Resource.Minimum,
                 string.Format(Resource.Min__0_, _trait.Name),
                 _units,
-                GetSavedMinimum(_trait, _storageAccess.Storage),
+                GetSavedMinimum(_trait, _storageAccess.Storage.AsMapStorage()),
                 Validator,
                 Formatter,
                 SaveMinimumSetting);
@@ -191,7 +191,7 @@ namespace ELBELIA.Alta.Spatial
             _maximum = new DecimalSpatialSetting(Resource.Maximum,
                 string.Format(Resource.Max__0_, _trait.Name),
                 _units,
-                GetSavedMaximum(_trait, _storageAccess.Storage),
+                GetSavedMaximum(_trait, _storageAccess.Storage.AsMapStorage()),
                 Validator,
                 Formatter,
                 SaveMaximumSetting);
@@ -273,31 +273,35 @@ namespace ELBELIA.Alta.Spatial
             // Round-trip "o" format, so GetSavedRepetitiveId can parse it back exactly.
             var value = key.ToString("o", CultureInfo.CurrentCulture);
 
-            _storageAccess.Storage.SaveSetting(RepIdKey, value);
+            _storageAccess.Storage.AsMapStorage().SaveSetting(RepIdKey, value);
         }
 
         private void SaveMinimumSetting(DecimalSpatialSetting setting)
         {
             // Saved in invariant culture in device units, so it reads back the same under any user
             // culture.
-            _storageAccess.CachedStorage.SaveSetting(MinimumKey,
+            _storageAccess.CachedStorage.AsMapStorage().SaveSetting(MinimumKey,
                 Convert.ToString(setting.Value, CultureInfo.InvariantCulture));
         }
 
         private void SaveMaximumSetting(DecimalSpatialSetting setting)
         {
-            _storageAccess.CachedStorage.SaveSetting(MaximumKey,
+            _storageAccess.CachedStorage.AsMapStorage().SaveSetting(MaximumKey,
                 Convert.ToString(setting.Value, CultureInfo.InvariantCulture));
         }
 
         private object GetSavedRepetitiveId()
         {
-            return _storageAccess.CachedStorage.HasSetting(RepIdKey)
-                ? _storageAccess.CachedStorage.GetSetting(RepIdKey,
+            return _storageAccess.CachedStorage.AsMapStorage().HasSetting(RepIdKey)
+                ? _storageAccess.CachedStorage.AsMapStorage().GetSetting(RepIdKey,
                                                           val =>
                                                           DateTime.ParseExact(val, "o", CultureInfo.CurrentCulture))
                 : DateTime.Now.Date;
         }
+
+        public static double GetSavedMinimum(Trait trait, IGeoMapStorage storage) => GetSavedMinimum(trait, storage.AsMapStorage());
+
+        public static double GetSavedMaximum(Trait trait, IGeoMapStorage storage) => GetSavedMaximum(trait, storage.AsMapStorage());
 
         public static double GetSavedMinimum(Trait trait, IMapStorage storage)
         {

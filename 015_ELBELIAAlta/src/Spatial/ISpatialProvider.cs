@@ -26,5 +26,8 @@ namespace ELBELIA.Alta.Spatial
         void NotifyMapInvalidated();
 
         void NotifyPlotsInvalidated(params PlotKey[] invalidatedPlots);
+
+        /// <summary>The program's form: a provider loads what it shows before its first use.</summary>
+        Task Load() => Task.CompletedTask;
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Threading.Tasks;
 using GalaSoft.MvvmLight;
 
 namespace ELBELIA.Alta.Spatial
@@ -27,6 +28,55 @@ namespace ELBELIA.Alta.Spatial
             DisplayValue = _savedValue = _retrieveSavedOrDefault();
 
             DisplayName = displayName;
+        }
+
+        /// <summary>
+        /// The program's form: the saved value is read and written asynchronously; it is read on
+        /// first use of <see cref="SavedValue"/> or by <see cref="ResetAsync"/>.
+        /// </summary>
+        public SelectableMapSetting( string displayName,
+                                     [Localizable( false )]
+                                     string name,
+                                     List<object> selectableValues,
+                                     Func<Task<object>> retrieveSavedOrDefault,
+                                     Func<SelectableMapSetting, Task> saveAction )
+            : base( name )
+        {
+            _retrieveSavedOrDefault = () => retrieveSavedOrDefault().GetAwaiter().GetResult();
+            _retrieveSavedOrDefaultAsync = retrieveSavedOrDefault;
+            _saveAction = setting => saveAction( setting ).GetAwaiter().GetResult();
+            _saveActionAsync = saveAction;
+
+            SelectableValues = selectableValues;
+
+            DisplayName = displayName;
+        }
+
+        private readonly Func<Task<object>> _retrieveSavedOrDefaultAsync;
+        private readonly Func<SelectableMapSetting, Task> _saveActionAsync;
+
+        public override async Task ResetAsync()
+        {
+            if ( _retrieveSavedOrDefaultAsync == null )
+            {
+                await base.ResetAsync();
+                return;
+            }
+
+            DisplayValue = _savedValue = await _retrieveSavedOrDefaultAsync();
+        }
+
+        public override async Task SaveAsync()
+        {
+            if ( _saveActionAsync == null || HasError || SavedValue == DisplayValue )
+            {
+                await base.SaveAsync();
+                return;
+            }
+
+            _savedValue = DisplayValue;
+            await _saveActionAsync( this );
+            NotifySaved();
         }
 
         private readonly Action<SelectableMapSetting> _saveAction;

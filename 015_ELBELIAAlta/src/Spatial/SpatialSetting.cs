@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using GalaSoft.MvvmLight;
@@ -104,6 +105,20 @@ namespace ELBELIA.Alta.Spatial
 
         protected abstract bool SaveSetting();
         public abstract void Reset();
+
+        /// <summary>The program's form of <see cref="Save"/>, for settings stored asynchronously.</summary>
+        public virtual Task SaveAsync()
+        {
+            Save();
+            return Task.CompletedTask;
+        }
+
+        /// <summary>The program's form of <see cref="Reset"/>, for settings read asynchronously.</summary>
+        public virtual Task ResetAsync()
+        {
+            Reset();
+            return Task.CompletedTask;
+        }
 
         public event EventHandler Saved;
 

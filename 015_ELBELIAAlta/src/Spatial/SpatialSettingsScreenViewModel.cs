@@ -29,7 +29,7 @@ namespace ELBELIA.Alta.Spatial
 
         public IList<SpatialSetting> Settings => _settings;
 
-        public event EventHandler SettingsChanged;
+        public event EventHandler<AsyncEventArgs> SettingsChanged;
 
         public virtual bool CanSelectOk() => Settings.All(setting => !setting.HasError);
 
@@ -40,18 +40,16 @@ namespace ELBELIA.Alta.Spatial
             _settings.AddRange(settings.Where(setting => !_settings.Contains(setting)));
         }
 
-        protected Task ResetSettings()
+        protected async Task ResetSettings()
         {
-            foreach (var setting in _settings) setting.Reset();
-            return Task.CompletedTask;
+            foreach (var setting in _settings) await setting.ResetAsync().ConfigureAwait(false);
         }
 
-        public virtual Task Ok()
+        public virtual async Task Ok()
         {
             // If a save throws, later settings are not saved and listeners are not told.
-            foreach (var setting in _settings) setting.Save();
-            SettingsChanged?.Invoke(this, EventArgs.Empty);
-            return Task.CompletedTask;
+            foreach (var setting in _settings) await setting.SaveAsync().ConfigureAwait(false);
+            await SettingsChanged.InvokeAsync(this).ConfigureAwait(false);
         }
     }
 }

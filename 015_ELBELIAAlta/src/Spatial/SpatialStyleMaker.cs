@@ -130,7 +130,7 @@ namespace ELBELIA.Alta.Spatial {
 			#region Get Plot Style
 
 			var plotStyle = PlotStyle.None;
-			var plot = storageManager.CachedStorage.GetPlot(plotKey);
+			var plot = storageManager.CachedStorage.AsMapStorage().GetPlot(plotKey);
 
 			// In four-row maps every even-numbered plot row is a filler, whether or not a plot
 			// record exists; row 0 counts as even.
@@ -141,17 +141,17 @@ namespace ELBELIA.Alta.Spatial {
 			// With no plot record only observations and quick notes are checked; weighing data is
 			// looked up for existing plots only.
 			if (plot == null) {
-				if (storageManager.CachedStorage.HasCustomTraitData(plotKey)) {
+				if (storageManager.CachedStorage.AsMapStorage().HasCustomTraitData(plotKey)) {
 					plotStyle |= PlotStyle.HasCombineObservations;
 				} else if (searchRepetitiveTraits) {
 					// The dated overload with today's date is only tried when the plain lookup
 					// finds nothing, so the repeat search adds flags but never removes them.
-					if (storageManager.CachedStorage.HasCustomTraitData(plotKey, System.DateTime.Today)) {
+					if (storageManager.CachedStorage.AsMapStorage().HasCustomTraitData(plotKey, System.DateTime.Today)) {
 						plotStyle |= PlotStyle.HasCombineObservations;
 					}
 				}
 
-				if (storageManager.CachedStorage.HasQuickNote(plotKey)) {
+				if (storageManager.CachedStorage.AsMapStorage().HasQuickNote(plotKey)) {
 					plotStyle |= PlotStyle.HasQuickNoteData;
 				}
 
@@ -173,25 +173,25 @@ namespace ELBELIA.Alta.Spatial {
 			}
 
 
-			if (storageManager.CachedStorage.HasAnyGrainGageData(plotKey)) {
+			if (storageManager.CachedStorage.AsMapStorage().HasAnyGrainGageData(plotKey)) {
 				plotStyle |= PlotStyle.HasGrainGageData;
 			} else if (searchRepetitiveDatasources) {
 				// Uses DateTime.Now.Date, which is the same day as DateTime.Today used for
 				// observations.
-				if (storageManager.CachedStorage.HasAnyGrainGageData(plotKey, System.DateTime.Now.Date)) {
+				if (storageManager.CachedStorage.AsMapStorage().HasAnyGrainGageData(plotKey, System.DateTime.Now.Date)) {
 					plotStyle |= PlotStyle.HasGrainGageData;
 				}
 			}
 
-			if (storageManager.CachedStorage.HasCustomTraitData(plotKey)) {
+			if (storageManager.CachedStorage.AsMapStorage().HasCustomTraitData(plotKey)) {
 				plotStyle |= PlotStyle.HasCombineObservations;
 			} else if (searchRepetitiveTraits) {
-				if (storageManager.CachedStorage.HasCustomTraitData(plotKey, System.DateTime.Today)) {
+				if (storageManager.CachedStorage.AsMapStorage().HasCustomTraitData(plotKey, System.DateTime.Today)) {
 					plotStyle |= PlotStyle.HasCombineObservations;
 				}
 			}
 
-			if (storageManager.CachedStorage.HasQuickNote(plotKey)) {
+			if (storageManager.CachedStorage.AsMapStorage().HasQuickNote(plotKey)) {
 				plotStyle |= PlotStyle.HasQuickNoteData;
 			}
 			#endregion

@@ -42,7 +42,7 @@ namespace ELBELIA.Alta.ViewModels
             // System storage raises only saves, so only the map side needs a delete handler.
             _systemStorage.TraitSaved += OnTraitSaved;
 
-            Traits = CombineTraits(_mapStorage.CachedStorage, _systemStorage);
+            Traits = CombineTraits(_mapStorage.CachedStorage.AsMapStorage(), _systemStorage);
             SelectedTraits = new List<Trait>();
         }
 
@@ -123,7 +123,7 @@ namespace ELBELIA.Alta.ViewModels
         /// </summary>
         public void Refresh()
         {
-            Traits = CombineTraits(_mapStorage.CachedStorage, _systemStorage);
+            Traits = CombineTraits(_mapStorage.CachedStorage.AsMapStorage(), _systemStorage);
             if (SelectedTrait != null && !Traits.Contains(SelectedTrait))
             {
                 SelectedTrait = null;
@@ -154,7 +154,7 @@ namespace ELBELIA.Alta.ViewModels
                       new List<Trait>();
 
             // If a map trait was filtered out, a system trait of the same name can still appear.
-            foreach (var trait in systemStorage.GetAllTraits().Where(trait => mapTraits.All(t => t.Name != trait.Name)))
+            foreach (var trait in systemStorage.GetAllTraits().Result.Where(trait => mapTraits.All(t => t.Name != trait.Name)))
             {
                 mapTraits.Add(trait);
             }

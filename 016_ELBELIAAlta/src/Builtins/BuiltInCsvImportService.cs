@@ -3,7 +3,6 @@ using ELBELIA.Alta.ViewModels;
 using ELBELIA.Alta.ViewModels.Maps;
 using ELBELIA.Alta.ViewModels.Setup;
 using ELBELIA.Devices;
-using DorneBex.Core.Extensions;
 using DorneBex.Core.IO;
 using DorneBex.Mvvm;
 using DorneBex.Mvvm.Notification;
@@ -12,7 +11,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Threading.Tasks;
-using ELBELIA.Plugins.Services;
+using FileFilter = ELBELIA.Plugins.Services.FileFilter;
 
 namespace ELBELIA.Alta.Builtins;
 

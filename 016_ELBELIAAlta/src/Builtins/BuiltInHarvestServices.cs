@@ -1,6 +1,5 @@
 using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.Plugins;
-using ELBELIA.Alta.ViewModels.Collectors;
 using ELBELIA.Alta.ViewModels;
 using ELBELIA.Alta.Views;
 using ELBELIA.Devices.DeviceProperties;
@@ -11,6 +10,7 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using ELBELIA.Plugins.Hosting;
 using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Builtins;
@@ -22,14 +22,14 @@ namespace ELBELIA.Alta.Builtins;
 public class BuiltInHarvestServices : IHarvestService
 {
     private readonly ILoggerFactory _loggerFactory;
-    private readonly IViewFactory _viewFactory;
-    private readonly IViewModelLocator _viewModelLocator;
+    private readonly DorneBex.Mvvm.IViewFactory _viewFactory;
+    private readonly DorneBex.Mvvm.IViewModelLocator _viewModelLocator;
     private readonly IPluginRegistryServiceFacade<IDiagnosticsProvider> _diagnosticProvidersFacade;
     private List<HarvestButton>? _harvestButtons;
 
     public BuiltInHarvestServices(
-        IViewFactory viewFactory,
-        IViewModelLocator viewModelLocator,
+        DorneBex.Mvvm.IViewFactory viewFactory,
+        DorneBex.Mvvm.IViewModelLocator viewModelLocator,
         IPluginRegistryServiceFacade<IDiagnosticsProvider> diagnosticProvidersFacade,
         ILoggerFactory loggerFactory)
     {
@@ -83,6 +83,12 @@ public class BuiltInHarvestServices : IHarvestService
         DisposeButtons();
         return Task.CompletedTask;
     }
+
+    // The harvest screen calls the plugin form of IHarvestService.
+    void IHarvestService.OnEnterHarvest(IPluginHost pluginHost, IHarvestScreenManager manager, IApplicationServiceProvider serviceProvider) =>
+        OnEnterHarvest(new HarvestConfiguration(pluginHost.NavigationOrder)).GetAwaiter().GetResult();
+
+    void IHarvestService.OnExitHarvest() => OnExitHarvest().GetAwaiter().GetResult();
 
     /// <summary>
     /// Disposes every button and clears the list, so calling it twice or before any harvest does

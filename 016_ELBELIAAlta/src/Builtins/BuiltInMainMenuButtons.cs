@@ -17,7 +17,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using ELBELIA.Alta.ViewModels;
-using ELBELIA.Alta.Views.Menu;
 using DorneBex.Wpf;
 using ELBELIA.Plugins.Services;
 

@@ -12,6 +12,7 @@ using ELBELIA.Plugins.Listeners;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using ELBELIA.Plugins.Services;
+using IMapImportServiceProvider = ELBELIA.Alta.Plugins.IMapImportServiceProvider;
 
 namespace ELBELIA.Alta.Builtins;
 

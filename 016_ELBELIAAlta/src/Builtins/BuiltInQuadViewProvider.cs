@@ -9,6 +9,7 @@ using ELBELIA.Alta.ViewModels.NoteTaking;
 using ELBELIA.Alta.ViewModels.Spatial;
 using ELBELIA.Alta.Views;
 using DorneBex.Wpf;
+using ButtonIcons = DorneBex.Wpf.ButtonIcons;
 using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Builtins;

@@ -11,6 +11,8 @@ using ELBELIA.Alta.Plugins; // For IPluginAccessor
 using ELBELIA.Devices; // For ISessionDataProvider, IPlotCollector
 using Newtonsoft.Json; // For JSON serialization of session data
 using Microsoft.Extensions.Logging;
+using AsyncAwaitBestPractices;
+using ELBELIA.Plugins.Hosting;
 using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.Builtins
@@ -251,6 +253,12 @@ namespace ELBELIA.Alta.Builtins
 		{
 			return Task.CompletedTask;
 		}
+
+		// The harvest screen calls the plugin form of IHarvestService.
+		void IHarvestService.OnEnterHarvest( IPluginHost pluginHost, IHarvestScreenManager manager, IApplicationServiceProvider serviceProvider ) =>
+			OnEnterHarvest( new HarvestConfiguration( pluginHost.NavigationOrder ) ).SafeFireAndForget();
+
+		void IHarvestService.OnExitHarvest() => OnExitHarvest().SafeFireAndForget();
 
 		/// <summary>
 		/// Gets the property that represents the session ID.

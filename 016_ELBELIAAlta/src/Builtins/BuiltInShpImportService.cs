@@ -3,7 +3,7 @@ using ELBELIA.Alta.ViewModels;
 using ELBELIA.Alta.ViewModels.Maps;
 using DorneBex.Core.IO;
 using Microsoft.Extensions.Logging;
-using ELBELIA.Plugins.Services;
+using FileFilter = ELBELIA.Plugins.Services.FileFilter;
 
 namespace ELBELIA.Alta.Builtins;
 

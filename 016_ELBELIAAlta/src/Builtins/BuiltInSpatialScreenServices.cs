@@ -2,6 +2,7 @@ using AsyncAwaitBestPractices;
 using Dapplo.Microsoft.Extensions.Hosting.Wpf;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Navigation;
+using ELBELIA.Alta.NoteTaking;
 using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.Spatial;
 using ELBELIA.Alta.Storage.Map;

@@ -1,13 +1,14 @@
-using ELBELIA.Alta.Gnss;
 using ELBELIA.Alta.Harvest;
 using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.Plugins;
+using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Devices;
 using ELBELIA.Devices.DeviceProperties;
 using DorneBex.Mvvm;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using ELBELIA.Plugins.Services;
 
@@ -114,11 +115,30 @@ public class BuiltinHarvestSetup : IHarvestSetup
         return Task.FromResult<IReadOnlyList<IHarvestSetupViewProvider>>(screens);
     }
 
+    // The older callers and 007's interface take the synchronous store and the service provider.
+    IList<IHarvestSetupViewProvider> IHarvestSetup.GetHarvestSetupScreens(IMapSettingStore mapSettingStore, HarvestSetupPayload payload,
+        IApplicationServiceProvider applicationServiceProvider) =>
+        GetHarvestSetupScreens(AsGeoMapStorage(mapSettingStore), payload, applicationServiceProvider.GetService<IViewFactory>(),
+            applicationServiceProvider.GetService<IViewModelLocator>(), applicationServiceProvider.GetService<ILoggerFactory>()).GetAwaiter().GetResult().ToList();
+
+    bool IHarvestSetup.CanResume(IMapSettingStore mapSettingStore, HarvestSetupPayload payload, out string failMessage)
+    {
+        var state = GetResumeState(AsGeoMapStorage(mapSettingStore), payload).GetAwaiter().GetResult();
+        failMessage = state.Error;
+        return state.CanResume;
+    }
+
+    void IHarvestSetup.ConfigureHarvest(IMapSettingStore mapSettingStore, HarvestSetupPayload payload, Action<string> messageNotifier) =>
+        ConfigureHarvest(AsGeoMapStorage(mapSettingStore), payload, messageNotifier).GetAwaiter().GetResult();
+
+    private static IGeoMapStorage AsGeoMapStorage(IMapSettingStore mapSettingStore) =>
+        mapSettingStore as IGeoMapStorage ?? new GeoMapStorageAdapter((IMapStorage)mapSettingStore, default);
+
     /// <summary>
     /// On success, writes the resolved mode into the payload and saves it again, so a missing
     /// setting is stored after the first resume.
     /// </summary>
-    private async Task<HarvestResumeState> TryLoadCollectionMode(IMapSettingStore mapSettingStore, HarvestSetupPayload payload)
+    private async Task<HarvestResumeState> TryLoadCollectionMode(IGeoMapStorage mapSettingStore, HarvestSetupPayload payload)
     {
         if (!payload.PlotCollector.CanCollectInMode(CollectionMode.Advanced)
             && !payload.PlotCollector.CanCollectInMode(CollectionMode.Legacy))

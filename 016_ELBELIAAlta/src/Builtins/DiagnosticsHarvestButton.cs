@@ -9,7 +9,6 @@ using DorneBex.Core;
 using DorneBex.Mvvm;
 using DorneBex.Mvvm.Notification;
 using DorneBex.Mvvm.ViewModel;
-using DorneBex.Mvvm.ViewModel.Events;
 using DorneBex.Wpf;
 using Microsoft.Extensions.Logging;
 using System;

@@ -6,6 +6,7 @@ using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Alta.ViewModels;
+using ELBELIA.Alta.ViewModels.Helpers;
 using ELBELIA.Alta.ViewModels.Maps;
 using ELBELIA.Alta.ViewModels.Setup;
 using ELBELIA.Alta.Storage.System;

@@ -1,7 +1,6 @@
 using ELBELIA.Alta.Cloud;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Properties;
-using ELBELIA.Alta.Services;
 using ELBELIA.Alta.Storage;
 using ELBELIA.Alta.Storage.DataSync;
 using ELBELIA.Alta.Storage.System;
@@ -26,7 +25,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using Microsoft.Extensions.Logging.Abstractions;
-using ELBELIA.Alta.Services.Enums;
 
 namespace ELBELIA.Alta.Builtins
 {
@@ -82,6 +80,30 @@ namespace ELBELIA.Alta.Builtins
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// Imports a project file that arrives as a stream (a shared or dropped file): it is copied
+        /// to a temporary folder under its own name and imported from there.
+        /// </summary>
+        public async Task<MapProjectIdentifier?> ImportMapProjectFromStream(string fileName, Stream stream, IProgressNotifier progressNotifier)
+        {
+            ArgumentNullException.ThrowIfNull(stream);
+            var folder = new DirectoryPath(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).Touch();
+            try
+            {
+                var filePath = folder.CombineWithFilePath(Path.GetFileName(fileName));
+                await using (var file = new FileStream(filePath, FileMode.CreateNew, FileAccess.Write))
+                {
+                    await stream.CopyToAsync(file, progressNotifier.CancellationToken).ConfigureAwait(false);
+                }
+
+                return await ImportProjectFromFile(filePath, progressNotifier).ConfigureAwait(false);
+            }
+            finally
+            {
+                folder.DeleteRecursive();
+            }
         }
 
         public async Task<MapProjectIdentifier?> ImportProjectToCloud(LocalStorageInfo info, IProgressNotifier progressNotifier)

@@ -1,4 +1,3 @@
-using ELBELIA.Alta.ApplicationViews;
 using ELBELIA.Alta.Core;
 using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.Plugins;

@@ -14,7 +14,7 @@ namespace ELBELIA.Alta.Builtins;
 [Injectable(InjectAs.Transient)]
 public class QuadScreenButton : HarvestScreenButton<QuadScreen, ViewModels.QuadScreenViewModel>
 {
-	public QuadScreenButton(IViewFactory viewFactory, IViewModelLocator viewModelLocator, ILoggerFactory loggerFactory)
+	public QuadScreenButton(DorneBex.Mvvm.IViewFactory viewFactory, DorneBex.Mvvm.IViewModelLocator viewModelLocator, ILoggerFactory loggerFactory)
 		: base("Quad", 10, DorneBex.Wpf.ButtonIcons.QuadScreen, viewFactory, viewModelLocator, loggerFactory)
 	{
 		IsRightClickable = true;

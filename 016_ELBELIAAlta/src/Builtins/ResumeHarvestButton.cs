@@ -4,6 +4,7 @@ using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Alta.Storage;
+using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.Storage.System;
 using ELBELIA.Alta.ViewModels;
 using ELBELIA.Alta.ViewModels.Setup;
@@ -151,7 +152,7 @@ public partial class ResumeHarvestButton : MainMenuButton
 	[RelayCommand(CanExecute = nameof(CanResumeHarvest))]
 	private async Task Resume()
 	{
-		var availableFreeSpace = ViewModels.StorageHelper.GetAvailableFreeSpace();
+		var availableFreeSpace = ViewModels.Helpers.StorageHelper.GetAvailableFreeSpace();
 		var minimumFreeSpace = ViewModels.Setup.LowDiskSpaceSettingsViewModel.GetMinimumFreeDiskSpaceBytes(_settings);
 
 		// Below the minimum free space the harvest is refused; between minimum and recommended it
@@ -159,7 +160,7 @@ public partial class ResumeHarvestButton : MainMenuButton
 		if (availableFreeSpace <= minimumFreeSpace)
 		{
 			var freeSpaceInBytes =
-				ViewModels.StorageHelper.GetBytesReadable(minimumFreeSpace);
+				ViewModels.Helpers.StorageHelper.GetBytesReadable(minimumFreeSpace);
 			var errorMessage = string
 				.Format(Resource.HardDriveDangerouslyFullHarvestNotAvailable__0__, freeSpaceInBytes);
 
@@ -174,7 +175,7 @@ public partial class ResumeHarvestButton : MainMenuButton
 		if (availableFreeSpace <= recommendedFreeSpace)
 		{
 			var freeSpaceInBytes =
-				ViewModels.StorageHelper.GetBytesReadable(recommendedFreeSpace);
+				ViewModels.Helpers.StorageHelper.GetBytesReadable(recommendedFreeSpace);
 			var errorMessage = string
 				.Format(Resource.LimitedHardDriveSpace__0__, freeSpaceInBytes);
 
@@ -225,6 +226,26 @@ public partial class ResumeHarvestButton : MainMenuButton
 			await UserNotification.ShowError(errorMessage,
 				Resource.MainMenuViewModel_ShowUnableToResumeHarvestMessage_Unable_to_resume_);
 		}
+	}
+
+	/// <summary>
+	/// Reads the last executed navigation of the map to resume; without one, NavigationData stays
+	/// null and the button hidden.
+	/// </summary>
+	private async Task UpdateNavigationData()
+	{
+		var mapToResume = MapToResume;
+		if (mapToResume is null)
+			return;
+
+		using var access = await _mapProjectManager.OpenMapProject(mapToResume.MapIdentifier, mapToResume.SubMapIdentifier ?? SubMapIdentifier.None);
+		_context = access.MapContext;
+		if (HarvestRestarter.FindLastExecutedNavigation(_pluginAccessor.Plugins, access.Storage.AsMapStorage(), out var navigationService, out var lastExecuted, showErrors: false))
+		{
+			NavigationData = navigationService.DeserializeNavigationData(lastExecuted.SerializedNavigationData);
+		}
+
+		_fetchedNavigationData = true;
 	}
 
 	/// <summary>

@@ -1,6 +1,8 @@
 using DorneBex.Core;
 using DorneBex.Mvvm.Notification;
+using DorneBex.Mvvm.ViewModel;
 using ELBELIA.Alta.Plugins;
+using ELBELIA.Alta.Properties;
 using ELBELIA.Devices;
 using ELBELIA.Plugins.Hosting;
 using ELBELIA.Plugins.Listeners;
@@ -102,9 +104,9 @@ public sealed partial class DeviceConnectionListener : IDisposable, IDeviceConne
         DeviceDisabled?.Invoke(args.Enableable, args);
     }
 
-    private void RaiseHalted(HaltedEventArgs args)
+    private void RaiseHalted(object? device, HaltedEventArgs args)
     {
-        DeviceHalted?.Invoke(args.Device, args);
+        DeviceHalted?.Invoke(device, args);
     }
 
     private void RaiseResumed(IDevice device)
@@ -219,6 +221,14 @@ public sealed partial class DeviceConnectionListener : IDisposable, IDeviceConne
         }
 
         RaiseConnected(e);
+    }
+
+    /// <summary>
+    /// A halt is passed on with the halting device as sender.
+    /// </summary>
+    private void WhenDeviceHalts(object? sender, HaltedEventArgs e)
+    {
+        RaiseHalted(sender, e);
     }
 
     private void WhenDeviceResumes(object? sender, EventArgs e)

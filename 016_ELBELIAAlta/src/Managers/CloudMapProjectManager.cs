@@ -1,8 +1,6 @@
 using ELBELIA.Alta.Cloud;
-using ELBELIA.Alta.Cloud.Proxies;
 using ELBELIA.Alta.Managers;
 using ELBELIA.Alta.Storage;
-using ELBELIA.Alta.Storage.DataSync.Abstraction;
 using DorneBex.Core;
 using DorneBex.DataSync;
 using Microsoft.Datasync.Client;

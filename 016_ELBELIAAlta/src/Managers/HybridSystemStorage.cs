@@ -177,7 +177,7 @@ public sealed class HybridSystemStorage : ISystemStorage, IDisposable
 		return await DataSyncSystemStorage.GetMap(mapProjectIdentifier);
 	}
 
-	private ValueTask RaiseCurrentMapChanged() => _eventManager.InvokeAsync(this, nameof(CurrentMapChanged));
+	private ValueTask RaiseCurrentMapChanged() => new(_eventManager.InvokeAsync(this, nameof(CurrentMapChanged), new AsyncEventArgs()));
 
 	/// <inheritdoc/>
 	public Task<IReadOnlyList<Trait>> GetAllTraits() => DataSyncSystemStorage.GetAllTraits();

@@ -1,7 +1,6 @@
 using AsyncAwaitBestPractices;
 using DorneBex.Core.IO;
-using DorneBex.Data.Extensions;
-using DorneBex.Data.SqlCe;
+using JS.Common.Data.SqlCe;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Storage;
 using ELBELIA.Alta.Storage.Map;
@@ -78,52 +77,55 @@ public sealed class LegacySystemStorage : ISystemStorage
 
     public Task DeleteMap(MapProjectIdentifier mapProjectIdentifier)
     {
-        return AccessStorage(s => s.DeleteMap(mapProjectIdentifier));
+        return AccessStorage(s => Run(() => s.DeleteMap(mapProjectIdentifier.Name)));
     }
 
     public Task DeleteTrait(string traitName)
     {
-        return AccessStorage(s => s.DeleteTrait(traitName));
+        return AccessStorage(s => Run(() => s.DeleteTrait(traitName)));
     }
 
     public Task<ActiveMapInfo> GetActiveMapInfo()
     {
-        return AccessStorage(s => s.GetActiveMapInfo());
+        return AccessStorage(s => Task.FromResult(s.GetActiveMapInfo()));
     }
 
-    public Task<IReadOnlyList<SystemMapInfo>> GetAllMaps()
+    public async IAsyncEnumerable<SystemMapInfo> GetAllMaps()
     {
-        return AccessStorage(s => s.GetAllMaps());
+        foreach (var map in await AccessStorage(s => Task.FromResult(s.GetAllMaps())))
+        {
+            yield return map;
+        }
     }
 
     public Task SaveMap(SystemMapInfo mapInfo)
     {
-        return AccessStorage(s => s.SaveMap(mapInfo));
+        return AccessStorage(s => Run(() => s.SaveMap(mapInfo)));
     }
 
     public Task<IReadOnlyList<Trait>> GetAllTraits()
     {
-        return AccessStorage(s => s.GetAllTraits());
+        return AccessStorage(s => Task.FromResult<IReadOnlyList<Trait>>(s.GetAllTraits()));
     }
 
     public Task<SystemMapInfo> GetMap(MapProjectIdentifier mapProjectIdentifier)
     {
-        return AccessStorage(s => s.GetMap(mapProjectIdentifier));
+        return AccessStorage(s => Task.FromResult(s.GetMap(mapProjectIdentifier.Name)));
     }
 
     public Task<Trait> GetTrait(string traitName)
     {
-        return AccessStorage(s => s.GetTrait(traitName));
+        return AccessStorage(s => Task.FromResult(s.GetTrait(traitName)));
     }
 
     public Task SaveTrait(Trait trait)
     {
-        return AccessStorage(s => s.SaveTrait(trait));
+        return AccessStorage(s => Run(() => s.SaveTrait(trait)));
     }
 
     public Task SetCurrentMap(MapProjectIdentifier mapProjectIdentifier, SubMapIdentifier subMapName)
     {
-        return AccessStorage(s => s.SetCurrentMap(mapProjectIdentifier, subMapName));
+        return AccessStorage(s => Run(() => s.SetCurrentMap(mapProjectIdentifier?.Name, subMapName?.Value)));
     }
 
     public event EventHandler<TraitSavedEventArgs> TraitSaved
@@ -143,7 +145,8 @@ public sealed class LegacySystemStorage : ISystemStorage
     /// </summary>
     public DateTime? GetModifiedTime(MapProjectIdentifier mapProjectIdentifier)
     {
-        return _lazyStorage.Value.GetModifiedTime(mapProjectIdentifier);
+        var path = _lazyStorage.Value.GetMap(mapProjectIdentifier.Name)?.Path;
+        return string.IsNullOrEmpty(path) || !global::System.IO.File.Exists(path) ? null : global::System.IO.File.GetLastWriteTime(path);
     }
 
     private async Task<T> AccessStorage<T>(Func<SqlCeSystemDatabase, Task<T>> action)
@@ -161,6 +164,13 @@ public sealed class LegacySystemStorage : ISystemStorage
         }
 
         await action(_lazyStorage.Value);
+    }
+
+    // The older store works at once; its work is handed back as a finished task.
+    private static Task Run(Action action)
+    {
+        action();
+        return Task.CompletedTask;
     }
 
     private void WhenTraitSaved(object sender, TraitSavedEventArgs e)

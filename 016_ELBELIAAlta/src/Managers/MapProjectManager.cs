@@ -3,6 +3,7 @@ using System.IO;
 using System.Reactive.Disposables;
 using AsyncAwaitBestPractices;
 using Dapplo.Microsoft.Extensions.Hosting.Wpf;
+using CommunityToolkit.Mvvm.Messaging;
 using DorneBex.Core;
 using DorneBex.Core.IO;
 using DorneBex.DataSync;
@@ -19,7 +20,6 @@ using DorneBex.WebApi.Shared.Models.Enums;
 using Microsoft.Extensions.Logging;
 using Polly;
 using ELBELIA.Alta.Cloud;
-using ELBELIA.Alta.Gnss;
 using ELBELIA.Alta.Licensing;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Properties;
@@ -529,8 +529,8 @@ public sealed partial class MapProjectManager : IMapProjectManager, IDisposable,
             await message.WaitForCompletion().ConfigureAwait(false);
             // The sequence-number bundle is copied from the open map and the same copy is sent
             // with every role update.
-            var map = await MapFactoryAccess.OpenMap(mapProjectIdentifier);
-            var mapBundle = new Dictionary<Guid, long>(map.MapInfo.SequenceNumberBundle);
+            using var map = await OpenMapProject(mapProjectIdentifier, SubMapIdentifier.None).ConfigureAwait(false);
+            var mapBundle = new Dictionary<Guid, long>((await map.Storage.GetMapInfo().ConfigureAwait(false)).SequenceNumberBundle);
             foreach (var user in users)
             {
                 await _cloudProjectManager.UpdateUserRoleAsync(mapProjectIdentifier.Id, user.UserId,
@@ -905,6 +905,8 @@ public sealed partial class MapProjectManager : IMapProjectManager, IDisposable,
 
         public bool IsLoaded => _decoratee.IsLoaded;
 
+        public bool IsDisposed => _decoratee.IsDisposed;
+
         public IGeoMapStorage CachedStorage => _decoratee.CachedStorage;
 
         public IMapDataExtractor DataExtractor => _decoratee.DataExtractor;
@@ -1066,7 +1068,7 @@ public sealed partial class MapProjectManager : IMapProjectManager, IDisposable,
                 return;
             }
             // This will result in a decrement happening after the object is removed. This is OK since decrementing to a disposed object doesn't have any negative effect
-            _instances.TryRemove(mapProjectIdentifier);
+            _instances.Remove(mapProjectIdentifier);
             // The shared storage is closed even if proxies are still held elsewhere. Those proxies
             // then point at a disposed storage.
             await instance.TryDisposeAsync();

@@ -1,5 +1,6 @@
 using JS.Common.Licensing;
 using ELBELIA.Plugins;
+using Platform = DorneBex.Licensing.Platform;
 
 namespace ELBELIA.Alta.Managers
 {
@@ -13,7 +14,7 @@ namespace ELBELIA.Alta.Managers
                 var provision = GetActiveLicenseProvision();
 
                 if (provision != null)
-                    return provision.LicensePlatform;
+                    return (Platform)provision.LicensePlatform;
             }
 
             return MelbevoPlatform.MelbevoNoteTaking;

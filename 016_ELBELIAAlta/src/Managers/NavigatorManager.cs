@@ -74,7 +74,7 @@ public sealed partial class NavigatorManager : IDisposable, INavigatorActivator,
         }
         _navigatorWrapper.UnloadNavigator();
 
-        ActiveNavigationService?.Dispose();
+        (ActiveNavigationService as IDisposable)?.Dispose();
         ActiveNavigationData = null;
         ActiveNavigationService = null;
     }

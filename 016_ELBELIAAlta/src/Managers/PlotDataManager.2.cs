@@ -4,10 +4,8 @@ using System.Collections.Immutable;
 using System.Linq;
 using System.Reactive.Concurrency;
 using System.Runtime.ExceptionServices;
-using System.Security.AccessControl;
 using System.Threading;
 using System.Threading.Tasks;
-using ELBELIA.Alta.Exceptions;
 using DorneBex.Core;
 using ELBELIA.Alta.Logging;
 using ELBELIA.Alta.Navigation;
@@ -217,7 +215,7 @@ public sealed partial class PlotDataManager : IDisposable, IPlotDataStorage, IPl
     /// measurer is skipped in this loop and read by GatherGrainGagePlotData instead, which adds to
     /// the same builder.
     /// </summary>
-    private async ValueTask<PlotData> GatherDevicePlotData(IPlotCollector plotCollector, IReadOnlyList<IDevice> allEnabledDevices, ImmutableList<DataSourcePlotValue>.Builder additionalDataBuilder, PlotKey plotKey, CollectionEventArgs args)
+    private async ValueTask<PlotData> GatherDevicePlotData(IPlotCollector plotCollector, IList<IDevice> allEnabledDevices, ImmutableList<DataSourcePlotValue>.Builder additionalDataBuilder, PlotKey plotKey, CollectionEventArgs args)
     {
         // Get namespaced values from each datasource on each device
         var collector = plotCollector as IGrainMeasurer;
@@ -389,11 +387,11 @@ public sealed partial class PlotDataManager : IDisposable, IPlotDataStorage, IPl
     /// Each dependency failure is added to errors and the loop continues, so one bad dependency
     /// does not stop the others.
     /// </summary>
-    private async Task SaveCycleDependencies(IMapStorage storage, CycleValue cycleValue, PlotKey plotKey, int cycleNumber, List<MapSaveError> errors)
+    private async Task SaveCycleDependencies(IGeoMapStorage storage, CycleValue cycleValue, PlotKey plotKey, int cycleNumber, List<MapSaveError> errors)
     {
         foreach (var depValue in cycleValue.DependencyValues)
         {
-            await SaveCycleDependencyData(storage, depValue.Value.Property, depValue.Value.Value, plotKey, cycleNumber, errors).ConfigureAwait(false);
+            await SaveCycleDependencyData(storage, depValue.Key, depValue.Value, plotKey, cycleNumber, errors).ConfigureAwait(false);
         }
     }
 
@@ -422,7 +420,7 @@ public sealed partial class PlotDataManager : IDisposable, IPlotDataStorage, IPl
         }
     }
 
-    private async Task SaveCycleDependencyData(IMapStorage storage, IDeviceProperty property, object propertyValue, PlotKey plotKey, int cycleNumber, List<MapSaveError> errors)
+    private async Task SaveCycleDependencyData(IGeoMapStorage storage, IDeviceProperty property, object propertyValue, PlotKey plotKey, int cycleNumber, List<MapSaveError> errors)
     {
         try
         {

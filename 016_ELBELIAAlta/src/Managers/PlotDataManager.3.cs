@@ -3,20 +3,14 @@ using System.Runtime.ExceptionServices;
 
 using DotNext.Diagnostics;
 
-using ELBELIA.Alta.Collections;
-using ELBELIA.Alta.Core;
 using ELBELIA.Devices;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Alta.Logging;
-using ELBELIA.Alta.Logging.Abstractions;
 using ELBELIA.Alta.Managers;
 using ELBELIA.Alta.Map;
-using ELBELIA.Alta.Navigation.Pathfinding;
-using ELBELIA.Alta.Navigation.Pathfinding.Constraints;
 using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Alta.Storage;
-using ELBELIA.Alta.Storage.Abstractions;
 using ELBELIA.Alta.Storage.Map;
 
 using DorneBex.Core;
@@ -104,7 +98,7 @@ public sealed partial class PlotDataManager : IPlotDataStorage, IPlotDataPersist
     ///     Gathers the <see cref="PlotValue" /> value into the map storage
     /// </summary>
     private async ValueTask SavePlotValue(
-        IMapStorage storage,
+        IGeoMapStorage storage,
         PlotValue plotValue,
         PlotKey plotKey,
         List<MapSaveError> errors)
@@ -131,7 +125,7 @@ public sealed partial class PlotDataManager : IPlotDataStorage, IPlotDataPersist
     ///     Gathers the <see cref="PlotValue" /> dependencies into the map storage
     /// </summary>
     private async ValueTask SavePlotDependencies(
-        IMapStorage storage,
+        IGeoMapStorage storage,
         PlotValue plotValue,
         PlotKey plotKey,
         List<MapSaveError> errors)
@@ -143,8 +137,8 @@ public sealed partial class PlotDataManager : IPlotDataStorage, IPlotDataPersist
             // dependency does not stop the rest from being written.
             await SavePlotDependencyData(
                     storage,
-                    dependencyPair.Value.Property,
-                    dependencyPair.Value.Value,
+                    dependencyPair.Key,
+                    dependencyPair.Value,
                     plotKey,
                     errors)
                 .ConfigureAwait(false);
@@ -155,7 +149,7 @@ public sealed partial class PlotDataManager : IPlotDataStorage, IPlotDataPersist
     ///     Writes the <see cref="PlotValue" /> values to the map storage for data sources with traits
     /// </summary>
     private async ValueTask SavePlotDataSourceData(
-        IMapStorage storage,
+        IGeoMapStorage storage,
         IDeviceProperty property,
         object? propertyValue,
         PlotKey plotKey,
@@ -196,7 +190,7 @@ public sealed partial class PlotDataManager : IPlotDataStorage, IPlotDataPersist
     ///     Writes the <see cref="PlotValue" /> values to the map storage for data dependencies with traits
     /// </summary>
     private async ValueTask SavePlotDependencyData(
-        IMapStorage storage,
+        IGeoMapStorage storage,
         IDeviceProperty property,
         object? propertyValue,
         PlotKey plotKey,
@@ -273,6 +267,8 @@ public sealed partial class PlotDataManager : IPlotDataStorage, IPlotDataPersist
     }
 
     public event EventHandler<SubCycleDataSavedEventArgs>? SubCycleDataSaved;
+
+    public event EventHandler<SubSampleDataSavedEventArgs>? SubSampleDataSaved;
 
     /// <summary>
     ///     Gathers the sub-cycle data into a bundle for saving.
@@ -752,6 +748,7 @@ public sealed partial class PlotDataManager : IPlotDataStorage, IPlotDataPersist
         // InvokeAsync is awaited, so the map and backup saves plus every handler have finished
         // before the caller continues.
         await SubCycleDataSaved.InvokeAsync(this, e).ConfigureAwait(false);
+        SubSampleDataSaved?.Invoke(this, e);
     }
 
     /// <summary>

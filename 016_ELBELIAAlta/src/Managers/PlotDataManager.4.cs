@@ -4,20 +4,16 @@ using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Messaging;
 using ELBELIA.Alta.Map;
-using ELBELIA.Alta.Messages.Maps;
 using ELBELIA.Alta.Storage;
 using ELBELIA.Alta.Storage.Map;
-using ELBELIA.Common;
 using ELBELIA.Devices;
 using ELBELIA.Devices.DeviceProperties;
-using ELBELIA.Utilities;
 using JetBrains.Annotations;
 using DorneBex.Core;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Polly;
 using Polly.Retry;
-using static ELBELIA.Alta.Managers.PlotDataManager.Log;
 
 namespace ELBELIA.Alta.Managers;
 
@@ -28,7 +24,7 @@ public sealed partial class PlotDataManager : IDisposable, IPlotDataStorage, IPl
     /// </summary>
     /// <param name="Exception">Captured information about the exception that occurred during the save operation.</param>
     /// <param name="Property">The device property associated with the failed save operation.</param>
-    private record MapSaveError(
+    public record MapSaveError(
         ExceptionDispatchInfo Exception,
         IDeviceProperty       Property
     );
@@ -38,7 +34,7 @@ public sealed partial class PlotDataManager : IDisposable, IPlotDataStorage, IPl
     /// appended to errors, which the caller owns and must not share across concurrent saves.
     /// </summary>
     private async ValueTask SaveSubCycleDataSourceData(
-        [NotNull] IMapStorage                storage,
+        [NotNull] IGeoMapStorage                storage,
         [NotNull] IDeviceProperty            property,
         [JetBrains.Annotations.CanBeNull] object? propertyValue,
         [NotNull] PlotKey                    plotKey,
@@ -84,7 +80,7 @@ public sealed partial class PlotDataManager : IDisposable, IPlotDataStorage, IPl
     /// dependencies saved afterwards, into the same errors list.
     /// </summary>
     private async ValueTask SaveSubCycleValue(
-        IMapStorage       storage,
+        IGeoMapStorage       storage,
         CycleValue        cycleValue,
         PlotKey          plotKey,
         int              cycleNumber,
@@ -117,7 +113,7 @@ public sealed partial class PlotDataManager : IDisposable, IPlotDataStorage, IPl
     /// ignored and only the captures are stored.
     /// </summary>
     private async ValueTask SaveSubCycleDependencies(
-        IMapStorage        storage,
+        IGeoMapStorage        storage,
         CycleValue         cycleValue,
         PlotKey          plotKey,
         int              cycleNumber,
@@ -126,13 +122,13 @@ public sealed partial class PlotDataManager : IDisposable, IPlotDataStorage, IPl
     )
     {
         // Save the dependencies of the cycle value.
-        foreach (var (_, capture) in cycleValue.DependencyValues)
+        foreach (var (property, value) in cycleValue.DependencyValues)
         {
             // An empty DependencyValues saves nothing and adds no errors.
             await SaveSubCycleDependencyData(
                 storage,
-                capture.Property,
-                capture.Value,
+                property,
+                value,
                 plotKey,
                 cycleNumber,
                 subCycleNumber,
@@ -145,7 +141,7 @@ public sealed partial class PlotDataManager : IDisposable, IPlotDataStorage, IPl
     /// Saves the sub-cycle data of the given dependency property.
     /// </summary>
     private async ValueTask SaveSubCycleDependencyData(
-        IMapStorage        storage,
+        IGeoMapStorage        storage,
         IDeviceProperty    property,
         object?            propertyValue,
         PlotKey          plotKey,

@@ -1,9 +1,4 @@
 using BitFaster.Caching;
-using ELBELIA.Alta.Core;
-using ELBELIA.Alta.Logging.EventIds;
-using ELBELIA.Alta.Services.Common;
-using ELBELIA.Alta.Storage.DataSync;
-using ELBELIA.Alta.Storage.Logging;
 using ELBELIA.Alta.Storage.Map;
 using DorneBex.Core;
 using Microsoft.Extensions.Logging;

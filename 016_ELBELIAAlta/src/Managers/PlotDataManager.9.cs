@@ -8,30 +8,16 @@ using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Input;
-using ELBELIA.Alta.Common.Core;
-using ELBELIA.Alta.Gnss;
-using ELBELIA.Alta.Habu.Constants;
-using ELBELIA.Alta.Lightning;
 using ELBELIA.Alta.Logging;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Navigation;
-using ELBELIA.Alta.ProjectManagement;
-using ELBELIA.Alta.Protocol;
-using ELBELIA.Alta.Protocol.Map;
-using ELBELIA.Alta.Settings;
 using ELBELIA.Alta.Storage.Map;
-using ELBELIA.Alta.Storage.Traits;
 using DorneBex.Core;
 using DorneBex.Mvvm;
-using DorneBex.Mvvm.Base;
-using DorneBex.Wpf.Base;
 using DorneBex.Wpf.Controls;
-using DorneBex.Wpf.Services;
-using DorneBex.Wpf.Utility;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using Windows.Media.Protection.PlayReady;
 
 namespace ELBELIA.Alta.Managers;
 
@@ -117,7 +103,7 @@ public sealed partial class PlotDataManager : IDisposable, IPlotDataStorage, IPl
     }
 
     /// <inheritdoc />
-    public async Task DoInTransaction(Func<IMapStorage, Task<IReadOnlyList<MapSaveError>>> storageAction)
+    public async Task DoInTransaction(Func<IGeoMapStorage, Task<IReadOnlyList<MapSaveError>>> storageAction)
     {
         // The transaction runs on the cached storage, but the callback is handed the direct
         // storage, so every write inside it goes to the underlying map store under that single

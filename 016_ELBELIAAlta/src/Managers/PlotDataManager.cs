@@ -150,7 +150,7 @@ namespace ELBELIA.Alta.Managers
         /// <param name="storageAction">Action that performs the map save operation and returns any save errors.</param>
         /// <returns>Task that completes when save succeeds or after all retries exhausted.</returns>
         private async Task SaveToMapWithResilience(
-            Func<IMapStorage, Task<IReadOnlyList<MapSaveError>>> storageAction)
+            Func<IGeoMapStorage, Task<IReadOnlyList<MapSaveError>>> storageAction)
         {
             // The pipeline is rebuilt from the shared builder on every call. Polly retries a
             // thrown exception or a non-empty error list, up to 5 more attempts, so the whole
@@ -549,7 +549,7 @@ namespace ELBELIA.Alta.Managers
 
         private Task SaveCycleBundleToMapStorage(CycleDataBundle bundle)
         {
-            return SaveToMapWithResilience(async (IMapStorage storage) =>
+            return SaveToMapWithResilience(async (IGeoMapStorage storage) =>
             {
                 // A new error list is made on each retry attempt, so errors from an earlier
                 // attempt are never carried into the next one. A retry re-saves every trait in the
@@ -614,7 +614,7 @@ namespace ELBELIA.Alta.Managers
         }
 
         private async Task SaveCycleValue(
-            IMapStorage storage,
+            IGeoMapStorage storage,
             CycleValue plotValue, 
             PlotKey plotKey,
             int cycleNumber,
@@ -636,7 +636,7 @@ namespace ELBELIA.Alta.Managers
         }
 
         private async Task SaveCycleDataSourceData(
-            IMapStorage storage,
+            IGeoMapStorage storage,
             IDeviceProperty? property,
             object? propertyValue,
             PlotKey plotKey,

@@ -1,9 +1,7 @@
-using ELBELIA.Alta.Gnss;
 using ELBELIA.Alta.Managers;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Storage;
 using ELBELIA.Alta.Storage.DataSync;
-using ELBELIA.Alta.Storage.DataSync.Abstraction;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.Storage.Map.SQLite;
 using DorneBex.Core;

@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.Windows.Media;
 using AsyncAwaitBestPractices;
 using DorneBex.Core;
@@ -6,7 +7,10 @@ using DorneBex.Mvvm;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.Plugins;
+using ELBELIA.Alta.Properties;
+using ELBELIA.Alta.Storage;
 using ELBELIA.Alta.Storage.Map;
+using ELBELIA.Devices;
 using ELBELIA.Devices.DeviceProperties;
 using Microsoft.Extensions.Logging;
 
@@ -604,7 +608,7 @@ public sealed class TemplateManager : IDisposable, ITemplateContext, ITemplatePr
     /// </summary>
     /// <param name="request">The request.</param>
     /// <returns>Task&lt;Template&gt;.</returns>
-    public async Task<Template> CreateTemplate(CreateTemplateRequest request)
+    public async Task<Template> CreateTemplate(CreateTemplateArgs request)
     {
         var storage = _mapProjectManager.MapAccess.CachedStorage;
         Template template;

@@ -1,7 +1,6 @@
 using ELBELIA.Alta.ViewModels;
 using ELBELIA.Alta.Views;
 using DorneBex.Core;
-using DorneBex.Messaging;
 using DorneBex.Mvvm;
 using IViewModelLocator = DorneBex.Mvvm.IViewModelLocator;
 using System;
@@ -20,7 +19,7 @@ namespace ELBELIA.Alta.Services
         private readonly Lazy<FloatingTenKeyWindow> _lazyFloatingTenKey;
         private readonly Lazy<TenKeyViewModel> _lazyViewModel;
 
-        public FloatingTenKeyProxy(IViewModelLocator viewModelLocator, IDispatcher dispatcher)
+        public FloatingTenKeyProxy(IViewModelLocator viewModelLocator, DorneBex.Mvvm.IDispatcher dispatcher)
         {
             // Created on first use, either through ViewModel or when the window is first built.
             // Lazy's default mode runs each factory only once across threads.

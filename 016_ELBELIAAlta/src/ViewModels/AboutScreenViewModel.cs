@@ -5,6 +5,7 @@ using ELBELIA.Alta.Properties;
 using DorneBex.Core;
 using DorneBex.Licensing.Subscription.Interfaces;
 using DorneBex.Mvvm.ViewModel;
+using ELBELIA.Alta.ViewModels.Licensing;
 using Microsoft.Extensions.Hosting;
 using System;
 using System.Reflection;

@@ -10,6 +10,7 @@ using DorneBex.Mvvm;
 using DorneBex.Mvvm.Notification;
 using DorneBex.Mvvm.ViewModel;
 using DorneBex.Wpf.ViewModels;
+using IconButtonViewModel = ELBELIA.Alta.Setup.IconButtonViewModel;
 using Microsoft.Extensions.Logging;
 using ELBELIA.Plugins.Services;
 

@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.Properties;
-using ELBELIA.Alta.Services;
 using ELBELIA.Alta.ViewModels.Maps;
 using ELBELIA.Alta.Views;
 using DorneBex.Core;
@@ -16,7 +15,6 @@ using DorneBex.Mvvm.Notification;
 using DorneBex.Mvvm.ViewModel;
 using DorneBex.Mvvm.ViewModel.Validation;
 using Microsoft.Extensions.Logging;
-using ELBELIA.Plugins.Services;
 using IView = DorneBex.Mvvm.IView;
 
 namespace ELBELIA.Alta.ViewModels;

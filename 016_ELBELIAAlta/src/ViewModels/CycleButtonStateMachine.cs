@@ -570,6 +570,25 @@ public partial class CycleButtonStateMachine : ViewModelBase, ICycleButtonStateM
         }
     }
 
+    /// <summary>
+    /// Start enables collection on the active collector; its CollectionEnabledChanged then hides
+    /// Start through Refresh.
+    /// </summary>
+    private async Task StartCollection()
+    {
+        if (_plotCollector is null)
+        {
+            return;
+        }
+
+        Logger.LogInformation("Start clicked. Enabling collection.");
+        await _plotCollector.StartCollection().ConfigureAwait(false);
+        await StartButtonClicked.InvokeAsync(this).ConfigureAwait(false);
+    }
+
+    private void PerformCycle()
+        => _plotCollector!.Cycle();
+
     [RelayCommand(CanExecute = nameof(CanShowCountdownCycleSetup))]
     private Task ShowCountdownCycleSetup()
     {

@@ -30,7 +30,7 @@ namespace ELBELIA.Alta.ViewModels
     /// Lightbox that turns a harvest setup payload into a running harvest session, in the order
     /// plugins, storage, template, setup script, saved setup, navigation.
     /// </summary>
-    public class HarvestEnableViewModel : LightboxViewModel<HarvestEnableViewModel.HarvestEnableMessage>
+    public class HarvestEnableViewModel : LightboxViewModel<HarvestEnableViewModel.HarvestEnableMessage>, DorneBex.Mvvm.ViewModel.IViewModel
     {
         #region Fields
 
@@ -407,6 +407,11 @@ namespace ELBELIA.Alta.ViewModels
             // Close window/lightbox
             HideLightbox(OverlayMessageResult.OperationCompleted);
         }
+
+        /// <summary>
+        /// The view factory releases view models by disposing them.
+        /// </summary>
+        public void Dispose() => Cleanup();
 
         private Task EnableHarvestAsync()
         {

@@ -8,10 +8,12 @@ using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.Storage.System;
+using System.Threading.Tasks;
+using ELBELIA.Alta.Plugins;
 using ELBELIA.Devices;
 using ELBELIA.Plugins.Hosting;
 using ELBELIA.Plugins.Services;
-using JS.Common.Logging;
+using Microsoft.Extensions.Logging;
 using Mvvm.Overlay.Lightboxes;
 using Mvvm.Overlay.Notification;
 
@@ -24,19 +26,19 @@ namespace ELBELIA.Alta.ViewModels
     /// </summary>
     public class HarvestRestarter
     {
-        private readonly ILogger _logger;
+        private readonly ILogger<HarvestRestarter> _logger;
         private readonly IPlotCollector _plotCollector;
-        private readonly IPluginHost _pluginHost;
+        private readonly PluginFacades _pluginHost;
         private readonly ITemplateContext _templateContext;
 
-        public HarvestRestarter(IPluginHost pluginHost, ITemplateContext templateContext, ILogger logger)
+        public HarvestRestarter(IPluginAccessor pluginAccessor, ITemplateContext templateContext, ILogger<HarvestRestarter> logger)
         {
-            _pluginHost = pluginHost;
+            _pluginHost = pluginAccessor.Plugins;
             _templateContext = templateContext;
             // The plot collector is captured once here, so a collector activated after
             // construction is not seen by the observer check, although the payload reads the host
             // again.
-            _plotCollector = pluginHost.PlotCollectorPlugins.ActivePlotCollectorInterface;
+            _plotCollector = _pluginHost.PlotCollectors.ActivePlotCollectorInterface;
             _logger = logger;
         }
 
@@ -50,9 +52,10 @@ namespace ELBELIA.Alta.ViewModels
         /// deserialized, and the template must exist before the payload is built from its custom
         /// traits.
         /// </summary>
-        public bool TryResumeHarvest(NavigationOrder navigationOrder, IMapStorage mapStorage, SystemSubMapInfo subMap)
+        public async Task<bool> TryResumeHarvest(NavigationOrder navigationOrder, IGeoMapStorage geoMapStorage)
         {
             INavigationServiceProvider navigationService;
+            var mapStorage = geoMapStorage?.AsMapStorage();
 
             // Ensure we can open the map.
             if (mapStorage == null)
@@ -110,7 +113,7 @@ namespace ELBELIA.Alta.ViewModels
                 }
             }
 
-            var activeTemplate = _templateContext.GetCurrentConfigurationTemplate();
+            var activeTemplate = await _templateContext.GetCurrentConfigurationTemplate();
 
             if (activeTemplate == null)
             {
@@ -118,7 +121,7 @@ namespace ELBELIA.Alta.ViewModels
             }
 
             // The last argument is always true here.
-            var payload = new HarvestSetupPayload(_pluginHost.PlotCollectorPlugins.ActivePlotCollectorInterface, navigationData, navigationService,
+            var payload = new HarvestSetupPayload(_pluginHost.PlotCollectors.ActivePlotCollectorInterface, navigationData, navigationService,
                                                   activeTemplate.CustomTraits.Count > 0,
                                                   true);
 
@@ -155,7 +158,7 @@ namespace ELBELIA.Alta.ViewModels
             }
             catch (Exception)
             {
-                _logger.Warn("Failed to load collection order for note taking when resuming harvest");
+                _logger.LogWarning("Failed to load collection order for note taking when resuming harvest");
             }
 
             // Put up the harvest window
@@ -175,10 +178,13 @@ namespace ELBELIA.Alta.ViewModels
         /// <param name="showErrors"></param>
         /// <returns></returns>
         public static bool FindLastExecutedNavigation(IPluginHost pluginHost, IMapStorage mapStorage, out INavigationServiceProvider navigationService, out ExecutedNavigationData navigationToResume, bool showErrors = true)
+            => FindLastExecutedNavigation(new PluginFacades(pluginHost), mapStorage, out navigationService, out navigationToResume, showErrors);
+
+        public static bool FindLastExecutedNavigation(PluginFacades pluginHost, IMapStorage mapStorage, out INavigationServiceProvider navigationService, out ExecutedNavigationData navigationToResume, bool showErrors = true)
         {
             // Only navigations run in the host's current navigation order can be resumed, so a run
             // in the other order is never picked even if it is newer.
-            NavigationOrder navigationOrder = pluginHost.NavigationOrder;
+            NavigationOrder navigationOrder = pluginHost.NavigationServices.NavigationOrder;
             IList<IPluginService<INavigationServiceProvider>> enabledServices = pluginHost.NavigationServices.EnabledServices;
 
             if (enabledServices.Count == 0)
@@ -285,7 +291,7 @@ namespace ELBELIA.Alta.ViewModels
         /// <param name="plotCollector"></param>
         /// <param name="template"></param>
         /// <returns></returns>
-        private static bool SetupPayloadForHarvest(HarvestSetupPayload payload, IPluginHost pluginHost, IMapStorage mapStorage, IPlotCollector plotCollector, Template template)
+        private static bool SetupPayloadForHarvest(HarvestSetupPayload payload, PluginFacades pluginHost, IMapStorage mapStorage, IPlotCollector plotCollector, Template template)
         {
             if (template == null)
             {

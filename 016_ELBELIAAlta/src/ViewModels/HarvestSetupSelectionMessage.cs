@@ -9,6 +9,7 @@ using DorneBex.Core;
 using DorneBex.Mvvm;
 using DorneBex.Mvvm.ViewModel;
 using DorneBex.Wpf.ViewModels;
+using IconButtonViewModel = ELBELIA.Alta.Setup.IconButtonViewModel;
 using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.ViewModels;

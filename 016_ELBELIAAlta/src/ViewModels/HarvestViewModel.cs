@@ -36,7 +36,7 @@ namespace ELBELIA.Alta.ViewModels
     /// Harvest view model.
     /// </summary>
     [DebuggerDisplay("Harvest view model")]
-    public class HarvestViewModel : LightboxHostViewModel, IHarvestScreenManager, IDisposable
+    public class HarvestViewModel : LightboxHostViewModel, IHarvestScreenManager, IDisposable, DorneBex.Mvvm.ViewModel.IViewModel
     {
         /// <summary>
         /// The cycle halted message token.
@@ -203,6 +203,8 @@ namespace ELBELIA.Alta.ViewModels
             // Both "NavigatingBack" and "EnterPressed" arrive through this one string notification
             // channel and are told apart in HandleNotifications.
             Messenger.Default.Register<NotificationMessage<string>>(this, HandleNotifications);
+            // The main window asks whether it may go back through the program's messenger.
+            CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.Register<NavigatingBackMessage>(this, (_, _) => HandleNotifications(new NotificationMessage<string>(string.Empty, "NavigatingBack")));
 
             _pluginHost = pluginHost;
             _locator = locator;
@@ -455,7 +457,7 @@ namespace ELBELIA.Alta.ViewModels
                     // Stop navigation if applicable.
                     if (cyclingIsInProgress)
                     {
-                        Messenger.Default.Send(new NotificationMessage<string>(this, "StopNavigation", "StopNavigation"));
+                        CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.Send(new DorneBex.Mvvm.Notification.NotificationMessage<string>(this, "StopNavigation", "StopNavigation"));
 
                         // Notify user that they cannot navigate back while cycling is in progress.
                         UserNotification.SendError(Resource.HarvestViewModel_HandleNotifications_Returning_to_the_main_menu_is_not_allowed_while_the_device_is_cycling___Please_end_the_current_plot_before_returning_to_the_main_menu_, Resource.HarvestViewModel_HandleNotifications_Device_is_cycling);
@@ -467,7 +469,7 @@ namespace ELBELIA.Alta.ViewModels
                     // ReturnToMainMenu, which sets the approval flag and starts navigation again.
                     if (!_allowNavigateBack)
                     {
-                        Messenger.Default.Send(new NotificationMessage<string>(this, "StopNavigation", "StopNavigation"));
+                        CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.Send(new DorneBex.Mvvm.Notification.NotificationMessage<string>(this, "StopNavigation", "StopNavigation"));
                         var msg = new PreventHarvestExitMessage();
                         Messenger.Default.Send(new GenericMessage<PreventHarvestExitMessage>(this, msg));
                         if (!msg.PreventExit)
@@ -803,6 +805,7 @@ namespace ELBELIA.Alta.ViewModels
             }
 
             HarvestScreenHub.ShowHarvestScreenRequest -= WhenShowHarvestScreenRequestReceived;
+            CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.Unregister<NavigatingBackMessage>(this);
 
             if (FloatingButton != null)
             {
@@ -890,7 +893,7 @@ namespace ELBELIA.Alta.ViewModels
             if (_mapStorageAccess.MapContext.MapType == MapType.Range)
             {
                 // Convert to range, display
-                var rngData =_mapStorageAccess.CachedStorage.GetIdentifierData(new IdentifierDataKey("RangeRow",plot));
+                var rngData =_mapStorageAccess.CachedStorage.AsMapStorage().GetIdentifierData(new IdentifierDataKey("RangeRow",plot));
                 // Expects the stored value to be at least two comma-separated parts and shows only
                 // the first two. A value with fewer parts throws IndexOutOfRangeException.
                 string[] displayValues = rngData.Value.ToString().Split(',');
@@ -968,7 +971,7 @@ namespace ELBELIA.Alta.ViewModels
                 var plotKey = new PlotKey(collector);
 
                 // Any data at all is a candidate for repositioning.
-                if (_mapStorageAccess.CachedStorage.HasAnyGrainGageData(plotKey) || _mapStorageAccess.CachedStorage.HasAnyGrainGageData(plotKey, DateTime.Now.Date))
+                if (_mapStorageAccess.CachedStorage.AsMapStorage().HasAnyGrainGageData(plotKey) || _mapStorageAccess.CachedStorage.AsMapStorage().HasAnyGrainGageData(plotKey, DateTime.Now.Date))
                 {
                     plotWithDataKey = plotKey;
                     return true;

@@ -6,8 +6,11 @@ namespace ELBELIA.Alta.ViewModels;
 /// <summary>
 /// The harvest screen's cycle button as the harvest buttons see it.
 /// </summary>
-public interface ICycleButtonStateMachine : INotifyPropertyChanged
+public interface ICycleButtonStateMachine : INotifyPropertyChanged, GalaSoft.MvvmLight.ICleanup
 {
+    // The old view models fetch it through 019's locator, which hands out ICleanup; disposal ends it.
+    void GalaSoft.MvvmLight.ICleanup.Cleanup() { }
+
     event EventHandler<AsyncEventArgs>? StartButtonClicked;
 
     event EventHandler<AsyncEventArgs>? OnCycleButtonClicked;
@@ -22,7 +25,7 @@ public interface ICycleButtonStateMachine : INotifyPropertyChanged
 
     bool IsPlotStarted { get; }
 
-    bool IsStartVisible { get; }
+    bool IsStartVisible { get; set; }
 
     ICommand ShowCountdownCycleSetupCommand { get; }
 

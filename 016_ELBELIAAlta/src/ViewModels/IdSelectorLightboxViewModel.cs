@@ -165,7 +165,7 @@ namespace ELBELIA.Alta.ViewModels
 
         private void SetupIDs()
         {
-            Identifiers = _mapStorageAccess.CachedStorage.GetAllIdentifiers();
+            Identifiers = _mapStorageAccess.CachedStorage.AsMapStorage().GetAllIdentifiers();
         }
 
         #endregion

@@ -22,7 +22,7 @@ public class InviteUsersToProjectMessage
 {
     private NameValueCollection? _query;
 
-    public string RouteName { get; } = nameof(InviteUsersToProject);
+    public string RouteName { get; } = "InviteUsersToProject";
 
     /// <summary>
     /// ViewContext.None is used here, unlike the Harvest context of the identifier picker.

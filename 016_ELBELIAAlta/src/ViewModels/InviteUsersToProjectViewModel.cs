@@ -239,6 +239,31 @@ namespace ELBELIA.Alta.ViewModels
             Invalidate();
         }
 
+        /// <summary>
+        /// Adds the typed address as an external user, selected, and clears the search.
+        /// </summary>
+        [RelayCommand(CanExecute = nameof(CanAddUserByEmail))]
+        private void AddUserByEmail()
+        {
+            if (_isAddingUser)
+            {
+                return;
+            }
+
+            _isAddingUser = true;
+            try
+            {
+                _allUsers.Add(new CloudUserItem(PossibleEmail, UpdateSelection, _loggerFactory) { IsSelected = true });
+                SearchText = string.Empty;
+                FilterUsers();
+                Invalidate();
+            }
+            finally
+            {
+                _isAddingUser = false;
+            }
+        }
+
         private bool CanAddUserByEmail() => !GetErrors(nameof(PossibleEmail)).Any();
 
         [RelayCommand]

@@ -9,6 +9,7 @@ using ELBELIA.Plugins;
 using ELBELIA.Plugins.Hosting;
 using GalaSoft.MvvmLight.Command;
 using JS.Common.Licensing;
+using Platform = DorneBex.Licensing.Platform;
 using JS.Common.Logging;
 using Mvvm.Overlay;
 

@@ -5,6 +5,7 @@ using ELBELIA.Alta.Views.Controls;
 using ELBELIA.Plugins;
 using ELBELIA.Plugins.Hosting;
 using JS.Common.Licensing;
+using Platform = DorneBex.Licensing.Platform;
 using JS.Common.Logging;
 using Mvvm.Overlay;
 using Mvvm.Overlay.Notification;
@@ -91,13 +92,13 @@ namespace ELBELIA.Alta.ViewModels
             if (noteTakingPlugin != null)
             {
                 var inProgress = ProgressOverlayMessage.Show();
-                var result = await Task.Run(() =>
+                var result = await Task.Run(async () =>
                 {
                     try
                     {
                         // The repair runs off the UI thread; a null result means success, and any
                         // other string is treated as a failure message.
-                        return noteTakingPlugin.RepairFunction();
+                        return await noteTakingPlugin.RepairFunction();
                     }
                     catch (System.Exception ex)
                     {

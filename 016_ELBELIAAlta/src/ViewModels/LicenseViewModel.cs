@@ -7,6 +7,7 @@ using ELBELIA.Alta.Views;
 using ELBELIA.Alta.Views.Controls;
 using ELBELIA.Plugins;
 using JS.Common.Licensing;
+using Platform = DorneBex.Licensing.Platform;
 using JS.Common.Logging;
 using Mvvm.Overlay.Notification;
 using ILogger = JS.Common.Logging.ILogger;

@@ -236,7 +236,7 @@ public sealed partial class MainMenuViewModel : ScreenViewModel<MainMenuMessage>
     /// The connection state feeds NavigationOrder and the command checks, so the UI is told to read
     /// them again.
     /// </summary>
-    private void WhenDeviceConnectionChanges(object sender, AsyncEventArgs e)
+    private void WhenDeviceConnectionChanges(object sender, EventArgs e)
     {
         OnPropertyChanged(nameof(NavigationOrder));
         StartNewHarvestCommand.NotifyCanExecuteChanged();

@@ -932,11 +932,11 @@ namespace ELBELIA.Alta.ViewModels
             ToggleDeveloperMode()
         {
             var plotCollector =
-                _pluginAccessor.Plugins.PlotCollectors.ActivePlotCollectorInterface as IAdvancedPlotCollector;
+                _pluginAccessor.Plugins.PlotCollectors.ActivePlotCollectorInterface as IPlotCollector;
             
             
             // The stored setting decides the direction of the toggle; the active plot collector is
-            // updated only when it implements IAdvancedPlotCollector.
+            // updated only when there is one.
             if (ReservedApplicationSettings
                     .GetDeveloperModeEnabled(
                         _settingsProvider))

@@ -486,7 +486,7 @@ public partial class ManagePluginsViewModel
     {
         token.ThrowIfCancellationRequested();
         if (ReservedApplicationSettings.GetDeveloperModeEnabled(_appSettingsProvider) &&
-            device is IAdvancedPlotCollector advancedPlotCollector)
+            device is IPlotCollector advancedPlotCollector)
         {
             advancedPlotCollector.IsDeveloperModeActive = true;
         }

@@ -315,6 +315,10 @@ namespace ELBELIA.Alta.ViewModels
             }
         }
 
+        public string Name => DisplayName;
+
+        public void Dispose() => Cleanup();
+
         public string DisplayName
         {
             get
@@ -505,7 +509,7 @@ namespace ELBELIA.Alta.ViewModels
             return true;
         }
 
-        public async void OnSelected()
+        public async ValueTask OnSelected()
         {
             // Selection can fire repeatedly. This guard makes sure the map is opened and read only
             // once per entry, and never twice at the same time.

@@ -32,7 +32,7 @@ namespace ELBELIA.Alta.ViewModels
     /// the splitter sizes are bindable properties, and changes to most of them are saved
     /// automatically per navigation mode.
     /// </summary>
-    public class QuadScreenViewModel : ReactiveObject, IQuadViewHost<QuadViewViewModel>, ICleanup
+    public class QuadScreenViewModel : ReactiveObject, IQuadViewHost<QuadViewViewModel>, ICleanup, DorneBex.Mvvm.ViewModel.IViewModel
     {
         /// <summary>
         /// Cache of created controls, keyed by view model. Only single-instance views are stored,
@@ -144,7 +144,7 @@ namespace ELBELIA.Alta.ViewModels
 
             // Outside a unit-test run only, so tests do not read saved settings or start the
             // auto-save timer.
-            if (RxApp.InUnitTestRunnerOverride == null || !RxApp.InUnitTestRunnerOverride.Value)
+            if (!Splat.ModeDetector.InUnitTestRunner())
             {
                 SetupQuadStateObservables();
                 RestoreQuadState();
@@ -305,6 +305,12 @@ namespace ELBELIA.Alta.ViewModels
             set { this.RaiseAndSetIfChanged(ref _quadRightWidth, value); }
         }
 
+        /// <summary>
+        /// Raised once a loaded layout has set every pane size, so the view can re-check its
+        /// orientation.
+        /// </summary>
+        public event EventHandler QuadSizingUpdated;
+
         public bool ShowSidebars
         {
             get { return _showSidebars; }
@@ -339,6 +345,11 @@ namespace ELBELIA.Alta.ViewModels
                 _availableQuadViews.Clear();
             });
         }
+
+        /// <summary>
+        /// The view factory and locator release view models by disposing them.
+        /// </summary>
+        public void Dispose() => Cleanup();
 
 
         private IView GetOrCreateView(QuadViewViewModel value)
@@ -448,6 +459,7 @@ namespace ELBELIA.Alta.ViewModels
             Quad4Width = GridLengthHelper.GetGridLength(quadSetup.Quad4Width);
 
             ShowSidebars = quadSetup.SidebarVisible;
+            QuadSizingUpdated?.Invoke(this, EventArgs.Empty);
 
             // Called after every pane and size has been set, so providers see the finished layout.
             if (_pluginHost.QuadViewProviderServices.EnabledServiceInterfaces != null)

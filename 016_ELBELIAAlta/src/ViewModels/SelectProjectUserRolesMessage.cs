@@ -22,7 +22,17 @@ public class SelectProjectUserRolesMessage : DorneBex.Mvvm.ScreenChangeMessage<S
 			throw new System.InvalidOperationException("At least 1 project user (the owner) must be specified");
 	}
 
+	public SelectProjectUserRolesMessage(System.Collections.Generic.IReadOnlyList<DorneBex.DataSync.Model.IProjectUser> projectUsers) :
+		this(null, projectUsers)
+	{
+	}
+
 	public bool HasCompleted { get; set; }
+
+	/// <summary>
+	/// Completes once the screen was closed, by its buttons or its window's close button.
+	/// </summary>
+	public System.Threading.Tasks.Task WaitForCompletion() => WaitUntilHidden();
 	public bool IsNewlyUploadedProject { get; set; }
 
 	public DorneBex.DataSync.LocalStorageInfo StorageInfo { get; }

@@ -433,7 +433,7 @@ public partial class SelectProjectUserRolesViewModel(
             await UserNotification.ShowSuccess(Properties.Resource.SelectProjectUserRolesViewModel_Successfully_updated_project_user_access,
                 actions: [NotificationAction.ForAction(Completed, Properties.Resource.Ok)]);
 
-            _ = Task.Run(async () =>
+            Task.Run(async () =>
             {
                 // A resync is only needed when a local copy remains and the current user is still
                 // a member of the project.

@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.Input;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.Properties;
-using ELBELIA.Alta.Storage.DataSync;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.ViewModels.Maps;
 using ELBELIA.Alta.Views;
@@ -20,7 +19,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using ELBELIA.Plugins.Services;
 using IView = DorneBex.Mvvm.IView;
 
 namespace ELBELIA.Alta.ViewModels

@@ -23,7 +23,7 @@ namespace ELBELIA.Alta.ViewModels
     /// for whatever element has keyboard focus, and shows one of three pickers: date, pick list, or
     /// the decimal key.
     /// </summary>
-    public class TenKeyViewModel : ViewModelBase
+    public class TenKeyViewModel : ViewModelBase, DorneBex.Mvvm.ViewModel.IViewModel
     {
         /// <summary>
         /// The order here is not the cycle order. ToggleTheme moves Dark to Light, Light to
@@ -1715,6 +1715,30 @@ namespace ELBELIA.Alta.ViewModels
         /// Applies the saved theme. A missing or unparseable setting falls back to Light, and that
         /// choice is then saved.
         /// </summary>
+        public void OnLoad() => OnLoad(null);
+
+        /// <summary>
+        /// The window showing this pad; null when the pad is detached from its window.
+        /// </summary>
+        public Window AttachedWindow { get; private set; }
+
+        public void AttachToWindow(Window window)
+        {
+            AttachedWindow = window;
+        }
+
+        public event EventHandler Disposed;
+
+        /// <summary>
+        /// The program's end of the pad: stops following the note-taking editors.
+        /// </summary>
+        public void Dispose()
+        {
+            Cleanup();
+            _noteTakingNavigator.CurrentEditorChanged -= OnCurrentEditorChanged;
+            Disposed?.Invoke(this, EventArgs.Empty);
+        }
+
         public void OnLoad(RoutedEventArgs routedEventArgs)
         {
             if(!Enum.TryParse(Properties.Settings.Default.TenKeyColorTheme, out ColorTheme theme))

@@ -11,7 +11,6 @@ using ELBELIA.Alta.Storage.Map;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using ELBELIA.Plugins.Services;
 using IView = DorneBex.Mvvm.IView;
 
 namespace ELBELIA.Alta.ViewModels;

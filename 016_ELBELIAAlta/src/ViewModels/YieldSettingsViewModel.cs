@@ -79,7 +79,7 @@ namespace ELBELIA.Alta.ViewModels
 			// Forage mode is on only when a stored "Weight" trait exists and is repetitive. A
 			// missing trait leaves it false.
 			bool forageYield = false;
-			Trait weightTrait = storageAccess.Storage.GetTrait("Weight");
+			Trait weightTrait = storageAccess.Storage.AsMapStorage().GetTrait("Weight");
 			if (weightTrait != null && weightTrait.Repetitive)
 			{
 				forageYield = weightTrait.Repetitive;
@@ -143,7 +143,7 @@ namespace ELBELIA.Alta.ViewModels
 			// exists. Otherwise RepetitiveIds stays null.
 			if (forageYield)
 			{
-				var repetitiveIds = storageAccess.CachedStorage.GetRepetitiveIds("Weight", true);
+				var repetitiveIds = storageAccess.CachedStorage.AsMapStorage().GetRepetitiveIds("Weight", true);
 				if (repetitiveIds.Count > 0)
 				{
 					_repetitiveIds = new SelectableMapSetting(Properties.Resource.RepetitiveIdentifierDisplayName,
@@ -257,9 +257,9 @@ namespace ELBELIA.Alta.ViewModels
 		{
 			// The date is stored as an "o" round-trip string and parsed with the same format. With
 			// nothing stored, the default is today's date with no time.
-			if (_storageAccess.Storage.HasSetting("Yield__Spatial__RepId"))
+			if (_storageAccess.Storage.AsMapStorage().HasSetting("Yield__Spatial__RepId"))
 			{
-				return _storageAccess.Storage.GetSetting<DateTime>("Yield__Spatial__RepId",
+				return _storageAccess.Storage.AsMapStorage().GetSetting<DateTime>("Yield__Spatial__RepId",
 					val => DateTime.ParseExact(val, "o", CultureInfo.CurrentCulture));
 			}
 
@@ -302,7 +302,7 @@ namespace ELBELIA.Alta.ViewModels
 		{
 			// The selectable values come from GetRepetitiveIds, so the cast expects a DateTime.
 			var repId = (DateTime) setting.DisplayValue;
-			_storageAccess.Storage.SaveSetting("Yield__Spatial__RepId",
+			_storageAccess.Storage.AsMapStorage().SaveSetting("Yield__Spatial__RepId",
 				repId.ToString("o", CultureInfo.CurrentCulture));
 		}
 

@@ -49,7 +49,7 @@ namespace ELBELIA.Alta.Views
 		/// This explicit member lets callers holding the non-generic IView reach the same typed
 		/// view model.
 		/// </summary>
-		IViewModel IView.ViewModel => ViewModel;
+		IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
 		/// <summary>
 		/// Binds a <see cref="ViewModel"/> to this View.
@@ -115,7 +115,7 @@ namespace ELBELIA.Alta.Views
 		/// A view model of any other type throws InvalidCastException here. A null view model
 		/// passes through and unbinds.
 		/// </summary>
-		void IView.BindViewModel(IViewModel viewModel) =>
+		void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) =>
 			BindViewModel((ApplicationCachedSettingsViewModel)viewModel);
 
 		#endregion

@@ -32,7 +32,7 @@ public partial class CopyMapView : UserControl, IView<CopyMapViewModel>, IWinVie
     /// The null-forgiving operator only silences the compiler, so this can still return null when
     /// nothing is bound.
     /// </summary>
-    IViewModel IView.ViewModel => ViewModel!;
+    IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel!;
 
     /// <summary>
     /// Handlers are removed from the current view model before the new one is attached, so a rebind
@@ -95,7 +95,7 @@ public partial class CopyMapView : UserControl, IView<CopyMapViewModel>, IWinVie
     /// The explicit cast throws InvalidCastException for any other view model type. A null argument
     /// passes through and unbinds.
     /// </summary>
-    void IView.BindViewModel(IViewModel viewModel) => BindViewModel((CopyMapViewModel?)viewModel);
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) => BindViewModel((CopyMapViewModel?)viewModel);
 
     /// <summary>
     /// Detaches from the disposed view model's Disposed event so that it stops calling back into

@@ -35,7 +35,7 @@ public partial class CountdownCycleSetupView : UserControl, IView<CountdownCycle
     /// The null-forgiving operator only silences the compiler, so this can still return null when
     /// nothing is bound.
     /// </summary>
-    IViewModel IView.ViewModel => ViewModel!;
+    IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel!;
 
     /// <summary>
     /// Handlers are removed from the current view model before the new one is attached, so a rebind
@@ -98,7 +98,7 @@ public partial class CountdownCycleSetupView : UserControl, IView<CountdownCycle
     /// The explicit cast throws InvalidCastException for any other view model type. A null argument
     /// passes through and unbinds.
     /// </summary>
-    void IView.BindViewModel(IViewModel viewModel) => BindViewModel((CountdownCycleSetupViewModel?)viewModel);
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) => BindViewModel((CountdownCycleSetupViewModel?)viewModel);
 
     /// <summary>
     /// Detaches from the disposed view model's Disposed event so it stops calling back into this

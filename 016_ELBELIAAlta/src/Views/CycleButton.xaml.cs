@@ -160,7 +160,7 @@ namespace ELBELIA.Alta.Views
         /// <summary>
         /// The view-model that is bound to this view.
         /// </summary>
-        IViewModel IView.ViewModel => ViewModel;
+        IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
         /// <summary>
         /// Bind a compatible view-model to this view.
@@ -233,7 +233,7 @@ namespace ELBELIA.Alta.Views
         /// <summary>
         /// Bind a compatible view-model to this view.
         /// </summary>
-        void IView.BindViewModel(IViewModel viewModel)
+        void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel)
         {
             // A view-model of another type throws InvalidCastException here. Null passes through
             // and unbinds the view.
@@ -241,7 +241,7 @@ namespace ELBELIA.Alta.Views
         }
 
         /// <summary>
-        /// Invoked when this view's <see cref="IView.ViewModel" /> is disposed.
+        /// Invoked when this view's <see cref="DorneBex.Mvvm.IView.ViewModel" /> is disposed.
         /// </summary>
         private void WhenViewModelDisposed(object sender, EventArgs e)
         {
@@ -257,7 +257,7 @@ namespace ELBELIA.Alta.Views
         }
 
         /// <summary>
-        /// Invoked when a property value changes on this view's <see cref="IView.ViewModel" />.
+        /// Invoked when a property value changes on this view's <see cref="DorneBex.Mvvm.IView.ViewModel" />.
         /// </summary>
         private void WhenViewModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {

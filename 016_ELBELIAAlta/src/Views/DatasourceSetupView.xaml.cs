@@ -158,7 +158,7 @@ namespace ELBELIA.Alta.Views
         /// <summary>
         /// The view-model that is bound to this view.
         /// </summary>
-        IViewModel IView.ViewModel => ViewModel;
+        IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
         /// <summary>
         /// Bind a compatible view-model to this view.
@@ -231,14 +231,14 @@ namespace ELBELIA.Alta.Views
         /// <summary>
         /// Bind a compatible view-model to this view.
         /// </summary>
-        void IView.BindViewModel(IViewModel viewModel)
+        void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel)
         {
             // Throws InvalidCastException for any other view-model type. A null value unbinds.
             BindViewModel((DatasourceSetupViewModel)viewModel);
         }
 
         /// <summary>
-        /// Invoked when this view's <see cref="IView.ViewModel" /> is disposed.
+        /// Invoked when this view's <see cref="DorneBex.Mvvm.IView.ViewModel" /> is disposed.
         /// </summary>
         private void WhenViewModelDisposed(object sender, EventArgs e)
         {
@@ -254,7 +254,7 @@ namespace ELBELIA.Alta.Views
         }
 
         /// <summary>
-        /// Invoked when a property value changes on this view's <see cref="IView.ViewModel" />.
+        /// Invoked when a property value changes on this view's <see cref="DorneBex.Mvvm.IView.ViewModel" />.
         /// </summary>
         private void WhenViewModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {

@@ -3,9 +3,10 @@ using DorneBex.Core;
 using DorneBex.Mvvm;
 using DorneBex.Mvvm.ViewModel;
 using DorneBex.Wpf;
-using ViewModels = ELBELIA.Alta.ViewModels.Maps;
 
 namespace ELBELIA.Alta.Views;
+
+using ViewModels = ELBELIA.Alta.ViewModels.Maps;
 
 /// <summary>
 ///     The view of the chosen export options.
@@ -106,12 +107,12 @@ public partial class ExportOptionsView
     }
 
     /// <inheritdoc/>
-    IViewModel IView.ViewModel => ViewModel;
+    IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
     #endregion
     #region IView<ViewModels.ExportOptionsViewModel> implementations
 
-    void IView.BindViewModel(IViewModel viewModel)
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel)
     {
         // A model of another type makes this cast throw InvalidCastException, while null passes
         // through and unbinds the view.

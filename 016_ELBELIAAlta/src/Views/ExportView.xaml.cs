@@ -3,9 +3,10 @@ using DorneBex.Core;
 using DorneBex.Mvvm;
 using DorneBex.Mvvm.ViewModel;
 using DorneBex.Wpf;
-using ViewModels = ELBELIA.Alta.ViewModels.Maps;
 
 namespace ELBELIA.Alta.Views;
+
+using ViewModels = ELBELIA.Alta.ViewModels.Maps;
 
 /// <summary>
 ///     The view for exporting a map.
@@ -104,12 +105,12 @@ public partial class ExportView
     }
 
     /// <inheritdoc/>
-    IViewModel IView.ViewModel => ViewModel;
+    IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
     #endregion
     #region IView<ViewModels.ExportMapViewModel> implementations
 
-    void IView.BindViewModel(IViewModel viewModel)
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel)
     {
         // The cast throws if the model is not an ExportMapViewModel, and null is passed on as an
         // unbind.

@@ -104,12 +104,12 @@ public partial class FirmwareUpdatingView
     }
 
     /// <inheritdoc/>
-    IViewModel IView.ViewModel => ViewModel;
+    IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
     #endregion
     #region IView<ViewModels.FirmwareUpdatingViewModel> implementations
 
-    void IView.BindViewModel(IViewModel viewModel)
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel)
     {
         // A model of another type throws InvalidCastException here, and null unbinds the view.
         BindViewModel((ViewModels.FirmwareUpdatingViewModel?)viewModel);

@@ -22,7 +22,7 @@ namespace ELBELIA.Alta.Views {
 			
 			// Placement is persisted only outside unit test runs, so tests never write user
 			// settings; a null override counts as not in a test.
-			if (RxApp.InUnitTestRunnerOverride == null || !(bool)RxApp.InUnitTestRunnerOverride)
+			if (!Splat.ModeDetector.InUnitTestRunner())
 				Observable.Merge(
 						Observable.FromEventPattern<SizeChangedEventHandler, SizeChangedEventArgs>(
 								h => SizeChanged += h,

@@ -7,7 +7,7 @@ using DorneBex.Core;
 using DorneBex.Mvvm;
 using DorneBex.Mvvm.Notification;
 using DorneBex.Wpf;
-using DorneBex.Wpf.Behaviors;
+using MaterialDesignThemes.Wpf;
 using System.Reactive.Linq;
 using System.Reactive.Disposables;
 using System.Reactive;
@@ -92,7 +92,7 @@ namespace ELBELIA.Alta.Views {
 			get => _boundViewModel ?? SafeCastDataContext();
 		}
 
-		///<inheritdoc cref="IView.ViewModel"/>
+		///<inheritdoc cref="DorneBex.Mvvm.IView.ViewModel"/>
 		DorneBex.Mvvm.ViewModel.IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
 		///<inheritdoc cref="IView{TViewModel}.BindViewModel(TViewModel)"/>
@@ -129,7 +129,7 @@ namespace ELBELIA.Alta.Views {
 				return Dispatcher.Invoke(() => DataContext as FloatingCycleButtonViewModel);
 			}
 		}
-		///<inheritdoc cref="IView.BindViewModel(DorneBex.Mvvm.ViewModel.IViewModel?)"/>
+		///<inheritdoc cref="DorneBex.Mvvm.IView.BindViewModel(DorneBex.Mvvm.ViewModel.IViewModel?)"/>
 		void DorneBex.Mvvm.IView.BindViewModel(DorneBex.Mvvm.ViewModel.IViewModel? viewModel) => BindViewModel((FloatingCycleButtonViewModel?)viewModel);
 
 		private void WhenViewModelDisposed(object? sender, EventArgs e) {

@@ -166,7 +166,7 @@ public partial class FloatingTenKeyWindow : MelbevoToolWindow, IFloatingTenKey, 
 	/// A view model bound explicitly takes priority over whatever the DataContext holds.
 	/// </summary>
 	public new TenKeyViewModel? ViewModel => _boundViewModel ?? SafeCastDataContext();
-	IViewModel IView.ViewModel => ViewModel;
+	IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
 	public void BindViewModel(TenKeyViewModel viewModel)
 	{
@@ -222,7 +222,7 @@ public partial class FloatingTenKeyWindow : MelbevoToolWindow, IFloatingTenKey, 
 		return Dispatcher.Invoke(() => DataContext as TenKeyViewModel);
 	}
 
-	void IView.BindViewModel(IViewModel viewModel)
+	void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel)
 	{
 		// Throws InvalidCastException when the caller passes a view model that is not a
 		// TenKeyViewModel.

@@ -29,7 +29,7 @@ namespace ELBELIA.Alta.Views
 		/// <summary>
 		/// Gets the bound view model.
 		/// This may be null even when a view model has been bound in the case that the view models then view linking system is used.
-		/// In this case use the <see cref="DataContext"/> or <see cref="IView.ViewModel"/> instead.
+		/// In this case use the <see cref="DataContext"/> or <see cref="DorneBex.Mvvm.IView.ViewModel"/> instead.
 		/// </summary>
 		public GraphContainerViewModel ViewModel
 		{
@@ -38,7 +38,7 @@ namespace ELBELIA.Alta.Views
 			get { return _boundViewModel ?? SafeCastDataContext(); }
 		}
 
-		IViewModel IView.ViewModel
+		IViewModel DorneBex.Mvvm.IView.ViewModel
 		{
 			get { return ViewModel; }
 		}
@@ -47,7 +47,7 @@ namespace ELBELIA.Alta.Views
 
 		/// <summary>
 		/// Binds a view model to the view.
-		/// This may be called externally, or internally via the view linking system (<see cref="IView.BindViewModel"/>).
+		/// This may be called externally, or internally via the view linking system (<see cref="DorneBex.Mvvm.IView.BindViewModel"/>).
 		/// </summary>
 		/// <param name="viewModel">The view model to bind. May be null.</param>
 		public void BindViewModel(GraphContainerViewModel viewModel)
@@ -110,7 +110,7 @@ namespace ELBELIA.Alta.Views
 			});
 		}
 
-		void IView.BindViewModel(IViewModel viewModel)
+		void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel)
 		{
 			// A view model of any other type throws InvalidCastException here; null passes through
 			// and unbinds the view.

@@ -38,7 +38,7 @@ public partial class HarvestNavigationSetupView : IView<HarvestNavigationSetupVi
     /// <summary>
     /// Gets the ViewModel bound to this view.
     /// </summary>
-    IViewModel IView.ViewModel => ViewModel;
+    IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
     /// <summary>
     /// Binds the specified ViewModel to this view.
@@ -106,7 +106,7 @@ public partial class HarvestNavigationSetupView : IView<HarvestNavigationSetupVi
     /// A view model of another type throws InvalidCastException here. Null passes through and
     /// clears the binding.
     /// </summary>
-    void IView.BindViewModel(IViewModel viewModel)
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel)
         => BindViewModel((HarvestNavigationSetupViewModel)viewModel);
 
     /// <summary>

@@ -67,7 +67,7 @@ namespace ELBELIA.Alta.Views
         /// elsewhere is not seen here.
         /// </summary>
         public HarvestViewModel ViewModel => _boundViewModel ?? SafeCastDataContext();
-        IViewModel IView.ViewModel => ViewModel;
+        IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
         public void BindViewModel(HarvestViewModel viewModel)
         {
@@ -124,7 +124,7 @@ namespace ELBELIA.Alta.Views
         /// Throws InvalidCastException if handed a view model of another type; null passes the
         /// cast.
         /// </summary>
-        void IView.BindViewModel(IViewModel viewModel) => BindViewModel((HarvestViewModel)viewModel);
+        void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) => BindViewModel((HarvestViewModel)viewModel);
 
         /// <summary>
         /// Unsubscribes only Disposed; the PropertyChanged handler and the bound reference stay in

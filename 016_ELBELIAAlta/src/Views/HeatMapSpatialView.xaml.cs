@@ -28,7 +28,7 @@ namespace ELBELIA.Alta.Views
         /// bound.
         /// </summary>
         public HeatMapSpatialSettingsViewModel ViewModel => _boundViewModel ?? SafeCastDataContext();
-        IViewModel IView.ViewModel => ViewModel;
+        IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
         public void BindViewModel(HeatMapSpatialSettingsViewModel viewModel)
         {
@@ -85,7 +85,7 @@ namespace ELBELIA.Alta.Views
         /// <summary>
         /// A view model of any other type throws InvalidCastException here; null is passed through.
         /// </summary>
-        void IView.BindViewModel(IViewModel viewModel) => BindViewModel((HeatMapSpatialSettingsViewModel)viewModel);
+        void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) => BindViewModel((HeatMapSpatialSettingsViewModel)viewModel);
            
         /// <summary>
         /// Only the Disposed subscription is dropped; PropertyChanged stays attached and the

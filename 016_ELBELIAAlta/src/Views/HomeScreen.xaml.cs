@@ -32,7 +32,7 @@ namespace ELBELIA.Alta.Views
         /// elsewhere.
         /// </summary>
         public HomeScreenViewModel ViewModel => _boundViewModel ?? SafeCastDataContext();
-        IViewModel IView.ViewModel => ViewModel;
+        IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
         public void BindViewModel(HomeScreenViewModel viewModel)
         {
@@ -86,7 +86,7 @@ namespace ELBELIA.Alta.Views
         /// <summary>
         /// Any other view model type makes the cast throw InvalidCastException; null passes.
         /// </summary>
-        void IView.BindViewModel(IViewModel viewModel) => BindViewModel((HomeScreenViewModel)viewModel);
+        void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) => BindViewModel((HomeScreenViewModel)viewModel);
 
         /// <summary>
         /// Removes only the Disposed handler; PropertyChanged and the bound reference remain.

@@ -33,7 +33,7 @@ public partial class MainSpatialView : UserControl, IView<SpatialScreenViewModel
     /// </summary>
     public SpatialScreenViewModel ViewModel => _boundViewModel ?? SafeCastDataContext();
 
-    IViewModel IView.ViewModel => ViewModel;
+    IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
     public void BindViewModel(SpatialScreenViewModel viewModel)
     {
@@ -98,7 +98,7 @@ public partial class MainSpatialView : UserControl, IView<SpatialScreenViewModel
     /// Throws InvalidCastException for a view model of any other type; null passes through and
     /// unbinds.
     /// </summary>
-    void IView.BindViewModel(IViewModel viewModel) => BindViewModel((SpatialScreenViewModel)viewModel);
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) => BindViewModel((SpatialScreenViewModel)viewModel);
 
     /// <summary>
     /// Drops only the Disposed handler; PropertyChanged stays attached until the next BindViewModel

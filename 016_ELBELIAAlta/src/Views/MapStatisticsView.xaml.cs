@@ -31,7 +31,7 @@ namespace ELBELIA.Alta.Views
 
         #region IView<T> Interface
         // Explicit Interface
-        IViewModel IView.ViewModel => ViewModel;
+        IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
         // IView<T>.ViewModel accessor
         public MapStatisticsViewModel ViewModel
@@ -100,7 +100,7 @@ namespace ELBELIA.Alta.Views
         }
 
         // Explicit Interface
-        void IView.BindViewModel(IViewModel viewModel)
+        void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel)
         {
             // Throws InvalidCastException when given a view model of another type; null passes
             // through and unbinds.

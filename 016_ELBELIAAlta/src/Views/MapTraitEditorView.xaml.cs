@@ -16,7 +16,7 @@ namespace ELBELIA.Alta.Views;
 /// Interaction logic for <see cref="MapTraitEditorView"/>.
 /// </summary>
 [AutoView<MapTraitEditorViewModel>]
-public partial class MapTraitEditorView : UserControl, IView<MapTraitEditorViewModel>
+public partial class MapTraitEditorView : UserControl, IView<MapTraitEditorViewModel>, IWinView<MapTraitEditorViewModel>
 {
     #region Fields
 
@@ -109,7 +109,7 @@ public partial class MapTraitEditorView : UserControl, IView<MapTraitEditorViewM
     public new MapTraitEditorViewModel? ViewModel => _boundViewModel ?? SafeCastDataContext();
 
     /// <inheritdoc />
-    IViewModel? IView.ViewModel => ViewModel;
+    IViewModel? DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
     /// <inheritdoc />
     [MemberNotNull(nameof(_boundViewModel))]
@@ -168,7 +168,7 @@ public partial class MapTraitEditorView : UserControl, IView<MapTraitEditorViewM
     /// <summary>
     /// Throws an invalid cast if handed a view model of any other type.
     /// </summary>
-    void IView.BindViewModel(IViewModel viewModel) => BindViewModel((MapTraitEditorViewModel)viewModel);
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) => BindViewModel((MapTraitEditorViewModel)viewModel);
 
     void WhenViewModelDisposed(object? sender, EventArgs e)
     {

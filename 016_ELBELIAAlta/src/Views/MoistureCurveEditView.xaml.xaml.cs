@@ -18,7 +18,7 @@ namespace ELBELIA.Alta.Views;
 /// Interaction logic for <see cref="MoistureCurveEditView"/>.
 /// </summary>
 [AutoView<MoistureCurveEditViewModel>]
-public partial class MoistureCurveEditView : UserControl, IView<MoistureCurveEditViewModel>
+public partial class MoistureCurveEditView : UserControl, IView<MoistureCurveEditViewModel>, IWinView
 {
     #region Caches
 
@@ -150,7 +150,7 @@ public partial class MoistureCurveEditView : UserControl, IView<MoistureCurveEdi
     public new MoistureCurveEditViewModel? ViewModel => _boundViewModel ?? SafeCastDataContext();
 
     /// <inheritdoc />
-    IViewModel? IView.ViewModel => ViewModel;
+    IViewModel? DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
     /// <inheritdoc />
     [MemberNotNull(nameof(_boundViewModel))]
@@ -201,7 +201,7 @@ public partial class MoistureCurveEditView : UserControl, IView<MoistureCurveEdi
         }
     }
 
-    void IView.BindViewModel(IViewModel viewModel) => BindViewModel((MoistureCurveEditViewModel)viewModel);
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) => BindViewModel((MoistureCurveEditViewModel)viewModel);
 
     void WhenViewModelDisposed(object? sender, EventArgs e)
     {

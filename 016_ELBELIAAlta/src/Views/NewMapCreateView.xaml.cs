@@ -1,11 +1,8 @@
-using ELBELIA.Alta.Features.Operations;
 using ELBELIA.Alta.ViewModels.Maps;
 using DorneBex.Core;
 using DorneBex.Mvvm;
 using DorneBex.Mvvm.ViewModel;
 using DorneBex.Wpf;
-using DorneBex.Wpf.Lightboxes;
-using DorneBex.Wpf.Mvvm;
 using System;
 using System.ComponentModel;
 using System.Windows;
@@ -43,7 +40,7 @@ public partial class NewMapCreateView : UserControl, IView<NewMapCreateViewModel
     /// Same instance as the typed ViewModel property, so it is null when nothing is bound and the
     /// DataContext is not a NewMapCreateViewModel.
     /// </summary>
-    IViewModel IView.ViewModel { get => ViewModel; }
+    IViewModel DorneBex.Mvvm.IView.ViewModel { get => ViewModel; }
 
     /// <summary>
     /// Bind a view model to this view.
@@ -126,7 +123,7 @@ public partial class NewMapCreateView : UserControl, IView<NewMapCreateViewModel
     /// <summary>
     /// Setup a view's data context based on the specified ViewModel.
     /// </summary>
-    void IView.BindViewModel(IViewModel viewModel)
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel)
     {
         // The direct cast throws InvalidCastException for a view model of another type; null
         // passes through and unbinds.

@@ -34,7 +34,7 @@ public partial class NewMapFourRowView : UserControl, IView<NewMapFourRowViewMod
 	public NewMapFourRowViewModel ViewModel => _boundViewModel ?? SafeCastDataContext();
 
 	/// <inheritdoc />
-	IViewModel IView.ViewModel => ViewModel;
+	IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
 	/// <summary>
 	/// Binds the specified view model to this view.
@@ -92,7 +92,7 @@ public partial class NewMapFourRowView : UserControl, IView<NewMapFourRowViewMod
 	}
 
 	/// <inheritdoc />
-	void IView.BindViewModel(IViewModel viewModel) => BindViewModel((NewMapFourRowViewModel)viewModel);
+	void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) => BindViewModel((NewMapFourRowViewModel)viewModel);
 
 	/// <summary>
 	/// Handles view model disposal.

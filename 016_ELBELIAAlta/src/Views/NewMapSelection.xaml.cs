@@ -33,7 +33,7 @@ public partial class NewMapSelection : UserControl, IView<NewMapSelectionViewMod
 	public NewMapSelectionViewModel ViewModel => _boundViewModel ?? SafeCastDataContext();
 
 	/// <inheritdoc />
-	IViewModel IView.ViewModel => ViewModel;
+	IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
 	/// <summary>
 	/// Binds the specified view model to this view.
@@ -91,7 +91,7 @@ public partial class NewMapSelection : UserControl, IView<NewMapSelectionViewMod
 	}
 
 	/// <inheritdoc />
-	void IView.BindViewModel(IViewModel viewModel) => BindViewModel((NewMapSelectionViewModel)viewModel);
+	void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) => BindViewModel((NewMapSelectionViewModel)viewModel);
 
 	/// <summary>
 	/// Handles view model disposal.

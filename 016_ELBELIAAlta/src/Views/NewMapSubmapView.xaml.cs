@@ -119,7 +119,7 @@ namespace ELBELIA.Alta.Views
         /// <summary>
         /// Get the bound typed view model.
         /// </summary>
-        IViewModel? IView.ViewModel => ViewModel;
+        IViewModel? DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
         /// <summary>
         /// Bind the specified view model to this view instance.
@@ -170,7 +170,7 @@ namespace ELBELIA.Alta.Views
         /// Bind the specified view model to this view instance.
         /// </summary>
         /// <param name="viewModel"> The view model to bind to this view instance. </param>
-        void IView.BindViewModel(IViewModel? viewModel) => BindViewModel((NewMapSubmapViewModel?)viewModel);
+        void DorneBex.Mvvm.IView.BindViewModel(IViewModel? viewModel) => BindViewModel((NewMapSubmapViewModel?)viewModel);
         #endregion
 
         #region View Model Events

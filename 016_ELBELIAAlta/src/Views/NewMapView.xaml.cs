@@ -34,7 +34,7 @@ public partial class NewMapView : UserControl, IView<NewMapViewModel>, IWinView<
     public NewMapViewModel? ViewModel =>
         _boundViewModel ?? SafeCastDataContext();
 
-    DorneBex.Mvvm.ViewModel.IViewModel? IView.ViewModel => ViewModel;
+    DorneBex.Mvvm.ViewModel.IViewModel? DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
     /// <summary>
     /// Old handlers must be removed before _boundViewModel is replaced, because the old instance is
@@ -105,7 +105,7 @@ public partial class NewMapView : UserControl, IView<NewMapViewModel>, IWinView<
     /// The explicit cast throws InvalidCastException for a view model of another type. Null passes
     /// through and clears the binding.
     /// </summary>
-    void IView.BindViewModel(DorneBex.Mvvm.ViewModel.IViewModel? viewModel)
+    void DorneBex.Mvvm.IView.BindViewModel(DorneBex.Mvvm.ViewModel.IViewModel? viewModel)
     {
         BindViewModel((NewMapViewModel?)viewModel);
     }

@@ -34,7 +34,7 @@ public partial class NewSubMapParentSelectionView : UserControl, IView<NewSubMap
     public NewSubMapParentSelectionViewModel? ViewModel =>
         _boundViewModel ?? SafeCastDataContext();
 
-    DorneBex.Mvvm.ViewModel.IViewModel? IView.ViewModel => ViewModel;
+    DorneBex.Mvvm.ViewModel.IViewModel? DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
     /// <summary>
     /// Handlers are removed from the current view model first, because after _boundViewModel is
@@ -104,7 +104,7 @@ public partial class NewSubMapParentSelectionView : UserControl, IView<NewSubMap
     /// A view model of the wrong type fails here with InvalidCastException rather than being
     /// silently ignored. Null unbinds.
     /// </summary>
-    void IView.BindViewModel(DorneBex.Mvvm.ViewModel.IViewModel? viewModel)
+    void DorneBex.Mvvm.IView.BindViewModel(DorneBex.Mvvm.ViewModel.IViewModel? viewModel)
     {
         BindViewModel((NewSubMapParentSelectionViewModel?)viewModel);
     }

@@ -33,7 +33,7 @@ public partial class NoteTakingIdSelector : UserControl, IView<IdentifierSelecti
     public IdentifierSelectionViewModel? ViewModel =>
         _boundViewModel ?? SafeCastDataContext();
 
-    DorneBex.Mvvm.ViewModel.IViewModel? IView.ViewModel => ViewModel;
+    DorneBex.Mvvm.ViewModel.IViewModel? DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
     /// <summary>
     /// Unsubscribing comes first because the previous view model is only reachable through
@@ -102,7 +102,7 @@ public partial class NoteTakingIdSelector : UserControl, IView<IdentifierSelecti
     /// The cast throws for a non-IdentifierSelectionViewModel argument. Null is accepted and
     /// unbinds.
     /// </summary>
-    void IView.BindViewModel(DorneBex.Mvvm.ViewModel.IViewModel? viewModel)
+    void DorneBex.Mvvm.IView.BindViewModel(DorneBex.Mvvm.ViewModel.IViewModel? viewModel)
     {
         BindViewModel((IdentifierSelectionViewModel?)viewModel);
     }

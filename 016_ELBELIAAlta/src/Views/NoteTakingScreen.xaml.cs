@@ -896,8 +896,8 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
     /// <inheritdoc/>
     public new NoteTakingScreenViewModel? ViewModel => _boundViewModel ?? this.SafeCastDataContext();
 
-    /// <inheritdoc cref="IView.ViewModel"/>
-    IViewModel? IView.ViewModel => ViewModel;
+    /// <inheritdoc cref="DorneBex.Mvvm.IView.ViewModel"/>
+    IViewModel? DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
     /// <inheritdoc/>
     public void BindViewModel(NoteTakingScreenViewModel? viewModel)
@@ -952,13 +952,13 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
     }
 
     /// <summary>
-    /// An explicitly implemented method of <see cref="IView.BindViewModel(IViewModel)"/> that can be used by other code without knowledge of the converted type
+    /// An explicitly implemented method of <see cref="DorneBex.Mvvm.IView.BindViewModel(IViewModel)"/> that can be used by other code without knowledge of the converted type
     /// of this view model.
     /// </summary>
     /// <remarks>This method calls <see cref="BindViewModel(NoteTakingScreenViewModel)"/>.</remarks>
     /// <param name="viewModel">The view model to bind to this <see cref="IView"/>.</param>
     /// <exception cref="InvalidCastException">Thrown when the given view model is not a view model of type <see cref="NoteTakingScreenViewModel"/>.</exception>
-    void IView.BindViewModel(IViewModel? viewModel)
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel? viewModel)
     {
         this.BindViewModel((NoteTakingScreenViewModel?)viewModel);
     }

@@ -31,7 +31,7 @@ public partial class NoteTakingSettingsView : UserControl, IView<NoteTakingSetti
     public NoteTakingSettingsViewModel ViewModel =>
         _boundViewModel ?? SafeCastDataContext();
 
-    IViewModel IView.ViewModel => ViewModel;
+    IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
     /// <summary>
     /// Callable from any thread: the handlers are detached on the calling thread, but the field,
@@ -89,7 +89,7 @@ public partial class NoteTakingSettingsView : UserControl, IView<NoteTakingSetti
     /// <summary>
     /// Throws InvalidCastException for a model of another type; null passes the cast and unbinds.
     /// </summary>
-    void IView.BindViewModel(IViewModel viewModel) =>
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) =>
         BindViewModel((NoteTakingSettingsViewModel)viewModel);
 
     /// <summary>

@@ -31,7 +31,7 @@ public partial class NoteTakingTraitRowHeader : UserControl, IView<NoteTakingTra
     public NoteTakingTraitRowHeaderViewModel ViewModel =>
         _boundViewModel ?? SafeCastDataContext();
 
-    IViewModel IView.ViewModel => ViewModel;
+    IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
     /// <summary>
     /// Safe to call from a worker thread: state changes and new subscriptions run through the
@@ -87,7 +87,7 @@ public partial class NoteTakingTraitRowHeader : UserControl, IView<NoteTakingTra
     /// <summary>
     /// A model of the wrong type throws InvalidCastException; null unbinds.
     /// </summary>
-    void IView.BindViewModel(IViewModel viewModel) =>
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) =>
         BindViewModel((NoteTakingTraitRowHeaderViewModel)viewModel);
 
     /// <summary>

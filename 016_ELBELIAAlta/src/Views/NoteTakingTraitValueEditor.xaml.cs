@@ -58,7 +58,7 @@ public partial class NoteTakingTraitValueEditor : UserControl, INoteTakingEditor
     public NoteTakingTraitValueViewModel ViewModel =>
         _boundViewModel ?? SafeCastDataContext();
 
-    IViewModel IView.ViewModel => ViewModel;
+    IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
     /// <summary>
     /// Order matters: GotFocus is unhooked from the old model before the field changes, and hooked
@@ -115,7 +115,7 @@ public partial class NoteTakingTraitValueEditor : UserControl, INoteTakingEditor
         return Dispatcher.Invoke(() => DataContext as NoteTakingTraitValueViewModel);
     }
 
-    void IView.BindViewModel(IViewModel viewModel) =>
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) =>
         BindViewModel((NoteTakingTraitValueViewModel)viewModel);
 
     /// <summary>

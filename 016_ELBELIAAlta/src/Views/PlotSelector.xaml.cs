@@ -50,7 +50,7 @@ namespace ELBELIA.Alta.Views
         /// <summary>
         /// Gets the ViewModel as an IViewModel for IView implementation
         /// </summary>
-        IViewModel IView.ViewModel => ViewModel;
+        IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
         /// <summary>
         /// Binds the specified view model to the current view.
@@ -116,7 +116,7 @@ namespace ELBELIA.Alta.Views
         /// <summary>
         /// Throws InvalidCastException when given a view model of any other type.
         /// </summary>
-        void IView.BindViewModel(IViewModel viewModel) => BindViewModel((PlotSelectorViewModel?)viewModel);
+        void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) => BindViewModel((PlotSelectorViewModel?)viewModel);
 
         /// <summary>
         /// Handles the ViewModel Disposed event

@@ -14,7 +14,7 @@ namespace ELBELIA.Alta.Views
 
     public static readonly DependencyProperty PressedBorderBrushProperty
       = DependencyProperty.Register(nameof(PressedBorderBrush), typeof(Brush), typeof(PluginButton),
-                                   new PropertyMetadata(new SolidColorBrush(ColorExtensions.ConvertStringToColor("#D7DF23")),
+                                   new PropertyMetadata(new SolidColorBrush(ColorExtensions.GetColorFromHexString("#D7DF23")),
                                                         PropertyChangedCallback));
 
     public static readonly DependencyProperty CommandProperty
@@ -30,7 +30,7 @@ namespace ELBELIA.Alta.Views
 
     public static readonly DependencyProperty PressedFillProperty
       = DependencyProperty.Register(nameof(PressedFill), typeof(Brush), typeof(PluginButton),
-                                   new PropertyMetadata(new SolidColorBrush(ColorExtensions.ConvertStringToColor("#AFF5FFE0"))));
+                                   new PropertyMetadata(new SolidColorBrush(ColorExtensions.GetColorFromHexString("#AFF5FFE0"))));
 
     public PluginButton() { InitializeComponent(); }
 

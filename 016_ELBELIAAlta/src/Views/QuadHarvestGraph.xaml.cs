@@ -24,7 +24,7 @@ namespace ELBELIA.Alta.Views
     /// </summary>
     public GraphContainerViewModel ViewModel => _boundViewModel ?? SafeCastDataContext();
 
-    IViewModel IView.ViewModel => ViewModel;
+    IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
     public void BindViewModel(GraphContainerViewModel viewModel)
     {
@@ -79,7 +79,7 @@ namespace ELBELIA.Alta.Views
     /// Casts directly, so a view model of the wrong type throws InvalidCastException. Null passes
     /// through and clears the binding.
     /// </summary>
-    void IView.BindViewModel(IViewModel viewModel) { BindViewModel((GraphContainerViewModel)viewModel); }
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) { BindViewModel((GraphContainerViewModel)viewModel); }
 
     private void WhenViewModelDisposed(object sender, EventArgs e)
     {

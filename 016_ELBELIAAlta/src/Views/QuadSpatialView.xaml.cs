@@ -31,7 +31,7 @@ public partial class QuadSpatialView : UserControl, IView<SpatialScreenViewModel
     /// </summary>
     public SpatialScreenViewModel? ViewModel => _boundViewModel ?? SafeCastDataContext();
 
-    IViewModel? IView.ViewModel => ViewModel;
+    IViewModel? DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
     /// <summary>
     /// Callable from any thread. Handlers on the current view model are removed first. The new one
@@ -86,7 +86,7 @@ public partial class QuadSpatialView : UserControl, IView<SpatialScreenViewModel
     /// Non-generic entry point. It throws InvalidCastException when given any other view model
     /// type.
     /// </summary>
-    void IView.BindViewModel(IViewModel viewModel) => BindViewModel((SpatialScreenViewModel)viewModel);
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) => BindViewModel((SpatialScreenViewModel)viewModel);
 
     /// <summary>
     /// Stops listening once the view model is disposed. The stored binding and DataContext are left

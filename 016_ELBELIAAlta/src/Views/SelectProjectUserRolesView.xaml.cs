@@ -34,7 +34,7 @@ namespace ELBELIA.Alta.Views
 		/// </summary>
 		public SelectProjectUserRolesViewModel ViewModel => this._boundViewModel ?? this.SafeCastDataContext();
 		
-		IViewModel IView.ViewModel => this.ViewModel;
+		IViewModel DorneBex.Mvvm.IView.ViewModel => this.ViewModel;
 
 		/// <summary>
 		/// Unhooks the previous view model's events before binding the new one, so rebinding never
@@ -94,7 +94,7 @@ namespace ELBELIA.Alta.Views
 		/// Throws InvalidCastException if given any other view model type; null passes through the
 		/// cast.
 		/// </summary>
-		void IView.BindViewModel(IViewModel viewModel)
+		void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel)
 		{
 			this.BindViewModel((SelectProjectUserRolesViewModel)viewModel);
 		}

@@ -34,7 +34,7 @@ namespace ELBELIA.Alta.Views
 		/// </summary>
 		public ShpMapImportViewModel ViewModel => this._boundViewModel ?? this.SafeCastDataContext();
 		
-		IViewModel IView.ViewModel => this.ViewModel;
+		IViewModel DorneBex.Mvvm.IView.ViewModel => this.ViewModel;
 
 		/// <summary>
 		/// The old view model's handlers are removed first so a rebind does not leave stale
@@ -90,7 +90,7 @@ namespace ELBELIA.Alta.Views
 		/// <summary>
 		/// A view model of another type makes the cast throw InvalidCastException.
 		/// </summary>
-		void IView.BindViewModel(IViewModel viewModel)
+		void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel)
 		{
 			this.BindViewModel((ShpMapImportViewModel)viewModel);
 		}

@@ -35,7 +35,7 @@ namespace ELBELIA.Alta.Views
 		/// </summary>
 		public SpatialAttributeSelectorViewModel ViewModel => this._boundViewModel ?? this.SafeCastDataContext();
 		
-		IViewModel IView.ViewModel => this.ViewModel;
+		IViewModel DorneBex.Mvvm.IView.ViewModel => this.ViewModel;
 
 		/// <summary>
 		/// Previous handlers are detached before the new view model is attached, keeping exactly
@@ -90,7 +90,7 @@ namespace ELBELIA.Alta.Views
 		/// <summary>
 		/// Any other view model type makes the cast throw.
 		/// </summary>
-		void IView.BindViewModel(IViewModel viewModel)
+		void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel)
 		{
 			this.BindViewModel((SpatialAttributeSelectorViewModel)viewModel);
 		}

@@ -22,7 +22,7 @@ public partial class SyncSettingsView : IView<SyncSettingsViewModel>, IWinView<S
     /// </summary>
     public SyncSettingsViewModel ViewModel => _boundViewModel ?? SafeCastDataContext();
 
-    IViewModel IView.ViewModel => ViewModel;
+    IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
     /// <summary>
     /// Binds this view to the viewModel. Typically called during the constructor.
@@ -82,7 +82,7 @@ public partial class SyncSettingsView : IView<SyncSettingsViewModel>, IWinView<S
     /// Throws InvalidCastException if a view-model of another type is passed; null passes through
     /// and clears the binding.
     /// </summary>
-    void IView.BindViewModel(IViewModel viewModel) => BindViewModel((SyncSettingsViewModel)viewModel);
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) => BindViewModel((SyncSettingsViewModel)viewModel);
 
     // When the bound viewModel is disposed, stop listening for its disposal.
     private void WhenViewModelDisposed(object sender, EventArgs e)

@@ -22,7 +22,7 @@ public partial class TemplateDataTraitCellView : IView<TemplateDataTraitCellView
     /// </summary>
     public TemplateDataTraitCellViewModel ViewModel => _boundViewModel ?? SafeCastDataContext();
 
-    IViewModel IView.ViewModel => ViewModel;
+    IViewModel DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
     /// <summary>
     /// Binds this view to the viewModel. Typically called during the constructor.
@@ -82,7 +82,7 @@ public partial class TemplateDataTraitCellView : IView<TemplateDataTraitCellView
     /// Throws InvalidCastException if a view-model of another type is passed; null passes through
     /// and clears the binding.
     /// </summary>
-    void IView.BindViewModel(IViewModel viewModel) => BindViewModel((TemplateDataTraitCellViewModel)viewModel);
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) => BindViewModel((TemplateDataTraitCellViewModel)viewModel);
 
     // When the bound viewModel is disposed, stop listening for its disposal.
     private void WhenViewModelDisposed(object sender, EventArgs e)

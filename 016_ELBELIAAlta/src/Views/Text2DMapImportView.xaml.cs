@@ -8,7 +8,7 @@ namespace ELBELIA.Alta.Views;
 /// Interaction logic for Text2DMapImportView.xaml
 /// </summary>
 [AutoView(typeof(Text2DMapImportViewModel))]
-public partial class Text2DMapImportView
+public partial class Text2DMapImportView : DorneBex.Mvvm.IView
 {
 	public Text2DMapImportView() : base()
 	{
@@ -16,4 +16,8 @@ public partial class Text2DMapImportView
 		// attribute.
 		InitializeComponent();
 	}
+
+	public DorneBex.Mvvm.ViewModel.IViewModel? ViewModel => DataContext as DorneBex.Mvvm.ViewModel.IViewModel;
+
+	public void BindViewModel(DorneBex.Mvvm.ViewModel.IViewModel? viewModel) => DataContext = viewModel;
 }

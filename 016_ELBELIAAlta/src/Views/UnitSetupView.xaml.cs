@@ -37,7 +37,7 @@ namespace ELBELIA.Alta.Views
         /// The untyped interface member returns the same instance as the typed property, so both
         /// views of the binding always agree.
         /// </summary>
-        IViewModel? IView.ViewModel => this.ViewModel;
+        IViewModel? DorneBex.Mvvm.IView.ViewModel => this.ViewModel;
 
         /// <summary>
         /// Binds the specified view model to the view.
@@ -100,7 +100,7 @@ namespace ELBELIA.Alta.Views
             return this.Dispatcher.Invoke(() => { return this.DataContext as UnitSetupViewModel; });
         }
 
-        void IView.BindViewModel(IViewModel? viewModel)
+        void DorneBex.Mvvm.IView.BindViewModel(IViewModel? viewModel)
         {
             // A null argument passes through and unbinds the view. A model of any other type
             // throws InvalidCastException.

@@ -38,7 +38,7 @@ namespace ELBELIA.Alta.Views
         /// This satisfies the untyped IView contract by forwarding to the typed property, so both
         /// return the same instance.
         /// </summary>
-        IViewModel? IView.ViewModel => this.ViewModel;
+        IViewModel? DorneBex.Mvvm.IView.ViewModel => this.ViewModel;
 
         /// <summary>
         /// Binds the specified view model to the view.
@@ -101,7 +101,7 @@ namespace ELBELIA.Alta.Views
             return this.Dispatcher.Invoke(() => { return this.DataContext as YieldSpatialSettingsViewModel; });
         }
 
-        void IView.BindViewModel(IViewModel? viewModel)
+        void DorneBex.Mvvm.IView.BindViewModel(IViewModel? viewModel)
         {
             // A null argument clears the binding. A view model of another type throws
             // InvalidCastException at this cast.

@@ -268,7 +268,7 @@ namespace ELBELIA.Alta.Views
         /// Binds the specified ViewModel to this View.
         /// </summary>
         /// <param name="viewModel">ViewModel to bind.</param>
-        void IView.BindViewModel(IViewModel viewModel) => BindViewModel((MainWindowViewModel)viewModel);
+        void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) => BindViewModel((MainWindowViewModel)viewModel);
 
         /// <summary>
         /// Gets the bound ViewModel.
@@ -278,7 +278,7 @@ namespace ELBELIA.Alta.Views
         /// <summary>
         /// Gets the bound ViewModel.
         /// </summary>
-        IViewModel? IView.ViewModel => this.ViewModel;
+        IViewModel? DorneBex.Mvvm.IView.ViewModel => this.ViewModel;
 
         private void WhenViewModelDisposed(object? sender, EventArgs e)
         {

@@ -24,9 +24,10 @@ namespace DorneBex.Core.IO
 
         public string Extension => Path.GetExtension(FullPath);
 
-        public bool HasExtension => Path.HasExtension(FullPath);
+        public bool HasExtension(string extension) => MatchesExtension(extension);
 
-        public bool HasParent => !string.IsNullOrEmpty(Path.GetDirectoryName(FullPath));
+        /// <summary>True when the file lies inside that folder, at any depth.</summary>
+        public bool HasParent(DirectoryPath parent) => Path.GetFullPath(FullPath).StartsWith(Path.TrimEndingDirectorySeparator(Path.GetFullPath(parent.FullPath)) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
 
         public DirectoryPath Parent => new(Path.GetDirectoryName(Path.GetFullPath(FullPath))!);
 
@@ -44,7 +45,7 @@ namespace DorneBex.Core.IO
         public FilePath WithName(string name)
         {
             var fileName = name.EndsWith(Extension, StringComparison.OrdinalIgnoreCase) ? name : name + Extension;
-            return new(HasParent ? Path.Combine(Path.GetDirectoryName(FullPath)!, fileName) : fileName);
+            return new(!string.IsNullOrEmpty(Path.GetDirectoryName(FullPath)) ? Path.Combine(Path.GetDirectoryName(FullPath)!, fileName) : fileName);
         }
 
         public FilePath WithExtension(string extension) => new(Path.ChangeExtension(FullPath, extension));

@@ -31,6 +31,6 @@ namespace DorneBex.Mvvm.Notification
 
         public static Task<ToastNotification> ShowWarning(string message, string caption = "") => Show(message, caption, NotificationSeverity.Warning);
 
-        public static Task<ToastNotification> ShowSuccess(string message, string caption = "") => Show(message, caption, NotificationSeverity.Success);
+        public static Task<ToastNotification> ShowSuccess(string message, string title = "") => Show(message, title, NotificationSeverity.Success);
     }
 }

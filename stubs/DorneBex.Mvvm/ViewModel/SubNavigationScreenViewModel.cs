@@ -26,6 +26,9 @@ namespace DorneBex.Mvvm.ViewModel
 
         public ViewHost? ViewHost { get; private set; }
 
+        /// <summary>The sub-host's navigator.</summary>
+        public IViewNavigation? ViewNavigator => ViewHost;
+
         public void AttachViewPresenter(IViewPresenter viewPresenter)
         {
             _handler?.Dispose();

@@ -11,6 +11,7 @@ namespace DorneBex.Mvvm.ViewModel
     {
         private readonly List<IDisposable> _ownedDisposables = new();
         private bool _isBusy;
+        private readonly System.Reactive.Subjects.BehaviorSubject<bool> _busy = new(false);
 
         protected ViewModelBase()
             : this(NullLogger.Instance)
@@ -33,8 +34,14 @@ namespace DorneBex.Mvvm.ViewModel
         public bool IsBusy
         {
             get => _isBusy;
-            set => SetProperty(ref _isBusy, value);
+            set
+            {
+                if (SetProperty(ref _isBusy, value)) _busy.OnNext(value);
+            }
         }
+
+        /// <summary>IsBusy now and as it changes.</summary>
+        public IObservable<bool> BusyObservable => _busy;
 
         public bool IsDisposed { get; private set; }
 

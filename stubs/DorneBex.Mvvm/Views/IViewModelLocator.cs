@@ -10,6 +10,9 @@ namespace DorneBex.Mvvm
 
         T GetViewModel<T>(ViewContext context, bool newInstance = true, Func<T, ViewContext>? onCreateAction = null) where T : IDisposable;
 
+        /// <summary>A new view model kept under no context.</summary>
+        T GetViewModel<T>() where T : IDisposable => GetViewModel<T>(ViewContext.None);
+
         IViewModel GetViewModel(Type viewModelType, ViewContext context, bool newInstance = true, Func<IDisposable, ViewContext>? onCreateAction = null);
     }
 }

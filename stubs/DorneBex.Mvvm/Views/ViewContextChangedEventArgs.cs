@@ -3,7 +3,8 @@ using System;
 
 namespace DorneBex.Mvvm
 {
-    public class ViewContextChangedEventArgs : EventArgs
+    /// <summary>Handlers may hand asynchronous work to HandleAsync; ChangeViewContextAsync awaits it.</summary>
+    public class ViewContextChangedEventArgs : AsyncEventArgs
     {
         public ViewContextChangedEventArgs(ViewContext previous, ViewContext current)
         {

@@ -3,7 +3,8 @@ using System;
 
 namespace DorneBex.Mvvm
 {
-    public class ViewContextCleanEventArgs : EventArgs
+    /// <summary>Handlers may hand asynchronous work to HandleAsync; CleanViewContext awaits it.</summary>
+    public class ViewContextCleanEventArgs : AsyncEventArgs
     {
         public ViewContextCleanEventArgs(ViewContext context)
         {

@@ -24,7 +24,17 @@ namespace DorneBex.Mvvm
         public static event EventHandler<ViewContextCleanEventArgs>? ViewContextCleaned;
 
         /// <summary>Makes <paramref name="context"/> current; the change event is raised even when it stays the same.</summary>
-        public static void ChangeViewContext(object? sender, ViewContext context)
+        public static void ChangeViewContext(object? sender, ViewContext context) => RaiseViewContextChanged(sender, context);
+
+        /// <summary>Changes the context on the application's dispatcher when there is one, and completes when the handlers' work is done.</summary>
+        public static Task ChangeViewContextAsync(this object? sender, ViewContext context)
+        {
+            if (Mvvm.Current?.Dispatcher is { } dispatcher && !dispatcher.CheckAccess())
+                return dispatcher.InvokeAsync(() => RaiseViewContextChanged(sender, context));
+            return RaiseViewContextChanged(sender, context);
+        }
+
+        private static Task RaiseViewContextChanged(object? sender, ViewContext context)
         {
             ViewContext previous;
             lock (Sync)
@@ -32,26 +42,23 @@ namespace DorneBex.Mvvm
                 previous = _currentContext;
                 _currentContext = context ?? throw new ArgumentNullException(nameof(context));
             }
-            CurrentViewContextChanged?.Invoke(sender, new ViewContextChangedEventArgs(previous, context));
+            var args = new ViewContextChangedEventArgs(previous, context);
+            CurrentViewContextChanged?.Invoke(sender, args);
+            return args.WhenHandled();
         }
 
-        /// <summary>Changes the context on the application's dispatcher when there is one.</summary>
-        public static Task ChangeViewContextAsync(this object? sender, ViewContext context)
+        /// <summary>
+        /// Cleaning handlers run, and their work is awaited, before cleaned handlers; a null context cleans nothing.
+        /// </summary>
+        public static async Task CleanViewContext(object? sender, ViewContext? context)
         {
-            if (Mvvm.Current?.Dispatcher is { } dispatcher && !dispatcher.CheckAccess())
-                return dispatcher.InvokeAsync(() => ChangeViewContext(sender, context));
-            ChangeViewContext(sender, context);
-            return Task.CompletedTask;
-        }
-
-        /// <summary>Cleaning handlers run before cleaned handlers; a null context cleans nothing.</summary>
-        public static Task CleanViewContext(object? sender, ViewContext? context)
-        {
-            if (context is null) return Task.CompletedTask;
-            var args = new ViewContextCleanEventArgs(context);
-            ViewContextCleaning?.Invoke(sender, args);
-            ViewContextCleaned?.Invoke(sender, args);
-            return Task.CompletedTask;
+            if (context is null) return;
+            var cleaning = new ViewContextCleanEventArgs(context);
+            ViewContextCleaning?.Invoke(sender, cleaning);
+            await cleaning.WhenHandled().ConfigureAwait(false);
+            var cleaned = new ViewContextCleanEventArgs(context);
+            ViewContextCleaned?.Invoke(sender, cleaned);
+            await cleaned.WhenHandled().ConfigureAwait(false);
         }
     }
 }

@@ -27,14 +27,14 @@ namespace ELBELIA.Tests.Storage
         {
             string file = Path.Combine(_folder, "system.sdf");
             var factory = new SqlCeSystemFactory();
-            using (ISystemStorage system = factory.CreateSystemData(file))
+            using (var system = factory.CreateSystemData(file))
             {
                 system.SaveMap(new SystemMapInfo("North", Path.Combine(_folder, "North.hmf")) { CreationDate = new DateTime(2026, 5, 1, 8, 30, 15) });
                 system.SaveMap(new SystemMapInfo("South", Path.Combine(_folder, "South.sdf")) { CreationDate = DateTime.Now });
                 system.SetCurrentMap("North", string.Empty);
             }
 
-            using (ISystemStorage system = factory.OpenSystemData(file))
+            using (var system = factory.OpenSystemData(file))
             {
                 Assert.Equal(new[] { "North", "South" }, system.GetAllMaps().Select(m => m.Name).OrderBy(n => n));
                 Assert.Equal(new DateTime(2026, 5, 1, 8, 30, 15), system.GetMap("north").CreationDate);
@@ -55,7 +55,7 @@ namespace ELBELIA.Tests.Storage
             string schema = DatabaseResource.System1_0 + (displayNameAlreadyAdded ? DatabaseResource.System1_4 : string.Empty);
             new SqlCeDatabaseCreator().CreateDatabase<SqlCeSystemDatabase>(file, Regex.Split(schema, "GO")).Dispose();
 
-            using (ISystemStorage system = new SqlCeSystemFactory().OpenSystemData(file))
+            using (var system = new SqlCeSystemFactory().OpenSystemData(file))
             {
                 system.SaveTrait(new Trait("Moisture", "Grain moisture", DataType.Float) { Hidden = true });
                 Trait trait = system.GetTrait("Moisture");

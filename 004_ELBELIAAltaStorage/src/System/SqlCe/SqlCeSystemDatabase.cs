@@ -14,7 +14,7 @@ namespace ELBELIA.Alta.Storage.System.SqlCe
   /// <summary>
   /// An embedded database tailored ot the needs of system data storage.
   /// </summary>
-  public class SqlCeSystemDatabase : SqlCeDatabase, ISystemStorage
+  public class SqlCeSystemDatabase : SqlCeDatabase
   {
     #region Construction - Destruction
     /// <summary>
@@ -140,7 +140,10 @@ namespace ELBELIA.Alta.Storage.System.SqlCe
                         }
                       };
       ExecuteInTransaction(action);
+      TraitDeleted?.Invoke(this, new TraitDeletedEventArgs(traitName));
     }
+
+    public event EventHandler<TraitDeletedEventArgs> TraitDeleted;
 
     /// <summary>
     /// Returns the active map and optional sub map, or null when nothing is active. A stale

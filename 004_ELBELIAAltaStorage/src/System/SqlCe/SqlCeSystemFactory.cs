@@ -23,7 +23,7 @@ namespace ELBELIA.Alta.Storage.System.SqlCe
     /// <summary>
     /// Creates a new database file with the full schema and returns it already opened.
     /// </summary>
-    public ISystemStorage CreateSystemData(string file)
+    public SqlCeSystemDatabase CreateSystemData(string file)
     {
       SqlCeSystemDatabase database = CreateDatabase(file);
       ((Database)database).Open();
@@ -33,7 +33,7 @@ namespace ELBELIA.Alta.Storage.System.SqlCe
     /// <summary>
     /// Opens an existing file; schema updates happen through the base open path.
     /// </summary>
-    public ISystemStorage OpenSystemData(string file)
+    public SqlCeSystemDatabase OpenSystemData(string file)
     {
       SqlCeSystemDatabase database = new SqlCeSystemDatabase(file);
       ((Database)database).Open();

@@ -37,7 +37,7 @@ namespace ELBELIA.Alta.Storage.Map
 
         event EventHandler<SequenceNumberChangedEventArgs> SequenceNumberChanged;
 
-        IMapStorage CachedStorage { get; }
+        IGeoMapStorage CachedStorage { get; }
 
         IMapDataExtractor DataExtractor { get; }
 
@@ -49,6 +49,6 @@ namespace ELBELIA.Alta.Storage.Map
 
         PhysicalToDisplayConverter PlotDisplayConverter { get; }
 
-        IMapStorage Storage { get; }
+        IGeoMapStorage Storage { get; }
     }
 }

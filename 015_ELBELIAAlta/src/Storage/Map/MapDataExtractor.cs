@@ -93,7 +93,7 @@ namespace ELBELIA.Alta.Storage.Map
                 return GetReservedIdentifier(descriptorMatch, plotKey);
             }
 
-            IdentifierData data = _mapStorageAccess.CachedStorage.GetIdentifierData(new IdentifierDataKey(descriptorMatch, plotKey));
+            IdentifierData data = _mapStorageAccess.CachedStorage.AsMapStorage().GetIdentifierData(new IdentifierDataKey(descriptorMatch, plotKey));
             if (data != null)
             {
                 return GetStringValue(data.Value, DevicePropertyUnits.None, data.IdentifierType, formatString);
@@ -132,7 +132,7 @@ namespace ELBELIA.Alta.Storage.Map
 
             TraitDataKey key = new TraitDataKey(descriptorMatch, rId, plotKey);
 
-            TraitData data = cycle == 0 ? _mapStorageAccess.CachedStorage.GetTraitData(key) : _mapStorageAccess.CachedStorage.GetCycleDataForPlot(key, cycle);
+            TraitData data = cycle == 0 ? _mapStorageAccess.CachedStorage.AsMapStorage().GetTraitData(key) : _mapStorageAccess.CachedStorage.AsMapStorage().GetCycleDataForPlot(key, cycle);
 
             if (data == null || data.Value == null)
             {
@@ -186,7 +186,7 @@ namespace ELBELIA.Alta.Storage.Map
 
             TraitDataKey key = new TraitDataKey(descriptorMatch, rId, plotKey);
 
-            TraitData data = cycle == 0 ? _mapStorageAccess.CachedStorage.GetTraitData(key) : _mapStorageAccess.CachedStorage.GetCycleDataForPlot(key, cycle);
+            TraitData data = cycle == 0 ? _mapStorageAccess.CachedStorage.AsMapStorage().GetTraitData(key) : _mapStorageAccess.CachedStorage.AsMapStorage().GetCycleDataForPlot(key, cycle);
 
             if (data == null || data.Value == null)
             {
@@ -238,7 +238,7 @@ namespace ELBELIA.Alta.Storage.Map
         /// </summary>
         internal void ResetCaches()
         {
-            IList<Trait> traits = _mapStorageAccess.CachedStorage.GetAllTraits();
+            IList<Trait> traits = _mapStorageAccess.CachedStorage.AsMapStorage().GetAllTraits();
             _traitMap.Clear();
             if (traits != null && traits.Count > 0)
             {
@@ -255,7 +255,7 @@ namespace ELBELIA.Alta.Storage.Map
                 }
             }
 
-            IList<Identifier> identifiers = _mapStorageAccess.CachedStorage.GetAllIdentifiers();
+            IList<Identifier> identifiers = _mapStorageAccess.CachedStorage.AsMapStorage().GetAllIdentifiers();
             // When storage returns no identifiers the previous list is kept, so removed names can
             // still match until one exists again.
             if (identifiers != null && identifiers.Count > 0)
@@ -319,7 +319,7 @@ namespace ELBELIA.Alta.Storage.Map
                 // Uses the stored RangeRow value when present; a blank or missing value falls
                 // through to the computed display position.
                 case "RangeRow":
-                    IdentifierData data = _mapStorageAccess.CachedStorage.GetIdentifierData(new IdentifierDataKey("RangeRow", plotKey));
+                    IdentifierData data = _mapStorageAccess.CachedStorage.AsMapStorage().GetIdentifierData(new IdentifierDataKey("RangeRow", plotKey));
                     if (data != null && (data.Value.ToString() != string.Empty))
                     {
                         return data.Value.ToString();

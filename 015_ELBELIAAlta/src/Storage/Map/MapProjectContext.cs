@@ -1,4 +1,5 @@
 using ELBELIA.Alta.Map;
+using ELBELIA.Alta.Storage.System;
 
 namespace ELBELIA.Alta.Storage.Map
 {
@@ -11,6 +12,20 @@ namespace ELBELIA.Alta.Storage.Map
             : base(mapName, mapSize, mapType)
         {
         }
+
+        public MapProjectContext(string mapName, MapSize mapSize, MapType mapType, SystemMapInfo systemMapInfo)
+            : base(mapName, mapSize, mapType)
+        {
+            SystemMapInfo = systemMapInfo;
+            Identifier = systemMapInfo?.MapProjectIdentifier;
+        }
+
+        public SystemMapInfo SystemMapInfo { get; }
+
+        /// <summary>
+        /// False for a cloud project that is not downloaded to this device.
+        /// </summary>
+        public bool IsAvailable => SystemMapInfo is not SystemCloudMapInfo { IsDownloaded: false };
 
         public new SubMapContext SubMapContext => (SubMapContext)SubmapContext;
     }
@@ -25,6 +40,6 @@ namespace ELBELIA.Alta.Storage.Map
         {
         }
 
-        public SubMapIdentifier Identifier => MapName;
+        public new SubMapIdentifier Identifier => MapName;
     }
 }

@@ -10,8 +10,13 @@ namespace ELBELIA.Alta.Storage.Map
     /// Raised after cycle data is saved for a plot; carries the observer, cycle number and the raw
     /// data map alongside the saved CycleData.
     /// </summary>
-    public class CycleDataSavedEventArgs : EventArgs
+    public class CycleDataSavedEventArgs : AsyncEventArgs
     {
+        public CycleDataSavedEventArgs(DataPosition plot, int observer, CycleData cycleData)
+            : this(plot, observer, cycleData.CycleNumber, cycleData.IsFlush, new Dictionary<string, object>(), cycleData)
+        {
+        }
+
         public CycleDataSavedEventArgs(DataPosition plot, int observer, int cycleNumber, bool flush, Dictionary<string, object> dataMap, CycleData cycleData)
         {
             CycleData = cycleData;
@@ -47,7 +52,7 @@ namespace ELBELIA.Alta.Storage.Map
     /// Raised after subsample data is saved; a subsample is identified by both its cycle number and
     /// its subsample number.
     /// </summary>
-    public class SubSampleDataSavedEventArgs : EventArgs
+    public class SubSampleDataSavedEventArgs : AsyncEventArgs
     {
         public SubSampleDataSavedEventArgs(DataPosition plot, int observer, int cycleNumber, int subSampleNumber, bool flush, SubSampleData data)
         {
@@ -83,8 +88,13 @@ namespace ELBELIA.Alta.Storage.Map
     /// Raised after plot-level data is saved; Overwrite tells whether existing values for the plot
     /// were replaced.
     /// </summary>
-    public class PlotDataSavedEventArgs : EventArgs
+    public class PlotDataSavedEventArgs : AsyncEventArgs
     {
+        public PlotDataSavedEventArgs(DataPosition plot, int observer, bool overwrite, PlotData plotData)
+            : this(plot, observer, overwrite, new Dictionary<string, object>(), plotData)
+        {
+        }
+
         public PlotDataSavedEventArgs(DataPosition plot, int observer, bool overwrite, Dictionary<string, object> dataMap, PlotData plotData)
         {
             PlotData = plotData;

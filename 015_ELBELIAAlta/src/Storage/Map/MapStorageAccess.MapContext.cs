@@ -57,6 +57,11 @@ namespace ELBELIA.Alta.Storage.Map
 
         public string Name => MapName;
 
+        /// <summary>
+        /// The project the map belongs to; null for a context made without one.
+        /// </summary>
+        public MapProjectIdentifier Identifier { get; protected set; }
+
         public MapContext MapBounds => this;
 
         public PlotPosition StartPosition => new PlotPosition(StartRange, StartRow);

@@ -14,7 +14,7 @@ namespace ELBELIA.Alta.Storage.Map
         /// Null before the first load and after Dispose; members that read through it throw until
         /// an access is loaded.
         /// </summary>
-        MapStorageAccess _access;
+        IMapStorageAccess _access;
 
         #region Implementation of IMapStorageAccess
 
@@ -58,7 +58,7 @@ namespace ELBELIA.Alta.Storage.Map
         /// <summary>
         /// Gets the cached storage.
         /// </summary>
-        public IMapStorage CachedStorage => _access.CachedStorage;
+        public IGeoMapStorage CachedStorage => _access.CachedStorage;
 
         public IMapDataExtractor DataExtractor => _access.DataExtractor;
 
@@ -69,7 +69,7 @@ namespace ELBELIA.Alta.Storage.Map
         /// <summary>
         /// Gets the storage object.
         /// </summary>
-        public IMapStorage Storage => _access.Storage;
+        public IGeoMapStorage Storage => _access.Storage;
 
         #endregion
 
@@ -84,7 +84,7 @@ namespace ELBELIA.Alta.Storage.Map
         /// Loading the same instance again does nothing, so its handlers are not doubled and it is
         /// not disposed.
         /// </summary>
-        public void LoadMapAccess(MapStorageAccess mapStorageAccess)
+        public void LoadMapAccess(IMapStorageAccess mapStorageAccess)
         {
             if (ReferenceEquals(_access, mapStorageAccess))
             {

@@ -1,5 +1,7 @@
 using System;
+using System.Threading.Tasks;
 using ELBELIA.Alta.Map;
+using ELBELIA.Alta.Storage.System;
 namespace ELBELIA.Alta.Storage.Map
 {
     /// <summary>
@@ -11,9 +13,21 @@ namespace ELBELIA.Alta.Storage.Map
         private readonly CachedMapStorage _cachedStorage;
         private readonly MapDataExtractor _extractor;
         private readonly MapStorageNotificationDecorator _storage;
+        private readonly GeoMapStorageAdapter _geoStorage;
+        private readonly GeoMapStorageAdapter _geoCachedStorage;
         public MapStorageAccess(IMapStorage storage)
             : this(storage, string.Empty, false)
         {
+        }
+
+        /// <summary>
+        /// Opens the access over a project's store (a map file's <see cref="GeoMapStorageAdapter"/>), with the
+        /// sub-map attached unless it is <see cref="SubMapIdentifier.None"/>.
+        /// </summary>
+        public static Task<MapStorageAccess> Create(IGeoMapStorage storage, SystemMapInfo systemMapInfo, SubMapIdentifier subMapIdentifier)
+        {
+            if (storage == null) throw new ArgumentNullException(nameof(storage));
+            return Task.FromResult(new MapStorageAccess(storage.AsMapStorage(), subMapIdentifier?.Value, false, systemMapInfo, storage.MapProjectIdentifier));
         }
         public bool IsDisposed { get; private set; }
         public bool IsLoaded => !IsDisposed;
@@ -22,6 +36,11 @@ namespace ELBELIA.Alta.Storage.Map
         /// context is used, so Dispose becomes a no-op.
         /// </summary>
         public MapStorageAccess(IMapStorage storage, string subMapName, bool fake = false)
+            : this(storage, subMapName, fake, null, null)
+        {
+        }
+
+        private MapStorageAccess(IMapStorage storage, string subMapName, bool fake, SystemMapInfo systemMapInfo, MapProjectIdentifier mapProjectIdentifier)
         {
             if (storage == null) throw new ArgumentNullException("storage");
             IsDisposed = fake;
@@ -29,6 +48,8 @@ namespace ELBELIA.Alta.Storage.Map
             // cache still raise the change events below.
             _storage = new MapStorageNotificationDecorator(storage, this);
             _cachedStorage = new CachedMapStorage(_storage);
+            _geoStorage = new GeoMapStorageAdapter(_storage, mapProjectIdentifier, storage);
+            _geoCachedStorage = new GeoMapStorageAdapter(_cachedStorage, mapProjectIdentifier, storage);
             _extractor = new MapDataExtractor(this, !fake);
             MapInfo mapInfo = null;
             SubMapInfo subMapInfo = null;
@@ -41,7 +62,7 @@ namespace ELBELIA.Alta.Storage.Map
             }
             // A null map info, from a fake instance or from storage returning none, falls back to
             // the placeholder context.
-            MapContext = mapInfo != null ? new MapProjectContext(mapInfo.Name, mapInfo.MapSize, mapInfo.MapType) : new MapProjectContext("Fake Map", new MapSize(10, 10), MapType.RangeRow);
+            MapContext = mapInfo != null ? new MapProjectContext(mapInfo.Name, mapInfo.MapSize, mapInfo.MapType, systemMapInfo) : new MapProjectContext("Fake Map", new MapSize(10, 10), MapType.RangeRow);
             // MapContext is never null here, so only the sub-map name decides whether a sub-map is
             // attached.
             if (MapContext != null && !string.IsNullOrEmpty(subMapName))
@@ -133,11 +154,11 @@ namespace ELBELIA.Alta.Storage.Map
             add { _storage.TraitSaved += value; }
             remove { _storage.TraitSaved -= value; }
         }
-        public IMapStorage CachedStorage { get { return _cachedStorage; } }
+        public IGeoMapStorage CachedStorage { get { return _geoCachedStorage; } }
         public IMapDataExtractor DataExtractor { get { return _extractor; } }
         public MapProjectContext MapContext { get; private set; }
         public PhysicalToDisplayConverter PlotDisplayConverter { get; private set; }
-        public IMapStorage Storage { get { return _storage; } }
+        public IGeoMapStorage Storage { get { return _geoStorage; } }
         /// <summary>
         /// Idempotent; the decorator and cache are not disposed here, only the extractor and the
         /// back-link from storage.

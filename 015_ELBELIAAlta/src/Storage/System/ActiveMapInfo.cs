@@ -1,3 +1,5 @@
+using DorneBex.Core.IO;
+
 namespace ELBELIA.Alta.Storage.System
 {
     /// <summary>
@@ -9,6 +11,9 @@ namespace ELBELIA.Alta.Storage.System
         {
             MapInfo = mapInfo;
             SubMapInfo = subMapInfo;
+            // A map of the older store is known by its file.
+            MapIdentifier = mapInfo?.MapProjectIdentifier ?? (string.IsNullOrEmpty(mapInfo?.Path) ? null : MapProjectIdentifier.ForLegacyFile(new FilePath(mapInfo.Path)));
+            SubMapIdentifier = subMapInfo == null ? SubMapIdentifier.None : new SubMapIdentifier(subMapInfo.Name);
         }
 
         public ActiveMapInfo(MapProjectIdentifier mapIdentifier, SubMapIdentifier subMapIdentifier)

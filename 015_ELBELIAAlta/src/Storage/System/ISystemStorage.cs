@@ -1,47 +1,38 @@
 using System;
-using System.Collections.ObjectModel;
+using System.Collections.Generic;
+using System.Threading.Tasks;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Storage.Map;
 
 namespace ELBELIA.Alta.Storage.System
 {
     /// <summary>
-    /// The system store: known maps and sub-maps, the active map and the system traits.
+    /// The system store: known map projects, the active map and the system traits.
     /// </summary>
     public interface ISystemStorage : IDisposable
     {
-        event EventHandler CurrentMapChanged;
+        event EventHandler<AsyncEventArgs> CurrentMapChanged;
 
         event EventHandler<TraitSavedEventArgs> TraitSaved;
 
-        void Close();
+        event EventHandler<TraitDeletedEventArgs> TraitDeleted;
 
-        void DeleteMap(string mapName);
+        Task DeleteMap(MapProjectIdentifier mapProjectIdentifier);
 
-        void DeleteSubMap(string mapName, string subMapName);
+        Task DeleteTrait(string traitName);
 
-        void DeleteTrait(string traitName);
+        Task<ActiveMapInfo> GetActiveMapInfo();
 
-        ActiveMapInfo GetActiveMapInfo();
+        IAsyncEnumerable<SystemMapInfo> GetAllMaps();
 
-        Collection<SystemMapInfo> GetAllMaps();
+        Task<IReadOnlyList<Trait>> GetAllTraits();
 
-        Collection<Trait> GetAllTraits();
+        Task<SystemMapInfo> GetMap(MapProjectIdentifier mapProjectIdentifier);
 
-        SystemMapInfo GetMap(string mapName);
+        Task<Trait> GetTrait(string traitName);
 
-        SystemSubMapInfo GetSubMap(string mapName, string subMapName);
+        Task SaveTrait(Trait trait);
 
-        Collection<SystemSubMapInfo> GetSubMaps(string mapName);
-
-        Trait GetTrait(string traitName);
-
-        void SaveMap(SystemMapInfo map);
-
-        void SaveSubMap(SystemSubMapInfo subMap);
-
-        void SaveTrait(Trait trait);
-
-        void SetCurrentMap(string mapName, string subMapName);
+        Task SetCurrentMap(MapProjectIdentifier mapProjectIdentifier, SubMapIdentifier subMapName);
     }
 }

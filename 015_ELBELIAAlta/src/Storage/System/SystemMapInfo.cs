@@ -37,6 +37,8 @@ namespace ELBELIA.Alta.Storage.System
 
         public MapProjectIdentifier MapProjectIdentifier { get; }
 
+        public MapProjectIdentifier ProjectIdentifier => MapProjectIdentifier;
+
         public DateTime CreationDate { get; set; }
 
         public string Description

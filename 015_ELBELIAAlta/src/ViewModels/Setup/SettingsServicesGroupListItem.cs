@@ -49,6 +49,17 @@ namespace ELBELIA.Alta.ViewModels.Setup
             }
         }
 
+        /// <summary>
+        /// The program's form: the core's setup views are of the older family, so they are made by
+        /// their types, and the core logs through the program's loggers.
+        /// </summary>
+        public SettingsServicesGroupListItem(ISettingPanelProvider settingsProvider, DorneBex.Mvvm.IViewFactory viewFactory, DorneBex.Mvvm.IViewModelLocator viewModelLocator,
+            IPersistableSetupList parent, IApplicationSettingsProvider applicationSettingsProvider, Microsoft.Extensions.Logging.ILoggerFactory loggerFactory)
+            : this(settingsProvider, new Logging.MicrosoftLoggerAdapter(Microsoft.Extensions.Logging.LoggerFactoryExtensions.CreateLogger<SettingsServicesGroupListItem>(loggerFactory)),
+                new Mvvm.Overlay.ViewFactory(), parent, applicationSettingsProvider)
+        {
+        }
+
         public SettingsServicesGroupListItem(ISettingPanelProvider settingsProvider, IPersistableSetupList parent, ISettingsBuilder builder)
             : base(parent, builder)
         {

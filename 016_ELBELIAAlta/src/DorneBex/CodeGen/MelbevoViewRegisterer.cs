@@ -27,6 +27,7 @@ namespace DorneBex.CodeGen {
 			// Each line pairs a view model type with the view that displays it. The view model is
 			// the first type argument and the view is the second.
 			factory.Register<UserNotificationViewModel, AltaUserNotificationView>(static () => new AltaUserNotificationView());
+			factory.Register<ELBELIA.Alta.ViewModels.Licensing.AccountDetailsViewModel, AccountDetailsView>(static () => new AccountDetailsView());
 			factory.Register<ApplicationCachedSettingsViewModel, ApplicationCacheSettingsView>(static () => new ApplicationCacheSettingsView());
 			factory.Register<BackupLogSetupViewModel, BackupLogSetupView>(static () => new BackupLogSetupView());
 			factory.Register<CalibratorViewModel, CalibrationToolbox>(static () => new CalibrationToolbox());
@@ -101,6 +102,7 @@ namespace DorneBex.CodeGen {
 			// SpatialScreenViewModel.
 			factory.Register<SpatialScreenViewModel, QuadSpatialView>(static () => new QuadSpatialView());
 			factory.Register<RolesHelpViewModel, RolesHelpView>(static () => new RolesHelpView());
+			factory.Register<ELBELIA.Alta.ViewModels.Licensing.SelectLicenseViewModel, SelectLicenseView>(static () => new SelectLicenseView());
 			factory.Register<SelectProjectUserRolesViewModel, SelectProjectUserRolesView>(static () => new SelectProjectUserRolesView());
 			factory.Register<SetupViewModel, SetupView>(static () => new SetupView());
 			factory.Register<ShpMapImportViewModel, ShpMapImportView>(static () => new ShpMapImportView());

@@ -13,7 +13,7 @@ public sealed partial class DiagnosticsCustomCategoryViewModel : DiagnosticsCate
 	private readonly IDiagnosticViewProvider _viewProvider;
 
     [ObservableProperty]
-	private IView _view;
+	private object _view;
 	private object _vm;
 
 	public DiagnosticsCustomCategoryViewModel(IDiagnosticViewProvider viewProvider, IPluginService<IDiagnosticsProvider> provider, Action<DiagnosticsCategoryViewModel> selectedAction, DiagnosticPluginViewModel parent) : base(provider, selectedAction, parent)
@@ -22,7 +22,7 @@ public sealed partial class DiagnosticsCustomCategoryViewModel : DiagnosticsCate
 	}
 
 	public override string DisplayName { get => _viewProvider.DisplayName; }
-	public override DorneBex.Wpf.ButtonIcons Icon { get => _viewProvider.Icon; }
+	public override DorneBex.Wpf.ButtonIcons Icon { get => Enum.Parse<DorneBex.Wpf.ButtonIcons>(_viewProvider.Icon.ToString()); }
 
 	public override int SortOrder => _viewProvider.SortOrder;
 
@@ -31,7 +31,8 @@ public sealed partial class DiagnosticsCustomCategoryViewModel : DiagnosticsCate
 		// The view model is read once from the view supplied here, so a later change of the
 		// provider's view is not picked up and not disposed.
 		View = _viewProvider.View;
-		_vm = View?.ViewModel;
+		// Plugins supply views of the older family, whose view model is their DataContext.
+		_vm = (View as IView)?.ViewModel ?? (View as ELBELIA.Alta.Views.IView)?.DataContext;
 		return Task.CompletedTask;
 	}
 

@@ -102,7 +102,7 @@ public sealed class DiagnosticsDefaultCategoryViewModel : DiagnosticsCategoryVie
 			}
 			else if (Provider.ServiceInterface is ICustomDiagnosticsProvider custom)
 			{
-				return custom.GetDiagnosticIcon(_category) ?? ButtonIcons.Default;
+				return custom.GetDiagnosticIcon(_category) is { } icon ? Enum.Parse<ButtonIcons>(icon.ToString()) : ButtonIcons.Default;
 			}
 
 			return ButtonIcons.Default;

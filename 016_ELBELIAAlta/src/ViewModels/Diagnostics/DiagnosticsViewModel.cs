@@ -195,7 +195,7 @@ public partial class DiagnosticsViewModel(
 
         if (_pluginAccessor.Plugins.PlotCollectors.ActivePlotCollectorInterface is not null)
         {
-            await _pluginAccessor.Plugins.PlotCollectors.ActivePlotCollectorInterface.DisableDiagnostics();
+            await _pluginAccessor.Plugins.PlotCollectors.ActivePlotCollectorInterface.DisableDiagnosticsAsync();
             // Unsubscribes after disabling so a late Enabled event cannot turn diagnostics back
             // on.
             _pluginAccessor.Plugins.PlotCollectors.ActivePlotCollectorInterface.Enabled -= WhenDeviceEnables;
@@ -207,7 +207,7 @@ public partial class DiagnosticsViewModel(
             {
                 if (device.IsDiagnosticsEnabled)
                 {
-                    await device.DisableDiagnostics();
+                    await device.DisableDiagnosticsAsync();
                     // Only devices with diagnostics on are unsubscribed here; the rest are
                     // unsubscribed in Dispose.
                     device.Enabled -= WhenDeviceEnables;
@@ -227,7 +227,7 @@ public partial class DiagnosticsViewModel(
             // Subscribes before enabling so an Enabled event raised during the switch is not
             // missed.
             collector.Enabled += WhenDeviceEnables;
-            await collector.EnableDiagnostics();
+            await collector.EnableDiagnosticsAsync();
         }
 
         if (_pluginAccessor.AllEnabledDeviceInterfaces is not null)
@@ -235,7 +235,7 @@ public partial class DiagnosticsViewModel(
             foreach (var device in _pluginAccessor.AllEnabledDeviceInterfaces)
             {
                 device.Enabled += WhenDeviceEnables;
-                await device.EnableDiagnostics();
+                await device.EnableDiagnosticsAsync();
             }
         }
     }
@@ -258,7 +258,7 @@ public partial class DiagnosticsViewModel(
         {
             await e.HandleAsync(async () =>
             {
-                await device.EnableDiagnostics();
+                await device.EnableDiagnosticsAsync();
             });
         }
     }

@@ -220,7 +220,7 @@ namespace ELBELIA.Alta.ViewModels.Helpers
             }
         }
 
-        public async Task ImportRangeRow(IMapStorage mapStorage, List<Trait> traits, List<Identifier> identifiers, IProgressNotifier progressNotifier)
+        public async Task ImportRangeRow(IGeoMapStorage mapStorage, List<Trait> traits, List<Identifier> identifiers, IProgressNotifier progressNotifier)
         {
             if (_importFile == null)
             {
@@ -312,7 +312,7 @@ namespace ELBELIA.Alta.ViewModels.Helpers
             }
         }
 
-        public async Task ImportTwoDimensionalMap(IMapStorage mapStorage, IProgressNotifier progressNotifier)
+        public async Task ImportTwoDimensionalMap(IGeoMapStorage mapStorage, IProgressNotifier progressNotifier)
         {
             Type = ImportType.TwoDimensional;
             if (Headers == null)
@@ -765,7 +765,7 @@ namespace ELBELIA.Alta.ViewModels.Helpers
             };
         }
 
-        private async Task<Plot> CreatePlot(IMapStorage mapStorage, string[] currentLine)
+        private async Task<Plot> CreatePlot(IGeoMapStorage mapStorage, string[] currentLine)
         {
             // The range and row cells are parsed with the invariant culture. A line that was
             // skipped during sizing because it did not parse will throw here.
@@ -818,7 +818,7 @@ namespace ELBELIA.Alta.ViewModels.Helpers
             }
         }
 
-        private async Task ImportIdentifierData(IMapStorage mapStorage, Identifier identifier, PlotPosition plotPosition, string value)
+        private async Task ImportIdentifierData(IGeoMapStorage mapStorage, Identifier identifier, PlotPosition plotPosition, string value)
         {
             try
             {
@@ -899,7 +899,7 @@ namespace ELBELIA.Alta.ViewModels.Helpers
             }
         }
 
-        private async Task ImportTraitData(IMapStorage mapStorage,
+        private async Task ImportTraitData(IGeoMapStorage mapStorage,
             PlotPosition plotPosition, Trait trait, string value)
         {
             // A plot missing at this point is created and marked as having data, so the trait
@@ -1014,7 +1014,7 @@ namespace ELBELIA.Alta.ViewModels.Helpers
             }
         }
 
-        private async Task<(IReadOnlyList<Identifier> identifiers, IReadOnlyList<Trait> traits)> SetTraitsAndIdentifiers(IMapStorage mapStorage, List<Identifier> identifiers, List<Trait> traits)
+        private async Task<(IReadOnlyList<Identifier> identifiers, IReadOnlyList<Trait> traits)> SetTraitsAndIdentifiers(IGeoMapStorage mapStorage, List<Identifier> identifiers, List<Trait> traits)
         {
             // With neither list supplied, every non-range/row column becomes a Text identifier and
             // no traits are created.

@@ -95,8 +95,8 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
         {
             get
             {
-                // Resolved from the kernel on each access instead of being kept in a field.
-                return ViewModelLocator.Kernel.Get<TenKeyViewModel>();
+                // Read from the application's ten-key on each access instead of being kept in a field.
+                return FloatingTenKey.Window.ViewModel;
             }
         }
 
@@ -259,11 +259,11 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
             // only save the TraitValues if DateValue is set so those values are null in DB
             if (DateValue.HasValue)
             {
-                MapStorageAccess.Storage.SaveTraitData(DateValue.Value, TraitData.TraitKey);
+                MapStorageAccess.Storage.AsMapStorage().SaveTraitData(DateValue.Value, TraitData.TraitKey);
             }
             else
             {
-                MapStorageAccess.Storage.DeleteTraitData(TraitData.TraitKey);
+                MapStorageAccess.Storage.AsMapStorage().DeleteTraitData(TraitData.TraitKey);
             }
         }
 

@@ -36,11 +36,11 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
             // and saved.
             if (!string.IsNullOrEmpty(StringValue))
             {
-                MapStorageAccess.Storage.SaveTraitData(Convert.ToDouble(StringValue, CultureInfo.CurrentCulture), TraitData.TraitKey);
+                MapStorageAccess.Storage.AsMapStorage().SaveTraitData(Convert.ToDouble(StringValue, CultureInfo.CurrentCulture), TraitData.TraitKey);
             }
             else
             {
-                MapStorageAccess.Storage.DeleteTraitData(TraitData.TraitKey);
+                MapStorageAccess.Storage.AsMapStorage().DeleteTraitData(TraitData.TraitKey);
             }
 
             // Records what was last written, including an empty entry.

@@ -42,11 +42,11 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
             // current culture.
             if (!string.IsNullOrEmpty(StringValue))
             {
-                MapStorageAccess.Storage.SaveTraitData(Convert.ToInt32(StringValue, CultureInfo.CurrentCulture), TraitData.TraitKey);
+                MapStorageAccess.Storage.AsMapStorage().SaveTraitData(Convert.ToInt32(StringValue, CultureInfo.CurrentCulture), TraitData.TraitKey);
             }
             else
             {
-                MapStorageAccess.Storage.DeleteTraitData(TraitData.TraitKey);
+                MapStorageAccess.Storage.AsMapStorage().DeleteTraitData(TraitData.TraitKey);
             }
 
             LastSaved = StringValue;

@@ -154,7 +154,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
         {
             // Taken once at construction from cached storage; later identifier changes are not
             // picked up.
-            IList<Identifier> identifiersFromDB = _mapStorageAccess.CachedStorage.GetAllIdentifiers();
+            IList<Identifier> identifiersFromDB = _mapStorageAccess.CachedStorage.AsMapStorage().GetAllIdentifiers();
             Identifiers = new List<Identifier>(identifiersFromDB);
         }
 

@@ -61,7 +61,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
             UpdateCollectorPiece();
             UpdateTraits();
             // Read after the traits are loaded; later changes arrive through SettingChanged.
-            TraitsPerPage = NoteTakingSettingsLightboxViewModel.GetTraitsPerPage(_storage.CachedStorage);
+            TraitsPerPage = NoteTakingSettingsLightboxViewModel.GetTraitsPerPage(_storage.CachedStorage.AsMapStorage());
             _storage.SettingChanged += OnSettingChanged;
         }
 
@@ -70,7 +70,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
             // Only the traits-per-page setting matters here; other setting changes are ignored.
             if (e.Name == NoteTakingSettingsLightboxViewModel.TraitsPerPageSettingName)
             {
-                TraitsPerPage = NoteTakingSettingsLightboxViewModel.GetTraitsPerPage(_storage.CachedStorage);
+                TraitsPerPage = NoteTakingSettingsLightboxViewModel.GetTraitsPerPage(_storage.CachedStorage.AsMapStorage());
             }
         }
         public ITemplateContext TemplateContext

@@ -38,7 +38,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
             _mapStorageAccess = mapStorageAccess;
             _noteTakingNavigator = noteTakingNavigator;
             _noteTakingNavigator.CollectionOrderChanged += OnCollectionOrderChanged;
-            _traitsPerPage = GetTraitsPerPage(_mapStorageAccess.CachedStorage);
+            _traitsPerPage = GetTraitsPerPage(_mapStorageAccess.CachedStorage.AsMapStorage());
         }
 
      
@@ -158,7 +158,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
                 // GetTraitsPerPage can parse it back with Convert.ToInt32.
                 if(Set(ref _traitsPerPage, value))
                 {
-                    _mapStorageAccess.CachedStorage.SaveSetting(TraitsPerPageSettingName, value.ToString(CultureInfo.InvariantCulture));
+                    _mapStorageAccess.CachedStorage.AsMapStorage().SaveSetting(TraitsPerPageSettingName, value.ToString(CultureInfo.InvariantCulture));
                 }
                 
             }
@@ -179,7 +179,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
             // refreshed on each load.
             RaisePropertyChanged(() => IsPlotFirst);
             RaisePropertyChanged(() => IsTraitFirst);
-            _idCount = _mapStorageAccess.CachedStorage.GetAllIdentifiers().Count;
+            _idCount = _mapStorageAccess.CachedStorage.AsMapStorage().GetAllIdentifiers().Count;
             RaisePropertyChanged(() => HasAtLeast2Ids);
             RaisePropertyChanged(() => HasAtLeast3Ids);
             // With too few identifiers defined, the extra ID rows are forced hidden in the shared

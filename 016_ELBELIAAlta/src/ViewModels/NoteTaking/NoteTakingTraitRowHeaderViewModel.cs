@@ -30,14 +30,14 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
             _mapStorageAccess.TraitSaved += OnTraitSaved;
             // Static event: without Cleanup the palette holds this instance for the life of the
             // application.
-            CustomTraitColorsSettings.ColorPalletChanged += OnColorPalletChanged;
+            CustomTraitColorsSettingsViewModel.ColorPaletteChanged += OnColorPalletChanged;
         }
 
         public override void Cleanup()
         {
             base.Cleanup();
             _mapStorageAccess.TraitSaved -= OnTraitSaved;
-            CustomTraitColorsSettings.ColorPalletChanged -= OnColorPalletChanged;
+            CustomTraitColorsSettingsViewModel.ColorPaletteChanged -= OnColorPalletChanged;
             if (_templateEditor != null)
             {
                 _templateEditor.SelectedTraitChanged -= OnSelectedTraitChanged;

@@ -173,7 +173,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
 		{
 			if (TraitDataKey != null)
 			{
-				return _identifierContext.GetId1Value(TraitDataKey.PlotKey);
+				return _identifierContext.GetId1Value(TraitDataKey.PlotKey).Result;
 			}
 
 			return null;
@@ -187,7 +187,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
 		{
 			if (TraitDataKey != null)
 			{
-				return _identifierContext.GetId2Value(TraitDataKey.PlotKey);
+				return _identifierContext.GetId2Value(TraitDataKey.PlotKey).Result;
 			}
 
 			return null;
@@ -201,7 +201,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
 		{
 			if (TraitDataKey != null)
 			{
-				return _identifierContext.GetId3Value(TraitDataKey.PlotKey);
+				return _identifierContext.GetId3Value(TraitDataKey.PlotKey).Result;
 			}
 
 			return null;
@@ -222,7 +222,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
 			// Drops the cached key so the lookup uses the current trait, plot and date.
 			_dataKey = null;
 
-			var storage = _storageAccess.CachedStorage;
+			var storage = _storageAccess.CachedStorage.AsMapStorage();
 			// A value missing from storage becomes an empty TraitData, so TraitData is never built
 			// from null.
 			var traitData = storage.GetTraitData(TraitDataKey) ?? ELBELIA.Alta.Map.TraitData.Empty(TraitDataKey.PlotKey, TraitDataKey.TraitName, Trait.DataType, TraitDataKey.RepetitiveId);

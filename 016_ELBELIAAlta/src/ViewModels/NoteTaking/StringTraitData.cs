@@ -28,11 +28,11 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
             // Empty text deletes the stored record instead of saving an empty string.
             if (!string.IsNullOrEmpty(StringValue))
             {
-                MapStorageAccess.Storage.SaveTraitData(StringValue, TraitData.TraitKey);
+                MapStorageAccess.Storage.AsMapStorage().SaveTraitData(StringValue, TraitData.TraitKey);
             }
             else
             {
-                MapStorageAccess.Storage.DeleteTraitData(TraitData.TraitKey);
+                MapStorageAccess.Storage.AsMapStorage().DeleteTraitData(TraitData.TraitKey);
             }
 
             LastSaved = StringValue;

@@ -335,7 +335,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
 				// position to the display position.
 				if (MapStorageAccess.MapContext.MapType == MapType.Grid)
 				{
-					var id4String = MapStorageAccess.CachedStorage.GetIdentifierData(new IdentifierDataKey("RangeRow", new PlotKey(traitData.PlotKey.PlotRange, traitData.PlotKey.PlotRow)));
+					var id4String = MapStorageAccess.CachedStorage.AsMapStorage().GetIdentifierData(new IdentifierDataKey("RangeRow", new PlotKey(traitData.PlotKey.PlotRange, traitData.PlotKey.PlotRow)));
 					if (id4String != null)
 					{
 						var x = id4String.Value.ToString();
@@ -473,7 +473,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
 			// Check if we should be updating the value in this data viewer
 			if (e.DataKey == TraitData.TraitKey)
 			{
-				var traitData = MapStorageAccess.CachedStorage.GetTraitData(TraitData.TraitKey) ?? TraitData.Empty(TraitData.PlotKey, TraitData.TraitName, TraitData.DataType, TraitData.RepetitiveId);
+				var traitData = MapStorageAccess.CachedStorage.AsMapStorage().GetTraitData(TraitData.TraitKey) ?? TraitData.Empty(TraitData.PlotKey, TraitData.TraitName, TraitData.DataType, TraitData.RepetitiveId);
 
 				switch (TraitData.DataType)
 				{
@@ -536,18 +536,18 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
 			}
 
 			// Make sure the plot row exists
-			var plot = MapStorageAccess.CachedStorage.GetPlot(TraitData.TraitKey.PlotKey);
+			var plot = MapStorageAccess.CachedStorage.AsMapStorage().GetPlot(TraitData.TraitKey.PlotKey);
 			// A value needs its plot row, so a missing plot is first stored as Planned.
 			if (plot == null)
 			{
-                plot = new Plot(TraitData.TraitKey.PlotKey) { Status = PlotStatus.Planned };
-				MapStorageAccess.Storage.SavePlot(plot);
+                plot = new Plot(TraitData.TraitKey.PlotKey) { Status = PlotStatus.Active };
+				MapStorageAccess.Storage.AsMapStorage().SavePlot(plot);
 			}
 
 			// Initialize the sequence number if it's not previously set
 			if (plot.NoteTakingSequenceNumber == 0)
 			{
-				MapStorageAccess.Storage.SetSequenceNumber(plot, NavigationOrder.Serpentine);
+				MapStorageAccess.Storage.AsMapStorage().SetSequenceNumber(plot, NavigationOrder.NoteTaking);
 			}
 
 			// Then save the new trait value
@@ -702,7 +702,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
 				return;
 			} 
 
-			e.Handled = NotesNavigator.MoveDown();
+			e.Handled = NotesNavigator.MoveDown().Result;
 		}
 
 		public virtual void OnEnterPress(System.Windows.Input.KeyEventArgs e)
@@ -732,7 +732,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
 			// neighbouring editor.
 			if (!_editor.MoveLeft())
 			{
-				e.Handled = NotesNavigator.MoveLeft();
+				e.Handled = NotesNavigator.MoveLeft().Result;
 			}
 		}
 
@@ -745,7 +745,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
 
 			if (!_editor.MoveRight())
 			{
-				e.Handled = NotesNavigator.MoveRight();
+				e.Handled = NotesNavigator.MoveRight().Result;
 			}
 		}
 
@@ -756,7 +756,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
 				return;
 			}
 
-			e.Handled = NotesNavigator.MoveUp();
+			e.Handled = NotesNavigator.MoveUp().Result;
 		}
 
 		protected virtual void PreviewKeyDown(System.Windows.Input.KeyEventArgs e)

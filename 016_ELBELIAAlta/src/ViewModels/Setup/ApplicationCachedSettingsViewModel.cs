@@ -61,7 +61,7 @@ public sealed partial class ApplicationCachedSettingsViewModel : ViewModelBase, 
     {
         // Shutdown listeners are notified before the WPF application closes, while it is still
         // running.
-        await ShutdownService.NotifyShutdown();
+        ShutdownService.NotifyShutdown();
 
         System.Windows.Application.Current.Shutdown();
         // Restart launches a fresh instance of the process once the current WPF application has

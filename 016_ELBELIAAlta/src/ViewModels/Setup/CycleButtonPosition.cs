@@ -19,4 +19,8 @@ public enum CycleButtonPosition
     [Display(Description = "Right", ResourceType = typeof(Resource))]
     [DisplayGraphic(AppIcon.ArrowRight)]
     Right = 1,
+
+    Floating = 2,
+
+    None = 3,
 }

@@ -131,9 +131,9 @@ public partial class HarvestCycleSetupViewModel : ViewModelBase, IPreferenceSetu
 
     private void RefreshProperties()
     {
-        SelectedButtonMode = _settings.CountdownCycleData.InCountdownMode ? CycleButtonMode.Countdown : CycleButtonMode.PickByLine;
+        SelectedButtonMode = _settings.CountdownCycleData.InCountdownMode ? CycleButtonMode.Countdown : CycleButtonMode.Cycle;
         SelectedCountdownDisplay = _settings.CountdownCycleData.CountdownDisplay;
-        SelectedButtonStyle = _settings.CountdownCycleData.IsFixedStyle ? CycleButtonStyle.Fixed : CycleButtonStyle.Dynamic;
+        SelectedButtonStyle = _settings.CountdownCycleData.IsFixedStyle ? CycleButtonStyle.Fixed : CycleButtonStyle.Floating;
         SelectedButtonPosition = _settings.CountdownCycleData.InRightPosition ? CycleButtonPosition.Right : CycleButtonPosition.Left;
         CountdownTime = _settings.CountdownCycleData.CountdownTime;
     }

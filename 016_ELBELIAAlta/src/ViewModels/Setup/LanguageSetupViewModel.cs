@@ -107,9 +107,9 @@ public sealed partial class LanguageSetupViewModel : ViewModelBase, IPreferenceS
         Settings.Default.Language = App.Supportedlanguages[SelectedLanguage];
         Settings.Default.Save();
 
-        // Listeners are notified and awaited before the WPF shutdown; Windows Forms then starts a
+        // Listeners are notified (synchronously) before the WPF shutdown; Windows Forms then starts a
         // new process.
-        await ShutdownService.NotifyShutdown();
+        ShutdownService.NotifyShutdown();
         Application.Current.Shutdown();
         System.Windows.Forms.Application.Restart();
     }

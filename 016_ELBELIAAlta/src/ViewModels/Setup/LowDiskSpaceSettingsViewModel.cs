@@ -10,7 +10,7 @@ namespace ELBELIA.Alta.ViewModels.Setup
     /// Edits the free-disk-space thresholds as whole megabytes in text boxes, while the settings
     /// store them in bytes.
     /// </summary>
-    public class LowDiskSpaceSettingsViewModel : ViewModelBase, IPersistableViewModel
+    public class LowDiskSpaceSettingsViewModel : ViewModelBase, IPersistableViewModel, DorneBex.Mvvm.ViewModel.IViewModel
     {
         /// <summary>
         /// 100 MB, written as 100 * 1024 * 1024 = 104857600 bytes.
@@ -169,6 +169,18 @@ namespace ELBELIA.Alta.ViewModels.Setup
             return Properties.Settings.Default.MinimumFreeDiskSpaceBytes;
         }
 
+        public static long GetMinimumFreeDiskSpaceBytes(ISettings settings)
+        {
+            UpdateUnsetSettings();
+            return settings.MinimumFreeDiskSpaceBytes;
+        }
+
+        public static long GetRecommendedFreeDiskSpaceBytes(ISettings settings)
+        {
+            UpdateUnsetSettings();
+            return settings.RecommendedFreeDiskSpaceBytes;
+        }
+
         public static long GetRecommendedFreeDiskSpaceBytes()
         {
             UpdateUnsetSettings();
@@ -231,6 +243,17 @@ namespace ELBELIA.Alta.ViewModels.Setup
         public void OnCreate(IPersistableSetupList parent)
         {
             Parent = parent;
+        }
+
+        /// <summary>
+        /// Raised once the program's view model locator has let this view model go.
+        /// </summary>
+        public event System.EventHandler Disposed;
+
+        public void Dispose()
+        {
+            Cleanup();
+            Disposed?.Invoke(this, System.EventArgs.Empty);
         }
     }
 }

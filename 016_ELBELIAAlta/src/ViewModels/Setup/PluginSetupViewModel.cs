@@ -340,7 +340,7 @@ public partial class PluginSetupViewModel : SetupViewModelBase<ISettingPanelItem
     /// sender may be the panel provider itself or its ISettingsProvider, which is matched with
     /// Equals against AllServiceInterfaces.
     /// </summary>
-    private async void WhenSettingsChange(object? sender, AsyncEventArgs e)
+    private async void WhenSettingsChange(object? sender, EventArgs args)
     {
         var settingPanelProvider = sender as ISettingPanelProvider
             ?? _pluginAccessor.Plugins.SettingsProviderServices.AllServiceInterfaces.FirstOrDefault(item => Equals(item.SettingsProvider, sender as ISettingsProvider));
@@ -365,6 +365,8 @@ public partial class PluginSetupViewModel : SetupViewModelBase<ISettingPanelItem
         // is cleared instead.
         var previousSelectedItem = SelectedItem as IPersistableSettingsProviderItem;
 
+        // The core's providers raise plain EventArgs; those are handled here without a raiser awaiting.
+        var e = args as AsyncEventArgs ?? new AsyncEventArgs();
         await e.HandleAsync(async () =>
         {
             if (_topMost is not null)

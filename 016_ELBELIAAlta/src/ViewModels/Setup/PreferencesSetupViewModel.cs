@@ -8,12 +8,12 @@ using DorneBex.Wpf;
 using DorneBex.Wpf.ViewModels;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Alta.Setup;
-using ELBELIA.Alta.Storage.DataSync.Services;
 using ELBELIA.Alta.Views;
 using DorneBex.Mvvm.ViewModel;
 using IViewModelLocator = DorneBex.Mvvm.IViewModelLocator;
 using IViewFactory = DorneBex.Mvvm.IViewFactory;
 using IconButtonViewModel = DorneBex.Wpf.ViewModels.IconButtonViewModel;
+using ButtonIcons = DorneBex.Wpf.ButtonIcons;
 
 namespace ELBELIA.Alta.ViewModels.Setup
 {

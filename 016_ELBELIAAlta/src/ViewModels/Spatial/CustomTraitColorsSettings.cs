@@ -6,8 +6,8 @@ using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Alta.Spatial;
 using ELBELIA.Alta.Storage.Map;
-using ELBELIA.Alta.Views;
-using JS.Common.Extensions;
+using DorneBex.Mvvm;
+using Microsoft.Extensions.Logging;
 using Trait = ELBELIA.Alta.Map.Trait;
 
 namespace ELBELIA.Alta.ViewModels.Spatial
@@ -15,7 +15,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 	/// <summary>
 	/// Controls user input for custom trait settings
 	/// </summary>
-	public class CustomTraitColorsSettings : SpatialSettingsViewModel
+	public sealed class CustomTraitColorsSettingsViewModel : SpatialSettingsViewModel<CustomTraitColorsSettingsMessage>
 	{
 		/// <summary>
 		/// The traits-visible value is limited to 1 through 5, and defaults to the maximum.
@@ -26,35 +26,16 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 		private readonly SelectableMapSetting _colorPalletSetting;
 		private readonly IMapStorageAccess _mapStorageAccess;
 		private SelectableMapSetting _plotTextTrait;
-		private readonly IList<SpatialSetting> _spatialSettings;
 		private readonly ITemplateContext _templateContext;
 		private readonly NumericMapSetting _traitsVisibleSettings;
 
-		// Singleton
-		private static CustomTraitColorsSettings _instance;
-
-		/// <summary>
-		/// The static constructor subscribes once per process. Cleaning the Harvest view context
-		/// drops the instance, so the next GetInstance builds a fresh one.
-		/// </summary>
-		static CustomTraitColorsSettings()
-		{
-			ViewContextHub.ViewContextCleaned += WhenViewContextIsCleaned;
-		}
-
-		private static void WhenViewContextIsCleaned(object sender, ViewContext e)
-		{
-			if (e == MelbevoViewContext.Harvest)
-			{
-				_instance = null;
-			}
-		}
-
 		/// <summary>
 		/// A null storage access throws here. The template context is dereferenced further down, so
-		/// a null one fails later in the constructor.
+		/// a null one fails later in the constructor. One instance serves the Harvest view context.
 		/// </summary>
-		private CustomTraitColorsSettings(IMapStorageAccess mapStorageAccess, ITemplateContext templateContext)
+		public CustomTraitColorsSettingsViewModel(IMapStorageAccess mapStorageAccess, ITemplateContext templateContext,
+			IAsyncDispatcher dispatcher, ILoggerFactory loggerFactory)
+			: base(dispatcher, loggerFactory)
 		{
 			if (mapStorageAccess == null)
 			{
@@ -62,10 +43,9 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 			}
 			_mapStorageAccess = mapStorageAccess;
 			_templateContext = templateContext;
-			_spatialSettings = new List<SpatialSetting>();
 			_traitsVisibleSettings = new NumericMapSetting(Resource.TraitsVisible, Resource.TraitsVisible,
 				MinTraitsVisible, MaxTraitsVisible, RetrieveSavedTraitsVisible, SaveTraitsVisible);
-			_spatialSettings.Add(_traitsVisibleSettings);
+			Settings.Add(_traitsVisibleSettings);
 
 			// This must follow adding traits-visible, because the plot text setting is inserted at
 			// index 1, right after it.
@@ -73,13 +53,13 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 
 			_colorPalletSetting = new SelectableMapSetting(Resource.ColorPallet,
 				Resource.ColorPallet,
-				new List<object>(ColorPallet.Pallets),
+				new List<object> {ColorPalette.Default},
 				RetrieveSavedColorPallet,
 				SaveColorPallet);
 			_colorPalletSetting.Saved += OnColorPalletSaved;
-			_spatialSettings.Add(_colorPalletSetting);
+			Settings.Add(_colorPalletSetting);
 			// Raised at construction so listeners pick up the initial palette before any save.
-			NotifyColorPalletChanged();
+			NotifyColorPaletteChanged();
 			_templateContext.TemplateChanged += OnTemplateChanged;
 		}
 
@@ -96,7 +76,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 			//plot text selection contains current template custom traits and identifiers
 			//of the current scouting session
 			var traitsAndIds = new List<object>();
-			var idList = _mapStorageAccess.CachedStorage.GetAllIdentifiers();
+			var idList = _mapStorageAccess.CachedStorage.AsMapStorage().GetAllIdentifiers();
 			if (idList != null)
 			{
 				traitsAndIds.AddRange(idList);
@@ -110,7 +90,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 			if (_plotTextTrait != null)
 			{
 				// Cleanup runs only on a setting that was actually in the list.
-				if (_spatialSettings.Remove(_plotTextTrait))
+				if (Settings.Remove(_plotTextTrait))
 				{
 					_plotTextTrait.Cleanup();
 				}
@@ -123,19 +103,8 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 				SavePlotTextSource);
 			// The list instance itself is unchanged, so the property change is raised to make the
 			// view rebind to the replaced item.
-			_spatialSettings.Insert(1, _plotTextTrait);
-			RaisePropertyChanged(() => Settings);
-		}
-
-		/// <summary>
-		/// Gets the instance.
-		/// </summary>
-		/// <param name="storageAccess">The storage access.</param>
-		/// <param name="templateContext"></param>
-		public static CustomTraitColorsSettings GetInstance(IMapStorageAccess storageAccess, ITemplateContext templateContext)
-		{
-			// After the first call the arguments are ignored until the Harvest context is cleaned.
-			return _instance ?? (_instance = new CustomTraitColorsSettings(storageAccess, templateContext));
+			Settings.Insert(1, _plotTextTrait);
+			OnPropertyChanged(nameof(Settings));
 		}
 
 		/// <summary>
@@ -144,14 +113,6 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 		public override string Header
 		{
 			get { return Resource.Settings; }
-		}
-
-		/// <summary>
-		/// Gets the collection of settings.
-		/// </summary>
-		public override IList<SpatialSetting> Settings
-		{
-			get { return _spatialSettings; }
 		}
 
 		/// <summary>
@@ -178,17 +139,22 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 		/// <summary>
 		/// Clean up any events or resources.
 		/// </summary>
-		public override void Cleanup()
+		protected override void Dispose(bool disposing)
 		{
-			base.Cleanup();
+			base.Dispose(disposing);
 			_colorPalletSetting.Saved -= OnColorPalletSaved;
 			_templateContext.TemplateChanged -= OnTemplateChanged;
 		}
 
 		/// <summary>
-		/// Notifies listeners that the color pallet has been changed.
+		/// Notifies listeners that the color palette has been changed.
 		/// </summary>
-		public static event EventHandler ColorPalletChanged;
+		public static event EventHandler ColorPaletteChanged;
+
+		public override IScreenChangeMessage CreateScreenMessage()
+		{
+			return new CustomTraitColorsSettingsMessage(this);
+		}
 
 		/// <summary>
 		/// Checks all settings to determine if user can save this instance of the class.
@@ -204,14 +170,11 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 		}
 
 		/// <summary>
-		/// Notifies the color pallet has changed.
+		/// Notifies the color palette has changed.
 		/// </summary>
-		protected void NotifyColorPalletChanged()
+		private void NotifyColorPaletteChanged()
 		{
-			if (ColorPalletChanged != null)
-			{
-				ColorPalletChanged(this, EventArgs.Empty);
-			}
+			ColorPaletteChanged?.Invoke(this, EventArgs.Empty);
 		}
 
 		private object GetPlotTextSourceFromString(string settingValueString, List<object> selectableValues)
@@ -250,24 +213,24 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 
 		private void OnColorPalletSaved(object sender, EventArgs e)
 		{
-			NotifyColorPalletChanged();
+			NotifyColorPaletteChanged();
 		}
 
-		private ColorPallet RetrieveSavedColorPallet()
+		private ColorPalette RetrieveSavedColorPallet()
 		{
-			if (_mapStorageAccess.CachedStorage.HasSetting(ReservedSettings.TraitColorPallet))
+			if (_mapStorageAccess.CachedStorage.AsMapStorage().HasSetting(ReservedSettings.TraitColorPallet))
 			{
-				return _mapStorageAccess.CachedStorage.GetSetting(ReservedSettings.TraitColorPallet,
-					ColorPallet.FromString);
+				return _mapStorageAccess.CachedStorage.AsMapStorage().GetSetting(ReservedSettings.TraitColorPallet,
+					ColorPalette.FromString) ?? ColorPalette.Default;
 			}
-			return ColorPallet.Default;
+			return ColorPalette.Default;
 		}
 
 		private object RetrieveSavedPlotTextSource(List<object> traitsAndIds)
 		{
-			if (_mapStorageAccess.CachedStorage.HasSetting(ReservedSettings.CurrentTraitsPlotText))
+			if (_mapStorageAccess.CachedStorage.AsMapStorage().HasSetting(ReservedSettings.CurrentTraitsPlotText))
 			{
-				return _mapStorageAccess.CachedStorage.GetSetting(ReservedSettings.CurrentTraitsPlotText,
+				return _mapStorageAccess.CachedStorage.AsMapStorage().GetSetting(ReservedSettings.CurrentTraitsPlotText,
 					s => GetPlotTextSourceFromString(s, traitsAndIds));
 			}
 			// With nothing saved, the template's first custom trait is used.
@@ -276,20 +239,20 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 
 		private int RetrieveSavedTraitsVisible()
 		{
-			if (_mapStorageAccess.CachedStorage.HasSetting(ReservedSettings.TraitsVisible))
+			if (_mapStorageAccess.CachedStorage.AsMapStorage().HasSetting(ReservedSettings.TraitsVisible))
 			{
-				return _mapStorageAccess.CachedStorage.GetSetting(ReservedSettings.TraitsVisible, Convert.ToInt32);
+				return _mapStorageAccess.CachedStorage.AsMapStorage().GetSetting(ReservedSettings.TraitsVisible, Convert.ToInt32);
 			}
 			return DefaultTraitsVisible;
 		}
 
 		private void SaveColorPallet(SelectableMapSetting setting)
 		{
-			var colorPallet = setting.DisplayValue as ColorPallet;
+			var colorPallet = setting.DisplayValue as ColorPalette;
 			if (colorPallet != null)
 			{
-				_mapStorageAccess.Storage.SaveSetting(ReservedSettings.TraitColorPallet,
-					colorPallet.SerializeToString(false));
+				_mapStorageAccess.Storage.AsMapStorage().SaveSetting(ReservedSettings.TraitColorPallet,
+					colorPallet.ToString());
 			}
 		}
 
@@ -300,7 +263,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 			// A selection that is neither an Identifier nor a Trait saves nothing.
 			if (selectedIdentifier != null)
 			{
-				_mapStorageAccess.Storage.SaveSetting(ReservedSettings.CurrentTraitsPlotText,
+				_mapStorageAccess.Storage.AsMapStorage().SaveSetting(ReservedSettings.CurrentTraitsPlotText,
 					string.Format(CultureInfo.InvariantCulture, "{0}{1}{2}",
 						ReservedSettings.CurrentTraitsPlotText,
 						"Id__",
@@ -309,7 +272,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 			var selectedTrait = setting.DisplayValue as Trait;
 			if (selectedTrait != null)
 			{
-				_mapStorageAccess.Storage.SaveSetting(ReservedSettings.CurrentTraitsPlotText,
+				_mapStorageAccess.Storage.AsMapStorage().SaveSetting(ReservedSettings.CurrentTraitsPlotText,
 					string.Format(CultureInfo.InvariantCulture, "{0}{1}{2}",
 						ReservedSettings.CurrentTraitsPlotText,
 						"Trait__",
@@ -327,7 +290,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 				Int32.TryParse(obj.DisplayValue.ToString(), out traitsVisibleValue);
 			}
 
-			_mapStorageAccess.Storage.SaveSetting(ReservedSettings.TraitsVisible,
+			_mapStorageAccess.Storage.AsMapStorage().SaveSetting(ReservedSettings.TraitsVisible,
 				traitsVisibleValue.ToString(CultureInfo.InvariantCulture));
 		}
 	}

@@ -3,6 +3,7 @@ using System.Windows.Media;
 using DotNext.Threading;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Navigation;
+using ELBELIA.Alta.NoteTaking;
 using ELBELIA.Alta.Spatial;
 using ELBELIA.Alta.Storage;
 using ELBELIA.Alta.Storage.Map;

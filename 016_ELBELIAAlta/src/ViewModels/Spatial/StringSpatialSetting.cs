@@ -11,7 +11,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial
     /// <seealso cref="ELBELIA.Alta.Spatial.SpatialSetting" />
     public class StringSpatialSetting : SpatialSetting
     {
-        private readonly Func<string> _retrieveSavedOrDefault;
+        private Func<string> _retrieveSavedOrDefault;
         private readonly Action<StringSpatialSetting> _saveAction;
         string _savedValue;
 
@@ -34,6 +34,32 @@ namespace ELBELIA.Alta.ViewModels.Spatial
             // A snapshot of the saved value is taken at construction and later used to detect
             // changes.
             DisplayValue = _savedValue = _retrieveSavedOrDefault();
+        }
+
+        /// <summary>
+        /// The program's form: the saved value is read and written asynchronously, read by
+        /// <see cref="ResetAsync"/>.
+        /// </summary>
+        public StringSpatialSetting(string displayName,
+            Func<System.Threading.Tasks.Task<string>> retrieveSavedOrDefault,
+            Func<StringSpatialSetting, System.Threading.Tasks.Task> saveAction)
+            : this(displayName, () => retrieveSavedOrDefault().GetAwaiter().GetResult(), setting => saveAction(setting).GetAwaiter().GetResult())
+        {
+            _retrieveSavedOrDefaultAsync = retrieveSavedOrDefault;
+            _retrieveSavedOrDefault = () => retrieveSavedOrDefault().GetAwaiter().GetResult();
+        }
+
+        private readonly Func<System.Threading.Tasks.Task<string>> _retrieveSavedOrDefaultAsync;
+
+        public override async System.Threading.Tasks.Task ResetAsync()
+        {
+            if (_retrieveSavedOrDefaultAsync == null)
+            {
+                await base.ResetAsync();
+                return;
+            }
+
+            DisplayValue = _savedValue = await _retrieveSavedOrDefaultAsync();
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 using ELBELIA.Alta.ViewModels;
+using ELBELIA.Alta.ViewModels.Setup;
 using DynamicData.Binding;
 using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.Properties;

@@ -53,7 +53,7 @@ namespace ELBELIA.Alta.Views.Converters
             }
 
             // Used when neither the switch nor the fallback converter yields an image.
-            return new Diagnostics() { Foreground = selectedBrush };
+            return new VectorImages.Diagnostics() { Foreground = selectedBrush };
 
         }
 

@@ -35,7 +35,7 @@ public partial class DiagnosticPluginView : UserControl, IView<DiagnosticPluginV
 
     public DiagnosticPluginViewModel? ViewModel => _boundViewModel ?? SafeCastDataContext();
 
-    IViewModel? IView.ViewModel => ViewModel;
+    IViewModel? DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
     public void BindViewModel(DiagnosticPluginViewModel viewModel)
     {
@@ -87,7 +87,7 @@ public partial class DiagnosticPluginView : UserControl, IView<DiagnosticPluginV
         return Dispatcher.Invoke(() => DataContext as DiagnosticPluginViewModel);
     }
 
-    void IView.BindViewModel(IViewModel viewModel)
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel)
     {
         BindViewModel((DiagnosticPluginViewModel)viewModel);
     }

@@ -21,7 +21,7 @@ public partial class DiagnosticsLightbox : UserControl, IView<DiagnosticsViewMod
 
     public DiagnosticsViewModel? ViewModel => _boundViewModel ?? SafeCastDataContext();
 
-    IViewModel? IView.ViewModel => ViewModel;
+    IViewModel? DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
     public void BindViewModel(DiagnosticsViewModel viewModel)
     {
@@ -71,7 +71,7 @@ public partial class DiagnosticsLightbox : UserControl, IView<DiagnosticsViewMod
         return Dispatcher.Invoke(() => DataContext as DiagnosticsViewModel);
     }
 
-    void IView.BindViewModel(IViewModel viewModel)
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel)
     {
         BindViewModel((DiagnosticsViewModel)viewModel);
     }

@@ -12,7 +12,7 @@ namespace ELBELIA.Alta.Views.Diagnostics;
 /// </summary>
 public partial class DiagnosticsView : UserControl, IView<DiagnosticsViewModel>, IView
 {
-    IViewModel? IView.ViewModel => ViewModel;
+    IViewModel? DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
     public DiagnosticsView()
     {
@@ -29,7 +29,7 @@ public partial class DiagnosticsView : UserControl, IView<DiagnosticsViewModel>,
         });
     }
 
-    void IView.BindViewModel(IViewModel viewModel)
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel)
     {
         BindViewModel((DiagnosticsViewModel)viewModel);
     }

@@ -33,7 +33,7 @@ public partial class CurrentTraitLegendView : UserControl, IView<CurrentTraitLeg
     /// <summary>
     /// The untyped interface view returns the same instance as the typed property, possibly null.
     /// </summary>
-    IViewModel IView.ViewModel => this.ViewModel;
+    IViewModel DorneBex.Mvvm.IView.ViewModel => this.ViewModel;
     private CurrentTraitLegendViewModel? _boundViewModel;
     /// <summary>
     /// Rebinding is supported: handlers on the view model currently reported by ViewModel are
@@ -95,7 +95,7 @@ public partial class CurrentTraitLegendView : UserControl, IView<CurrentTraitLeg
     /// Throws InvalidCastException when given a view model of another type; null passes the cast
     /// and clears the binding.
     /// </summary>
-    void IView.BindViewModel(IViewModel viewModel) => this.BindViewModel((CurrentTraitLegendViewModel)viewModel);
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) => this.BindViewModel((CurrentTraitLegendViewModel)viewModel);
     /// <summary>
     /// Only the Disposed handler is removed here; the PropertyChanged handler and the DataContext
     /// stay until the next BindViewModel call.
@@ -165,7 +165,7 @@ public partial class IdentifierFilterLegendView : UserControl, IView<IdentifierF
 
 #region IView
 
-    IViewModel IView.ViewModel => this.ViewModel;
+    IViewModel DorneBex.Mvvm.IView.ViewModel => this.ViewModel;
     private IdentifierFilterLegendViewModel? _boundViewModel;
     /// <summary>
     /// Same rebinding rules as the other legends: old handlers are removed before the new model is
@@ -220,7 +220,7 @@ public partial class IdentifierFilterLegendView : UserControl, IView<IdentifierF
     /// <summary>
     /// Throws InvalidCastException for a view model of another type.
     /// </summary>
-    void IView.BindViewModel(IViewModel viewModel) => this.BindViewModel((IdentifierFilterLegendViewModel)viewModel);
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) => this.BindViewModel((IdentifierFilterLegendViewModel)viewModel);
     /// <summary>
     /// Leaves the PropertyChanged subscription in place until the next rebinding.
     /// </summary>
@@ -281,7 +281,7 @@ public partial class NavigationSpatialLegendView : UserControl, IView<Navigation
 
 #region IView
 
-    IViewModel IView.ViewModel => this.ViewModel;
+    IViewModel DorneBex.Mvvm.IView.ViewModel => this.ViewModel;
     private NavigationSpatialLegendViewModel? _boundViewModel;
     /// <summary>
     /// Same rebinding rules as the other legends: old handlers are removed before the new model is
@@ -336,7 +336,7 @@ public partial class NavigationSpatialLegendView : UserControl, IView<Navigation
     /// <summary>
     /// Throws InvalidCastException for a view model of another type.
     /// </summary>
-    void IView.BindViewModel(IViewModel viewModel) => this.BindViewModel((NavigationSpatialLegendViewModel)viewModel);
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel) => this.BindViewModel((NavigationSpatialLegendViewModel)viewModel);
     /// <summary>
     /// Leaves the PropertyChanged subscription in place until the next rebinding.
     /// </summary>

@@ -20,7 +20,7 @@ public partial class SetupView : UserControl, IView<SetupViewModel>, IView, IWin
 
     public SetupViewModel? ViewModel => _boundViewModel ?? SafeCastDataContext();
 
-    IViewModel? IView.ViewModel => ViewModel;
+    IViewModel? DorneBex.Mvvm.IView.ViewModel => ViewModel;
 
     public void BindViewModel(SetupViewModel viewModel)
     {
@@ -70,7 +70,7 @@ public partial class SetupView : UserControl, IView<SetupViewModel>, IView, IWin
         return Dispatcher.Invoke(() => DataContext as SetupViewModel);
     }
 
-    void IView.BindViewModel(IViewModel viewModel)
+    void DorneBex.Mvvm.IView.BindViewModel(IViewModel viewModel)
     {
         BindViewModel((SetupViewModel)viewModel);
     }

@@ -38,7 +38,7 @@ namespace ELBELIA.Alta.Views.Spatial
         /// This is the non-generic IView member. It forwards to the typed property, so both always
         /// report the same model.
         /// </summary>
-        IViewModel? IView.ViewModel => this.ViewModel;
+        IViewModel? DorneBex.Mvvm.IView.ViewModel => this.ViewModel;
 
         /// <summary>
         /// Binds the specified view model to the view.
@@ -100,7 +100,7 @@ namespace ELBELIA.Alta.Views.Spatial
             return this.Dispatcher.Invoke(() => { return this.DataContext as CustomTraitColorsSettingsViewModel; });
         }
 
-        void IView.BindViewModel(IViewModel? viewModel)
+        void DorneBex.Mvvm.IView.BindViewModel(IViewModel? viewModel)
         {
             // Null unbinds the view. Any other view model type fails the cast with
             // InvalidCastException.

@@ -1,0 +1,9 @@
+namespace ELBELIA.Alta;
+
+public enum SynchronizationStatus
+{
+    NotRunning,
+    Succeeded,
+    Cancelled,
+    Failed,
+}

@@ -1,0 +1,18 @@
+using DorneBex.Mvvm.ViewModel;
+
+namespace ELBELIA.Alta.ViewModels.Maps;
+
+/// <summary>
+/// One page of the new map wizard.
+/// </summary>
+public abstract class NewMapStepViewModel : ViewModelBase
+{
+    /// <summary>
+    /// Whether the page's values allow the wizard to go on.
+    /// </summary>
+    public virtual bool Validate()
+    {
+        ValidateAllProperties();
+        return !HasErrors;
+    }
+}
