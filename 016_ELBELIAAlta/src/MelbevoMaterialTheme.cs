@@ -7,6 +7,9 @@ namespace ELBELIA.Alta
     /// </summary>
     public static class MelbevoMaterialTheme
     {
+        /// <summary>The primary colour of the material theme.</summary>
+        public static SolidColorBrush PrimaryBrush { get; } = Create(0x67, 0x3A, 0xB7);
+
         public static SolidColorBrush WeightBrush { get; } = Create(0x4C, 0xAF, 0x50);
 
         public static SolidColorBrush MoistureBrush { get; } = Create(0x21, 0x96, 0xF3);

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using CommunityToolkit.Mvvm.Messaging;

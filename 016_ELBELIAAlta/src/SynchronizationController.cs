@@ -1,3 +1,5 @@
+using System.IO;
+using System.Net.Http;
 using ELBELIA.Alta.Cloud;
 using ELBELIA.Alta.Storage;
 using ELBELIA.Alta.Storage.Map;

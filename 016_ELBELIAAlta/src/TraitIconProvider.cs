@@ -299,8 +299,15 @@ public class TraitIconProvider : ITraitVisualRegistry, IDisposable
     /// async void because event handlers return void; the event args carry completion and
     /// exceptions.
     /// </summary>
-    private async void OnColorPaletteChanged(object? sender, AsyncEventArgs e)
+    private async void OnColorPaletteChanged(object? sender, EventArgs e)
     {
-        await e.HandleAsync(async () => { await LoadPalette().ConfigureAwait(false); }).ConfigureAwait(false);
+        // The settings raise a plain event; an asynchronous raiser still gets the reload handed over.
+        if (e is AsyncEventArgs asyncEventArgs)
+        {
+            await asyncEventArgs.HandleAsync(async () => { await LoadPalette().ConfigureAwait(false); }).ConfigureAwait(false);
+            return;
+        }
+
+        await LoadPalette().ConfigureAwait(false);
     }
 }

@@ -38,5 +38,13 @@ namespace System
 
         public static Task InvokeAsync(this EventHandler<AsyncEventArgs>? handler, object? sender)
             => handler.InvokeAsync(sender, new AsyncEventArgs());
+
+        /// <summary>Raises a plain event with AsyncEventArgs, so handlers that take them can hand over work the raiser awaits.</summary>
+        public static Task InvokeAsync(this EventHandler? handler, object? sender)
+        {
+            var args = new AsyncEventArgs();
+            handler?.Invoke(sender, args);
+            return args.WhenHandled();
+        }
     }
 }

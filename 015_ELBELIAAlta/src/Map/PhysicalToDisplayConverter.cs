@@ -266,6 +266,47 @@ namespace ELBELIA.Alta.Map
 		}
 
 		/// <summary>
+		/// The display range without the map-bounds check, for a field showing a value while it is typed.
+		/// </summary>
+		public int CalculateDisplayRangePositionUnchecked(int physicalRange)
+			=> CurrentSelectedMap == null ? 0 : ((physicalRange - 1) * CurrentSelectedMap.RangeIncrement) + CurrentSelectedMap.StartPlotPosition.Range;
+
+		/// <summary>
+		/// The display row without the map-bounds check; four-row maps fold each even row onto the odd one.
+		/// </summary>
+		public int CalculateDisplayRowPositionUnchecked(int physicalRow)
+		{
+			if (CurrentSelectedMap == null)
+			{
+				return 0;
+			}
+
+			if (CurrentSelectedMap.MapType == MapType.FourRow)
+			{
+				if (physicalRow % 2 == 0)
+				{
+					physicalRow--;
+				}
+
+				return (((physicalRow - 1) * CurrentSelectedMap.RowIncrement) / 2) + CurrentSelectedMap.StartPlotPosition.Row;
+			}
+
+			return ((physicalRow - 1) * CurrentSelectedMap.RowIncrement) + CurrentSelectedMap.StartPlotPosition.Row;
+		}
+
+		/// <summary>
+		/// The physical range, possibly fractional or outside the map, of a display range.
+		/// </summary>
+		public double CalculatePhysicalRangePositionUnchecked(int displayRange)
+			=> (double)(displayRange - CurrentSelectedMap.StartPlotPosition.Range + CurrentSelectedMap.RangeIncrement) / CurrentSelectedMap.RangeIncrement;
+
+		/// <summary>
+		/// The physical row, possibly fractional or outside the map, of a display row.
+		/// </summary>
+		public double CalculatePhysicalRowPositionUnchecked(int displayRow)
+			=> (double)(displayRow - CurrentSelectedMap.StartPlotPosition.Row + CurrentSelectedMap.RowIncrement) / CurrentSelectedMap.RowIncrement;
+
+		/// <summary>
 		/// Given a display position, determine the physical position based on the conversion values
 		/// </summary>
 		/// <param name="displayPosition">the display position based on the map</param>

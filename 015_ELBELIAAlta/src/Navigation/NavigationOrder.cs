@@ -39,6 +39,8 @@ namespace ELBELIA.Alta.Navigation
         Visited,
         NotVisited,
         // The order of a navigator that has no map loaded.
-        ScanThenResult
+        ScanThenResult,
+        // The legend's order when no navigator runs.
+        SelectedIdList
     }
 }

@@ -33,6 +33,15 @@ namespace ELBELIA.Alta.Spatial
             CreateLegend();
         }
 
+        /// <summary>
+        /// The program's form: the legend of a map with no provider; the sub-map entry follows the
+        /// map's sub-map.
+        /// </summary>
+        public DefaultSpatialLegendViewModel(GridSpatial spatialProvider, MapContext mapContext, DorneBex.Mvvm.IAsyncDispatcher dispatcher)
+            : this(spatialProvider, mapContext, mapContext?.SubmapContext != null)
+        {
+        }
+
         public sealed override void CreateLegend()
         {
             var elements = new List<LegendElement>();

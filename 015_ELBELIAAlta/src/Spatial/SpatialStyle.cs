@@ -8,6 +8,10 @@ namespace ELBELIA.Alta.Spatial {
 	/// BorderBrush, BorderThickness and SampleText take no part in equality.
 	/// </summary>
 	public class SpatialStyle : IEquatable<SpatialStyle> {
+		/// <summary>The program's form, with its argument names: the text brush and one fill colour.</summary>
+		public SpatialStyle(Brush background, Color foreground) : this(background, new[] { foreground }) {
+		}
+
 		public SpatialStyle(Brush textBrush, params Color[] fillColors) {
 			BorderBrush = Colors.Transparent;
 			FillColors = fillColors;

@@ -109,6 +109,7 @@ namespace ELBELIA.Alta.Spatial {
 		}
 		public static Color FillerOnlyColor => Colors.IndianRed;
 		public static Color OutsideSubmapColor => Colors.DarkGray;
+		public static Color OutsideSubMapColor => OutsideSubmapColor;
 		#endregion
 
 		public static Color DarkenColor(Color color) {

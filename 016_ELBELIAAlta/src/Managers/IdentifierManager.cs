@@ -1,4 +1,3 @@
-using ELBELIA.Alta.Datastore.SQLite;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Alta.Storage;

@@ -42,8 +42,9 @@ public class ShpMapImporter
             ?? throw new InvalidDataException(string.Format(CultureInfo.CurrentCulture, "The shapefile {0} has no Range attribute.", filePath.Name));
         _rowField = FindField(shapeFile, RowFieldNames)
             ?? throw new InvalidDataException(string.Format(CultureInfo.CurrentCulture, "The shapefile {0} has no Row attribute.", filePath.Name));
-        _groupIdField = shapeFile.FieldNames.FirstOrDefault(f => f.Contains("GroupId", StringComparison.OrdinalIgnoreCase));
-        _groupNameField = shapeFile.FieldNames.FirstOrDefault(f => f.Contains("GroupName", StringComparison.OrdinalIgnoreCase)) ?? _groupIdField;
+        _groupNameField = shapeFile.FieldNames.FirstOrDefault(f => f.Contains("GroupName", StringComparison.OrdinalIgnoreCase));
+        _groupIdField = shapeFile.FieldNames.FirstOrDefault(f => f.Contains("GroupId", StringComparison.OrdinalIgnoreCase)) ?? _groupNameField;
+        _groupNameField ??= _groupIdField;
         _shapeFile = shapeFile;
 
         var groups = new Dictionary<string, string>();

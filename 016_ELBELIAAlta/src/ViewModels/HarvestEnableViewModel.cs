@@ -30,7 +30,7 @@ namespace ELBELIA.Alta.ViewModels
     /// Lightbox that turns a harvest setup payload into a running harvest session, in the order
     /// plugins, storage, template, setup script, saved setup, navigation.
     /// </summary>
-    public class HarvestEnableViewModel : LightboxViewModel<HarvestEnableViewModel.HarvestEnableMessage>, DorneBex.Mvvm.ViewModel.IViewModel
+    public class HarvestEnableViewModel : LightboxViewModel<HarvestEnableMessage>, DorneBex.Mvvm.ViewModel.IViewModel
     {
         #region Fields
 
@@ -422,20 +422,6 @@ namespace ELBELIA.Alta.ViewModels
             var message = new HarvestEnableMessage(payload);
             message.Show();
             return message;
-        }
-        public class HarvestEnableMessage : LightboxMessage<Views.HarvestEnableToolboxView>
-        {
-            private readonly HarvestSetupPayload _payload;
-
-            public HarvestEnableMessage(HarvestSetupPayload payload)
-            {
-                _payload = payload;
-            }
-
-            public HarvestSetupPayload Payload
-            {
-                get { return _payload; }
-            }
         }
         #endregion Methods
     }

@@ -162,7 +162,7 @@ namespace ELBELIA.Alta.ViewModels
             }
 
             // Put up the harvest window
-            LightboxMessage.ShowLightbox<ELBELIA.Alta.Views.HarvestEnableToolboxView>(new HarvestEnableViewModel.HarvestEnableMessage(payload));
+            LightboxMessage.ShowLightbox<ELBELIA.Alta.Views.HarvestEnableToolboxView>(new HarvestEnableMessage(payload));
             return true;
         }
 

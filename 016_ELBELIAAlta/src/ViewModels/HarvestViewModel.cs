@@ -14,6 +14,7 @@ namespace ELBELIA.Alta.ViewModels
     using GalaSoft.MvvmLight;
     using GalaSoft.MvvmLight.Command;
     using GalaSoft.MvvmLight.Messaging;
+    using CommunityToolkit.Mvvm.Messaging;
     using ELBELIA.Alta.Map;
     using ELBELIA.Alta.Messaging;
     using ELBELIA.Alta.Navigation;
@@ -204,7 +205,7 @@ namespace ELBELIA.Alta.ViewModels
             // channel and are told apart in HandleNotifications.
             Messenger.Default.Register<NotificationMessage<string>>(this, HandleNotifications);
             // The main window asks whether it may go back through the program's messenger.
-            CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.Register<NavigatingBackMessage>(this, (_, _) => HandleNotifications(new NotificationMessage<string>(string.Empty, "NavigatingBack")));
+            WeakReferenceMessenger.Default.Register<NavigatingBackMessage>(this, (_, _) => HandleNotifications(new NotificationMessage<string>(string.Empty, "NavigatingBack")));
 
             _pluginHost = pluginHost;
             _locator = locator;
@@ -369,8 +370,14 @@ namespace ELBELIA.Alta.ViewModels
             {
                 _harvestScreenManager.Dispose();
                 _harvestScreenManager = null;
+                Disposed?.Invoke(this, EventArgs.Empty);
             }
         }
+
+        /// <summary>
+        /// Raised once when this view model is disposed, so its view lets go of it.
+        /// </summary>
+        public event EventHandler Disposed;
 
         /// <summary>
         /// Gets the current screen.
@@ -457,7 +464,7 @@ namespace ELBELIA.Alta.ViewModels
                     // Stop navigation if applicable.
                     if (cyclingIsInProgress)
                     {
-                        CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.Send(new DorneBex.Mvvm.Notification.NotificationMessage<string>(this, "StopNavigation", "StopNavigation"));
+                        WeakReferenceMessenger.Default.Send(new DorneBex.Mvvm.Notification.NotificationMessage<string>(this, "StopNavigation", "StopNavigation"));
 
                         // Notify user that they cannot navigate back while cycling is in progress.
                         UserNotification.SendError(Resource.HarvestViewModel_HandleNotifications_Returning_to_the_main_menu_is_not_allowed_while_the_device_is_cycling___Please_end_the_current_plot_before_returning_to_the_main_menu_, Resource.HarvestViewModel_HandleNotifications_Device_is_cycling);
@@ -469,7 +476,7 @@ namespace ELBELIA.Alta.ViewModels
                     // ReturnToMainMenu, which sets the approval flag and starts navigation again.
                     if (!_allowNavigateBack)
                     {
-                        CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.Send(new DorneBex.Mvvm.Notification.NotificationMessage<string>(this, "StopNavigation", "StopNavigation"));
+                        WeakReferenceMessenger.Default.Send(new DorneBex.Mvvm.Notification.NotificationMessage<string>(this, "StopNavigation", "StopNavigation"));
                         var msg = new PreventHarvestExitMessage();
                         Messenger.Default.Send(new GenericMessage<PreventHarvestExitMessage>(this, msg));
                         if (!msg.PreventExit)
@@ -805,7 +812,7 @@ namespace ELBELIA.Alta.ViewModels
             }
 
             HarvestScreenHub.ShowHarvestScreenRequest -= WhenShowHarvestScreenRequestReceived;
-            CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.Unregister<NavigatingBackMessage>(this);
+            WeakReferenceMessenger.Default.Unregister<NavigatingBackMessage>(this);
 
             if (FloatingButton != null)
             {

@@ -97,7 +97,7 @@ public partial class TraitListItem : ViewModelBase, ISettingPanelItem
 
     #region IGeneralSettingItem
 
-    public IReadOnlyList<ISettingPanelItem> Children => Array.Empty<ISettingPanelItem>();
+    public IEnumerable<ISettingPanelItem> Children => Array.Empty<ISettingPanelItem>();
 
     public bool HasChildren => false;
 
@@ -128,7 +128,9 @@ public partial class TraitListItem : ViewModelBase, ISettingPanelItem
 
     public virtual bool IsVisible => true;
 
-    public IReadOnlyList<IconButtonViewModel> Buttons => Array.Empty<IconButtonViewModel>();
+    public IEnumerable<IconButtonViewModel> Buttons => Array.Empty<IconButtonViewModel>();
+
+    public void Cleanup() => Dispose();
 
     #endregion
 

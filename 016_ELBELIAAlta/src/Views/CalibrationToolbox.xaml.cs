@@ -12,7 +12,7 @@ namespace ELBELIA.Alta.Views
 	/// Interaction logic for CalibrationToolbox.xaml
 	/// </summary>
 	[AutoView(typeof(ViewModels.CalibratorViewModel))]
-	public partial class CalibrationToolbox : UserControl, DorneBex.Wpf.IWinView<ViewModels.CalibratorViewModel>
+	public partial class CalibrationToolbox : UserControl, DorneBex.Wpf.IWinView<ViewModels.CalibratorViewModel>, ELBELIA.Alta.Views.IView
 	{
 		#region VARIABLES
 

@@ -40,7 +40,7 @@ namespace DorneBex.Core.IO
         public DirectoryPath Touch() => Create();
 
         public IEnumerable<FilePath> GetFiles(string searchPattern = "*", SearchOption option = SearchOption.TopDirectoryOnly)
-            => Directory.EnumerateFiles(FullPath, searchPattern, option).Select(f => new FilePath(f));
+            => Directory.Exists(FullPath) ? Directory.EnumerateFiles(FullPath, searchPattern, option).Select(f => new FilePath(f)) : Enumerable.Empty<FilePath>();
 
         public void Delete() => Directory.Delete(FullPath, false);
 

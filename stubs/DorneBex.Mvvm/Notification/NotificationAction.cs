@@ -24,11 +24,14 @@ namespace DorneBex.Mvvm.Notification
 
         public bool IsPrimary { get; }
 
-        public static NotificationAction ForAction(Action action, string actionMessage, bool isDefault = false, bool isPrimary = false)
-            => new(new RelayCommand(action), actionMessage, isDefault, isPrimary);
+        /// <summary>True when finishing the action also closes its notification without it being counted as the answer.</summary>
+        public bool AbortNotificationOnCompletion { get; private init; }
 
-        public static NotificationAction ForAction(Func<Task> action, string actionMessage, bool isDefault = false, bool isPrimary = false)
-            => new(new AsyncRelayCommand(action), actionMessage, isDefault, isPrimary);
+        public static NotificationAction ForAction(Action action, string actionMessage, bool isDefault = false, bool isPrimary = false, bool abortNotificationOnCompletion = false)
+            => new(new RelayCommand(action), actionMessage, isDefault, isPrimary) { AbortNotificationOnCompletion = abortNotificationOnCompletion };
+
+        public static NotificationAction ForAction(Func<Task> action, string actionMessage, bool isDefault = false, bool isPrimary = false, bool abortNotificationOnCompletion = false)
+            => new(new AsyncRelayCommand(action), actionMessage, isDefault, isPrimary) { AbortNotificationOnCompletion = abortNotificationOnCompletion };
 
         public static NotificationAction ForCommand(ICommand command, string actionMessage, bool isDefault = false, bool isPrimary = false)
             => new(command, actionMessage, isDefault, isPrimary);

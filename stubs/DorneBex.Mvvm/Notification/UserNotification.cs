@@ -24,6 +24,9 @@ namespace DorneBex.Mvvm.Notification
         /// <summary>The action the user chose, once answered.</summary>
         public NotificationAction? SelectedAction { get; private set; }
 
+        /// <summary>The answer a caller awaits: true once the user chose one of the notification's actions.</summary>
+        public static implicit operator bool(UserNotification notification) => notification?.SelectedAction != null;
+
         public bool IsCompleted => Volatile.Read(ref _completed) == 1;
 
         /// <summary>True once the notification left the screen, answered or dismissed, until it is sent again.</summary>

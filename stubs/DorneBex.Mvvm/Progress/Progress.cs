@@ -23,6 +23,9 @@ namespace DorneBex.Mvvm
 
         public static Progress FromRatio(double ratio) => new(Math.Clamp(ratio, 0d, 1d));
 
+        /// <summary>The share of <paramref name="total"/> completed; indeterminate when the total is not known (zero or less).</summary>
+        public static Progress FromRatio(long completed, long total) => total > 0 ? FromRatio((double)completed / total) : Indeterminate;
+
         public static Progress FromPercentage(int percentage) => FromRatio(percentage / 100d);
 
         public bool Equals(Progress other) => Nullable.Equals(Ratio, other.Ratio);

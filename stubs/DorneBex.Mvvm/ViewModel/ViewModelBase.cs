@@ -21,15 +21,19 @@ namespace DorneBex.Mvvm.ViewModel
         protected ViewModelBase(ILogger? logger)
         {
             Logger = logger ?? NullLogger.Instance;
+            LoggerFactory = NullLoggerFactory.Instance;
         }
 
         protected ViewModelBase(ILoggerFactory? loggerFactory)
             : this(loggerFactory?.CreateLogger(string.Empty) ?? (ILogger)NullLogger.Instance)
         {
             if (loggerFactory != null) Logger = loggerFactory.CreateLogger(GetType());
+            LoggerFactory = loggerFactory ?? NullLoggerFactory.Instance;
         }
 
         protected ILogger Logger { get; }
+
+        protected ILoggerFactory LoggerFactory { get; }
 
         public bool IsBusy
         {

@@ -30,6 +30,12 @@ namespace DorneBex.Wpf.ViewModels
             _command = new AsyncRelayCommand(OnClick);
         }
 
+        public IconButtonViewModel(Func<Task> action, ILoggerFactory loggerFactory)
+            : base(loggerFactory)
+        {
+            _command = new AsyncRelayCommand(action);
+        }
+
         public IconButtonViewModel(ICommand command, ILoggerFactory loggerFactory)
             : base(loggerFactory)
         {

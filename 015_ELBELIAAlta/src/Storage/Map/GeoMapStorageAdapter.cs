@@ -91,6 +91,15 @@ namespace ELBELIA.Alta.Storage.Map
 
         public Task<T> GetSetting<T>(string name, Func<string, T> converter) => Task.FromResult(MapStorage.GetSetting(name, converter));
 
+        /// <summary>
+        /// As the other form: a missing or empty setting gives default(T) without calling the converter.
+        /// </summary>
+        public async Task<T> GetSetting<T>(string name, Func<string, Task<T>> converter)
+        {
+            var converted = MapStorage.GetSetting(name, converter);
+            return converted == null ? default : await converted.ConfigureAwait(false);
+        }
+
         public Task SaveSetting(string name, string value) => Run(() => MapStorage.SaveSetting(name, value));
 
         public Task DeleteSetting(string name) => Run(() => MapStorage.DeleteSetting(name));

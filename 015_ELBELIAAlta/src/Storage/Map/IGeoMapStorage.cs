@@ -36,6 +36,8 @@ namespace ELBELIA.Alta.Storage.Map
 
         Task<T> GetSetting<T>(string name, Func<string, T> converter);
 
+        Task<T> GetSetting<T>(string name, Func<string, Task<T>> converter);
+
         Task SaveSetting(string name, string value);
 
         Task DeleteSetting(string name);

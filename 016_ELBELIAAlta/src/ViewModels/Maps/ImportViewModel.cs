@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
 using CommunityToolkit.Mvvm.ComponentModel;
 using DorneBex.Core.IO;
 using DorneBex.Mvvm;
@@ -74,8 +75,9 @@ public abstract partial class ImportViewModel : ViewModelBase
             return false;
         }
 
-        ValidateAllProperties();
-        ErrorMessage = HasErrors ? string.Join(Environment.NewLine, GetErrors().Select(e => e.ErrorMessage)) : string.Empty;
-        return !HasErrors;
+        var errors = new List<ValidationResult>();
+        Validator.TryValidateObject(this, new ValidationContext(this), errors, validateAllProperties: true);
+        ErrorMessage = string.Join(Environment.NewLine, errors.Select(e => e.ErrorMessage));
+        return errors.Count == 0;
     }
 }

@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 using DorneBex.Mvvm.ViewModel;
 
 namespace ELBELIA.Alta.ViewModels.Maps;
@@ -11,8 +12,5 @@ public abstract class NewMapStepViewModel : ViewModelBase
     /// Whether the page's values allow the wizard to go on.
     /// </summary>
     public virtual bool Validate()
-    {
-        ValidateAllProperties();
-        return !HasErrors;
-    }
+        => Validator.TryValidateObject(this, new ValidationContext(this), null, validateAllProperties: true);
 }

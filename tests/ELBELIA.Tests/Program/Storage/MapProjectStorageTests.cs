@@ -1,0 +1,123 @@
+using Xunit;
+using DorneBex.Core.IO;
+using DorneBex.DataSync;
+using DorneBex.Licensing.Subscription;
+using DorneBex.Mvvm;
+using ELBELIA.Alta;
+using ELBELIA.Alta.Managers;
+using ELBELIA.Alta.Map;
+using ELBELIA.Alta.Storage;
+using ELBELIA.Alta.Storage.DataSync;
+using ELBELIA.Alta.Storage.System.SqlCe;
+using ELBELIA.Tests.AltaCore;
+using Microsoft.Extensions.Logging.Abstractions;
+
+namespace ELBELIA.Tests.Program.Storage;
+
+public sealed class MapProjectStorageTests : IDisposable
+{
+    private readonly DirectoryPath _root = new(Path.Combine(Path.GetTempPath(), "storage-" + Guid.NewGuid().ToString("N")));
+    private readonly Paths _paths;
+    private readonly ProjectRegistry _registry;
+
+    public MapProjectStorageTests()
+    {
+        _paths = new Paths(_root);
+        _registry = new ProjectRegistry(_root.Combine("Projects"));
+        // The loose map folders of both versions are listed with the projects.
+        _paths.Current.GetSpecialPath(MelbevoPaths.SpecialPath.CommonDocumentsMelbevoMaps).Touch();
+        _paths.PreviousVersion.GetSpecialPath(MelbevoPaths.SpecialPath.CommonDocumentsMelbevoMaps).Touch();
+    }
+
+    public void Dispose()
+    {
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        try { _root.DeleteRecursive(); } catch (IOException) { }
+    }
+
+    [Fact]
+    public async Task MapProjectIsCreatedListedOpenedAndDeleted()
+    {
+        using var manager = CreateManager(out _);
+        var mapInfo = new MapInfo("Trial 7", new MapSize(4, 3), new PlotPosition(1, 1)) { MapType = MapType.RangeRow };
+
+        var id = await manager.CreateNewMap(new CreateMapRequest(mapInfo) { ProgressNotifier = new NoOpProgressNotifier() });
+
+        Assert.Contains(await ToList(manager.GetAllMaps()), m => m.MapProjectIdentifier.Id == id.Id && m.Name == "Trial 7");
+        using (var access = await manager.OpenMapProject(id, SubMapIdentifier.None))
+        {
+            Assert.Equal(new MapSize(4, 3), (await access.Storage.GetMapInfo()).MapSize);
+            Assert.Equal(id, access.MapContext.Identifier);
+        }
+
+        var file = await _registry.GetProjectFilePath(id);
+        Assert.True(file.Exists);
+
+        await manager.DeleteMap(id);
+
+        Assert.DoesNotContain(await ToList(manager.GetAllMaps()), m => m.MapProjectIdentifier.Id == id.Id);
+        Assert.False(file.Parent.Exists);
+    }
+
+    [Fact]
+    public async Task CloudProjectIsRefusedWithoutAnAccount()
+    {
+        using var manager = CreateManager(out _);
+        var mapInfo = new MapInfo("Cloud", new MapSize(2, 2), new PlotPosition(1, 1)) { MapType = MapType.RangeRow };
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() =>
+            manager.CreateNewMap(new CreateCloudMapRequest(mapInfo) { ProgressNotifier = new NoOpProgressNotifier() }));
+        Assert.Empty(await _registry.GetProjects());
+    }
+
+    [Fact]
+    public async Task LegacySystemTraitsMoveIntoTheNewStore()
+    {
+        var legacyFile = _paths.PreviousVersion.GetSpecialPath(MelbevoPaths.SpecialPath.AppDataMelbevoMigrationV4).Touch().CombineWithFilePath("system.sdf");
+        using (var legacy = new SqlCeSystemFactory().CreateSystemData(legacyFile))
+        {
+            legacy.SaveTrait(new Trait("Height", DataType.Integer));
+        }
+
+        Recorder<DorneBex.DataSync.IAuthorizationTokenProvider>.Create(out var tokens);
+        Recorder<ISettings>.Create(out var settings);
+        using var storage = new HybridSystemStorage(_registry, tokens, settings, _paths, NullLoggerFactory.Instance);
+
+        await storage.Migrate();
+
+        Assert.Equal("Height", Assert.Single(await storage.GetAllTraits()).Name);
+        Assert.Empty(await storage.PreviousLegacySystemStorage.GetAllTraits());
+    }
+
+    private static async Task<List<T>> ToList<T>(IAsyncEnumerable<T> items)
+    {
+        var list = new List<T>();
+        await foreach (var item in items)
+        {
+            list.Add(item);
+        }
+
+        return list;
+    }
+
+    private MapProjectManager CreateManager(out AccountManager accountManager)
+    {
+        accountManager = new AccountManager();
+        Recorder<DorneBex.DataSync.IAuthorizationTokenProvider>.Create(out var tokens);
+        Recorder<IMapProjectImportService>.Create(out var importService);
+        Recorder<IApplication>.Create(out var application);
+        Recorder<ISettings>.Create(out var settings);
+        Recorder<IMelbevoAnalytics>.Create(out var analytics);
+        return new MapProjectManager(accountManager, tokens, _registry,
+            new CloudMapProjectManager(tokens, NullLogger<CloudProjectManager>.Instance), importService,
+            new Lazy<ISynchronizationController>(() => throw new InvalidOperationException("no sync in these tests")),
+            application, settings, _paths, analytics, NullLoggerFactory.Instance);
+    }
+
+    private sealed class Paths(DirectoryPath root) : IMelbevoPathsProvider
+    {
+        public MelbevoPaths Current { get; } = new(root.Combine("AppData"), root.Combine("Maps"), "MigrationV4");
+
+        public MelbevoPaths PreviousVersion { get; } = new(root.Combine("OldAppData"), root.Combine("OldAppData").Combine("Maps"), "System");
+    }
+}
