@@ -125,6 +125,9 @@ namespace ELBELIA.Devices.VCG
         /// </summary>
         public ScioModule ScioModule { get; protected set; }
 
+        /// <summary>Runs the SCiO self-test's step changes on the thread the gauge was made on.</summary>
+        public DeviceDispatcher Dispatcher { get; } = new DeviceDispatcher();
+
 
         public override void RunCalibrationCycle()
         {

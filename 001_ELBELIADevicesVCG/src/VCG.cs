@@ -139,6 +139,12 @@ namespace ELBELIA.Devices.VCG
 
             public const short ConstituentOffsetsIndex = 0x515A;
 
+            // The SCiO behind the gateway: its own entries, its self-test and the self-test's
+            // calibration wavelengths (one per sub-index).
+            public const short ScioSensorIndex = 0x513C;
+            public const short ScioSelfTestIndex = 0x513D;
+            public const short ScioCalibrationWavelengthsIndex = 0x513E;
+
             /// <summary>
             /// This is a mutable static field rather than a constant, so any caller can change the
             /// value seen by all others.
@@ -386,6 +392,27 @@ namespace ELBELIA.Devices.VCG
                 MoistureCommand = Reset
             }
 
+            public enum ScioSensor : byte {
+                ExposureTime,
+                AlignPeakIntensity1450,
+                ResultCorrectExposureTime,
+                ResultDataPresent,
+                AirlinesConnected
+            }
+
+            public enum ScioSelfTest : byte {
+                Stage,
+                Step1Result,
+                Step1Expected,
+                ExposureTime,
+                Step2Result,
+                Step5Result,
+                BeginAlign,
+                EndAlign,
+                Validate,
+                CalibrationWavelengthCount
+            }
+
             public enum SoftwareVersion {
                 MajorVersion,
                 MinorVersion,
@@ -455,7 +482,8 @@ namespace ELBELIA.Devices.VCG
             WeightCalibration = 1,
             ChamberCalibration = 2,
             TestWeightCalibration = 3,
-            SlopeAndMotionCalibrationControl = 5
+            SlopeAndMotionCalibrationControl = 5,
+            ScioSelfTest = 6
         }
 
         /// <summary>
@@ -493,7 +521,8 @@ namespace ELBELIA.Devices.VCG
             WeightCalibration = 1,
             ChamberCalibration = 2,
             TestWeightCalibration = 3,
-            SlopeAndMotionCalibration = 5
+            SlopeAndMotionCalibration = 5,
+            ScioSelfTest = 6
         }
 
         public enum Tpdo4 : byte {

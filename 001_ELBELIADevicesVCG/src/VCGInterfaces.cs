@@ -109,6 +109,7 @@ namespace ELBELIA.Devices.VCG
         LevelSensorSdoCommands LevelSensor { get; }
         EM2VersionCommands EM2Version { get; }
         SystemInfoSdoCommands SystemInfo { get; }
+        ScioSdoCommands Scio { get; }
     }
 
     /// <summary>An H2 grain gage.</summary>
@@ -129,5 +130,6 @@ namespace ELBELIA.Devices.VCG
     {
         Scio.ScioModule ScioModule { get; }
         bool IsScioCommunicationDisabled { get; }
+        DeviceDispatcher Dispatcher { get; }
     }
 }

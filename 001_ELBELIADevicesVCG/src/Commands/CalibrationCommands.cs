@@ -111,7 +111,22 @@ namespace ELBELIA.Devices.VCG.Commands
 
         public CalibrationCommands(IVCGDevice parent) : base(H2VCGCommandKeys.Calibration, parent)
         {
+            SelfTest = new ScioSelfTestSdoCommands(parent);
         }
+
+        /// <summary>The SCiO self-test's entries; the command registry registers it beside this command.</summary>
+        public ScioSelfTestSdoCommands SelfTest { get; }
+
+        public CommandProperty<long?> SelfTestStage => SelfTest.Stage;
+        public CommandProperty<long?> SelfTestStep1Result => SelfTest.Step1Result;
+        public CommandProperty<long?> SelfTestStep1Expected => SelfTest.Step1Expected;
+        public CommandProperty<ushort?> ExposureTime => SelfTest.ExposureTime;
+        public CommandProperty<long?> SelfTestStep2Result => SelfTest.Step2Result;
+        public CommandProperty<long?> SelfTestStep5 => SelfTest.Step5Result;
+        public CommandProperty<long?> SelfTestBeginAlign => SelfTest.BeginAlign;
+        public CommandProperty<long?> SelfTestEndAlign => SelfTest.EndAlign;
+        public CommandProperty<long?> SelfTestValidate => SelfTest.Validate;
+        public CommandProperty<int[]> SelfTestCalibrationWavelengths => SelfTest.CalibrationWavelengths;
 
         protected internal override CanData SendData => LastSent;
 
@@ -135,6 +150,7 @@ namespace ELBELIA.Devices.VCG.Commands
                 case Tpdo3.ChamberCalibration:
                 case Tpdo3.TestWeightCalibration:
                 case Tpdo3.SlopeAndMotionCalibration:
+                case Tpdo3.ScioSelfTest:
                     // The state change event is raised only when the reported byte differs from
                     // the current state, so it fires before CalibrationState is updated.
                     if (args.Data.Data[1] != (uint)CalibrationState)
@@ -257,6 +273,27 @@ namespace ELBELIA.Devices.VCG.Commands
             }
 
             return Send(!(command == WeightCalibrationControl.Done), bytes);
+        }
+
+        /// <summary>
+        /// Sends a SCiO self-test command (ELBELIA.Devices.Commands.Scio.Calibration) with its
+        /// argument; starting the self-test forgets the results of an earlier run.
+        /// </summary>
+        public IDeviceCommandResult Send(int selfTestCommand, int argument)
+        {
+            if (selfTestCommand == ELBELIA.Devices.Commands.Scio.Calibration.StartSelfTest)
+            {
+                SelfTest.Reset();
+            }
+
+            var bytes = new List<byte>()
+            {
+                (int) Tpdo3.ScioSelfTest,
+                (byte) selfTestCommand,
+            };
+            bytes.AddRange(EndianAwareBitConverter.GetBytes(argument, Endianness.BigEndian));
+
+            return Send(true, bytes);
         }
 
         public IDeviceCommandResult BeginChamberCalibration(bool calibrateLegacyEM, bool calibrateM2, GrainModel m2GrainModel,

@@ -37,6 +37,7 @@ namespace ELBELIA.Devices.VCG.Commands
             LevelSensor = RegisterCommand(new LevelSensorSdoCommands(H2Device));
             EM2Version = RegisterCommand(new EM2VersionCommands(H2Device));
             SystemInfo = RegisterCommand(new SystemInfoSdoCommands(H2Device));
+            Scio = RegisterCommand(new ScioSdoCommands(H2Device));
         }
 
         
@@ -76,6 +77,8 @@ namespace ELBELIA.Devices.VCG.Commands
         public LevelSensorSdoCommands LevelSensor { get; protected set; }
         public EM2VersionCommands EM2Version { get; set; }
         public SystemInfoSdoCommands SystemInfo { get; protected set; }
+        /// <summary>The SCiO an H3 has behind its gateway.</summary>
+        public ScioSdoCommands Scio { get; protected set; }
 
         /// <summary>
         /// Disposes every registered command that implements IDisposable.

@@ -54,6 +54,7 @@ namespace ELBELIA.Devices.VCG.Commands
             ActuatorMapping = RegisterCommand(GetActuatorMappingCommands());
             Errors = RegisterCommand(GetErrorPdoCommand());
             Calibration = RegisterCommand(GetCalibrationCommands());
+            RegisterCommand(Calibration.SelfTest).ReceiverNodeId = GatewayReceiverNodeId;
             TestWeightSensor = RegisterCommand(GetTestWeightSensorCommands());
         }
 

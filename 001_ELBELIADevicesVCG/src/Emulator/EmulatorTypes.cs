@@ -27,7 +27,8 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
         Weight = 1,
         Chamber = 2,
         TestWeight = 3,
-        SlopeAndMotion = 5
+        SlopeAndMotion = 5,
+        ScioSelfTest = 6
     }
 
     /// <summary>What an emulated actuator is told to do.</summary>

@@ -2193,5 +2193,347 @@ namespace ELBELIA.Devices.VCG.Properties {
                 return ResourceManager.GetString("MoistureGrainTypeDiscoverySdoCommands_Available_Grain_Models", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Command timed out.
+        /// </summary>
+        internal static string CommandTimedOut {
+            get {
+                return ResourceManager.GetString("CommandTimedOut", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Align.
+        /// </summary>
+        internal static string SCiOSelfTest_AlignMessage {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_AlignMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Descriptions 6000.
+        /// </summary>
+        internal static string SCiOSelfTest_Descriptions_6000 {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Descriptions_6000", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Descriptions 6001.
+        /// </summary>
+        internal static string SCiOSelfTest_Descriptions_6001 {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Descriptions_6001", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Descriptions 6002.
+        /// </summary>
+        internal static string SCiOSelfTest_Descriptions_6002 {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Descriptions_6002", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Descriptions 6003.
+        /// </summary>
+        internal static string SCiOSelfTest_Descriptions_6003 {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Descriptions_6003", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Descriptions 6004.
+        /// </summary>
+        internal static string SCiOSelfTest_Descriptions_6004 {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Descriptions_6004", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Descriptions 6005.
+        /// </summary>
+        internal static string SCiOSelfTest_Descriptions_6005 {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Descriptions_6005", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Descriptions 6006.
+        /// </summary>
+        internal static string SCiOSelfTest_Descriptions_6006 {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Descriptions_6006", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Descriptions 6007.
+        /// </summary>
+        internal static string SCiOSelfTest_Descriptions_6007 {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Descriptions_6007", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unknown.
+        /// </summary>
+        internal static string SCiOSelfTest_Descriptions_Unknown {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Descriptions_Unknown", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Remove caps.
+        /// </summary>
+        internal static string SCiOSelfTest_RemoveCapsMessage {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_RemoveCapsMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Set coated white paper.
+        /// </summary>
+        internal static string SCiOSelfTest_SetCoatedWhitePaperMessage {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_SetCoatedWhitePaperMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Set level.
+        /// </summary>
+        internal static string SCiOSelfTest_SetLevelMessage {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_SetLevelMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Step 1 failed.
+        /// </summary>
+        internal static string SCiOSelfTest_Transition_1_Step_1_failed {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Transition_1_Step_1_failed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Calibration failed..
+        /// </summary>
+        internal static string SCiOSelfTest_Transition_Calibration_failed_ {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Transition_Calibration_failed_", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Calibration wavelength are inconsistent.
+        /// </summary>
+        internal static string SCiOSelfTest_Transition_Calibration_wavelength_are_inconsistent {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Transition_Calibration_wavelength_are_inconsistent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Couldn't compute parameters for alignment. No Data.
+        /// </summary>
+        internal static string SCiOSelfTest_Transition_Couldnt_compute_parameters_for_alignment__No_Data {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Transition_Couldnt_compute_parameters_for_alignment__No_Data", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Couldn't compute wavelengths and make it ready for Level. Command Timed Out.
+        /// </summary>
+        internal static string SCiOSelfTest_Transition_Couldnt_compute_wavelengths_and_make_it_ready_for_Level__Command_Timed_Out {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Transition_Couldnt_compute_wavelengths_and_make_it_ready_for_Level__Command_Timed_Out", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Couldn't compute wavelengths and make it ready for Level - No Data.
+        /// </summary>
+        internal static string SCiOSelfTest_Transition_Couldnt_compute_wavelengths_and_make_it_ready_for_Level___No_Data {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Transition_Couldnt_compute_wavelengths_and_make_it_ready_for_Level___No_Data", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Couldn't process spectral data - Missing Exposure Time.
+        /// </summary>
+        internal static string SCiOSelfTest_Transition_Couldnt_process_spectral_data___Missing_Exposure_Time {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Transition_Couldnt_process_spectral_data___Missing_Exposure_Time", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Couldn't process spectral data and make it ready for Level.
+        /// </summary>
+        internal static string SCiOSelfTest_Transition_Couldnt_process_spectral_data_and_make_it_ready_for_Level {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Transition_Couldnt_process_spectral_data_and_make_it_ready_for_Level", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Couldn't process spectral data and make it ready for Level - Missing Exposure Time.
+        /// </summary>
+        internal static string SCiOSelfTest_Transition_Couldnt_process_spectral_data_and_make_it_ready_for_Level___Missing_Exposure_Time {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Transition_Couldnt_process_spectral_data_and_make_it_ready_for_Level___Missing_Exposure_Time", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Couldn't process spectral data and make it ready for Level - No Data.
+        /// </summary>
+        internal static string SCiOSelfTest_Transition_Couldnt_process_spectral_data_and_make_it_ready_for_Level___No_Data {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Transition_Couldnt_process_spectral_data_and_make_it_ready_for_Level___No_Data", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Failed to enter self test step 2. Starting over..
+        /// </summary>
+        internal static string SCiOSelfTest_Transition_Failed_to_enter_self_test_step_2__Starting_over_ {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Transition_Failed_to_enter_self_test_step_2__Starting_over_", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Failed to set Exposure Time.
+        /// </summary>
+        internal static string SCiOSelfTest_Transition_Failed_to_set_Exposure_Time {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Transition_Failed_to_set_Exposure_Time", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Failed to transition: {0}.
+        /// </summary>
+        internal static string SCiOSelfTest_Transition_Failed_to_transition___0_ {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Transition_Failed_to_transition___0_", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Failed to write parameters for NIST algorithm.
+        /// </summary>
+        internal static string SCiOSelfTest_Transition_Failed_to_write_parameters_for_NIST_algorithm {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Transition_Failed_to_write_parameters_for_NIST_algorithm", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Nonfunctional internal light source. Not ready to use.
+        /// </summary>
+        internal static string SCiOSelfTest_Transition_Nonfunctional_internal_light_source__Not_ready_to_use {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Transition_Nonfunctional_internal_light_source__Not_ready_to_use", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Nonfunctional internal light source - SCiO Not ready to use..
+        /// </summary>
+        internal static string SCiOSelfTest_Transition_Nonfunctional_internal_light_source___SCiO_Not_ready_to_use_ {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Transition_Nonfunctional_internal_light_source___SCiO_Not_ready_to_use_", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Sensed intensity depends on temperature. Does not meet NIST criteria.
+        /// </summary>
+        internal static string SCiOSelfTest_Transition_Sensed_intensity_depends_on_temperature__Does_not_meet_NIST_criteria {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Transition_Sensed_intensity_depends_on_temperature__Does_not_meet_NIST_criteria", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Start self test failed: {0}.
+        /// </summary>
+        internal static string SCiOSelfTest_Transition_Start_self_test_failed___0_ {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Transition_Start_self_test_failed___0_", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Timed out waiting for the SCiO in {0} after {1} ms.
+        /// </summary>
+        internal static string SCiOSelfTest_Transition_Timed_out_waiting_for_the_SCiO_in__0__after__1__ms {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Transition_Timed_out_waiting_for_the_SCiO_in__0__after__1__ms", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Timeout waiting for validation.
+        /// </summary>
+        internal static string SCiOSelfTest_Transition_Timeout_waiting_for_validation {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Transition_Timeout_waiting_for_validation", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unable to retrieve self test result.
+        /// </summary>
+        internal static string SCiOSelfTest_Transition_Unable_to_retrieve_self_test_result {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Transition_Unable_to_retrieve_self_test_result", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unable to retrieve wavelengths for Align.
+        /// </summary>
+        internal static string SCiOSelfTest_Transition_Unable_to_retrieve_wavelengths_for_Align {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_Transition_Unable_to_retrieve_wavelengths_for_Align", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Validate.
+        /// </summary>
+        internal static string SCiOSelfTest_ValidateMessage {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_ValidateMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Waiting for align.
+        /// </summary>
+        internal static string SCiOSelfTest_WaitingForAlignMessage {
+            get {
+                return ResourceManager.GetString("SCiOSelfTest_WaitingForAlignMessage", resourceCulture);
+            }
+        }
     }
 }

@@ -186,6 +186,12 @@ namespace ELBELIA.Devices.Calibration
             Exception = exception;
         }
 
+        /// <summary>A failed transition told by its message alone.</summary>
+        public CalibrationStateTransition(string errorMessage)
+            : this(errorMessage, new InvalidOperationException(errorMessage))
+        {
+        }
+
         /// <summary>A failed transition; the value that failed is kept in the exception's data.</summary>
         public CalibrationStateTransition(string errorMessage, object failedValue)
             : this(errorMessage, new InvalidOperationException(errorMessage) { Data = { ["Value"] = failedValue } })

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using JS.Common;
+using ELBELIA.Devices.VCG.Emulator.H3;
 using static ELBELIA.Devices.VCG.VCG;
 
 namespace ELBELIA.Devices.VCG.Emulator.H2
@@ -56,6 +57,7 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
             _control = new ControlHandler(this);
             DataAggregator = new DataAggregator(this);
             DataProvider = new GatewayDataProvider(this);
+            Scio = new EmulatedScio(SendUnsolicitedSdoReadResponse);
             ActuatorSettings = Enumerable.Range(0, 22).Select(i => new ActuatorConfiguration { OpenTransitionTime = 400, CloseTransitionTime = 400 }).ToArray();
 
             GrainGageType = GrainGageType.Classic;
@@ -99,6 +101,9 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
         public DataAggregator DataAggregator { get; }
 
         public IGatewayDataProvider DataProvider { get; }
+
+        /// <summary>The SCiO behind the gateway, whose entries the gateway answers.</summary>
+        public EmulatedScio Scio { get; }
 
         public Calibrator ActiveCalibrator { get; set; }
 
@@ -326,6 +331,42 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
             }
         }
 
+        [Sdo(Sdo.ScioSensorIndex, (int)Sdo.ScioSensor.ExposureTime, PersistToFile = false)]
+        public ushort ScioExposureTime { get => Scio.ExposureTime; set => Scio.ExposureTime = value; }
+        [Sdo(Sdo.ScioSensorIndex, (int)Sdo.ScioSensor.AlignPeakIntensity1450, PersistToFile = false)]
+        public int ScioAlignPeakIntensity1450 => Scio.AlignPeakIntensity1450;
+        [Sdo(Sdo.ScioSensorIndex, (int)Sdo.ScioSensor.ResultCorrectExposureTime, PersistToFile = false)]
+        public bool ScioResultCorrectExposureTime => Scio.ResultCorrectExposureTime;
+        [Sdo(Sdo.ScioSensorIndex, (int)Sdo.ScioSensor.ResultDataPresent, PersistToFile = false)]
+        public bool ScioResultDataPresent => Scio.ResultDataPresent;
+        [Sdo(Sdo.ScioSensorIndex, (int)Sdo.ScioSensor.AirlinesConnected, PersistToFile = false)]
+        public bool ScioAirlinesConnected => Scio.AirlinesConnected;
+
+        [Sdo(Sdo.ScioSelfTestIndex, (int)Sdo.ScioSelfTest.Stage, PersistToFile = false)]
+        public int ScioSelfTestStage { get => Scio.Stage; set => Scio.SetStage(value); }
+        [Sdo(Sdo.ScioSelfTestIndex, (int)Sdo.ScioSelfTest.Step1Result, PersistToFile = false)]
+        public int ScioSelfTestStep1Result => Scio.Step1Result;
+        [Sdo(Sdo.ScioSelfTestIndex, (int)Sdo.ScioSelfTest.Step1Expected, PersistToFile = false)]
+        public int ScioSelfTestStep1Expected => Scio.Step1Expected;
+        [Sdo(Sdo.ScioSelfTestIndex, (int)Sdo.ScioSelfTest.ExposureTime, PersistToFile = false)]
+        public ushort ScioSelfTestExposureTime => Scio.SelfTestExposureTime;
+        [Sdo(Sdo.ScioSelfTestIndex, (int)Sdo.ScioSelfTest.Step2Result, PersistToFile = false)]
+        public int ScioSelfTestStep2Result => Scio.Step2Result;
+        [Sdo(Sdo.ScioSelfTestIndex, (int)Sdo.ScioSelfTest.Step5Result, PersistToFile = false)]
+        public int ScioSelfTestStep5Result => Scio.Step5Result;
+        [Sdo(Sdo.ScioSelfTestIndex, (int)Sdo.ScioSelfTest.BeginAlign, PersistToFile = false)]
+        public int ScioSelfTestBeginAlign => Scio.BeginAlign;
+        [Sdo(Sdo.ScioSelfTestIndex, (int)Sdo.ScioSelfTest.EndAlign, PersistToFile = false)]
+        public int ScioSelfTestEndAlign => Scio.EndAlign;
+        [Sdo(Sdo.ScioSelfTestIndex, (int)Sdo.ScioSelfTest.Validate, PersistToFile = false)]
+        public int ScioSelfTestValidate => Scio.Validate;
+        [Sdo(Sdo.ScioSelfTestIndex, (int)Sdo.ScioSelfTest.CalibrationWavelengthCount, PersistToFile = false)]
+        public int ScioCalibrationWavelengthCount => Scio.CalibrationWavelengthCount;
+
+        /// <summary>The SCiO's calibration wavelengths, one per sub-index.</summary>
+        [IndexedSdo(Sdo.ScioCalibrationWavelengthsIndex, PersistToFile = false)]
+        public int[] ScioCalibrationWavelengths => Scio.CalibrationWavelengths;
+
         #endregion
 
         #region Commands
@@ -404,6 +445,14 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
                 return;
 
             var mode = (CalibrationMode)data[0];
+            if (mode == CalibrationMode.ScioSelfTest)
+            {
+                // The SCiO answers its own commands: state is its stage, status success or 1.
+                var accepted = Scio.Command(data[1]);
+                Parent.Send(CanData.CreateTpdo3Data(new[] { (byte)mode, (byte)Scio.Stage, (byte)(accepted ? 0 : 1) }, Address));
+                return;
+            }
+
             var calibrator = ActiveCalibrator;
             if (calibrator == null || calibrator.CalibrationMode != mode)
             {

@@ -75,6 +75,13 @@ namespace ELBELIA.Devices.Plugin.H2
                         _calibrators.Add(new GatewayWeightCalibration(_grainGage));
                         _calibrators.Add(new GatewayTestWeightLoadCellCalibration(_grainGage));
                         _calibrators.Add(new H2ChamberCalibration(_grainGage, _configuration));
+
+                        // The self test is offered only when the gauge also implements
+                        // IH3GrainGage.
+                        if (_grainGage is IH3GrainGage sci)
+                        {
+                            _calibrators.Add(new ScioSelfTestCalibrator(sci, _configuration.ApplicationServiceProvider.GetDeviceLogger("ScioSelfTestCalibrator")));
+                        }
                         break;
                 }
 
