@@ -803,6 +803,8 @@ namespace ELBELIA.Alta.ViewModels
             if (CurrentState != null)
             {
                 CurrentState.PropertyChanged -= OnCalibrationStatePropertyChanged;
+                if (CurrentState is CalibrationState previous)
+                    previous.StateTransitionTriggered -= OnStateTransitionTriggered;
             }
 
             CurrentState = calibrationState;
@@ -820,6 +822,8 @@ namespace ELBELIA.Alta.ViewModels
             
 
             CurrentState.PropertyChanged += OnCalibrationStatePropertyChanged;
+            if (CurrentState is CalibrationState current)
+                current.StateTransitionTriggered += OnStateTransitionTriggered;
 
             CommandManager.InvalidateRequerySuggested();
 
@@ -915,6 +919,16 @@ namespace ELBELIA.Alta.ViewModels
             {
                 RaisePropertyChanged(nameof(CanTransition));
             }
+            else if (e.PropertyName == nameof(Message))
+            {
+                Message = CurrentState?.Message;
+            }
+        }
+
+        /// <summary>A step that moves on by itself, once the device is ready, hands its next step on.</summary>
+        private void OnStateTransitionTriggered(object sender, CalibrationStateTransition e)
+        {
+            UpdateState(e.NextState);
         }
 
         private void OnSettingViewModelValueChanged(object sender, ValueChangedEventArgs<object> e)
