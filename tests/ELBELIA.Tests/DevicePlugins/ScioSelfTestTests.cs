@@ -129,6 +129,22 @@ public sealed class ScioSelfTestTests : IDisposable
     }
 
     [Fact]
+    public void Calibration_wavelengths_out_of_order_end_the_self_test_before_the_align()
+    {
+        var h3 = EnableH3();
+        h3.Gateway.Scio.Wavelengths = new[] { 1350, 1450, 1440 };
+        var state = RunToStep2(SelfTest(h3));
+
+        CalibrationStateTransition transition;
+        while ((transition = state.Transition()).NextState != null)
+            state = transition.NextState;
+
+        Assert.IsType<Step6SetCoatedWhitePaper>(state);
+        Assert.Equal(Resources.SCiOSelfTest_Transition_Calibration_wavelength_are_inconsistent, transition.ErrorMessage);
+        Assert.Contains("[2]=1440 <= [1]=1450", transition.Exception.Message);
+    }
+
+    [Fact]
     public void A_gauge_without_a_SCiO_is_refused_at_the_start()
     {
         var h3 = Keep(new H3WithoutScio(Path.Combine(_folder.Root, "Config"), DeviceRoot("H3")));
