@@ -17,6 +17,7 @@ namespace Mvvm.Overlay
         PositiveAction = OK,
         Do = OK,
         OperationCompleted = OK,
-        Canceled = Cancel
+        Canceled = Cancel,
+        Positive = OK
     }
 }

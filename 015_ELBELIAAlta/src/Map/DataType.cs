@@ -20,6 +20,9 @@ namespace ELBELIA.Alta.Map
         Text = String,
         Character = String,
         ASCII = String,
-        INFO = String
+        INFO = String,
+        // The spatial screen's names for the numeric types a heat map shows.
+        IntegerContinuous = Int,
+        RealContinuous = Float
     }
 }

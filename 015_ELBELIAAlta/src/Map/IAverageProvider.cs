@@ -26,6 +26,8 @@ namespace ELBELIA.Alta.Map
         double? YieldAverage { get; }
         void ChangeYieldSettings(YieldSettings yieldSettings);
         void RecalculateAll();
+        /// <summary>The program's name for <see cref="RecalculateAll"/>.</summary>
+        void RequestRecalculate() => RecalculateAll();
         void RecalculateMoisture();
         void RecalculateTestWeight();
         void RecalculateYield();

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Devices;
 using ELBELIA.Devices.DeviceProperties;
@@ -29,6 +30,11 @@ namespace ELBELIA.Alta.Map
         /// </summary>
         private readonly ConcurrentLruCache<PlotKey, double?> _yieldCache;
         private YieldCalculator _yieldCalculator;
+
+        public YieldProvider(IGeoMapStorage storage, Units units, YieldSettings settings)
+            : this(storage?.AsMapStorage(), units, settings)
+        {
+        }
 
         public YieldProvider(IMapStorage storage, Units units, YieldSettings settings)
         {
@@ -100,9 +106,9 @@ namespace ELBELIA.Alta.Map
         /// </summary>
         /// <param name="plotKey"></param>
         /// <returns></returns>
-        public double? GetYield(PlotKey plotKey)
+        public ValueTask<double?> GetYield(PlotKey plotKey)
         {
-            return _yieldCache.Get(plotKey);
+            return new ValueTask<double?>(_yieldCache.Get(plotKey));
         }
 
         protected virtual void RaiseChanged()
@@ -147,9 +153,9 @@ namespace ELBELIA.Alta.Map
         /// </summary>
         /// <param name="plotKey"></param>
         /// <returns></returns>
-        public double? GetDisplayYield(PlotKey plotKey)
+        public async ValueTask<double?> GetDisplayYield(PlotKey plotKey)
         {
-            var result = GetYield(plotKey);
+            var result = await GetYield(plotKey);
             if (result == null)  return null;
 
             //The <see cref="YieldCalculator"/> gives results in KilogramsPerHectare or MetricTonsPerHectare

@@ -7,7 +7,7 @@ namespace ELBELIA.Alta.Map
     /// <summary>
     /// The settings that a yield provider uses to calculate a plot's yield
     /// </summary>
-    public class YieldSettings
+    public record YieldSettings
     {
         //NOTICE: The units for weight and moisture are defined in the <see cref="WeightDataSourceUnits"/>class.
         public static readonly DevicePropertyUnits BulkDensityUnits =new DevicePropertyUnits(Unit.KilogramsPerHectoliter, Unit.KilogramsPerHectoliter, Unit.PoundsPerBushel);
@@ -52,6 +52,10 @@ namespace ELBELIA.Alta.Map
         /// Passed to storage with every weight and moisture read; null is passed through unchanged.
         /// </summary>
         public DateTime? RepId { get; set; }
+        /// <summary>
+        /// The program's name for <see cref="RepId"/>: the repetitive id its yield settings screen selects.
+        /// </summary>
+        public object RepetitiveId { get => RepId; init => RepId = (DateTime?)value; }
         public bool IsForageYield { get; set; }
 
         /// <summary>

@@ -33,6 +33,10 @@ namespace ELBELIA.Alta.Navigation
         Random = Harvest,
         Sequence = Harvest,
         Straight = NoteTaking,
+        // The spatial screen's names: a harvest's order read from the map file, and note taking's
+        // order that runs down the observers of a plot.
+        File = Harvest,
+        Vertical = NoteTaking,
         None = -1,
         Backcheck = 10,
         ExecutionOrder,

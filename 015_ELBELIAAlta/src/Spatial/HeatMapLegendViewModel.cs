@@ -32,6 +32,15 @@ namespace ELBELIA.Alta.Spatial
         /// Chains to the first constructor, which already builds the legend once without a data
         /// type, then rebuilds it here so integer traits get whole-number labels.
         /// </summary>
+        /// <summary>
+        /// The program's form: the legend of a provider that marshals its changes through the dispatcher.
+        /// </summary>
+        public HeatMapLegendViewModel(MapContext mapContext, HeatMapSpatialStyleMaker styleMaker,
+            DevicePropertyUnits units, DorneBex.Mvvm.IAsyncDispatcher dispatcher)
+            : this(mapContext, styleMaker, units)
+        {
+        }
+
         public HeatMapLegendViewModel(MapContext mapContext, HeatMapSpatialStyleMaker styleMaker,
             DevicePropertyUnits units, Trait trait)
             : this(mapContext, styleMaker, units)

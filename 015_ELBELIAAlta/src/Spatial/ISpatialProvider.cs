@@ -29,5 +29,8 @@ namespace ELBELIA.Alta.Spatial
 
         /// <summary>The program's form: a provider loads what it shows before its first use.</summary>
         Task Load() => Task.CompletedTask;
+
+        /// <summary>The spatial screen's form: lets the provider go (a disposable provider is disposed).</summary>
+        void Cleanup() => (this as IDisposable)?.Dispose();
     }
 }

@@ -8,6 +8,9 @@ namespace ELBELIA.Alta.Spatial
         Unknown,
         Identifier,
         Trait,
-        Statistic
+        Statistic,
+        // The spatial screen's names: an identifier, and an attribute saved by its name alone.
+        Id = Identifier,
+        Combined = Statistic + 1
     }
 }

@@ -9,8 +9,19 @@ using Mvvm.Overlay.Notification;
 
 namespace ELBELIA.Alta.Spatial
 {
-    public abstract class SpatialSettingsViewModel : LightboxViewModel<LightboxMessage>, ISpatialSettingsViewModel
+    public abstract class SpatialSettingsViewModel : LightboxViewModel<LightboxMessage>, ISpatialSettingsViewModel, DorneBex.Mvvm.ViewModel.IViewModel
     {
+        /// <summary>
+        /// Raised once the program's view model locator has let this view model go; the program's views listen for it.
+        /// </summary>
+        public event EventHandler Disposed;
+
+        public void Dispose()
+        {
+            Cleanup();
+            Disposed?.Invoke(this, EventArgs.Empty);
+        }
+
         private ICommand _okCommand;
 
         public abstract IList<SpatialSetting> Settings { get; }

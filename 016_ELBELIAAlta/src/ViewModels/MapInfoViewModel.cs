@@ -605,7 +605,7 @@ namespace ELBELIA.Alta.ViewModels
                     try
                     {
                         var mapButtonManager = this._pluginManager.MapButtonProviderServices;
-                        MapContext mapContext = new MapContext(StorageMapInfo);
+                        MapProjectContext mapContext = new MapProjectContext(StorageMapInfo.Name, StorageMapInfo.MapSize, StorageMapInfo.MapType);
 
                         if (IsSubMap)
                         {
@@ -627,14 +627,15 @@ namespace ELBELIA.Alta.ViewModels
 
                             foreach (var serviceProvider in mapButtonManager.EnabledServiceInterfaces)
                             {
-                                var buttonViewModels = serviceProvider.GetButtons(this.PluginManager,
-                                                                                  this._systemStorage,
-                                                                                  this._serviceProvider,
-                                                                                  this._viewModelLocator,
-                                                                                  mapContext);
+                                var buttonViewModels = await serviceProvider.GetButtons(mapContext);
                                 if (buttonViewModels.Count > 0)
                                 {
-                                    buttons.AddRange(buttonViewModels);
+                                    // The providers give the program's buttons; this list shows them as setup buttons.
+                                    buttons.AddRange(buttonViewModels.Select(button => new IconButtonViewModel(button.Command, null)
+                                    {
+                                        DisplayName = button.DisplayName,
+                                        CustomContent = button.CustomContent
+                                    }));
                                 }
                             }
 

@@ -12,7 +12,7 @@ using Mvvm.Overlay.Lightboxes;
 namespace ELBELIA.Alta.ViewModels
 {
     public class SpatialAttributeSelectorViewModel :
-        LightboxViewModel<SpatialAttributeSelectorViewModel.SpatialAttributeSelectorMessage>
+        LightboxViewModel<SpatialAttributeSelectorViewModel.SpatialAttributeSelectorMessage>, DorneBex.Mvvm.ViewModel.IViewModel
     {
         public const string SELECTED_KEY = "Selected";
         private readonly ITemplateContext _templateContext;
@@ -66,6 +66,17 @@ namespace ELBELIA.Alta.ViewModels
         #endregion
 
         #region Overrides and Private Methods
+
+        /// <summary>
+        /// Raised once the program's view model locator has let this view model go; the lightbox view listens for it.
+        /// </summary>
+        public event EventHandler Disposed;
+
+        public void Dispose()
+        {
+            Cleanup();
+            Disposed?.Invoke(this, EventArgs.Empty);
+        }
 
         /// <summary>
         /// This unhooks the template context and the list items so neither one keeps this view

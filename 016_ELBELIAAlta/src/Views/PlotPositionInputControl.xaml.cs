@@ -1,7 +1,5 @@
-using ELBELIA.Alta.Main.Resources;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Exceptions;
-using DorneBex.Mvc;
 using System;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
@@ -11,6 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
+using static ELBELIA.Alta.ViewModels.NoteTaking.TraitDataViewModel;
 
 namespace ELBELIA.Alta.Views
 {

@@ -16,7 +16,7 @@ namespace ELBELIA.Alta.Views
 	/// Interaction logic for SpatialAttributeSelectorLightbox.xaml
 	/// </summary>
 	[AutoView(typeof(SpatialAttributeSelectorViewModel))]
-	public partial class SpatialAttributeSelectorLightbox : UserControl, IView<SpatialAttributeSelectorViewModel>, IWinView<SpatialAttributeSelectorViewModel>
+	public partial class SpatialAttributeSelectorLightbox : UserControl, IView, IView<SpatialAttributeSelectorViewModel>, IWinView<SpatialAttributeSelectorViewModel>
 	{
 		/// <summary>
 		/// Set only by BindViewModel; until then ViewModel falls back to whatever DataContext

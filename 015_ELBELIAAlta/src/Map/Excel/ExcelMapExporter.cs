@@ -740,7 +740,7 @@ namespace ELBELIA.Alta.Map.Excel
                 token.ThrowIfCancellationRequested();
 
                 // Plots without a computable yield are left blank and uncoloured.
-                var yield = yieldProvider.GetDisplayYield(new PlotKey(physical.Range, physical.Row));
+                var yield = yieldProvider.GetDisplayYield(new PlotKey(physical.Range, physical.Row)).Result;
                 if (!yield.HasValue)
                     return;
 

@@ -80,6 +80,13 @@ namespace ELBELIA.Alta.Storage.Map
 
         Task<int> GetLastSequenceNumber(NavigationOrder navigationOrder);
 
+        /// <summary>The program's name for the plot's sequence number in the order (its latest one).</summary>
+        Task<int?> GetLatestSequenceNumber(PlotKey plotKey, NavigationOrder navigationOrder) => GetSequenceNumber(plotKey, navigationOrder);
+
+        /// <summary>The program's form: whether the plot holds data of a custom (non-device) trait.</summary>
+        Task<bool> HasCustomTraitData(PlotKey plotKey, RepetitiveId repetitiveId) =>
+            Task.FromResult(this.AsMapStorage().HasCustomTraitData(plotKey, repetitiveId));
+
         Task<TraitData> GetPlotData(TraitDataKey traitDataKey);
 
         Task<TraitData> GetTraitData(TraitDataKey traitDataKey);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
@@ -21,7 +22,7 @@ using Mvvm.Overlay.Notification;
 
 namespace ELBELIA.Alta.ViewModels.Spatial
 {
-	public class SpatialScreenViewModel : LightboxHostViewModel, System.ComponentModel.IDataErrorInfo, IQuadScreen, ISpatialScreenViewModel
+	public class SpatialScreenViewModel : LightboxHostViewModel, System.ComponentModel.IDataErrorInfo, IQuadScreen, ISpatialScreenViewModel, DorneBex.Mvvm.ViewModel.IViewModel
 	{
 		private readonly INavigator _navigator;
 		private readonly INoteTakingNavigator _noteTakingNavigator;
@@ -568,6 +569,32 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 			_spatialScreenServices.CleanUp();
 		}
 
+		/// <summary>
+		/// Raised once the program's view model locator has let this screen go; its views listen for it.
+		/// </summary>
+		public event EventHandler Disposed;
+
+		public void Dispose()
+		{
+			Cleanup();
+			Disposed?.Invoke(this, EventArgs.Empty);
+		}
+
+		/// <summary>
+		/// Selects the plot the user typed or tapped. A position outside the map's bounds is refused:
+		/// the range or row error is raised and neither the selection nor the navigator moves.
+		/// </summary>
+		public Task SelectPlot(PlotPosition position)
+		{
+			RangeHasError = position.Range > MaxRange || position.Range < MinRange;
+			RowHasError = position.Row > MaxRow || position.Row < MinRow;
+			if (!RangeHasError && !RowHasError)
+			{
+				UserSelectedPlot = position;
+			}
+			return Task.CompletedTask;
+		}
+
 		public bool CanZoomOut()
 		{
 			return ZoomValue > _zoomMin;
@@ -599,7 +626,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 
 		private void InitializeSpatialServices()
 		{
-			_spatialScreenServices.Initialize(this, _services, _storageAccess);
+			_spatialScreenServices.Initialize(this);
 			_spatialScreenServices.InvalidateSpatialAttributes += WhenSpatialAttributesInvalidated;
 
 			LoadSpatialAttributes();
@@ -609,7 +636,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 		{
 			try
 			{
-				_mapInfo = _storageAccess.CachedStorage.GetMapInfo();
+				_mapInfo = _storageAccess.CachedStorage.AsMapStorage().GetMapInfo();
 			}
 			catch (Exception ex)
 			{
@@ -728,7 +755,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 			// CurrentAttribute is reset on every invalidation that reaches it.
 			if (!_providerCache.ContainsKey(SelectedAttribute.SpatialAttribute))
 			{
-				provider = _spatialScreenServices.GetSpatialProvider(attrib);
+				provider = Task.Run(() => _spatialScreenServices.GetSpatialProvider(attrib)).GetAwaiter().GetResult();
 
 				if (provider == null)
 				{
@@ -761,7 +788,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 
 		private void LoadSavedTraitOrId(SpatialViewLocation? spatialViewLocation)
 		{
-			IMapStorage storage = _storageAccess.CachedStorage;
+			IMapStorage storage = _storageAccess.CachedStorage.AsMapStorage();
 			string attribute =
 				storage.GetSetting("SpatialQuad_" + spatialViewLocation, obj => { return obj; });
 			if (attribute != null && Attributes != null)
@@ -812,7 +839,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 
 			// The key carries the location's enum name. The value is stored with the invariant
 			// culture so it reads back the same under any locale.
-			double? zoomLevel = _storageAccess.CachedStorage.GetSetting("SpatialQuad_" + SpatialViewLocation + "_ZoomLevel__",
+			double? zoomLevel = _storageAccess.CachedStorage.AsMapStorage().GetSetting("SpatialQuad_" + SpatialViewLocation + "_ZoomLevel__",
 				obj => { return obj == null ? new double?() : Convert.ToDouble(obj, CultureInfo.InvariantCulture); });
 
 			if(zoomLevel != null) 
@@ -826,7 +853,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 
 		private void LoadSpatialAttributes()
 		{
-			List<SpatialAttributeViewModel> attributes = _spatialScreenServices.GetSpatialAttributes()
+			List<SpatialAttributeViewModel> attributes = Task.Run(() => _spatialScreenServices.GetSpatialAttributes()).GetAwaiter().GetResult()
 				.Select(attribute =>
 				{
 					return new SpatialAttributeViewModel(attribute);
@@ -1117,7 +1144,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 			// The legend and the selector are not shown on the Main location.
 			if (SpatialViewLocation == null || SpatialViewLocation.Value != Alta.ViewModels.SpatialViewLocation.Main)
 			{
-				ShowLightbox(new LightboxMessage<SpatialLegend>(SpatialProvider.Legend));
+				ShowLightbox(new LightboxMessage<SpatialLegend>(SpatialProvider.Legend as ILightboxViewModel));
 			}
 		}
 
@@ -1162,7 +1189,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 		
 		private void ShowSpatialSettings()
 		{
-			ShowLightbox(new LightboxMessage<SpatialSettingsLightbox>(SpatialProvider.Settings));
+			ShowLightbox(new LightboxMessage<SpatialSettingsLightbox>(SpatialProvider.Settings as ILightboxViewModel));
 		}
 	}
 }

@@ -83,7 +83,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial {
 		}
 		/// <inheritdoc />
 		public async Task Load() {
-			var w = await _storageAccess.CachedStorage.GetTrait(PlotStorageFields.Weight);
+			var w = await _storageAccess.CachedStorage.GetTrait(ReservedTraits.Weight);
 			// A repetitive weight trait marks the trial as forage yield; only then is a repetitive
 			// id passed to the yield calculation.
 			_weightIsRepetitive = w != null && w.Repetitive;

@@ -7,13 +7,15 @@ using ELBELIA.Alta.Spatial;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Devices;
 using ELBELIA.Devices.DeviceProperties;
+using DorneBex.Mvvm;
+using Microsoft.Extensions.Logging;
 
 namespace ELBELIA.Alta.ViewModels
 {
 	/// <summary>
 	/// Controls user input for yield settings.
 	/// </summary>
-	public class YieldSettingsViewModel : SpatialSettingsViewModel
+	public class YieldSpatialSettingsViewModel : SpatialSettingsViewModel
 	{
 		public const string MAXIMUM_YIELD_SETTING = "MaximumYield";
 		public const string MINIMUM_YIELD_SETTING = "MinimumYield";
@@ -40,7 +42,8 @@ namespace ELBELIA.Alta.ViewModels
 		private readonly IMapStorageAccess _storageAccess;
 		public static event EventHandler YieldSettingsChanged;
 
-		public YieldSettingsViewModel(IMapStorageAccess storageAccess)
+		public YieldSpatialSettingsViewModel(IMapStorageAccess storageAccess, ISettings settings, IAsyncDispatcher dispatcher,
+			ILoggerFactory loggerFactory)
 		{
 			_storageAccess = storageAccess;
 			// One formatter instance is shared by every decimal setting on this screen.
@@ -217,18 +220,9 @@ namespace ELBELIA.Alta.ViewModels
 		/// <summary>
 		/// Built from persisted settings, so it ignores edits still pending on the screen.
 		/// </summary>
-		public static YieldSettings GetYieldSettings()
+		public static YieldSettings GetYieldSettings(ISettings settings)
 		{
-			return new YieldSettings(Properties.Settings.Default.YieldSettings_StandardBulkDensity,
-					Properties.Settings.Default.YieldSettings_StandardMoisture,
-					Properties.Settings.Default.YieldSettings_PlotWidth,
-					Properties.Settings.Default.YieldSettings_PlotDepth)
-				{
-					EnglishMaximumYield = Properties.Settings.Default.YieldSettings_EnglishMaximumYield,
-					EnglishMinimumYield = Properties.Settings.Default.YieldSettings_EnglishMinimumYield,
-					MetricMaximumYield = Properties.Settings.Default.YieldSettings_MetricMaximumYield,
-					MetricMinimumYield = Properties.Settings.Default.YieldSettings_MetricMinimumYield
-				};
+			return settings.YieldSettings;
 		}
 
 		/// <summary>
