@@ -755,6 +755,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 			// CurrentAttribute is reset on every invalidation that reaches it.
 			if (!_providerCache.ContainsKey(SelectedAttribute.SpatialAttribute))
 			{
+				// The services answer asynchronously; they run on the pool so this wait cannot block on the UI thread.
 				provider = Task.Run(() => _spatialScreenServices.GetSpatialProvider(attrib)).GetAwaiter().GetResult();
 
 				if (provider == null)
@@ -853,6 +854,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 
 		private void LoadSpatialAttributes()
 		{
+			// As in Invalidate, the asynchronous services run on the pool while this screen waits.
 			List<SpatialAttributeViewModel> attributes = Task.Run(() => _spatialScreenServices.GetSpatialAttributes()).GetAwaiter().GetResult()
 				.Select(attribute =>
 				{

@@ -5,7 +5,7 @@ using ELBELIA.Alta.Spatial;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.Storage.Map.SQLite;
 using ELBELIA.Alta.ViewModels;
-using ELBELIA.Devices;
+using ELBELIA.Devices.DeviceProperties;
 using FakeItEasy;
 using Xunit;
 
@@ -27,12 +27,12 @@ public sealed class SpatialScreenTests : IDisposable
         Directory.CreateDirectory(_folder);
         var info = new MapInfo("Field", new MapSize(2, 3), new PlotPosition(1, 1));
         _map = new SQLiteMapFactory().CreateMap(info, Path.Combine(_folder, "Field.hmf"));
+        _map.UpdateMapInfo(info);
         IGeoMapStorage storage = new GeoMapStorageAdapter(_map, default);
         A.CallTo(() => _access.Storage).Returns(storage);
         A.CallTo(() => _access.CachedStorage).Returns(storage);
-        A.CallTo(() => _access.MapContext).Returns(new MapContext("Field", info.MapSize, MapType.RangeRow));
+        A.CallTo(() => _access.MapContext).Returns(new MapProjectContext("Field", info.MapSize, MapType.RangeRow));
         A.CallTo(() => _access.PlotDisplayConverter).Returns(new PhysicalToDisplayConverter(info, null));
-        A.CallTo(() => _access.DataExtractor).Returns(new MapDataExtractor(_access));
         // 1.5 m by 6 m plots (9 m²), standard moisture 15 %.
         A.CallTo(() => _settings.YieldSettings).Returns(new YieldSettings(75, 15, 1.5, 6));
     }
@@ -47,6 +47,7 @@ public sealed class SpatialScreenTests : IDisposable
     private void Harvest(int range, int row, double grams, double? moisture)
     {
         var plot = new PlotKey(range, row);
+        _map.SavePlots(new[] { new Plot(range, row) }, () => { });
         _map.SaveTraitData(grams, new TraitDataKey(ReservedTraits.Weight, plot));
         if (moisture is not null) _map.SaveTraitData(moisture.Value, new TraitDataKey(ReservedTraits.Moisture, plot));
         _map.SetSequenceNumber(new Plot(range, row), NavigationOrder.Harvest);
@@ -60,6 +61,7 @@ public sealed class SpatialScreenTests : IDisposable
         _map.SavePlots(new[] { new Plot(1, 1), new Plot(1, 2), new Plot(2, 3) }, () => { });
         _map.SaveTraitData(42, new TraitDataKey("Height", new PlotKey(1, 2)));
         _map.SaveTraitData(7, new TraitDataKey("Height", new PlotKey(2, 3)));
+        A.CallTo(() => _access.DataExtractor).Returns(new MapDataExtractor(_access));
         // The screen's grid provider draws this text for the attribute the user chose.
         var text = new GridPlotText(_access) { CurrentIdentifier = height };
 
@@ -103,11 +105,11 @@ public sealed class SpatialScreenTests : IDisposable
         Harvest(1, 1, 9000, 15);
         Harvest(1, 2, 9000, 25);
         var averages = new AverageProvider(Units.Metric, _access, YieldSpatialSettingsViewModel.GetYieldSettings(_settings));
-        var done = new TaskCompletionSource();
-        averages.YieldAverageChanged += (_, _) => done.TrySetResult();
 
         using var statistics = new MapStatisticsViewModel(averages, _settings);
-        await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        var done = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        statistics.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(statistics.YieldAverage)) done.TrySetResult(); };
+        if (!statistics.ShowAverageYield) await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
 
         Assert.Equal(20, averages.MoistureAverage!.Value, 6);
         // (10,000 + 9,000 × 75/85 / 0.0009 kg/ha) / 2, shown in t/ha.
