@@ -5,6 +5,8 @@ namespace ELBELIA.Alta.Navigation
         None,
         Serpentine,
         RowSerpentine = Serpentine,
+        // The program's name of the same back-and-forth pattern.
+        Zigzag = Serpentine,
         Sequential,
         Circular
     }

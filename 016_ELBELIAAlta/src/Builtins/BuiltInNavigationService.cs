@@ -1,6 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 
 using ELBELIA.Alta.Map;
+using ELBELIA.Alta.Messaging.Navigation;
 using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.Storage.Map;
@@ -115,8 +116,11 @@ public class BuiltInNavigationService : NavigationServiceProvider
     /// Builds a new navigator for each call and keeps it as CurrentNavigator. Boundaries from the
     /// previous navigator carry over into the new one.
     /// </summary>
-    public override async Task<INavigator?> CreateNavigator(NavigationData navigationData, MapProjectContext mapContext, IServiceProvider services)
+    public override async Task<INavigator?> CreateNavigator(NavigationData data, MapProjectContext mapContext, IServiceProvider services)
     {
+        // The standard service's navigation data is the harvest setup's, which carries the pattern,
+        // the starting plot and the directions.
+        var navigationData = (HarvestSetupNavigationData)data;
         EnableRandomNavigation = navigationData.EnableRandomNavigation;
 
         int? leftRowBoundary = null;
@@ -153,7 +157,7 @@ public class BuiltInNavigationService : NavigationServiceProvider
         // Only zigzag navigation narrows the rows by what has already been harvested.
         if (CurrentNavigator.Pattern == NavigationPattern.Zigzag)
         {
-            var storage = GetRequiredService<IMapStorageAccess>(services);
+            var storage = services.GetRequiredService<IMapStorageAccess>();
             var leftAndRightBoundaries = await GetNavigatorLeftAndRightBoundaries(storage, CurrentNavigator.NavigationOrder);
 
             // When every row appears harvested, the boundaries are set just outside the rows the
@@ -184,7 +188,7 @@ public class BuiltInNavigationService : NavigationServiceProvider
         }
         else
         {
-            return NavigationData.Deserialize(serializedNavigationData);
+            return HarvestSetupNavigationData.Deserialize(serializedNavigationData);
         }
     }
 
@@ -199,7 +203,7 @@ public class BuiltInNavigationService : NavigationServiceProvider
             return null;
         }
 
-        NavigationData navigationData = new(Name, CurrentNavigator.NavigationOrder,
+        NavigationData navigationData = new HarvestSetupNavigationData(Name, CurrentNavigator.NavigationOrder,
                                                  CurrentNavigator.NumberOfObservers, CurrentNavigator.CurrentCollectorPiece.CurrentPrimaryCollector,
                                                  CurrentNavigator.Pattern,
                                                  CurrentNavigator.CurrentPrimaryDirection,

@@ -4,6 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ELBELIA.Alta.Map;
+using ELBELIA.Alta.Messaging.Navigation;
 using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.Plugins;
 using DorneBex.Mvvm.ViewModel;
@@ -90,7 +91,7 @@ public sealed partial class NavigationPatternSetupViewModel : ViewModelBase
             NavigationOrder.Harvest => ReservedNavigation.Harvest,
             _ => throw new ArgumentOutOfRangeException()
         };
-        var navigationData = new NavigationData(name,
+        var navigationData = new HarvestSetupNavigationData(name,
                                                 _pluginAccessor.Plugins.NavigationServices.NavigationOrder,
                                                 observerCount,
                                                 startPosition,
