@@ -33,6 +33,9 @@ namespace ELBELIA.Alta.Navigation
         Random = Harvest,
         Sequence = Harvest,
         Straight = NoteTaking,
+        // The harvest setup's names: collecting with a device, and note taking after collection.
+        Collection = Harvest,
+        PostCollection = NoteTaking,
         None = -1,
         Backcheck = 10,
         ExecutionOrder,

@@ -112,7 +112,7 @@ namespace ELBELIA.Alta.ViewModels
 
         #region Methods
 
-        private void EnableHarvest()
+        private async Task EnableHarvest()
         {
             // DateTime.Now timestamps feed the debug timing logs only; each stage resets this
             // before it is timed.
@@ -155,7 +155,7 @@ namespace ELBELIA.Alta.ViewModels
                     _pluginHost.PlotCollectorPlugins.ActivePlotCollectorInterface.DisableDiagnostics();
 
                     // Resolve the rooted path where we will store data for collection plugins that perform export.
-                    var mapInfo = _storageAccess.CachedStorage.GetMapInfo();
+                    var mapInfo = await _storageAccess.CachedStorage.GetMapInfo();
                     mapRoot = mapInfo.Name;
                     // Each enabled data storer gets its own folder, MapsDataRoot\<map
                     // name>\<plugin name>, created if it is absent.
@@ -171,7 +171,7 @@ namespace ELBELIA.Alta.ViewModels
 
                         // Tell the plugin where it should store its data
                         service.ServiceInterface.SetDataPath(pluginPath);
-                        service.ServiceInterface.SetMapSettingStore(_storageAccess.Storage);
+                        service.ServiceInterface.SetMapSettingStore(_storageAccess.Storage.AsMapStorage());
                     }
 
                     break;
@@ -190,7 +190,7 @@ namespace ELBELIA.Alta.ViewModels
 
             Message = Properties.Resource.HarvestEnableViewModel_EnableHarvest_Loading_template___;
             // Must run before StoreHarvestSetup, which saves the template name made active here.
-            LoadTemplate();
+            await LoadTemplate();
             elapsed = DateTime.Now - stopwatch;
             _logger.DebugFormatted("Template loaded: {0} ms", elapsed.TotalMilliseconds);
 
@@ -207,13 +207,13 @@ namespace ELBELIA.Alta.ViewModels
             }
 
             Message = Properties.Resource.HarvestEnableViewModel_EnableHarvest_Storing_setup_information___;
-            StoreHarvestSetup();
+            await StoreHarvestSetup();
             elapsed = DateTime.Now - stopwatch;
             _logger.DebugFormatted("Setup data saved: {0} ms", elapsed.TotalMilliseconds);
 
             stopwatch = DateTime.Now;
             Message = string.Format(Properties.Resource.CollectionEnablingStringFormat, _pluginHost.GetDataCollectionName());
-            InitializeHarvestManager();
+            await InitializeHarvestManager();
             elapsed = DateTime.Now - stopwatch;
             _logger.DebugFormatted("Initialized Harvest: {0} ms", elapsed.TotalMilliseconds);
             Message = Properties.Resource.HarvestEnableViewModel_EnableHarvest_Loading_harvest_view___;
@@ -225,12 +225,12 @@ namespace ELBELIA.Alta.ViewModels
         /// Activates the navigator, adds the note-taking navigator for post-collection, then writes
         /// the backup log header from the active template.
         /// </summary>
-        private void InitializeHarvestManager()
+        private async Task InitializeHarvestManager()
         {
             // Load JavaScript libraries for the selected navigator (if any)
             var activeNavigator = _payload.NavigationServiceProvider
-                .CreateNavigator(_payload.NavigationData, _storageAccess.MapContext, _services);
-            _navigationActivator.ActivateNavigator(_payload.NavigationServiceProvider, _payload.NavigationData, activeNavigator);
+                .CreateNavigator(_payload.NavigationData, _storageAccess.MapContext, _services.GetService<IServiceProvider>());
+            await _navigationActivator.ActivateNavigator(_payload.NavigationServiceProvider, _payload.NavigationData, await activeNavigator);
 
             if (_payload.NavigationOrder == NavigationOrder.PostCollection)
             {
@@ -248,8 +248,8 @@ namespace ELBELIA.Alta.ViewModels
             else
             {
                 template = _payload.NavigationOrder == NavigationOrder.PostCollection
-                    ? _storageAccess.CachedStorage.GetTemplate(ReservedTemplates.NoteTaking) :
-                        _storageAccess.CachedStorage.GetTemplate(ReservedTemplates.Harvest);
+                    ? await _storageAccess.CachedStorage.GetTemplate(ReservedTemplates.NoteTaking) :
+                        await _storageAccess.CachedStorage.GetTemplate(ReservedTemplates.Harvest);
             }
 
             IList<string> headerColumns = BackupLog.GetHeaderColumnsFromTemplate(template, _payload.PlotCollector is IHMGrainGage, _payload.CollectionMode == CollectionMode.Point);
@@ -261,7 +261,7 @@ namespace ELBELIA.Alta.ViewModels
             }
         }
 
-        private void LoadTemplate()
+        private async Task LoadTemplate()
         {
             Template template;
 
@@ -272,12 +272,12 @@ namespace ELBELIA.Alta.ViewModels
             var args = new CreateTemplateArgs(templateOrder, dataSources,
                 !_payload.CustomTraitsEnabled ? new Trait[0] : _payload.CustomTraits);
             args.IsRepetitiveData = _payload.RepetitiveWeight;
-            template = _templateContext.CreateTemplate(args);
+            template = await _templateContext.CreateTemplate(args);
             // The template builder may change the repetitive flag, so the result is copied back
             // into the payload.
             _payload.RepetitiveWeight = args.IsRepetitiveData;
 
-            _templateContext.SetActiveTemplate(template);
+            await _templateContext.SetActiveTemplate(template);
 
             var today = DateTime.Now.Date;
             // Round-trip "o" format of midnight today, so every repetitive trait started on the
@@ -291,7 +291,7 @@ namespace ELBELIA.Alta.ViewModels
                 foreach (var trait in repTraits)
                 {
                     // One setting per repetitive trait, keyed as "<trait>__Spatial__RepId".
-                    _storageAccess.Storage.SaveSetting(trait.Name + "__Spatial__RepId", date);
+                    await _storageAccess.Storage.SaveSetting(trait.Name + "__Spatial__RepId", date);
                 }
             }
         }
@@ -326,32 +326,31 @@ namespace ELBELIA.Alta.ViewModels
             }
         }
 
-        private void StoreHarvestSetup()
+        private async Task StoreHarvestSetup()
         {
             var serializedData = _payload.NavigationData.SerializeToString();
             // Saves which navigator ran, with its serialized data, so the session can be resumed.
             var navigationData = new ExecutedNavigationData(_payload.NavigationServiceProvider.Name, _payload.NavigationOrder, DateTime.Now,
                 serializedData);
 
-            _storageAccess.Storage.AddOrUpdateExecutedNavigation(navigationData);
-            _storageAccess.Storage.SetCurrentTemplateName(_templateContext.TemplateName);
+            await _storageAccess.Storage.AddOrUpdateExecutedNavigations(navigationData);
+            await _storageAccess.Storage.SetCurrentTemplateName(_templateContext.Template.Name);
 
             switch (_pluginHost.NavigationOrder)
             {
                 case NavigationOrder.PostCollection:
-                    _storageAccess.Storage.SaveSetting(ReservedSettings.CollectionOrder, _payload.NoteTakingCollectionOrder.ToString());
+                    await _storageAccess.Storage.SaveSetting(ReservedSettings.CollectionOrder, _payload.NoteTakingCollectionOrder.ToString());
                     break;
 
                 case NavigationOrder.Collection:
-                    _storageAccess.Storage.SetCurrentCollectionMode(_payload.CollectionMode);
+                    await _storageAccess.Storage.SetCurrentCollectionMode(_payload.CollectionMode);
                     break;
 
                 default:
                     throw new ArgumentOutOfRangeException();
             }
 
-            _systemStorage.SetCurrentMap(_storageAccess.MapContext.MapName,
-                _storageAccess.MapContext.SubmapContext == null ? string.Empty : _storageAccess.MapContext.SubmapContext.MapName);
+            await _systemStorage.SetCurrentMap(_storageAccess.Storage.MapProjectIdentifier, _storageAccess.MapContext.SubMapContext?.Identifier);
         }
 
         /// <summary>
@@ -415,7 +414,7 @@ namespace ELBELIA.Alta.ViewModels
 
         private Task EnableHarvestAsync()
         {
-            return Task.Run(() => EnableHarvest());
+            return Task.Run(EnableHarvest);
         }
         public static HarvestEnableMessage ShowLightbox(HarvestSetupPayload payload)
         {
