@@ -1,0 +1,68 @@
+#if MELBEVO_PHASE2
+// Phase 2 (lead): drop the #if once SetupViewModel is in the build (it waits on TraitManagerViewModel
+// of the note-taking branch).
+using System.Configuration;
+using DorneBex.Mvvm;
+using DorneBex.Mvvm.Notification;
+using ELBELIA.Alta.Plugins;
+using ELBELIA.Alta.ViewModels.Setup;
+using ELBELIA.Devices.DeviceProperties;
+using FakeItEasy;
+using Microsoft.Extensions.Logging.Abstractions;
+using Xunit;
+
+namespace ELBELIA.Tests.Program.Setup;
+
+/// <summary>Leaving setup with a changed page asks the user: Yes saves the page, No discards it.</summary>
+public sealed class SetupSaveTests : IDisposable
+{
+    private readonly Units _before = DevicePropertyFormatter.DisplayUnits;
+    private int _answer;
+
+    public SetupSaveTests() => NotificationHub.UserNotificationRequest += Answer;
+
+    public void Dispose()
+    {
+        NotificationHub.UserNotificationRequest -= Answer;
+        DevicePropertyFormatter.DisplayUnits = _before;
+    }
+
+    private void Answer(object? sender, NotificationEventArgs<UserNotification> e) => _ = e.Notification.Select(e.Notification.Actions[_answer]);
+
+    private static bool SavedMetric() => (bool)((ApplicationSettingsBase)typeof(SetupViewModel).Assembly.GetType("ELBELIA.Alta.Properties.Settings")!
+        .GetProperty("Default")!.GetValue(null)!)["MetricUnits"];
+
+    private async Task<UnitSetupViewModel> LeaveWithAChangedPage(int answer)
+    {
+        _answer = answer;
+        var setup = new SetupViewModel(A.Fake<IViewModelLocator>(), A.Fake<IViewNavigation>(), A.Fake<IPluginAccessor>(), NullLogger<SetupViewModel>.Instance);
+        var page = new UnitSetupViewModel(NullLogger<UnitSetupViewModel>.Instance);
+        page.OnCreate(setup);
+        page.MetricChecked = !SavedMetric();
+        Assert.True(setup.IsDirty);
+
+        await setup.OnNavigateBack(new BackNavigationArgs());
+        return page;
+    }
+
+    [Fact]
+    public async Task Yes_saves_the_changed_page()
+    {
+        var metric = !SavedMetric();
+        var page = await LeaveWithAChangedPage(answer: 0);
+
+        Assert.Equal(metric, SavedMetric());
+        Assert.False(page.IsDirty);
+    }
+
+    [Fact]
+    public async Task No_discards_the_abandoned_page()
+    {
+        var metric = SavedMetric();
+        var page = await LeaveWithAChangedPage(answer: 1);
+
+        Assert.Equal(metric, SavedMetric());
+        Assert.Equal(metric, page.MetricChecked);
+    }
+}
+#endif
