@@ -154,6 +154,11 @@ namespace ELBELIA.Plugins
         public Version PluginVersion { get; set; }
 
         /// <summary>
+        ///     The plugin's informational version (its full version text, with any pre-release tag).
+        /// </summary>
+        public string PluginInformationalVersion { get; set; }
+
+        /// <summary>
         ///     The name of the folder where the plugin will be installed after moving it into Melbevo.
         /// </summary>
         public string RelativeInstallPath { get; set; }

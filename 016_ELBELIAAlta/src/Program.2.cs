@@ -42,6 +42,8 @@ using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
 using ELBELIA.Alta.Cloud;
 using ELBELIA.Plugins.Listeners;
+using ELBELIA.Plugins.Services;
+using ELBELIA.Alta.Spatial;
 using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.Storage.System;
@@ -100,7 +102,7 @@ namespace ELBELIA.Alta
             
             // The session provider seen by plugins and the built-in session service are one
             // instance, so plugin code and the app share one harvest session.
-            serviceCollection.AddSingleton<ELBELIA.Alta.Plugins.IHarvestSessionProvider>(s => s.GetRequiredService<ELBELIA.Alta.Builtins.BuiltInSessionService>());
+            serviceCollection.AddSingleton<ELBELIA.Devices.IHarvestSessionProvider>(s => s.GetRequiredService<ELBELIA.Alta.Builtins.BuiltInSessionService>());
             serviceCollection.AddSingleton<BuiltInSessionService>();
             // The harvest buttons are transient, so every resolve builds a fresh button. Any state
             // that must outlive a screen belongs in the singletons they depend on.

@@ -7,7 +7,7 @@ namespace ELBELIA.Plugins.Services
     /// </summary>
     public interface INavigationSetupMessage : IScreenChangeMessage
     {
-        NavigationSetupResult Result { get; }
+        NavigationSetupResult Result { get; set; }
 
         bool Canceled { get; }
     }

@@ -2,6 +2,7 @@ namespace ELBELIA.Alta.Map
 {
 	using ELBELIA.Alta.Storage.Map;
 	using System;
+	using System.Threading.Tasks;
 
 	/// <summary>
 	/// A list of all of the settings that are reserved for use by the system code
@@ -87,11 +88,11 @@ namespace ELBELIA.Alta.Map
         /// </summary>
         /// <param name="storageAccess">the storage to save to</param>
         /// <param name="isEnabled">if true then random nav is enabled</param>
-        public static void SetRandomNavigation(this IMapStorageAccess storageAccess, bool isEnabled)
+        public static Task SetRandomNavigation(this IMapStorageAccess storageAccess, bool isEnabled)
         {
             // The flag is stored as bool.ToString text, which Convert.ToBoolean reads back in
             // IsRandomNavigationEnabled.
-            storageAccess.CachedStorage.AsMapStorage().SaveSetting(RandomNavigation, isEnabled.ToString());
+            return storageAccess.CachedStorage.SaveSetting(RandomNavigation, isEnabled.ToString());
         }
 
 		/// <summary>

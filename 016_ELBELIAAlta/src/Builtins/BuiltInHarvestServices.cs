@@ -7,6 +7,7 @@ using DorneBex.Mvvm;
 using DorneBex.Wpf;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using ButtonIcons = DorneBex.Wpf.ButtonIcons;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

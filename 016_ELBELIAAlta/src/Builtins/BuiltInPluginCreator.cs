@@ -12,6 +12,8 @@ using ELBELIA.Plugins.Listeners;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using ELBELIA.Plugins.Services;
+using DorneBex.Core;
+using DorneBex.Mvvm;
 using IMapImportServiceProvider = ELBELIA.Alta.Plugins.IMapImportServiceProvider;
 
 namespace ELBELIA.Alta.Builtins;

@@ -19,6 +19,7 @@ using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.ViewModels.HarvestSetup;
 using ELBELIA.Devices;
 using ELBELIA.Alta.Properties;
+using ELBELIA.Plugins.Services;
 
 namespace ELBELIA.Alta.ViewModels;
 

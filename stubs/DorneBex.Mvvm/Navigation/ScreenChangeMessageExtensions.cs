@@ -7,15 +7,15 @@ namespace DorneBex.Mvvm
     public static class ScreenChangeMessageExtensions
     {
         /// <summary>Runs <paramref name="action"/> once the message has been hidden.</summary>
-        public static T AfterHidden<T>(this T message, Action<T> action) where T : ScreenChangeMessage
+        public static T AfterHidden<T>(this T message, Action<T> action) where T : IScreenChangeMessage
         {
-            message.WaitUntilHidden().ContinueWith(_ => action(message), TaskScheduler.Default);
+            ((ScreenChangeMessage)(object)message).WaitUntilHidden().ContinueWith(_ => action(message), TaskScheduler.Default);
             return message;
         }
 
-        public static T AfterHidden<T>(this T message, Func<T, Task> action) where T : ScreenChangeMessage
+        public static T AfterHidden<T>(this T message, Func<T, Task> action) where T : IScreenChangeMessage
         {
-            message.WaitUntilHidden().ContinueWith(_ => action(message), TaskScheduler.Default).Unwrap();
+            ((ScreenChangeMessage)(object)message).WaitUntilHidden().ContinueWith(_ => action(message), TaskScheduler.Default).Unwrap();
             return message;
         }
 
