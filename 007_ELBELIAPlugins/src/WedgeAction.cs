@@ -18,6 +18,11 @@ namespace ELBELIA.Plugins
         /// <summary>
         /// Uses manual training.
         /// </summary>
-        Manual
+        Manual,
+
+        /// <summary>
+        /// The wedge took the entry as its input source; wedges later in the order are not asked.
+        /// </summary>
+        ModifyInputSource
     }
 }

@@ -107,7 +107,8 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
             typeof(InternalPlot),
             typeof(PlotData),
             typeof(QuickNote),
-            typeof(InternalSubMapInfo)).Wait();
+            typeof(InternalSubMapInfo),
+            typeof(SubCycleData)).Wait();
       }
 
       public void ClearCollectionInfo()
@@ -1067,6 +1068,22 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
       public void SaveCycleData(int value, TraitDataKey traitDataKey, int cycle)
       {
          SetTraitData(traitDataKey, pd => pd.NumericData = value, cycle);
+      }
+
+      public void SaveSubCycleData(double value, TraitDataKey traitDataKey, int cycle, int subCycle)
+      {
+         var plotId = InternalPlot.GetId(traitDataKey.PlotKey);
+         var existing = GetOrNull<SubCycleData>(
+            d => d.PlotId == plotId && d.TraitName == traitDataKey.TraitName && d.Cycle == cycle && d.SubCycle == subCycle);
+         if (existing == null)
+         {
+            Insert(new SubCycleData { PlotId = plotId, TraitName = traitDataKey.TraitName, Cycle = cycle, SubCycle = subCycle, Value = value });
+         }
+         else
+         {
+            existing.Value = value;
+            UpdateOrInsert(existing);
+         }
       }
 
       public void SaveIdentifier(Identifier identifier)

@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using ELBELIA.Alta.Logging;
 using ELBELIA.Alta.Spatial;
 using ELBELIA.Alta.Storage.Map;
 using JS.Common.Logging;
@@ -12,13 +14,23 @@ namespace ELBELIA.Alta.Map
     /// Exposes a map's or sub-map's rows for export. The bounds are inclusive physical positions
     /// and cover the whole map when no sub-map name is given.
     /// </summary>
-    public class MapDataEnumerable : IEnumerable<IList<string>>, ICollection
+    public class MapDataEnumerable : IEnumerable<IList<string>>, IAsyncEnumerable<IReadOnlyList<string>>, ICollection
     {
         private int? _count;
+
+        /// <summary>
+        /// The program's form: rows of the project's store, read one at a time.
+        /// </summary>
+        public MapDataEnumerable(IGeoMapStorage storage, SubMapIdentifier subMapIdentifier, IReadOnlyList<SpatialAttribute> exportAttributes, Microsoft.Extensions.Logging.ILoggerFactory loggerFactory, ExportType type = ExportType.AllData, bool includeCycleDataRows = false)
+            : this(storage.AsMapStorage(), subMapIdentifier?.Value, exportAttributes, new MicrosoftLoggerAdapter(Microsoft.Extensions.Logging.LoggerFactoryExtensions.CreateLogger<MapDataEnumerable>(loggerFactory)), type, includeCycleDataRows)
+        {
+            GeoStorage = storage;
+        }
 
         public MapDataEnumerable(IMapStorage storage, string subMapName, IReadOnlyList<SpatialAttribute> exportAttributes, ILogger logger, ExportType type = ExportType.AllData, bool includeCycleDataRows = false)
         {
             Storage = storage;
+            GeoStorage = new GeoMapStorageAdapter(storage, null);
             ExportAttributes = exportAttributes;
             Logger = logger;
             Type = type;
@@ -53,6 +65,8 @@ namespace ELBELIA.Alta.Map
 
         public IMapStorage Storage { get; }
 
+        public IGeoMapStorage GeoStorage { get; }
+
         public ILogger Logger { get; }
 
         public ExportType Type { get; }
@@ -67,9 +81,11 @@ namespace ELBELIA.Alta.Map
 
         public int EndRow { get; }
 
-        protected virtual IEnumerator<IList<string>> GetMapDataEnumerator() => new MapDataEnumerator(this);
+        protected virtual IAsyncEnumerator<IReadOnlyList<string>> GetMapDataEnumerator() => new MapDataEnumerator(this);
 
-        public IEnumerator<IList<string>> GetEnumerator() => GetMapDataEnumerator();
+        public IAsyncEnumerator<IReadOnlyList<string>> GetAsyncEnumerator(CancellationToken cancellationToken = default) => GetMapDataEnumerator();
+
+        public IEnumerator<IList<string>> GetEnumerator() => new MapDataEnumerator(this);
 
         IEnumerator IEnumerable.GetEnumerator() => this.GetEnumerator();
 

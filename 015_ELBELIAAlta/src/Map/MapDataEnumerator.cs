@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.Spatial;
 using ELBELIA.Alta.Storage.Map;
@@ -13,15 +14,21 @@ using JS.Common.Extensions;
 
 namespace ELBELIA.Alta.Map
 {
-    public class MapDataEnumerator : IEnumerator<IList<string>>
+    public class MapDataEnumerator : IEnumerator<IList<string>>, IAsyncEnumerator<IReadOnlyList<string>>
     {
         protected readonly MapDataEnumerable MapDataEnumerable;
+        private IReadOnlyList<string> _asyncCurrent;
 
         protected MapRowDataPosition DataPosition { get; set; }
 
         public MapDataEnumerator(MapDataEnumerable mapDataEnumerable)
         {
             MapDataEnumerable = mapDataEnumerable;
+        }
+
+        public MapDataEnumerator(MapDataEnumerable mapDataEnumerable, Microsoft.Extensions.Logging.ILoggerFactory loggerFactory)
+            : this(mapDataEnumerable)
+        {
         }
 
         protected bool ExportingCycleDataRows
@@ -310,6 +317,31 @@ namespace ELBELIA.Alta.Map
         public virtual IList<string> Current => GetCurrentExportLine(DataPosition, MapDataEnumerable.ExportAttributes, DisplayConverter, Storage);
 
         object System.Collections.IEnumerator.Current => Current;
+
+        IReadOnlyList<string> IAsyncEnumerator<IReadOnlyList<string>>.Current => _asyncCurrent;
+
+        public async ValueTask<bool> MoveNextAsync()
+        {
+            if (!MoveNext())
+            {
+                return false;
+            }
+
+            _asyncCurrent = await GetCurrentExportLine(DataPosition, MapDataEnumerable.ExportAttributes, DisplayConverter, MapDataEnumerable.GeoStorage).ConfigureAwait(false);
+            return true;
+        }
+
+        public ValueTask DisposeAsync()
+        {
+            Dispose();
+            return default;
+        }
+
+        /// <summary>
+        /// The program's form of the line: read through the project's store.
+        /// </summary>
+        protected virtual Task<IReadOnlyList<string>> GetCurrentExportLine(MapRowDataPosition dataPosition, IReadOnlyList<SpatialAttribute> exportAttributes, PhysicalToDisplayConverter displayConverter, IGeoMapStorage storage) =>
+            Task.FromResult<IReadOnlyList<string>>(GetCurrentExportLine(dataPosition, exportAttributes, displayConverter, storage.AsMapStorage())?.ToList());
 
         /// <summary>
         /// The result is null when the position is 0,0 or when nothing exportable was found. Range,

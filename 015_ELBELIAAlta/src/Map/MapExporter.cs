@@ -4,6 +4,8 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using ELBELIA.Alta.Logging;
 using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Alta.Spatial;
@@ -30,10 +32,14 @@ namespace ELBELIA.Alta.Map
         protected bool HasStripData;
 
         protected readonly List<SpatialAttribute> ExportAttributes;
-        protected readonly ILogger Logger;
+        protected readonly Microsoft.Extensions.Logging.ILogger Logger;
+        protected readonly Microsoft.Extensions.Logging.ILoggerFactory LoggerFactory;
+        protected readonly IMapStorageAccess MapAccess;
         protected readonly IMapStorage MapStorage;
         protected readonly string SubMapName;
+        protected readonly SubMapIdentifier SubMapIdentifier;
         protected readonly bool IncludeAdditionalCycleData;
+        private readonly ILogger _logger;
         private CsvExporter _exporter;
 
         public MapExporter(IMapStorage mapStorage, string subMapName, IList<SpatialAttribute> exportAttributes, ILogger logger, bool includeAdditionalCycleData = false)
@@ -48,8 +54,22 @@ namespace ELBELIA.Alta.Map
             // Copied because header resolution inserts and removes entries; the caller's list is
             // left untouched.
             ExportAttributes = new List<SpatialAttribute>(exportAttributes);
-            Logger = logger ?? throw new ArgumentNullException(nameof(logger));
+            _logger = logger ?? throw new ArgumentNullException(nameof(logger));
+            Logger = Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance;
+            SubMapIdentifier = subMapName;
             IncludeAdditionalCycleData = includeAdditionalCycleData;
+        }
+
+        /// <summary>
+        /// The program's form: the opened project and the sub-map to export.
+        /// </summary>
+        public MapExporter(IMapStorageAccess mapStorageAccess, SubMapIdentifier subMapIdentifier, IList<SpatialAttribute> exportAttributes, Microsoft.Extensions.Logging.ILoggerFactory loggerFactory, bool includeAdditionalCycleData = false)
+            : this(mapStorageAccess.Storage.AsMapStorage(), subMapIdentifier?.Value, exportAttributes, new MicrosoftLoggerAdapter(Microsoft.Extensions.Logging.LoggerFactoryExtensions.CreateLogger<MapExporter>(loggerFactory)), includeAdditionalCycleData)
+        {
+            MapAccess = mapStorageAccess;
+            SubMapIdentifier = subMapIdentifier;
+            LoggerFactory = loggerFactory;
+            Logger = Microsoft.Extensions.Logging.LoggerFactoryExtensions.CreateLogger(loggerFactory, GetType());
         }
 
         /// <summary>
@@ -82,7 +102,7 @@ namespace ELBELIA.Alta.Map
 
             // Header resolution mutates ExportAttributes in place, so calling Export twice on one
             // instance resolves an already resolved list.
-            DetermineAppropriateHeader(new MapDataEnumerable(MapStorage, SubMapName, ExportAttributes, Logger, ExportType.AllData, IncludeAdditionalCycleData));
+            DetermineAppropriateHeader(new MapDataEnumerable(MapStorage, SubMapName, ExportAttributes, _logger, ExportType.AllData, IncludeAdditionalCycleData));
 
             if (MapStorage.GetMapInfo().MapType == MapType.FourRow)
             {
@@ -109,18 +129,20 @@ namespace ELBELIA.Alta.Map
 
         protected virtual void Export(string filepath, ExportType type)
         {
-            Logger.DebugFormatted("Starting map export to {0}", filepath);
+            _logger.DebugFormatted("Starting map export to {0}", filepath);
             // The transaction spans the whole write; an exception while writing leaves it
             // uncommitted.
             MapStorage.BeginTransaction();
             // Created before the header is read, but the header is always taken from the already
             // resolved ExportAttributes.
-            IEnumerable<IList<string>> rowValuesEnum = GetDataExtractor(type);
+            // An extractor may add columns before its first row, so the header is read after that row.
+            IEnumerator<IList<string>> rows = GetDataExtractor(type).ToBlockingEnumerable().Select(r => (IList<string>)r?.ToList()).GetEnumerator();
+            bool hasFirstRow = rows.MoveNext();
 
             if (File.Exists(filepath))
             {
                 // This is just an example implementation of "When it is OK to overwrite the file, do it"
-                Logger.InfoFormatted("Overwriting existing file to export {0}", filepath);
+                _logger.InfoFormatted("Overwriting existing file to export {0}", filepath);
                 // Deleted first because File.OpenWrite does not truncate, and a shorter export
                 // would leave the old file's tail.
                 File.Delete(filepath);
@@ -128,14 +150,14 @@ namespace ELBELIA.Alta.Map
 
             using (var stream = new StreamWriter(File.OpenWrite(filepath)))
             {
-                var payload = new CsvPayload(GetHeader(), rowValuesEnum);
+                var payload = new CsvPayload(GetHeader(), Rows(rows, hasFirstRow));
                 // Cancel takes the same lock, so it sees either no exporter or a fully created
                 // one.
                 lock (this)
                 {
                     if (_exporter != null)
                     {
-                        Logger.Warn("Exporter existed previously");
+                        _logger.Warn("Exporter existed previously");
                     }
 
                     _exporter = new CsvExporter(stream);
@@ -152,12 +174,23 @@ namespace ELBELIA.Alta.Map
             }
 
             MapStorage.CommitTransaction();
-            Logger.InfoFormatted("Finished export to {0}", filepath);
+            _logger.InfoFormatted("Finished export to {0}", filepath);
         }
 
-        protected virtual IEnumerable<IList<string>> GetDataExtractor(ExportType type)
+        protected virtual IAsyncEnumerable<IReadOnlyList<string>> GetDataExtractor(ExportType type)
         {
-            return new MapDataEnumerable(MapStorage, SubMapName, ExportAttributes, Logger, type, IncludeAdditionalCycleData);
+            return new MapDataEnumerable(MapStorage, SubMapName, ExportAttributes, _logger, type, IncludeAdditionalCycleData);
+        }
+
+        private static IEnumerable<IList<string>> Rows(IEnumerator<IList<string>> rows, bool hasFirstRow)
+        {
+            using (rows)
+            {
+                for (bool hasRow = hasFirstRow; hasRow; hasRow = rows.MoveNext())
+                {
+                    yield return rows.Current;
+                }
+            }
         }
 
         private void WhenProgressChanges(object sender, JS.Common.ProgressEventArgs e)
@@ -246,7 +279,7 @@ namespace ELBELIA.Alta.Map
         {
             if (!ExportAttributes.Select(attribute => attribute.Attribute).OfType<Trait>().Any(trait => trait.Hidden))
             {
-                Logger.Info("Export attributes does not include hidden traits.  Cycle column will not be included in export");
+                _logger.Info("Export attributes does not include hidden traits.  Cycle column will not be included in export");
             }
 
             HasStripData = DetermineIfStrip(dataExtractor);
@@ -307,7 +340,7 @@ namespace ELBELIA.Alta.Map
                 // the middle is not detected.
                 if (range > 4 && range < dataExtractor.EndRange - 4)
                 {
-                    Logger.InfoFormatted("To avoid recursing the entire map to determine strip, skipping to the last 5 ranges");
+                    _logger.InfoFormatted("To avoid recursing the entire map to determine strip, skipping to the last 5 ranges");
                     range = dataExtractor.EndRange - 4;
                 }
             }
@@ -349,7 +382,7 @@ namespace ELBELIA.Alta.Map
                     exportHarvestSeq = true;
                 }
 
-                Logger.InfoFormatted("No navigations have occurred on this map.  Assuming Harvest sequence number is desired for export");
+                _logger.InfoFormatted("No navigations have occurred on this map.  Assuming Harvest sequence number is desired for export");
                 ExportAttributes.Remove(SpatialAttribute.SequenceNumber);
                 if (exportNoteSeq)
                 {

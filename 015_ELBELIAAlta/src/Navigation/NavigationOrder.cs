@@ -20,6 +20,8 @@ namespace ELBELIA.Alta.Navigation
         // The program's further orders; the initial trait group is numbered in the note taking order.
         InitialTraitGroup = NoteTaking,
         Note = NoteTaking,
+        // Plot by plot: the order of note taking.
+        Plot = NoteTaking,
         // Older names of the same two orders that the program still reads.
         Sequential = Harvest,
         RandomNavigation = Harvest,

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
 using Dapplo.Microsoft.Extensions.Hosting.Wpf;
 using ELBELIA.Alta.Builtins.Export;
-using ELBELIA.Alta.Gnss;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.Properties;
@@ -35,8 +34,7 @@ public class SessionDataMapService : IPrioritizedMapManagementService
 		bool includeAdvancedData)
 	{
 		bool userWantsSessionId = exportAttributes.Any(a => a.Name == "SessionId");
-		// Assumes the map storage implements ITraitStorage; the cast throws otherwise.
-		bool datasetHasSessionId = (await ((ITraitStorage)mapStorageAccess.Storage).GetAllTraits())
+		bool datasetHasSessionId = (await mapStorageAccess.Storage.GetAllTraits())
 			.Any(t => t.Name == "SessionId");
 
 		// this export can be done when the map includes the session id trait and the user wants to include session data in their export

@@ -11,7 +11,9 @@ using ELBELIA.Alta.Properties;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Devices;
 using ELBELIA.Devices.DeviceProperties;
-using JS.Common.Licensing;
+using System.Threading.Tasks;
+using ELBELIA.Alta.Core.Logging;
+using ELBELIA.Alta.Plugins.Licensing;
 using JS.Common.Logging;
 using Mvvm.Overlay.Notification;
 using Microsoft.Scripting.Utils;
@@ -26,26 +28,18 @@ namespace ELBELIA.Alta.Managers
         #region Constructor
 
         /// <summary>
-        ///   Constructor that automatically sets up the BackupLogger
-        /// </summary>
-        /// <param name="logger"> Logger for errors </param>
-        public BackupLog(ILogger logger) :
-            this(logger, null)
-        {
-        }
-
-        /// <summary>
         /// A null licenseManager is accepted, but then Write never writes.
         /// </summary>
-        public BackupLog(ILogger logger, ILicenseManager licenseManager)
+        public BackupLog(IPluginLicenseManager licenseManager, ISettings settings, Microsoft.Extensions.Logging.ILogger<BackupLog> logger)
         {
             if (logger == null)
             {
                 throw new ArgumentNullException("logger");
             }
 
-            _logger = logger;
+            _logger = new MicrosoftLoggerAdapter(logger);
             this._licenseManager = licenseManager;
+            _settings = settings;
         }
 
         #endregion
@@ -109,8 +103,7 @@ namespace ELBELIA.Alta.Managers
         /// </summary>
         /// <param name="mapName"> Name for the log </param>
         /// <param name="writer"> the writer that will save this to the FileSystem </param>
-        /// <param name="logger"> Logger for the BackupLog in case of errors in this class </param>
-        public void Initialize(String mapName, ICsvWriter writer, ILogger logger)
+        public void Initialize(String mapName, ICsvWriter writer)
         {
             // Initialize resets the shared static flags. A template applied earlier through
             // GetHeaderColumnsFromTemplate has its moisture and test weight choices overwritten
@@ -122,13 +115,6 @@ namespace ELBELIA.Alta.Managers
 
             _mapName = mapName;
 
-            if (logger == null)
-            {
-                throw new ArgumentNullException("logger");
-            }
-
-            _logger = logger;
-
             if (string.IsNullOrEmpty(mapName))
             {
                 var error = new ArgumentNullException("mapName");
@@ -138,14 +124,14 @@ namespace ELBELIA.Alta.Managers
 
             if (writer == null)
             {
-                writer = new CsvWriter();
+                writer = new CsvWriter(_settings);
             }
 
             _csvWriter = writer;
 
             // One file per map, named after the map, in the configured backlogs directory.
             // Re-initializing with the same name uses the same file.
-            _filePath = Path.Combine(Settings.Default.BacklogsDirectory, mapName + ".csv");
+            _filePath = Path.Combine(_settings.BackupLogDirectory, mapName + ".csv");
 
             try
             {
@@ -157,7 +143,7 @@ namespace ELBELIA.Alta.Managers
                 // on to mark itself initialized. Later writes then use a writer whose Initialize
                 // failed.
                 UserNotification.SendError(ex.Message, Resource.BackupLog_Initialize_Failed_to_initialize_backup_log,
-                                           UserNotificationAction.ForAction(() => Initialize(mapName, writer, logger), Resource.MessageBtnRetry),
+                                           UserNotificationAction.ForAction(() => Initialize(mapName, writer), Resource.MessageBtnRetry),
                                            UserNotificationAction.NoOp(Resource.MessageBtn_Ignore));
             }
 
@@ -348,9 +334,10 @@ namespace ELBELIA.Alta.Managers
             Write(sortedData);
         }
 
-        public void LogCycle(DateTime time, CycleData data, int cycleCount, PlotPosition plot, string id2)
+        public void LogCycle(DateTime time, CycleData data, int cycleCount, PlotPosition plot, PhysicalToDisplayConverter plotDisplayConverter, string id2)
         {
-            LogCycle(time, data, cycleCount, plot.Range.ToString(CultureInfo.CurrentCulture), plot.Row.ToString(CultureInfo.CurrentCulture), id2);
+            LogCycle(time, data, cycleCount, plotDisplayConverter.CalculateDisplayRangePosition(plot.Range.ToString(CultureInfo.InvariantCulture)),
+                plotDisplayConverter.CalculateDisplayRowPosition(plot.Row.ToString(CultureInfo.InvariantCulture)), id2);
         }
 
         public void LogData(DateTime time, Dictionary<string, string> data, PlotPosition plot, Identifier id2)
@@ -528,7 +515,7 @@ namespace ELBELIA.Alta.Managers
             Write(sortedData);
         }
 
-        public void LogTraitData(IMapStorageAccess mapStorageAccess, IIdentifierContext identifierContext, TraitDataKey dataKey, string value)
+        public async Task LogTraitData(IMapStorageAccess mapStorageAccess, IIdentifierContext identifierContext, TraitDataKey dataKey, string value)
         {
             // Unlike the other log methods, this one does not check initialization before building
             // the row. Write still checks it, inside the lock.
@@ -555,7 +542,7 @@ namespace ELBELIA.Alta.Managers
                         sortedData.Add(displayRow);
                         break;
                     case "ID2":
-                        var id2 = identifierContext.GetId2Value(dataKey.PlotKey);
+                        var id2 = await identifierContext.GetId2Value(dataKey.PlotKey);
                         sortedData.Add(id2 ?? string.Empty);
                         break;
                     case "Trait Name":
@@ -575,7 +562,7 @@ namespace ELBELIA.Alta.Managers
             Write(sortedData);
         }
 
-        public void LogTraitData(IMapStorageAccess mapStorageAccess, IIdentifierContext identifierContext, TraitData data)
+        public Task LogTraitData(IMapStorageAccess mapStorageAccess, IIdentifierContext identifierContext, TraitData data)
         {
             // Convert the trait data to strings
             string traitValue;
@@ -603,7 +590,7 @@ namespace ELBELIA.Alta.Managers
                     throw new ArgumentOutOfRangeException();
             }
 
-            LogTraitData(mapStorageAccess, identifierContext, data.TraitKey, traitValue);
+            return LogTraitData(mapStorageAccess, identifierContext, data.TraitKey, traitValue);
         }
 
         /// <summary>
@@ -844,19 +831,17 @@ namespace ELBELIA.Alta.Managers
         [Localizable(false)]
         public void Write(IList<string> fields)
         {
-            // Without a licence manager nothing is ever written. The one-argument constructor
-            // always takes this path.
+            // Without a licence manager nothing is ever written.
             if (_licenseManager == null)
             {
                 ErrorLogger.Error("Failed to find a license provision and data will not be logged to backup log");
                 return;
             }
 
-            var provision = _licenseManager.GetActiveLicenseProvision();
             // Rows and headers produced while the licence is inactive are dropped, not queued. A
             // header rewritten during that time is never written, and later rows may not match the
             // last written header.
-            if (provision == null || provision.LicenseState != LicenseState.Active)
+            if (!_licenseManager.IsFeatureEnabled("BackupLog"))
             {
                 ErrorLogger.Info("Data won't be logged if the license is not active");
                 return;
@@ -955,7 +940,9 @@ namespace ELBELIA.Alta.Managers
         private static bool _hasWeight = true;
         private static bool _hasCycleData;
 
-        private readonly ILicenseManager _licenseManager;
+        private readonly IPluginLicenseManager _licenseManager;
+
+        private readonly ISettings _settings;
 
         private ICsvWriter _csvWriter;
 

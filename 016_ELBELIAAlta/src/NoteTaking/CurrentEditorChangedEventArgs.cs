@@ -7,7 +7,7 @@ namespace ELBELIA.Alta.NoteTaking
     /// Carries the editor that was active before a change and the one active after it. Both are
     /// fixed at construction and cannot be changed.
     /// </summary>
-    public class CurrentEditorChangedEventArgs : EventArgs
+    public class CurrentEditorChangedEventArgs : AsyncEventArgs
     {
         private readonly INoteTakingEditor _current;
         private readonly INoteTakingEditor _previous;

@@ -183,7 +183,7 @@ nameof(loggerFactory));
         {
             return;
         }
-        await message.HandleAsync(async ValueTask () =>
+        await message.HandleAsync(async Task () =>
         {
             await using IAsyncDisposable progressMessage = await ProgressMessage.ShowAsync(Resource.SynchronizationStatusViewModel_Cancelling_data_synchronization);
             // Each session is first cancelled and then awaited with its own five-second limit, so

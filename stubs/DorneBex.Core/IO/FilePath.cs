@@ -102,6 +102,10 @@ namespace DorneBex.Core.IO
             return destination;
         }
 
+        /// <summary>Moves the file into the folder under the new name; the extension is kept.</summary>
+        public Task<FilePath> MoveToAsync(DirectoryPath directory, string nameWithoutExtension, CancellationToken cancellationToken = default)
+            => MoveToAsync(directory.CombineWithFilePath(nameWithoutExtension + Path.GetExtension(FullPath)), false, cancellationToken);
+
         public static bool IsPathValid(string path) => ValidatePath(path, out _);
 
         public static bool ValidatePath(string path, out string? error)

@@ -2778,6 +2778,13 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
         /// <param name="cycle"> The cycle to the data for. </param>
         /// <exception cref="ArgumentNullException"> When the <paramref name="traitDataKey"/> is null. </exception>
         /// <exception cref="ArgumentException"> When the plot key on the trait key is null. </exception>
+        /// <summary>
+        /// The SQL CE map file has no table of sub-cycles: it keeps whole cycles only.
+        /// </summary>
+        public void SaveSubCycleData(double value, TraitDataKey traitDataKey, int cycle, int subCycle)
+        {
+        }
+
         public void SaveCycleData(double value, TraitDataKey traitDataKey, int cycle)
         {
             if (traitDataKey == null)

@@ -531,6 +531,11 @@
      {
        _storage.SaveCycleData(value, traitDataKey, cycle);
      }
+
+     public void SaveSubCycleData(double value, TraitDataKey traitDataKey, int cycle, int subCycle)
+     {
+       _storage.SaveSubCycleData(value, traitDataKey, cycle, subCycle);
+     }
  
      public void SaveIdentifier(Identifier identifier)
      {

@@ -161,10 +161,7 @@ namespace ELBELIA.Alta.Storage.Map
 
         public Task SaveCycleData(double value, TraitDataKey traitDataKey, int cycle) => Run(() => MapStorage.SaveCycleData(value, traitDataKey, cycle));
 
-        /// <summary>
-        /// The map file keeps whole cycles only; a sub-cycle's value is not stored.
-        /// </summary>
-        public Task SaveSubCycleData(double value, TraitDataKey traitDataKey, int cycle, int subCycle) => Task.CompletedTask;
+        public Task SaveSubCycleData(double value, TraitDataKey traitDataKey, int cycle, int subCycle) => Run(() => MapStorage.SaveSubCycleData(value, traitDataKey, cycle, subCycle));
 
         public Task<IReadOnlyList<DateTime>> GetRepetitiveIds(string repetitiveTraitName, bool includeToday) => List(MapStorage.GetRepetitiveIds(repetitiveTraitName, includeToday));
 

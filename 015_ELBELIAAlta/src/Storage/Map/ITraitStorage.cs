@@ -97,6 +97,8 @@ namespace ELBELIA.Alta.Storage.Map
 
         void SaveCycleData(double value, TraitDataKey traitDataKey, int cycle);
 
+        void SaveSubCycleData(double value, TraitDataKey traitDataKey, int cycle, int subCycle);
+
         void SaveCycleData(int value, TraitDataKey traitDataKey, int cycle);
 
         void SaveMoistureData(double value, PlotKey plotKey);

@@ -539,6 +539,10 @@ namespace ELBELIA.Alta.Storage.Map {
             _storage.SaveCycleData(value, traitDataKey, cycle);
         }
 
+        public void SaveSubCycleData(double value, TraitDataKey traitDataKey, int cycle, int subCycle) {
+            _storage.SaveSubCycleData(value, traitDataKey, cycle, subCycle);
+        }
+
         public void SaveIdentifier(Identifier identifier) {
             _storage.SaveIdentifier(identifier);
 

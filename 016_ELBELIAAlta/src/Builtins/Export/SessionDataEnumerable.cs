@@ -21,7 +21,7 @@ namespace ELBELIA.Alta.Builtins.Export
         private readonly IReadOnlyList<string> _sessionHeaderKeys;
 
         public SessionDataEnumerable(
-            IMapStorage storage,
+            IGeoMapStorage storage,
             SubMapIdentifier subMapIdentifier,
             IReadOnlyList<SpatialAttribute> exportAttributes,
             ExportType type,

@@ -46,7 +46,7 @@ internal class SessionDataEnumerator : MapDataEnumerator
         MapRowDataPosition dataPosition,
         IReadOnlyList<SpatialAttribute> exportAttributes,
         PhysicalToDisplayConverter displayConverter,
-        Storage.Map.IMapStorage storage)
+        Storage.Map.IGeoMapStorage storage)
     {
         // Get the base data row
         IReadOnlyList<string>? baseDataRow = await base.GetCurrentExportLine(
