@@ -136,7 +136,7 @@ namespace ELBELIA.Alta.Map
             // Created before the header is read, but the header is always taken from the already
             // resolved ExportAttributes.
             // An extractor may add columns before its first row, so the header is read after that row.
-            IEnumerator<IList<string>> rows = GetDataExtractor(type).ToBlockingEnumerable().Select(r => (IList<string>)r?.ToList()).GetEnumerator();
+            IEnumerator<IList<string>> rows = GetDataExtractor(type).ToBlockingEnumerable().Where(r => r != null).Select(r => (IList<string>)r.ToList()).GetEnumerator();
             bool hasFirstRow = rows.MoveNext();
 
             if (File.Exists(filepath))

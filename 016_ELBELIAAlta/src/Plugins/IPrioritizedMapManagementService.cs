@@ -8,11 +8,13 @@ using Microsoft.Extensions.Logging;
 namespace ELBELIA.Alta.Plugins;
 
 /// <summary>
-/// A map button provider that also takes part in map copy, delete and export; among several, the
-/// higher priority is asked first.
+/// A map button provider that also takes part in map copy, delete and export.
 /// </summary>
 public interface IPrioritizedMapManagementService : IMapButtonProvider, IDisposable
 {
+    /// <summary>
+    /// Its rank among the map management services.
+    /// </summary>
     int Priority { get; }
 
     /// <summary>

@@ -6,11 +6,14 @@ using DorneBex.Mvvm.Notification;
 using DorneBex.Mvvm.ViewModel;
 using ELBELIA.Alta.Logging;
 using ELBELIA.Alta.Map;
+using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Alta.Spatial;
 using ELBELIA.Alta.Storage;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.Storage.System;
+using ELBELIA.Plugins.Hosting;
+using ELBELIA.Plugins.Services;
 using Microsoft.Extensions.Logging;
 
 namespace ELBELIA.Alta.ViewModels.Maps;
@@ -23,12 +26,14 @@ public partial class ExportMapViewModel : ScreenViewModel<ExportMapMessage>
 {
     private readonly IMapProjectManager _mapProjectManager;
     private readonly IFilePickerService _filePickerService;
+    private readonly IPluginRegistry _pluginRegistry;
 
-    public ExportMapViewModel(IMapProjectManager mapProjectManager, IFilePickerService filePickerService, ILoggerFactory loggerFactory)
+    public ExportMapViewModel(IMapProjectManager mapProjectManager, IFilePickerService filePickerService, IPluginRegistry pluginRegistry, ILoggerFactory loggerFactory)
         : base(loggerFactory)
     {
         _mapProjectManager = mapProjectManager ?? throw new ArgumentNullException(nameof(mapProjectManager));
         _filePickerService = filePickerService ?? throw new ArgumentNullException(nameof(filePickerService));
+        _pluginRegistry = pluginRegistry ?? throw new ArgumentNullException(nameof(pluginRegistry));
     }
 
     public ExportOptionsViewModel Options { get; } = new();
@@ -88,17 +93,45 @@ public partial class ExportMapViewModel : ScreenViewModel<ExportMapMessage>
     }
 
     /// <summary>
-    /// Writes the CSV file of the loaded map with the chosen columns.
+    /// Writes the CSV file of the loaded map with the chosen columns. The map management services
+    /// that take this export write it (several one after another); with none, the built-in exporter does.
     /// </summary>
     public async Task ExportTo(FilePath file)
     {
         using var access = await _mapProjectManager.OpenMapProject(Map!.ProjectIdentifier, SubMapIdentifier.None).ConfigureAwait(false);
-        var exporter = new MapExporter(
-            access.Storage.AsMapStorage(),
-            SubMap?.Name,
-            Options.GetExportAttributes(),
-            new MicrosoftLoggerAdapter(Logger),
-            Options.IncludeCycleData);
+        var exportAttributes = Options.GetExportAttributes();
+        var subMap = SubMap is null ? SubMapIdentifier.None : new SubMapIdentifier(SubMap.Name);
+        var exporters = new List<IMapExporter>();
+        foreach (var service in _pluginRegistry.GetServices<IMapButtonProvider>(true).Select(s => s.ServiceInterface).OfType<IPrioritizedMapManagementService>())
+        {
+            if (await SupportsExport(service, access, exportAttributes.ToList(), file).ConfigureAwait(false))
+            {
+                exporters.Add(service.CreateExporter(access, subMap, exportAttributes, LoggerFactory, Options.IncludeCycleData));
+            }
+        }
+
+        IMapExporter exporter = exporters.Count switch
+        {
+            0 => new MapExporter(access.Storage.AsMapStorage(), SubMap?.Name, exportAttributes, new MicrosoftLoggerAdapter(Logger), Options.IncludeCycleData),
+            1 => exporters[0],
+            _ => new MultiMapExporter(exporters.ToArray()),
+        };
         await Task.Run(() => exporter.Export(file)).ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// A service whose check fails is logged and left out, so it cannot block the others.
+    /// </summary>
+    private async Task<bool> SupportsExport(IPrioritizedMapManagementService service, IMapStorageAccess access, IReadOnlyList<SpatialAttribute> exportAttributes, FilePath file)
+    {
+        try
+        {
+            return await service.CanExport(access, exportAttributes, file, Options.IncludeCycleData).ConfigureAwait(false);
+        }
+        catch (Exception ex)
+        {
+            Logger.LogError(ex, "{Service} does not support export", service.GetType().Name);
+            return false;
+        }
     }
 }
