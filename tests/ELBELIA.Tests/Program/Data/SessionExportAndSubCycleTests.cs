@@ -1,3 +1,4 @@
+using System.Globalization;
 using DorneBex.Core.IO;
 using ELBELIA.Alta;
 using ELBELIA.Alta.Builtins;
@@ -28,8 +29,9 @@ public sealed class SessionExportAndSubCycleTests : IDisposable
     {
         var id = await _projects.CreateNewMap(new CreateMapRequest(new MapInfo("Trial", new MapSize(2, 2), new PlotPosition(1, 1)) { MapType = MapType.RangeRow }));
         using var access = await _projects.OpenMapProject(id, SubMapIdentifier.None);
-        await access.Storage.SaveTrait(new Trait("Weight", DataType.Float));
+        await access.Storage.SaveTrait(new Trait("Height", DataType.Float));
         await access.Storage.SaveTrait(new Trait("SessionId", DataType.String));
+        await access.Storage.SaveIdentifier(ReservedIdentifiers.RangeRowIdentifier);
         return id;
     }
 
@@ -42,11 +44,11 @@ public sealed class SessionExportAndSubCycleTests : IDisposable
             var storage = access.Storage;
             await storage.SavePlot(new Plot(new PlotKey(1, 1)) { Cycles = 2 });
             await storage.SavePlot(new Plot(new PlotKey(2, 1)) { Cycles = 1 });
-            await storage.SavePlotData(10.5, new TraitDataKey("Weight", new PlotKey(1, 1)));
-            await storage.SaveCycleData(4.25, new TraitDataKey("Weight", new PlotKey(1, 1)), 1);
-            await storage.SaveCycleData(6.25, new TraitDataKey("Weight", new PlotKey(1, 1)), 2);
+            await storage.SavePlotData(10.5, new TraitDataKey("Height", new PlotKey(1, 1)));
+            await storage.SaveCycleData(4.25, new TraitDataKey("Height", new PlotKey(1, 1)), 1);
+            await storage.SaveCycleData(6.25, new TraitDataKey("Height", new PlotKey(1, 1)), 2);
             await storage.SavePlotData("S1", new TraitDataKey("SessionId", new PlotKey(1, 1)));
-            await storage.SavePlotData(7.5, new TraitDataKey("Weight", new PlotKey(2, 1)));
+            await storage.SavePlotData(7.5, new TraitDataKey("Height", new PlotKey(2, 1)));
             await storage.SavePlotData("S2", new TraitDataKey("SessionId", new PlotKey(2, 1)));
             await storage.SaveSetting("S1", "{\"Operator\":\"Ann\",\"Field\":\"North\"}");
             await storage.SaveSetting("S2", "{\"Operator\":\"Bob\"}");
@@ -69,13 +71,14 @@ public sealed class SessionExportAndSubCycleTests : IDisposable
         Assert.Contains("Field", header);
         var rows = lines.Skip(1).Select(r => header.Zip(r).ToDictionary(p => p.First, p => p.Second)).ToList();
         var cycleColumn = header.First(h => h.Contains("Cycle", StringComparison.Ordinal));
-        var weightColumn = header.First(h => h.StartsWith("Weight", StringComparison.Ordinal));
+        var heightColumn = header.First(h => h.StartsWith("Height", StringComparison.Ordinal));
+        double Height(Dictionary<string, string> row) => double.Parse(row[heightColumn], CultureInfo.CurrentCulture);
 
         var plot11 = rows.Where(r => r["Range"] == "1" && r["Row"] == "1").ToList();
-        Assert.Contains(plot11, r => r[weightColumn] == "10.5" && r["Operator"] == "Ann" && r["Field"] == "North");
-        Assert.Contains(plot11, r => r[cycleColumn] == "1" && r[weightColumn] == "4.25");
-        Assert.Contains(plot11, r => r[cycleColumn] == "2" && r[weightColumn] == "6.25");
-        Assert.Contains(rows, r => r["Range"] == "2" && r[weightColumn] == "7.5" && r["Operator"] == "Bob" && r["Field"] == "");
+        Assert.Contains(plot11, r => Height(r) == 10.5 && r["Operator"] == "Ann" && r["Field"] == "North");
+        Assert.Contains(plot11, r => r[cycleColumn] == "1" && Height(r) == 4.25);
+        Assert.Contains(plot11, r => r[cycleColumn] == "2" && Height(r) == 6.25);
+        Assert.Contains(rows, r => r["Range"] == "2" && Height(r) == 7.5 && r["Operator"] == "Bob" && r["Field"] == "");
     }
 
     [Fact]
@@ -84,19 +87,19 @@ public sealed class SessionExportAndSubCycleTests : IDisposable
         var id = await CreateMap();
         using (var access = await _projects.OpenMapProject(id, SubMapIdentifier.None))
         {
-            await access.Storage.SavePlotData(7.5, new TraitDataKey("Weight", new PlotKey(1, 1)));
+            await access.Storage.SavePlotData(7.5, new TraitDataKey("Height", new PlotKey(1, 1)));
             await access.Storage.SavePlotData("S1", new TraitDataKey("SessionId", new PlotKey(1, 1)));
             await access.Storage.SaveSetting("S1", "{\"Operator\":\"Ann\"}");
         }
 
         var screen = new ExportMapViewModel(_projects, new ImportServiceRegistry(), new ImportServiceRegistry(new SessionDataMapService()), NullLoggerFactory.Instance);
         await screen.Load(await _projects.GetMap(id), null);
-        screen.Options.SelectedTraits.Add(screen.Options.SelectableTraits.Single(t => t.Name == "Weight"));
+        screen.Options.SelectedTraits.Add(screen.Options.SelectableTraits.Single(t => t.Name == "Height"));
         var file = new FilePath(Path.Combine(_projects.Folder, "plain.csv"));
         await screen.ExportTo(file);
 
         var header = File.ReadLines(file).First().Split(',');
-        Assert.Contains(header, h => h.StartsWith("Weight", StringComparison.Ordinal));
+        Assert.Contains(header, h => h.StartsWith("Height", StringComparison.Ordinal));
         Assert.DoesNotContain("Operator", header);
     }
 
@@ -107,9 +110,9 @@ public sealed class SessionExportAndSubCycleTests : IDisposable
         using (var access = await _projects.OpenMapProject(id, SubMapIdentifier.None))
         {
             await access.Storage.SavePlot(new Plot(new PlotKey(2, 1)));
-            await access.Storage.SaveSubCycleData(3.5, new TraitDataKey("Weight", new PlotKey(2, 1)), 1, 2);
-            await access.Storage.SaveSubCycleData(4.5, new TraitDataKey("Weight", new PlotKey(2, 1)), 1, 2);
-            await access.Storage.SaveSubCycleData(1.5, new TraitDataKey("Weight", new PlotKey(2, 1)), 1, 1);
+            await access.Storage.SaveSubCycleData(3.5, new TraitDataKey("Height", new PlotKey(2, 1)), 1, 2);
+            await access.Storage.SaveSubCycleData(4.5, new TraitDataKey("Height", new PlotKey(2, 1)), 1, 2);
+            await access.Storage.SaveSubCycleData(1.5, new TraitDataKey("Height", new PlotKey(2, 1)), 1, 1);
         }
 
         SqliteConnection.ClearAllPools();
@@ -126,6 +129,6 @@ public sealed class SessionExportAndSubCycleTests : IDisposable
         }
 
         // The second save of a sub-cycle replaces its value.
-        Assert.Equal(new[] { ("Weight", 1L, 1L, 1.5), ("Weight", 1L, 2L, 4.5) }, rows);
+        Assert.Equal(new[] { ("Height", 1L, 1L, 1.5), ("Height", 1L, 2L, 4.5) }, rows);
     }
 }
