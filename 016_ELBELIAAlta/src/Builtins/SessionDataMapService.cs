@@ -10,7 +10,6 @@ using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.Storage.System;
 using ELBELIA.Alta.ViewModels;
 using ELBELIA.Alta.ViewModels.Maps;
-using ELBELIA.Alta.ViewModels.Pages;
 using DorneBex.Mvvm;
 using DorneBex.Wpf.ViewModels;
 using Microsoft.Extensions.Logging;

@@ -1,7 +1,7 @@
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Spatial;
 using ELBELIA.Alta.Storage.Map;
-using ELBELIA.Alta.ViewModels.Pages;
+using ELBELIA.Alta.ViewModels;
 using ELBELIA.Plugins.Services;
 using Microsoft.Extensions.Logging;
 
