@@ -10,6 +10,11 @@ namespace ELBELIA.Alta.Map
         DateTime,
         String,
 
+        /// <summary>
+        /// No value type: a trait that holds no editable value.
+        /// </summary>
+        None = -1,
+
         // The program's names for the same types.
         Integer = Int,
         Double = Float,

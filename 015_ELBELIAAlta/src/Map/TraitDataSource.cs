@@ -11,6 +11,11 @@ namespace ELBELIA.Alta.Map
         Dependency,
 
         /// <summary>
+        /// A trait the user types in (the program's name for Keyboard).
+        /// </summary>
+        User = Keyboard,
+
+        /// <summary>
         /// A device trait, worked out from its dependency traits (the SQLite store's name for Device).
         /// </summary>
         Calculated = Device,

@@ -9,6 +9,8 @@ namespace ELBELIA.Alta.Messaging
         TraitFirst,
         Position = PlotFirst,
         Trait = TraitFirst,
-        ByTrait = TraitFirst
+        ByTrait = TraitFirst,
+        CollectorPiece = PlotFirst,
+        CollectorSpan = TraitFirst
     }
 }

@@ -19,7 +19,7 @@ public class IdSelectorMessage : ScreenChangeMessage<IdSelectorViewModel>, IRout
 {
     private NameValueCollection? _query;
 
-    public string RouteName { get; } = nameof(IdSelector);
+    public string RouteName { get; } = "IdSelector";
 
     /// <summary>
     /// Only "ID1", "ID2" and "ID3" select a slot in the view model.

@@ -109,7 +109,7 @@ public partial class TemplateDataView : UserControl, IView<TemplateDataFormViewM
 		if (_traitCells[column].Count <= row)
 		{
 			cell = new TemplateDataTraitCellView { VerticalAlignment = VerticalAlignment.Top };
-			(IView view, Task task) traitCellData = await _winViewBuilder!.InitializeViewWithLifecycle(cell, ViewModel!.ViewModelLocator.GetViewModel<TemplateDataTraitCellViewModel>());
+			(DorneBex.Mvvm.IView view, Task task) traitCellData = await _winViewBuilder!.InitializeViewWithLifecycle(cell, ViewModel!.ViewModelLocator.GetViewModel<TemplateDataTraitCellViewModel>());
 			Task viewLifecycleTask = traitCellData.task;
 
 			_mainGrid.Children.Add(cell);
@@ -220,7 +220,7 @@ public partial class TemplateDataView : UserControl, IView<TemplateDataFormViewM
 
 				TemplateDataPlotHeaderViewModel plotHeaderViewModel = ViewModel.ViewModelLocator.GetViewModel<TemplateDataPlotHeaderViewModel>();
 				plotHeaderViewModel.PhysicalPlot = plot;
-				(IView view, Task task) plotHeaderData = await _winViewBuilder.InitializeViewWithLifecycle(plotHeader, plotHeaderViewModel);
+				(DorneBex.Mvvm.IView view, Task task) plotHeaderData = await _winViewBuilder.InitializeViewWithLifecycle(plotHeader, plotHeaderViewModel);
 				Task viewLifecycleTask = plotHeaderData.task;
 
 				_plotHeaders.Add(plotHeader);

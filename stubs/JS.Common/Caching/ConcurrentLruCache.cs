@@ -67,6 +67,27 @@ namespace JS.Common.Caching
             return false;
         }
 
+        /// <summary>
+        /// Puts a value in under the key, replacing what was held, without calling the loader.
+        /// </summary>
+        public void Override(TKey key, TValue value)
+        {
+            lock (_lock)
+            {
+                if (_entries.TryGetValue(key, out var node))
+                {
+                    _usage.Remove(node);
+                }
+                else if (_entries.Count >= _capacity)
+                {
+                    _entries.Remove(_usage.Last.Value.Key);
+                    _usage.RemoveLast();
+                }
+
+                _entries[key] = _usage.AddFirst(new KeyValuePair<TKey, TValue>(key, value));
+            }
+        }
+
         public void Invalidate(TKey key)
         {
             lock (_lock)

@@ -14,5 +14,12 @@ namespace ELBELIA.Alta.Storage.Map
 
         public static ValueTask<string> GetTraitValue(this IMapDataExtractor extractor, TraitDataKey key) =>
             new ValueTask<string>(extractor.GetTraitValue(key.TraitName, key.PlotKey, StringFilterComparison.IsExactly, key.RepetitiveId));
+
+        public static ValueTask<string> GetTraitValue(this IMapDataExtractor extractor, TraitDataKey key, string format) =>
+            new ValueTask<string>(extractor.GetTraitValue(key.TraitName, key.PlotKey, StringFilterComparison.IsExactly, key.RepetitiveId, formatString: format));
+
+        public static ValueTask<string> GetTraitValue(this IMapDataExtractor extractor, TraitDataKey key,
+            ELBELIA.Devices.DeviceProperties.IDevicePropertyValueFormatter formatter) =>
+            new ValueTask<string>(extractor.GetTraitValue(key.TraitName, key.PlotKey, formatter, StringFilterComparison.IsExactly, key.RepetitiveId));
     }
 }

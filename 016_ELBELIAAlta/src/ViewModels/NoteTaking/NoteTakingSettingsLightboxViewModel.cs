@@ -1,4 +1,5 @@
 using System;
+using AsyncAwaitBestPractices;
 using System.Globalization;
 using System.Linq.Expressions;
 using GalaSoft.MvvmLight;
@@ -108,7 +109,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
             // Plot-first maps to CollectorPiece order and trait-first to CollectorSpan; any other
             // order value reads as trait-first.
             get { return _noteTakingNavigator.NoteTakingCollectionOrder == NoteTakingCollectionOrder.CollectorPiece; }
-            set { _noteTakingNavigator.NoteTakingCollectionOrder = value ? NoteTakingCollectionOrder.CollectorPiece : NoteTakingCollectionOrder.CollectorSpan; }
+            set { _noteTakingNavigator.ChangeCollectionOrder(value ? NoteTakingCollectionOrder.CollectorPiece : NoteTakingCollectionOrder.CollectorSpan).SafeFireAndForget(); }
         }
         public bool IsTraitFirst
         {
