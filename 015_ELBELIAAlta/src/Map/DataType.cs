@@ -17,6 +17,7 @@ namespace ELBELIA.Alta.Map
 
         // The program's names for the same types.
         Integer = Int,
+        Rating = Int,
         Double = Float,
         Number = Float,
         Real = Float,

@@ -112,7 +112,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
         {
             UpdateSelectedIds();
         }
-        private void UpdateSelectedIds()
+        private async void UpdateSelectedIds()
         {
             // No plot means nothing to look up; the previous ID values are left as they were.
             if (Plot == null)
@@ -121,9 +121,9 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
             }
             // With no first identifier defined, the plot's own text stands in as ID1 so the header
             // is never blank.
-            ID1Value = _identifierContext.Id1 == null ? Plot.ToString() : _identifierContext.GetId1Value(new PlotKey(Plot));
-            ID2Value = _identifierContext.GetId2Value(new PlotKey(Plot));
-            ID3Value = _identifierContext.GetId3Value(new PlotKey(Plot));
+            ID1Value = _identifierContext.Id1 == null ? Plot.ToString() : await _identifierContext.GetId1Value(new PlotKey(Plot));
+            ID2Value = await _identifierContext.GetId2Value(new PlotKey(Plot));
+            ID3Value = await _identifierContext.GetId3Value(new PlotKey(Plot));
             // Visibility may change along with the selected identifiers, so bound views are told
             // to re-read it.
             RaisePropertyChanged(()=>ShowId2);
