@@ -14,6 +14,7 @@ using ELBELIA.Alta.Logging;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Messaging;
 using ELBELIA.Alta.Navigation;
+using ELBELIA.Alta.NoteTaking;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.Views;
