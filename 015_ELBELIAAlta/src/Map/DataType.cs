@@ -10,8 +10,14 @@ namespace ELBELIA.Alta.Map
         DateTime,
         String,
 
+        /// <summary>
+        /// No value type: a trait that holds no editable value.
+        /// </summary>
+        None = -1,
+
         // The program's names for the same types.
         Integer = Int,
+        Rating = Int,
         Double = Float,
         Number = Float,
         Real = Float,
