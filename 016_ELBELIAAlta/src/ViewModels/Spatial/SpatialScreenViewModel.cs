@@ -224,6 +224,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 			{
 				_rangeHasError = value;
 				RaisePropertyChanged("RangeHasError");
+				ErrorsChanged?.Invoke(this, new System.ComponentModel.DataErrorsChangedEventArgs("RangeHasError"));
 			}
 		}
 
@@ -270,6 +271,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 			{
 				_rowHasError = value;
 				RaisePropertyChanged("RowHasError");
+				ErrorsChanged?.Invoke(this, new System.ComponentModel.DataErrorsChangedEventArgs("RowHasError"));
 			}
 		}
 
@@ -536,6 +538,33 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 		}
 
 		public event EventHandler<SelectedPlotChangedEventArgs> SelectedPlotChanged;
+
+		/// <summary>
+		/// Raised when the range or row entry turns valid or invalid.
+		/// </summary>
+		public event EventHandler<System.ComponentModel.DataErrorsChangedEventArgs> ErrorsChanged;
+
+		/// <summary>
+		/// The message of the screen this one is shown within; the screen itself loads in its
+		/// constructor and view-loaded command and lets go in Cleanup.
+		/// </summary>
+		public SpatialMessage Message { get; private set; }
+
+		public SpatialMessage CreateScreenMessage() => new SpatialMessage(this);
+
+		public Task OnAppearing(SpatialMessage message) { Message = message; return Task.CompletedTask; }
+
+		public Task OnAppeared(SpatialMessage message) { Message = message; return Task.CompletedTask; }
+
+		public Task OnDisappearing(SpatialMessage message, System.ComponentModel.CancelEventArgs cancelEventArgs) => Task.CompletedTask;
+
+		public Task OnDisappeared(SpatialMessage message) => Task.CompletedTask;
+
+		public Task ChangeSpatialViewLocation(SpatialViewLocation location)
+		{
+			SpatialViewLocation = location;
+			return Task.CompletedTask;
+		}
 
 		public override void Cleanup()
 		{
