@@ -133,8 +133,6 @@ namespace ELBELIA.Alta.Map
             // The transaction spans the whole write; an exception while writing leaves it
             // uncommitted.
             MapStorage.BeginTransaction();
-            // Created before the header is read, but the header is always taken from the already
-            // resolved ExportAttributes.
             // An extractor may add columns before its first row, so the header is read after that row.
             IEnumerator<IList<string>> rows = GetDataExtractor(type).ToBlockingEnumerable().Where(r => r != null).Select(r => (IList<string>)r.ToList()).GetEnumerator();
             bool hasFirstRow = rows.MoveNext();
