@@ -31,6 +31,8 @@ namespace ELBELIA.Alta
             });
 
             serviceCollection.AddSingleton(s => s.GetRequiredService<IPluginHost>().ObservationWedgePlugins);
+            // The collection-aware services follow the active map through the older storage interface.
+            serviceCollection.AddSingleton<ELBELIA.Alta.Storage.IStorageManager, ELBELIA.Alta.Storage.MapProjectStorageManager>();
             serviceCollection.AddSingleton<CollectionAwareServiceManager>();
             serviceCollection.AddSingleton<MapDataConsumerManager>();
             serviceCollection.AddSingleton(s => new DeviceErrorListener(s.GetRequiredService<IPluginHost>()));
