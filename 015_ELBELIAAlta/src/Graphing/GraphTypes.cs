@@ -6,6 +6,9 @@ namespace ELBELIA.Alta.Graphing
     public enum GraphTypes
     {
         Bar,
-        Line
+        Line,
+        // The harvest graph's views: plot values against the average, or against their range.
+        Average,
+        Range
     }
 }

@@ -29,6 +29,8 @@ namespace ELBELIA.Alta.Map
         INFO = String,
         // The spatial screen's names for the numeric types a heat map shows.
         IntegerContinuous = Int,
-        RealContinuous = Float
+        RealContinuous = Float,
+        // A trait that holds several values; the trait editor does not edit it.
+        MultiValue = String + 1
     }
 }

@@ -16,6 +16,10 @@ namespace ELBELIA.Alta.Map
         event EventHandler<TemplateChangedEventArgs> TemplateChanged;
         event EventHandler ShowHarvestTraitChanged;
         /// <summary>
+        /// The note-taking screen's name for UpdateCustomTraits: the traits chosen for the session.
+        /// </summary>
+        Task UpdateTraits(IList<Trait> traits) => UpdateCustomTraits(new List<Trait>(traits));
+        /// <summary>
         /// Custom traits are the ones indexed by GetCustomTraitAtIndex.
         /// </summary>
         IReadOnlyList<Trait> CustomTraits { get; }

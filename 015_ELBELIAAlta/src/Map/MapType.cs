@@ -21,6 +21,7 @@ namespace ELBELIA.Alta.Map
         Range = RangeRow,
         ZigZag = RangeRow,
         StandardPlots = PlotId,
-        CSV4Row = FourRow
+        CSV4Row = FourRow,
+        Identifier = PlotId
     }
 }

@@ -12,6 +12,8 @@ namespace ELBELIA.Alta.Map
         FillWithData,
         None,
         HasData,
-        Inactive = NonActive
+        Inactive = NonActive,
+        // A plot created before any data is saved for it.
+        NotSampled = Active
     }
 }

@@ -11,6 +11,8 @@ namespace ELBELIA.Alta.Messaging
         Trait = TraitFirst,
         ByTrait = TraitFirst,
         CollectorPiece = PlotFirst,
-        CollectorSpan = TraitFirst
+        CollectorSpan = TraitFirst,
+        // The note-taking screen's name: the traits of one plot's box first.
+        Box = PlotFirst
     }
 }

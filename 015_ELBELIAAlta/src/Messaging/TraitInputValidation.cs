@@ -12,5 +12,6 @@ namespace ELBELIA.Alta.Messaging
         public bool MoveFocus { get; set; }
         public bool ReachedEnd { get; set; }
         public bool Handled { get; set; }
+        public bool ResetTraitFocus { get; set; }
     }
 }

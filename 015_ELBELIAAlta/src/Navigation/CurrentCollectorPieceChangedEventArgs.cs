@@ -5,7 +5,7 @@ namespace ELBELIA.Alta.Navigation
     /// <summary>
     /// Immutable snapshot of a piece change. Previous may be null on the first assignment.
     /// </summary>
-    public class CurrentCollectorPieceChangedEventArgs : EventArgs
+    public class CurrentCollectorPieceChangedEventArgs : AsyncEventArgs
     {
         private readonly ICollectorPiece _current;
         private readonly ICollectorPiece _previous;

@@ -45,6 +45,11 @@ namespace ELBELIA.Alta.Navigation
         // The order of a navigator that has no map loaded.
         ScanThenResult,
         // The legend's order when no navigator runs.
-        SelectedIdList
+        SelectedIdList,
+        // Combine observations' names: a harvest run lengthwise (with its cycle button), note
+        // taking by range and row, and a manually steered run.
+        Longitudinal = Harvest,
+        RangeRow = NoteTaking,
+        Manual = SelectedIdList + 1
     }
 }

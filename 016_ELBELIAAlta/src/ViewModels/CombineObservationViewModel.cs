@@ -19,6 +19,7 @@ using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.NoteTaking;
 using ELBELIA.Alta.Storage.Map;
+using ELBELIA.Alta.ViewModels.NoteTaking;
 using ELBELIA.Alta.ViewModels.Spatial;
 using ELBELIA.Alta.Views;
 

@@ -299,7 +299,7 @@ public partial class CombineObservationsViewModel : ScreenViewModel<CombineObser
     /// <param name="plotsToEdit">The plots to edit.</param>
     /// <param name="collectionTime">The trait collection time.</param>
     /// <returns></returns>
-    public static CombineObservationsMessage GetLightboxMessage(IList<PlotPosition> plotsToEdit, TraitCollectionTime collectionTime)
+    public static CombineObservationsMessage GetLightboxMessage(IList<PlotPosition> plotsToEdit = null, TraitCollectionTime collectionTime = TraitCollectionTime.Both)
     {
         return new CombineObservationsMessage(collectionTime, plotsToEdit);
     }

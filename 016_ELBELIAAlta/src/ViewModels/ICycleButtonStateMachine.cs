@@ -6,7 +6,7 @@ namespace ELBELIA.Alta.ViewModels;
 /// <summary>
 /// The harvest screen's cycle button as the harvest buttons see it.
 /// </summary>
-public interface ICycleButtonStateMachine : INotifyPropertyChanged, GalaSoft.MvvmLight.ICleanup
+public interface ICycleButtonStateMachine : INotifyPropertyChanged, GalaSoft.MvvmLight.ICleanup, IDisposable
 {
     // The old view models fetch it through 019's locator, which hands out ICleanup; disposal ends it.
     void GalaSoft.MvvmLight.ICleanup.Cleanup() { }

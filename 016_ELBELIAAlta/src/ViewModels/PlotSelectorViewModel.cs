@@ -23,8 +23,19 @@ namespace ELBELIA.Alta.ViewModels
     /// Lightbox for picking a plot on the map, limited to the active sub-map when one is set. The
     /// result comes back in a bundle under SelectedPlotKey.
     /// </summary>
-    public class PlotSelectorViewModel : LightboxViewModel<PlotSelectorViewModel.PlotSelectorMessage>
+    public class PlotSelectorViewModel : LightboxViewModel<PlotSelectorViewModel.PlotSelectorMessage>, DorneBex.Mvvm.ViewModel.IViewModel
     {
+        /// <summary>
+        /// Raised once the program's view model locator has let this view model go; the PlotSelector view listens for it.
+        /// </summary>
+        public event EventHandler Disposed;
+
+        public void Dispose()
+        {
+            Cleanup();
+            Disposed?.Invoke(this, EventArgs.Empty);
+        }
+
         public const string SelectedPlotKey = "selectedPlot";
         private readonly IMapStorageAccess _storageAccess;
         private readonly IViewModelLocator _viewModelLocator;

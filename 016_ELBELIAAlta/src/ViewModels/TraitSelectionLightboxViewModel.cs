@@ -289,7 +289,7 @@ namespace ELBELIA.Alta.ViewModels
             /// <param name="selectedTraits">The selected traits.</param>
             /// <param name="editType">Type of the edit.</param>
             /// <param name="existingTraits">The existing traits.</param>
-            public TraitSelectionMessage(IList<Trait> selectedTraits, TraitEditViewModel.EditType? editType = default(TraitEditViewModel.EditType?),
+            public TraitSelectionMessage(IEnumerable<Trait> selectedTraits, TraitEditViewModel.EditType? editType = default(TraitEditViewModel.EditType?),
                 IList<Trait> existingTraits = null)
             {
                 if (selectedTraits != null)

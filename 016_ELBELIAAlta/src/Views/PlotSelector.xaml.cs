@@ -1,6 +1,5 @@
 using ELBELIA.Alta.ViewModels;
 using DorneBex.Core;
-using DorneBex.Mvc;
 using DorneBex.Mvvm;
 using DorneBex.Mvvm.ViewModel;
 using DorneBex.Wpf;
@@ -19,7 +18,7 @@ namespace ELBELIA.Alta.Views
     /// Interaction logic for PlotSelector.xaml
     /// </summary>
     [AutoView(typeof(PlotSelectorViewModel))]
-    public partial class PlotSelector : UserControl, IView<PlotSelectorViewModel>, IWinView<PlotSelectorViewModel>
+    public partial class PlotSelector : UserControl, IView<PlotSelectorViewModel>, IWinView<PlotSelectorViewModel>, ELBELIA.Alta.Views.IView
     {
         public PlotSelector()
         {

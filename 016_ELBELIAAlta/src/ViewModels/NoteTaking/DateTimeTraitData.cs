@@ -128,9 +128,9 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
         /// forward, 7 to 9 step them back, 4 to 6 only select the field, 0 runs ZeroCommand. The
         /// decimal or period key shows or hides the selector in either state.
         /// </summary>
-        public static void HandleDateTimeKeyPress(KeyEventArgs e)
+        public static void HandleDateTimeKeyPress(KeyEventArgs e, IFloatingTenKey floatingTenKey = null)
         {
-            TenKeyViewModel tenKeyViewModel = FloatingTenKey.Window.ViewModel;
+            TenKeyViewModel tenKeyViewModel = floatingTenKey?.ViewModel ?? FloatingTenKey.Window.ViewModel;
             if (tenKeyViewModel.ShowDateSelector)
             {
                 switch (e.Key)

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Input;
+using AsyncAwaitBestPractices;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using ELBELIA.Alta.Map;
@@ -22,8 +24,19 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
     /// Hosts the note-taking screen: tracks the current collector piece, the template's traits,
     /// collection order and traits-per-page, and opens the related lightboxes.
     /// </summary>
-    public class NoteTakingScreenViewModel : LightboxHostViewModel
+    public class NoteTakingScreenViewModel : LightboxHostViewModel, DorneBex.Mvvm.ViewModel.IViewModel
     {
+        /// <summary>
+        /// Raised once the program's view model locator has let this view model go; the note-taking screen listens for it.
+        /// </summary>
+        public event EventHandler Disposed;
+
+        public void Dispose()
+        {
+            Cleanup();
+            Disposed?.Invoke(this, EventArgs.Empty);
+        }
+
         public NoteTakingScreenViewModel(INavigator navigator, INoteTakingNavigator noteTakingNavigator, IIdentifierContext identifierContext, ITemplateContext templateContext, ILightboxFactory viewFactory, IViewModelLocator locator, IMapStorageAccess storage)
             : base("notes", viewFactory, locator)
         {
@@ -106,7 +119,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
             get { return _noteTakingNavigator.NoteTakingCollectionOrder; }
             set
             {
-                _noteTakingNavigator.NoteTakingCollectionOrder = value;
+                _noteTakingNavigator.ChangeCollectionOrder(value).SafeFireAndForget();
                 RaisePropertyChanged("NoteTakingCollectionOrder");
             }
         }
@@ -310,9 +323,9 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
             UpdateCollectorPiece();
         }
 
-        public void MoveNavigatorNext()
+        public async Task MoveNavigatorNext()
         {
-            _navigator.MoveCollectorPieceNext();
+            await _navigator.MoveCollectorPieceNext();
         }
 
         /// <summary>
@@ -320,7 +333,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
         /// early once the navigator cannot move. Example: current collector at index 2 allows up to
         /// 3 moves.
         /// </summary>
-        public void MoveNavigatorPrevious()
+        public async Task MoveNavigatorPrevious()
         {
             var collectors = _navigator.CurrentCollectorPiece.Collectors.ToList();
             // If the current collector is not in the list, IndexOf gives -1 and the loop never
@@ -328,7 +341,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
             var index = collectors.IndexOf(_navigator.CurrentCollectorPiece.CurrentCollector);
             for (; index >= 0; index--)
             {
-                var hasMoved = _navigator.MoveToPreviousLocation();
+                var hasMoved = await _navigator.MoveToPreviousLocation();
                 if (!hasMoved)
                 {
                     break;

@@ -13,8 +13,19 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
     /// Row header for one trait: shows its name, type, length and icon, and keeps its IsSelected in
     /// step with the template editor's selected trait.
     /// </summary>
-    public class NoteTakingTraitRowHeaderViewModel : ViewModelBase
+    public class NoteTakingTraitRowHeaderViewModel : ViewModelBase, DorneBex.Mvvm.ViewModel.IViewModel
     {       
+        /// <summary>
+        /// Raised once the program's view model locator has let this view model go; its view listens for it.
+        /// </summary>
+        public event EventHandler Disposed;
+
+        public void Dispose()
+        {
+            Cleanup();
+            Disposed?.Invoke(this, EventArgs.Empty);
+        }
+
         public NoteTakingTraitRowHeaderViewModel(IMapStorageAccess mapStorageAccess, ITemplateContext templateContext)
         {
             if (mapStorageAccess == null)

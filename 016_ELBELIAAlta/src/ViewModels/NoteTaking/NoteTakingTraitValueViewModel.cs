@@ -11,8 +11,19 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
 	/// Editor for one trait value of one plot; Update binds plot, trait and navigator, and
 	/// RetrieveTraitData builds a TraitDataViewModel of the matching data type.
 	/// </summary>
-	public class NoteTakingTraitValueViewModel : ViewModelBase
+	public class NoteTakingTraitValueViewModel : ViewModelBase, DorneBex.Mvvm.ViewModel.IViewModel
 	{
+		/// <summary>
+		/// Raised once the program's view model locator has let this view model go; its view listens for it.
+		/// </summary>
+		public event EventHandler Disposed;
+
+		public void Dispose()
+		{
+			Cleanup();
+			Disposed?.Invoke(this, EventArgs.Empty);
+		}
+
 		readonly IIdentifierContext _identifierContext;
 		readonly IBackupLog _backupLogger;
 		readonly IMapStorageAccess _storageAccess;

@@ -7,7 +7,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial
     /// Raised when the map selection moves from one plot to another, carrying both so handlers can
     /// redraw the old and new positions.
     /// </summary>
-    public class SelectedPlotChangedEventArgs : EventArgs
+    public class SelectedPlotChangedEventArgs : AsyncEventArgs
     {
         private readonly PlotPosition _previous;
         private readonly PlotPosition _selectedPlot;
