@@ -59,7 +59,7 @@ namespace ELBELIA.Devices.HM800
     /// <summary>Keys of the analog module's commands.</summary>
     public enum AnalogCommandKey
     {
-        RetrieveMoisture = DeviceCommands.BUSHEL_DATA,
+        RetrieveMoisture = DeviceCommands.DIAGNOSTIC_MODE,
         RetrieveWeight = 12,
         SetLevelDetectThreshold = 13,
         LoadMoistureCurve = 14,

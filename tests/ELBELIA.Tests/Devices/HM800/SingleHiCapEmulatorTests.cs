@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -64,19 +65,31 @@ namespace ELBELIA.Tests.Devices.HM800
         }
 
         [Fact]
-        public void PlotCycleCollectsTheWeightAndMoisture()
+        public void EachOfThreePlotsInARowCollectsItsWeightAndMoisture()
         {
             _device.ScriptRunner.LoadCycleScriptFromFile(CycleScriptType.Plot, 1, Script("Plot.py"));
             Enable();
-            var plotted = new ManualResetEventSlim();
-            _device.PlotCompleted += (s, e) => plotted.Set();
+            _device.Tare();
+            var errors = new List<string>();
+            _device.ErrorOccurred += (s, e) => errors.Add(e.Message);
+            var plotted = new AutoResetEvent(false);
+            var values = new List<string>();
+            _device.PlotCompleted += (s, e) =>
+            {
+                values.Add(_device.GetPlotValue(_device.WeightDataSource, 1, 1, 0, 0) + "/" + _device.GetPlotValue(_device.MoistureDataSource, 1, 1, 0, 0));
+                plotted.Set();
+            };
 
             _device.StartCollection();
-            _device.Cycle();
+            for (var plot = 0; plot < 3; plot++)
+            {
+                _device.Cycle();
+                Assert.True(plotted.WaitOne(15000));
+                Assert.True(SpinWait.SpinUntil(() => _device.CurrentCycle == 0, 1000));
+            }
 
-            Assert.True(plotted.Wait(15000));
-            Assert.Equal("5.5", _device.GetPlotValue(_device.WeightDataSource, 1, 1, 0, 0).ToString());
-            Assert.Equal("15.5", _device.GetPlotValue(_device.MoistureDataSource, 1, 1, 0, 0).ToString());
+            Assert.Equal(new[] { "5.5/15.5", "5.5/15.5", "5.5/15.5" }, values);
+            Assert.Empty(errors);
         }
 
         [Fact]
