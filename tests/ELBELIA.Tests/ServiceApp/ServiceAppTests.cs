@@ -136,6 +136,12 @@ namespace ELBELIA.Tests.ServiceApp
         }
 
         [Fact]
+        public async Task FirmwareVersionOfA7SeriesModuleHasItsPatch()
+        {
+            Assert.Equal(new Version(7, 2, 1), await _module.RefreshFirmwareVersion());
+        }
+
+        [Fact]
         public async Task ASerialLongerThanEightCharactersIsRefused()
         {
             await Assert.ThrowsAsync<ArgumentException>(() => _module.SetSerial("HM80000123"));
