@@ -8,36 +8,65 @@ using System.Threading;
 namespace ELBELIA.Devices.Commands
 {
     /// <summary>
-    /// The outcome of waiting on a command result. The completed names all mean the result
-    /// completed in time, whether it succeeded or failed (its CompletedSuccessfully tells which).
+    /// The outcome of waiting on a command result. A result that completed in time reads as
+    /// Success when it succeeded and as CompletedWithError when it failed; the names that only
+    /// say the wait ended (Completed, SatisfiedOnCondition, Ran, None,
+    /// SuccessIfCompletedOrCompletedWithException) compare equal to both.
     /// </summary>
-    public enum CommandHandlerWaitResult
+    public readonly struct CommandHandlerWaitResult : IEquatable<CommandHandlerWaitResult>
     {
-        SatisfiedOnCondition = 0,
-        Success = SatisfiedOnCondition,
-        Successful = SatisfiedOnCondition,
-        Succeeded = SatisfiedOnCondition,
-        Completed = SatisfiedOnCondition,
-        CompletedSuccessfully = SatisfiedOnCondition,
-        CompletedWithSuccess = SatisfiedOnCondition,
-        CommandExecutedSuccessfully = SatisfiedOnCondition,
-        SuccessIfCompletedOrCompletedWithException = SatisfiedOnCondition,
-        Ran = SatisfiedOnCondition,
-        None = SatisfiedOnCondition,
+        private const int CompletedEither = -1;
+        private readonly int _value;
+        private readonly string _name;
+
+        private CommandHandlerWaitResult(int value, string name)
+        {
+            _value = value;
+            _name = name;
+        }
+
+        public static readonly CommandHandlerWaitResult Success = new CommandHandlerWaitResult(0, nameof(Success));
+        public static readonly CommandHandlerWaitResult Successful = Success, Succeeded = Success, CompletedSuccessfully = Success,
+            CompletedWithSuccess = Success, CommandExecutedSuccessfully = Success;
+
+        /// <summary>The result completed in time with an error.</summary>
+        public static readonly CommandHandlerWaitResult CompletedWithError = new CommandHandlerWaitResult(5, nameof(CompletedWithError));
+
+        /// <summary>The result completed in time, whether it succeeded or failed.</summary>
+        public static readonly CommandHandlerWaitResult Completed = new CommandHandlerWaitResult(CompletedEither, nameof(Completed));
+        public static readonly CommandHandlerWaitResult SatisfiedOnCondition = Completed, Ran = Completed, None = Completed,
+            SuccessIfCompletedOrCompletedWithException = Completed;
 
         /// <summary>The result did not complete (or its error decision was not taken) in time.</summary>
-        Timeout = 1,
-        TimedOut = Timeout,
-        NoSignal = Timeout,
+        public static readonly CommandHandlerWaitResult Timeout = new CommandHandlerWaitResult(1, nameof(Timeout));
+        public static readonly CommandHandlerWaitResult TimedOut = Timeout, NoSignal = Timeout;
 
         /// <summary>The command failed and the decision was to retry it.</summary>
-        Retry = 2,
+        public static readonly CommandHandlerWaitResult Retry = new CommandHandlerWaitResult(2, nameof(Retry));
 
         /// <summary>The command failed and the decision was to abort.</summary>
-        Aborted = 3,
+        public static readonly CommandHandlerWaitResult Aborted = new CommandHandlerWaitResult(3, nameof(Aborted));
 
         /// <summary>Of several results: this one failed because the device did not answer.</summary>
-        NoResponse = 4
+        public static readonly CommandHandlerWaitResult NoResponse = new CommandHandlerWaitResult(4, nameof(NoResponse));
+
+        private bool IsCompletion => _value == Success._value || _value == CompletedWithError._value;
+
+        public bool Equals(CommandHandlerWaitResult other) =>
+            _value == other._value || (_value == CompletedEither && other.IsCompletion) || (other._value == CompletedEither && IsCompletion);
+
+        public override bool Equals(object obj) => obj is CommandHandlerWaitResult other && Equals(other);
+
+        public override int GetHashCode() => IsCompletion || _value == CompletedEither ? 0 : _value;
+
+        public static bool operator ==(CommandHandlerWaitResult left, CommandHandlerWaitResult right) => left.Equals(right);
+
+        public static bool operator !=(CommandHandlerWaitResult left, CommandHandlerWaitResult right) => !left.Equals(right);
+
+        /// <summary>0 success, 1 timeout, 2 retry, 3 aborted, 4 no response, 5 completed with error.</summary>
+        public static explicit operator int(CommandHandlerWaitResult result) => result._value;
+
+        public override string ToString() => _name ?? nameof(Success);
     }
 
     /// <summary>
@@ -53,7 +82,7 @@ namespace ELBELIA.Devices.Commands
         public static CommandHandlerWaitResult WaitOnResult(IDeviceCommandResult result, bool waitOnDecision = true, int timeout = Timeout.Infinite)
         {
             if (result == null)
-                return CommandHandlerWaitResult.SatisfiedOnCondition;
+                return CommandHandlerWaitResult.Success;
 
             var stopwatch = Stopwatch.StartNew();
             if (!result.IsComplete && !WaitOne(result.CommandWaitHandle, timeout))
@@ -63,7 +92,7 @@ namespace ELBELIA.Devices.Commands
             }
 
             if (result.CompletedSuccessfully)
-                return CommandHandlerWaitResult.SatisfiedOnCondition;
+                return CommandHandlerWaitResult.Success;
 
             if (waitOnDecision && result.ErrorDecisionPending && !result.IsDisposed)
             {
@@ -80,7 +109,7 @@ namespace ELBELIA.Devices.Commands
             if (result.Retry)
                 return CommandHandlerWaitResult.Retry;
 
-            return CommandHandlerWaitResult.SatisfiedOnCondition;
+            return CommandHandlerWaitResult.CompletedWithError;
         }
 
         public static CommandHandlerWaitResult Wait(IDeviceCommandResult result, bool waitOnDecision = true, int timeout = Timeout.Infinite)

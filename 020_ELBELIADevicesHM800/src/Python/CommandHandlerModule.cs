@@ -4,7 +4,8 @@ namespace ELBELIA.Devices.HM800.Python
 {
     /// <summary>
     /// Script-side wait on a command result. The number returned is the CommandHandlerWaitResult
-    /// (0 satisfied, 1 timeout, 2 retry, 3 aborted), as the control modules test it.
+    /// (0 success, 1 timeout, 2 retry, 3 aborted, 5 completed with error), as the control modules
+    /// test it.
     /// </summary>
     public static class CommandHandlerModule
     {

@@ -65,6 +65,14 @@ namespace ELBELIA.Tests.ServiceApp
         }
 
         [Fact]
+        public async Task ASerialReadTheDspDoesNotAnswerFails()
+        {
+            var error = await Assert.ThrowsAnyAsync<Exception>(() => _dsp.RefreshSerial());
+
+            Assert.IsType<DeviceCommandTimedOutException>(error);
+        }
+
+        [Fact]
         public async Task GrainGageTypeIsReadFromTheGateway()
         {
             await _dsp.RefreshFirmwareVersion();

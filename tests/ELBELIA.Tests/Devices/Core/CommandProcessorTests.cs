@@ -101,6 +101,7 @@ namespace ELBELIA.Tests.Devices.Core
 
             Assert.Equal(CommandHandlerWaitResult.Timeout, CommandHandler.WaitOnResult(result, true, 50));
             Assert.Equal(CommandHandlerWaitResult.Completed, CommandHandler.WaitOnResult(result, false, 50));
+            Assert.NotEqual(CommandHandlerWaitResult.Success, CommandHandler.WaitOnResult(result, false, 50));
 
             Task.Run(() => { Thread.Sleep(20); result.DecideToAbort(); });
             Assert.Equal(CommandHandlerWaitResult.Aborted, CommandHandler.WaitOnResult(result, true, 2000));
