@@ -52,6 +52,23 @@ public sealed class MapImportExportTests : IDisposable
     }
 
     [Fact]
+    public void A_row_whose_plot_cannot_be_placed_is_skipped_with_its_line_and_values()
+    {
+        var payload = new CsvPayload(new[] { "Range", "Row" }, new List<IList<string>> { new[] { "1", "1" }, new[] { "?", "1" } });
+        var analysis = new CsvImportAnalysis(payload, NullLogger<CsvImportAnalysis>.Instance);
+        analysis.RunAnalysis();
+        var importer = new CsvMapImporter(analysis, NullLogger<CsvMapImporter>.Instance);
+        var errors = new List<string>();
+        importer.ImportError += (s, e) => errors.Add(e.ErrorMessage);
+
+        var small = new MapInfo("Small", new MapSize(1, 1), new PlotPosition(1, 1));
+        using (var map = new SQLiteMapFactory().CreateMap(small, Path.Combine(_folder, "Small.hmf")))
+            importer.Import(map, small, "Range", "Row", CancellationToken.None, new List<string>());
+
+        Assert.Equal(new[] { "Failed to import plot row at line 3 (range ?, row 1)." }, errors);
+    }
+
+    [Fact]
     public void Export_writes_the_range_and_row_the_identifiers_and_the_traits_of_every_plot()
     {
         var attributes = new List<SpatialAttribute>
