@@ -67,9 +67,7 @@ namespace ELBELIA.Tests.ServiceApp
         [Fact]
         public async Task ASerialReadTheDspDoesNotAnswerFails()
         {
-            var error = await Assert.ThrowsAnyAsync<Exception>(() => _dsp.RefreshSerial());
-
-            Assert.IsType<DeviceCommandTimedOutException>(error);
+            await Assert.ThrowsAsync<DeviceCommandTimedOutException>(() => _dsp.RefreshSerial());
         }
 
         [Fact]
