@@ -684,7 +684,15 @@ namespace ELBELIA.Devices
 
         private void WaitFor(IDeviceCommandResult result)
         {
-            result?.CommandWaitHandle.WaitOne(SettingsTimeout);
+            // A command disposes its results once it has completed them (VCGCommand): a disposed
+            // handle has nothing left to wait for.
+            try
+            {
+                result?.CommandWaitHandle.WaitOne(SettingsTimeout);
+            }
+            catch (ObjectDisposedException)
+            {
+            }
         }
 
         /// <summary>Starts the pollers of the diagnostic properties.</summary>
