@@ -1,4 +1,5 @@
 using ELBELIA.Alta;
+using ELBELIA.Alta.Managers;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.Spatial;
@@ -6,14 +7,17 @@ using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.Storage.Map.SQLite;
 using ELBELIA.Alta.ViewModels;
 using ELBELIA.Devices.DeviceProperties;
+using ELBELIA.Plugins.Services;
 using FakeItEasy;
+using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
 namespace ELBELIA.Tests.Program.Spatial;
 
 /// <summary>
-/// The spatial screen's data over a SQLite range/row map: plot cells and trait text, yields and
-/// the map statistics. (The screen's views, field mapper and heat-map colours are WPF and do not run here.)
+/// The spatial screen's data over a SQLite range/row map: plot cells and trait text, yields, the map
+/// statistics and the navigator move a typed plot position makes. (The screen's views, view model, field
+/// mapper and heat-map colours are WPF and do not run here.)
 /// </summary>
 public sealed class SpatialScreenTests : IDisposable
 {
@@ -116,5 +120,35 @@ public sealed class SpatialScreenTests : IDisposable
         var expected = (10000 + 9 * 75.0 / 85 / 0.0009) / 2 / 1000;
         Assert.Equal(expected.ToString("0.###"), statistics.YieldAverage);
         Assert.True(statistics.ShowAverageYield);
+    }
+
+    [Fact]
+    public async Task A_plot_position_typed_inside_the_map_or_sub_map_moves_the_screen_s_navigator_there()
+    {
+        NavSounds.Disable = true;
+        var size = _map.GetMapInfo().MapSize;
+        var (start, subStart) = (new PlotPosition(1, 1), new PlotPosition(2, 2));
+        foreach (var (navigator, typed) in new[]
+        {
+            (new Navigator(new NavigationSoundPlayer(), size, NavigationPattern.Serpentine, 1, NavigationOrder.Harvest, start, start, start,
+                NavigationDirection.Up, NavigationDirection.Right, null, null), new PlotPosition(2, 3)),
+            // A sub-map navigator takes the typed full-map position and lands on that same plot.
+            (new Navigator(new NavigationSoundPlayer(), size, new MapDimensions(subStart, new PlotPosition(2, 3)), NavigationPattern.Serpentine, 1,
+                NavigationOrder.Harvest, subStart, subStart, subStart, NavigationDirection.Up, NavigationDirection.Right, null, null), new PlotPosition(2, 3)),
+        })
+        {
+            // The spatial screen moves the navigator manager's wrapper.
+            using var manager = new NavigatorManager(NullLoggerFactory.Instance);
+            await manager.ActivateNavigator(A.Fake<INavigationServiceProvider>(), null, navigator);
+            PlotChangedEventArgs? moved = null;
+            manager.Navigator.PlotChanged += (_, e) => moved = e;
+
+            // What SpatialScreenViewModel.UserSelectedPlot does with a typed position inside the bounds.
+            await manager.Navigator.MoveToAnyLocation(typed, true);
+
+            Assert.Equal(typed, manager.Navigator.CurrentObserverPlot);
+            Assert.True(moved!.IsLocationChange);
+            Assert.Equal(typed, moved.CurrentObserverPlot);
+        }
     }
 }
