@@ -20,6 +20,8 @@ namespace ELBELIA.Alta.Navigation
         // The program's further orders; the initial trait group is numbered in the note taking order.
         InitialTraitGroup = NoteTaking,
         Note = NoteTaking,
+        // Plot by plot: the order of note taking.
+        Plot = NoteTaking,
         // Older names of the same two orders that the program still reads.
         Sequential = Harvest,
         RandomNavigation = Harvest,
@@ -37,6 +39,11 @@ namespace ELBELIA.Alta.Navigation
         // order that runs down the observers of a plot.
         File = Harvest,
         Vertical = NoteTaking,
+        // The harvest setup's names: collecting with a device, and note taking after collection.
+        Collection = Harvest,
+        PostCollection = NoteTaking,
+        // Collection restarted by hand after a relocation is the harvest order.
+        Manual = Harvest,
         None = -1,
         Backcheck = 10,
         ExecutionOrder,
