@@ -42,8 +42,6 @@ namespace ELBELIA.Alta.Navigation
         // The harvest setup's names: collecting with a device, and note taking after collection.
         Collection = Harvest,
         PostCollection = NoteTaking,
-        // Collection restarted by hand after a relocation is the harvest order.
-        Manual = Harvest,
         None = -1,
         Backcheck = 10,
         ExecutionOrder,
