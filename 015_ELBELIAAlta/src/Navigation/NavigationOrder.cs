@@ -42,8 +42,6 @@ namespace ELBELIA.Alta.Navigation
         // The harvest setup's names: collecting with a device, and note taking after collection.
         Collection = Harvest,
         PostCollection = NoteTaking,
-        // Collection restarted by hand after a relocation is the harvest order.
-        Manual = Harvest,
         None = -1,
         Backcheck = 10,
         ExecutionOrder,
@@ -52,6 +50,11 @@ namespace ELBELIA.Alta.Navigation
         // The order of a navigator that has no map loaded.
         ScanThenResult,
         // The legend's order when no navigator runs.
-        SelectedIdList
+        SelectedIdList,
+        // Combine observations' names: a harvest run lengthwise (with its cycle button), note
+        // taking by range and row, and a manually steered run.
+        Longitudinal = Harvest,
+        RangeRow = NoteTaking,
+        Manual = SelectedIdList + 1
     }
 }

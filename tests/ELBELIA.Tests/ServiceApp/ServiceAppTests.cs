@@ -65,6 +65,12 @@ namespace ELBELIA.Tests.ServiceApp
         }
 
         [Fact]
+        public async Task ASerialReadTheDspDoesNotAnswerFails()
+        {
+            await Assert.ThrowsAsync<DeviceCommandTimedOutException>(() => _dsp.RefreshSerial());
+        }
+
+        [Fact]
         public async Task GrainGageTypeIsReadFromTheGateway()
         {
             await _dsp.RefreshFirmwareVersion();
@@ -133,6 +139,12 @@ namespace ELBELIA.Tests.ServiceApp
         {
             Assert.Equal("HM800001", await _module.RefreshSerial());
             Assert.Same(_module.LegacyCommands, _module.Commands);
+        }
+
+        [Fact]
+        public async Task FirmwareVersionOfA7SeriesModuleHasItsPatch()
+        {
+            Assert.Equal(new Version(7, 2, 1), await _module.RefreshFirmwareVersion());
         }
 
         [Fact]
