@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using DynamicData;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.Storage.System;
@@ -12,13 +14,14 @@ namespace ELBELIA.Alta.ViewModels
     /// Exposes the traits a user can pick for a screen, rebuilt from map and system storage
     /// whenever either store saves a trait or the map store deletes one.
     /// </summary>
-    public class TraitSelectorViewModel : ViewModelBase
+    public class TraitSelectorViewModel : ViewModelBase, DorneBex.Mvvm.ViewModel.IViewModel
     {
         private readonly IMapStorageAccess _mapStorage;
         private readonly ISystemStorage _systemStorage;
         private IList<Trait> _selectedTraits;
         private IList<Trait> _traits;
         private Trait _selectedTrait;
+        private readonly SourceList<Trait> _traitsObservable = new SourceList<Trait>();
 
         public TraitSelectorViewModel(ISystemStorage systemStorage, IMapStorageAccess mapStorage)
         {
@@ -103,6 +106,11 @@ namespace ELBELIA.Alta.ViewModels
             private set
             {
                 _traits = value;
+                _traitsObservable.Edit(list =>
+                {
+                    list.Clear();
+                    list.AddRange(value);
+                });
                 RaisePropertyChanged(() => Traits);
                 // Fires on every reassignment, including each Refresh, even when the merged list
                 // is unchanged.
@@ -111,6 +119,30 @@ namespace ELBELIA.Alta.ViewModels
         }
 
         public event EventHandler TraitsChanged;
+
+        /// <summary>
+        /// The same traits as <see cref="Traits"/>, as a list that tells its subscribers of each change.
+        /// </summary>
+        public IObservableList<Trait> TraitsObservable => _traitsObservable;
+
+        /// <summary>
+        /// The message of the screen the selector is shown for; set when it starts appearing.
+        /// </summary>
+        public TraitSelectorMessage Message { get; private set; }
+
+        public Task OnAppearing(TraitSelectorMessage message)
+        {
+            Message = message;
+            return Task.CompletedTask;
+        }
+
+        public Task OnAppeared(TraitSelectorMessage message)
+        {
+            Message = message;
+            return Task.CompletedTask;
+        }
+
+        public void Dispose() => Cleanup();
 
         protected virtual void RaiseTraitsChanged()
         {
