@@ -1,6 +1,3 @@
-#if MELBEVO_PHASE2
-// Phase 2 (lead): drop the #if once SetupViewModel is in the build (it waits on TraitManagerViewModel
-// of the note-taking branch).
 using System.Configuration;
 using DorneBex.Mvvm;
 using DorneBex.Mvvm.Notification;
@@ -17,28 +14,36 @@ namespace ELBELIA.Tests.Program.Setup;
 public sealed class SetupSaveTests : IDisposable
 {
     private readonly Units _before = DevicePropertyFormatter.DisplayUnits;
+    private readonly bool _savedBefore = (bool)Settings()["MetricUnits"];
     private int _answer;
 
-    public SetupSaveTests() => NotificationHub.UserNotificationRequest += Answer;
+    public SetupSaveTests()
+    {
+        NotificationHub.UserNotificationRequest += Answer;
+        DevicePropertyFormatter.DisplayUnits = Units.Metric;
+        Settings()["MetricUnits"] = true;
+    }
 
     public void Dispose()
     {
         NotificationHub.UserNotificationRequest -= Answer;
         DevicePropertyFormatter.DisplayUnits = _before;
+        Settings()["MetricUnits"] = _savedBefore;
     }
 
     private void Answer(object? sender, NotificationEventArgs<UserNotification> e) => _ = e.Notification.Select(e.Notification.Actions[_answer]);
 
-    private static bool SavedMetric() => (bool)((ApplicationSettingsBase)typeof(SetupViewModel).Assembly.GetType("ELBELIA.Alta.Properties.Settings")!
-        .GetProperty("Default")!.GetValue(null)!)["MetricUnits"];
+    private static ApplicationSettingsBase Settings() => (ApplicationSettingsBase)typeof(SetupViewModel).Assembly.GetType("ELBELIA.Alta.Properties.Settings")!
+        .GetProperty("Default")!.GetValue(null)!;
 
+    /// <summary>Metric units are in effect; the units page is switched to English and setup is left.</summary>
     private async Task<UnitSetupViewModel> LeaveWithAChangedPage(int answer)
     {
         _answer = answer;
         var setup = new SetupViewModel(A.Fake<IViewModelLocator>(), A.Fake<IViewNavigation>(), A.Fake<IPluginAccessor>(), NullLogger<SetupViewModel>.Instance);
         var page = new UnitSetupViewModel(NullLogger<UnitSetupViewModel>.Instance);
         page.OnCreate(setup);
-        page.MetricChecked = !SavedMetric();
+        page.EnglishChecked = true;
         Assert.True(setup.IsDirty);
 
         await setup.OnNavigateBack(new BackNavigationArgs());
@@ -48,21 +53,21 @@ public sealed class SetupSaveTests : IDisposable
     [Fact]
     public async Task Yes_saves_the_changed_page()
     {
-        var metric = !SavedMetric();
         var page = await LeaveWithAChangedPage(answer: 0);
 
-        Assert.Equal(metric, SavedMetric());
+        Assert.False((bool)Settings()["MetricUnits"]);
+        Assert.Equal(Units.English, DevicePropertyFormatter.DisplayUnits);
         Assert.False(page.IsDirty);
     }
 
     [Fact]
     public async Task No_discards_the_abandoned_page()
     {
-        var metric = SavedMetric();
         var page = await LeaveWithAChangedPage(answer: 1);
 
-        Assert.Equal(metric, SavedMetric());
-        Assert.Equal(metric, page.MetricChecked);
+        Assert.True((bool)Settings()["MetricUnits"]);
+        Assert.Equal(Units.Metric, DevicePropertyFormatter.DisplayUnits);
+        Assert.True(page.MetricChecked);
     }
+
 }
-#endif

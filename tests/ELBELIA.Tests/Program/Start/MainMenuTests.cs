@@ -1,10 +1,8 @@
-#if MELBEVO_PHASE2
-// Phase 2 (lead): drop the #if once MainMenuViewModel and BuiltInMainMenuButtons are in the build
-// (they wait on SetupMessage -> SetupViewModel -> TraitManagerViewModel of the note-taking branch).
 using DorneBex.Mvvm;
 using ELBELIA.Alta;
 using ELBELIA.Alta.Builtins;
 using ELBELIA.Alta.Plugins;
+using ELBELIA.Alta.Storage;
 using ELBELIA.Alta.ViewModels;
 using ELBELIA.Plugins.Listeners;
 using ELBELIA.Plugins.Services;
@@ -25,9 +23,14 @@ public class MainMenuTests
         var locator = A.Fake<IViewModelLocator>();
         A.CallTo(() => locator.GetViewModel<EnterHarvestButton>(A<ViewContext>._))
             .Returns(new EnterHarvestButton(accessor, listener, A.Fake<ELBELIA.Alta.Licensing.ILicenseChecker>(), A.Fake<ISettings>(), NullLoggerFactory.Instance));
-        var builtIns = new BuiltInMainMenuButtons(A.Fake<IMapProjectManager>(), locator, accessor, listener, NullLoggerFactory.Instance);
+        var maps = A.Fake<IMapProjectManager>();
+        A.CallTo(() => locator.GetViewModel<ResumeHarvestButton>(A<ViewContext>._))
+            .Returns(new ResumeHarvestButton(accessor, maps, null!, listener, A.Fake<ISettings>(), NullLoggerFactory.Instance));
+        var builtIns = new BuiltInMainMenuButtons(maps, locator, accessor, listener, NullLoggerFactory.Instance);
         A.CallTo(() => accessor.Plugins.MainMenuButtonServices.EnabledServiceInterfaces).Returns(new List<IMainMenuButtonProvider> { builtIns });
-        var menu = new MainMenuViewModel(accessor, listener, locator, A.Fake<IAsyncDispatcher>(), A.Fake<ISettings>());
+        var dispatcher = A.Fake<IAsyncDispatcher>();
+        A.CallTo(() => dispatcher.Invoke(A<Action>._)).Invokes((Action action) => action());
+        var menu = new MainMenuViewModel(accessor, listener, locator, dispatcher, A.Fake<ISettings>());
 
         await menu.OnAppeared(new MainMenuMessage());
 
@@ -35,4 +38,3 @@ public class MainMenuTests
             menu.MainButtons.Where(b => b.Name != ResumeHarvestButton.ButtonName).Select(b => b.Name));
     }
 }
-#endif
