@@ -10,6 +10,7 @@ using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Properties;
 using ELBELIA.Alta.Spatial;
 using ELBELIA.Alta.Storage.Map;
+using ELBELIA.Alta.ViewModels.Maps;
 using ELBELIA.Alta.ViewModels.Spatial;
 using ELBELIA.Alta.Views;
 using ELBELIA.Alta.Views.Controls;
@@ -141,7 +142,7 @@ namespace ELBELIA.Alta.ViewModels
             Hide(SpatialScreen.SelectedPlot);
         }
 
-        protected override void OnLightboxLoad(PlotSelectorMessage msg)
+        protected override async void OnLightboxLoad(PlotSelectorMessage msg)
         {
             // Same message with an unchanged plot means the lightbox is being reactivated, so only
             // a redraw is needed.
@@ -158,7 +159,7 @@ namespace ELBELIA.Alta.ViewModels
             _subMapInfo = null;
             _initialPlot = null;
 
-            MapInfo mapInfo = _storageAccess.CachedStorage.GetMapInfo();
+            MapInfo mapInfo = await _storageAccess.CachedStorage.GetMapInfo();
             // Each full load takes a new spatial screen from the kernel.
             SpatialScreen = _viewModelLocator.GetFromKernel<SpatialScreenViewModel>(ViewContext.CleanOnMain);
             
@@ -180,10 +181,10 @@ namespace ELBELIA.Alta.ViewModels
             }
             else
             {
-                _subMapInfo = _storageAccess.CachedStorage.GetSubMapInfo(_storageAccess.MapContext.SubmapContext.MapName);
+                _subMapInfo = await _storageAccess.CachedStorage.GetSubMapInfo(_storageAccess.MapContext.SubmapContext.MapName);
                 // Checks the sub-map by name lookup and throws if the cached map does not return
                 // the same instance.
-                if (_storageAccess.CachedStorage.GetSubMapInfo(_subMapInfo.Name) != _subMapInfo)
+                if (await _storageAccess.CachedStorage.GetSubMapInfo(_subMapInfo.Name) != _subMapInfo)
                 {
                     throw new InvalidOperationException(string.Format(CultureInfo.CurrentCulture,
                         Resource.PlotSelectorViewModel_OnLightboxLoad_Submap__0__does_not_exist_in_map__1_, _subMapInfo.Name, mapInfo.Name));
@@ -227,10 +228,8 @@ namespace ELBELIA.Alta.ViewModels
 
         private void ShowExportOptions()
         {
-            string id = null;
-            // A null id is passed when no sub-map is active.
-            if (_subMapInfo != null) { id = _subMapInfo.Name; }
-            SpatialScreen.ShowLightbox(ExportOptionsViewModel.GetLightboxMessage(id));
+            // A null sub-map is passed when no sub-map is active.
+            _ = ExportOptionsViewModel.GetLightboxMessage(_storageAccess.MapContext.SystemMapInfo, _subMapInfo).Show();
         }
 
         #region Nested Type: PlotSelectorMessage

@@ -1,7 +1,9 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using DorneBex.Mvvm.ViewModel;
+using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Spatial;
+using ELBELIA.Alta.Storage.System;
 
 namespace ELBELIA.Alta.ViewModels.Maps;
 
@@ -13,6 +15,11 @@ public partial class ExportOptionsViewModel : ViewModelBase
 {
     [ObservableProperty]
     private bool _includeCycleData;
+
+    /// <summary>
+    /// The export screen that holds these options, for the map or, when one is given, its sub-map.
+    /// </summary>
+    public static ExportMapMessage GetLightboxMessage(SystemMapInfo map, SubMapInfo? subMap = null) => new(map, subMap);
 
     public ObservableCollection<SpatialAttribute> Identifiers { get; } = new();
 
