@@ -27,5 +27,15 @@ namespace ELBELIA.Alta.Map
         Task<string> GetId1Value(PlotKey plotKey);
         Task<string> GetId2Value(PlotKey plotKey);
         Task<string> GetId3Value(PlotKey plotKey);
+
+        /// <summary>
+        /// The program's form: the identifier's place among the shown selected ones (1 to 3), or -1
+        /// when it is not one of them.
+        /// </summary>
+        int GetSelectedId(Identifier identifier) =>
+            identifier?.Name == Id1?.Name ? 1
+            : Id2Visible && identifier?.Name == Id2?.Name ? 2
+            : Id3Visible && identifier?.Name == Id3?.Name ? 3
+            : -1;
     }
 }

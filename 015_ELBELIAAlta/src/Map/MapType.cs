@@ -22,6 +22,8 @@ namespace ELBELIA.Alta.Map
         ZigZag = RangeRow,
         StandardPlots = PlotId,
         CSV4Row = FourRow,
-        Identifier = PlotId
+        Identifier = PlotId,
+        // The list view's name: a standard-plots map, whose plots carry a standard plot id.
+        SubPlot = PlotId
     }
 }

@@ -55,6 +55,10 @@ namespace ELBELIA.Alta.Navigation
         // taking by range and row, and a manually steered run.
         Longitudinal = Harvest,
         RangeRow = NoteTaking,
-        Manual = SelectedIdList + 1
+        Manual = SelectedIdList + 1,
+        // The list view's names: note taking's rows follow the note editor by sequence number; a
+        // harvest's rows are added by the grain gage's plots (by identifier).
+        BySequenceNumber = NoteTaking,
+        ByIdentifier = Harvest
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using DynamicData;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.Storage.System;
@@ -12,8 +14,9 @@ namespace ELBELIA.Alta.ViewModels
     /// Exposes the traits a user can pick for a screen, rebuilt from map and system storage
     /// whenever either store saves a trait or the map store deletes one.
     /// </summary>
-    public class TraitSelectorViewModel : ViewModelBase
+    public class TraitSelectorViewModel : ViewModelBase, DorneBex.Mvvm.ViewModel.IViewModel
     {
+        private readonly SourceList<Trait> _traitsObservable = new SourceList<Trait>();
         private readonly IMapStorageAccess _mapStorage;
         private readonly ISystemStorage _systemStorage;
         private IList<Trait> _selectedTraits;
@@ -53,6 +56,34 @@ namespace ELBELIA.Alta.ViewModels
             _mapStorage.TraitSaved -= OnTraitSaved;
             _mapStorage.TraitDeleted -= OnTraitDeleted;
             _systemStorage.TraitSaved -= OnTraitSaved;
+        }
+
+        public void Dispose()
+        {
+            Cleanup();
+            _traitsObservable.Dispose();
+        }
+
+        /// <summary>
+        /// The message of the newer screens that loaded this selector; null until it appears.
+        /// </summary>
+        public TraitSelectorMessage Message { get; private set; }
+
+        /// <summary>
+        /// The traits as an observable list, in step with <see cref="Traits"/>.
+        /// </summary>
+        public IObservableList<Trait> TraitsObservable => _traitsObservable;
+
+        public Task OnAppearing(TraitSelectorMessage message)
+        {
+            Message = message;
+            return Task.CompletedTask;
+        }
+
+        public Task OnAppeared(TraitSelectorMessage message)
+        {
+            Message = message;
+            return Task.CompletedTask;
         }
 
         private void OnTraitDeleted(object sender, TraitDeletedEventArgs e)
@@ -103,6 +134,11 @@ namespace ELBELIA.Alta.ViewModels
             private set
             {
                 _traits = value;
+                _traitsObservable.Edit(list =>
+                {
+                    list.Clear();
+                    list.AddRange(value);
+                });
                 RaisePropertyChanged(() => Traits);
                 // Fires on every reassignment, including each Refresh, even when the merged list
                 // is unchanged.

@@ -83,6 +83,25 @@ namespace ELBELIA.Alta.Storage.Map
         /// <summary>The program's name for the plot's sequence number in the order (its latest one).</summary>
         Task<int?> GetLatestSequenceNumber(PlotKey plotKey, NavigationOrder navigationOrder) => GetSequenceNumber(plotKey, navigationOrder);
 
+        /// <summary>The program's form: the plot at a sequence number of the order, or null.</summary>
+        Task<PlotKey> GetPlotKey(int sequenceNumber, NavigationOrder navigationOrder) =>
+            Task.FromResult(this.AsMapStorage().GetPlotKey(sequenceNumber, navigationOrder));
+
+        /// <summary>The program's form: the sequence numbers in the order of the plots inside the sub map.</summary>
+        async Task<IReadOnlyList<int>> GetLatestSequenceNumbersForSubMap(SubMapInfo subMapInfo, NavigationOrder navigationOrder)
+        {
+            var sequenceNumbers = new List<int>();
+            foreach (var plotKey in await GetPlotsInSequenceOrder(navigationOrder).ConfigureAwait(false))
+            {
+                if (subMapInfo.IsOutSideSubMap(plotKey)) continue;
+
+                var sequenceNumber = await GetLatestSequenceNumber(plotKey, navigationOrder).ConfigureAwait(false);
+                if (sequenceNumber.HasValue) sequenceNumbers.Add(sequenceNumber.Value);
+            }
+
+            return sequenceNumbers;
+        }
+
         /// <summary>The program's form: whether the plot holds data of a custom (non-device) trait.</summary>
         Task<bool> HasCustomTraitData(PlotKey plotKey, RepetitiveId repetitiveId) =>
             Task.FromResult(this.AsMapStorage().HasCustomTraitData(plotKey, repetitiveId));
