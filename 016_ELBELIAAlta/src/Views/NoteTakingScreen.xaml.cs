@@ -304,7 +304,7 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
         {
             // Create column headers.
             var newColumnHeader = new NoteTakingPlotColumnHeader();
-            var viewModel = ViewModel.ViewModelLocator.GetViewModel<NoteTakingPlotColumnHeaderViewModel>(ViewContextHub.CurrentContext);
+            var viewModel = ViewModel.ViewModelLocator.GetViewModel<NoteTakingPlotColumnHeaderViewModel>(DorneBex.Mvvm.ViewContextHub.CurrentContext);
             var value = await _viewBuilder.InitializeViewWithLifecycle(newColumnHeader, viewModel);
 
             var task = value.Item2;
@@ -323,7 +323,7 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
         {
             // Create row headers.
             var rowHeader = new NoteTakingTraitRowHeader();
-            var viewModel = ViewModel.ViewModelLocator.GetViewModel<NoteTakingTraitRowHeaderViewModel>(ViewContextHub.CurrentContext);
+            var viewModel = ViewModel.ViewModelLocator.GetViewModel<NoteTakingTraitRowHeaderViewModel>(DorneBex.Mvvm.ViewContextHub.CurrentContext);
             var value = await _viewBuilder.InitializeViewWithLifecycle(rowHeader, viewModel);
 
             var task = value.Item2;
@@ -352,7 +352,7 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
         }
         
         var currentIdWidget = new NoteTakingIdSelector();
-        var idViewModel = ViewModel.ViewModelLocator.GetViewModel<IdentifierSelectionViewModel>(ViewContextHub.CurrentContext);
+        var idViewModel = ViewModel.ViewModelLocator.GetViewModel<IdentifierSelectionViewModel>(DorneBex.Mvvm.ViewContextHub.CurrentContext);
         var values = await _viewBuilder.InitializeViewWithLifecycle(currentIdWidget, idViewModel);
         var task2 = values.Item2;
 
@@ -388,7 +388,7 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
             _notesNavigator.NavigateBackRequested -= OnNavigateBackRequest;
         }
 
-        ViewContextHub.ViewContextCleaned -= WhenViewContextCleaned;
+        DorneBex.Mvvm.ViewContextHub.ViewContextCleaned -= WhenViewContextCleaned;
         Keyboard.RemovePreviewLostKeyboardFocusHandler(this, OnKeyboardFocusChanged);
     }
 
@@ -872,7 +872,7 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
                 _viewModel.SelectedIdsChanged -= OnSelectedIdsChanged;
             }
             
-            ViewContextHub.ViewContextCleaned -= WhenViewContextCleaned;
+            DorneBex.Mvvm.ViewContextHub.ViewContextCleaned -= WhenViewContextCleaned;
             MainGrid.LayoutUpdated -= OnMainGridLayoutUpdated;
             SizeChanged -= OnScreenSizeChanged;
             _notesNavigator.ReachedEnd -= OnNotesNavigatorReachedEnd;
@@ -1007,7 +1007,7 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
         this.SetBinding(TraitsToCollectProperty, new Binding(nameof(viewModel.Traits)));
         this.SetBinding(CollectionOrderProperty, new Binding(nameof(viewModel.NoteTakingCollectionOrder)));
         viewModel.SelectedIdsChanged += OnSelectedIdsChanged;
-        ViewContextHub.ViewContextCleaned += WhenViewContextCleaned;
+        DorneBex.Mvvm.ViewContextHub.ViewContextCleaned += WhenViewContextCleaned;
     }
 
     /// <summary>

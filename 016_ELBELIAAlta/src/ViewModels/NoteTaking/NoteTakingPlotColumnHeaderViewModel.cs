@@ -17,8 +17,19 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
     /// Column header for one plot: shows the plot's identifier values and mirrors ID2/ID3
     /// visibility from the shared identifier context.
     /// </summary>
-    public class NoteTakingPlotColumnHeaderViewModel : ViewModelBase
+    public class NoteTakingPlotColumnHeaderViewModel : ViewModelBase, DorneBex.Mvvm.ViewModel.IViewModel
     {
+        /// <summary>
+        /// Raised once the program's view model locator has let this view model go; its view listens for it.
+        /// </summary>
+        public event EventHandler Disposed;
+
+        public void Dispose()
+        {
+            Cleanup();
+            Disposed?.Invoke(this, EventArgs.Empty);
+        }
+
         public NoteTakingPlotColumnHeaderViewModel(IIdentifierContext identifierContext)
         {
             if (identifierContext == null)

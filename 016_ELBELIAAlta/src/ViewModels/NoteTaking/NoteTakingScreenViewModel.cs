@@ -37,7 +37,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
             Disposed?.Invoke(this, EventArgs.Empty);
         }
 
-        public NoteTakingScreenViewModel(INavigator navigator, INoteTakingNavigator noteTakingNavigator, IIdentifierContext identifierContext, ITemplateContext templateContext, ILightboxFactory viewFactory, IViewModelLocator locator, IMapStorageAccess storage)
+        public NoteTakingScreenViewModel(INavigator navigator, INoteTakingNavigator noteTakingNavigator, IIdentifierContext identifierContext, ITemplateContext templateContext, ILightboxFactory viewFactory, IViewModelLocator locator, IMapStorageAccess storage, DorneBex.Mvvm.IViewFactory winViewFactory, DorneBex.Mvvm.IViewModelLocator viewModelLocator)
             : base("notes", viewFactory, locator)
         {
             if (navigator == null)
@@ -57,6 +57,8 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
                 throw new ArgumentNullException("templateContext");
             }
             _navigator = navigator;
+            ViewFactory = winViewFactory;
+            ViewModelLocator = viewModelLocator;
 
             _noteTakingNavigator = noteTakingNavigator;
             _identifierContext = identifierContext;
@@ -90,7 +92,12 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
         {
             get { return _templateContext; }
         }
-        public event EventHandler SelectedIdsChanged;
+        public event EventHandler<AsyncEventArgs> SelectedIdsChanged;
+
+        /// <summary>The program's view factory and view model locator; the note-taking screen builds its cells through them.</summary>
+        public new DorneBex.Mvvm.IViewFactory ViewFactory { get; }
+
+        public DorneBex.Mvvm.IViewModelLocator ViewModelLocator { get; }
         public ICollectorPiece CollectorPiece
         {
             get { return _collectorPiece; }
@@ -207,7 +214,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
             _storage.SettingChanged -= OnSettingChanged;
         }
 
-        private void OnSelectedIdsChanged(object sender, EventArgs e)
+        private void OnSelectedIdsChanged(object sender, AsyncEventArgs e)
         {
             RaisePropertyChanged(()=> ShowID2);
             RaisePropertyChanged(() => ShowID3);
@@ -294,9 +301,9 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
             // state changes.
             if(NotesNavigator != null && NotesNavigator.Current != null)
             {
-                var id1 = NotesNavigator.Current.ViewModel.GetId1Value();
-                var id2 = NotesNavigator.Current.ViewModel.GetId2Value();
-                var id3 = NotesNavigator.Current.ViewModel.GetId3Value();
+                var id1 = NotesNavigator.Current.ViewModel.GetId1Value().Result;
+                var id2 = NotesNavigator.Current.ViewModel.GetId2Value().Result;
+                var id3 = NotesNavigator.Current.ViewModel.GetId3Value().Result;
                 ShowLightbox(new NoteTakingSettingsLightboxViewModel.NoteTakingSettingsMessage(NotesNavigator.Current.ViewModel.Plot, id1, id2, id3));
             }            
         }

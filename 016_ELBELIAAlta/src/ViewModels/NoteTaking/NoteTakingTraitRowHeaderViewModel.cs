@@ -81,7 +81,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
                 _trait = value;
                 // Selection is derived from the editor at assignment, and the IsSelected setter
                 // writes it back to the editor.
-                if (TemplateEditor != null && TemplateEditor.SelectedTrait == _trait)
+                if (TraitSelection != null && TraitSelection.SelectedTrait == _trait)
                 {
                     IsSelected = true;
                 }
@@ -107,7 +107,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
             RaisePropertyChanged(() => DataType);
             RaisePropertyChanged(() => Length);
         }
-        public ITemplateContext TemplateEditor
+        public ITraitSelection TraitSelection
         {
             get { return _templateEditor; }
             set
@@ -129,7 +129,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
 
         private void OnSelectedTraitChanged(object sender, EventArgs e)
         {
-            if (TemplateEditor.SelectedTrait == Trait)
+            if (TraitSelection.SelectedTrait == Trait)
             {
                 // Guard stops a redundant set that would write SelectedTrait back and raise the
                 // change again.
@@ -154,19 +154,19 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
             {
                 _isSelected = value;
                 RaisePropertyChanged(() => IsSelected);
-                if (TemplateEditor != null)
+                if (TraitSelection != null)
                 {
                     if(_isSelected == true)
                     {
-                        TemplateEditor.SelectedTrait = Trait;
+                        TraitSelection.SelectedTrait = Trait;
                     }
                     else
                     {
                         // Deselecting clears the editor's selection only if this row owns it, so
                         // another row's selection is left alone.
-                        if(TemplateEditor.SelectedTrait == Trait)
+                        if(TraitSelection.SelectedTrait == Trait)
                         {
-                            TemplateEditor.SelectedTrait = null;
+                            TraitSelection.SelectedTrait = null;
                         }
                     }
                 }
@@ -216,7 +216,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
         private readonly IMapStorageAccess _mapStorageAccess;
         private readonly ITemplateContext _templateContext;
         private Trait _trait;
-        private ITemplateContext _templateEditor;
+        private ITraitSelection _templateEditor;
         private bool _isSelected;
         private ICommand _mouseUpCommand;
         private object _icon;

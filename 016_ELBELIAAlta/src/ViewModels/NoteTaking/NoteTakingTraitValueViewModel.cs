@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using GalaSoft.MvvmLight;
 using ELBELIA.Alta.Logging;
 using ELBELIA.Alta.Map;
@@ -180,42 +181,42 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
 		/// Gets the id1 value of this trait
 		/// </summary>
 		/// <returns>The id1 value</returns>
-		public string GetId1Value()
+		public Task<string> GetId1Value()
 		{
 			if (TraitDataKey != null)
 			{
-				return _identifierContext.GetId1Value(TraitDataKey.PlotKey).Result;
+				return _identifierContext.GetId1Value(TraitDataKey.PlotKey);
 			}
 
-			return null;
+			return Task.FromResult<string>(null);
 		}
 
 		/// <summary>
 		/// Gets the id2 value of this trait
 		/// </summary>
 		/// <returns>The id2 value</returns>
-		public string GetId2Value()
+		public Task<string> GetId2Value()
 		{
 			if (TraitDataKey != null)
 			{
-				return _identifierContext.GetId2Value(TraitDataKey.PlotKey).Result;
+				return _identifierContext.GetId2Value(TraitDataKey.PlotKey);
 			}
 
-			return null;
+			return Task.FromResult<string>(null);
 		}
 
 		/// <summary>
 		/// Gets the id3 value of this trait
 		/// </summary>
 		/// <returns>The id3 value</returns>
-		public string GetId3Value()
+		public Task<string> GetId3Value()
 		{
 			if (TraitDataKey != null)
 			{
-				return _identifierContext.GetId3Value(TraitDataKey.PlotKey).Result;
+				return _identifierContext.GetId3Value(TraitDataKey.PlotKey);
 			}
 
-			return null;
+			return Task.FromResult<string>(null);
 		}
 
 		/// <summary>
@@ -306,7 +307,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
 		/// <param name="trait">The new trait</param>
 		/// <param name="notesNavigator">The notes navigator for this trait data</param>
 		/// <returns>True if the retrieved value is set and differs from the previous one, false otherwise</returns>
-		public bool Update(PlotPosition collector, Trait trait, INoteTakingNavigator notesNavigator)
+		public Task<bool> Update(PlotPosition collector, Trait trait, INoteTakingNavigator notesNavigator)
 		{
 			// Plot and trait are assigned before RetrieveTraitData, which reads both.
 			_plot = collector;
@@ -316,7 +317,7 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
 
 			_notesNavigator = notesNavigator;
 			
-			return RetrieveTraitData();
+			return Task.FromResult(RetrieveTraitData());
 		}
 		#endregion
 
