@@ -23,6 +23,7 @@ namespace ELBELIA.Alta.Graphing
 
         private Visibility _visibility;
         private readonly List<double?> _yValues;
+        private readonly Microsoft.Extensions.Logging.ILogger _logger;
 
 
         public GraphDataset(string sname, double[] x, double[] y, ChartAttribute attributes)
@@ -44,6 +45,15 @@ namespace ELBELIA.Alta.Graphing
             // ChartAttributes is already set by the chained constructor; this line repeats it.
             ChartAttributes = attributes;
             MaximumDisparity = maximumDisparity;
+        }
+
+        /// <summary>
+        /// The program's form: the logger takes the errors this dataset reports.
+        /// </summary>
+        public GraphDataset(string sname, double[] x, double[] y, ChartAttribute attributes, Microsoft.Extensions.Logging.ILogger logger)
+            : this(sname, x, y, attributes)
+        {
+            _logger = logger;
         }
 
         public Visibility Visibility
@@ -119,7 +129,8 @@ namespace ELBELIA.Alta.Graphing
             }
             catch (Exception ex)
             {
-                ErrorLogger.Error(ex.Message, ex);
+                if (_logger != null) { Microsoft.Extensions.Logging.LoggerExtensions.LogError(_logger, ex, ex.Message); }
+                else { ErrorLogger.Error(ex.Message, ex); }
             }
         }
 

@@ -104,6 +104,15 @@ namespace ELBELIA.Alta.Map
             }
         }
 
+        /// <summary>
+        /// The program's form: builds the provider off the caller's thread, since the constructor
+        /// reads the map's Weight and Moisture traits.
+        /// </summary>
+        public static Task<AverageProvider> Create(Units units, IMapStorageAccess storageAccess, YieldSettings settings)
+        {
+            return Task.Run(() => new AverageProvider(units, storageAccess, settings));
+        }
+
         #region Properties
 
         public double? MoistureAverage

@@ -354,7 +354,7 @@ public partial class GraphContainerViewModel : StorageWatchingScreenViewModel<Gr
     private async Task AddPreviousGraphData()
     {
         IReadOnlyList<PlotKey> previousHarvest =
-        await ((IMapStorage)StorageAccess.CachedStorage).GetPlotsInSequenceOrder(_navigator.NavigationOrder);
+        await StorageAccess.CachedStorage.GetPlotsInSequenceOrder(_navigator.NavigationOrder);
 
         GraphDataset moistureData = GetMoistureDataset();
         GraphDataset testWeightData = GetTestWeightDataset();
@@ -363,7 +363,7 @@ public partial class GraphContainerViewModel : StorageWatchingScreenViewModel<Gr
         //Cache sub maps
         if (StorageAccess.MapContext.SubMapContext is not null)
         {
-        subMapInfo = await ((IMapStorage)StorageAccess.CachedStorage).GetSubMapInfo(StorageAccess.MapContext.SubMapContext.Identifier);
+        subMapInfo = await StorageAccess.CachedStorage.GetSubMapInfo(StorageAccess.MapContext.SubMapContext.Identifier);
         } 
         
         // Keeps at most the last 1000 plots in sequence order. Reversing, taking and reversing
@@ -377,13 +377,13 @@ public partial class GraphContainerViewModel : StorageWatchingScreenViewModel<Gr
             {
                 if (subMapInfo.IsOutSideSubMap(plotKey) == true) continue;
             }
-            GrainGageData ggData = await ((ITraitStorage)StorageAccess.CachedStorage).GetAllGrainGageData(plotKey);
+            GrainGageData ggData = await StorageAccess.CachedStorage.GetAllGrainGageData(plotKey);
             // For repetitive weight, the weight and moisture for today replace the stored grain
             // gage values. The test weight from the full grain gage read is kept.
             if (_weightIsRepetitive)
             {
-                double? weight = await ((ITraitStorage)StorageAccess.CachedStorage).GetWeightData(plotKey, RepetitiveId.Today);
-                double? moisture = await ((ITraitStorage)StorageAccess.CachedStorage).GetMoistureData(plotKey, RepetitiveId.Today);
+                double? weight = await StorageAccess.CachedStorage.GetWeightData(plotKey, RepetitiveId.Today);
+                double? moisture = await StorageAccess.CachedStorage.GetMoistureData(plotKey, RepetitiveId.Today);
                 ggData = new GrainGageData(weight, moisture, ggData.TestWeightData);
             }
 

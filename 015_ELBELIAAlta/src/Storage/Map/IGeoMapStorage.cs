@@ -87,6 +87,15 @@ namespace ELBELIA.Alta.Storage.Map
         Task<bool> HasCustomTraitData(PlotKey plotKey, RepetitiveId repetitiveId) =>
             Task.FromResult(this.AsMapStorage().HasCustomTraitData(plotKey, repetitiveId));
 
+        /// <summary>The program's form: the plot's grain gage reads (weight, moisture, test weight).</summary>
+        Task<GrainGageData> GetAllGrainGageData(PlotKey plotKey) => Task.FromResult(this.AsMapStorage().GetAllGrainGageData(plotKey));
+
+        /// <summary>The program's form: the plot's weight of the repetition.</summary>
+        Task<double?> GetWeightData(PlotKey plotKey, RepetitiveId repetitiveId) => Task.FromResult(this.AsMapStorage().GetWeightData(plotKey, repetitiveId));
+
+        /// <summary>The program's form: the plot's moisture of the repetition.</summary>
+        Task<double?> GetMoistureData(PlotKey plotKey, RepetitiveId repetitiveId) => Task.FromResult(this.AsMapStorage().GetMoistureData(plotKey, repetitiveId));
+
         Task<TraitData> GetPlotData(TraitDataKey traitDataKey);
 
         Task<TraitData> GetTraitData(TraitDataKey traitDataKey);
