@@ -349,7 +349,7 @@ namespace ELBELIA.Alta.Builtins
             {
                 // Tracker cleanup and automatic dialogs happen only when random navigation is
                 // enabled.
-                if (await _storageAccess.IsRandomNavigationEnabled())
+                if (_storageAccess.IsRandomNavigationEnabled())
                 {
                     CleanupObservationTracker();
 

@@ -237,7 +237,7 @@ public partial class CombineObservationsViewModel : ScreenViewModel<CombineObser
         _templateContext.TemplateChanged += WhenTemplateChanges;
 
         // The spatial screen is disposed together with this view model.
-        SpatialScreen = viewModelLocator.GetViewModel<SpatialScreenViewModel>(ViewContextHub.CurrentContext, true).DisposeWith(this);
+        SpatialScreen = viewModelLocator.GetViewModel<SpatialScreenViewModel>(DorneBex.Mvvm.ViewContextHub.CurrentContext, true).DisposeWith(this);
         SpatialScreen.SelectedPlotChanged += OnSelectedPlotChanged;
 
         RangeRowInputHelper = new SpatialRangeRowInputHelper(SpatialScreen);

@@ -22,7 +22,7 @@ namespace ELBELIA.Alta.Views {
         public CombineObservationLightbox() {
             this.InitializeComponent();
             // Register for the notification service.
-            CommunityToolkit.Mvvm.Messaging.WeakReferenceMessengerExtensions.RegisterSafe<DorneBex.Mvvm.Notification.NotificationMessage<ELBELIA.Alta.Messaging.TraitInputValidation>>(CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default, this, new CommunityToolkit.Mvvm.Messaging.MessageHandler<object, DorneBex.Mvvm.Notification.NotificationMessage<ELBELIA.Alta.Messaging.TraitInputValidation>>(this.HandleTraitNotification));
+            DorneBex.Mvvm.Notification.WeakReferenceMessengerExtensions.RegisterSafe<DorneBex.Mvvm.Notification.NotificationMessage<ELBELIA.Alta.Messaging.TraitInputValidation>>(CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default, this, new CommunityToolkit.Mvvm.Messaging.MessageHandler<object, DorneBex.Mvvm.Notification.NotificationMessage<ELBELIA.Alta.Messaging.TraitInputValidation>>(this.HandleTraitNotification));
             this.Unloaded += this.OnUnload;
         }
         

@@ -19,6 +19,12 @@ namespace DorneBex.Mvvm
             return message;
         }
 
+        public static IScreenChangeMessage AfterHidden(this IScreenChangeMessage message, Func<IScreenChangeMessage, ValueTask> action)
+        {
+            ((ScreenChangeMessage)message).WaitUntilHidden().ContinueWith(_ => action(message).AsTask(), TaskScheduler.Default).Unwrap();
+            return message;
+        }
+
         /// <summary>Runs <paramref name="action"/> each time the message has appeared.</summary>
         public static T AfterShown<T>(this T message, Action<T> action) where T : IScreenChangeMessage
         {

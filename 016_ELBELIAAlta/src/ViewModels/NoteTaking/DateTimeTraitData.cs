@@ -130,6 +130,13 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
         /// </summary>
         public static void HandleDateTimeKeyPress(KeyEventArgs e, IFloatingTenKey floatingTenKey = null)
         {
+            var args = new DorneBex.Mvvm.ViewModel.KeyPressArgs(e.Key);
+            HandleDateTimeKeyPress(args, floatingTenKey);
+            e.Handled = args.Handled;
+        }
+
+        public static void HandleDateTimeKeyPress(DorneBex.Mvvm.ViewModel.KeyPressArgs e, IFloatingTenKey floatingTenKey = null)
+        {
             TenKeyViewModel tenKeyViewModel = floatingTenKey?.ViewModel ?? FloatingTenKey.Window.ViewModel;
             if (tenKeyViewModel.ShowDateSelector)
             {

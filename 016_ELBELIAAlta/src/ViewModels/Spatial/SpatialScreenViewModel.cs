@@ -1193,5 +1193,14 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 		{
 			ShowLightbox(new LightboxMessage<SpatialSettingsLightbox>(SpatialProvider.Settings as ILightboxViewModel));
 		}
+
+		// The screen form the combine observations and relocation steps call.
+		public SpatialMessage? Message { get; private set; }
+		public DorneBex.Mvvm.IScreenChangeMessage CreateScreenMessage() => new SpatialMessage(this);
+		public Task OnAppearing(SpatialMessage message) { Message = message; return Task.CompletedTask; }
+		public Task OnAppeared(SpatialMessage message) { Message = message; return Task.CompletedTask; }
+		public Task OnDisappearing(SpatialMessage message, System.ComponentModel.CancelEventArgs cancelEventArgs) => Task.CompletedTask;
+		public Task OnDisappeared(SpatialMessage message) { _navigator.PlotChanged -= OnNavigatorPlotChanged; return Task.CompletedTask; }
+		public Task ChangeSpatialViewLocation(SpatialViewLocation location) { SpatialViewLocation = location; return Task.CompletedTask; }
 	}
 }
