@@ -3,8 +3,7 @@ using DorneBex.Mvvm;
 namespace ELBELIA.Alta.ViewModels
 {
     /// <summary>
-    /// The trait selector shown inside another screen (the trait manager of setup), which passes it
-    /// on to the selector's appearing steps.
+    /// Loads a <see cref="TraitSelectorViewModel"/> for the screen that holds it (the trait manager).
     /// </summary>
     public class TraitSelectorMessage : ScreenChangeMessage<TraitSelectorViewModel>
     {

@@ -16,12 +16,12 @@ namespace ELBELIA.Alta.ViewModels
     /// </summary>
     public class TraitSelectorViewModel : ViewModelBase, DorneBex.Mvvm.ViewModel.IViewModel
     {
+        private readonly SourceList<Trait> _traitsObservable = new SourceList<Trait>();
         private readonly IMapStorageAccess _mapStorage;
         private readonly ISystemStorage _systemStorage;
         private IList<Trait> _selectedTraits;
         private IList<Trait> _traits;
         private Trait _selectedTrait;
-        private readonly SourceList<Trait> _traitsObservable = new SourceList<Trait>();
 
         public TraitSelectorViewModel(ISystemStorage systemStorage, IMapStorageAccess mapStorage)
         {
@@ -56,6 +56,34 @@ namespace ELBELIA.Alta.ViewModels
             _mapStorage.TraitSaved -= OnTraitSaved;
             _mapStorage.TraitDeleted -= OnTraitDeleted;
             _systemStorage.TraitSaved -= OnTraitSaved;
+        }
+
+        public void Dispose()
+        {
+            Cleanup();
+            _traitsObservable.Dispose();
+        }
+
+        /// <summary>
+        /// The message of the newer screens that loaded this selector; null until it appears.
+        /// </summary>
+        public TraitSelectorMessage Message { get; private set; }
+
+        /// <summary>
+        /// The traits as an observable list, in step with <see cref="Traits"/>.
+        /// </summary>
+        public IObservableList<Trait> TraitsObservable => _traitsObservable;
+
+        public Task OnAppearing(TraitSelectorMessage message)
+        {
+            Message = message;
+            return Task.CompletedTask;
+        }
+
+        public Task OnAppeared(TraitSelectorMessage message)
+        {
+            Message = message;
+            return Task.CompletedTask;
         }
 
         private void OnTraitDeleted(object sender, TraitDeletedEventArgs e)
@@ -119,30 +147,6 @@ namespace ELBELIA.Alta.ViewModels
         }
 
         public event EventHandler TraitsChanged;
-
-        /// <summary>
-        /// The same traits as <see cref="Traits"/>, as a list that tells its subscribers of each change.
-        /// </summary>
-        public IObservableList<Trait> TraitsObservable => _traitsObservable;
-
-        /// <summary>
-        /// The message of the screen the selector is shown for; set when it starts appearing.
-        /// </summary>
-        public TraitSelectorMessage Message { get; private set; }
-
-        public Task OnAppearing(TraitSelectorMessage message)
-        {
-            Message = message;
-            return Task.CompletedTask;
-        }
-
-        public Task OnAppeared(TraitSelectorMessage message)
-        {
-            Message = message;
-            return Task.CompletedTask;
-        }
-
-        public void Dispose() => Cleanup();
 
         protected virtual void RaiseTraitsChanged()
         {
