@@ -44,7 +44,7 @@ namespace ELBELIA.Alta
             get
             {
                 // Created directly rather than through GetView, and cached the same way.
-                return this._observations ?? (this._observations = new CombineObservationLightbox());
+                return this._observations ?? (this._observations = ViewWrapper.Wrap(new CombineObservationLightbox()));
             }
         }
 
