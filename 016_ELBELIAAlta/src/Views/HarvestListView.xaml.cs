@@ -10,7 +10,7 @@ using ELBELIA.Alta.ViewModels;
 using CommunityToolkit.Mvvm.Messaging;
 using ELBELIA.Alta.Messaging;
 using DorneBex.Core;
-using DorneBex.Core.Units;
+using JS.Common.Units;
 using System.Windows.Controls.Primitives;
 using DorneBex.Mvvm.ViewModel;
 using DorneBex.Mvvm.Notification;
@@ -675,6 +675,16 @@ public partial class HarvestListView : UserControl,
     /// Gets the trait of the TraitColumn
     /// </summary>
     public Map.Trait Trait { get; }
+
+    /// <summary>
+    /// Gets the icon of the trait, as the trait icon provider draws it.
+    /// </summary>
+    public object Icon => TraitIconProvider.Instance?.CreateIcon(Trait.Name);
+
+    /// <summary>
+    /// Gets the brush of the trait's colour.
+    /// </summary>
+    public Brush TraitColor => new SolidColorBrush(TraitIconProvider.Instance?.GetTraitColor(Trait) ?? Colors.DimGray);
   }
 
   /// <summary>

@@ -107,8 +107,8 @@ namespace ELBELIA.Alta.Views
                 }
 
                 // Every unrecognised name, even an empty string, produces a Trait icon coloured by
-                // TemplateManager.
-                Brush color = TemplateManager.GetTraitColor(value as string);
+                // the trait icon provider.
+                Brush color = new SolidColorBrush(TraitIconProvider.Instance?.GetTraitColor(value as string) ?? Colors.DimGray);
                 return new Trait
                        {
                            Foreground = color,

@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 
 namespace ELBELIA.Alta.Views.VectorImages
@@ -70,6 +71,14 @@ namespace ELBELIA.Alta.Views.VectorImages
 
     public class Moisture : UserControl
     {
+        // The harvest list's name-to-image converter sets it, as on Weight and TestWeight.
+        public static DependencyProperty StrokeThicknessProperty = DependencyProperty.Register("StrokeThickness", typeof(double), typeof(Moisture), new PropertyMetadata(default(double)));
+
+        public double StrokeThickness
+        {
+            get => (double) GetValue(StrokeThicknessProperty);
+            set => SetValue(StrokeThicknessProperty, value);
+        }
     }
 
     public class Health : UserControl

@@ -88,19 +88,8 @@ namespace ELBELIA.Alta.Storage.Map
             Task.FromResult(this.AsMapStorage().GetPlotKey(sequenceNumber, navigationOrder));
 
         /// <summary>The program's form: the sequence numbers in the order of the plots inside the sub map.</summary>
-        async Task<IReadOnlyList<int>> GetLatestSequenceNumbersForSubMap(SubMapInfo subMapInfo, NavigationOrder navigationOrder)
-        {
-            var sequenceNumbers = new List<int>();
-            foreach (var plotKey in await GetPlotsInSequenceOrder(navigationOrder).ConfigureAwait(false))
-            {
-                if (subMapInfo.IsOutSideSubMap(plotKey)) continue;
-
-                var sequenceNumber = await GetLatestSequenceNumber(plotKey, navigationOrder).ConfigureAwait(false);
-                if (sequenceNumber.HasValue) sequenceNumbers.Add(sequenceNumber.Value);
-            }
-
-            return sequenceNumbers;
-        }
+        Task<IList<int>> GetLatestSequenceNumbersForSubMap(SubMapInfo subMapInfo, NavigationOrder navigationOrder) =>
+            Task.FromResult(this.AsMapStorage().GetSequenceNumbersForSubMap(subMapInfo, navigationOrder));
 
         /// <summary>The program's form: whether the plot holds data of a custom (non-device) trait.</summary>
         Task<bool> HasCustomTraitData(PlotKey plotKey, RepetitiveId repetitiveId) =>
