@@ -1,8 +1,12 @@
 #if MELBEVO_PHASE2
-// Phase 2 (lead): drop the #if once Program.cs and Program.2.cs are in the build. The data folder
-// of MelbevoPaths.Current comes from LocalApplicationData (XDG_DATA_HOME here), read when the class
-// is first used; this test points it at a temporary folder and so must run before any other test
-// touches MelbevoPaths, or MelbevoPaths needs a way to be pointed at the folder.
+// Still guarded: Program.cs and Program.2.cs are on the to-do list (StartingLocationSetupViewModel
+// waits for PlotSelectorMessage as a screen message, Program.2.cs for ShareService). Even then it
+// cannot run here: AltaCompositionRoot.Compose names types the JIT must load to compile it
+// (MainWindow; TemplateManager and TraitIconProvider through ITraitVisualRegistry's Color;
+// TenKeyViewModel, QuadScreenViewModel, QuadScreenButton), and WPF does not load on Linux.
+// For the data folder: MelbevoPaths.Current is fixed on first use, so the test must replace the
+// MelbevoPaths and IMelbevoPathsProvider registrations after ConfigureServices (as the storage
+// tests do) and point Locations.Root at the temporary folder, not set XDG_DATA_HOME.
 using ELBELIA.Alta.ViewModels;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
