@@ -30,6 +30,9 @@ namespace ELBELIA.Alta
 
             serviceCollection.AddSingleton<ICombineObservationManager, CombineObservationManager>();
 
+            // The trait manager takes its trait selector from the view model locator.
+            serviceCollection.AddTransient<ELBELIA.Alta.ViewModels.TraitSelectorViewModel>();
+
             // Accounts, licensing and analytics of the maker's libraries.
             serviceCollection.AddSingleton<IAccountManager, AccountManager>();
             serviceCollection.AddSingleton<ILicenseFlowManager, LicenseFlowManager>();
