@@ -129,6 +129,14 @@ namespace ELBELIA.Alta.ViewModels
         /// </summary>
         public void Hide(PlotPosition selectedPlot)
         {
+            if (_screenMessage != null)
+            {
+                _screenMessage.SelectedPlot = selectedPlot;
+                _screenMessage.Hide();
+                SpatialScreen.Cleanup();
+                return;
+            }
+
             CurrentLightboxMessage.RequestHide(OverlayMessageResult.OK,
                 new BundleEventArgs(new Dictionary<string, object>
                 {
@@ -140,6 +148,15 @@ namespace ELBELIA.Alta.ViewModels
         public void OkSelected()
         {
             Hide(SpatialScreen.SelectedPlot);
+        }
+
+        private ELBELIA.Alta.ViewModels.PlotSelectorMessage _screenMessage;
+
+        /// <summary>Loads the selector for the program's screen message, as a lightbox message loads it.</summary>
+        internal void Load(ELBELIA.Alta.ViewModels.PlotSelectorMessage message)
+        {
+            _screenMessage = message;
+            OnLightboxLoad(new PlotSelectorMessage(message.SelectedPlot));
         }
 
         protected override async void OnLightboxLoad(PlotSelectorMessage msg)

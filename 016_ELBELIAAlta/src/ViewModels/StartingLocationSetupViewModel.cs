@@ -11,7 +11,6 @@ using ELBELIA.Alta.Storage.Map;
 using DorneBex.Core;
 using DorneBex.Mvvm;
 using DorneBex.Mvvm.ViewModel;
-using static ELBELIA.Alta.ViewModels.PlotSelectorViewModel;
 
 namespace ELBELIA.Alta.ViewModels;
 
