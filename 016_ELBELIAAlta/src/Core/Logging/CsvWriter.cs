@@ -1,14 +1,13 @@
-using System.Globalization;
 using System.IO;
 using ELBELIA.Alta.Logging;
 using ELBELIA.Alta.Properties;
+using JS.Common.Csv;
 using JS.Common.IO;
 
 namespace ELBELIA.Alta.Core.Logging;
 
 /// <summary>
-/// Appends one CSV row per call to a file, as the backup log writes it. Fields are separated by the
-/// culture's list separator; a field holding it, a quote or a line break is quoted.
+/// Appends one CSV row per call to a file, as the backup log writes it.
 /// </summary>
 public sealed class CsvWriter : ICsvWriter
 {
@@ -50,12 +49,6 @@ public sealed class CsvWriter : ICsvWriter
             throw new InvalidOperationException("The CSV writer must be initialized before writing");
         }
 
-        var separator = CultureInfo.CurrentCulture.TextInfo.ListSeparator;
-        File.AppendAllText(_filePath, string.Join(separator, fields.Select(f => Quote(f ?? string.Empty, separator))) + Environment.NewLine);
+        File.AppendAllText(_filePath, CsvExporter.GetDelimitedCsvRow(fields) + Environment.NewLine);
     }
-
-    private static string Quote(string field, string separator) =>
-        field.Contains(separator, StringComparison.Ordinal) || field.IndexOfAny(new[] { '"', '\r', '\n' }) >= 0
-            ? "\"" + field.Replace("\"", "\"\"", StringComparison.Ordinal) + "\""
-            : field;
 }

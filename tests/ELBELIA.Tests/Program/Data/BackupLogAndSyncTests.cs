@@ -74,8 +74,7 @@ public sealed class BackupLogAndSyncTests : IDisposable
         log.LogCycle(DateTime.Now, new CycleData(new GrainGageCycleValue(6.5, units), null, null, 2, false, null), 2, new PlotPosition(2, 1), access.PlotDisplayConverter, "ID-7");
         await log.LogTraitData(access, identifiers, new TraitDataKey("Height", new PlotKey(2, 1)), "42");
 
-        var separator = CultureInfo.CurrentCulture.TextInfo.ListSeparator;
-        var lines = File.ReadAllLines(Path.Combine(_logFolder, "Trial-C2.csv")).Select(l => l.Split(separator)).ToList();
+        var lines = File.ReadAllLines(Path.Combine(_logFolder, "Trial-C2.csv")).Select(l => l.Split(',')).ToList();
         // The columns are the log's default header; a header line is written only when a cycle adds columns.
         var header = log.SortHeader(null).ToList();
         var rows = lines.Where(l => !l.SequenceEqual(header)).ToList();
