@@ -31,6 +31,8 @@ namespace ELBELIA.Alta
             });
 
             serviceCollection.AddSingleton(s => s.GetRequiredService<IPluginHost>().ObservationWedgePlugins);
+            serviceCollection.AddSingleton(s => s.GetRequiredService<IPluginHost>().MapDataConsumerServices);
+            serviceCollection.AddSingleton(s => s.GetRequiredService<IPluginHost>().DiagnosticsProviderServices);
             // The collection-aware services follow the active map through the older storage interface.
             serviceCollection.AddSingleton<ELBELIA.Alta.Storage.IStorageManager, ELBELIA.Alta.Storage.MapProjectStorageManager>();
             serviceCollection.AddSingleton<CollectionAwareServiceManager>();

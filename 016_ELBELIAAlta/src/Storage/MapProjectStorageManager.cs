@@ -25,7 +25,10 @@ public sealed class MapProjectStorageManager : IStorageManager
 
     public bool IsStorageLoaded => _mapProjectManager.MapAccess is not MapStorageAccessWrapper { IsLoaded: false };
 
-    public IMapStorageAccess MapAccess => _mapProjectManager.MapAccess;
+    /// <summary>
+    /// Null while no map is loaded, as the plugin framework's managers expect.
+    /// </summary>
+    public IMapStorageAccess MapAccess => IsStorageLoaded ? _mapProjectManager.MapAccess : null;
 
     public ISystemStorage SystemStorage => _mapProjectManager.SystemStorage;
 

@@ -10,6 +10,15 @@ using ELBELIA.Alta.Storage;
 using ELBELIA.Alta.Storage.DataSync;
 using ELBELIA.Alta.Storage.System.SqlCe;
 using ELBELIA.Tests.AltaCore;
+using ELBELIA.Alta.Storage.Map;
+using ELBELIA.Alta.Storage.Map.SQLite;
+using ELBELIA.Devices;
+using ELBELIA.Plugins;
+using ELBELIA.Plugins.Hosting;
+using ELBELIA.Plugins.Managers;
+using ELBELIA.Plugins.Services;
+using ELBELIA.Tests.Plugins;
+using JS.Common.IO;
 using Microsoft.Extensions.Logging.Abstractions;
 
 namespace ELBELIA.Tests.Program.Storage;
@@ -87,6 +96,40 @@ public sealed class MapProjectStorageTests : IDisposable
 
         Assert.Equal("Height", Assert.Single(await storage.GetAllTraits()).Name);
         Assert.Empty(await storage.PreviousLegacySystemStorage.GetAllTraits());
+    }
+
+    [Fact]
+    public async Task MapDataConsumersStartWithNoMapAndGetTheActivatedMapsContext()
+    {
+        using var manager = CreateManager(out _);
+        using var storageManager = new MapProjectStorageManager(manager, new SQLiteMapFactory());
+        var logger = new JS.Common.DebugLogger();
+        using var host = new PluginHost(new PluginRegistry(logger), logger);
+        var consumer = new MapDataConsumer();
+        var configuration = new PluginConfiguration(new PluginManifest { PluginName = "Consumer" },
+            new FileSystem(new FileEx(), new DirectoryEx(), new PathEx()), new Version(3, 5), Fake<IApplicationServiceProvider>.Create());
+        var plugin = new Plugin<IPlotCollector>(configuration, Fake<IPlotCollector>.Create((m, _) => m.Name == "get_IsEnabled" ? true : null),
+            registrar => registrar.RegisterService<IMapDataConsumer>(consumer), logger);
+        await plugin.Load();
+        host.Registry.RegisterPlugin(plugin);
+
+        // No map is active at the program's start.
+        using var consumerManager = new MapDataConsumerManager(host.MapDataConsumerServices, storageManager, logger);
+        Assert.Null(consumer.MapContext);
+
+        var id = await manager.CreateNewMap(new CreateMapRequest(new MapInfo("Trial 8", new MapSize(2, 2), new PlotPosition(1, 1)) { MapType = MapType.RangeRow })
+            { ProgressNotifier = new NoOpProgressNotifier() });
+        await manager.ActivateMap(id, SubMapIdentifier.None);
+
+        Assert.Equal(id, ((MapProjectContext)consumer.MapContext).Identifier);
+        Assert.NotNull(consumer.Extractor);
+    }
+
+    private sealed class MapDataConsumer : IMapDataConsumer
+    {
+        public IMapDataExtractor Extractor { get; set; }
+
+        public MapContext MapContext { get; set; }
     }
 
     private static async Task<List<T>> ToList<T>(IAsyncEnumerable<T> items)
