@@ -543,9 +543,9 @@ namespace ELBELIA.Devices
             IsPlotInProgress = false;
             ForEachAttachment(a => a.PostPlotHook(observer, currentCycle, currentCycle));
             ForEachAttachment(a => a.CompletePlot(observer, currentCycle, currentCycle));
-            PlotCompleted?.Invoke(this, new CollectionEventArgs(observer, currentCycle, currentCycle));
             CurrentObserver = observer % Math.Max(1, TotalObservers) + 1;
             CurrentCycle = 0;
+            PlotCompleted?.Invoke(this, new CollectionEventArgs(observer, currentCycle, currentCycle));
         }
 
         public Task NotifyCountdownTimerStarted()

@@ -37,7 +37,7 @@ namespace ELBELIA.Devices.HM800
         GET_CURVE_PART1 = 50,
         GET_CURVE_PART2 = 51,
         GET_CURVE_PART3 = 52,
-        BUSHEL_DATA = 11,
+        BUSHEL_DATA = 62,
         DIAGNOSTIC_MODE = 71,
     }
 
