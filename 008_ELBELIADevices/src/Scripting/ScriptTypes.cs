@@ -12,7 +12,6 @@ namespace ELBELIA.Devices.Scripting
         Strip,
         Clear,
         Action,
-        Collection,
         CycleStart,
         CycleEnd,
         WeightStabilizing,
@@ -21,7 +20,8 @@ namespace ELBELIA.Devices.Scripting
         SemiCont,
         StripCollection = Strip,
         PlotCollection = Plot,
-        FlushCollection = Flush
+        FlushCollection = Flush,
+        Collection = Plot
     }
 
     /// <summary>Scripts run by a device outside of cycles.</summary>
