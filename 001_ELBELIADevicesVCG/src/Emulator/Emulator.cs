@@ -195,12 +195,13 @@ namespace ELBELIA.Devices.VCG.Emulator
         {
             if (disposing)
             {
-                _canQueue?.CompleteAdding();
-
+                // The modules' timers stop first, so none of them writes to a queue that no longer takes additions.
                 foreach (var module in _moduleDictionary.Values)
                 {
                     module.Dispose();
                 }
+
+                _canQueue?.CompleteAdding();
             }
         }
 
