@@ -7,6 +7,8 @@ using System.Threading;
 using ELBELIA.Devices;
 using ELBELIA.Devices.HM800;
 using ELBELIA.Devices.HM800.CAN.IO;
+using ELBELIA.Devices.HM800.Commands.CAN;
+using ELBELIA.Devices.HM800.Modules;
 using Xunit;
 
 namespace ELBELIA.Tests.Devices.HM800
@@ -98,6 +100,19 @@ namespace ELBELIA.Tests.Devices.HM800
             Assert.True(_errors.TryTake(out var error, 3000));
             Assert.Equal(0x7C, error.CommandId);
             Assert.Equal((int)HM800CommandCode.AcknowledgeTimedOut, error.HMErrorCode);
+        }
+
+        [Fact]
+        public void DspM2FirmwareReadCompletesWithTheVersionTheSensorInfoReplyCarries()
+        {
+            // The DSP module of an H2, as CanH2ModuleBuilder builds it.
+            var dsp = (DspModule)new CanH2ModuleBuilder(_can, new TraceDeviceLogger("HM800")).BuildAnalogModule();
+
+            var read = dsp.RetrieveM2FirmwareVersion();
+
+            Assert.True(read.CommandWaitHandle.WaitOne(5000));
+            Assert.True(read.CompletedSuccessfully, read.Exception?.Message);
+            Assert.Equal(new Version(2, 3, 1), dsp.M2FirmwareVersion);
         }
 
         private sealed class NoDeviceChanges : IDeviceChangeNotifier
