@@ -85,6 +85,7 @@ namespace ELBELIA.Devices.HM800
             ScriptRunner.AddVariable(new ScriptVariable("console_module", ConsoleModule));
             AddActuatorScriptVariables();
             ScriptRunner.AddModulePath(PythonModuleRoot);
+            ScriptRunner.LoadAssembly(typeof(HM800Device).Assembly);
         }
 
         #region Modules
