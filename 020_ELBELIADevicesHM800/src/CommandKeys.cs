@@ -166,7 +166,7 @@ namespace ELBELIA.Devices.HM800
     public static class DspPackets
     {
         /// <summary>Length of a test weight data reply; its last byte holds the flags.</summary>
-        public const int DataReplyLength = 26;
+        public const int DataReplyLength = 40;
 
         public static class Commands
         {

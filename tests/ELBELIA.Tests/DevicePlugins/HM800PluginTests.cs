@@ -53,7 +53,7 @@ public sealed class HM800PluginTests : IDisposable
 
         Assert.True(File.Exists(Path.Combine(_folder.Configuration.ConfigurationRoot, "Settings", "Emulator.xml")));
         Assert.True(device.IsEnabled);
-        Assert.Equal(new Version(7, 2), device.AnalogModule.BuildVersion);
+        Assert.Equal(new Version(6, 24), device.AnalogModule.BuildVersion);
     }
 
     [Fact]

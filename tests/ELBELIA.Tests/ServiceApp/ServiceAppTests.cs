@@ -142,9 +142,9 @@ namespace ELBELIA.Tests.ServiceApp
         }
 
         [Fact]
-        public async Task FirmwareVersionOfA7SeriesModuleHasItsPatch()
+        public async Task FirmwareVersionOfA6SeriesModuleIsItsBuildVersion()
         {
-            Assert.Equal(new Version(7, 2, 1), await _module.RefreshFirmwareVersion());
+            Assert.Equal(new Version(6, 24), await _module.RefreshFirmwareVersion());
         }
 
         [Fact]

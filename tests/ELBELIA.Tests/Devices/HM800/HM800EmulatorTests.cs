@@ -115,6 +115,22 @@ namespace ELBELIA.Tests.Devices.HM800
             Assert.Equal(new Version(2, 3, 1), dsp.M2FirmwareVersion);
         }
 
+        [Fact]
+        public void DspFirmwareVersionAndTestWeightReadsCompleteWithTheEmulatedValues()
+        {
+            var dsp = (DspModule)new CanH2ModuleBuilder(_can, new TraceDeviceLogger("HM800")).BuildAnalogModule();
+
+            var version = dsp.RetrieveDspFirmwareVersion();
+            Assert.True(version.CommandWaitHandle.WaitOne(5000));
+            var testWeight = dsp.RetrieveTestWeightData();
+            Assert.True(testWeight.CommandWaitHandle.WaitOne(5000));
+
+            Assert.True(version.CompletedSuccessfully, version.Exception?.Message);
+            Assert.Equal(new Version(1, 2, 0), dsp.DspFirmwareVersion);
+            Assert.True(testWeight.CompletedSuccessfully, testWeight.Exception?.Message);
+            Assert.Equal(0.75, dsp.TestWeightWeight);
+        }
+
         private sealed class NoDeviceChanges : IDeviceChangeNotifier
         {
             public event EventHandler<DeviceChangedEventArgs> DeviceChanged { add { } remove { } }

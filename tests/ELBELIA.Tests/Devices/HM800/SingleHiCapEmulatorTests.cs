@@ -60,7 +60,7 @@ namespace ELBELIA.Tests.Devices.HM800
         {
             Enable();
 
-            Assert.Equal(new Version(7, 2), _device.AnalogModule.BuildVersion);
+            Assert.Equal(new Version(6, 24), _device.AnalogModule.BuildVersion);
             Assert.Equal(1, _device.AnalogModule.LoadCellCount);
         }
 
