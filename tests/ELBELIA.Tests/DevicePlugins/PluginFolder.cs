@@ -44,7 +44,7 @@ public sealed class PluginFolder : IDisposable
             var dir = AppContext.BaseDirectory;
             while (dir != null && !File.Exists(Path.Combine(dir, "ELBELIA.sln")))
                 dir = Path.GetDirectoryName(dir);
-            return dir ?? "/work/main";
+            return dir ?? throw new DirectoryNotFoundException("ELBELIA.sln is not above " + AppContext.BaseDirectory);
         }
     }
 

@@ -6,7 +6,11 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using ELBELIA.Devices;
 using ELBELIA.Devices.HM800;
+using ELBELIA.Devices.Commands;
 using ELBELIA.Devices.HM800.CAN.IO;
+using ELBELIA.Devices.HM800.Commands;
+using ELBELIA.Devices.HM800.Commands.Executors;
+using ELBELIA.Devices.HM800.Commands.Handlers;
 using ELBELIA.Devices.HM800.Commands.CAN;
 using ELBELIA.Devices.HM800.Modules;
 using Xunit;
@@ -113,6 +117,22 @@ namespace ELBELIA.Tests.Devices.HM800
             Assert.True(read.CommandWaitHandle.WaitOne(5000));
             Assert.True(read.CompletedSuccessfully, read.Exception?.Message);
             Assert.Equal(new Version(2, 3, 1), dsp.M2FirmwareVersion);
+        }
+
+        [Fact]
+        public void AReplyOfTheWrongLengthFailsItsCommandNamingTheMethodAndBothLengths()
+        {
+            var dsp = (DspModule)new CanH2ModuleBuilder(_can, new TraceDeviceLogger("HM800")).BuildAnalogModule();
+            var executor = (ModuleCommandExecutor)((ICanModule)dsp).CommandExecutor;
+            var request = executor.ExecuteCommand(CommandKeys.AnalogRawDataRequest, null, () => CommandExecutionState.Success);
+
+            // The raw readings reply is 26 bytes; this one carries 5.
+            executor.Parse(AnalogCommandIds.GetAnalogReading, false, new byte[5]);
+
+            Assert.True(request.CommandWaitHandle.WaitOne(2000));
+            var error = Assert.IsType<InvalidPacketException>(request.Exception);
+            Assert.Contains(nameof(AnalogReadingsCommandHandler), error.Message);
+            Assert.Contains("expected 25 bytes but received 5 bytes", error.Message);
         }
 
         private sealed class NoDeviceChanges : IDeviceChangeNotifier

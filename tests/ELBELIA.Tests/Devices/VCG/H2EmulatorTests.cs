@@ -42,7 +42,7 @@ namespace ELBELIA.Tests.Devices.VCG
             var dir = AppContext.BaseDirectory;
             while (dir != null && !File.Exists(Path.Combine(dir, "ELBELIA.sln")))
                 dir = Path.GetDirectoryName(dir);
-            return dir ?? "/work/main";
+            return dir ?? throw new DirectoryNotFoundException("ELBELIA.sln is not above " + AppContext.BaseDirectory);
         }
 
         public bool KeepFiles { get; set; }

@@ -8,11 +8,14 @@ using ELBELIA.Plugins.Listeners;
 using ELBELIA.Plugins.Services;
 using FakeItEasy;
 using Microsoft.Extensions.Logging.Abstractions;
+using System.Resources;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace ELBELIA.Tests.Program.Start;
 
-/// <summary>The main menu offers the built-in buttons in their order.</summary>
+/// <summary>The main menu offers the built-in buttons in their order, and their bitmap icons are built into Melbevo.</summary>
 public class MainMenuTests
 {
     [Fact]
@@ -36,5 +39,28 @@ public class MainMenuTests
 
         Assert.Equal(new[] { EnterHarvestButton.ButtonName, "maps", "setup", "diagnostics" },
             menu.MainButtons.Where(b => b.Name != ResumeHarvestButton.ButtonName).Select(b => b.Name));
+    }
+
+    [Fact]
+    public void Every_bitmap_button_icon_is_built_into_the_program()
+    {
+        // ButtonIconConverter loads its bitmap icons from pack URIs into Melbevo's own resources.
+        var converter = File.ReadAllText(RepoFile("019_ELBELIAAltaViews/src/Converters/ButtonIconConverter.cs"));
+        var icons = Regex.Matches(converter, @"pack://application:,,,/([^""]+)").Select(m => m.Groups[1].Value.ToLowerInvariant()).ToList();
+        using var stream = typeof(ELBELIA.Alta.Program).Assembly.GetManifestResourceStream("Melbevo.g.resources");
+        using var reader = new ResourceReader(stream!);
+        var built = reader.Cast<System.Collections.DictionaryEntry>().Select(e => (string)e.Key).ToHashSet();
+
+        Assert.Equal(8, icons.Count);
+        Assert.All(icons, icon => Assert.Contains(icon, built));
+    }
+
+    private static string RepoFile(string path, [CallerFilePath] string source = "")
+    {
+        var dir = Path.GetDirectoryName(source);
+        while (dir != null && !File.Exists(Path.Combine(dir, "ELBELIA.sln")))
+            dir = Path.GetDirectoryName(dir);
+        Assert.NotNull(dir);
+        return Path.Combine(dir, path);
     }
 }
