@@ -1,0 +1,93 @@
+using System.Collections.Concurrent;
+using ELBELIA.Devices;
+using ELBELIA.Devices.HM800;
+using ELBELIA.Devices.HM800.CAN.IO;
+using ELBELIA.Plugins;
+using Mvvm.Overlay.Notification;
+using Xunit;
+
+namespace ELBELIA.Tests.DevicePlugins;
+
+/// <summary>
+/// Every gauge model the HM800 plugin (part 010) offers, created by its creator from an installed
+/// plugin folder as the plugin host calls it, enabled on the emulator (the demo on its own
+/// simulated modules) and harvesting one plot on each side.
+/// </summary>
+public sealed class HM800CreatorTests
+{
+    [Theory]
+    [InlineData(typeof(ClassicDeviceCreator))]
+    [InlineData(typeof(DemoCreator))]
+    [InlineData(typeof(GenericDeviceCreator))]
+    [InlineData(typeof(GenericSubSamplerDeviceCreator))]
+    [InlineData(typeof(H2MiniDeviceCreator))]
+    [InlineData(typeof(SingleBDSHCGGDeviceCreator))]
+    [InlineData(typeof(SingleH2DeviceCreator))]
+    [InlineData(typeof(SingleHCGGDeviceCreator))]
+    [InlineData(typeof(TripleH2DeviceCreator))]
+    [InlineData(typeof(TwinBDSHCGGDeviceCreator))]
+    [InlineData(typeof(TwinH2DeviceCreator))]
+    [InlineData(typeof(TwinHCGGDeviceCreator))]
+    [InlineData(typeof(DoubleBdsCreator))]
+    [InlineData(typeof(DoubleH2Creator))]
+    [InlineData(typeof(DoubleHiCapCreator))]
+    public void The_creator_makes_a_gauge_that_enables_and_completes_a_plot_on_each_side(Type creatorType)
+    {
+        using var folder = new PluginFolder(creatorType.Name,
+            ("010_ELBELIADevicesHM800/Scripts", "Scripts"), ("010_ELBELIADevicesHM800/Settings", "Settings"));
+        var creator = (IPluginCreator)Activator.CreateInstance(creatorType)!;
+        var warnings = new List<string>();
+        EventHandler<NotificationEventArgs<UserNotification>> dismiss = (s, e) =>
+        {
+            if (e.Notification.Message?.Contains(folder.Root) == true)
+                lock (warnings) warnings.Add(e.Notification.Message);
+            e.Notification.Dismiss();
+        };
+        NotificationHub.UserNotificationRequest += dismiss;
+        PlotCollector device = null;
+        try
+        {
+            device = (PlotCollector)creator.CreatePlugin(folder.Configuration);
+            Assert.Empty(warnings);
+
+            if (device is DoubleGrainGage twoGauges)
+            {
+                // A Double reaches the emulator through its port name.
+                EmulatedCanPort.EmulatorFilePath = Path.Combine(PluginFolder.RepoRoot, "010_ELBELIADevicesHM800", "Settings", "Emulator.xml");
+                twoGauges.LeftGrainGage.MessageProvider.PortName = "EMU";
+            }
+            else if (creatorType != typeof(DemoCreator))
+                device.EnableEmulator = true;
+            Assert.True(device.Enable().Wait(30000), "not enabled");
+            Assert.True(device.IsEnabled);
+
+            var completed = new BlockingCollection<int>();
+            device.PlotCompleted += (s, e) => completed.Add(e.Observer);
+            device.CollectionMode = Enum.GetValues<CollectionMode>()
+                .First(mode => mode != CollectionMode.None && mode != CollectionMode.Diagnostic && device.CanCollectInMode(mode));
+            device.StartCollection();
+            // A Double cycles both of its gauges at once; the other models one side a cycle.
+            var sidesACycle = device is DoubleGrainGage ? device.TotalObservers : 1;
+            var sides = new List<int>();
+            while (sides.Count < device.TotalObservers)
+            {
+                device.Cycle();
+                for (var i = 0; i < sidesACycle; i++)
+                {
+                    Assert.True(completed.TryTake(out var side, 20000), $"no plot completed after sides {string.Join(",", sides)}");
+                    sides.Add(side);
+                }
+            }
+
+            Assert.Equal(Enumerable.Range(1, device.TotalObservers), sides.Order());
+            var weight = ((IGrainMeasurer)device).WeightDataSource;
+            Assert.All(sides, side => Assert.True(Convert.ToDouble(device.GetPlotValue(weight, side, 1, 0, 0).Value) > 0, $"no weight on side {side}"));
+        }
+        finally
+        {
+            NotificationHub.UserNotificationRequest -= dismiss;
+            device?.Disable(false).Wait(5000);
+            creator.DestroyPlugin();
+        }
+    }
+}
