@@ -38,6 +38,8 @@ namespace ELBELIA.Devices.HM800
             : base(new DeviceScriptRunner("Demo"), SModuleBuilder = new TestModuleBuilder(logger), logger)
         {
             _deviceName = "Demo";
+            AnalogModule.MoistureCurve = _curve = new MoistureCurve(_deviceName, 0) { MoisturePoints = { new MoisturePoint(lowMoisture, 0), new MoisturePoint(highMoisture, 1) } };
+            AnalogModule.GrainGageSystem = GrainGageSystem.SingleH2;
             _weight = RegisterProperty(() => Weight, new DevicePropertyMetadata(Resource.Weight)).AsDataSource();
             _moisture = RegisterProperty(() => Moisture, new DevicePropertyMetadata(Resource.Moisture)).AsDataSource();
             _testWeight = RegisterProperty(() => TestWeight, new DevicePropertyMetadata(Resource.TestWeight)).AsDataSource();
