@@ -1,6 +1,13 @@
-# Calibration cycle: weighs the empty bucket so its weight can be checked.
+# Calibration cycle of a moisture curve: the sample drops into the weigh bucket (gate 1), its
+# moisture voltage and probe temperature are read for the curve, then the bucket empties (gate 2).
 import clr
+import time
 clr.AddReference("ELBELIA.Devices.HM800")
-from ELBELIA.Devices.HM800.Python import HM800DataControlModule
+from ELBELIA.Devices.HM800.Python import HM800ActuatorControlModule, HM800DataControlModule
 
-HM800DataControlModule.DataControl(device, logger).get_weight()
+gates = HM800ActuatorControlModule.ActuatorControl(device, logger)
+gates.cycle(actuator_module1.Actuator1)
+HM800DataControlModule.DataControl(device, logger).get_moisture()
+gates.cycle(actuator_module1.Actuator2)
+# An H2 gives the grain its EvacuationTime (ms) to leave before the next cycle; others wait 0.
+time.sleep(getattr(device, "EvacuationTime", 0) / 1000.0)

@@ -1,5 +1,6 @@
 # Strip cycle: weighs the grain without reading moisture, then empties the bucket.
 import clr
+import time
 clr.AddReference("ELBELIA.Devices.HM800")
 from ELBELIA.Devices.HM800.Python import HM800ActuatorControlModule, HM800DataControlModule
 
@@ -7,3 +8,5 @@ gates = HM800ActuatorControlModule.ActuatorControl(device, logger)
 gates.cycle(actuator_module1.Actuator1)
 HM800DataControlModule.DataControl(device, logger).get_weight()
 gates.cycle(actuator_module1.Actuator2)
+# An H2 gives the grain its EvacuationTime (ms) to leave before the next cycle; others wait 0.
+time.sleep(getattr(device, "EvacuationTime", 0) / 1000.0)
