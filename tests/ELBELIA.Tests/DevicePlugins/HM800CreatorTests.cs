@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using ELBELIA.Devices;
 using ELBELIA.Devices.HM800;
 using ELBELIA.Devices.HM800.CAN.IO;
+using ELBELIA.Devices.HM800.Modules;
 using ELBELIA.Plugins;
 using Mvvm.Overlay.Notification;
 using Xunit;
@@ -66,6 +67,11 @@ public sealed class HM800CreatorTests
             device.CollectionMode = Enum.GetValues<CollectionMode>()
                 .First(mode => mode != CollectionMode.None && mode != CollectionMode.Diagnostic && device.CanCollectInMode(mode));
             device.StartCollection();
+            if (device is Classic classic)
+            {
+                // The Classic's start reply arrives on the CAN thread; a cycle asked before it is refused.
+                Assert.True(SpinWait.SpinUntil(() => !classic.ConsoleModule.CommandExecutor.HasCommand(ConsoleModule.Command.ClassicFlushStop), 5000));
+            }
             // A Double cycles both of its gauges at once; the other models one side a cycle.
             var sidesACycle = device is DoubleGrainGage ? device.TotalObservers : 1;
             var sides = new List<int>();
