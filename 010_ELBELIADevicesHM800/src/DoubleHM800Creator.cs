@@ -138,6 +138,9 @@ namespace ELBELIA.Devices.HM800
             {
                 var communication = new CanCommunication(configuration.Logger);
                 Device = new DoubleGrainGage(communication, GetLeftBuilder(), GetRightBuilder(), configuration.Logger);
+                // Each H2 side gets the H2 setup before it is used, as the single H2 creators give it.
+                (Device.LeftGrainGage as H2LegacyDevice)?.SetupH2Device();
+                (Device.RightGrainGage as H2LegacyDevice)?.SetupH2Device();
 
                 // Each side keeps its settings and curves in its own "Left" or "Right" subfolder
                 // under the configuration root, so the two gauges never share files.

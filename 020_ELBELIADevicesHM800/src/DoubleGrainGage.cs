@@ -916,6 +916,9 @@ namespace ELBELIA.Devices.HM800
     {
       LeftGrainGage.CollectionMode = collectionMode;
       RightGrainGage.CollectionMode = collectionMode;
+      // An H2 side refuses Normal: it takes its plain plot cycle, one-plus-one, instead.
+      if (!LeftGrainGage.CanCollectInMode(collectionMode))
+        LeftGrainGage.CollectionMode = RightGrainGage.CollectionMode = CollectionMode.OnePlusOne;
 
       LeftGrainGage.StartCollection();
       RightGrainGage.StartCollection();

@@ -382,7 +382,7 @@ namespace ELBELIA.Devices.HM800
             {
                 // The tilt-settings module shares the signal processor's command executor and the
                 // CAN message provider. The cast assumes MessageProvider is CAN communication.
-                var dspTiltSettingsCommand = new CanDspTiltSettingsCommands(48, (ELBELIA.Devices.HM800.CAN.IO.ICanCommunication)MessageProvider, Logger);
+                var dspTiltSettingsCommand = new CanDspTiltSettingsCommands(DspModule.Address, (ELBELIA.Devices.HM800.CAN.IO.ICanCommunication)MessageProvider, Logger);
                 var dspTiltSettingsCommandExecutor = new DspTiltSettingsCommandExecutor(DspModule.CommandExecutor, dspTiltSettingsCommand);
                 var dspModule = new DspTiltSettingsModule(dspTiltSettingsCommandExecutor, DspModule);
                 DspTiltSettingsModule = dspModule;

@@ -151,6 +151,19 @@ namespace ELBELIA.Tests.Devices.HM800
             Assert.Equal(0.75, dsp.TestWeightWeight);
         }
 
+        [Fact]
+        public void TheRightGaugeOfADoubleH2ReadsTheAlignmentOfItsOwnDspModule()
+        {
+            // The right gauge of a Double H2, as its builder builds it: its DSP module answers at 31.
+            var right = (H2LegacyDevice)new SingleH2RightBuilder().Build(new TraceDeviceLogger("HM800"), _can);
+            right.SetupH2Device();
+
+            var alignment = right.DspTiltSettingsModule.RetrieveModuleCalibration();
+
+            Assert.True(alignment.CommandWaitHandle.WaitOne(5000));
+            Assert.True(alignment.CompletedSuccessfully, alignment.Exception?.Message);
+        }
+
         private sealed class NoDeviceChanges : IDeviceChangeNotifier
         {
             public event EventHandler<DeviceChangedEventArgs> DeviceChanged { add { } remove { } }
