@@ -86,8 +86,9 @@ public sealed class HM800CreatorTests
             }
 
             Assert.Equal(Enumerable.Range(1, device.TotalObservers), sides.Order());
-            var weight = ((IGrainMeasurer)device).WeightDataSource;
-            Assert.All(sides, side => Assert.True(Convert.ToDouble(device.GetPlotValue(weight, side, 1, 0, 0).Value) > 0, $"no weight on side {side}"));
+            // The plot's weight, as the program's plot data manager reads it.
+            var weights = ((IGrainMeasurer)device).GrainMeasurementAggregator;
+            Assert.All(sides, side => Assert.True(weights.GetTotalWeight(side)?.Data > 0, $"no weight on side {side}"));
         }
         finally
         {
