@@ -443,6 +443,7 @@ namespace ELBELIA.Devices
                     return CycleScriptType.Flush;
                 case CollectionMode.Strip:
                 case CollectionMode.StripPlot:
+                case CollectionMode.Shake:
                     return CycleScriptType.Strip;
                 default:
                     return CycleScriptType.Plot;

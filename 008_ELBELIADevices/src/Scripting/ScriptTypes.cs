@@ -11,17 +11,17 @@ namespace ELBELIA.Devices.Scripting
         Flush,
         Strip,
         Clear,
-        Action,
         CycleStart,
         CycleEnd,
-        WeightStabilizing,
         StripVerification,
         StripObserver,
         SemiCont,
         StripCollection = Strip,
         PlotCollection = Plot,
         FlushCollection = Flush,
-        Collection = Plot
+        Collection = Plot,
+        Action = Strip,
+        WeightStabilizing = Flush
     }
 
     /// <summary>Scripts run by a device outside of cycles.</summary>

@@ -1,7 +1,9 @@
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using ELBELIA.Devices;
 using ELBELIA.Devices.HM800;
 using ELBELIA.Devices.HM800.CAN.IO;
+using ELBELIA.Devices.Scripting;
 using ELBELIA.Plugins;
 using Mvvm.Overlay.Notification;
 using Xunit;
@@ -87,6 +89,44 @@ public sealed class HM800CreatorTests
         {
             NotificationHub.UserNotificationRequest -= dismiss;
             device?.Disable(false).Wait(5000);
+            creator.DestroyPlugin();
+        }
+    }
+
+    [Fact]
+    public void The_H2_Mini_runs_a_script_for_each_script_type_it_waits_on_on_its_DSP_gates()
+    {
+        using var folder = new PluginFolder(nameof(H2MiniDeviceCreator),
+            ("010_ELBELIADevicesHM800/Scripts", "Scripts"), ("010_ELBELIADevicesHM800/Settings", "Settings"));
+        var creator = new H2MiniDeviceCreator();
+        var log = new StringWriter();
+        var listener = new TextWriterTraceListener(log);
+        Trace.Listeners.Add(listener);
+        MiniH2 mini = null;
+        try
+        {
+            // MiniH2 waits on its action and weight-stabilizing (flush) scripts; its loader loads Strip and Flush.
+            mini = (MiniH2)creator.CreatePlugin(folder.Configuration);
+            Assert.True(mini.ScriptRunner.HasCycleScript(CycleScriptType.Action, 1));
+            Assert.True(mini.ScriptRunner.HasCycleScript(CycleScriptType.WeightStabilizing, 1));
+
+            // Its top and bottom gates are the DSP module's; actuator module 1 holds auxiliary outputs.
+            mini.EnableEmulator = true;
+            Assert.True(mini.Enable().Wait(30000), "not enabled");
+            var completed = new ManualResetEventSlim();
+            mini.PlotCompleted += (s, e) => completed.Set();
+            mini.CollectionMode = CollectionMode.Shake;
+            mini.StartCollection();
+            mini.Cycle();
+            Assert.True(completed.Wait(20000), "no plot completed");
+            Trace.Flush();
+            Assert.Contains($"Cycling {mini.DspModule.DspActuator1.Name}.", log.ToString());
+            Assert.DoesNotContain($"Cycling {mini.ActuatorModule1.Actuator1.Name}.", log.ToString());
+        }
+        finally
+        {
+            Trace.Listeners.Remove(listener);
+            mini?.Disable(false).Wait(5000);
             creator.DestroyPlugin();
         }
     }
