@@ -3,6 +3,7 @@ using ELBELIA.Devices.HM800.Properties;
 using ELBELIA.Devices.Scripting;
 using System;
 using System.Collections.Generic; 
+
 // The modules the BDS, DSP and Sub-Sampler scripts import ("from hm800bds import *"); the script
 // engine registers them when it loads this assembly.
 [assembly: IronPython.Runtime.PythonModule("hm800bds", typeof(ELBELIA.Devices.HM800.Python.HM800BDSControlModule))]
