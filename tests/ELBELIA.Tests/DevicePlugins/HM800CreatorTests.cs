@@ -106,8 +106,10 @@ public sealed class HM800CreatorTests
         using var folder = new PluginFolder(nameof(H2MiniDeviceCreator),
             ("010_ELBELIADevicesHM800/Scripts", "Scripts"), ("010_ELBELIADevicesHM800/Settings", "Settings"));
         var creator = new H2MiniDeviceCreator();
+        // Other tests trace on other threads at the same time: the log is written and read under its lock.
         var log = new StringWriter();
-        var listener = new TextWriterTraceListener(log);
+        var synchronizedLog = TextWriter.Synchronized(log);
+        var listener = new TextWriterTraceListener(synchronizedLog);
         Trace.Listeners.Add(listener);
         MiniH2 mini = null;
         try
@@ -127,8 +129,10 @@ public sealed class HM800CreatorTests
             mini.Cycle();
             Assert.True(completed.Wait(20000), "no plot completed");
             Trace.Flush();
-            Assert.Contains($"Cycling {mini.DspModule.DspActuator1.Name}.", log.ToString());
-            Assert.DoesNotContain($"Cycling {mini.ActuatorModule1.Actuator1.Name}.", log.ToString());
+            string cycled;
+            lock (synchronizedLog) cycled = log.ToString();
+            Assert.Contains($"Cycling {mini.DspModule.DspActuator1.Name}.", cycled);
+            Assert.DoesNotContain($"Cycling {mini.ActuatorModule1.Actuator1.Name}.", cycled);
         }
         finally
         {
