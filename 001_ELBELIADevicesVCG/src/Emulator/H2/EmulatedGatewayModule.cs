@@ -559,9 +559,9 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
                 byte0 = byte0.SetBit(7, TareInProgress);
                 byte1 = byte1.SetBit(5, Flushing);
                 byte1 = byte1.SetBit(6, IsRightActive);
+                // Sent under the lock too: a status read before a change must not reach the host after the change's own.
+                Parent.Send(CanData.CreateTpdo1Data(new byte[] { byte0, byte1, (byte)CollectionMode, 0, 0 }, Address));
             }
-
-            Parent.Send(CanData.CreateTpdo1Data(new byte[] { byte0, byte1, (byte)CollectionMode, 0, 0 }, Address));
         }
 
         private void SetStatus(Action change)
