@@ -15,6 +15,10 @@ namespace ELBELIA.Devices
     {
         private readonly object _enableLock = new object();
 
+        // True once Enabled is raised and false once Disabled is, so a device whose parts already
+        // raised it while enabling or disabling (a Double, from its gauges) does not raise it again.
+        private bool? _raisedState;
+
         protected Device()
             : this(null)
         {
@@ -44,10 +48,28 @@ namespace ELBELIA.Devices
 
         public bool IsDisposed { get; private set; }
 
-        /// <summary>Marks the device enabled or disabled without enabling or disabling it.</summary>
+        /// <summary>
+        /// Marks the device enabled or disabled without connecting or disconnecting it, as a
+        /// Double does its gauges: on a change it ends as an enable or a disable ends, with
+        /// <see cref="OnEnabled"/> and Enabled, or with Disabled.
+        /// </summary>
         protected internal void SetIsEnabled(bool isEnabled)
         {
+            if (IsEnabled == isEnabled)
+            {
+                return;
+            }
+
             IsEnabled = isEnabled;
+            if (isEnabled)
+            {
+                OnEnabled();
+                RaiseDeviceEnabled(new EnabledEventArgs(this, false));
+            }
+            else
+            {
+                RaiseDeviceDisabled(new DisabledEventArgs(this, null, false, true));
+            }
         }
 
         protected override DevicePropertyGrouping DefaultGrouping => new DevicePropertyGrouping(Name ?? GetType().Name, Name ?? GetType().Name) { CategoryDisplayName = DisplayName, GroupDisplayName = DisplayName };
@@ -94,6 +116,7 @@ namespace ELBELIA.Devices
                     throw new DeviceEnableException(Properties.Resource.UserAbortedConnection);
                 }
 
+                _raisedState = null;
                 try
                 {
                     if (!EnableDevice())
@@ -120,7 +143,10 @@ namespace ELBELIA.Devices
                 }
             }
 
-            RaiseDeviceEnabled(new EnabledEventArgs(this, false));
+            if (_raisedState != true)
+            {
+                RaiseDeviceEnabled(new EnabledEventArgs(this, false));
+            }
         }
 
         /// <summary>Runs after <see cref="EnableDevice"/> succeeded, before Enabled is raised.</summary>
@@ -169,11 +195,15 @@ namespace ELBELIA.Devices
                     }
                 }
 
+                _raisedState = null;
                 DisableDevice();
                 IsEnabled = false;
             }
 
-            RaiseDeviceDisabled(new DisabledEventArgs(this, null, false, true));
+            if (_raisedState != false)
+            {
+                RaiseDeviceDisabled(new DisabledEventArgs(this, null, false, true));
+            }
         }
 
         public virtual PlotValue GetPlotValue(IDataSourceProperty dataSource, int observer, int completedCycles, int range, int row)
@@ -188,11 +218,13 @@ namespace ELBELIA.Devices
 
         protected internal virtual void RaiseDeviceEnabled(EnabledEventArgs args)
         {
+            _raisedState = true;
             Enabled?.Invoke(this, args);
         }
 
         protected internal virtual void RaiseDeviceDisabled(DisabledEventArgs args)
         {
+            _raisedState = false;
             Disabled?.Invoke(this, args);
         }
 

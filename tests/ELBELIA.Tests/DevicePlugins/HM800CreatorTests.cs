@@ -8,6 +8,7 @@ using ELBELIA.Devices.Scripting;
 using ELBELIA.Plugins;
 using Mvvm.Overlay.Notification;
 using Xunit;
+using AltaResource = ELBELIA.Alta.Properties.Resource;
 
 namespace ELBELIA.Tests.DevicePlugins;
 
@@ -46,7 +47,14 @@ public sealed class HM800CreatorTests
                 lock (warnings) warnings.Add(e.Notification.Message);
             e.Notification.Dismiss();
         };
+        // An H2 whose DSP reads as not aligned toasts.
+        EventHandler<NotificationEventArgs<ToastNotification>> toast = (s, e) =>
+        {
+            if (e.Notification.Message == AltaResource.HM800SettingsManager_ValidateTiltCalibrations_Connected_DSP_Module_contains_default_alignment_coefficients_)
+                lock (warnings) warnings.Add(e.Notification.Message);
+        };
         NotificationHub.UserNotificationRequest += dismiss;
+        NotificationHub.ToastNotificationRequest += toast;
         PlotCollector device = null;
         try
         {
@@ -61,8 +69,11 @@ public sealed class HM800CreatorTests
             }
             else if (creatorType != typeof(DemoCreator))
                 device.EnableEmulator = true;
+            var enabledEvents = 0;
+            device.Enabled += (s, e) => Interlocked.Increment(ref enabledEvents);
             Assert.True(device.Enable().Wait(30000), "not enabled");
             Assert.True(device.IsEnabled);
+            Assert.Equal(1, enabledEvents);
 
             var completed = new BlockingCollection<int>();
             device.PlotCompleted += (s, e) => completed.Add(e.Observer);
@@ -91,11 +102,38 @@ public sealed class HM800CreatorTests
             // The plot's weight, as the program's plot data manager reads it.
             var weights = ((IGrainMeasurer)device).GrainMeasurementAggregator;
             Assert.All(sides, side => Assert.True(weights.GetTotalWeight(side)?.Data > 0, $"no weight on side {side}"));
+
+            // An H2's first enable on its aligned DSP backs the alignment up under its analog module's serial.
+            Assert.Empty(warnings);
+            var gauges = device is DoubleGrainGage both ? new object[] { both.LeftGrainGage, both.RightGrainGage } : new object[] { device };
+            Assert.Equal(
+                gauges.OfType<H2LegacyDevice>().Select(h2 => $"dspAlignmentSetting_{h2.AnalogModule.SerialNumber.Trim()}.xml"),
+                Directory.GetFiles(folder.Root, "dspAlignmentSetting_*", SearchOption.AllDirectories).Select(Path.GetFileName));
         }
         finally
         {
             NotificationHub.UserNotificationRequest -= dismiss;
+            NotificationHub.ToastNotificationRequest -= toast;
             device?.Disable(false).Wait(5000);
+            creator.DestroyPlugin();
+        }
+    }
+
+    [Fact]
+    public void The_Triple_H2_has_the_strip_script_its_level_trip_queues_on_both_observers()
+    {
+        using var folder = new PluginFolder(nameof(TripleH2DeviceCreator),
+            ("010_ELBELIADevicesHM800/Scripts", "Scripts"), ("010_ELBELIADevicesHM800/Settings", "Settings"));
+        var creator = new TripleH2DeviceCreator();
+        try
+        {
+            var triple = (TripleH2)creator.CreatePlugin(folder.Configuration);
+
+            Assert.True(triple.ScriptRunner.HasCycleScript(CycleScriptType.StripVerification, 1));
+            Assert.True(triple.ScriptRunner.HasCycleScript(CycleScriptType.StripVerification, 2));
+        }
+        finally
+        {
             creator.DestroyPlugin();
         }
     }

@@ -136,6 +136,16 @@ namespace ELBELIA.Tests.Devices.HM800
         }
 
         [Fact]
+        public void EveryStringTheResourceClassAsksForIsInItsResx()
+        {
+            var missing = typeof(ELBELIA.Devices.HM800.Properties.Resources).GetProperties()
+                .Where(property => property.PropertyType == typeof(string) && property.GetValue(null) == null)
+                .Select(property => property.Name);
+
+            Assert.Empty(missing);
+        }
+
+        [Fact]
         public void DspFirmwareVersionAndTestWeightReadsCompleteWithTheEmulatedValues()
         {
             var dsp = (DspModule)new CanH2ModuleBuilder(_can, new TraceDeviceLogger("HM800")).BuildAnalogModule();
