@@ -62,7 +62,7 @@ namespace ELBELIA.Tests.Devices.HM800
         public void EnableOpensTheEmulatorWithTheGaugesModules()
         {
             Assert.True(_can.IsEnabled);
-            Assert.Equal(new byte[] { 0x20, 0x30, 0x31, 0x40 }, _can.ConnectedModules.ToArray());
+            Assert.Equal(new byte[] { 0x20, 0x30, 0x31, 0x40, 0x50, 0x51 }, _can.ConnectedModules.ToArray());
         }
 
         [Fact]
