@@ -895,7 +895,7 @@ namespace ELBELIA.Devices.HM800.Modules
 
         void WhenCommandCompletes(object sender, ELBELIA.Devices.Commands.CommandEventArgs<int> e)
         {
-            if (e.CommandKey == (int)ELBELIA.Devices.HM800.Commands.DspCommand.WriteTestWeightSettings)
+            if (e.CommandKey == (int)ELBELIA.Devices.HM800.Commands.DspCommand.CalibrateTestWeight)
             {
                 // A completed settings write ends the calibration sequence.
                 _currentStep = null;
@@ -904,7 +904,7 @@ namespace ELBELIA.Devices.HM800.Modules
 
         void WhenCommandFails(object sender, ELBELIA.Devices.Commands.CommandFailedEventArgs<int> e)
         {
-            if (e.CommandKey == (int)ELBELIA.Devices.HM800.Commands.DspCommand.WriteTestWeightSettings)
+            if (e.CommandKey == (int)ELBELIA.Devices.HM800.Commands.DspCommand.CalibrateTestWeight)
             {
                 // A failed settings write also ends the sequence, so the operator can start over.
                 _currentStep = null;
