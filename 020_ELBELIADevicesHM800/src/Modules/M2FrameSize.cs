@@ -897,7 +897,7 @@ namespace ELBELIA.Devices.HM800.Modules
         {
             if (e.CommandKey == (int)ELBELIA.Devices.HM800.Commands.DspCommand.CalibrateTestWeight)
             {
-                // A completed settings write ends the calibration sequence.
+                // A completed calibration step ends the step, so the next may be asked.
                 _currentStep = null;
             }
         }
@@ -906,7 +906,7 @@ namespace ELBELIA.Devices.HM800.Modules
         {
             if (e.CommandKey == (int)ELBELIA.Devices.HM800.Commands.DspCommand.CalibrateTestWeight)
             {
-                // A failed settings write also ends the sequence, so the operator can start over.
+                // A failed step also ends it, so the operator can start over.
                 _currentStep = null;
             }
         }
