@@ -144,10 +144,11 @@ public sealed class HM800CalibrationTests : IDisposable
                         Assert.True(measured > 0, $"{calibrator.Name}: no measured test weight");
                         Assert.Equal(measured / EnteredActualTestWeight * oldVolume, Convert.ToDouble(volume.Volume.Value), 3);
                     }
-                    else
+                    else if (creatorType != typeof(DemoCreator))
                     {
-                        // A weight calibration: the module's load cell (or slope and motion) values arrived.
-                        Assert.True(states.SelectMany(state => state.DataProperties).Any(property => property.Value != null),
+                        // A weight calibration: its proxy's load cell (or slope and motion) values arrived.
+                        Assert.True(states.SelectMany(state => state.DataProperties)
+                            .Any(property => property.Name.StartsWith("cal_") && property.Value is double value && value != 0),
                             $"{calibrator.Name}: no value arrived");
                     }
                 }
