@@ -1918,6 +1918,24 @@ namespace ELBELIA.Devices.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Cal move calibration weight third side.
+        /// </summary>
+        public static string Cal_MoveCalibrationWeightThirdSide {
+            get {
+                return ResourceManager.GetString("Cal_MoveCalibrationWeightThirdSide", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Cal place calibration weight on pan.
+        /// </summary>
+        public static string Cal_PlaceCalibrationWeightOnPan {
+            get {
+                return ResourceManager.GetString("Cal_PlaceCalibrationWeightOnPan", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Cal remove calibration weight.
         /// </summary>
         public static string Cal_RemoveCalibrationWeight {
@@ -1968,6 +1986,15 @@ namespace ELBELIA.Devices.Properties {
         public static string Cal_TestWeightCalibration {
             get {
                 return ResourceManager.GetString("Cal_TestWeightCalibration", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Cal test weight volume summary {0} {1} {2} {3}.
+        /// </summary>
+        public static string Cal_TestWeightVolumeSummary {
+            get {
+                return ResourceManager.GetString("Cal_TestWeightVolumeSummary", resourceCulture);
             }
         }
 

@@ -227,4 +227,36 @@ public sealed class HM800CalibrationTests : IDisposable
             ? new[] { ((IHM800Device)twoSides.Device.LeftGrainGage, (ICalibratorProvider)twoSides.LeftCalibrationProvider), (twoSides.Device.RightGrainGage, twoSides.RightCalibrationProvider) }
             : new[] { ((IHM800Device)device, (ICalibratorProvider)typeof(HM800DeviceCreatorBase)
                 .GetField("_calibratorProvider", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(creator)) };
+
+    [Fact]
+    public void A_step_the_emulator_refuses_ends_in_a_transition_with_the_error_message()
+    {
+        var creator = new SingleHCGGDeviceCreator();
+        using var folder = InstalledPlugin(creator.GetType());
+        // The installed rules answer the empty-bucket step aborted (8), error 4: the load cells did not stabilize.
+        var rules = Path.Combine(folder.Root, "Devices", "Plugins", creator.GetType().Name, "Settings", "Emulator.xml");
+        var text = File.ReadAllText(rules);
+        Assert.Contains("<Reply>F30001</Reply>", text);
+        File.WriteAllText(rules, text.Replace("<Reply>F30001</Reply>", "<Reply>F3000804</Reply>"));
+        PlotCollector device = null;
+        try
+        {
+            device = Enabled(creator, folder);
+            var calibrator = Providers(creator, device).Single().Provider.Calibrators
+                .Single(offered => offered.Name == CalibrationConfigurations.HiCapWeightCalibration.Item3);
+            var emptyBucket = calibrator.StartCalibration().Transition().NextState;
+
+            var transition = emptyBucket.Transition();
+
+            Assert.Null(transition.NextState);
+            Assert.Equal(ELBELIA.Devices.Properties.Resource.WeightCalibrator_GetExceptionForErrorCode_The_load_cells_did_not_stabilize_, transition.ErrorMessage);
+            calibrator.CancelCalibration();
+        }
+        finally
+        {
+            device?.Disable(false).Wait(5000);
+            creator.DestroyPlugin();
+            EmulatedCanPort.EmulatorFilePath = null;
+        }
+    }
 }
