@@ -1,13 +1,16 @@
 # Bucket weight calibration of the gauge's analog module, three load cells: the calibration weight
 # the user enters (or keeps) is stored to the module, then the module calibrates the empty bucket
 # and the weight on the first, second and third side; completing the calibration stores the
-# weight settings.
+# weight settings. H2WeightCalibrator.py and WeighPanCalibrator.py import it, with their own sides
+# and load cells, and hand it their device.
 import clr
 clr.AddReference("ELBELIA.Devices")
 clr.AddReference("ELBELIA.Devices.HM800")
 import System
+from ELBELIA.Devices.Calibration import CalibrationState, CalibrationStateTransition
 from ELBELIA.Devices.Commands import CommandHandler
 from ELBELIA.Devices.Properties import Resource
+from ELBELIA.Devices.HM800.Modules import AnalogModule
 from ELBELIA.Devices.HM800.Python import HM800CalibrationModule
 
 
@@ -52,21 +55,26 @@ class RemoveWeightState(CalibrationState):
 
 class WeightCalibrator(object):
     TareOnCompletion = True
+    load_cell_count = 3
+
+    def sides(self):
+        return [
+            (Resource.CAL_H2PlaceCalibrationWeightOneSide, Resource.Cal_GenericTransitionMessage, self.proxy.calibrate_first),
+            (Resource.CAL_H2MoveCalibrationWeightOtherSide, Resource.Cal_GenericTransitionMessage, self.proxy.calibrate_second),
+            (Resource.Cal_MoveCalibrationWeightThirdSide, Resource.Cal_GenericTransitionMessage, self.proxy.calibrate_third),
+        ]
 
     def StartCalibration(self):
         self.module = device.AnalogModule
         self.proxy = HM800CalibrationModule.AnalogWeightCalibrationProxy(self.module)
         # Whether a step was sent, so that a cancel aborts the module's calibration.
         self.running = False
-        self.load_cells = [self.proxy.load_cell_1_property, self.proxy.load_cell_2_property, self.proxy.load_cell_3_property]
+        self.load_cells = [self.proxy.load_cell_1_property, self.proxy.load_cell_2_property, self.proxy.load_cell_3_property][:self.load_cell_count]
         self.steps = [
             (Resource.Cal_EnsureLevelGrainGage + System.Environment.NewLine * 2 + Resource.Cal_EnterCalibrationWeight,
              Resource.Cal_BucketSettingWeight, self.store_calibration_weight),
             (Resource.CAL_H2RemoveWeightFromBucket, Resource.Cal_EmptyBucketTransitionMessage, self.proxy.calibrate_empty),
-            (Resource.CAL_H2PlaceCalibrationWeightOneSide, Resource.Cal_GenericTransitionMessage, self.proxy.calibrate_first),
-            (Resource.CAL_H2MoveCalibrationWeightOtherSide, Resource.Cal_GenericTransitionMessage, self.proxy.calibrate_second),
-            (Resource.Cal_MoveCalibrationWeightThirdSide, Resource.Cal_GenericTransitionMessage, self.proxy.calibrate_third),
-        ]
+        ] + self.sides()
         return WeightState(self, 0)
 
     def store_calibration_weight(self):
