@@ -35,7 +35,7 @@ class SampleState(CalibrationState):
 class SummaryState(CalibrationState):
     def __init__(self, previous):
         volume = device.BDSModule.GetProperty(BDSModule.CupVolumePropertyName)
-        self.Message = Resource.Cal_BDSWeightSummary.format(
+        self.Message = Resource.Cal_TestWeightVolumeSummary.format(
             volume.DisplayName,
             volume.GetConvertedValueAsStringInDisplayUnits(previous),
             volume.GetConvertedValueAsStringInDisplayUnits(volume.Value),

@@ -40,7 +40,7 @@ class SampleState(CalibrationState):
 class VolumeState(CalibrationState):
     def __init__(self, old):
         volume = device.DspModule.GetProperty(DspModule.TestWeightCupVolumePropertyName)
-        self.Message = Resource.Cal_BDSWeightSummary.format(volume.DisplayName,
+        self.Message = Resource.Cal_TestWeightVolumeSummary.format(volume.DisplayName,
                                                             DevicePropertyFormatter.GetConvertedValueAsStringInDisplayUnits(volume, old),
                                                             volume.DisplayValue,
                                                             volume.DevicePropertyUnits.ConvertToDisplayUnitsShort())

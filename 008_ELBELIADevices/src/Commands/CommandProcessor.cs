@@ -205,13 +205,17 @@ namespace ELBELIA.Devices.Commands
                 failure.CanAbort = failure.CanRetry = !WasCommandExecutedInDiagnosticMode(key);
             }
 
+            // CommandCompleted is raised before the results complete, so what its handlers keep (a
+            // calibrator's current step) is current when a waiter moves on; a failure's waiters
+            // wait for its decision, taken after CommandFailed.
+            if (failure == null)
+                RaiseCommandCompleted(new CompletedCommandEventArgs<int>(key, results.Cast<IDeviceCommandResult>().ToList()));
+
             foreach (var result in results)
                 result.Complete(exception, completedSynchronously);
 
             if (failure != null)
                 RaiseCommandFailedAndDecide(failure);
-            else
-                RaiseCommandCompleted(new CompletedCommandEventArgs<int>(key, results.Cast<IDeviceCommandResult>().ToList()));
 
             var last = results.LastOrDefault();
             if (callbacks != null)

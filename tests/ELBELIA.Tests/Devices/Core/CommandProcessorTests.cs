@@ -16,7 +16,9 @@ namespace ELBELIA.Tests.Devices.Core
             var processor = CreateProcessor();
             IDeviceCommandResult called = null;
             CompletedCommandEventArgs<int> completed = null;
-            processor.CommandCompleted += (s, e) => completed = e;
+            // Its handlers run before a waiter on the result moves on.
+            var completeWhenRaised = true;
+            processor.CommandCompleted += (s, e) => { completed = e; completeWhenRaised = e.Results.Any(r => r.IsComplete); };
 
             var result = processor.ExecuteCommand(() => CommandExecutionState.Success, Key, r => called = r);
             var joined = processor.ExecuteCommand(() => throw new InvalidOperationException("not run again"), Key);
@@ -29,6 +31,7 @@ namespace ELBELIA.Tests.Devices.Core
             Assert.True(joined.CompletedSuccessfully);
             Assert.NotNull(called);
             Assert.Equal(Key, completed.CommandKey);
+            Assert.False(completeWhenRaised);
             Assert.Equal(CommandHandlerWaitResult.Success, CommandHandler.WaitOnResult(result, true, 100));
             Assert.False(processor.HasKey(Key));
         }
