@@ -3,9 +3,9 @@
 # measured / actual * volume, stored to the module.
 import clr
 clr.AddReference("ELBELIA.Devices.HM800")
-from System import Exception as DeviceError
+import System
 from ELBELIA.Devices.Commands import CommandHandler
-from ELBELIA.Devices.DeviceProperties import DeviceProperty, DecimalPropertyValueValidator, DevicePropertyFormatter, GrainGageDataUnits
+from ELBELIA.Devices.DeviceProperties import DeviceProperty, DevicePropertyFormatter, GrainGageDataUnits
 from ELBELIA.Devices.Properties import Resource
 from ELBELIA.Devices.HM800.Python import HM800CalibrationModule
 
@@ -15,11 +15,10 @@ class SampleState(CalibrationState):
         module = device.DspModule
         self.Message = Resource.CalibrationSampleState_CalibrationSampleState_Enter_the_known_test_weight_for_the_sample_
         self.TransitionMessage = Resource.Cal_GenericTransitionMessage
-        # It starts at the measured test weight: accepted as it is, the volume stays as it is.
-        self.actual = DeviceProperty("cal_actual_test_weight", Resource.TestWeight, None, None,
-                                     DecimalPropertyValueValidator(0, 1000, 2, MinimumIsInclusive=False),
+        self.actual = DeviceProperty("cal_actual_test_weight", Resource.TestWeight, None,
+                                     GrainGageDataUnits.TestWeightDataSourceValidator,
                                      GrainGageDataUnits.TestWeightDataSourceFormatter,
-                                     GrainGageDataUnits.TestWeightDataSourceUnits, module.TestWeight)
+                                     GrainGageDataUnits.TestWeightDataSourceUnits)
         self.SettingProperties.Add(self.actual)
         self.DataProperties.Add(module.GetProperty(DspModule.TestWeightPropertyName))
         self.DataProperties.Add(module.GetProperty(DspModule.TestWeightCupVolumePropertyName))
@@ -33,7 +32,7 @@ class SampleState(CalibrationState):
             module.TestWeightCupVolume = HM800CalibrationModule.calculate_cup_volume(self.actual.Value, module.TestWeight, old)
             CommandHandler.ProcessResult(module.StoreTestWeightSettings(), False, 5000)
             return CalibrationStateTransition(VolumeState(old))
-        except DeviceError as e:
+        except System.Exception as e:
             return CalibrationStateTransition(e.Message, e)
 
 

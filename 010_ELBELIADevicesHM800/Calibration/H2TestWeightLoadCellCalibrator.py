@@ -3,7 +3,7 @@
 # settings and the module reads back the load cell coefficient the gauge worked out.
 import clr
 clr.AddReference("ELBELIA.Devices.HM800")
-from System import Environment, Exception as DeviceError
+import System
 from ELBELIA.Devices.Commands import CommandHandler
 from ELBELIA.Devices.Properties import Resource
 from ELBELIA.Devices.HM800.Python import HM800CalibrationModule
@@ -12,7 +12,7 @@ from ELBELIA.Devices.HM800.Python import HM800CalibrationModule
 class EmptyCupState(CalibrationState):
     def __init__(self, calibrator):
         self.calibrator = calibrator
-        self.Message = (Environment.NewLine + Environment.NewLine).join(
+        self.Message = (System.Environment.NewLine * 2).join(
             [Resource.Cal_EnsureLevelGrainGage, Resource.CAL_H2RemoveWeightFromBucket, Resource.Cal_EnterCalibrationWeight])
         self.TransitionMessage = Resource.Cal_EmptyBucketTransitionMessage
         self.SettingProperties.Add(device.DspModule.GetProperty(DspModule.TestWeightCalibrationWeightPropertyName))
@@ -26,7 +26,7 @@ class EmptyCupState(CalibrationState):
             self.calibrator.running = True
             self.calibrator.proxy.calibrate_empty()
             return CalibrationStateTransition(WeightedCupState(self.calibrator))
-        except DeviceError as e:
+        except System.Exception as e:
             return CalibrationStateTransition(e.Message, e)
 
 
@@ -44,7 +44,7 @@ class WeightedCupState(CalibrationState):
         try:
             self.calibrator.proxy.calibrate_weighted()
             return CalibrationStateTransition(RemoveWeightState(self.calibrator))
-        except DeviceError as e:
+        except System.Exception as e:
             return CalibrationStateTransition(e.Message, e)
 
 
