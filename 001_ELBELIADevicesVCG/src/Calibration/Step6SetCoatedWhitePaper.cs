@@ -53,11 +53,11 @@ namespace ELBELIA.Devices.VCG.Calibration
         {
             _timeout.Start(3000);
             var setStep5 = H3.Commands.Calibration.SelfTestStage.SetValue(Devices.Commands.Scio.Calibration.SelfTestStep5);
-            // _commandCompleted is only set on success, so a failed stage command leaves the wait
-            // below blocked for good.
+            // _commandCompleted is only set on success, so the wait below also ends when the
+            // timeout (or a result) sets _waitForResult.
             setStep5.CommandSucceeded(args => _commandCompleted.Set());
 
-            _commandCompleted.WaitOne();
+            WaitHandle.WaitAny(new WaitHandle[] { _commandCompleted, _waitForResult });
 
             if (!setStep5.CompletedSuccessfully)
             {
