@@ -59,6 +59,8 @@ namespace ELBELIA.Devices.VCG.Calibration
 
         private void FinalizeValidation()
         {
+            _timeout.TimeoutOccurred -= OnTimeout;
+            H3.Commands.Calibration.SelfTestValidate.ValueChanged -= Validate_ValueChangedResult;
             _waitForResult.Set();
         }
 
