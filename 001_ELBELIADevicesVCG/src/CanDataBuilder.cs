@@ -100,7 +100,7 @@ namespace ELBELIA.Devices.VCG
         public CanDataBuilder Pad(int count)
         {
             // A count of zero or less gives an empty range and adds nothing.
-            return Enumerable.Range(0, count).Aggregate(this, (t, i) => t.AddByte(0));
+            return Enumerable.Range(0, Math.Max(0, count)).Aggregate(this, (t, i) => t.AddByte(0));
         }
 
         /// <summary>
