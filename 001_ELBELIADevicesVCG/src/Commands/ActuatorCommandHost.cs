@@ -114,9 +114,9 @@ namespace ELBELIA.Devices.VCG.Commands
         /// </returns>
         public IEnumerator<IVCGActuator> GetEnumerator()
             {
-            // Enumeration filters _commands for connected actuators each time it is called. Count
-            // and the indexer instead read the GateActuators snapshot from the last rebuild.
-            return _commands.Where (a => a.IsConnected).Cast<IVCGActuator>().GetEnumerator();
+            // Enumeration, Count and the indexer all read the GateActuators snapshot from the
+            // last rebuild.
+            return GateActuators.Cast<IVCGActuator>().GetEnumerator();
             }
         /// <summary>
         /// Returns an enumerator that iterates through a collection.
