@@ -339,6 +339,7 @@ namespace ELBELIA.Devices.VCG.Commands
         {
             OpenPending = false;
             ClosePending = false;
+            CyclePending = false;
         }
 
         public int ModuleNumber { get; }
