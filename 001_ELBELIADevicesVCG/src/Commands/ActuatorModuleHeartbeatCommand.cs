@@ -67,7 +67,7 @@ namespace ELBELIA.Devices.VCG.Commands
       // The timer fires every 800 ms while no heartbeat arrives, so UpdateModuleState keeps
       // re-evaluating the silence between replies.
       _heartbeatTimeoutTimer = new Timer { AutoReset = true, Interval = MinHeartbeatTimeout };
-      _heartbeatTimeoutTimer.Elapsed += (_, _) => UpdateModuleState();
+      _heartbeatTimeoutTimer.Elapsed += (_, _) => { lock (_lock) { UpdateModuleState(); } };
     }
     #region Properties
     public override DateTime LastHeartBeat => LastHeartbeatProperty.Value;
