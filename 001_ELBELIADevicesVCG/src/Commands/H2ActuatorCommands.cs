@@ -13,7 +13,7 @@ namespace ELBELIA.Devices.VCG.Commands
         }
 
         /// <summary>
-        /// Only the roles listed count as essential; Aux, Other, Undefined and Right2Hopper return
+        /// Only the roles listed count as essential; Aux, Other and Undefined return
         /// true.
         /// </summary>
         protected override bool IsNonEssentialRole()
@@ -22,7 +22,7 @@ namespace ELBELIA.Devices.VCG.Commands
             if ((role == ActuatorRole.Isolation || role == ActuatorRole.TopGate ||
                  role == ActuatorRole.BottomGate || role == ActuatorRole.Separator || role == ActuatorRole.Evacuation ||
                  role == ActuatorRole.Diverter || role == ActuatorRole.LeftHopper || role == ActuatorRole.RightHopper ||
-                 role == ActuatorRole.RightHopper1))
+                 role == ActuatorRole.RightHopper1 || role == ActuatorRole.Right2Hopper))
             {
                 return false;
             }
