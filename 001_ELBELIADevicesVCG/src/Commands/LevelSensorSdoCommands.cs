@@ -301,11 +301,11 @@ namespace ELBELIA.Devices.VCG.Commands
                     LevelTripSource.AsSetting(ReservedPropertyGroupings.LevelSensorGrouping);
                     goto case GrainGageType.Single;
 
-                // Triple adds the right 2 tare, then falls through Twin. Right2LevelThreshold is
-                // never re-added here, so it stays unregistered for every type.
+                // Triple adds the right 2 tare and threshold, then falls through Twin.
                 case GrainGageType.Triple:
                     Right2LevelDetectTare.AsDiagnostic(ReservedPropertyGroupings.LevelCategory);
                     Right2LevelDetectTare.AsInfo(ReservedPropertyGroupings.SensorInfo);
+                    Right2LevelThreshold.AsSetting(ReservedPropertyGroupings.LevelSensorGrouping);
                     goto case GrainGageType.Twin;
 
                 // ELWS drops the clear delay as well as the overflow sensor.
