@@ -324,11 +324,12 @@ namespace ELBELIA.Devices.VCG.Commands
             foreach (var (constituent, index2) in constituents)
             {
                 commandResult = StoreConstituentOffset(index2, constituent, ConstituentOffsets[constituent]);
-                // A failure here records the error but does not stop the loop, so the remaining
-                // slots are still written.
+                // A failure here records the error and stops the store, so the remaining
+                // slots are not written.
                 if (!commandResult.CompletedSuccessfully)
                 {
                     mainResult.Complete(new DeviceCommandException("Failed to store constituent offset.", commandResult.Exception));
+                    return;
                 }
             }
 
@@ -340,6 +341,7 @@ namespace ELBELIA.Devices.VCG.Commands
                 if (!commandResult.CompletedSuccessfully)
                 {
                     mainResult.Complete(new DeviceCommandException("Failed to store constituent offset.", commandResult.Exception));
+                    return;
                 }
             }
 
@@ -804,7 +806,7 @@ namespace ELBELIA.Devices.VCG.Commands
         /// </summary>
         private async void InvalidateCurveCommandCompletion()
         {
-            if (CalibrationName != null
+            if (CurveNamePart1 != null
                 && _moisturePoints.Count > 1            // we need all moisture/voltage pairs
                 && IsPending)
             {
