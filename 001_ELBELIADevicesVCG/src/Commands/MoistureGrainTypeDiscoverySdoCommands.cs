@@ -188,17 +188,21 @@ namespace ELBELIA.Devices.VCG.Commands
 					{
 						var morePartsRemain = true;
 						// Name parts are read one at a time and each read waits until
-						// ParseNamePart signals whether another part follows. A grain's name stops
-						// at the first part ending in NUL, or after part 4 (field 5), so grain 2
-						// may use 0x22 and 0x23 only.
+						// ParseNamePart signals whether another part follows, or the read fails. A
+						// grain's name stops at the first part ending in NUL, or after part 4 (field
+						// 5), so grain 2 may use 0x22 and 0x23 only. Any reply completes every pending
+						// read, so a read that succeeded still waits for its own part.
 						for (byte j = 2; j <= 5 && morePartsRemain; j++)
 						{
 							_queryNextNamePartEvent = new TaskCompletionSource<bool>();
 
 							byte subIndex = j;
 							subIndex |= (byte)(i << 4);
-							results.Add(Read(subIndex));
-							morePartsRemain = await _queryNextNamePartEvent.Task;
+							var nameEvent = _queryNextNamePartEvent;
+							var readResult = Read(subIndex);
+							results.Add(readResult);
+							await Task.WhenAny(nameEvent.Task, readResult.AsTask());
+							morePartsRemain = readResult.Exception == null && await nameEvent.Task;
 						}
 					}
 
