@@ -25,10 +25,9 @@ namespace ELBELIA.Devices.VCG.Commands
             var levelTareWarning = data.Data[5].IsBitSet(3);
             var syncValue = data.Data.ToUInt16(6, Endianness.Little);
 
-            // This compares the unsigned byte, so it is true both for raw 125 to 127 and for every
-            // negative value.
-            var moistureThresholdExceeded = data.Data[3] >= 125; // 0xFD (-3) / 10 = -0.3
-            var testWeightThresholdExceeded = data.Data[4] >= 125; // 0xFD (-3) / 10 = -0.3
+            // This compares the signed byte, so it is true only for raw 125 to 127.
+            var moistureThresholdExceeded = (sbyte) data.Data[3] >= 125; // 0xFD (-3) / 10 = -0.3
+            var testWeightThresholdExceeded = (sbyte) data.Data[4] >= 125; // 0xFD (-3) / 10 = -0.3
 
             SyncValue = syncValue;
             var observer = GetObserver(data);
