@@ -228,7 +228,10 @@ namespace ELBELIA.Devices.VCG.Commands
                 return;
 
             if (Pending.Count == 0)
+            {
+                _lastHaltedActuator = H2.VcgCommands.H2StateInfo.HaltedActuator;
                 return;
+            }
 
             var ourStatus = H2.VcgCommands.H2StateInfo;
             var complete = false;
@@ -485,7 +488,10 @@ namespace ELBELIA.Devices.VCG.Commands
                 default:
                     throw new ArgumentOutOfRangeException();
             }
-            _pending.Remove(pending);
+            lock (Pending)
+            {
+                _pending.Remove(pending);
+            }
         }
 
 
@@ -841,8 +847,8 @@ namespace ELBELIA.Devices.VCG.Commands
                         throw new ArgumentOutOfRangeException("command", command, null);
                 }
 
-                AddPending(command);
             }
+            AddPending(command);
             return Send(false, CanCommandType.Auto, SendData, timeout);
         }
 
