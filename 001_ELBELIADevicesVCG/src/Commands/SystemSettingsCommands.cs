@@ -141,6 +141,8 @@ namespace ELBELIA.Devices.VCG.Commands
                     }
 
                     CompleteCommand(false);
+                    result.Complete(false);
+                    result.ErrorDecisionPending = false;
                     return;
                 }
                 // Type changes use an 8000 ms write timeout because the module resets afterwards.
