@@ -91,13 +91,14 @@ namespace ELBELIA.Devices.VCG.Commands
 		{
 			_timeoutStart = DateTime.Now;
 			_remainingTimeout = Timeout = timeout;
+			// Stop disposes any earlier timer first, so only one watchdog is ever pending from
+			// Start.
+			Stop();
+			_isTimeoutHalted = false;
 			// A zero or negative timeout never arms a timer; it fires the event straight away, on
 			// the caller's thread.
 			if (timeout > 0)
 			{
-				// Stop disposes any earlier timer first, so only one watchdog is ever pending from
-				// Start.
-				Stop();
 				_watchdog = new Timer(OnTimeout, timeout, timeout, System.Threading.Timeout.Infinite);
 				IsRunning = true;
 			}
