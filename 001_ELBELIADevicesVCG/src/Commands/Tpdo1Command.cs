@@ -791,10 +791,17 @@ namespace ELBELIA.Devices.VCG.Commands
             // NotifyErrorOccurred runs on the thread pool so that ProcessReply, the caller of this
             // async void method, is not blocked while the operator answers. The retry or ignore
             // action runs after that call returns, reading the choice the handler wrote into args.
-            await Task.Run(() =>
+            try
             {
-                H2.NotifyErrorOccurred(args);
-            });
+                await Task.Run(() =>
+                {
+                    H2.NotifyErrorOccurred(args);
+                });
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex.Message, ex);
+            }
             try
             {
                 if (args.Retry)
@@ -1482,7 +1489,6 @@ namespace ELBELIA.Devices.VCG.Commands
                 catch (Exception ex)
                 {
                     Logger.Error(ex.Message, ex);
-                    throw;
                 }
                 Logger.Debug($"{H2.Name} Notified {eventArgs.Type} {eventStart} on observer {eventArgs.Observer} after {stopwatch.ElapsedMilliseconds} ms");
                 lock (_eventQueue)
@@ -1623,9 +1629,9 @@ namespace ELBELIA.Devices.VCG.Commands
         {
             lock (Gate)
             {
-                // The in-progress check looks only at the left plot flag, even when isRight is
-                // true.
-                if (!IsPlotStarted && !FlushPending && !Flushing && !H2.IsFlush)
+                // The in-progress check looks at the left plot flag, and also at the right plot
+                // flag when isRight is true.
+                if (!IsPlotStarted && !(isRight && IsRightPlotStarted) && !FlushPending && !Flushing && !H2.IsFlush)
                 {
                     Logger.Warn(H2.Name + " Plot was not already started when it was requested to await completion");
                     return true;
