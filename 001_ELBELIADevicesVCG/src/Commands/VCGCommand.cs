@@ -318,11 +318,10 @@ namespace ELBELIA.Devices.VCG.Commands
 
             foreach(var result in pendingResults)
             {
-                // Returns at the first result that is already complete, so none of the results are
-                // disposed and FailSilently is not reset on that path.
+                // Skips a result that is already complete; the remaining results are still completed.
                 if(result.IsComplete) // Completed in CommandFailed override handler above
                 {
-                    return;
+                    continue;
                 }
 
                 if(ex != null)
