@@ -76,13 +76,20 @@ namespace ELBELIA.Devices.VCG.Commands
         }
 
         /// <summary>
-        /// The async void handler lets the port event return at once, but any exception from
-        /// ProcessCanError is raised on the thread pool and is not observed here.
+        /// The async void handler lets the port event return at once; any exception from
+        /// ProcessCanError is caught and logged here.
         /// </summary>
         private async void OnCanErrorReceived(object sender, CanErrorReceivedEventArgs e)
         {
             Logger.WarnFormatted("Received a CAN error {0}", e.Error);
-            await Task.Run(() => Parent.ProcessCanError(e));
+            try
+            {
+                await Task.Run(() => Parent.ProcessCanError(e));
+            }
+            catch(Exception ex)
+            {
+                Logger.Error(ex.Message, ex);
+            }
         }
 
         protected internal void RegisterCommandHandler(VCGCommand handler)
