@@ -425,9 +425,8 @@ namespace ELBELIA.Devices.VCG.Commands
                     State = ModuleState.Failed;
                     Logger.Error($"Timeout awaiting module {Address:X2} to acknowledge firmware frame");
                 }
-                // This runs even after a timeout set Failed, so a module that times out on its
-                // last frame is reported Complete.
-                if (Frames.Count == 0)
+                // Only an acknowledged last frame marks the module Complete.
+                if (Frames.Count == 0 && State == ModuleState.Ok)
                 {
                     State = ModuleState.Complete;
                 }
