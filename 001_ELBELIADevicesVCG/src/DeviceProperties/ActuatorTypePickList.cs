@@ -12,9 +12,12 @@ namespace ELBELIA.Devices.VCG.DeviceProperties
     {
         private ActuatorType[] _supportedTypes;
 
+        private readonly ActuatorType[] _givenTypes;
+
         public ActuatorTypePickList(params ActuatorType[] supportedTypes)
         {
             _supportedTypes = supportedTypes;
+            _givenTypes = supportedTypes;
         }
 
         public ActuatorTypePickList(bool isUnipolar)
@@ -24,7 +27,7 @@ namespace ELBELIA.Devices.VCG.DeviceProperties
         }
 
         /// <summary>
-        /// Called with false, this keeps the current list rather than clearing it.
+        /// Called with false, this restores the list given to the constructor, or no restriction if none was given.
         /// </summary>
         public void InvalidateSupportedTypes(bool isUnipolar)
         {
@@ -36,6 +39,10 @@ namespace ELBELIA.Devices.VCG.DeviceProperties
                     ActuatorType.None,
                     ActuatorType.Dual
                 };
+            }
+            else
+            {
+                _supportedTypes = _givenTypes;
             }
         }
 
