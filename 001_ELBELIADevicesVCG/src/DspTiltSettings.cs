@@ -432,9 +432,9 @@ namespace ELBELIA.Devices.VCG
                 ModuleBy = local.Get<double>(dspTiltModule, nameof(ModuleBy), floatFormatter),
                 ModuleBz = local.Get<double>(dspTiltModule, nameof(ModuleBz), floatFormatter),
 
-                ModuleCz = local.Get<double>(dspTiltModule, nameof(ModuleCx), floatFormatter), 
+                ModuleCx = local.Get<double>(dspTiltModule, nameof(ModuleCx), floatFormatter), 
                 ModuleCy = local.Get<double>(dspTiltModule, nameof(ModuleCy), floatFormatter),
-                ModuleCx = local.Get<double>(dspTiltModule, nameof(ModuleCz), floatFormatter),
+                ModuleCz = local.Get<double>(dspTiltModule, nameof(ModuleCz), floatFormatter),
 
                 ModuleDx = local.Get<double>(dspTiltModule, nameof(ModuleDx), floatFormatter),
                 ModuleDy = local.Get<double>(dspTiltModule, nameof(ModuleDy), floatFormatter),
