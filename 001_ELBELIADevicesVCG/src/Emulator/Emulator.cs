@@ -126,13 +126,21 @@ namespace ELBELIA.Devices.VCG.Emulator
             if (PreprocessPacket(data))
                 return;
 
-            if (data.Receiver != 0 && _moduleDictionary.ContainsKey(data.Receiver))
+            IEmulatorModule receiver;
+            IEmulatorModule[] modules;
+            lock (_stateLock)
             {
-                _moduleDictionary[data.Receiver].ProcessPacket(data);
+                _moduleDictionary.TryGetValue(data.Receiver, out receiver);
+                modules = _moduleDictionary.Values.ToArray();
+            }
+
+            if (data.Receiver != 0 && receiver != null)
+            {
+                receiver.ProcessPacket(data);
             }
             else if (data.Receiver == 0 || data.Receiver == 0xFF)
             {
-                foreach (var module in _moduleDictionary.Values)
+                foreach (var module in modules)
                 {
                     module.ProcessPacket(data);
                 }
@@ -177,9 +185,9 @@ namespace ELBELIA.Devices.VCG.Emulator
             {
                 if (IsOpen == true)
                     StorageManager.LoadModuleSettings(module);
-            }
 
-            _moduleDictionary.Add(module.Address, module);
+                _moduleDictionary.Add(module.Address, module);
+            }
         }
 
         private byte GetSequenceNumber()
