@@ -596,8 +596,8 @@ namespace ELBELIA.Devices.VCG.Emulator
                 var m2 = new Tuple<int, int>(0, subindex);
                 if (this.SdoProperties.ContainsKey(m2))
                 {
-                    // The wildcard path converts the payload to PropertyType instead of SdoType.
-                    this.SdoProperties[m2].Set(obj, deserializeProc(value, this.SdoProperties[m2].PropertyType));
+                    // The wildcard path also converts the payload to SdoType, the wire type.
+                    this.SdoProperties[m2].Set(obj, deserializeProc(value, this.SdoProperties[m2].SdoType));
 
                     return;
                 }
@@ -827,8 +827,8 @@ namespace ELBELIA.Devices.VCG.Emulator
             {
                 if (SdoType != null)
                 {
-                    // The conversion to the property type is done first, so the cast to float
-                    // below needs TProperty to be float whenever a multiplier is set.
+                    // The conversion to the property type is done first; the unscaling below
+                    // converts its result back to the property type.
                     value = Convert.ChangeType(value, typeof(TProperty));
                 }
 
@@ -836,7 +836,7 @@ namespace ELBELIA.Devices.VCG.Emulator
                 {
                     // Unscaling is the reverse of Get: 25 received with multiplier 10 is stored as
                     // 2.5.
-                    value = ((float)value) / Multiplier.Value;
+                    value = Convert.ChangeType(Convert.ToSingle(value) / Multiplier.Value, typeof(TProperty));
                 }
 
                 this._set((TParent)obj, (TProperty)value);
