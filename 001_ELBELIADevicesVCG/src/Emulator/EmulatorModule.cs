@@ -305,7 +305,7 @@ namespace ELBELIA.Devices.VCG.Emulator
             if (value is int || value is uint ||
                 value is short || value is ushort ||
                 value is byte)
-                return EndianAwareBitConverter.GetBytes(Convert.ToInt32(value), Endianness.LittleEndian);
+                return EndianAwareBitConverter.GetBytes(value is uint ? unchecked((int)(uint)value) : Convert.ToInt32(value), Endianness.LittleEndian);
             if (value is float)
                 return EndianAwareBitConverter.GetBytes((float)value, Endianness.LittleEndian);
             if (value is byte[])
@@ -569,7 +569,7 @@ namespace ELBELIA.Devices.VCG.Emulator
                     value = Convert.ChangeType(value, typeof(TProperty));
 
                 if (Multiplier != null)
-                    value = (float)value / Multiplier;
+                    value = Convert.ChangeType(Convert.ToSingle(value) / Multiplier, typeof(TProperty));
 
                 _set((TParent)obj, (TProperty)value);
             }
