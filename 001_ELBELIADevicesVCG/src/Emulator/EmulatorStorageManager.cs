@@ -194,7 +194,7 @@ namespace ELBELIA.Devices.VCG.Emulator
                     if (!propertyInfo.PropertyType.IsArray)
                     {
                         // Singular property
-                        if (!propertyInfo.PropertyType.IsClass)
+                        if (!propertyInfo.PropertyType.IsClass || propertyInfo.PropertyType == typeof(string))
                         {
                             var value = DeserializeValue(prop.InnerText, propertyInfo.PropertyType);
                             propertyInfo.SetValue(obj, value);
@@ -237,6 +237,9 @@ namespace ELBELIA.Devices.VCG.Emulator
 
         private object DeserializeValue(string value, Type type)
         {
+            if (type == typeof(string))
+                return value;
+
             if (type == typeof(char))
                 return (value.Length > 0) ? value[0] : ' ';
 
@@ -314,7 +317,7 @@ namespace ELBELIA.Devices.VCG.Emulator
                 var value = prop.GetValue(obj);
                 if (!prop.PropertyType.IsArray)
                 {
-                    if (!prop.PropertyType.IsClass)
+                    if (!prop.PropertyType.IsClass || prop.PropertyType == typeof(string))
                     {
                         var strValue = SerializeValue(value, prop.PropertyType);
                         propNode.InnerText = strValue;
@@ -349,6 +352,9 @@ namespace ELBELIA.Devices.VCG.Emulator
 
         private string SerializeValue(object value, Type type)
         {
+            if (type == typeof(string))
+                return (string)value;
+
             if (type == typeof(char))
                 return value.ToString();
 
