@@ -12,8 +12,9 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
     {
         /// <summary>
         /// Starts signaled, so waiters return at once even before the control thread runs. It is
-        /// set only while the loop rests in Open or Close waiting for a command. It is reset once a
-        /// command arrives, so it stays unsignaled through Opening and Closing.
+        /// set only while the loop rests in Open or Close waiting for a command. It is reset when Open
+        /// or Close is sent toward the other end, and again once a command arrives, so it stays
+        /// unsignaled through Opening and Closing.
         /// </summary>
         private readonly ManualResetEvent _actuationCompleteEvent = new ManualResetEvent(true);
 
@@ -87,6 +88,11 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
         /// </summary>
         public void Close()
         {
+            if (State != VCGActuatorState.Close)
+            {
+                _actuationCompleteEvent.Reset();
+            }
+
             CommandQueue.Send(ActuatorCommand.Close);
         }
 
@@ -107,6 +113,11 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
         /// </summary>
         public void Open()
         {
+            if (State != VCGActuatorState.Open)
+            {
+                _actuationCompleteEvent.Reset();
+            }
+
             CommandQueue.Send(ActuatorCommand.Open);
         }
 
