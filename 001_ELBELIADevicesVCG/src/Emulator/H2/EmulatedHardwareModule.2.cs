@@ -151,8 +151,8 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
                         infoData);
                     Parent.Send(infoResponsePacket);
                     break;
-                // The soft boot response is built the same way as the information response but is
-                // never passed to Parent.Send.
+                // The soft boot response is built the same way as the information response and is
+                // passed to Parent.Send.
                 case 11:
                     var softBootData = new byte[]
                     {
@@ -169,6 +169,7 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
                         Address,
                         data.Sender,
                         softBootData);
+                    Parent.Send(softBootResponsePacket);
                     break;
             }
         }
