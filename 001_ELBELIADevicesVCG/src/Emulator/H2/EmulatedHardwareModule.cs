@@ -88,6 +88,8 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
                     Address,
                     data.Sender,
                     parameters);
+
+                Parent.Send(response);
                 break;
             }
             }
