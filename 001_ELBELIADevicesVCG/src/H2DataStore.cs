@@ -185,11 +185,11 @@ namespace ELBELIA.Devices.VCG
                         return IsFlushData;
                     }
 
-                    // The name is the negated form, yet it returns MinimumWeightSatisfied without
-                    // inverting it.
+                    // The name is the negated form, so it returns MinimumWeightSatisfied inverted;
+                    // a flag that was never reported stays null.
                     if (property.Name.Equals("MinWeightNotSatisfied"))
                     {
-                        return MinimumWeightSatisfied;
+                        return !MinimumWeightSatisfied;
                     }
 
                     Logger.Debug(
