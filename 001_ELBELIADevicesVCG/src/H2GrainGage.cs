@@ -225,7 +225,7 @@ namespace ELBELIA.Devices.VCG
 			// run.
 			if (request.Wait(PlotCompleteWaitTimeout) != CommandHandlerWaitResult.Ran)
 			{
-				Logger.Error(request.Exception.Message, request.Exception);
+				Logger.Error(request.Exception?.Message ?? "Calibration cycle request did not run", request.Exception);
 				return;
 			}
 
