@@ -619,11 +619,11 @@ namespace ELBELIA.Devices.VCG
 
                         AddPlotData(property, plot, observer, aggregatedValue);
                     }
-                    else if (_subCycleData[observer].Count > 0)
+                    else if (_cycleData[observer].Count > 0)
                     {
                         // All cycles suppressed by min weight, record the unsuppressed value
-                        values = Enumerable.Range(1, _subCycleData[observer].Count)
-                            .Select(i => _subCycleData[observer].GetData(property, i))
+                        values = Enumerable.Range(1, _cycleData[observer].Count)
+                            .Select(i => _cycleData[observer].GetData(property, i))
                             .Where(v => v != null)
                             .ToArray();
 
@@ -632,7 +632,7 @@ namespace ELBELIA.Devices.VCG
                         Logger.Debug(
                             $"Observer {observer} cycle {CurrentCycle} aggregated value {property.Name}: {aggregatedValue}");
 
-                        AddPlotData(property, CurrentPlot, observer, aggregatedValue);
+                        AddPlotData(property, plot, observer, aggregatedValue);
                     }
                 }
             }
