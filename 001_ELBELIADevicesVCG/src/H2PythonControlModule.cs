@@ -214,12 +214,12 @@ namespace ELBELIA.Devices.VCG
                             grainGageDevice.Actuators.Separator?.Open()
                         }.Where(n => n != null).ToArray();
 
-                        // Isolation is opened both when entering and when leaving glean.
+                        // Isolation is opened when entering glean and closed when leaving it.
                         if (grainGageDevice.Actuators.Isolation.ActuatorType != ActuatorType.None)
                         {
                             commandResults = commandResults.Concat(new[]
                             {
-                                grainGageDevice.Actuators.Isolation?.Open()
+                                grainGageDevice.Actuators.Isolation?.Close()
                             }).ToArray();
                         }
                         return CommandHandler.WaitOnMultipleResults(commandResults, true, timeout).Item1;
