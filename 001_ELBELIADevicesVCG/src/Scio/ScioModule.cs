@@ -175,7 +175,17 @@ namespace ELBELIA.Devices.VCG.Scio
 				Logger.Info("SCiO service disconnected. Attempting to reconnect.");
 				// The lost-connection error is raised only on the first failed reconnect. While
 				// _reconnectPending is set, later polls keep retrying without raising it again.
-				if (!await TryConnect(MaxConnectRetries, ConnectRetryInterval) && !_reconnectPending)
+				bool reconnected;
+				try
+				{
+					reconnected = await TryConnect(MaxConnectRetries, ConnectRetryInterval);
+				}
+				catch (Exception ex)
+				{
+					Logger.Error("SCiO reconnect attempt failed", ex);
+					reconnected = false;
+				}
+				if (!reconnected && !_reconnectPending)
 				{
 					Logger.Info("SCiO reconnect failed.");
 					RaiseErrorOccurred(new ErrorEventArgs(Resource.ScioModule_Lost_Connection_Error));
@@ -641,7 +651,7 @@ namespace ELBELIA.Devices.VCG.Scio
 			var cropResponse = await ApiClient.GetCrop();
 			// The service crop is reset only when it differs from the local ActiveCrop. The
 			// mismatch is logged either way.
-			if(cropResponse.CropName.Equals(ActiveCrop))
+			if(string.Equals(cropResponse.CropName, ActiveCrop))
 			{
 				return; // no need to verify further
 			}
@@ -649,7 +659,7 @@ namespace ELBELIA.Devices.VCG.Scio
 			// Scio service came back without active crop, set it back to what we have.
 			Logger.Warn($"Scio Service forgot our active crop, Setting back to Local Active Crop. Local Active Crop:{ActiveCrop}, Service Crop: {cropResponse.CropName}");
 			var setCropResponse = await ApiClient.SetCrop(ActiveCrop);
-			if(!setCropResponse.CropName.Equals(ActiveCrop))
+			if(!string.Equals(setCropResponse.CropName, ActiveCrop))
 			{
 				Logger.Error($"Active Crop '{ActiveCrop}' failed to set. Current Service Crop '{setCropResponse.CropName}'");
 			}
@@ -819,7 +829,14 @@ namespace ELBELIA.Devices.VCG.Scio
 			{
 				return;
 			}
-			await SetDataSyncEnabled(ScioDataSyncEnabled);
+			try
+			{
+				await SetDataSyncEnabled(ScioDataSyncEnabled);
+			}
+			catch (Exception ex)
+			{
+				Logger.Error("Failed to set SCiO data sync", ex);
+			}
 		}
 
 		public async Task<DataSyncResponse> SetDataSyncEnabled(bool enable)
