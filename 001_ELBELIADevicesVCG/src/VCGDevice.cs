@@ -1919,6 +1919,7 @@ namespace ELBELIA.Devices.VCG
                         {
                             // Retrying re-reads the gateway error list, which can raise this same
                             // prompt again.
+                            PendingVcgErrors.Remove(error);
                             return HandleInitializationErrors();
                         }
                         else 
@@ -1968,16 +1969,21 @@ namespace ELBELIA.Devices.VCG
             // Technically there might be multiple firmware version requirements present but virtually impossible
             // This selects the first infringing actuator module
             var outOfDateActuators = ActuatorModules.Where(m => !GetFirmwareVersionRequirement(m).IsSatisfiedBy(m.FirmwareVersion.Version)).ToList();
-            // Modules with no version or major version 0 are queried again the legacy way. Their
-            // requirement check above used the old value.
+            // Modules with no version or major version 0 are queried again the legacy way. The
+            // list is then rebuilt from the refreshed versions.
             foreach (var module in outOfDateActuators.Where(m => m.FirmwareVersion == null || m.FirmwareVersion.Version.Major == 0))
             {
                 module.FirmwareInfo.RetrieveFirmwareVersionLegacy().Wait();
             }
+            outOfDateActuators = ActuatorModules.Where(m => !GetFirmwareVersionRequirement(m).IsSatisfiedBy(m.FirmwareVersion.Version)).ToList();
             // Throws when there are no actuators at all, before anything is disabled.
             if (ActuatorModules.Count == 0)
             {
                 throw new NotSupportedException();
+            }
+            if (outOfDateActuators.Count == 0)
+            {
+                return new DeviceEnableException("Actuator module firmware satisfies the requirement, but the module could not be used.");
             }
             // The processor is torn down before the update exception so the installer can take the
             // port. After this, CommandProcessor is null.
@@ -1988,8 +1994,7 @@ namespace ELBELIA.Devices.VCG
             {
                 throw new NotSupportedException();
             }
-            // First throws when no module is out of date, for example when the requirement check
-            // fails only after the legacy refresh.
+            // At least one module is out of date at this point, so First finds it.
             var installer = outOfDateActuators.Select(GetFirmwareInstaller).First();
             throw new FirmwareUpdateRequiredException(installer,
                 outOfDateActuators.Cast<IDeviceModule>().ToList(),
