@@ -251,15 +251,35 @@ namespace ELBELIA.Devices.VCG
                     var data = new List<byte>();
 
                     var chars = new char[2];
+                    var pairCount = 0;
+                    int next;
 
-                    // Every two characters form one hex byte, and any line breaks in the file
-                    // would fail byte.Parse with a FormatException. When the file ends after an
-                    // odd character, the last char of the previous pair is reused.
-                    while (reader.Read(chars, 0, 2) > 0)
+                    // Every two characters form one hex byte, and line breaks in the file are
+                    // skipped. A file that ends after an odd character fails with a FormatException.
+                    while ((next = reader.Read()) >= 0)
                     {
+                        if (next == '\r' || next == '\n')
+                        {
+                            continue;
+                        }
+
+                        chars[pairCount++] = (char) next;
+
+                        if (pairCount < 2)
+                        {
+                            continue;
+                        }
+
+                        pairCount = 0;
+
                         var aByte = byte.Parse(new string(chars), NumberStyles.HexNumber, CultureInfo.CurrentCulture);
 
                         data.Add(aByte);
+                    }
+
+                    if (pairCount != 0)
+                    {
+                        throw new FormatException("The hex data has an odd number of characters.");
                     }
 
                     var result = new VCGFirmware(info.Version, info.Timestamp, info.CompileTimestamp,
@@ -368,9 +388,9 @@ namespace ELBELIA.Devices.VCG
             var version = ParseVersion(match.Groups[3].Captures[0].Value.Trim(),
                 match.Groups[4].Captures[0].Value.Trim(), null);
             var productNumber = ParseProductNumber(match.Groups[2].Value.Trim());
-            // In the legacy layout group 3 is MAJV, so the sub product number reads the major
-            // version.
-            var subProductNumber = ParseProductNumber(match.Groups[3].Value.Trim());
+            // The legacy layout has no SUBP, so the sub product number maps to the generic
+            // module target.
+            var subProductNumber = (int) FirmwareModuleTarget.Generic;
             var timestamp = ParseBuildDate(match.Groups[5].Captures[0].Value.Trim(),
                 match.Groups[6].Captures[0].Value.Trim());
 
