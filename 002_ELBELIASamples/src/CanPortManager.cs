@@ -130,7 +130,7 @@ namespace ELBELIA.Samples
             ICanPort temp = null;
             lock (_lock)
             {
-                if (_releaseTimer.Enabled && !_outstandingHandles.Any())
+                if (!_outstandingHandles.Any())
                 {
                     temp = _port;
                     _port = null;
