@@ -147,9 +147,14 @@ namespace ELBELIA.Samples.Commands
                     }
                 }
 
-                // The commit is written only after all eight values succeed. Its own wait result
-                // is not checked, so the store reports success either way.
-                CommandHandler.Wait(Write(0x1234, Sdo.ChassisCoefficients.CommitIndex));
+                // The commit is written only after all eight values succeed. A failed commit
+                // fails the store.
+                DeviceCommandResult commitResult = Write(0x1234, Sdo.ChassisCoefficients.CommitIndex);
+                if (CommandHandler.Wait(commitResult) != CommandHandlerWaitResult.Success)
+                {
+                    result.Complete(commitResult.Exception ?? new DeviceCommandException());
+                    return;
+                }
 
                 result.Complete();
                 Logger.Info("Store chassis tilt complete.");
