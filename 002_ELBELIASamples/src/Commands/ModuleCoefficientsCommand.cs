@@ -126,8 +126,8 @@ namespace ELBELIA.Samples.Commands
 				() =>
 				{
 					this.Logger.Info($"Storing all DSP module tilt coefficients:{coefficients}.");
-					// Values are sent as double, although replies are decoded as single-precision
-					// floats.
+					// Values are sent as single-precision floats, matching how replies are
+					// decoded.
 					foreach (var iParam in new (CoefficientIndex, double)[]
 					{
 						(CoefficientIndex.Ax           , this._pendingCoefficients.Ax),
@@ -156,7 +156,12 @@ namespace ELBELIA.Samples.Commands
 					}
 					// need to commit RAM to Eeprom:
 					var result2 = this.Write(0x1234, CoefficientIndex.CommitIndex);
-					CommandHandler.Wait(result2, true, 5000);
+					if (CommandHandler.Wait(result2, true, 5000)
+					    != CommandHandlerWaitResult.Success)
+					{
+						re.Complete(result2.Exception ?? new DeviceCommandException(), false);
+						return;
+					}
 					re.Complete(false);
 					this.Logger.Info("Store module tilt complete.");
 				});
