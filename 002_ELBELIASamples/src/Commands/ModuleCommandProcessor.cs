@@ -21,6 +21,7 @@ namespace ELBELIA.Samples.Commands
 		private VCGCommand[] _handlersCache;
 		private ICanPortManager _portManager;
 		private PortHandle _portHandle;
+		private EventHandler<CanErrorReceivedEventArgs> _canErrorReceived;
 
 		public IDeviceLogger Logger { get; }
 
@@ -61,6 +62,7 @@ namespace ELBELIA.Samples.Commands
 		private async void OnCanErrorReceived(object sender, CanErrorReceivedEventArgs e)
 		{
 			this.Logger.WarnFormatted("Received a CAN error {0}", e.Error);
+			this._canErrorReceived?.Invoke(sender, e);
 
 			// Offload data processing off the communication thread to not block incoming data.
 			await Task.Run(() => this.Parent.ProcessCanError(e));
@@ -182,10 +184,10 @@ namespace ELBELIA.Samples.Commands
 
 		public event EventHandler<CanErrorReceivedEventArgs> CanErrorReceived
 		{
-			// These accessors need an open port; adding or removing a handler while disabled
-			// dereferences a null port.
-			add => this.CanPort.CanErrorReceived += value;
-			remove => this.CanPort.CanErrorReceived -= value;
+			// Subscriptions are kept by this processor and forwarded from whichever port is
+			// currently attached.
+			add => this._canErrorReceived += value;
+			remove => this._canErrorReceived -= value;
 		}
 
 		public int Send(VCGCommand command, CanData data = null, CanCommandType? type = null)
