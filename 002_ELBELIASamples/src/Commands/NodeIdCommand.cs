@@ -52,6 +52,8 @@ namespace ELBELIA.Samples.Commands
 			Task.Run(
 				() =>
 				{
+					try
+					{
 					this.Logger.Info($"Changing node ID for module from {this.Module.Address:X} to {value:X}.");
 					this._newNodeId = value;
 
@@ -84,6 +86,11 @@ namespace ELBELIA.Samples.Commands
 					}
 
 					result.Complete(false);
+					}
+					catch (Exception ex)
+					{
+						result.Complete(ex, false);
+					}
 				});
 
 			return result;
