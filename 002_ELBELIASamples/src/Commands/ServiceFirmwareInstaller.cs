@@ -152,8 +152,13 @@ namespace ELBELIA.Samples.Commands
         private void Install(IList<Tuple<byte, VCGFirmware>> modules)
         {
             // Starting is raised before the progress handler is attached and the update begins;
-            // the CancelEventArgs result is not checked.
-            RaiseFirmwareUpdateStarting(new CancelEventArgs());
+            // the update does not run if a listener sets Cancel.
+            var startingArgs = new CancelEventArgs();
+            RaiseFirmwareUpdateStarting(startingArgs);
+            if (startingArgs.Cancel)
+            {
+                return;
+            }
             _firmwareCommands.ProgressChanged += OnProgressChanged;
             _firmwareCommands.BeginUpdate(modules);
         }
@@ -224,9 +229,15 @@ namespace ELBELIA.Samples.Commands
                                     100.0 * keyValue.Value.CurrentFrame / keyValue.Value.TotalFrames,
                                     keyValue.Value.Status);
 
-                    // First throws if a reported address has no matching module in
-                    // ModulesWithFirmware, and Add throws if two addresses map to the same module.
-                    moduleStatusNotWorkingOnYet.Add(modules.First(m => m.Address == keyValue.Key), moduleState);
+                    // A reported address with no matching module in ModulesWithFirmware is
+                    // skipped, and Add throws if two addresses map to the same module.
+                    var module = modules.FirstOrDefault(m => m.Address == keyValue.Key);
+                    if (module == null)
+                    {
+                        continue;
+                    }
+
+                    moduleStatusNotWorkingOnYet.Add(module, moduleState);
                 }
             }
 
