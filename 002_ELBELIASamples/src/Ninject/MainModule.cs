@@ -46,10 +46,9 @@ namespace ELBELIA.Samples.Ninject {
                     filePath = GetDefaultFilePath();
                 }
 
-                // This combines the configured folder even when it was blank and the default
-                // folder was chosen above, so the log file then lands under a relative folder
-                // named after the application.
-                string companyFolder = Path.Combine(appSettings.ErrorLogFolderPath, Resources.AppNameCombined);
+                // This combines the same folder chosen above, the configured one or the default
+                // when it was blank, with a folder named after the application.
+                string companyFolder = Path.Combine(string.IsNullOrWhiteSpace(appSettings.ErrorLogFolderPath) ? Locations.ErrorLogsRoot : appSettings.ErrorLogFolderPath, Resources.AppNameCombined);
                 if (!Directory.Exists(companyFolder)) {
                     Directory.CreateDirectory(companyFolder);
                 }
