@@ -41,6 +41,7 @@ namespace ELBELIA.Samples.ViewModel
 			base.InvalidateValue();
 			// IsUncalibrated depends on Value, so it is raised every time Value is re-evaluated.
 			RaisePropertyChanged(nameof(IsUncalibrated));
+			ResetCommand?.RaiseCanExecuteChanged();
 		}
 
 		public bool IsUncalibrated => Value == ModuleCoefficients.Default;
