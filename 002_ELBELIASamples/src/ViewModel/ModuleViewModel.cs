@@ -208,14 +208,14 @@ namespace ELBELIA.Samples.ViewModel
 
         public async void ExecuteSave()
         {
-            await PerformIo( "Failed to save module info.", async () =>
+            var saved = await PerformIo( "Failed to save module info.", async () =>
             {
                 await Save();
                 await Refresh( true );
             } );
-            // This runs even when the save failed, so the typed address becomes the saved baseline
-            // either way.
-            AddressInputViewModel.SavedValue = AddressInputViewModel.Value;
+            // Only a completed save makes the typed address the saved baseline.
+            if( saved )
+                AddressInputViewModel.SavedValue = AddressInputViewModel.Value;
         }
 
         public async void ExecuteRefresh( bool full )
