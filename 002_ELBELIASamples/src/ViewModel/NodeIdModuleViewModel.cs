@@ -58,6 +58,7 @@ namespace ELBELIA.Samples.ViewModel
         private double _progress;
         private string _busyStatus;
         private HM800FirmwareUpdater _firmwareUpdater;
+        private byte _flashModule;
         /// <summary>
         /// One CAN connection shared by every firmware update, created lazily on first use and
         /// never disposed here.
@@ -617,6 +618,7 @@ namespace ELBELIA.Samples.ViewModel
             {
                 module = HM800ModuleAddresses.HM800ModuleDspAnalog;
             }
+            _flashModule = module;
             IsBusy = true;
             await Task.Run(() =>
             {
@@ -670,7 +672,7 @@ namespace ELBELIA.Samples.ViewModel
         /// <param name="args">The args.</param>
         private void OnCanDataReceived(object sender, HM800CommandReplyEventArgs args)
         {
-            if (args.Address == _module)
+            if (args.Address == _flashModule)
             {
                 // A reply that arrives while the status is Resetting means the module has
                 // rebooted, so the update is treated as finished.
@@ -739,7 +741,7 @@ namespace ELBELIA.Samples.ViewModel
             {
                 // The port is disabled only after the last active update has been removed from the
                 // shared list.
-                ModulesUsingCanPort.Remove(_module);
+                ModulesUsingCanPort.Remove(_flashModule);
                 if (ModulesUsingCanPort.Count == 0)
                 {
                     Logger.Debug("Disconnecting from CAN");
