@@ -3523,6 +3523,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
                             if (SeekReaderToMatchingRow(resultSet, plot.Key.PlotRange, plot.Key.PlotRow,
                                                         plot.Key.PlotSubRange, plot.Key.PlotSubRow))
                             {
+                                resultSet.Read();
                                 _plotTableMapper.FillRecord(resultSet.ToSettableRecord(), plot);
                             }
                             else
