@@ -101,8 +101,9 @@ namespace ELBELIA.Alta.Storage.System.SqlCe
         throw new ArgumentNullException("subMapName");
 
       ActiveMapInfo activeMapInfo = GetActiveMapInfo();
-      // Only the sub map name is compared with the active sub map, not the owning map name.
-      bool deletingActiveSubMap = activeMapInfo != null && (activeMapInfo.SubMapInfo != null && subMapName.Equals(activeMapInfo.SubMapInfo.Name));
+      // Both the sub map name and the owning map name are compared with the active selection.
+      bool deletingActiveSubMap = activeMapInfo != null && (activeMapInfo.SubMapInfo != null && subMapName.Equals(activeMapInfo.SubMapInfo.Name))
+                                  && (activeMapInfo.MapInfo != null && mapName.Equals(activeMapInfo.MapInfo.Name));
 
       Action action = () =>
                       {
