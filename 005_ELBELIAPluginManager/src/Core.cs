@@ -74,11 +74,19 @@ namespace ELBELIA.PluginManager
             PluginManifest manifest;
             if (isMpb)
             {
-                // Package opening is not inside the try, so a bad .mpb throws instead of returning
-                // FailedToLoadMpb.
-                pkg = new MelbevoPluginPackage(startup.ManifestFile);
-                pkg.Open();
-                manifest = pkg.Manifest;
+                // A package that fails to open returns FailedToLoadMpb.
+                try
+                {
+                    pkg = new MelbevoPluginPackage(startup.ManifestFile);
+                    pkg.Open();
+                    manifest = pkg.Manifest;
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error(ex.Message, ex);
+                    Console.WriteLine("ERROR: Failed to load plugin package. See log file for more info.");
+                    return FailedToLoadMpb;
+                }
             }
             else
             {
