@@ -61,9 +61,10 @@ namespace ELBELIA.PluginManager
                 foreach (var file in manifest.PluginDataFiles)
                 {
                     string path = Path.Combine(Alta.Locations.MelbevoPluginDirectory, manifest.RelativeInstallPath, file);
-                    // A data file entry such as "..\\other" could resolve outside the plugin
-                    // directory. Such entries are skipped rather than deleted.
-                    if (!IsInsideDirectory(path, Alta.Locations.MelbevoPluginDirectory))
+                    string installDirectory = Path.Combine(Alta.Locations.MelbevoPluginDirectory, manifest.RelativeInstallPath);
+                    // A data file entry such as "..\\other" could resolve outside the plugin's
+                    // install folder. Such entries are skipped rather than deleted.
+                    if (!IsInsideDirectory(path, Alta.Locations.MelbevoPluginDirectory) || !IsInsideDirectory(path, installDirectory))
                     {
                         Core.Logger.WarnFormatted("Skipping path outside plugin directory: {0}", path);
                         continue;
