@@ -153,6 +153,7 @@ namespace ELBELIA.PluginManager.ViewModels
         {
             _tokenSource = null;
             _installStarted = false;
+            AltaInstanceManager.UnlockSingleInstance();
         }
 
         private async void InstallPlugin()
@@ -203,7 +204,7 @@ namespace ELBELIA.PluginManager.ViewModels
 
             // A null result means an exception was logged above, so it is reported as a generic
             // failure.
-            if (result == null || result.Cancelled)
+            if (result == null || result.Cancelled || result.Error != null)
             {
                 UserNotification.SendError(Properties.Resources.InstallFailureMessage + Environment.NewLine + result?.Error?.Message, Properties.Resources.Error);
                 return;
@@ -256,13 +257,14 @@ namespace ELBELIA.PluginManager.ViewModels
 
             try
             {
-                // InstallPlugin is async void and returns at its first await. The finally block
-                // therefore unlocks while the install may still be running.
+                // InstallPlugin is async void and returns at its first await. The lock is
+                // released by CleanupAfterInstall once the install has finished.
                 InstallPlugin();
             }
-            finally
+            catch
             {
                 AltaInstanceManager.UnlockSingleInstance();
+                throw;
             }
 
         }
