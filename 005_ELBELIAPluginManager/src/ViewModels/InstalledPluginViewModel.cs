@@ -216,7 +216,7 @@ namespace ELBELIA.PluginManager.ViewModels
 
                     if (isRelative)
                     {
-                        fullFileName = Path.GetFullPath(Path.Combine(Locations.MelbevoPluginDirectory, this._manifest.RelativeInstallPath, file));
+                        fullFileName = Path.GetFullPath(Path.Combine(Locations.MelbevoPluginDirectory, this._manifest.RelativeInstallPath ?? string.Empty, file));
                     }
                     else
                     {
@@ -227,7 +227,7 @@ namespace ELBELIA.PluginManager.ViewModels
                     // the "Resources" folder.
                     if (!File.Exists(fullFileName))
                     {
-                        fullFileName = Path.GetFullPath(Path.Combine(Locations.MelbevoPluginDirectory, this._manifest.RelativeInstallPath, "Resources", file));
+                        fullFileName = Path.GetFullPath(Path.Combine(Locations.MelbevoPluginDirectory, this._manifest.RelativeInstallPath ?? string.Empty, "Resources", file));
                     }
 
                     // To solve the issue of having the image loaded by the XAML
@@ -275,10 +275,18 @@ namespace ELBELIA.PluginManager.ViewModels
         private async void RepairPlugin()
         {
             var msg = ProgressOverlayMessage.Show();
-
-            await ReinstallPlugin();
-
-            msg.RequestHide();
+            try
+            {
+                await ReinstallPlugin();
+            }
+            catch (Exception ex)
+            {
+                Core.Logger.Error(ex.Message, ex);
+            }
+            finally
+            {
+                msg.RequestHide();
+            }
         }
 
         /// <summary>
@@ -336,9 +344,8 @@ namespace ELBELIA.PluginManager.ViewModels
 
         private void UninstallPlugin()
         {
-            // The single-instance lock must be held before files are deleted. It is released only
-            // in the finally block of StartUninstall, so declining the prompt leaves the lock
-            // held.
+            // The single-instance lock must be held before files are deleted. It is released in
+            // the finally block of StartUninstall, or when the prompt is declined.
             if (!AltaInstanceManager.LockSingleInstance())
             {
                 UserNotification.SendError(Properties.Resources.Install_MelbevoNeedsToCloseMessage, Properties.Resources.Error);
@@ -349,7 +356,7 @@ namespace ELBELIA.PluginManager.ViewModels
                     string.Format(Properties.Resources.UninstallConfirmationFormatMessage, Manifest.PluginName),
                     Properties.Resources.AreYouSure,
                     UserNotificationAction.ForAction(this.StartUninstall, Alta.Properties.Resource.Yes),
-                    UserNotificationAction.NoOp(Alta.Properties.Resource.No));
+                    UserNotificationAction.ForAction(() => AltaInstanceManager.UnlockSingleInstance(), Alta.Properties.Resource.No));
         }
 
         private async void StartUninstall()
