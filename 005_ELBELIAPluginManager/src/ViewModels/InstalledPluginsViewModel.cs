@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 
@@ -90,15 +91,26 @@ namespace ELBELIA.PluginManager.ViewModels
                 var msg = ProgressOverlayMessage.Show();
 
                 // The package is opened off the UI thread, because opening may read the whole
-                // archive. If this throws, the overlay stays shown.
-                var pkg = await Task.Run(() =>
+                // archive. If this throws, the overlay is hidden and nothing is installed.
+                MelbevoPluginPackage pkg;
+                try
                 {
-                    var package = new MelbevoPluginPackage(e.FileName);
-                    package.Open();
-                    return package;
-                });
-
-                msg.RequestHide();
+                    pkg = await Task.Run(() =>
+                    {
+                        var package = new MelbevoPluginPackage(e.FileName);
+                        package.Open();
+                        return package;
+                    });
+                }
+                catch (Exception ex)
+                {
+                    Core.Logger.Error(ex.Message, ex);
+                    return;
+                }
+                finally
+                {
+                    msg.RequestHide();
+                }
 
                 var mssg = new MainScreenMessage("InstallPlugin", new InstallPluginViewModel(pkg));
                 mssg.Send();
