@@ -217,6 +217,7 @@ namespace ELBELIA.PluginManager.ViewModels
 				if (!dataFiles.Contains(imgFileName))
 				{
 					dataFiles.Add(imgFileName);
+					dataFilesWithPaths.Add(ImageFilePath);
 				}
 			}
 
