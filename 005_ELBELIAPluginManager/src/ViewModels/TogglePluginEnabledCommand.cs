@@ -1,9 +1,11 @@
+using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
 using ELBELIA.Alta.Views;
 using ELBELIA.PluginManager.Properties;
 using ELBELIA.Plugins;
+using Mvvm.Overlay.Notification;
 
 namespace ELBELIA.PluginManager.ViewModels
 {
@@ -39,12 +41,23 @@ namespace ELBELIA.PluginManager.ViewModels
             get { return !Manifest.Disabled; }
             set
             {
-                // The manifest is changed in memory at once; the save below runs on a worker
-                // thread, so the UI updates before the file is written.
+                // The manifest is changed in memory at once; the save below runs before the UI
+                // updates, so the UI only shows a state that was written.
+                bool wasDisabled = Manifest.Disabled;
                 Manifest.Disabled = !value;
 
-                // The task is not awaited, so a failing save is not reported here.
-                Task.Run(() => SaveManifest());
+                // A failing save restores the previous flag and reports the error.
+                try
+                {
+                    SaveManifest();
+                }
+                catch (Exception ex)
+                {
+                    Manifest.Disabled = wasDisabled;
+                    Core.Logger.Error(ex.Message, ex);
+                    UserNotification.SendError(ex.Message, Resources.Error);
+                    return;
+                }
 
                 RaisePropertyChanged(() => Enabled);
                 InvalidateState();
