@@ -96,9 +96,8 @@ namespace ELBELIA.Plugins
                 }
                 else if (headerItem == TIME_HEADER)
                 {
-                    // "hh" is a 12-hour clock with no AM/PM marker, so 1 PM and 1 AM both log as
-                    // 01.
-                    dataList.Add(DateTime.Now.ToString("hh:mm:ss.ff", CultureInfo.CurrentCulture));
+                    // "HH" is a 24-hour clock, so 1 PM logs as 13 and 1 AM as 01.
+                    dataList.Add(DateTime.Now.ToString("HH:mm:ss.ff", CultureInfo.CurrentCulture));
                 }
                 else
                 {
