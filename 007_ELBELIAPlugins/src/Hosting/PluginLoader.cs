@@ -109,7 +109,7 @@ namespace ELBELIA.Plugins.Hosting
 
         /// <summary>
         /// Returns true when the dependency is a Python plugin, a registered plugin that has
-        /// reached Loaded, or a shared component in the current batch. A null installed list always
+        /// reached Loaded, or a known shared component. A null installed list always
         /// counts as missing.
         /// </summary>
         private bool EnsureDependencyInstalled(PluginConfiguration dependancy, IEnumerable<IPlugin> installedPlugins, IEnumerable<PluginConfiguration> sharedPlugins, IEnumerable<PluginConfiguration> pythonPluginConfigurations)
@@ -153,7 +153,7 @@ namespace ELBELIA.Plugins.Hosting
             // Shared pcs don't have plugin objects that get created. They exist to satisfy dependencies.
             // We need a way to differentiate between a registered plugin object and a shared pc that
             // can satisfy a dependency because we want to add it in.
-            var sharedPlugins = pluginConfigurations.Where(plugin => plugin.PluginManifest.PluginType == PluginType.SharedComponent);
+            var sharedPlugins = _pluginConfigurations.Where(plugin => plugin.PluginManifest.PluginType == PluginType.SharedComponent);
 
             var priorityLoadPlugins = new List<Func<Task>>();
             var deferredPlugins = new List<PluginConfiguration>();
