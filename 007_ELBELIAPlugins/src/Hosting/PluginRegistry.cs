@@ -151,13 +151,13 @@ namespace ELBELIA.Plugins.Hosting
         /// </returns>
         public IList<IPlugin<T>> GetPlugins<T>(bool requireEnabledPlugin = false, bool requireLoadedPlugin = false) where T : class, IEnableable
         {
-            // When both filters are asked for, only the enabled filter is applied. It reads
+            // When both filters are asked for, the loaded filter is applied before the enabled one. It reads
             // PluginInterface.IsEnabled, which throws if a plugin's interface is null.
             var plugins = _plugins.Where(p => p.PluginInterfaceType == typeof(T)).Cast<IPlugin<T>>().ToList();
 
             if (requireEnabledPlugin)
             {
-                return plugins.Where(p => p.PluginInterface.IsEnabled).ToList();
+                return plugins.Where(p => (!requireLoadedPlugin || p.LoadState == PluginLoadState.Loaded) && p.PluginInterface.IsEnabled).ToList();
             }
 
             if (requireLoadedPlugin)
