@@ -89,12 +89,14 @@ namespace ELBELIA.Plugins.Hosting
         /// <param name="disposing"></param>
         protected virtual void Dispose(bool disposing)
         {
-            // Only managed event subscriptions are released, and the registry's PluginAdded
-            // handler stays attached.
+            // Only managed event subscriptions are released, including the registry's PluginAdded
+            // handler.
             if (!disposing)
             {
                 return;
             }
+
+            Registry.PluginAdded -= WhenAPluginIsAdded;
 
             foreach (var plugin in _trackedPlugins)
             {
