@@ -59,10 +59,10 @@ namespace ELBELIA.Plugins.Managers
     {
       try
       {
-        // If UpdateMapContext found no storage these fields are null and this line throws; the
-        // catch logs it and leaves the consumer as it was.
-        consumer.Extractor = _currentExtractor.Value;
-        consumer.MapContext = _currentMapContext.Value;
+        // If UpdateMapContext found no storage these fields are null and the consumer is given
+        // null for both.
+        consumer.Extractor = (null == _currentExtractor) ? null : _currentExtractor.Value;
+        consumer.MapContext = (null == _currentMapContext) ? null : _currentMapContext.Value;
       }
       catch (Exception ex)
       {
