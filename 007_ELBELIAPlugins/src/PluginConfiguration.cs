@@ -130,9 +130,8 @@ namespace ELBELIA.Plugins
             //then try dependencies
             foreach (var dependency in Dependencies)
             {
-                // Dependencies are searched by PluginAssemblyName even when the plugin is a
-                // script, unlike the search of the plugin's own folder.
-                possibleMatches = FileSystem.Directory.GetFiles(GetDependencyRoot(dependency), PluginManifest.PluginAssemblyName, true);
+                // Dependencies are searched for the same file name as the plugin's own folder.
+                possibleMatches = FileSystem.Directory.GetFiles(GetDependencyRoot(dependency), targetFileName, true);
                 if (possibleMatches.Length > 0)
                 {
                     _foundAssemblyPath = possibleMatches[0];
