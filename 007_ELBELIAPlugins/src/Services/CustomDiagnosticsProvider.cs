@@ -60,10 +60,18 @@ namespace ELBELIA.Plugins.Services
 
 		#region IDiagnosticsProvider
 		/// <summary>Raised when diagnostics have been disabled for this object.</summary>
-		public event EventHandler DiagnosticsDisabled;
+		public event EventHandler DiagnosticsDisabled
+		{
+			add { _device.DiagnosticsDisabled += value; }
+			remove { _device.DiagnosticsDisabled -= value; }
+		}
 
 		/// <summary>Raised when diagnostics have been enabled for this object.</summary>
-		public event EventHandler DiagnosticsEnabled;
+		public event EventHandler DiagnosticsEnabled
+		{
+			add { _device.DiagnosticsEnabled += value; }
+			remove { _device.DiagnosticsEnabled -= value; }
+		}
 		#endregion IDiagnosticsProvider
 
 		#region IDiagnosticsProvider
