@@ -184,6 +184,11 @@ namespace ELBELIA.Plugins.Services
             // notice.
             RaiseServiceAdded(new PluginServiceEventArgs<T>(service));
 
+            if (service.Plugin == null)
+            {
+                return;
+            }
+
             AttachEnablable(service.Plugin.PluginInterface);
 
             // A plugin that is already enabled fires no Enabled event later, so one is raised now.
