@@ -180,7 +180,8 @@ namespace ELBELIA.Devices.CAN
                 // half-configured port visible.
                 FtdiSafeHandle deviceHandle = OpenDevice();
 
-                ConfigureDevice(deviceHandle);
+                try { ConfigureDevice(deviceHandle); }
+                catch { deviceHandle.Dispose(); throw; }
 
                 _deviceHandle = deviceHandle;
                 _ioCancellationTokenSource = new CancellationTokenSource();
@@ -281,10 +282,14 @@ namespace ELBELIA.Devices.CAN
                     CheckError(FT_SetEventNotification(deviceHandle, FT_NOTIFICATION_EVENT.FT_EVENT_RXCHAR,
                                                      waitHandle.SafeWaitHandle), "FT_SetEventNotification", Logger);
 
-                    // Blocks until the driver signals a received byte or the I/O token is
-                    // cancelled by Close or Dispose, which sets the same handle. ReadTimeout is
-                    // not applied here, so a read with no traffic waits until the port is closed.
-                    waitHandle.WaitOne();
+                    CheckError(FT_GetQueueStatus(deviceHandle, out uint queuedBeforeWait), "FT_GetQueueStatus", Logger);
+
+                    // Unless bytes are already queued, blocks until the driver signals a received
+                    // byte or the I/O token is cancelled by Close or Dispose, which sets the same
+                    // handle. ReadTimeout is not applied here, so a read with no traffic waits
+                    // until the port is closed.
+                    if (queuedBeforeWait == 0)
+                        waitHandle.WaitOne();
 
                     // Cancellation also wakes the wait, so it is checked before touching the
                     // device handle, which DisableSync may be closing at the same time.
@@ -296,7 +301,7 @@ namespace ELBELIA.Devices.CAN
                     // A wake-up without RXCHAR in the event status, or with an empty queue, gives
                     // 0 rather than an error, so callers must treat 0 as "nothing yet" as well as
                     // "closed".
-                    if (!eventStatus.HasFlag(FT_NOTIFICATION_EVENT.FT_EVENT_RXCHAR) || amountInRxQueue <= 0)
+                    if ((queuedBeforeWait == 0 && !eventStatus.HasFlag(FT_NOTIFICATION_EVENT.FT_EVENT_RXCHAR)) || amountInRxQueue <= 0)
                         return 0;
 
                     // Never asks for more than the caller's count; for example 300 queued bytes
