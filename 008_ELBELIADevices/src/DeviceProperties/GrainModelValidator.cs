@@ -49,7 +49,7 @@ namespace ELBELIA.Devices.DeviceProperties
                     string named => AvailableGrainTypeInformation.FirstOrDefault(i => i.Name == named)?.GrainModel
                                    ?? AvailableGrainTypeInformation.FirstOrDefault(i => i.InvariantName == named)?.GrainModel
                                    ?? (GrainModel.TryParse<GrainModel>(named, out var m) ? m : (GrainModel?)null),
-                    IComparable comparable => AvailableGrainTypeInformation.FirstOrDefault(i => comparable.CompareTo((int)i.GrainModel) == 0)?.GrainModel,
+                    IComparable comparable => AvailableGrainTypeInformation.FirstOrDefault(i => Convert.ToDecimal(comparable) == (int)i.GrainModel)?.GrainModel,
                     _ => (GrainModel)ConvertType(value)
                 };
             }
