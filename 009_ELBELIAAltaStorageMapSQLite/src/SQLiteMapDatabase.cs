@@ -447,9 +447,10 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
       public TraitData GetCycleDataForPlot(TraitDataKey traitDataKey, int cycle)
       {
          var plotId = InternalPlot.GetId(traitDataKey.PlotKey);
+         var repId = AdjustRepId(traitDataKey.RepetitiveId);
          var plotData = Get<PlotData>(pd =>
             pd.PlotId == plotId && pd.Cycle == cycle && pd.DescriptorName == traitDataKey.TraitName &&
-            pd.RepId == traitDataKey.RepetitiveId);
+            pd.RepId == repId);
          return plotData != null ? GetTraitData(plotData) : null;
       }
 
@@ -550,8 +551,8 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
 
       public double? GetMoistureData(PlotKey plotKey, DateTime? repetitiveId)
       {
-         // The repetitiveId is compared exactly against the stored RepId with no date truncation,
-         // unlike the Has* checks, which use AdjustRepId.
+         // The repetitiveId is compared by date against the stored RepId, like the Has* checks,
+         // which use AdjustRepId.
          var data = GetTraitData(new TraitDataKey("Moisture", repetitiveId, plotKey));
 
          return data?.DecimalValue;
@@ -1032,8 +1033,8 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
          var connection = GetAsyncConnection();
          var plotId = InternalPlot.GetId(traitDataKey.PlotKey);
          Task task;
-         // Only base cycle 0 rows are marked. The RepId is bound as given, without truncating it
-         // to the date.
+         // Only base cycle 0 rows are marked. The RepId is truncated to the date before it is
+         // bound.
          if (!traitDataKey.RepetitiveId.HasValue)
          {
             task =
@@ -1044,7 +1045,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
          {
             task =
                connection.ExecuteAsync("UPDATE PlotData SET Exported = 1 WHERE PlotId = ? AND DescriptorName = ? AND RepId = ? AND Cycle = ?", plotId,
-                  traitDataKey.TraitName, traitDataKey.RepetitiveId, 0);
+                  traitDataKey.TraitName, AdjustRepId(traitDataKey.RepetitiveId), 0);
          }
 
          task.Wait();
@@ -1769,10 +1770,11 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
          var plotId = InternalPlot.GetId(traitDataKey.PlotKey);
 
          // A null RepetitiveId translates to an IS NULL test. Otherwise the RepId is matched
-         // exactly.
+         // by date.
+         var repId = AdjustRepId(traitDataKey.RepetitiveId);
          var data = Get<PlotData>(
                pd =>
-                  pd.PlotId == plotId && pd.DescriptorName == traitDataKey.TraitName && pd.RepId == traitDataKey.RepetitiveId && pd.Cycle == cycle);
+                  pd.PlotId == plotId && pd.DescriptorName == traitDataKey.TraitName && pd.RepId == repId && pd.Cycle == cycle);
 
          return data?.ToTraitData(descriptorType);
       }
@@ -1875,16 +1877,17 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
 
          var plotId = InternalPlot.GetId(dataKey.PlotKey);
 
-         // The RepId is not passed through AdjustRepId here. A RepId with a time part creates a
-         // separate row that the date-based Has* checks will not find.
+         // The RepId is passed through AdjustRepId here, so the stored row matches the date-based
+         // delete and Has* checks.
+         var repId = AdjustRepId(dataKey.RepetitiveId);
          var existing =
             GetOrNull<PlotData>(
                pd =>
-                  pd.PlotId == plotId && pd.DescriptorName == dataKey.TraitName && pd.RepId == dataKey.RepetitiveId && pd.Cycle == cycle);
+                  pd.PlotId == plotId && pd.DescriptorName == dataKey.TraitName && pd.RepId == repId && pd.Cycle == cycle);
 
          if (existing == null)
          {
-            existing = new PlotData(plotId, dataKey.TraitName, cycle, dataKey.RepetitiveId);
+            existing = new PlotData(plotId, dataKey.TraitName, cycle, repId);
             setAction(existing);
             Insert(existing);
          }
