@@ -178,11 +178,11 @@ namespace ELBELIA.Devices.HM800
                         switch (p.Type)
                         {
                             case CycleInfo.CycleType.Plot:
-                                return 24;
+                                return 24.0;
                             case CycleInfo.CycleType.Cycle:
-                                return 22;
+                                return 22.0;
                             case CycleInfo.CycleType.SubSample:
-                                return 18;
+                                return 18.0;
                             default:
                                 // An unknown row type throws rather than falling back to some
                                 // size.
