@@ -41,10 +41,16 @@ namespace ELBELIA.Devices.HM800
 
             // The scrollbar can appear or vanish without a size change of this control, so the
             // offsets are recomputed here as well.
-            scrollbarVisibilityDp.AddValueChanged(ScrollViewer, (s, e) =>
+            System.EventHandler onScrollbarVisibilityChanged = (s, e) =>
             {
                 InvalidateColumnOffsets();
-            });
+            };
+            Loaded += (s, e) =>
+            {
+                scrollbarVisibilityDp.RemoveValueChanged(ScrollViewer, onScrollbarVisibilityChanged);
+                scrollbarVisibilityDp.AddValueChanged(ScrollViewer, onScrollbarVisibilityChanged);
+            };
+            Unloaded += (s, e) => scrollbarVisibilityDp.RemoveValueChanged(ScrollViewer, onScrollbarVisibilityChanged);
         }
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e) {
