@@ -404,11 +404,13 @@ namespace ELBELIA.Devices.HM800
 
             Application.Current.BeginInvokeOnUI(() =>
             {
-               // Observer 2 data fills the second column of the last plot row; Last throws if no
+               // Observer 2 data fills the second column of the last plot row; it is skipped if no
                // plot row exists yet.
                if (e.Observer == 2)
                {
-                  var d = CycleData.Last(info => info.Type == CycleInfo.CycleType.Plot);
+                  var d = CycleData.LastOrDefault(info => info.Type == CycleInfo.CycleType.Plot);
+                  if (d == null)
+                     return;
                   d.DisplayCycleNumber2 = data.DisplayCycleNumber;
                   d.Weight2 = data.Weight;
                   d.Moisture2 = data.Moisture;
@@ -438,7 +440,9 @@ namespace ELBELIA.Devices.HM800
             // rather than a new row.
             if (e.Observer == 2)
             {
-               var last = CycleData.Last(p => p.Type == CycleInfo.CycleType.Cycle);
+               var last = CycleData.LastOrDefault(p => p.Type == CycleInfo.CycleType.Cycle);
+               if (last == null)
+                  return;
 
                last.Weight2 = cycleData.Weight;
                last.Moisture2 = cycleData.Moisture;
