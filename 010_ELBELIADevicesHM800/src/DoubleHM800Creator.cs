@@ -412,12 +412,21 @@ namespace ELBELIA.Devices.HM800
 
             // The rescan and reassignment run off the calling thread, and the wait below is
             // released only after they finish.
-            await Task.Run(() =>
+            try
             {
-                ConfigureGraingage(false);
-            });
-
-            _connectionResponseEvent.Set();
+                await Task.Run(() =>
+                {
+                    ConfigureGraingage(false);
+                });
+            }
+            catch (Exception ex)
+            {
+                Device?.Logger?.Error(ex.ToString());
+            }
+            finally
+            {
+                _connectionResponseEvent.Set();
+            }
         }
 
         private async void ConfigureLeftAsRightGrainGage(ConnectFailedEventArgs e)
@@ -425,12 +434,21 @@ namespace ELBELIA.Devices.HM800
             e.Abort = true;
             e.Handled = true;
 
-            await Task.Run(() =>
+            try
             {
-                ConfigureGraingage(true);
-            });
-
-            _connectionResponseEvent.Set();
+                await Task.Run(() =>
+                {
+                    ConfigureGraingage(true);
+                });
+            }
+            catch (Exception ex)
+            {
+                Device?.Logger?.Error(ex.ToString());
+            }
+            finally
+            {
+                _connectionResponseEvent.Set();
+            }
         }
 
         protected abstract IHM800Builder GetRightBuilder();
