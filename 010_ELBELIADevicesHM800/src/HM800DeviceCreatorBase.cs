@@ -192,7 +192,11 @@ namespace ELBELIA.Devices.HM800
                   }
                   // File.Copy without overwrite throws if a file of that name already exists in
                   // the target directory.
-                  File.Copy(file, Path.Combine(emulatorDir, name));
+                  var targetFile = Path.Combine(emulatorDir, name);
+                  if (!File.Exists(targetFile))
+                  {
+                    File.Copy(file, targetFile);
+                  }
                 }
               }
             }
