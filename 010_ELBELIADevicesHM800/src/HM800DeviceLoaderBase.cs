@@ -996,11 +996,12 @@ namespace ELBELIA.Devices.HM800
         private List<ScriptValidationItem> LoadTwinHcgg(TwinHiCap device)
         {
             ScriptValidationResult result;
+            SetupHelper.ValidateDefaultMoistureCurves(_moistureCurvePath, _defaultCurvesPath);
 
             var scriptFiles = new List<ScriptValidationItem>();
 
-            // This loader checks no moisture curves before loading its scripts; the other hardware
-            // loaders do.
+            // Like the other hardware loaders, this loader checks moisture curves before loading
+            // its scripts.
             device.ScriptRunner.LoadCycleScriptFromFile(CycleScriptType.Plot, 1, _scriptHelper.GetScriptPath(LeftPlotScriptFileName, ScriptsPath, _defaultScriptsPath, false, out result));
             if (result != ScriptValidationResult.OK) scriptFiles.Add(new ScriptValidationItem(LeftPlotScriptFileName, ScriptsPath, result));
 
