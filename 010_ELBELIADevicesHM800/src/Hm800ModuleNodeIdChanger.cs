@@ -11,8 +11,8 @@ namespace ELBELIA.Devices.HM800
 
     /// <summary>
     /// Detects whether a single grain gage's modules answer at left-side or right-side node IDs,
-    /// and readdresses them to swap sides. Found-module lists accumulate across scans and are never
-    /// cleared here.
+    /// and readdresses them to swap sides. Found-module lists are cleared at the start of each
+    /// scan.
     /// </summary>
     public class Hm800ModuleNodeIdChanger
     {
@@ -71,6 +71,8 @@ namespace ELBELIA.Devices.HM800
         /// </summary>
         private void FindModules()
         {
+            _leftFoundModules.Clear();
+            _rightFoundModules.Clear();
             var findLeftSideModules = new Dictionary<HM800Module, IDeviceCommandResult>();
             var findRightSideModules = new Dictionary<HM800Module, IDeviceCommandResult>();
             foreach (var module in _hm.RightGrainGage.Dispatcher.Modules.OfType<HM800Module>())
