@@ -59,10 +59,11 @@ namespace ELBELIA.Devices.HM800
 
         private void UpdateForm()
         {
-            // With no data sources, both grids are emptied. The header list is not cleared here,
-            // so the next update can still reuse, or later remove, those headers.
+            // With no data sources, both grids are emptied. The header list is cleared too,
+            // so the next update creates its headers again.
             if (RealTimeDatasources == null || !RealTimeDatasources.Any())
             {
+                _plotHeaders.Clear();
                 MainGrid.Children.Clear();
                 HeaderGrid.Children.Clear();
                 MainGrid.ColumnDefinitions.Clear();
