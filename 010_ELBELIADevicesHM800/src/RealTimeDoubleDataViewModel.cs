@@ -166,6 +166,14 @@ namespace ELBELIA.Devices.HM800
         {
             Unhook();
 
+            _navigator.CurrentCollectorPieceChanged -= WhenCollectorPieceMoves;
+            _navigator.CurrentCollectorPieceChanged += WhenCollectorPieceMoves;
+            _storageAccess.SettingChanged -= WhenSettingChanges;
+            _storageAccess.SettingChanged += WhenSettingChanges;
+            _min = null;
+            _max = null;
+            _colors = null;
+
             UpdateDatasources();
 
             var result = new List<RealTimeDatasource>();
