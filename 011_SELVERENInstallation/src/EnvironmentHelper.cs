@@ -10,14 +10,14 @@ namespace SELVEREN.Installation
         public static bool IsVistaOrNewer => Environment.OSVersion.Version.Major >= 6;
 
         public static bool IsXPWithSP3 =>
-            Environment.OSVersion.Version == new Version(5, 1) && Environment.OSVersion.ServicePack == "3";
+            Environment.OSVersion.Version.Major == 5 && Environment.OSVersion.Version.Minor == 1 && Environment.OSVersion.ServicePack == "Service Pack 3";
 
         /// <summary>
-        /// Version equality needs build and revision to be undefined as well, so an OS version that
-        /// carries a build number does not match.
+        /// Only major and minor are compared, since the reported OS version
+        /// carries a build number.
         /// </summary>
-        public static bool IsXp32 => Environment.OSVersion.Version == new Version(5, 1);
+        public static bool IsXp32 => Environment.OSVersion.Version.Major == 5 && Environment.OSVersion.Version.Minor == 1;
 
-        public static bool IsXp64 => Environment.OSVersion.Version == new Version(5, 2);
+        public static bool IsXp64 => Environment.OSVersion.Version.Major == 5 && Environment.OSVersion.Version.Minor == 2;
     }
 }
