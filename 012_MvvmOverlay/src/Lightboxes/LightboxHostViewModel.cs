@@ -98,6 +98,7 @@ namespace Mvvm.Overlay.Lightboxes
             CurrentLightbox = GetOrCreateLightbox(msg) ?? GetOrCreateLightbox(GetNextLightboxMessage());
             if (CurrentLightbox != null)
             {
+                msg = CurrentLightbox.Originator;
                 try
                 {
                     // The view model is resolved here only when the view came without one and the
@@ -133,14 +134,16 @@ namespace Mvvm.Overlay.Lightboxes
                     // ShowError requests a cancelled hide, and HideLightbox then only acknowledges
                     // it through _failedLightbox.
                     ShowError(msg, ex);
-                    // If no more messages are pending, clear the current lightbox so it won't try to find the next one
-                    if (GetNextLightboxMessage() == null)
-                        CurrentLightbox = null;
+                    // Clear the failed lightbox and bring up the next pending message, if any
+                    CurrentLightbox = null;
+                    var nextMessage = GetNextLightboxMessage();
+                    if (nextMessage != null)
+                        ShowLightbox(nextMessage);
                     return msg;
                 }
 
-                // This can differ from msg when the factory failed and a queued message was shown
-                // instead.
+                // This can differ from the requested message when the factory failed and a queued
+                // message was shown instead.
                 return CurrentLightbox.Originator;
             }
             ViewContextHub.Logger.WarnFormatted("Failed to show {0}", msg.ViewType);
