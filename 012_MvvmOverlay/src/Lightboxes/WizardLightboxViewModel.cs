@@ -74,10 +74,10 @@ namespace Mvvm.Overlay.Lightboxes
             set
             {
                 // Each step that was shown is recorded once, so Cleanup reaches every visited
-                // step. Setting null clears the content and is recorded too.
+                // step. Setting null clears the content and is not recorded.
                 if (Set(ref _currentStep, value))
                 {
-                    if (!_steps.Contains(value))
+                    if (value != null && !_steps.Contains(value))
                     {
                         _steps.Add(value);
                     }
