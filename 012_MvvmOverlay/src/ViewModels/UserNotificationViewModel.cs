@@ -389,10 +389,9 @@ namespace Mvvm.Overlay.ViewModels
                 {
                     // A lower enum value is treated as more urgent. The displaced notification
                     // goes back to the head of its own queue, so it is shown again next at its
-                    // priority.
+                    // priority; its dismissal stays hooked while it waits.
                     if (notification.Priority < _visibleNotification.Priority)
                     {
-                        _visibleNotification.DismissRequested -= WhenNotificationDismissalIsRequested;
                         _visibleNotification.Changed          -= WhenNotificationChanges;
                         _notifications[_visibleNotification.Priority].Insert(0, _visibleNotification);
 
@@ -400,6 +399,7 @@ namespace Mvvm.Overlay.ViewModels
                         return;
                     }
                     // Equal or less urgent notifications wait at the end of their priority queue.
+                    notification.DismissRequested += WhenNotificationDismissalIsRequested;
                     _notifications[notification.Priority].Add(notification);
                     return;
                 }
@@ -410,6 +410,7 @@ namespace Mvvm.Overlay.ViewModels
         private void LoadMessageData(UserNotification notification)
         {
             _visibleNotification          = notification;
+            notification.DismissRequested -= WhenNotificationDismissalIsRequested;
             notification.DismissRequested += WhenNotificationDismissalIsRequested;
             notification.Changed          += WhenNotificationChanges;
 
@@ -536,6 +537,16 @@ namespace Mvvm.Overlay.ViewModels
 
         private void WhenNotificationDismissalIsRequested(object sender, EventArgs e)
         {
+            lock (_gate)
+            {
+                var notification = sender as UserNotification;
+                if (notification != null && notification != _visibleNotification)
+                {
+                    notification.DismissRequested -= WhenNotificationDismissalIsRequested;
+                    _notifications[notification.Priority].Remove(notification);
+                    return;
+                }
+            }
             DequeueOrClose();
         }
 
