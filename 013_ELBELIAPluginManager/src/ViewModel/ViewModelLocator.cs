@@ -114,8 +114,8 @@ namespace ELBELIA.PluginManager.ViewModel
 				}
 
 				// The model is stored under the context returned by the action, keyed by
-				// viewModelType rather than the mapped baseType.
-				key = new ViewModelKey(onCreateAction(factory), token, viewModelType);
+				// the mapped baseType.
+				key = new ViewModelKey(onCreateAction(factory), token, baseType);
 			}
 
 			// For Any contexts this runs the action a second time on the same model.
