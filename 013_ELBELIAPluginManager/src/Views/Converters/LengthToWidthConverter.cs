@@ -14,7 +14,7 @@ namespace ELBELIA.PluginManager.Views.Converters
 			int lenght = System.Convert.ToInt32(value);
 			if (lenght == int.MaxValue)
 			{
-				return 225;
+				return 225d;
 			}
 
 			// Width = length × size per char, 14 by default: 10 chars gives 140. A size of zero or
