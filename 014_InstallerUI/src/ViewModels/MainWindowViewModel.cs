@@ -85,10 +85,17 @@ namespace InstallerUI.ViewModels
 				if (melbevoProc.ProcessName.Contains("Melbevo") && melbevoProc.Id != c.Id)
 				{
 					MelbevoInstaller.Logger.InfoFormatted("Melbevo id({1}) is running and will attempt to kill it. CurrentProcess.id:{0} process.count{2}",c.Id,melbevoProc.Id,melbevoProcs.Count);
-					melbevoProc.Kill();
-					// Waits up to 60 seconds per process, so several stuck processes can hold up
-					// startup for minutes.
-					melbevoProc.WaitForExit(60000);
+					try
+					{
+						melbevoProc.Kill();
+						// Waits up to 60 seconds per process, so several stuck processes can hold up
+						// startup for minutes.
+						melbevoProc.WaitForExit(60000);
+					}
+					catch (Exception ex)
+					{
+						MelbevoInstaller.Logger.InfoFormatted("Could not kill Melbevo id({0}): {1}", melbevoProc.Id, ex.Message);
+					}
 				}
 			}
 			//check for still running
