@@ -120,14 +120,17 @@ namespace ELBELIA.Alta.Map
             }
 
             // rowIndex counts blank rows too, so the cap of 20000 is on rows read, not on rows
-            // analysed. When it is hit, the last row is also analysed so columns that only appear
+            // analysed. When it is hit, a non-blank last row is also analysed so columns that only appear
             // late in the file still get a type and distinct values.
             if (rowIndex > MaxLineAnalysis)
             {
                 IsPartial = true;
                 // The last row may be analysed twice if the loop stopped exactly there; distinct
                 // values ignore repeats, so this only re-checks its types.
-                AnalyzeRowData(token, Payload.Data.Last()); // ensure we read all columns from the last row
+                if (!Payload.Data.Last().All(string.IsNullOrEmpty))
+                {
+                    AnalyzeRowData(token, Payload.Data.Last()); // ensure we read all columns from the last row
+                }
             }
             else
             {
@@ -233,6 +236,15 @@ namespace ELBELIA.Alta.Map
                     if (_isFourRowCandidate.ContainsKey(i))
                     {
                         _isFourRowCandidate.Remove(i);
+                    }
+
+                    if (currentDataType == DataType.DateTime)
+                    {
+                        if (expectedDataType != DataType.Int)
+                        {
+                            _headerToTypes[i] = DataType.String;
+                        }
+                        continue;
                     }
 
                     _headerToTypes[i] = expectedDataType;
@@ -607,17 +619,18 @@ namespace ELBELIA.Alta.Map
             }
 
             // A partial scan may miss values, so size is worked out from the span rather than
-            // counted. For example, values 1 to 40 with a step of 2 give (40-1+1)/2 = 20.
+            // counted. For example, values 1 to 40 with a step of 2 give (40-1)/2+1 = 20.
             // GetSortedValues throws if the column has no integer values.
             if (IsPartial)
             {
                 var sortedValues = GetSortedValues(headerIndex);
-                int size = sortedValues.Last() - sortedValues.First() + 1;
+                int size = sortedValues.Last() - sortedValues.First();
                 int increment = DetermineIncrement(column);
                 if (increment > 1)
                 {
                     size /= increment;
                 }
+                size++;
                 return size;
             }
 
