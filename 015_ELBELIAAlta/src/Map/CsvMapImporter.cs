@@ -469,8 +469,8 @@ namespace ELBELIA.Alta.Map
                         //Parsed in two ways because files use either DD/MM/YYYY or DD/MM/YYYY:HH:mm:ss
                         var dateTimeValue = new DateTime();
                         // "01/02/2020:10:30:00" splits into six parts, read as day 1, month 2,
-                        // year 2020, 10:30:00. With four or five parts, index 4 or 5 is out of
-                        // range, and that error is not caught.
+                        // year 2020, 10:30:00. With four or five parts, the missing minutes or
+                        // seconds are read as 0.
                         var timeValue = value.Split(new[] { '/', ':' });
                         if (timeValue.Length > 3)
                         {
@@ -480,8 +480,8 @@ namespace ELBELIA.Alta.Map
                                                              Convert.ToInt32(timeValue[1], CultureInfo.CurrentCulture),
                                                              Convert.ToInt32(timeValue[0], CultureInfo.CurrentCulture),
                                                              Convert.ToInt32(timeValue[3], CultureInfo.CurrentCulture),
-                                                             Convert.ToInt32(timeValue[4], CultureInfo.CurrentCulture),
-                                                             Convert.ToInt32(timeValue[5], CultureInfo.CurrentCulture));
+                                                             timeValue.Length > 4 ? Convert.ToInt32(timeValue[4], CultureInfo.CurrentCulture) : 0,
+                                                             timeValue.Length > 5 ? Convert.ToInt32(timeValue[5], CultureInfo.CurrentCulture) : 0);
                             }
                             catch (FormatException)
                             {
