@@ -414,8 +414,8 @@ namespace ELBELIA.Alta.Map.Excel
             worksheet.Cells[currentRow, 2].SetValue(_sigFigFormatter.Convert(minYield));
             currentRow = worksheet.Cells[currentRow, 3].SetValue(yieldUnit.ToShortString()).Range.NextRow;
 
-            // The legend needs its limits in display yield units, while the map colouring further
-            // down uses the unconverted minYield and maxYield.
+            // The legend and the map colouring further down both use the limits in display yield
+            // units.
             var yieldUnits = GetYieldUnits(_units, settings);
 
             var min = DevicePropertyFormatter.GetConvertedValueInDisplayUnits(yieldUnits, minYield);
@@ -433,7 +433,7 @@ namespace ELBELIA.Alta.Map.Excel
             token.ThrowIfCancellationRequested();
             // The map goes at row 4, column 4. It sits to the right of the settings block in
             // columns 1 to 3, so the two do not overlap.
-            AddYieldMap(worksheet, 4, 4, settings, _units, minYield, maxYield, token);
+            AddYieldMap(worksheet, 4, 4, settings, _units, min, max, token);
         }
 
         #endregion //Interface Implementations
