@@ -152,7 +152,7 @@ namespace ELBELIA.Alta.Map.Excel
                 {
                     // The pattern type is set to Solid before the colour is applied.
                     _range.Style.Fill.PatternType = OfficeOpenXml.Style.ExcelFillStyle.Solid;
-                    _range.Style.Fill.PatternColor.SetColor(value.Value);
+                    _range.Style.Fill.BackgroundColor.SetColor(value.Value);
                 }
             }
         }
