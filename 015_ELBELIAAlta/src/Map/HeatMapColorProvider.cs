@@ -141,9 +141,9 @@ namespace ELBELIA.Alta.Map
                         start = 1;
                     }
                 }
-                else if (colorRanges < 8)
+                else if (colorRanges <= 8)
                 {
-                    start = 1;
+                    start = 9 - colorRanges;
                 }
 
                 // The loop runs to palette index 9, not to colorRanges, so the number of keys
@@ -323,7 +323,7 @@ namespace ELBELIA.Alta.Map
             // Instead, the key-value of the minimum color will be set to
             // min - increment, so that the interpolation below the first range
             // starts from BelowMinimum.
-            double increment = GetIncrement(min, max, DEFAULT_COLOR_RANGES);
+            double increment = GetIncrement(min, max, colorRanges);
             var minKey = min - increment;
 
 
