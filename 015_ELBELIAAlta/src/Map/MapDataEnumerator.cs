@@ -115,6 +115,8 @@ namespace ELBELIA.Alta.Map
             Plot plot = null;
             while (plot == null)
             {
+                if (key.PlotRow > EndRow)
+                    return false;
                 if (!HasExportableData(key, out plot))
                 {
                     // Reaching the end corner with no data anywhere ends the enumeration before
