@@ -123,7 +123,7 @@ namespace ELBELIA.Alta.Map
             get
             {
                 // Using the values of plotWidth and NumberOfRows, the width of the field is calculated.
-                return PlotWidth * MapSize.RowsWide * 0.01; // Product of PlotWidth and NumberOfRows.
+                return PlotWidth * MapSize.RowsWide * 0.001; // Product of PlotWidth and NumberOfRows.
             }
         }
 
