@@ -23,9 +23,9 @@ namespace ELBELIA.Alta.Map
 
         private void OnExporterProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            // With 4 exporters, 50% from the second gives 50*2/4 = 25%. The full span is credited
-            // to the running exporter, not the finished ones.
-            ProgressChanged?.Invoke(this, new ProgressChangedEventArgs((int)(((double)(e.ProgressPercentage * _startedExports)) / _exporters.Length), e.UserState));
+            // With 4 exporters, 50% from the second gives (1*100+50)/4 = 37%. Finished exporters are
+            // credited in full, plus the share of the running exporter.
+            ProgressChanged?.Invoke(this, new ProgressChangedEventArgs((int)(((_startedExports - 1) * 100.0 + e.ProgressPercentage) / _exporters.Length), e.UserState));
         }
 
         public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
