@@ -413,9 +413,8 @@ namespace ELBELIA.Alta.Map
 						+ CurrentSelectedMap.RowIncrement)) * 2) / CurrentSelectedMap.RowIncrement - 1;
 				}
 
-				// Integer division here drops fractions silently, unlike the non-four-row path,
-				// and 0 passes this lower bound.
-				if (printRow > CurrentSelectedMap.MapSize.RowsWide || printRow < 0)
+				// Integer division here drops fractions silently, unlike the non-four-row path.
+				if (printRow > CurrentSelectedMap.MapSize.RowsWide || printRow < 1)
 				{
 					throw new PlotPositionRowException(Resource.RowIsOutOfBounds);
 				}
@@ -628,9 +627,9 @@ namespace ELBELIA.Alta.Map
 											{
 												rangeOrRow += 3;
 												bool foundPlotPosition = false;
-												// The strict less-than stops before the last range,
-												// so that range is never scanned in this loop.
-												while (foundPlotPosition == false && rangeOrRow < CurrentSelectedMap.MapSize.RangesDeep)
+												// The bound includes the last range, so that range
+												// is also scanned in this loop.
+												while (foundPlotPosition == false && rangeOrRow <= CurrentSelectedMap.MapSize.RangesDeep)
 												{
 													foundPlotPosition = FindPlotPositionInRange(standardPlotId, rangeOrRow, ref plotPosition);
 													rangeOrRow++;
@@ -650,7 +649,7 @@ namespace ELBELIA.Alta.Map
 												// since the neighbours were checked above.
 												rangeOrRow = tempRange == 3 ? 4 : 1;
 												bool foundPlotPosition = false;
-												while (foundPlotPosition == false && rangeOrRow < CurrentSelectedMap.MapSize.RangesDeep)
+												while (foundPlotPosition == false && rangeOrRow <= CurrentSelectedMap.MapSize.RangesDeep)
 												{
 													foundPlotPosition = FindPlotPositionInRange(standardPlotId, rangeOrRow, ref plotPosition);
 
@@ -739,7 +738,7 @@ namespace ELBELIA.Alta.Map
 											{
 												row += 3;
 												bool foundPlotPosition = false;
-												while (foundPlotPosition == false && row < CurrentSelectedMap.MapSize.RowsWide)
+												while (foundPlotPosition == false && row <= CurrentSelectedMap.MapSize.RowsWide)
 												{
 													foundPlotPosition = FindPlotPositionInRow(standardPlotId, row, ref plotPosition);
 													row++;
@@ -756,7 +755,7 @@ namespace ELBELIA.Alta.Map
 												int tempRow = row;
 												row = tempRow == 3 ? 4 : 1;
 												bool foundPlotPosition = false;
-												// Unlike the range branch, this bound uses
+												// As in the range branch, this bound uses
 												// less-than-or-equal, so the last row is scanned.
 												while (foundPlotPosition == false && row <= CurrentSelectedMap.MapSize.RowsWide)
 												{
