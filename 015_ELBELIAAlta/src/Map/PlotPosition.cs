@@ -197,14 +197,14 @@ namespace ELBELIA.Alta.Map
         public string ToDisplay( IMapStorageAccess mapStorageAccess )
         {
             // The converter may return null when the plot is not shown on screen. In that case the
-            // result is either null or just "x".
+            // result is null.
             PlotPosition converted = mapStorageAccess.PlotDisplayConverter.CalculateDisplayPosition(this);
             string displayView = converted != null ? converted.ToString() : null;
 
             // On four-row maps, even rows get an "x" suffix. Example: a converted position of 3, 2
             // with row 4 shows as "3, 2x". The parity test uses the stored row, not the converted
             // one.
-            if (mapStorageAccess.MapContext.MapType == MapType.FourRow && Row % 2 == 0)
+            if (displayView != null && mapStorageAccess.MapContext.MapType == MapType.FourRow && Row % 2 == 0)
             {
                 displayView = string.Format("{0}{1}", displayView, "x");
             }
