@@ -333,12 +333,11 @@ namespace ELBELIA.Alta.Map
                         }
                     }
 
-                    // A property with no matching validator and no formatter is never registered,
-                    // and the lookup of RegisteredTraits[name] below then throws
-                    // KeyNotFoundException.
-                    if (RegisteredTraits.ContainsKey(name) == false && dependency.Formatter != null)
+                    // A property with no matching validator is registered as text, whether or not
+                    // it has a formatter.
+                    if (RegisteredTraits.ContainsKey(name) == false)
                     {
-                        // every other formatted property uses a string
+                        // every other property uses a string
                         RegisterTrait(name, displayName, DataType.String, hidden, source);
                     }
                 }
