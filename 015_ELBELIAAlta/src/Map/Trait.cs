@@ -81,7 +81,8 @@ namespace ELBELIA.Alta.Map
                 // been stored. The raw JSON is never returned from this property.
                 if ( IsPickList )
                 {
-                    return PickListValues.FirstOrDefault();
+                    List<string> values = PickListValues;
+                    return values == null ? null : values.FirstOrDefault();
                 }
                 return _defaultValue;
             }
@@ -528,16 +529,15 @@ namespace ELBELIA.Alta.Map
                 {
                     return false;
                 }
-                // The names are compared ignoring case, but GetHashCode hashes the name with case.
-                // Names differing only in case can therefore be equal yet hash differently, so
-                // hashed lookups may miss them.
+                // The names are compared ignoring case, and GetHashCode hashes the upper-cased name
+                // to match.
                 return (x.DataType == y.DataType) && string.Equals(x._name.ToUpperInvariant(), y._name.ToUpperInvariant());
             }
 
             public int GetHashCode( Trait obj )
             {
                 // Operator precedence makes this (hash * 397) ^ (int)DataType.
-                return ( obj._name != null ? obj._name.GetHashCode() : 0 ) * 397 ^ (int) obj.DataType;
+                return ( obj._name != null ? obj._name.ToUpperInvariant().GetHashCode() : 0 ) * 397 ^ (int) obj.DataType;
             }
         }
 
@@ -571,9 +571,8 @@ namespace ELBELIA.Alta.Map
 
             public int GetHashCode( Trait obj )
             {
-                // The hash is case-sensitive while Equals ignores case, so it has the same hashing
-                // mismatch as the name and data type comparer.
-                return ( obj.Name != null ? obj.Name.GetHashCode() : 0 ) * 397;
+                // The hash uses the upper-cased name, matching Equals, which ignores case.
+                return ( obj.Name != null ? obj.Name.ToUpperInvariant().GetHashCode() : 0 ) * 397;
             }
         }
 
