@@ -169,10 +169,10 @@ namespace ELBELIA.Alta.Navigation
         {
             unchecked
             {
-                // The hash is based on the list reference, while Equals compares contents, so two
-                // equal pieces can have different hash codes.
+                // The hash uses only the count and flip state, which Equals requires to match, so
+                // equal pieces always share a hash code regardless of plot order.
                 return ((_collectors != null
-                                    ? _collectors.GetHashCode()
+                                    ? _collectors.Count
                                     : 0) * 397) ^ IsFlipped.GetHashCode();
             }
         }
