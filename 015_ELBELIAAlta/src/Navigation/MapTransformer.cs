@@ -215,9 +215,9 @@ namespace ELBELIA.Alta.Navigation
             // which may have been swapped and reversed above.
             _actualToTransformed = new Dictionary<PlotPosition, PlotPosition>();
             _transfromedToActual = new Dictionary<PlotPosition, PlotPosition>();
-            for (var i = 0; i < rangeList.Count; i++)
+            for (var i = 0; i < _mapsize.RangesDeep; i++)
             {
-                for (var j = 0; j < rowsList.Count; j++)
+                for (var j = 0; j < _mapsize.RowsWide; j++)
                 {
                     var actual = new PlotPosition(i + 1, j + 1);
                     PlotPosition transformed;
@@ -225,11 +225,11 @@ namespace ELBELIA.Alta.Navigation
                     if (PrimaryTransformation == Transformation.RotatedRight ||
                         PrimaryTransformation == Transformation.RotatedLeft)
                     {
-                        // For rotations the lists were swapped, so rowsList[j] is the transformed
-                        // range and rangeList[i] the transformed row. For example, for a 3 by 4
+                        // For rotations the lists were swapped, so rangeList[j] is the transformed
+                        // range and rowsList[i] the transformed row. For example, for a 3 by 4
                         // map with primary Right and secondary Up, actual (2, 3) maps to
                         // transformed (3, 2).
-                        transformed = new PlotPosition(rowsList[j], rangeList[i]);
+                        transformed = new PlotPosition(rangeList[j], rowsList[i]);
                     }
                     else
                     {
