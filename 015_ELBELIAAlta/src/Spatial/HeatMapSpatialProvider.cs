@@ -141,6 +141,8 @@ namespace ELBELIA.Alta.Spatial
             }
             catch (InvalidCastException)
             {
+                if (_styleMaker == null)
+                    throw;
             }
         }
     }
