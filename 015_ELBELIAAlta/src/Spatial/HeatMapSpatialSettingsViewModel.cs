@@ -48,13 +48,13 @@ namespace ELBELIA.Alta.Spatial
             if (e.Name.Equals(MinimumKey))
             {
                 var value = GetSavedMinimum(_trait, _storageAccess.CachedStorage.AsMapStorage());
-                if (Math.Abs(_minimum.Value - value) > double.Epsilon)
+                if (_minimum != null && Math.Abs(_minimum.Value - value) > double.Epsilon)
                     UpdateSettings();
             }
             else if (e.Name.Equals(MaximumKey))
             {
                 var value = GetSavedMaximum(_trait, _storageAccess.CachedStorage.AsMapStorage());
-                if (Math.Abs(_maximum.Value - value) > double.Epsilon)
+                if (_maximum != null && Math.Abs(_maximum.Value - value) > double.Epsilon)
                     UpdateSettings();
             }
         }
@@ -182,7 +182,7 @@ namespace ELBELIA.Alta.Spatial
 
             _minimum = new DecimalSpatialSetting(Resource.Minimum,
                 string.Format(Resource.Min__0_, _trait.Name),
-                _units,
+                Units,
                 GetSavedMinimum(_trait, _storageAccess.Storage.AsMapStorage()),
                 Validator,
                 Formatter,
@@ -190,7 +190,7 @@ namespace ELBELIA.Alta.Spatial
 
             _maximum = new DecimalSpatialSetting(Resource.Maximum,
                 string.Format(Resource.Max__0_, _trait.Name),
-                _units,
+                Units,
                 GetSavedMaximum(_trait, _storageAccess.Storage.AsMapStorage()),
                 Validator,
                 Formatter,
