@@ -86,9 +86,9 @@ namespace ELBELIA.Alta.Spatial {
 
 		public override int GetHashCode() {
 			unchecked {
-				// Uses the array reference, not its contents, so two equal styles holding
-				// different arrays with the same colours can give different hash codes.
-				return ((FillColors != null ? FillColors.GetHashCode() : 0) * 397) ^ (TextBrush != null ? TextBrush.GetHashCode() : 0);
+				// Uses the colours held in the array, not the array reference, so equal styles give
+				// equal hash codes.
+				return ((FillColors != null ? FillColors.Aggregate(17, (h, c) => h * 31 + c.GetHashCode()) : 0) * 397) ^ (TextBrush != null ? TextBrush.GetHashCode() : 0);
 			}
 		}
 
