@@ -485,6 +485,7 @@ namespace ELBELIA.Alta.ViewModels
             if (CanTransition || _transitioning) return false;
             if (HasError) return false;
             if (CurrentView == CalibrationVisibleView.None || CurrentView == CalibrationVisibleView.Error) return false;
+            if (CurrentView == CalibrationVisibleView.Loading) return false;
             if (Taring) return false;
             if (CurrentState?.CanToggleView == false) return false;
 
@@ -513,6 +514,10 @@ namespace ELBELIA.Alta.ViewModels
                     CancelCalibration();
                 }
             }
+            catch (Exception e)
+            {
+                _logger.Error(e.Message, e);
+            }
             finally
             {
                 Hide();
@@ -521,12 +526,23 @@ namespace ELBELIA.Alta.ViewModels
         
         private async Task<CalibrationState> GetStartCalibrationState(CancellationToken cancellationToken)
         {
-            return await Task.Run(() =>
+            var work = Task.Run(() =>
             {
                 // A supplied start procedure replaces the calibrator's own StartCalibration, and
                 // it receives the calibrator.
                 return _startProc == null ? _calibrator.StartCalibration() : _startProc(_calibrator);
             }, cancellationToken);
+
+            var finished = await Task.WhenAny(work, Task.Delay(Timeout.Infinite, cancellationToken));
+            if (finished != work)
+            {
+                // The start call may still fail later; its error is logged so it is not left
+                // unobserved.
+                _ = work.ContinueWith(t => _logger.Error(t.Exception.Message, t.Exception), TaskContinuationOptions.OnlyOnFaulted);
+                throw new OperationCanceledException(cancellationToken);
+            }
+
+            return await work;
         }
 
         /// <summary>
@@ -713,8 +729,8 @@ namespace ELBELIA.Alta.ViewModels
                     break;
 
                 default:
-                    // Toggling from Loading, Error or None throws. CanToggleView rules out None
-                    // and Error.
+                    // Toggling from Loading, Error or None throws. CanToggleView rules out all
+                    // three.
                     throw new ArgumentOutOfRangeException();
             }
         }
@@ -917,7 +933,7 @@ namespace ELBELIA.Alta.ViewModels
         {
             if (e.PropertyName == nameof(CanTransition))
             {
-                RaisePropertyChanged(nameof(CanTransition));
+                CanTransition = CurrentState?.CanTransition ?? false;
             }
             else if (e.PropertyName == nameof(Message))
             {
