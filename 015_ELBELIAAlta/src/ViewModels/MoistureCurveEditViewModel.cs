@@ -245,7 +245,7 @@ namespace ELBELIA.Alta.ViewModels
 
             CurveName = _currentCurve.Name;
             _logger.Debug(
-                $"Loading moisture curve edit view model. TestWeightType: {_grainMeasurer.TestWeightType}.");
+                $"Loading moisture curve edit view model. TestWeightType: {_grainMeasurer?.TestWeightType}.");
 
             var settings = new ObservableCollection<DeviceSettingViewModel>();
 
@@ -263,18 +263,18 @@ namespace ELBELIA.Alta.ViewModels
 
             // Only one group of device-specific settings is added: EM coefficients, the bucket
             // weight and threshold override, or the chamber settings for non-W1 gauges.
-            if (_grainMeasurer.TestWeightType == TestWeightType.EM)
+            if (_grainMeasurer?.TestWeightType == TestWeightType.EM)
             {
                 settings.Add(DeviceSettingViewModel.GetViewModel(EmfProperty, null, null, _logger));
                 settings.Add(DeviceSettingViewModel.GetViewModel(EmVProperty, null, null, _logger));
                 settings.Add(DeviceSettingViewModel.GetViewModel(EmZProperty, null, null, _logger));
             }
-            else if (_grainMeasurer.FindInfoByPropertyName("MinimumWeightThresholdOverride",ReservedPropertyGroupings.ChamberInfoGrouping)!=null)
+            else if (_grainMeasurer?.FindInfoByPropertyName("MinimumWeightThresholdOverride",ReservedPropertyGroupings.ChamberInfoGrouping)!=null)
             {
                 settings.Add(DeviceSettingViewModel.GetViewModel(FullBucketWeightProperty, null, null, _logger));
                 settings.Add(DeviceSettingViewModel.GetViewModel(MinimumWeightThresholdOverride, null, null, _logger));
             }
-            else if (_grainMeasurer.TestWeightType != TestWeightType.W1)
+            else if (_grainMeasurer != null && _grainMeasurer.TestWeightType != TestWeightType.W1)
             {
                 // A gauge with a module whose name contains "BDS" skips the cup volume, chamber,
                 // bucket and insert settings.
@@ -1415,7 +1415,7 @@ namespace ELBELIA.Alta.ViewModels
         private void SaveCoefficients()
         {
             // The coefficients are copied from the property editors into the working curve;
-            // LoadUserEditedCurve calls this before it builds the curve that is saved.
+            // LoadUserEditedCurve calls this once it has made the built curve the working one.
             _currentCurve.EMFCoefficient = Convert.ToDouble(EmF, CultureInfo.CurrentCulture);
             _currentCurve.EMVCoefficient = Convert.ToDouble(EmV, CultureInfo.CurrentCulture);
             _currentCurve.EMZCoefficient = Convert.ToDouble(EmZ, CultureInfo.CurrentCulture);
@@ -1871,8 +1871,6 @@ namespace ELBELIA.Alta.ViewModels
                 curve.MoisturePoints.Add(point.MoisturePoint);
             }
 
-            SaveCoefficients();
-
             curve.Name = CurveName;
             curve.CalibrationTemperature = Convert.ToDouble(CalibrationTemp, CultureInfo.CurrentCulture);
             curve.EffectiveCupVolume = (double)EffectiveCupVolumeProperty.Value;
@@ -1895,7 +1893,7 @@ namespace ELBELIA.Alta.ViewModels
 
             // This matches the choice made in OnLightboxLoad: gauges that expose the threshold
             // override save it as FullChamberWeight.
-            if (_grainMeasurer.FindInfoByPropertyName("MinimumWeightThresholdOverride", ReservedPropertyGroupings.ChamberInfoGrouping) != null)
+            if (_grainMeasurer?.FindInfoByPropertyName("MinimumWeightThresholdOverride", ReservedPropertyGroupings.ChamberInfoGrouping) != null)
             {
                 curve.FullChamberWeight = (double)MinimumWeightThresholdOverride.Value;
             }
@@ -1905,6 +1903,7 @@ namespace ELBELIA.Alta.ViewModels
             }
 
             _currentCurve = curve;
+            SaveCoefficients();
         }
 
         private async Task<bool> LoadMoistureCurve(bool loadUserEditedCurve = true)
@@ -1964,6 +1963,12 @@ namespace ELBELIA.Alta.ViewModels
 
         private void OnTareComplete(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                _logger.Error(e.Error.Message, e.Error);
+                UserNotification.SendError(e.Error.Message, Resource.CalibrationViewModel_Tare_Tare_Error);
+            }
+
             RunningTare = false;
             CommandManager.InvalidateRequerySuggested();
         }
@@ -1972,9 +1977,15 @@ namespace ELBELIA.Alta.ViewModels
         {
             //show progress overlay
             var msg = ProgressOverlayMessage.Show(Resource.Cal_TaringTransitionMessage, true);
-            (_grainMeasurer as ITarableDevice)?.Tare();
-            //hide progress overlay
-            msg.RequestHide();
+            try
+            {
+                (_grainMeasurer as ITarableDevice)?.Tare();
+            }
+            finally
+            {
+                //hide progress overlay
+                msg.RequestHide();
+            }
         }
 
         /// <summary>
