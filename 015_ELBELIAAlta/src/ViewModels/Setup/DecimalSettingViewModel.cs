@@ -89,27 +89,27 @@ namespace ELBELIA.Alta.ViewModels.Setup
                 {
                     // Extra decimal separators are removed from the right until only the first one
                     // is left, so "1.2.3" becomes "1.23".
-                    if (_stringValue.Contains(CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator))
+                    if (_stringValue.Contains(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator))
                     {
-                        var index = _stringValue.LastIndexOf(CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator, StringComparison.CurrentCulture);
-                        var count = _stringValue.Length - _stringValue.Replace(CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator, "").Length;
+                        var index = _stringValue.LastIndexOf(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, StringComparison.CurrentCulture);
+                        var count = _stringValue.Length - _stringValue.Replace(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, "").Length;
                         if (count > 1)
                         {
                             var i = index;
                             for (var j = 1; j < count; j++)
                             {
                                 _stringValue = _stringValue.Remove(i, 1);
-                                i = _stringValue.LastIndexOf(CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator, StringComparison.CurrentCulture);
+                                i = _stringValue.LastIndexOf(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, StringComparison.CurrentCulture);
                             }
 
-                            index = _stringValue.IndexOf(CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator, StringComparison.CurrentCulture);
+                            index = _stringValue.IndexOf(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, StringComparison.CurrentCulture);
                         }
 
                         // Text ending in a separator, such as "12.", is parsed without it and
                         // marked invalid, so typing can go on to the fraction digits.
-                        if (_stringValue.Length == CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator.Length + index)
+                        if (_stringValue.Length == CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator.Length + index)
                         {
-                            DisplayValue = double.Parse(_stringValue.Replace(CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator, string.Empty));
+                            DisplayValue = double.Parse(_stringValue.Replace(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, string.Empty), CultureInfo.CurrentCulture);
                             IsInvalid = true;
                             return;
                         }
@@ -183,7 +183,7 @@ namespace ELBELIA.Alta.ViewModels.Setup
             {
                 // A formatted value replaces the text only when the text does not end in a bare
                 // separator, or ends in "0", so text still being typed is left alone.
-                if (_stringValue == null || !_stringValue.EndsWith(CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator) || _stringValue.EndsWith("0"))
+                if (_stringValue == null || !_stringValue.EndsWith(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator) || _stringValue.EndsWith("0"))
                 {
                     if (!string.IsNullOrWhiteSpace(_stringValue) && double.TryParse(_stringValue, out var parsedValue))
                     {
