@@ -180,11 +180,15 @@ namespace ELBELIA.Alta.ViewModels.Setup
                     }
 
                     // Puts a property group ahead when neither item has an Order. If both are
-                    // groups, this returns -1 either way round, so the order between them is not
-                    // consistent.
-                    if (settingItem is SettingPropertyGroup)
+                    // groups, they are sorted by display name.
+                    if (settingItem is SettingPropertyGroup && !(settingItem2 is SettingPropertyGroup))
                     {
                         return -1;
+                    }
+
+                    if (settingItem2 is SettingPropertyGroup && !(settingItem is SettingPropertyGroup))
+                    {
+                        return 1;
                     }
                 }
 
