@@ -457,7 +457,7 @@ namespace ELBELIA.Alta.ViewModels
                 value = string.Empty;
 
             // At most one blank pick-list entry is allowed.
-            if (PickListValues.Any(item => string.IsNullOrWhiteSpace(item.Value)))
+            if (value.Length == 0 && PickListValues.Any(item => string.IsNullOrWhiteSpace(item.Value)))
                 return;
 
             if (!IsValidDefaultValue())
@@ -511,6 +511,7 @@ namespace ELBELIA.Alta.ViewModels
 
             // Length is set after the type flag. That way MaxLength matches the type and the
             // list-length floor applies, although pick-list values are loaded only below.
+            PickListValues.Clear();
             Length = trait.Length;
             IsPostHarvest = trait.CollectPostPlot;
 
