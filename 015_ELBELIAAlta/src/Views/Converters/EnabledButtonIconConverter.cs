@@ -171,7 +171,7 @@ namespace ELBELIA.Alta.Views.Converters
                 return false;
             }
             IconButtonViewModel vmb = value as IconButtonViewModel;
-            if (vmb != null && vmb.CustomContent != null)
+            if (vmb != null)
             {
                 // A ButtonIcons stored in CustomContent wins over the view model's Icon property.
                 if (vmb.CustomContent is ButtonIcons)
