@@ -153,7 +153,7 @@ namespace ELBELIA.Alta
             // the process dies while the box is open.
             Serilog.Log.CloseAndFlush();
             MessageBox.Show(string.Format(CultureInfo.CurrentCulture, Resource.App_DisplayErrorAndExit_An_unknown_error_has_occurred___0__will_now_close_, "Melbevo"));
-            Shutdown();
+            Dispatcher.Invoke(() => Shutdown());
         }
         
         /// <summary>
