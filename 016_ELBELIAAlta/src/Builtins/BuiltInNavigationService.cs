@@ -73,7 +73,7 @@ public class BuiltInNavigationService : NavigationServiceProvider
         {
             // Only the first unharvested row counts; once the left boundary has dropped below the
             // current row it stays fixed.
-            if (leftRow < leftBoundary)
+            if (leftRow <= leftBoundary)
             {
                 // Check for left boundary
                 if (!await storage.CachedStorage.HasAnyGrainGageData(new PlotKey(mapBottom, leftRow), RepetitiveId.None) &&
@@ -87,7 +87,7 @@ public class BuiltInNavigationService : NavigationServiceProvider
                 }
             }
 
-            if (rightRow > rightBoundary)
+            if (rightRow >= rightBoundary)
             {
                 // Check for right boundary
                 if (!await storage.CachedStorage.HasAnyGrainGageData(new PlotKey(mapBottom, rightRow), RepetitiveId.None) &&
