@@ -169,6 +169,10 @@ namespace ELBELIA.Alta.Builtins
 
 			try
 			{
+				if( _activePlotCollector != null )
+				{
+					_activePlotCollector.CollectionEnabledChanged -= OnCollectionEnabledChanged;
+				}
 				_activePlotCollector = _pluginAccessor.Plugins.PlotCollectors.ActivePlotCollectorInterface;
 				if( _activePlotCollector == null )
 				{
@@ -176,9 +180,8 @@ namespace ELBELIA.Alta.Builtins
 				}
 				else
 				{
-					// Each entry into harvest subscribes again without first unsubscribing the
-					// earlier collector. Dispose unsubscribes only the collector that was seen
-					// last.
+					// Each entry into harvest first unsubscribes the earlier collector, so
+					// Dispose only needs to unsubscribe the collector that was seen last.
 					_activePlotCollector.CollectionEnabledChanged += OnCollectionEnabledChanged;
 					_logger.LogInformation( "Successfully subscribed to _activePlotCollector.CollectionEnabledChanged event." );
 				}
