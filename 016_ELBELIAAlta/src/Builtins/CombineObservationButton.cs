@@ -306,15 +306,16 @@ namespace ELBELIA.Alta.Builtins
 
             Logger.LogInformation("Showing post harvest observations dialog for {0} plots", positions.Count);
 
-            // The post-harvest dialog's own AfterHidden releases the lock. The pre-harvest step
-            // below may then place it again through its own dialog.
+            // The post-harvest dialog's own AfterHidden releases the lock. The callback below
+            // places it again before the pre-harvest step.
             var msg = await ShowDialog(positions, TraitCollectionTime.PostHarvest);
 
             // Handle the post harvest dialog closed event
             msg.AfterHidden(_ =>
             {
                 // Show pre harvest plots all at once after dismissing post harvest dialog
-                ShowPreHarvestPlots();
+                _cycleButton?.PlaceCycleLock(this);
+                ShowPreHarvestPlots().SafeFireAndForget();
             });
         }
 
