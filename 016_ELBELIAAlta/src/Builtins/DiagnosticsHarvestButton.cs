@@ -191,6 +191,13 @@ namespace ELBELIA.Alta.Builtins
                             return;
                         }
                     }
+                    catch
+                    {
+                        // The overlay never opens, so no hide handler will undo selection and lock.
+                        IsSelected = false;
+                        _cycleButton?.ReleaseCycleLock(this);
+                        throw;
+                    }
                     finally
                     {
                         if (null != msg)
