@@ -319,7 +319,7 @@ namespace ELBELIA.Alta.Builtins
             }
 
             _logger.LogInformation("Operations queue needs to be re-created to push to cloud");
-            await RecreateProjectWithFullOperationsQueue(databaseInfo, info, progressNotifier);
+            await RecreateProjectWithFullOperationsQueue(databaseInfo, newStorageInfo, progressNotifier);
 
             // CreateNewAsync may have replaced newStorageInfo with the info of the re-imported
             // project and its fresh ID. Otherwise this is the original info unchanged.
@@ -362,16 +362,29 @@ namespace ELBELIA.Alta.Builtins
             var existingFileName = Path.GetFileNameWithoutExtension(info.Filepath);
             // The new name is derived by inserting "-backup" after the file name, for example
             // "Site.db" becomes "Site-backup.db".
-            var dbBackupPath = info.Filepath.Replace(existingFileName, $"{existingFileName}-backup");
+            var dbBackupPath = Path.Combine(Path.GetDirectoryName(info.Filepath) ?? string.Empty, $"{existingFileName}-backup{Path.GetExtension(info.Filepath)}");
             // The original database is moved aside first. The backup then serves as the copy
             // source, and the rebuilt database, now holding the full operations queue, takes the
             // original path. Other code keeps finding the project at info.Filepath.
             File.Move(info.Filepath, dbBackupPath);
 
-            var user = await _accountManager.RefreshActiveUserAccount() ?? throw new InvalidOperationException("Need to have a user for this to work");
-            var accountProjectUser = new AuthenticatedProjectUser(user, Role.ProjectManager);
-            await RecreateOperationsTableAndNotifyProgress(progressNotifier, databaseInfo, dbBackupPath, info.Filepath, accountProjectUser)
-                .ConfigureAwait(false);
+            try
+            {
+                var user = await _accountManager.RefreshActiveUserAccount() ?? throw new InvalidOperationException("Need to have a user for this to work");
+                var accountProjectUser = new AuthenticatedProjectUser(user, Role.ProjectManager);
+                await RecreateOperationsTableAndNotifyProgress(progressNotifier, databaseInfo, dbBackupPath, info.Filepath, accountProjectUser)
+                    .ConfigureAwait(false);
+            }
+            catch
+            {
+                if (File.Exists(info.Filepath))
+                {
+                    File.Delete(info.Filepath);
+                }
+
+                File.Move(dbBackupPath, info.Filepath);
+                throw;
+            }
         }
 
         public async Task<LocalStorageInfo> ImportProjectFile(FilePath filePath, IProgressNotifier progressNotifier, string? projectId = null, string? projectFolderPath = null)
@@ -480,8 +493,13 @@ namespace ELBELIA.Alta.Builtins
             catch (Exception e)
             {
                 _logger.LogError(e, "Failed to import project {ProjectPath}", filePath);
-                // Other failures are logged and the project folder is removed before rethrowing.
-                Directory.Delete(folder);
+                // Other failures are logged, the imported file is removed and the project folder
+                // is removed if it is then empty, before rethrowing.
+                newFilePath.TryDelete();
+                if (!Directory.EnumerateFileSystemEntries(folder).Any())
+                {
+                    Directory.Delete(folder);
+                }
                 throw;
             }
         }
