@@ -65,11 +65,16 @@ public sealed class NonActiveMapSyncService : BackgroundService
       WeakReferenceMessengerExtensions.RegisterSafe(WeakReferenceMessenger.Default, this,
           new MessageHandler<object, ShutdownPendingMessage>(OnShutdownPending));
 
+      var firstCycle = true;
       while (!stoppingToken.IsCancellationRequested)
       {
         try
         {
-          await WaitForNextCycleAsync(stoppingToken).ConfigureAwait(false);
+          if (firstCycle)
+          {
+            firstCycle = false;
+            await WaitForNextCycleAsync(stoppingToken).ConfigureAwait(false);
+          }
 
           // The disabled setting is read each cycle, so turning cloud sync off skips the work
           // without stopping the loop.
@@ -94,8 +99,8 @@ public sealed class NonActiveMapSyncService : BackgroundService
             break;
           }
 
-          // This second wait, together with the one at the top of the loop, means two waits pass
-          // between sync cycles unless a trigger arrives.
+          // After the initial wait before the first cycle, this is the only wait between sync
+          // cycles, so a trigger arriving here starts the next cycle at once.
           await WaitForNextCycleAsync(stoppingToken).ConfigureAwait(false);
         }
         catch (OperationCanceledException)
