@@ -107,6 +107,7 @@ public partial class ResumeHarvestButton : MainMenuButton
 		finally
 		{
 			IsBusy = false;
+			ResumeCommand.InvalidateCanExecute();
 		}
 	}
 
@@ -265,12 +266,17 @@ public partial class ResumeHarvestButton : MainMenuButton
 			IsBusy = true;
 		}
 
-		// Run in background thread to prevent UI jank
-		await Task.Run(UpdateNavigationData);
-
-		lock (_gate)
+		try
 		{
-			IsBusy = false;
+			// Run in background thread to prevent UI jank
+			await Task.Run(UpdateNavigationData);
+		}
+		finally
+		{
+			lock (_gate)
+			{
+				IsBusy = false;
+			}
 		}
 	}
 
