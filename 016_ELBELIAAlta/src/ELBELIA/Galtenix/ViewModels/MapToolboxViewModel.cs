@@ -239,6 +239,7 @@ namespace ELBELIA.Alta.ViewModels
         {
             RaisePropertyChanged("NextCommand");
             RaisePropertyChanged("BackButtonCommand");
+            RaisePropertyChanged("ShowBackButton");
             RaisePropertyChanged("ToolboxHeader");
             RaisePropertyChanged("OkCommand");
         }
