@@ -37,9 +37,6 @@ public sealed partial class DeviceConnectionListener : IDisposable, IDeviceConne
         AttachFacade(pluginAccessor.Plugins.PlotCollectors);
         AttachFacade(pluginAccessor.Plugins.PlotCollectorAttachments);
         AttachFacade(pluginAccessor.Plugins.ObservationWedges);
-        // ObservationWedges is attached twice. Each device event from it then runs these handlers
-        // twice, so the map must tolerate repeats.
-        AttachFacade(pluginAccessor.Plugins.ObservationWedges);
     }
 
     public event EventHandler<DisabledEventArgs>? DeviceDisabled;
