@@ -194,15 +194,14 @@ namespace ELBELIA.Alta.Managers
             {
                 foreach (var rawValue in data.Weight.DependencyValues)
                 {
-                    // Dictionary.Add throws on a duplicate key. If two dependency values, or
-                    // weight and moisture sources, share a display name, logging this cycle fails
-                    // with ArgumentException.
-                    rawData.Add(rawValue.Key.DisplayName, rawValue.Key);
+                    // The indexer keeps the last value when two dependency values, or weight and
+                    // moisture sources, share a display name.
+                    rawData[rawValue.Key.DisplayName] = rawValue.Key;
                 }
 
                 foreach (var rawUDPAndValue in data.Weight.DependencyValues)
                 {
-                    udpsAndValues.Add(rawUDPAndValue.Key.DisplayName, rawUDPAndValue.Value);
+                    udpsAndValues[rawUDPAndValue.Key.DisplayName] = rawUDPAndValue.Value;
                 }
             }
 
@@ -210,12 +209,12 @@ namespace ELBELIA.Alta.Managers
             {
                 foreach (var rawValue in data.Moisture.DependencyValues)
                 {
-                    rawData.Add(rawValue.Key.DisplayName, rawValue.Key);
+                    rawData[rawValue.Key.DisplayName] = rawValue.Key;
                 }
 
                 foreach (var rawUDPAndValue in data.Moisture.DependencyValues)
                 {
-                    udpsAndValues.Add(rawUDPAndValue.Key.DisplayName, rawUDPAndValue.Value);
+                    udpsAndValues[rawUDPAndValue.Key.DisplayName] = rawUDPAndValue.Value;
                 }
             }
 
@@ -223,12 +222,12 @@ namespace ELBELIA.Alta.Managers
             {
                 foreach (var rawValue in data.TestWeight.DependencyValues)
                 {
-                    rawData.Add(rawValue.Key.DisplayName, rawValue.Key);
+                    rawData[rawValue.Key.DisplayName] = rawValue.Key;
                 }
 
                 foreach (var rawUDPAndValue in data.TestWeight.DependencyValues)
                 {
-                    udpsAndValues.Add(rawUDPAndValue.Key.DisplayName, rawUDPAndValue.Value);
+                    udpsAndValues[rawUDPAndValue.Key.DisplayName] = rawUDPAndValue.Value;
                 }
             }
 
@@ -486,9 +485,8 @@ namespace ELBELIA.Alta.Managers
                         sortedData.Add(id2 ?? "");
                         break;
                     case "Weight":
-                        // This assumes data.Weight is not null. Moisture and TestWeight are
-                        // checked for null, but Weight is not.
-                        sortedData.Add(data.Weight.Data.HasValue ? DevicePropertyFormatter.GetConvertedValueAsStringInDisplayUnits(GrainGageDataUnits.WeightDataSourceFormatter, GrainGageDataUnits.WeightDataSourceUnits, data.Weight.Data.Value) : string.Empty);
+                        // Weight, Moisture and TestWeight are each checked for null.
+                        sortedData.Add(data.Weight != null && data.Weight.Data.HasValue ? DevicePropertyFormatter.GetConvertedValueAsStringInDisplayUnits(GrainGageDataUnits.WeightDataSourceFormatter, GrainGageDataUnits.WeightDataSourceUnits, data.Weight.Data.Value) : string.Empty);
                         break;
                     case "Moisture":
                         sortedData.Add(data.Moisture == null || !data.Moisture.Data.HasValue ? string.Empty : DevicePropertyFormatter.GetConvertedValueAsStringInDisplayUnits(GrainGageDataUnits.MoistureDataSourceFormatter, GrainGageDataUnits.MoistureDataSourceUnits, data.Moisture.Data.Value));
@@ -605,7 +603,7 @@ namespace ELBELIA.Alta.Managers
             if (newHeaders != null)
             {
                 // Header should be ordered by default and then any new headers in alphabetical order
-                foreach (var newHeader in newHeaders.OrderBy(x => x).Where(value => !headers.Contains(value)))
+                foreach (var newHeader in newHeaders.OrderBy(x => x).Where(value => !headers.Contains(value) && !GetEndingHeaders().Contains(value)))
                 {
                     headers.Add(newHeader);
                 }
@@ -624,9 +622,9 @@ namespace ELBELIA.Alta.Managers
         {
             CheckInitilization();
 
-            // The header is replaced only when the current header has a name that the new one
-            // lacks. A new list that only adds columns is ignored.
-            if (HeaderColumns != null && !HeaderColumns.Except(header).Any())
+            // The header is replaced only when the new one has a name that the current header
+            // lacks. A new list that adds no columns is ignored.
+            if (HeaderColumns != null && !header.Except(HeaderColumns).Any())
             {
                 return;
             }
