@@ -38,7 +38,7 @@ public sealed partial class NavigatorManager
         /// True only while a real navigator is loaded. Loading the wrapper's own no-op instance
         /// counts as not loaded.
         /// </summary>
-        public bool IsLoaded => !ReferenceEquals(_navigator, _noOpNavigator);
+        public bool IsLoaded => _navigator != null && !ReferenceEquals(_navigator, _noOpNavigator);
 
         public event EventHandler<CurrentCollectorPieceChangedEventArgs> CurrentCollectorPieceChanged;
 
@@ -93,7 +93,7 @@ public sealed partial class NavigatorManager
 
         private bool IsNoOpNavigator()
         {
-            return ReferenceEquals(_navigator, _noOpNavigator);
+            return _navigator == null || ReferenceEquals(_navigator, _noOpNavigator);
         }
 
         /// <summary>
