@@ -104,7 +104,7 @@ public sealed partial class PlotDataManager : IDisposable, IPlotDataStorage, IPl
             ).ConfigureAwait(false);
         }
 
-        await SaveCycleDependencies(storage, cycleValue, plotKey, cycleNumber, errors)
+        await SaveSubCycleDependencies(storage, cycleValue, plotKey, cycleNumber, subCycleNumber, errors)
            .ConfigureAwait(false);
     }
 
