@@ -83,7 +83,7 @@ public sealed partial class PlotDataManager : IDisposable, IPlotDataStorage, IPl
         /// values are unavailable. The elapsed time is given in milliseconds.
         /// </summary>
         [LoggerMessage(Level = LogLevel.Information, Message =
-            "Sub cycle data for C:{Cycle}.S{SubCycle}.O{Observer}.F:{IsFlush} saved in {Elapsed:D} ms")]
+            "Sub cycle data for C:{Cycle}.S{SubCycle}.O{Observer}.F:{IsFlush} saved in {Elapsed:F0} ms")]
         public static partial void SubCycleDataSaved(ILogger logger, int? cycle, int? subCycle, int? observer,
             bool? isFlush, double elapsed);
 
