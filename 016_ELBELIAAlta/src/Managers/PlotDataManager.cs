@@ -155,9 +155,9 @@ namespace ELBELIA.Alta.Managers
             // The pipeline is rebuilt from the shared builder on every call. Polly retries a
             // thrown exception or a non-empty error list, up to 5 more attempts, so the whole
             // storage action can run six times. Delays start near 50 ms, double with jitter, and
-            // are capped at 3 s. Once retries are exhausted, a remaining error list is returned
-            // and dropped here, and only a thrown exception reaches the caller.
-            await DataSaveRetryPipelineBuilder.Build().ExecuteAsync(async _ =>
+            // are capped at 3 s. Once retries are exhausted, a remaining error list is turned
+            // into an exception here, so the caller sees the failure.
+            var remainingErrors = await DataSaveRetryPipelineBuilder.Build().ExecuteAsync(async _ =>
             {
                 var result = await storageAction(_mapProjectManager.MapAccess.Storage).ConfigureAwait(false);
                 // The result is copied into a List<MapSaveError> because the retry predicate
@@ -165,6 +165,11 @@ namespace ELBELIA.Alta.Managers
                 // count as a failure.
                 return result.ToList();
             });
+
+            if (remainingErrors.Count > 0)
+            {
+                throw new InvalidOperationException($"{remainingErrors.Count} value(s) failed to save to the map.");
+            }
         }
         
         private void CheckTemplate()
@@ -216,6 +221,14 @@ namespace ELBELIA.Alta.Managers
                  if (_currentCollector is ISubCycleDevice asSubCycle)
                  {
                     asSubCycle.SubCycleCompleted -= OnSubCycleCompleted;
+                 }
+
+                 foreach (var attachedDevice in _currentCollector.AttachedDevices)
+                 {
+                     if (attachedDevice is IPlotCollector attachedPlotCollector)
+                     {
+                         attachedPlotCollector.CycleCompleted -= OnPlotCollectorCycleCompleted;
+                     }
                  }
              }
 
