@@ -696,13 +696,13 @@ public sealed class TemplateManager : IDisposable, ITemplateContext, ITemplatePr
 
             // Grain data sources are left out here because they were handled above. With no grain
             // measurer, every data source of the collector is taken.
-            var otherDataSources = _pluginAccessor.Plugins.PlotCollectors.ActivePlotCollectorInterface.DataSources
+            var otherDataSources = _pluginAccessor.Plugins.PlotCollectors.ActivePlotCollectorInterface?.DataSources
                 .Where(ds => grainMeasurer == null
                              || ds != grainMeasurer.WeightDataSource
                              && ds != grainMeasurer.MoistureDataSource
                              && ds != grainMeasurer.TestWeightDataSource);
 
-            foreach (var dataSource in otherDataSources)
+            foreach (var dataSource in otherDataSources ?? Enumerable.Empty<IDeviceProperty>())
             {
                 if (!dataSource.IsEnabled)
                 {
