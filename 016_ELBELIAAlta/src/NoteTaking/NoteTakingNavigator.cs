@@ -311,7 +311,7 @@ namespace ELBELIA.Alta.NoteTaking
                 this.Current.SetFocus();
                 return true;
             }
-            else
+            else if (this._valueEditors.Count > 0)
             {
                 this.Current = this._valueEditors[this._valueEditors.Count - 1];
                 this.Current.SetFocus();
