@@ -50,7 +50,7 @@ namespace ELBELIA.Alta
 
         public void Debug(object message, Exception exception)
         {
-            SerilogUtils.ExecuteLog(() => Log.Debug(message as string, exception), DeviceLoggerKey, _deviceLoggerName);
+            SerilogUtils.ExecuteLog(() => Log.Debug(exception, message as string), DeviceLoggerKey, _deviceLoggerName);
         }
 
         public void DebugFormatted(IFormatProvider formatProvider, string messageFormat, params object[] messageParameters)
@@ -72,7 +72,7 @@ namespace ELBELIA.Alta
 
         public void Error(object message, Exception exception)
         {
-            SerilogUtils.ExecuteLog(() => Log.Error(message as string, exception), DeviceLoggerKey, _deviceLoggerName);
+            SerilogUtils.ExecuteLog(() => Log.Error(exception, message as string), DeviceLoggerKey, _deviceLoggerName);
         }
 
         public void ErrorFormatted(IFormatProvider formatProvider, string messageFormat, params object[] messageParameters)
@@ -92,7 +92,7 @@ namespace ELBELIA.Alta
 
         public void Fatal(object message, Exception exception)
         {
-            SerilogUtils.ExecuteLog(() => Log.Fatal(message as string, exception), DeviceLoggerKey, _deviceLoggerName);
+            SerilogUtils.ExecuteLog(() => Log.Fatal(exception, message as string), DeviceLoggerKey, _deviceLoggerName);
         }
 
         public void FatalFormatted(IFormatProvider formatProvider, string messageFormat, params object[] messageParameters)
@@ -112,7 +112,7 @@ namespace ELBELIA.Alta
 
         public void Info(object message, Exception exception)
         {
-            SerilogUtils.ExecuteLog(() => Log.Information(message as string, exception), DeviceLoggerKey, _deviceLoggerName);
+            SerilogUtils.ExecuteLog(() => Log.Information(exception, message as string), DeviceLoggerKey, _deviceLoggerName);
         }
 
         public void InfoFormatted(IFormatProvider formatProvider, string messageFormat, params object[] messageParameters)
@@ -132,7 +132,7 @@ namespace ELBELIA.Alta
 
         public void Warn(object message, Exception exception)
         {
-            SerilogUtils.ExecuteLog(() => Log.Warning(message as string, exception), DeviceLoggerKey, _deviceLoggerName);
+            SerilogUtils.ExecuteLog(() => Log.Warning(exception, message as string), DeviceLoggerKey, _deviceLoggerName);
         }
 
         public void WarnFormatted(IFormatProvider formatProvider, string messageFormat, params object[] messageParameters)
