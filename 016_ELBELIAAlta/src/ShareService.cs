@@ -130,7 +130,7 @@ public class ShareService : IShareService {
 				var directory = this._melbevoPaths.GetSpecialPath(MelbevoPaths.SpecialPath.Maps)
 					.Combine(mapName)
 					.Touch();
-				var filePath = directory.CombineWithFilePath(sharedFile.FileName);
+				var filePath = directory.CombineWithFilePath(Path.GetFileName(sharedFile.FileName));
 
 				// An existing file is never overwritten; the user gets an error and no
 				// availability message is sent.
