@@ -194,11 +194,13 @@ public class SynchronizationController : ISynchronizationController
 
     private async Task CompleteSession(SynchronizationSession session)
     {
-        // This replaces the dictionary without taking _synchronizationSessionLock. A
-        // GetOrCreateSynchronizationSession call running at the same time can therefore overwrite
-        // this removal.
-        _synchronizationSessions =
-            _synchronizationSessions.Remove(session.MapProjectIdentifier);
+        // The dictionary is replaced under _synchronizationSessionLock, so a concurrent
+        // GetOrCreateSynchronizationSession call cannot overwrite this removal.
+        using (await _synchronizationSessionLock.WaitAsyncAsDisposable())
+        {
+            _synchronizationSessions =
+                _synchronizationSessions.Remove(session.MapProjectIdentifier);
+        }
         await SynchronizationSessionCompleted.InvokeAsync(this, new SynchronizationSessionEventArgs(session));
     }
 
@@ -431,8 +433,8 @@ public class SynchronizationController : ISynchronizationController
                 });
 
             var compositeDisposable = new CompositeDisposable(onSyncFailed);
-            var startingPullOperations = storage.PendingPullOperations;
-            double totalPendingPull = 0;
+            var startingPullOperations = storage.PendingPullOperations > 0 ? storage.PendingPullOperations : null;
+            double totalPendingPull = startingPullOperations.GetValueOrDefault();
             // The push total is the pending count when progress is attached. With 20 pending and 5
             // left, progress is 0.75. If the total is 0, push progress shows as complete at once.
             double totalPendingPush = storage.PendingPushOperations;
