@@ -111,6 +111,7 @@ namespace ELBELIA.Alta
         private static ColorPallet _sassy;
         private static ColorPallet _default;
         private static ColorPallet _moon;
+        [NonSerialized]
         private Brush _brush;
         private static ColorPallet _garden;
         private static ColorPallet _elemental;
@@ -563,9 +564,21 @@ namespace ELBELIA.Alta
         /// <returns>A hash code for this instance, suitable for use in hashing algorithms and data structures like a hash table.</returns>
         public override int GetHashCode()
         {
-            // Hashes the array reference, while Equals compares contents, so two equal pallets
-            // with separate arrays can give different hash codes.
-            return Colors?.GetHashCode() ?? 0;
+            // Hashes the string form of each color in order, matching how Equals compares
+            // contents, so two equal pallets with separate arrays give the same hash code.
+            if (Colors == null)
+            {
+                return 0;
+            }
+            unchecked
+            {
+                var hash = 17;
+                foreach (var color in Colors)
+                {
+                    hash = hash * 31 + (color.ConvertColorToString()?.GetHashCode() ?? 0);
+                }
+                return hash;
+            }
         }
 
         /// <summary>
