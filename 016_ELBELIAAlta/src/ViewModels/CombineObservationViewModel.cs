@@ -79,7 +79,6 @@ public partial class CombineObservationViewModel : ViewModelBase, IDataErrorInfo
         CurrentPosition = currentPosition ?? throw new ArgumentNullException(nameof(currentPosition));
         _parent = parent;
         _stopMoveNext = true;
-        _stopMoveNext = false;
 
         CustomTraitColorsSettingsViewModel.ColorPaletteChanged += OnColorPaletteChanged;
         _mapStorageAccess.TraitSaved += OnTraitSaved;
@@ -153,7 +152,7 @@ public partial class CombineObservationViewModel : ViewModelBase, IDataErrorInfo
             SetProperty(ref _value, valueObj);
             //we don't want to wait on this task so we fire and forget
             //also we background it to ensure the value is set before we move on
-            if (Trait.DataType == DataType.DateTime || StringValue.Length >= Trait.Length)
+            if (!_stopMoveNext && (Trait.DataType == DataType.DateTime || StringValue.Length >= Trait.Length))
             {
                 // Runs on the thread pool so the setter returns before saving and advancing; an
                 // exception thrown by the task is handled by SafeFireAndForget and never reaches
@@ -264,6 +263,7 @@ public partial class CombineObservationViewModel : ViewModelBase, IDataErrorInfo
         // stored value for the plot.
         await vm.UpdateCurrentValue()
             .ConfigureAwait(false);
+        vm._stopMoveNext = false;
 
         return vm;
     }
@@ -460,11 +460,11 @@ public partial class CombineObservationViewModel : ViewModelBase, IDataErrorInfo
 
             if (logEntry != null)
             {
-                // The current StringValue is sent, not the value parameter.
+                // The value parameter is sent, not the current StringValue.
                 await _backupLog.LogTraitData(_mapStorageAccess,
                                                _identifierContext,
                                                traitData,
-                                               StringValue)
+                                               value)
                                 .ConfigureAwait(false);
             }
         }
@@ -472,6 +472,7 @@ public partial class CombineObservationViewModel : ViewModelBase, IDataErrorInfo
         {
             // An empty value is shown as a placeholder in the error so the message is never blank.
             // The retry button calls this method again with the same key.
+            var retryValue = value;
             if (string.IsNullOrEmpty(value))
             {
                 value = "[NULL]";
@@ -481,7 +482,7 @@ public partial class CombineObservationViewModel : ViewModelBase, IDataErrorInfo
             var msg = string.Format(Properties.Resource.FailedLogTrait_BackupLog, Trait.DisplayName, value);
             UserNotificationPost.SendError(msg,
                                                  Properties.Resource.BackupLogError,
-                                                 NotificationAction.ForAction(async () => await LogToBackupLog(traitData, value)
+                                                 NotificationAction.ForAction(async () => await LogToBackupLog(traitData, retryValue)
                                                                                               .ConfigureAwait(false),
                                                                               Properties.Resource.MessageBtnRetry,
                                                                               true),
