@@ -672,9 +672,9 @@ public partial class CombineObservationsViewModel : ScreenViewModel<CombineObser
         // and trait within one second is dropped, so one keystroke cannot advance two plots. For
         // example, a second request 0.4 s after the first is swallowed, but one 1.2 s after it
         // goes through.
-        if (value == _lastEventValue && value.Elapsed.TotalSeconds < 1)
+        if (value == _lastEventValue && _lastEventValue.Elapsed.TotalSeconds < 1)
         {
-            Logger.LogWarning("Swallowing event notification to move next because it was already requested previously {Elapsed:N3} sec ago", value.Elapsed.TotalSeconds);
+            Logger.LogWarning("Swallowing event notification to move next because it was already requested previously {Elapsed:N3} sec ago", _lastEventValue.Elapsed.TotalSeconds);
             return;
         }
 
