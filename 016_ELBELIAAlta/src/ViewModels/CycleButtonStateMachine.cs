@@ -427,9 +427,9 @@ public partial class CycleButtonStateMachine : ViewModelBase, ICycleButtonStateM
         IsGoVisible = false;
         IsStartVisible = true;
         IsPlotStarted = false;
-        if (_pluginAccessor.Plugins.PlotCollectors.ActivePlotCollectorInterface is not null)
+        _plotCollector = _pluginAccessor.Plugins.PlotCollectors.ActivePlotCollectorInterface;
+        if (_plotCollector is not null)
         {
-            _plotCollector = _pluginAccessor.Plugins.PlotCollectors.ActivePlotCollectorInterface;
             _plotCollector.CycleStarted += OnCycleStarted;
             _plotCollector.CycleCompleted += OnCycleCompleted;
             _plotCollector.PlotStarted += OnPlotStarted;
