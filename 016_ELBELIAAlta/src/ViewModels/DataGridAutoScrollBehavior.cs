@@ -34,7 +34,11 @@ public class DataGridAutoScrollBehavior : Behavior<DataGrid>
                                                                                  // Forces a layout pass so ScrollIntoView measures
                                                                                  // the current rows.
                                                                                  grid.UpdateLayout();
-                                                                                 grid.ScrollIntoView(grid.SelectedItem);
+                                                                                 var selectedItem = grid.SelectedItem;
+                                                                                 if (selectedItem != null)
+                                                                                 {
+                                                                                     grid.ScrollIntoView(selectedItem);
+                                                                                 }
                                                                              }));
         }
     }
