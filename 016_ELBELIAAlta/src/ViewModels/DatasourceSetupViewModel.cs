@@ -18,6 +18,7 @@ public sealed partial class DatasourceSetupViewModel : ScreenViewModel<Datasourc
     private bool _customTraitSelected;
 
     [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(ToggleTestWeightCommand))]
     private bool _moistureSelected;
 
     /// <summary>
