@@ -171,7 +171,7 @@ public partial class DiagnosticsViewModel(
     protected override void Dispose(bool disposing)
     {
         base.Dispose(disposing);
-        EnabledPlugins.ForEach(plugin => plugin.Dispose());
+        EnabledPlugins?.ForEach(plugin => plugin.Dispose());
 
         if (_pluginAccessor.Plugins.PlotCollectors.ActivePlotCollectorInterface is not null)
             _pluginAccessor.Plugins.PlotCollectors.ActivePlotCollectorInterface.Enabled -= WhenDeviceEnables;
