@@ -401,7 +401,7 @@ namespace ELBELIA.Alta.ViewModels
             // When several maps are exported, each map after the first starts on its own with
             // default settings. This is skipped while a notification is visible, such as the
             // overwrite prompt or an error, so the user answers it first.
-            if (!Mvvm.Overlay.ViewModels.UserNotificationViewModel.IsNotificationVisible && CurrentLightboxMessage.Maps.Count > 1)
+            if (!Mvvm.Overlay.ViewModels.UserNotificationViewModel.IsNotificationVisible && CurrentLightboxMessage.Maps.Count > 1 && _currentIndex > 0)
                 SelectOk();
         }
 
@@ -423,7 +423,7 @@ namespace ELBELIA.Alta.ViewModels
                             lock (this)
                             {
                                 // Cancel goes to whichever exporter StartExport last assigned.
-                                _exporter.Cancel();
+                                _exporter?.Cancel();
                             }
                         }, Resource.Yes),
                         UserNotificationAction.NoOp(Resource.No));
@@ -548,6 +548,7 @@ namespace ELBELIA.Alta.ViewModels
         {
             ProgressOverlayMessage msg = ProgressOverlayMessage.Show(null, true);
             List<SpatialAttributeViewModel> identifierAttributes = null;
+            bool loadFailed = false;
             try
             {
                 await Task.Run(() =>
@@ -614,6 +615,7 @@ namespace ELBELIA.Alta.ViewModels
                     {
                         // Failures inside the worker are handled here: the dialog is closed and
                         // the error is shown. The outer catch covers failures outside that block.
+                        loadFailed = true;
                         HideLightbox(OverlayMessageResult.No);
                         UserNotification.SendError(error.Message, Resource.ExportOptionsViewModel_SelectOk_The_map_export_was_cancelled);
                    }
@@ -625,11 +627,16 @@ namespace ELBELIA.Alta.ViewModels
                 UserNotification.SendError(error.Message, Resource.ExportOptionsViewModel_SelectOk_The_map_export_was_cancelled);
                 return;
             }
+            if (loadFailed)
+            {
+                msg.RequestHide(OverlayMessageResult.No);
+                return;
+            }
             // Identifiers start in the order the map storage returns them. The user can then
             // reorder them.
-            Identifiers = new ObservableCollection<SpatialAttributeViewModel>(identifierAttributes);
+            Identifiers = new ObservableCollection<SpatialAttributeViewModel>(identifierAttributes ?? new List<SpatialAttributeViewModel>());
             ObservableCollection<SpatialAttributeViewModel> selectedTraits = new ObservableCollection<SpatialAttributeViewModel>();
-            foreach (SpatialAttributeViewModel selectableTrait in SelectableTraits)
+            foreach (SpatialAttributeViewModel selectableTrait in SelectableTraits ?? new List<SpatialAttributeViewModel>())
             {
                 // Hidden traits are offered but not preselected.
                 if (!((Trait)selectableTrait.Attribute).Hidden)
@@ -661,6 +668,8 @@ namespace ELBELIA.Alta.ViewModels
                 // Moisture, then TestWeight, and the rest follow by display name in the current
                 // culture. For example, [Height, Moisture, Weight] sorts to [Weight, Moisture,
                 // Height].
+                if (t1.Name == t2.Name)
+                    return string.Compare(t1.DisplayName, t2.DisplayName, StringComparison.CurrentCulture);
                 if (t1.Name == "Weight")
                     return -1;
                 if (t2.Name == "Weight")
