@@ -356,6 +356,7 @@ public partial class GraphContainerViewModel : StorageWatchingScreenViewModel<Gr
         IReadOnlyList<PlotKey> previousHarvest =
         await StorageAccess.CachedStorage.GetPlotsInSequenceOrder(_navigator.NavigationOrder);
 
+        GraphDataset weightData = GetWeightDataset();
         GraphDataset moistureData = GetMoistureDataset();
         GraphDataset testWeightData = GetTestWeightDataset();
 
@@ -389,20 +390,20 @@ public partial class GraphContainerViewModel : StorageWatchingScreenViewModel<Gr
 
             string plot = new PlotPosition(plotKey.PlotRange, plotKey.PlotRow).ToString();
 
-            // Writes to the first dataset in the list, whatever its name. A plot with no weight
+            // Writes to the Weight dataset, if the template has one. A plot with no weight
             // still gets a blank point, so later plots keep their place along the x axis.
-            if (GraphDatasets.Count > 0)
+            if (weightData is not null)
             {
                 if (ggData.WeightData is not null)
                 {
-                    GraphDatasets[0].AddDataPoint(plot,
+                    weightData.AddDataPoint(plot,
                                                   DevicePropertyFormatter.GetConvertedValueInDisplayUnits(
                                                       GrainGageDataUnits.WeightDataSourceUnits,
                                                       ggData.WeightData.Value));
                 }
                 else
                 {
-                    GraphDatasets[0].AddBlankDataPoint();
+                    weightData.AddBlankDataPoint();
                 }
             }
 
@@ -480,11 +481,11 @@ public partial class GraphContainerViewModel : StorageWatchingScreenViewModel<Gr
 
             // Uses the same display unit conversion as AddPreviousGraphData, so live points and
             // loaded points share one scale.
-            GraphDatasets[0].AddDataPoint(e.Plot.ToString(), data);
+            GetWeightDataset()?.AddDataPoint(e.Plot.ToString(), data);
         }
-        else if (GraphDatasets.Count > 0)
+        else
         {
-            GraphDatasets[0].AddBlankDataPoint();
+            GetWeightDataset()?.AddBlankDataPoint();
         }
 
         // Each enabled series gets exactly one point or blank per saved plot. This keeps the
@@ -497,12 +498,12 @@ public partial class GraphContainerViewModel : StorageWatchingScreenViewModel<Gr
                                                                                   moistureGrainGageValue.Value);
 
             GraphDataset weightData = GetMoistureDataset();
-            weightData.AddDataPoint(e.Plot.ToString(), data);
+            weightData?.AddDataPoint(e.Plot.ToString(), data);
         }
         else if (moistureGrainGageValue is null && MoistureEnabled)
         {
             GraphDataset moistureData = GetMoistureDataset();
-            moistureData.AddBlankDataPoint();
+            moistureData?.AddBlankDataPoint();
         }
 
         if (testWeightGrainGageValue is not null && TestWeightEnabled)
@@ -513,11 +514,11 @@ public partial class GraphContainerViewModel : StorageWatchingScreenViewModel<Gr
                                                                                   testWeightGrainGageValue.Value);
 
             GraphDataset weightData = GetTestWeightDataset();
-            weightData.AddDataPoint(e.Plot.ToString(), data);
+            weightData?.AddDataPoint(e.Plot.ToString(), data);
         }
         else if (testWeightGrainGageValue is null && TestWeightEnabled)
         {
-            GetTestWeightDataset().AddBlankDataPoint();
+            GetTestWeightDataset()?.AddBlankDataPoint();
         }
 
         // Averages are recalculated here only when an existing plot is overwritten.
