@@ -82,6 +82,11 @@ namespace ELBELIA.Alta.ViewModels
 
             if (navigationOrder == NavigationOrder.ExecutionOrder)
             {
+                if (navigationData == null)
+                {
+                    ShowUnableToResumeHarvestMessage(Resource.MainMenuViewModel_ResumeHarvest_The_active_navigation_could_not_be_determined_);
+                    return false;
+                }
                 // A TotalObservers of -1 skips the count check, so such a collector can resume a
                 // navigation built for any number of observers.
                 if (_plotCollector != null &&
@@ -104,9 +109,8 @@ namespace ELBELIA.Alta.ViewModels
                         Environment.NewLine));
                     return false;
                 }
-                // This null check only covers the basket path; on the execution path a null
-                // navigationData reaches the payload and is caught by the check before the
-                // collection order is read.
+                // This null check covers the basket path; the execution path checks a null
+                // navigationData before the observer count is compared.
                 if (navigationData == null)
                 {
                     return false;
