@@ -290,12 +290,13 @@ namespace ELBELIA.Alta.ViewModels.Helpers
 
                             foreach (var currentTrait in combinedTraits)
                             {
-                                // Traits are matched by exact header name. Unlike identifiers,
-                                // there is no check that the column exists on this line, so the
-                                // index must be valid for every line that reaches here.
+                                // Traits are matched by exact header name. As with identifiers,
+                                // a trait with no column, or a cell past the end of a short line,
+                                // is skipped instead of read.
                                 var traitIndex = Headers.IndexOf(currentTrait.Name);
 
-                                if (traitIndex != _rangeIndex && traitIndex != _rowIndex)
+                                if (traitIndex >= 0 && traitIndex != _rangeIndex && traitIndex != _rowIndex &&
+                                    traitIndex <= currentLine.Length - 1)
                                 {
                                     var data = currentLine[traitIndex];
                                     await ImportTraitData(mapStorage, currentPlot.Position, currentTrait, data)
@@ -363,7 +364,7 @@ namespace ELBELIA.Alta.ViewModels.Helpers
                         var plot = new Plot(position, PlotPosition.Empty);
                         await mapStorage.SavePlot(plot).ConfigureAwait(false);
 
-                        for (var currentIdentifier = 0; currentIdentifier < identifiers.Length; currentIdentifier++)
+                        for (var currentIdentifier = 0; currentIdentifier < identifiers.Length && currentIdentifier < addedIdentifiers.Count; currentIdentifier++)
                         {
                             var value = identifiers[currentIdentifier];
                             // Empty values are not stored, but the plot itself is still saved, so
@@ -413,9 +414,9 @@ namespace ELBELIA.Alta.ViewModels.Helpers
 
                     SelectedRange = Headers[_rangeIndex];
 
-                    // When no row column was matched, the column just after range is tried first,
-                    // wrapping to 0 if range is the last column.
-                    if (_rowIndex < 0 || _rowIndex >= currentLine.Length)
+                    // When no row column was matched, or it is the range column, the column just
+                    // after range is tried first, wrapping to 0 if range is the last column.
+                    if (_rowIndex < 0 || _rowIndex >= currentLine.Length || _rowIndex == _rangeIndex)
                     {
                         _rowIndex = _rangeIndex + 1; // guess and check
                         if (_rowIndex >= currentLine.Length)
@@ -862,7 +863,7 @@ namespace ELBELIA.Alta.ViewModels.Helpers
                         // Dates are split into day/month/year with an optional hour:minute:second
                         // tail. The component order here is day first, and a value with 4 or 5
                         // parts throws.
-                        var components = value.Split(new char[] { '/', ':' });
+                        var components = value.Split(new char[] { '/', ':', ' ' }, StringSplitOptions.RemoveEmptyEntries);
                         DateTime dateTime;
                         if (components.Length > 3)
                         {
