@@ -89,7 +89,7 @@ public sealed partial class IdSelectorViewModel
 
             if (func is not null)
             {
-                await func(SelectedId.Name);
+                await func(id.Name);
             }
         }
 
