@@ -218,7 +218,7 @@ namespace ELBELIA.Alta.ViewModels
             }
 
             // Copy the import files to our local collection
-            _filesToImport = msg.ImportFiles.ToList();
+            _filesToImport = msg.ImportFiles.Select(f => f?.Trim()).ToList();
 
             // Start the import at the first file
             CurrentImportFile = _filesToImport.First().Trim();
