@@ -544,12 +544,13 @@ namespace ELBELIA.Devices.VCG.Commands
         }
 
         /// <summary>
-        /// Resets the <see cref="OpenPending"/> and <see cref="ClosePending"/> properties to false
+        /// Resets the <see cref="OpenPending"/>, <see cref="ClosePending"/> and <see cref="CyclePending"/> properties to false
         /// </summary>
         public void ResetPending()
         {
             OpenPending = false;
             ClosePending = false;
+            CyclePending = false;
         }
 
         /// <summary>
