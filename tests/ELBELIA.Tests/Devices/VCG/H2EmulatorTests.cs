@@ -167,6 +167,37 @@ namespace ELBELIA.Tests.Devices.VCG
         }
 
         [Fact]
+        public void SubscriberThatThrowsDoesNotStopLaterPlotEvents()
+        {
+            using var h2 = new EmulatedH2();
+            var plots = new System.Collections.Concurrent.BlockingCollection<GrainGageCycleData>();
+            h2.Device.DataReceived += (s, e) => { if (e.DataType == GrainGageDataType.Plot) plots.Add(e); };
+            h2.Device.VcgCommands.H2StateInfo.VCGCycleStart += (s, e) => throw new InvalidOperationException("subscriber failed");
+            h2.Device.CollectionMode = CollectionMode.Harvest;
+            h2.Device.StartCollection();
+
+            for (var i = 0; i < 2; i++)
+            {
+                h2.Device.Cycle();
+                Assert.True(plots.TryTake(out _, TimeSpan.FromSeconds(30)));
+            }
+        }
+
+        [Fact]
+        public void TimeoutRestartedWithZeroFiresOnlyOnce()
+        {
+            var fired = 0;
+            var timeout = new global::ELBELIA.Devices.VCG.Commands.TimeoutProvider();
+            timeout.TimeoutOccurred += (s, e) => Interlocked.Increment(ref fired);
+
+            timeout.Start(200);
+            timeout.Start(0);
+            Thread.Sleep(600);
+
+            Assert.Equal(1, fired);
+        }
+
+        [Fact]
         public void SettingIsReadBackAfterSaveAndReload()
         {
             string root;
