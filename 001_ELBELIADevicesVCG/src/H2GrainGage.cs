@@ -1209,7 +1209,7 @@ namespace ELBELIA.Devices.VCG
 							var result = Commands.H2ControlCommands.Send(Rpdo1Command.Commands.CycleRequest);
 							if (result.Wait(PlotCompleteWaitTimeout) != CommandHandlerWaitResult.Ran)
 							{
-								Logger.Error(result.Exception.Message, result.Exception);
+								Logger.Error(result.Exception?.Message ?? "Cycle request did not run", result.Exception);
 							}
 						}
 						else
