@@ -125,11 +125,27 @@ namespace ELBELIA.Devices.HM800.Modules
 
                 var bytes = new List<byte>();
                 var hexPair = new char[2];
-                while(reader.Read(hexPair, 0, 2) > 0)
+                var pairCount = 0;
+                int next;
+                while((next = reader.Read()) >= 0)
                 {
-                    // Each two characters form one byte, for example "1F" gives 31. An odd
-                    // trailing character or a line break in the hex text makes byte.Parse throw.
+                    // Each two characters form one byte, for example "1F" gives 31. Line breaks in
+                    // the hex text are skipped; an odd trailing character fails the load.
+                    if(next == '\r' || next == '\n')
+                    {
+                        continue;
+                    }
+                    hexPair[pairCount++] = (char)next;
+                    if(pairCount < 2)
+                    {
+                        continue;
+                    }
+                    pairCount = 0;
                     bytes.Add(byte.Parse(new string(hexPair), NumberStyles.HexNumber, CultureInfo.CurrentCulture));
+                }
+                if(pairCount != 0)
+                {
+                    throw new FormatException("The hex data has an odd number of characters.");
                 }
 
                 var firmware = new HM800Firmware(infoTag.Version, infoTag.Timestamp, infoTag.CompileTimestamp, infoTag.BuildType, bytes.ToArray())
@@ -198,9 +214,9 @@ namespace ELBELIA.Devices.HM800.Modules
             var compiledDate = ParseCompiledDate(match.Groups[1].Captures[0].Value.Trim());
             var version = ParseVersion(match.Groups[3].Captures[0].Value.Trim(), match.Groups[4].Captures[0].Value.Trim(), null);
             var productNumber = ParseProductNumber(match.Groups[2].Value.Trim());
-            // The legacy tag has no SUBP field, so this reads the MAJV group (3) again as the
-            // sub-product number.
-            var subProductNumber = ParseProductNumber(match.Groups[3].Value.Trim());
+            // The legacy tag has no SUBP field, so the sub-product number maps to the generic
+            // module target.
+            var subProductNumber = (int)FirmwareModuleTarget.Generic;
             var buildDate = ParseBuildDate(match.Groups[5].Captures[0].Value.Trim(), match.Groups[6].Captures[0].Value.Trim());
             var buildType = ParseBuildType(match.Groups[7].Captures[0].Value.Trim());
 
