@@ -242,5 +242,43 @@ namespace ELBELIA.Tests.Devices.VCG
             Assert.Equal(1.0, weight.LoadCell1Coefficient.Value);
             Assert.Equal(1.0, weight.LoadCell2Coefficient.Value);
         }
+
+        [Fact]
+        public void TiltSettingsReadCxAndCzFromTheirOwnEntries()
+        {
+            var settings = new H2Settings { Settings = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<H2Settings.Setting>>() };
+            foreach (var property in typeof(DspTiltSettings).GetProperties().Where(p => p.PropertyType == typeof(double)))
+                settings.Set("DspTiltSettingsModule", property.Name, "0");
+            settings.Set("DspTiltSettingsModule", nameof(DspTiltSettings.ModuleCx), "1");
+            settings.Set("DspTiltSettingsModule", nameof(DspTiltSettings.ModuleCz), "3");
+
+            var tilt = DspTiltSettings.GetFromH2Settings(settings);
+
+            Assert.Equal(1.0, tilt.ModuleCx);
+            Assert.Equal(3.0, tilt.ModuleCz);
+        }
+
+        [Fact]
+        public void FirmwareFileEndingWithALineBreakLoads()
+        {
+            var directory = Path.Combine(Path.GetTempPath(), "vcgfw-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(directory);
+            try
+            {
+                var tag = ":INFOTAG:Wed Mar  1 10:00:00 2023PROD:1SUBP:1MAJV:7MINV:2PATCHV:3BDATE:Mar  1 2023BTIME:10:00:00BTYPE:5";
+                tag = tag.PadRight(142 - ":INFOTAG:".Length) + ":INFOTAG:";
+                var path = Path.Combine(directory, "gateway-7.2.enc");
+                File.WriteAllText(path, tag + "0002AABB0001CC\r\n");
+
+                var firmware = VCGFirmware.FromFile(path);
+
+                Assert.Equal(new byte[] { 0x00, 0x02, 0xAA, 0xBB, 0x00, 0x01, 0xCC }, firmware.Data);
+                Assert.Equal(2, firmware.GetFrames().Count);
+            }
+            finally
+            {
+                Directory.Delete(directory, true);
+            }
+        }
     }
 }
