@@ -34,5 +34,21 @@ namespace ELBELIA.Tests.Devices.VCG
 
             actuator.Dispose();
         }
+
+        [Fact]
+        public void ActuationWaitAfterCloseReturnsOnceClosed()
+        {
+            var actuator = new ActuatorController(1, 20, 300);
+            actuator.Start();
+            Assert.True(actuator.ActuationCompleteWaitHandle.WaitOne(2000));
+            Thread.Sleep(100);
+
+            actuator.Close();
+
+            Assert.True(actuator.ActuationCompleteWaitHandle.WaitOne(2000));
+            Assert.Equal(VCGActuatorState.Close, actuator.State);
+
+            actuator.Dispose();
+        }
     }
 }
