@@ -99,10 +99,14 @@ namespace ELBELIA.ServiceApp.Commands
                     }
                 }
 
-                // Writing to CommitIndex after all eight values makes the module apply them; the
-                // outcome of this wait is not checked, so the store reports success regardless.
+                // Writing to CommitIndex after all eight values makes the module apply them; a
+                // failed commit fails the store.
                 var commitResult = Write(4660, Sdo.ChassisCoefficients.CommitIndex);
-                CommandHandler.Wait(commitResult);
+                if (CommandHandler.Wait(commitResult) != CommandHandlerWaitResult.Success)
+                {
+                    result.Complete(commitResult.Exception ?? new DeviceCommandException(), false);
+                    return;
+                }
 
                 result.Complete();
                 Logger.Info($"Store chassis tilt complete.");
