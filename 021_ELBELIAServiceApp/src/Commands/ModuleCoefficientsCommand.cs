@@ -97,10 +97,13 @@ namespace ELBELIA.ServiceApp.Commands
                 }
 
                 // After all twelve writes, writing 0x1234 to the commit index asks the module to
-                // keep the values. Its wait result is not checked, so the store reports success
-                // even if this write fails.
+                // keep the values. A failed commit fails the store.
                 var commitResult = Write(0x1234, Sdo.ModuleCoefficients.CommitIndex);
-                commitResult.Wait(true);
+                if (commitResult.Wait(true) != CommandHandlerWaitResult.Success)
+                {
+                    result.Complete(commitResult.Exception ?? new DeviceCommandException());
+                    return;
+                }
 
                 result.Complete();
                 Logger.Info($"Store module tilt complete.");
