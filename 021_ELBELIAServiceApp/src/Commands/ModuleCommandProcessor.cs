@@ -24,6 +24,7 @@ namespace ELBELIA.ServiceApp.Commands
 		private readonly List<VCGCommand> _pendingCommands = new List<VCGCommand>();
 
 		private PortHandle _portHandle;
+		private EventHandler<CanErrorReceivedEventArgs> _canErrorReceived;
 
 		public ModuleCommandProcessor(ModuleInterface parent, ICanPortManager portManager, IDeviceLogger logger)
 		{
@@ -127,10 +128,10 @@ namespace ELBELIA.ServiceApp.Commands
 		}
 		public event EventHandler<CanErrorReceivedEventArgs> CanErrorReceived
 		{
-			// Subscribes straight on the current port, so it needs an open port and is lost once
-			// the handle is replaced.
-			add { CanPort.CanErrorReceived += value; }
-			remove { CanPort.CanErrorReceived -= value; }
+			// Subscriptions are kept by this processor and forwarded from whichever port is
+			// currently attached.
+			add { _canErrorReceived += value; }
+			remove { _canErrorReceived -= value; }
 		}
 
 		public int Send(VCGCommand command, CanData data = null, CanCommandType? type = null)
@@ -212,6 +213,7 @@ namespace ELBELIA.ServiceApp.Commands
 		private async void OnCanErrorReceived(object sender, CanErrorReceivedEventArgs e)
 		{
 			Logger.WarnFormatted("Received a CAN error {0}", e.Error);
+			_canErrorReceived?.Invoke(sender, e);
 			// Error processing runs on the thread pool so the port's receive thread is not held
 			// up.
 			await Task.Run(() => { Parent.ProcessCanError(e); });
