@@ -151,8 +151,13 @@ namespace ELBELIA.ServiceApp.Commands
 		private void Install(IList<Tuple<byte, VCGFirmware>> modules)
 		{
 			// Listeners hear that the update is starting before progress is subscribed and the
-			// update begins.
-			RaiseFirmwareUpdateStarting(new CancelEventArgs());
+			// update begins; the update does not run if a listener sets Cancel.
+			var startingArgs = new CancelEventArgs();
+			RaiseFirmwareUpdateStarting(startingArgs);
+			if (startingArgs.Cancel)
+			{
+				return;
+			}
 			_firmwareCommands.ProgressChanged += OnProgressChanged;
 			_firmwareCommands.BeginUpdate(modules);
 		}
@@ -210,8 +215,8 @@ namespace ELBELIA.ServiceApp.Commands
 		private Dictionary<IDeviceModule, FirmwareUpdateStatusChangedEventArgs> GetModuleStatus(
 			IReadOnlyDictionary<byte, FirmwareUpdateProgressEventArgs> moduleStatus)
 		{
-			// Progress addresses are mapped to modules through ModulesWithFirmware, so an address
-			// reported for a module not in that list makes First throw.
+			// Progress addresses are mapped to modules through ModulesWithFirmware; an address
+			// reported for a module not in that list is skipped.
 			VCGHardwareModule[] array = ModulesWithFirmware.OfType<VCGHardwareModule>().ToArray();
 			Dictionary<IDeviceModule, FirmwareUpdateStatusChangedEventArgs>
 				firmwareUpdateStatusChangedEventArgsDictionary =
@@ -223,8 +228,13 @@ namespace ELBELIA.ServiceApp.Commands
 					FirmwareUpdateStatusChangedEventArgs eventArgs =
 						new FirmwareUpdateStatusChangedEventArgs(
 							100.0 * item.Value.CurrentFrame / item.Value.TotalFrames, item.Value.Status);
-					firmwareUpdateStatusChangedEventArgsDictionary.Add(
-						array.First((m => m.Address == item.Key)), eventArgs);
+					VCGHardwareModule module = array.FirstOrDefault(m => m.Address == item.Key);
+					if (module == null)
+					{
+						continue;
+					}
+
+					firmwareUpdateStatusChangedEventArgsDictionary.Add(module, eventArgs);
 				}
 			}
 
