@@ -528,7 +528,14 @@ namespace ELBELIA.Devices.VCG
         /// <param name="modules">The hardware modules.</param>
         private void Install(IList<Tuple<byte, VCGFirmware>> modules)
         {
-            this.RaiseFirmwareUpdateStarting(new CancelEventArgs());
+            // The update does not run if a listener sets Cancel.
+            var startingArgs = new CancelEventArgs();
+            this.RaiseFirmwareUpdateStarting(startingArgs);
+            if (startingArgs.Cancel)
+            {
+                return;
+            }
+
             // Must be attached before BeginUpdate so that early progress reports are not missed.
             // The completion and error handlers detach it.
             this._firmwareCommands.ProgressChanged += this.OnProgressChanged;
