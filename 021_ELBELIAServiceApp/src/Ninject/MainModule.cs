@@ -50,9 +50,9 @@ namespace ELBELIA.ServiceApp.Ninject
                     targetFilePath = GetDefaultFilePath();
                 }
 
-                // This runs even when ErrorLogFolderPath is blank, so the log folder is then
-                // resolved against an empty base path.
-                var folderPath = Path.Combine(settings.ErrorLogFolderPath, Properties.Resources.AppNameCombined);
+                // The log folder sits under the same folder chosen above, the configured one or
+                // the default when it was blank.
+                var folderPath = Path.Combine(string.IsNullOrWhiteSpace(settings.ErrorLogFolderPath) ? Locations.ErrorLogsRoot : settings.ErrorLogFolderPath, Properties.Resources.AppNameCombined);
                 if (!Directory.Exists(folderPath))
                     Directory.CreateDirectory(folderPath);
 
