@@ -192,9 +192,10 @@ namespace ELBELIA.ServiceApp.ViewModel
         {
             base.InvalidateValue();
 
-            // IsUncalibrated depends on Value and must be raised after every edit; the reset
-            // button's enabled state is not refreshed here.
+            // IsUncalibrated depends on Value and must be raised after every edit, and so does
+            // the reset button's enabled state.
             RaisePropertyChanged(nameof(IsUncalibrated));
+            ResetCommand?.RaiseCanExecuteChanged();
         }
     }
 }
