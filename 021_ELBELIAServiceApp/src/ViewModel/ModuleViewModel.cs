@@ -239,14 +239,15 @@ namespace ELBELIA.ServiceApp.ViewModel
         /// </summary>
         public async void ExecuteSave()
         {
-            await PerformIo("Failed to save module info.", async () =>
+            var saved = await PerformIo("Failed to save module info.", async () =>
             {
                 await Save();
                 await Refresh(true);
             });
 
-            // After a failed save, this still marks the edited address as saved.
-            AddressInputViewModel.SavedValue = AddressInputViewModel.Value;
+            // Only a completed save makes the typed address the saved baseline.
+            if (saved)
+                AddressInputViewModel.SavedValue = AddressInputViewModel.Value;
         }
 
         /// <summary>
