@@ -96,6 +96,15 @@ public sealed class SilentPluginManagerTests : IDisposable
     }
 
     [Fact]
+    public void SilentStartWithABrokenPackageReturnsFailedToLoadMpb()
+    {
+        var broken = Path.Combine(_source, "broken.mpb");
+        File.WriteAllText(broken, "not a package");
+
+        Assert.Equal(Core.FailedToLoadMpb, Core.HandleSilentAppStart(new[] { "-s", "-i", broken }));
+    }
+
+    [Fact]
     public void OneActionFlagIsAllowedAndValidateOverridesAnEarlierOne()
     {
         Assert.Throws<InvalidOperationException>(() => new Arguments(new[] { "-i", "a.mpb", "-u" }));
