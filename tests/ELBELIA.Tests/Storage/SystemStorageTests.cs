@@ -46,6 +46,25 @@ namespace ELBELIA.Tests.Storage
             }
         }
 
+        [Fact]
+        public void DeletingASubMapOfAnotherMapKeepsTheActiveSubMap()
+        {
+            string file = Path.Combine(_folder, "submaps.sdf");
+            using (var system = new SqlCeSystemFactory().CreateSystemData(file))
+            {
+                system.SaveMap(new SystemMapInfo("North", Path.Combine(_folder, "North.hmf")) { CreationDate = DateTime.Now });
+                system.SaveMap(new SystemMapInfo("South", Path.Combine(_folder, "South.hmf")) { CreationDate = DateTime.Now });
+                system.SaveSubMap(new SystemSubMapInfo("Rep1", "North"));
+                system.SaveSubMap(new SystemSubMapInfo("Rep1", "South"));
+                system.SetCurrentMap("North", "Rep1");
+
+                system.DeleteSubMap("South", "Rep1");
+
+                Assert.Equal("North", system.GetActiveMapInfo().MapInfo.Name);
+                Assert.Equal("Rep1", system.GetActiveMapInfo().SubMapInfo.Name);
+            }
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
