@@ -187,5 +187,18 @@ namespace ELBELIA.Tests.ServiceApp
             Assert.False(setting.HasChanges);
             Assert.Equal(4, flips);
         }
+
+        [Fact]
+        public void EditingAModuleCoefficientRefreshesTheResetButton()
+        {
+            var coefficients = new ModuleCoefficientsInputViewModel("Module", ModuleCoefficients.Default);
+            var refreshed = 0;
+            coefficients.ResetCommand.CanExecuteChanged += (s, e) => refreshed++;
+
+            coefficients.Dz = 2.5;
+
+            Assert.True(coefficients.ResetCommand.CanExecute(null));
+            Assert.Equal(1, refreshed);
+        }
     }
 }
