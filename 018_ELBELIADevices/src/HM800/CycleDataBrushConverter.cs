@@ -90,9 +90,9 @@ namespace ELBELIA.Devices.HM800
                     case ConversionType.FontSize:
                         switch (cycleInfo.Type)
                         {
-                            case CycleInfo.CycleType.Plot: return 24;
-                            case CycleInfo.CycleType.Cycle: return 22;
-                            case CycleInfo.CycleType.SubSample: return 18;
+                            case CycleInfo.CycleType.Plot: return 24.0;
+                            case CycleInfo.CycleType.Cycle: return 22.0;
+                            case CycleInfo.CycleType.SubSample: return 18.0;
                             // Any cycle type other than the three listed has no font size and
                             // throws.
                             default: throw new ArgumentOutOfRangeException();
