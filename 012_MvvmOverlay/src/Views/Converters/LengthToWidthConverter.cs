@@ -14,7 +14,7 @@ namespace Mvvm.Overlay.Views.Converters
 			// parameter.
 			if (length == int.MaxValue)
 			{
-				return 225;
+				return 225.0;
 			}
 			// The width is per unit of length, 14 by default. A length of 10 gives 140. Values of
 			// zero or below are clamped to 1.
