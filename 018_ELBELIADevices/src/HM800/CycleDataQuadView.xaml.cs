@@ -16,10 +16,16 @@ namespace ELBELIA.Devices.HM800
             InitializeComponent();
 
             // The scroll bar can appear or vanish without the control resizing, so the column
-            // offsets are updated whenever its computed visibility changes.
-            DependencyPropertyDescriptor.FromProperty(
-                    ScrollViewer.ComputedVerticalScrollBarVisibilityProperty, typeof(ScrollViewer))
-                .AddValueChanged(ScrollViewer, (s, e) => { InvalidateColumnOffsets(); });
+            // offsets are updated whenever its computed visibility changes while the view is loaded.
+            var scrollbarVisibilityDp = DependencyPropertyDescriptor.FromProperty(
+                    ScrollViewer.ComputedVerticalScrollBarVisibilityProperty, typeof(ScrollViewer));
+            System.EventHandler onScrollbarVisibilityChanged = (s, e) => { InvalidateColumnOffsets(); };
+            Loaded += (s, e) =>
+            {
+                scrollbarVisibilityDp.RemoveValueChanged(ScrollViewer, onScrollbarVisibilityChanged);
+                scrollbarVisibilityDp.AddValueChanged(ScrollViewer, onScrollbarVisibilityChanged);
+            };
+            Unloaded += (s, e) => scrollbarVisibilityDp.RemoveValueChanged(ScrollViewer, onScrollbarVisibilityChanged);
         }
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
