@@ -541,11 +541,13 @@ namespace ELBELIA.Devices.HM800
 
                 System.Windows.Application.Current.BeginInvokeOnUI(() =>
                 {
-                    // Side 2 fills the second columns of the latest plot row. Last throws if there
-                    // is no plot row yet, and no handler here catches that.
+                    // Side 2 fills the second columns of the latest plot row; it is skipped if
+                    // there is no plot row yet.
                     if (e.Observer == 2)
                     {
-                        var lastData = CycleData.Last(info => info.Type == CycleInfo.CycleType.Plot);
+                        var lastData = CycleData.LastOrDefault(info => info.Type == CycleInfo.CycleType.Plot);
+                        if (lastData == null)
+                            return;
                         lastData.DisplayCycleNumber2 = data.DisplayCycleNumber;
                         lastData.Weight2 = data.Weight;
                         lastData.Moisture2 = data.Moisture;
@@ -590,7 +592,9 @@ namespace ELBELIA.Devices.HM800
                 // save for this cycle came first.
                 if (e.Observer == 2)
                 {
-                    var lastData = CycleData.Last(p => p.Type == CycleInfo.CycleType.Cycle);
+                    var lastData = CycleData.LastOrDefault(p => p.Type == CycleInfo.CycleType.Cycle);
+                    if (lastData == null)
+                        return;
                     lastData.Weight2 = cycleData.Weight;
                     lastData.Moisture2 = cycleData.Moisture;
                     lastData.TestWeight2 = cycleData.TestWeight;
