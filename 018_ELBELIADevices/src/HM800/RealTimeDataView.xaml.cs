@@ -54,9 +54,11 @@ namespace ELBELIA.Devices.HM800
 
         private void UpdateForm()
         {
-            // A null or empty source clears both grids, including the cached column definitions.
+            // A null or empty source clears both grids, including the cached column definitions
+            // and plot headers.
             if (RealTimeDatasources == null || !RealTimeDatasources.Any())
             {
+                _plotHeaders.Clear();
                 MainGrid.Children.Clear();
                 HeaderGrid.Children.Clear();
                 MainGrid.ColumnDefinitions.Clear();
