@@ -112,6 +112,14 @@ namespace ELBELIA.Devices.HM800
         protected override IList<RealTimeDatasource> CreateDatasources()
         {
             Unhook();
+
+            _navigator.CurrentCollectorPieceChanged -= WhenCollectorPieceMoves;
+            _navigator.CurrentCollectorPieceChanged += WhenCollectorPieceMoves;
+            _storageAccess.SettingChanged -= WhenSettingChanges;
+            _storageAccess.SettingChanged += WhenSettingChanges;
+            _min = null;
+            _max = null;
+            _colors = null;
             
             UpdateView();
 
