@@ -122,6 +122,13 @@ namespace ELBELIA.Devices.Plugin.H2.ViewModels
         {
             // Unhooking first keeps a rebuild from subscribing twice to the weight event.
             Unhook();
+            _navigator.CurrentCollectorPieceChanged -= WhenCollectorPieceMoves;
+            _navigator.CurrentCollectorPieceChanged += WhenCollectorPieceMoves;
+            _storageAccess.SettingChanged -= WhenSettingChanges;
+            _storageAccess.SettingChanged += WhenSettingChanges;
+            _min = null;
+            _max = null;
+            _colors = null;
             UpdateView();
 
             var result = new List<RealTimeDatasource>();
