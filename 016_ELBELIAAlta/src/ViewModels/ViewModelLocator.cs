@@ -315,7 +315,7 @@ namespace ELBELIA.Alta.ViewModels
                 // context the new instance belongs to.
                 if (onCreateAction == null)
                     throw new InvalidOperationException("If the ANY context is being used it must provide an on create action that returns the default view context.  The context is not assumed.");
-                key = new ViewModelKey(onCreateAction(viewModel), token, viewModelType);
+                key = new ViewModelKey(onCreateAction(viewModel), token, mappedType);
             }
 
             // For non-Any contexts the callback's return value is discarded, so it serves only to
