@@ -128,7 +128,7 @@ namespace ELBELIA.ServiceApp.ViewModel
 				}
 
 				// Apply the key with new information
-				key = new ViewModelKey(onCreateAction(vm), token, viewModelType);
+				key = new ViewModelKey(onCreateAction(vm), token, actualType);
 			}
 
 			onCreateAction?.Invoke(vm);
