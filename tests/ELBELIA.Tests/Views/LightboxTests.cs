@@ -29,9 +29,11 @@ namespace ELBELIA.Tests.Views
         private sealed class TestViewModel : LightboxViewModel<TestMessage>
         {
             public readonly List<TestMessage> Loaded = new List<TestMessage>();
+            public TestMessage FailOn;
 
             protected override void OnLightboxLoad(TestMessage msg)
             {
+                if (msg == FailOn) throw new InvalidOperationException("load failed");
                 Loaded.Add(msg);
             }
         }
@@ -73,6 +75,28 @@ namespace ELBELIA.Tests.Views
                 Assert.True(received.Data.TryGetValue("Selected", out var selected) && (int)selected == 7);
                 Assert.Same(normal, host.CurrentLightbox.Originator);
                 Assert.Equal(new[] { normal, high, normal }, factory.ViewModel.Loaded);
+            }
+            finally
+            {
+                host.Cleanup();
+            }
+        }
+
+        [Fact]
+        public void ShowLightbox_WhenALightboxFailsToLoad_ShowsTheOneWaitingBehindIt()
+        {
+            var factory = new Factory();
+            var host = new LightboxHostViewModel(null, factory, null);
+            var normal = new TestMessage(NotificationPriority.Normal);
+            var high = new TestMessage(NotificationPriority.High);
+            factory.ViewModel.FailOn = high;
+            try
+            {
+                host.ShowLightbox(normal);
+                host.ShowLightbox(high);
+
+                Assert.Equal(LightboxResult.Cancelled, high.Result);
+                Assert.Same(normal, host.CurrentLightbox?.Originator);
             }
             finally
             {
