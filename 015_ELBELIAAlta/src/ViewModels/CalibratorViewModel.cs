@@ -808,8 +808,17 @@ namespace ELBELIA.Alta.ViewModels
         private async Task<CalibrationStateTransition> TransitionToNextState(CancellationToken cancellationToken)
         {
             // The transition runs on a worker thread so a slow device doesn't block the UI. The
-            // token can only stop it before it starts.
-            return await Task.Run(() => {return CurrentState.Transition();}, cancellationToken);
+            // wait ends when the token fires, even if the transition is still running.
+            var work = Task.Run(() => {return CurrentState.Transition();}, cancellationToken);
+
+            var finished = await Task.WhenAny(work, Task.Delay(Timeout.Infinite, cancellationToken));
+            if (finished != work)
+            {
+                _ = work.ContinueWith(t => _logger.Error(t.Exception.Message, t.Exception), TaskContinuationOptions.OnlyOnFaulted);
+                throw new OperationCanceledException(cancellationToken);
+            }
+
+            return await work;
         }
 
         private void UpdateState(ICalibrationState calibrationState)
