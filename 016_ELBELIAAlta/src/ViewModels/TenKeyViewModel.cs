@@ -1004,7 +1004,7 @@ namespace ELBELIA.Alta.ViewModels
         {
             if (ShowDecimalKey)
             {
-                InputSimulator.SimulateTextEntry(CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator);
+                InputSimulator.SimulateTextEntry(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
                 return;
             }
 
@@ -1629,7 +1629,7 @@ namespace ELBELIA.Alta.ViewModels
         {
             get
             {
-                return CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator;
+                return CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
             }
         }
 
