@@ -69,6 +69,42 @@ public sealed class MapImportExportTests : IDisposable
     }
 
     [Fact]
+    public void A_long_file_counts_a_column_stepping_by_two_by_its_values()
+    {
+        // More lines than the analysis reads, so the size comes from the span: rows 1, 3 and 5.
+        var lines = Enumerable.Range(0, 20010).Select(i => (IList<string>)new[] { (i / 3 + 1).ToString(), (i % 3 * 2 + 1).ToString() }).ToList();
+        var analysis = new CsvImportAnalysis(new CsvPayload(new[] { "Range", "Row" }, lines), NullLogger<CsvImportAnalysis>.Instance);
+
+        analysis.RunAnalysis();
+
+        Assert.True(analysis.IsPartial);
+        Assert.Equal(3, analysis.DetermineSize("Row"));
+    }
+
+    [Fact]
+    public void A_four_row_export_of_a_map_without_data_ends_at_once()
+    {
+        var map = System.Reflection.DispatchProxy.Create<IMapStorage, EmptyMap>();
+        ((EmptyMap)(object)map).Info = new MapInfo("Empty", new MapSize(2, 2), new PlotPosition(1, 1));
+        var lines = new MapDataEnumerable(map, null, new List<SpatialAttribute>(), _logger, ExportType.FourRowData);
+
+        var moved = Task.Run(() => lines.GetEnumerator().MoveNext());
+
+        Assert.True(moved.Wait(TimeSpan.FromSeconds(10)), "MoveNext did not return");
+        Assert.False(moved.Result);
+    }
+
+    /// <summary>A map with no plots, notes or trait data, that answers only its map information.</summary>
+    public class EmptyMap : System.Reflection.DispatchProxy
+    {
+        public MapInfo Info { get; set; }
+
+        protected override object Invoke(System.Reflection.MethodInfo method, object[] args) =>
+            method.Name == nameof(IMapStorage.GetMapInfo) ? Info
+            : method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+    }
+
+    [Fact]
     public void Export_writes_the_range_and_row_the_identifiers_and_the_traits_of_every_plot()
     {
         var attributes = new List<SpatialAttribute>
