@@ -54,4 +54,19 @@ public class TraitEditTests
         Assert.Same(trait, Assert.Single(_systemStorage.CallsTo(nameof(ISystemStorage.SaveTrait)))[0]);
         Assert.Empty(_mapStorage.CallsTo(nameof(IMapStorage.SaveTrait)));
     }
+
+    [Fact]
+    public void A_list_with_a_blank_entry_still_takes_further_values()
+    {
+        var editor = NewTraitEditor();
+        editor.IsListTrait = true;
+        editor.Length = 20;
+
+        editor.DefaultTraitValue = "";
+        editor.AddDefaultValueCommand.Execute(null);
+        editor.DefaultTraitValue = "Low";
+        editor.AddDefaultValueCommand.Execute(null);
+
+        Assert.Equal(new[] { "", "Low" }, editor.PickListValues.Select(item => item.Value));
+    }
 }
