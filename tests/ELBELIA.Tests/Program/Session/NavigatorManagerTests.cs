@@ -1,6 +1,8 @@
+using ELBELIA.Alta.Builtins;
 using ELBELIA.Alta.Managers;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Navigation;
+using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Plugins.Services;
 using ELBELIA.Tests.Plugins;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -57,5 +59,24 @@ public class NavigatorManagerTests
         Assert.Null(manager.ActiveNavigationService);
         Assert.Equal(NavigationOrder.ScanThenResult, wrapper.NavigationOrder);
         Assert.Equal(new[] { nameof(IDisposable.Dispose) }, Fake<IDisposableNavigationService>.Of(service).Calls);
+    }
+
+    [Fact]
+    public async Task An_unharvested_last_row_lies_between_the_zigzag_boundaries()
+    {
+        // Rows 1 to 3 of a four-row map hold grain gage data; row 4 does not.
+        var storage = Fake<IGeoMapStorage>.Create((m, a) => m.Name == nameof(IGeoMapStorage.HasAnyGrainGageData)
+            ? Task.FromResult(((PlotKey)a[0]).PlotRow < 4) : null);
+        var access = Fake<IMapStorageAccess>.Create((m, _) => m.Name switch
+        {
+            "get_MapContext" => new MapProjectContext("Field", new MapSize(2, 4), MapType.RangeRow),
+            "get_CachedStorage" => storage,
+            _ => null,
+        });
+
+        var boundaries = await BuiltInNavigationService.GetNavigatorLeftAndRightBoundaries(access, NavigationOrder.Harvest);
+
+        Assert.Equal(3, boundaries.Item1);
+        Assert.Equal(5, boundaries.Item2);
     }
 }
