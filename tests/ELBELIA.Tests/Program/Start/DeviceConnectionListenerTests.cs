@@ -55,4 +55,16 @@ public class DeviceConnectionListenerTests
             NotificationHub.UserNotificationRequest -= onPost;
         }
     }
+
+    [Fact]
+    public void An_observation_wedge_halting_is_passed_on_once()
+    {
+        var device = A.Fake<IDevice>();
+        var halts = 0;
+        _listener.DeviceHalted += (_, _) => halts++;
+
+        _host.ObservationWedgePlugins.DeviceHalted += Raise.With<HaltedEventArgs>(device, new HaltedEventArgs(true, "jammed"));
+
+        Assert.Equal(1, halts);
+    }
 }
