@@ -87,6 +87,25 @@ public sealed class BackupLogAndSyncTests : IDisposable
     }
 
     [Fact]
+    public async Task BackupLogWritesACycleWhoseWeightAndMoistureShareADependency()
+    {
+        var (manager, access) = await CreateBackupLogManager(licensed: true);
+        using var _ = access;
+        var units = DevicePropertyUnits.None;
+        var temperature = new DeviceProperty<double>("Temperature", "Temperature");
+        var weight = new GrainGageCycleValue(4.25, units);
+        weight.DependencyValues.Add(temperature, 21.5);
+        var moisture = new GrainGageCycleValue(12.5, units);
+        moisture.DependencyValues.Add(temperature, 21.5);
+
+        var log = manager.Logger;
+        log.LogCycle(DateTime.Now, new CycleData(weight, moisture, null, 1, false, null), 1, new PlotPosition(2, 1), access.PlotDisplayConverter, "ID-7");
+
+        var lines = File.ReadAllLines(Path.Combine(_logFolder, "Trial-C2.csv"));
+        Assert.Contains(lines, l => l.Split(',').Contains("ID-7"));
+    }
+
+    [Fact]
     public async Task BackupLogWithoutItsLicenceWritesNothing()
     {
         var (manager, access) = await CreateBackupLogManager(licensed: false);
