@@ -59,6 +59,21 @@ public sealed class MapsViewModelTests : IDisposable
     }
 
     [Fact]
+    public async Task TwoDimensionalFileWhoseCellHoldsAnExtraValueIsStillImported()
+    {
+        // The last line of the file is range 1; its cells set the identifier count (two). A cell of range 2 holds three.
+        var file = Path.Combine(_projects.Folder, "Grid.txt");
+        File.WriteAllLines(file, new[] { "1,A,X 2,B", "3,C 4,D" });
+        var screen = CreateImportScreen(new BuiltIn2DMapImportService(NullLoggerFactory.Instance));
+
+        await screen.Import(new[] { new FilePath(file) }, isSmartImport: true);
+
+        var id = Assert.Single(screen.CompletedImports);
+        using var access = await _projects.OpenMapProject(id, SubMapIdentifier.None);
+        Assert.Equal("A", (await access.Storage.GetIdentifierData(new IdentifierDataKey("Id 2", new PlotKey(new PlotPosition(2, 1))))).Value);
+    }
+
+    [Fact]
     public async Task FileNoServiceTakesIsSkippedAndTheScreenGoesOn()
     {
         var screen = CreateImportScreen(new BuiltInCsvImportService(NullLoggerFactory.Instance));
