@@ -15,13 +15,13 @@ namespace ELBELIA.Tests.Program.Harvest;
 public class CycleButtonStateMachineTests
 {
     private readonly IPlotCollector _collector = A.Fake<IPlotCollector>();
+    private readonly IPlotCollectorPluginFacade _facade = A.Fake<IPlotCollectorPluginFacade>();
 
     private CycleButtonStateMachine CreateMachine()
     {
-        var facade = A.Fake<IPlotCollectorPluginFacade>();
-        A.CallTo(() => facade.ActivePlotCollectorInterface).Returns(_collector);
+        A.CallTo(() => _facade.ActivePlotCollectorInterface).Returns(_collector);
         var host = A.Fake<IPluginHost>();
-        A.CallTo(() => host.PlotCollectorPlugins).Returns(facade);
+        A.CallTo(() => host.PlotCollectorPlugins).Returns(_facade);
         var accessor = A.Fake<IPluginAccessor>();
         A.CallTo(() => accessor.Plugins).Returns(new PluginFacades(host));
         var settings = A.Fake<ISettings>();
@@ -79,5 +79,20 @@ public class CycleButtonStateMachineTests
         machine.ReleaseCycleLock("diagnostics");
         Assert.Equal(CycleButtonState.Ready, machine.ButtonState);
         Assert.True(machine.ClickButtonCommand.CanExecute(null));
+    }
+
+    [Fact]
+    public async Task When_no_collector_is_active_any_more_the_button_hides_and_a_click_reaches_no_collector()
+    {
+        using var machine = CreateMachine();
+        EnableCollection();
+
+        A.CallTo(() => _facade.ActivePlotCollectorInterface).Returns((IPlotCollector)null);
+        _facade.ActiveCollectorChanged += Raise.With(new AsyncEventArgs());
+
+        Assert.False(machine.IsVisible);
+        await machine.ClickButtonCommand.ExecuteAsync(null);
+        A.CallTo(() => _collector.StartCollection()).MustNotHaveHappened();
+        A.CallTo(() => _collector.Cycle()).MustNotHaveHappened();
     }
 }
