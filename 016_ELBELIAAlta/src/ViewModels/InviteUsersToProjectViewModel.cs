@@ -223,10 +223,10 @@ namespace ELBELIA.Alta.ViewModels
                     x.User.Email.ToLowerInvariant().Contains(SearchText.ToLowerInvariant())).ToList();
             }
 
-            // Replaces the list only when the match count changes, via the dispatcher so the bound
+            // Replaces the list only when the set of matches changes, via the dispatcher so the bound
             // collection is swapped on the UI thread; external users sort first, then by display
-            // name. A search that yields a different set of the same size keeps the old list.
-            if (FilteredUsers.Count != users.Count)
+            // name. A search that yields the same set keeps the old list.
+            if (FilteredUsers.Count != users.Count || FilteredUsers.Except(users).Any())
             {
                 _dispatcher.BeginInvoke(() =>
                 {
