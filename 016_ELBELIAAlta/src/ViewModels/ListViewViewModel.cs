@@ -282,8 +282,8 @@ public partial class ListViewViewModel : StorageWatchingScreenViewModel<ListView
                     traits.Add(await _templateContext.GetTraitForDataSource(deviceProperty).ConfigureAwait(false));
                 }
 
-                // Two data sources that map to the same trait name make ToDictionary throw.
-                _availableTraits = traits.ToDictionary(trait => trait.Name);
+                // Where two data sources map to the same trait name, the first trait is kept.
+                _availableTraits = traits.GroupBy(trait => trait.Name).ToDictionary(group => group.Key, group => group.First());
             }
 
             // Columns are sent before rows are built so the grid knows its layout when rows
@@ -292,7 +292,8 @@ public partial class ListViewViewModel : StorageWatchingScreenViewModel<ListView
             await PopulateRows().ConfigureAwait(false);
 
             // Subscribed after the first column build so a selection change cannot start a second
-            // build during setup. Each appearance adds this handler again.
+            // build during setup. Removed first so each appearance leaves a single subscription.
+            _identifierContext.SelectedIdChanged -= WhenSelectedIdChanges;
             _identifierContext.SelectedIdChanged += WhenSelectedIdChanges;
 
             // Seed the cached plot key with the current plot.
@@ -589,12 +590,13 @@ public partial class ListViewViewModel : StorageWatchingScreenViewModel<ListView
             return;
         }
 
-        // The position is taken from the cache items, found by reference; a proxy not in the cache
+        // The proxy is found in the cache by reference; its position is the number of rows with a
+        // lower sequence number, the sort order of the bound list. A proxy not in the cache
         // leaves the highlight where it is.
         var index = _plotDataSource.Items.IndexOf(proxy);
         if (index >= 0)
         {
-            CurrentRowIndex = _plotDataSource.Items.IndexOf(proxy);
+            CurrentRowIndex = _plotDataSource.Items.Count(p => p.SequenceNumber < proxy.SequenceNumber);
         }
     }
 
@@ -727,8 +729,8 @@ public partial class ListViewViewModel : StorageWatchingScreenViewModel<ListView
 
                     var idComparison = (idA, idB) switch
                     {
-                        (> 0, < 0) => -1,
-                        (< 0, > 0) => 1,
+                        (> 0, <= 0) => -1,
+                        (<= 0, > 0) => 1,
                         (> 0, > 0) => idA.CompareTo(idB),
                         _ => 0
                     };
