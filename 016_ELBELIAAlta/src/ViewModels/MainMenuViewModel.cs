@@ -63,8 +63,8 @@ public sealed partial class MainMenuViewModel : ScreenViewModel<MainMenuMessage>
     }
     /// <summary>
     /// Unhooks every handler the constructor and AttachButtons added, including one ButtonsChanged
-    /// handler for each provider still in the map. The MainMenuButtonServices handlers added in
-    /// LoadButtons are not removed here.
+    /// handler for each provider still in the map, and the MainMenuButtonServices handlers added in
+    /// LoadButtons.
     /// </summary>
     protected override void Dispose(bool disposing)
     {
@@ -73,6 +73,8 @@ public sealed partial class MainMenuViewModel : ScreenViewModel<MainMenuMessage>
         _connectionListener.DeviceDisabled -= WhenDeviceConnectionChanges!;
         _pluginAccessor.Plugins.PlotCollectors.ActiveCollectorChanged -= WhenDeviceConnectionChanges!;
         _buttonMap.Keys.ForEach(p => p.ButtonsChanged -= WhenProviderButtonsChanged!);
+        _pluginAccessor.Plugins.MainMenuButtonServices.ServiceEnabled -= WhenMainMenuButtonServiceEnabled!;
+        _pluginAccessor.Plugins.MainMenuButtonServices.ServiceDisabled -= WhenMainMenuButtonServiceDisabled!;
     }
     public override async Task OnAppeared(MainMenuMessage message)
     {
@@ -87,9 +89,10 @@ public sealed partial class MainMenuViewModel : ScreenViewModel<MainMenuMessage>
     /// </summary>
     private async Task LoadButtons()
     {
-        // These handlers are added again on each call without first being removed. After the
-        // screen has appeared twice, one enable or disable event runs AttachButtons or
-        // DetachButtons twice.
+        // Each handler is removed before it is added, so however often the screen appears, one
+        // enable or disable event runs AttachButtons or DetachButtons once.
+        _pluginAccessor.Plugins.MainMenuButtonServices.ServiceEnabled -= WhenMainMenuButtonServiceEnabled!;
+        _pluginAccessor.Plugins.MainMenuButtonServices.ServiceDisabled -= WhenMainMenuButtonServiceDisabled!;
         _pluginAccessor.Plugins.MainMenuButtonServices.ServiceEnabled += WhenMainMenuButtonServiceEnabled!;
         _pluginAccessor.Plugins.MainMenuButtonServices.ServiceDisabled += WhenMainMenuButtonServiceDisabled!;
 
