@@ -169,6 +169,9 @@ public partial class ManagePluginsViewModel
     {
         base.Dispose(disposing);
         if (!disposing) return;
+        _connectionListener.DeviceDisabled -= OnDeviceDisconnect;
+        _connectionListener.DeviceEnabled -= OnDeviceConnect;
+        _pluginManager.Registry.PluginAdded -= WhenPluginAdded;
         WeakReferenceMessenger.Default.UnregisterAll(this);
     }
 
@@ -325,28 +328,34 @@ public partial class ManagePluginsViewModel
         }
 
         _forcingDisconnect.Add(device);
-        var plugin = _connectedPluginsSource.Items.FirstOrDefault(plugin => plugin.Device == device);
-        // An enabled device goes through the normal toggle. One that is already disabled is still
-        // disabled again without the flag and dropped from the list and settings, so no stale
-        // entry remains.
-        if (device.IsEnabled)
+        try
         {
-            await ToggleConnection(CancellationToken.None, device);
-        }
-        else
-        {
-            await device.Disable(false);
-
-            if (plugin is not null)
+            var plugin = _connectedPluginsSource.Items.FirstOrDefault(plugin => plugin.Device == device);
+            // An enabled device goes through the normal toggle. One that is already disabled is still
+            // disabled again without the flag and dropped from the list and settings, so no stale
+            // entry remains.
+            if (device.IsEnabled)
             {
-                _connectedPluginsSource.Remove(plugin);
-                _appSettings.RemoveConnectedPlugin(plugin.Name);
-                _appSettings.Save();
+                await ToggleConnection(CancellationToken.None, device);
             }
-        }
+            else
+            {
+                await device.Disable(false);
 
-        plugin?.Invalidate();
-        _forcingDisconnect.Remove(device);
+                if (plugin is not null)
+                {
+                    _connectedPluginsSource.Remove(plugin);
+                    _appSettings.RemoveConnectedPlugin(plugin.Name);
+                    _appSettings.Save();
+                }
+            }
+
+            plugin?.Invalidate();
+        }
+        finally
+        {
+            _forcingDisconnect.Remove(device);
+        }
     }
 
     private void HandleDeviceMessages(object recipient, NotificationMessage<IDevice>? message)
