@@ -554,6 +554,7 @@ namespace ELBELIA.Alta.ViewModels
                 {
                     ErrorLogger.WarnFormatted("Failed to find map storage for map: {0}", MapInfo.Name);
                     // A map without stored info leaves IsLoaded false.
+                    IsLoading = false;
                     return;
                 }
                 else
@@ -669,6 +670,7 @@ namespace ELBELIA.Alta.ViewModels
             {
                 ErrorLogger.ErrorFormatted("An error occurred while retrieving info from the {0} map.", MapInfo.Name);
                 ErrorLogger.Error(ex.Message, ex);
+                IsLoading = false;
                 return;
             }
 
