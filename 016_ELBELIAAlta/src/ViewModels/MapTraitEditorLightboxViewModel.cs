@@ -114,9 +114,12 @@ namespace ELBELIA.Alta.ViewModels
             if (string.IsNullOrWhiteSpace(defValueStr))
                 defValueStr = string.Empty;
 
-            // If any entry is already blank, the add is silently dropped.
-            if (PickListValues.Any(item => string.IsNullOrWhiteSpace(item.Value)))
+            // A blank value is dropped when a blank entry already exists, and the input is cleared.
+            if (defValueStr.Length == 0 && PickListValues.Any(item => string.IsNullOrWhiteSpace(item.Value)))
+            {
+                DefaultValue = null;
                 return;
+            }
 
             PickListValues.Add(new PickListValueViewModel(defValueStr, this));
             // The typed value is cleared after it moves into the list, so the input box resets.
