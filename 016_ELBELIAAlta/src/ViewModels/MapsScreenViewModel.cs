@@ -92,6 +92,8 @@ namespace ELBELIA.Alta.ViewModels
 
         private string _mapNameToCopy;
 
+        private MapInfoViewModel _mapToCopyFrom;
+
         private IMapStorage _mapStorage;
 
         private ICommand _screenLoadedCommand;
@@ -511,6 +513,7 @@ namespace ELBELIA.Alta.ViewModels
                 // Kept in a field because OnCopyCompleted needs the new name both to delete the
                 // files on cancel and to reselect the map.
                 _mapNameToCopy = e.MapNameAdded;
+                _mapToCopyFrom = _mapsViewModel.SelectedMap;
 
                 _finishCopyThread = new BackgroundWorker();
                 _finishCopyThread.DoWork += FinishMapCopy;
@@ -773,10 +776,9 @@ namespace ELBELIA.Alta.ViewModels
             var worker = (BackgroundWorker)sender;
             var mapInfoArgs = (ShowListViewArgs)args.Argument;
 
-            // SelectedMap is read at the start of the work; CloseNewMapToolbox sets SelectedMap to
-            // the new map only after starting the worker, so the source depends on when this line
-            // runs relative to that assignment.
-            MapInfoViewModel map = MapsViewModel.SelectedMap;
+            // The source map is captured by CloseNewMapToolbox before the worker starts, so a
+            // later change of SelectedMap does not affect it.
+            MapInfoViewModel map = _mapToCopyFrom;
             Collection<SystemSubMapInfo> subMaps = _systemStorage.GetSubMaps(map.DisplayName);
 
             IMapFactory mapFactory = _mapFactoryFactory.CreateMapFactory();
@@ -983,12 +985,18 @@ namespace ELBELIA.Alta.ViewModels
         }
 
         /// <summary>
-        /// Runs when the copy worker ends. On cancel it removes the partly written map file and its
+        /// Runs when the copy worker ends. On cancel or error it removes the partly written map file and its
         /// system entry by name, then reloads the list and tries to select the copied map.
         /// </summary>
         private void OnCopyCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (e.Cancelled)
+            if (e.Error != null)
+            {
+                this._logger.Error(e.Error.Message, e.Error);
+                UserNotification.SendError(e.Error.Message, Properties.Resource.MapsScreenViewModel_CopySelectedMap_Copy_Failed);
+            }
+
+            if (e.Cancelled || e.Error != null)
             {
                 try
                 {
