@@ -312,7 +312,7 @@ namespace ELBELIA.Alta.ViewModels
         private void WhenNavigatorPlotChanges(object sender, PlotChangedEventArgs e)
         {
             // Plot events can come from another thread, so setup is marshalled to the UI.
-            if (e != null && e.CurrentObserverPlot != null)
+            if (e != null && e.CurrentObserverPlot != null && CurrentLightboxMessage != null)
             {
                 Application.Current.BeginInvokeOnUI(SetupNavigation);
             }
