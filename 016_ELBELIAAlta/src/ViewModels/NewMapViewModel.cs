@@ -147,6 +147,10 @@ namespace ELBELIA.Alta.ViewModels
             _newMapStandardPlotIsChecked = false;
             _newMapSubmapIsChecked = false;
             _newMapFourRowChecked = false;
+            RaisePropertyChanged(GetPropertyName(() => NewMapRangeRowIsChecked));
+            RaisePropertyChanged(GetPropertyName(() => NewMapStandardPlotIsChecked));
+            RaisePropertyChanged(GetPropertyName(() => NewMapSubmapIsChecked));
+            RaisePropertyChanged(GetPropertyName(() => NewMapFourRowChecked));
             NewMapTypeSelectionVisibility = Visibility.Visible;
             NewMapGridVisibility = Visibility.Collapsed;
             ToolboxHeader = Resource.NewMapViewModel_ResetNewMap_New_Map;
@@ -1161,7 +1165,7 @@ namespace ELBELIA.Alta.ViewModels
             {
                 _serpintinePatternIsChecked = !value;
 
-                StandardPlotPattern = !value ? Resource.NewMapViewModel_SerpintinePatternIsChecked_Sequential : Resource.NewMapViewModel_SerpintinePatternIsChecked_Serpentine;
+                StandardPlotPattern = value ? Resource.NewMapViewModel_SerpintinePatternIsChecked_Sequential : Resource.NewMapViewModel_SerpintinePatternIsChecked_Serpentine;
 
                 RaisePropertyChanged(GetPropertyName(() => SequentialPatternIsChecked));
                 RaisePropertyChanged(GetPropertyName(() => SerpintinePatternIsChecked));
@@ -1192,7 +1196,7 @@ namespace ELBELIA.Alta.ViewModels
             {
                 _horizontalIsChecked = !value;
 
-                StandardPlotDirection = !value ? Resource.NewMapViewModel_HorizontalIsChecked_Vertical : Resource.NewMapViewModel_HorizontalIsChecked_Horizontal;
+                StandardPlotDirection = value ? Resource.NewMapViewModel_HorizontalIsChecked_Vertical : Resource.NewMapViewModel_HorizontalIsChecked_Horizontal;
 
                 RaisePropertyChanged(GetPropertyName(() => VerticalIsChecked));
                 RaisePropertyChanged(GetPropertyName(() => HorizontalIsChecked));
@@ -1712,7 +1716,7 @@ namespace ELBELIA.Alta.ViewModels
             {
                 return false;
             }
-            if (repIncr < 1)
+            if (repIncr < 1 || repIncr > 1000)
             {
                 return false;
             }
@@ -2110,11 +2114,12 @@ namespace ELBELIA.Alta.ViewModels
             }
             else if (NewMapSubmapIsChecked)
             {
-                // The opened parent storage stays in a field rather than in a using block. The
+                // The parent storage is closed as soon as its MapInfo has been read. The
                 // parent's MapInfo and the converter built from it drive every submap range and
                 // row conversion until the map is created.
                 _mapStorage = _mapFactory.OpenMap(NewMapSubmapItem.Path);
                 _parentMapInfo = _mapStorage.GetMapInfo();
+                _mapStorage.Dispose();
                 IsFourRow = _parentMapInfo.MapType == MapType.FourRow;
                 ParentMapMaxRange = _parentMapInfo.MapSize.RangesDeep;
                 ParentMapMaxRow = _parentMapInfo.MapSize.RowsWide;
