@@ -333,7 +333,7 @@ namespace ELBELIA.Alta.ViewModels
             // messenger registration are cleared at once.
             Application.Current.BeginInvokeOnUI(() =>
             {
-                foreach (var quad in _availableQuadViews)
+                foreach (var quad in _availableQuadViews ?? Enumerable.Empty<QuadViewViewModel>())
                     quad.Cleanup();
                 var providers = _pluginHost.QuadViewProviderServices.EnabledServiceInterfaces;
                 if (providers != null)
@@ -342,7 +342,7 @@ namespace ELBELIA.Alta.ViewModels
                         quadView.Cleanup();
                 }
 
-                _availableQuadViews.Clear();
+                _availableQuadViews?.Clear();
             });
         }
 
@@ -472,7 +472,7 @@ namespace ELBELIA.Alta.ViewModels
         private QuadViewViewModel GetQuadProvider(string providerName)
         {
             // Exact name match. Returns null when no view has the name or the name is null.
-            return _availableQuadViews.FirstOrDefault(provider => provider.Name.Equals(providerName));
+            return _availableQuadViews?.FirstOrDefault(provider => provider.Name.Equals(providerName));
         }
 
         private void RestoreQuadState()
@@ -590,7 +590,7 @@ namespace ELBELIA.Alta.ViewModels
             {
                 if (availableQuadView.Name.Equals(name))
                 {
-                    SetQuadContent(availableQuadView, quadIndex);
+                    SetSelectedQuad(availableQuadView, quadIndex);
                     return true;
                 }
             }
@@ -610,12 +610,34 @@ namespace ELBELIA.Alta.ViewModels
             {
                 if (availableQuadView.Equals(quadView))
                 {
-                    SetQuadContent(availableQuadView, quadIndex);
+                    SetSelectedQuad(availableQuadView, quadIndex);
                     return true;
                 }
             }
 
             return false;
+        }
+
+        private void SetSelectedQuad(QuadViewViewModel mode, int quadIndex)
+        {
+            switch (quadIndex)
+            {
+                case 0:
+                    SelectedQuad1 = mode;
+                    break;
+                case 1:
+                    SelectedQuad2 = mode;
+                    break;
+                case 2:
+                    SelectedQuad3 = mode;
+                    break;
+                case 3:
+                    SelectedQuad4 = mode;
+                    break;
+                default:
+                    SetQuadContent(mode, quadIndex);
+                    break;
+            }
         }
 
         /// <summary>
