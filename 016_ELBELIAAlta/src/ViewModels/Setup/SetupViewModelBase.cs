@@ -147,9 +147,9 @@ public abstract partial class SetupViewModelBase<T> : ViewModelBase, IPersistabl
                 });
 
                 // The last path entry is the direct parent. An empty path means a root-level item,
-                // which yields an empty list here rather than the root settings.
+                // which restores the root settings here.
                 var parent = path.LastOrDefault();
-                Settings = parent?.Children.OfType<T>().ToList() ?? new List<T>();
+                Settings = parent?.Children.OfType<T>().ToList() ?? _rootSettings!;
 
                 // Find the actual item in the new collection
                 item = Settings.FirstOrDefault(i => string.Equals(i.Name, item.Name, StringComparison.OrdinalIgnoreCase)) ?? item;
