@@ -91,6 +91,8 @@ namespace ELBELIA.Alta.ViewModels
             // storage import, so cancelling from the dialog or from OnClose stops all of them.
             using var progressMessage = await ProgressMessage.ShowAsync(null, null, true, _cancellationTokenSource).ConfigureAwait(false);
 
+            IsBusy = true;
+
             try
             {
                 // The selected key maps back to the importer's group id; it comes from the same
@@ -112,6 +114,8 @@ namespace ELBELIA.Alta.ViewModels
                 Logger.LogError(ex);
                 await UserNotification.ShowError(string.Format(Resource.FailedToImportMapErrorFormat, ex.Message), Resource.Import_Failed).ConfigureAwait(false);
             }
+
+            IsBusy = false;
 
             // Runs after both success and failure, so one failed file never stalls the queue.
             await Parent.AdvanceToNextImportFile().ConfigureAwait(false);
