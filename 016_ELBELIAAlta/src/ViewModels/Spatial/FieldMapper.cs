@@ -239,6 +239,7 @@ public sealed partial class FieldMapper : IFieldMapper, IDisposable
         get { return (int)Math.Abs((double)_minLeftBaseY - BaseLeft.Y); }
         set
         {
+            double previousY = BaseLeft.Y;
             int currentOffset = (int)Math.Abs(BaseLeft.Y - _maxLeftBaseY);
             int difference = value - currentOffset;
             int newY = (int)BaseLeft.Y - difference;
@@ -248,10 +249,8 @@ public sealed partial class FieldMapper : IFieldMapper, IDisposable
 
             BaseLeft = GetAdjustedBaseLocation(updatedPoint);
 
-            // The offset moves in the opposite direction to BaseLeft, so the pan delta is
-            // subtracted. The unclamped difference is recorded even if clamping moved the point
-            // less.
-            _bufferDyPan -= difference;
+            // The pan delta is the actual movement of BaseLeft after clamping.
+            _bufferDyPan += (int)(BaseLeft.Y - previousY);
 
             if (_calculator is not null)
             {
@@ -267,6 +266,7 @@ public sealed partial class FieldMapper : IFieldMapper, IDisposable
         set
         {
             double maxLeftX = LeftBuffer;
+            double previousX = BaseLeft.X;
             int currentOffset = (int)Math.Abs(maxLeftX - BaseLeft.X);
             int difference = value - currentOffset;
             int newX = (int)BaseLeft.X - difference;
@@ -276,7 +276,7 @@ public sealed partial class FieldMapper : IFieldMapper, IDisposable
 
             BaseLeft = GetAdjustedBaseLocation(updatedPoint);
 
-            _bufferDxPan -= difference;
+            _bufferDxPan += (int)(BaseLeft.X - previousX);
 
             if (_calculator is not null)
             {
