@@ -312,7 +312,7 @@ public sealed partial class FieldMapper : IFieldMapper
         if (selected)
         {
             // Prepare a selected plot and draw to the designated position.
-            WriteableBitmap nonSelectedPlot = bitmap?.Clone() ?? (drawLabel ? GetPlotBitmap(plotKey, style, plotText) : GetCachedBackground(Fill.FromStyle(style, _calculator.PlotPixelWidth, _calculator.PlotPixelHeight)).Clone());
+            WriteableBitmap nonSelectedPlot = bitmap?.Clone() ?? (drawLabel ? GetPlotBitmap(plotKey, style, plotText).Clone() : GetCachedBackground(Fill.FromStyle(style, _calculator.PlotPixelWidth, _calculator.PlotPixelHeight)).Clone());
             WriteableBitmap selectedPlotBuffer = GetSelectedPlotBuffer();
 
             // The highlight frame is blended over the plot, so only its drawn rings cover the plot
