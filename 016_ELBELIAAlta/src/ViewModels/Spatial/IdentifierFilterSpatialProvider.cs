@@ -19,10 +19,9 @@ namespace ELBELIA.Alta.ViewModels.Spatial;
 public class IdentifierFilterSpatialProvider : ViewModelBase, ISpatialProvider, IDisposable
 {
 	/// <summary>
-	/// This field is static, so every instance shares it and the newest constructor replaces the
-	/// settings that StdPlotMatches reads.
+	/// Each instance holds its own settings, which StdPlotMatches reads.
 	/// </summary>
-	private static IdentifierFilterSettingsViewModel? _settings;
+	private IdentifierFilterSettingsViewModel? _settings;
 	private readonly AsyncLazy<ISpatialProvider> _customTraitColorProvider;
 	private readonly IAsyncDispatcher _dispatcher;
 	private readonly Microsoft.Extensions.Logging.ILoggerFactory? _loggerFactory;
@@ -83,10 +82,6 @@ public class IdentifierFilterSpatialProvider : ViewModelBase, ISpatialProvider, 
 			                                                            // on as this provider's own events.
 			                                                            target.MapInvalidated += OnStyleProviderMapInvalidated;
 			                                                            target.PlotInvalidated += OnStyleProviderPlotInvalidated;
-			                                                            // The legend reports null until the lazy value is
-			                                                            // created, so bindings are told it may have changed
-			                                                            // now.
-			                                                            OnPropertyChanged(nameof(Legend));
 			                                                            
 			                                                            // The filtered plot list is loaded once the wrapped
 			                                                            // provider exists, and that load ends by
@@ -109,7 +104,7 @@ public class IdentifierFilterSpatialProvider : ViewModelBase, ISpatialProvider, 
 	/// <inheritdoc />
 	public Task Load()
 	{
-		return Task.CompletedTask;
+		return GetFilteredPlots();
 	}
 
 	/// <inheritdoc />
@@ -154,7 +149,14 @@ public class IdentifierFilterSpatialProvider : ViewModelBase, ISpatialProvider, 
 		}
 
 		SpatialStyle result;
+		var legendWasCreated = _customTraitColorProvider.IsValueCreated;
 		var provider = await _customTraitColorProvider.WithCancellation(CancellationToken.None).ConfigureAwait(false);
+		// The legend reports null until the lazy value is created, so bindings are told it may
+		// have changed once it exists.
+		if (!legendWasCreated)
+		{
+			OnPropertyChanged(nameof(Legend));
+		}
 		result = await provider.GetPlotStyle(plotKey).ConfigureAwait(false);
 		// Matching plots keep the wrapped provider's fill but get the green border that the legend
 		// describes.
@@ -167,7 +169,7 @@ public class IdentifierFilterSpatialProvider : ViewModelBase, ISpatialProvider, 
 	/// <inheritdoc />
 	public async ValueTask<string?> GetPlotText(PlotKey plotKey)
 	{
-		if (_filteredPlots != null)
+		if (_filteredPlots != null && _settings.SelectedIdentifier?.Name != ReservedIdentifiers.StandardPlotIdIdentifier.Name)
 		{
 			// A filtered plot's text is its identifier value, and every other plot gets empty
 			// text.
@@ -221,9 +223,9 @@ public class IdentifierFilterSpatialProvider : ViewModelBase, ISpatialProvider, 
 	}
 
 	/// <summary>
-	/// Both the comparison and the filter value come from the shared static settings.
+	/// Both the comparison and the filter value come from this instance's settings.
 	/// </summary>
-	private static bool StdPlotMatches(int id)
+	private bool StdPlotMatches(int id)
 	{
 		var id1 = id.ToString(System.Globalization.CultureInfo.CurrentCulture);
 		
