@@ -80,17 +80,23 @@ public class NavigationSequenceTextProvider
     /// <returns>A task containing result of string or null</returns>
     public async Task<string> GetPlotText(PlotKey plotKey, Identifier? currentIdentifier)
     {
+        if (_navigator is null)
+        {
+            return string.Empty;
+        }
+
         // A recorded sequence number wins over any projection, so observed plots keep their number
         // even when the navigation list is rebuilt.
         int? seqNum = await StorageAccess.CachedStorage
             .GetLatestSequenceNumber(plotKey, _navigator.NavigationOrder);
         if (seqNum is { } sequenceNumber and > 0)
         {
-            if (NextPlots is not null)
+            Dictionary<PlotKey, int?>? nextPlots = NextPlots;
+            if (nextPlots is not null && nextPlots.ContainsKey(plotKey))
             {
                 // Overwrite the projected value so the dictionary agrees with what was drawn; a
-                // plot absent from the list is added here and then counts as in the sequence.
-                NextPlots[plotKey] = sequenceNumber;
+                // plot absent from the list is left out of it.
+                nextPlots[plotKey] = sequenceNumber;
             }
 
             return $"{sequenceNumber}";
@@ -166,14 +172,16 @@ public class NavigationSequenceTextProvider
                 IList<PlotPosition> nextList =
                     _navigator.GetNextList(_navigator.CurrentObserverPlot, mapSize.RangesDeep * mapSize.RowsWide);
 
-                NextPlots = new Dictionary<PlotKey, int?>();
+                Dictionary<PlotKey, int?> nextPlots = new();
                 if (nextList is not null)
                 {
                     for (int i = 0; i < nextList.Count; i++)
                     {
-                        NextPlots.Add(new PlotKey(nextList[i]), i + _lastSequenceNumber + 2);
+                        nextPlots.Add(new PlotKey(nextList[i]), i + _lastSequenceNumber + 2);
                     }
                 }
+
+                NextPlots = nextPlots;
 
                 _invalidatingNextPlots = false;
 
