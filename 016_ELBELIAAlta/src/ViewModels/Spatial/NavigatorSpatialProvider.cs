@@ -207,7 +207,7 @@ public sealed class NavigatorSpatialProvider : ISpatialProvider
       };
     }
 
-    if (_navigator.CurrentCollectorPiece.Collectors.Contains(position))
+    if (_navigator.CurrentCollectorPiece?.Collectors.Contains(position) == true)
     {
       // On serpentine maps even rows (0, 2, 4) get a different shade from odd rows, so the
       // reversed walking direction stands out.
