@@ -47,11 +47,13 @@ public class Zoom {
 	public EventHandler<ZoomChangedEventArgs>? ZoomChanged { get; set; }
 
 	public void SetZoom(double zoom) {
+		// For a zoom-out AtExtent is cleared before the setter runs, since ZoomOut refuses a
+		// zoom-out from extent.
+		if (zoom <= _currentZoom)
+			AtExtent = false;
 		CurrentZoom = zoom;
 		XAxisZoom = zoom;
 		YAxisZoom = zoom;
-		// AtExtent is cleared only after the setter ran, so a zoom-out from extent is refused and
-		// leaves CurrentZoom unchanged.
 		AtExtent = false;
 	}
 
@@ -68,13 +70,14 @@ public class Zoom {
 	public bool ZoomIn(double newZoom) {
 		// At extent, zooming in is allowed even at or past MaximumZoom, so the user can always
 		// leave a fitted view.
-		if (!AtExtent && newZoom >= MaximumZoom)
+		if (!AtExtent && newZoom > MaximumZoom)
 			return false;
 		var zoomChangeArgs = new ZoomChangedEventArgs {
 			ZoomingIn = true,
 			FromExtent = AtExtent,
 			PreviousZoom = _currentZoom
 		};
+		AtExtent = false;
 		XAxisZoom = YAxisZoom = _currentZoom = newZoom;
 		if (ZoomChanged != null) {
 			zoomChangeArgs.CurrentZoom = CurrentZoom;
@@ -85,7 +88,7 @@ public class Zoom {
 	}
 
 	public bool ZoomOut(double newZoom) {
-		// Zooming out from extent is refused; leaving the extent only happens through zooming in.
+		// Zooming out from extent is refused; SetZoom clears the extent first for a zoom-out.
 		if (AtExtent || newZoom < MinimumZoom)
 			return false;
 
@@ -111,9 +114,8 @@ public class Zoom {
 				FromExtent = AtExtent,
 				PreviousZoom = CurrentZoom
 			};
-			// Goes through the CurrentZoom setter, so with AtExtent still set a lower maximum is
-			// ignored and only the axes change.
-			XAxisZoom = YAxisZoom = CurrentZoom = MaximumZoom;
+			// Sets the field directly, so only the event below is raised.
+			XAxisZoom = YAxisZoom = _currentZoom = MaximumZoom;
 			AtExtent = false;
 			if (ZoomChanged != null) {
 				zoomChangeArgs.CurrentZoom = CurrentZoom;
