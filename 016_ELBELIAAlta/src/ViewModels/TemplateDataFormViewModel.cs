@@ -41,7 +41,7 @@ public partial class TemplateDataFormViewModel : ViewModelBase
     public IReadOnlyList<Trait>? CustomTraits => _templateContext.CustomTraits?.Where(t => !t.Hidden && t.DataSource == TraitDataSource.User).ToList();
     public IReadOnlyList<Trait>? HarvestTraits => _templateContext.HarvestTraits;
     /// <summary>
-    /// The piece reported as previous in the last change event wins over the navigator's current
+    /// The piece stored at the last change event wins over the navigator's current
     /// piece once any change has been seen.
     /// </summary>
     public IReadOnlyList<PlotPosition>? Plots => _previousCollectorPiece?.Collectors ?? _navigator?.CurrentCollectorPiece?.Collectors;
@@ -73,7 +73,7 @@ public partial class TemplateDataFormViewModel : ViewModelBase
     {
         // A snapshot taken before the selector opens, so the selection can be compared against it
         // and restored if saving fails.
-        var previousTraits = new List<Trait>(_templateContext.CustomTraits);
+        var previousTraits = new List<Trait>(_templateContext.CustomTraits ?? Enumerable.Empty<Trait>());
         
         var message = new TraitSelectionMessage(_templateContext.CustomTraits);
         message.AfterHidden(async m =>
@@ -136,9 +136,9 @@ public partial class TemplateDataFormViewModel : ViewModelBase
 
     private void OnCollectorPieceChanged(object? sender, CurrentCollectorPieceChangedEventArgs e)
     {
-        // Stores the previous piece, not the new one, and Plots reads it before the navigator's
+        // Stores the newly current piece, and Plots reads it before the navigator's
         // current piece.
-        _previousCollectorPiece = e.Previous;
+        _previousCollectorPiece = _navigator?.CurrentCollectorPiece;
         OnPropertyChanged(nameof(Plots));
     }
 
