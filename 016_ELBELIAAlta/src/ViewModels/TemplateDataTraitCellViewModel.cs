@@ -58,8 +58,8 @@ namespace ELBELIA.Alta.ViewModels
 
         public Color Color => _templateContext.GetTraitColor(Trait);
         /// <summary>
-        /// The icon is created once per instance on first read, the first time Trait is set. With
-        /// no trait, the settings icon is shown.
+        /// The icon is created on first read after Trait is set and kept until the trait or the
+        /// palette changes. With no trait, the settings icon is shown.
         /// </summary>
         public object Icon => Trait is not null ? _icon ??= _templateContext.CreateIcon(Trait.Name) : ButtonIcons.SettingsSystem;
 
@@ -77,6 +77,11 @@ namespace ELBELIA.Alta.ViewModels
             if (IsDisposed || _mapStorageAccess.IsLoaded is false)
             {
                 return;
+            }
+
+            if (Equals(Trait, trait) is false)
+            {
+                _icon = null;
             }
 
             Trait = trait;
@@ -204,6 +209,7 @@ namespace ELBELIA.Alta.ViewModels
         private void OnColorPaletteChanged(object sender, EventArgs e)
         {
             // The palette affects both the colour and the icon, so both bindings are refreshed.
+            _icon = null;
             OnPropertyChanged(nameof(Color));
             OnPropertyChanged(nameof(Icon));
         }
@@ -243,7 +249,7 @@ namespace ELBELIA.Alta.ViewModels
             }
             else
             {
-                IsSelected = true;
+                IsSelected = Trait is not null && Trait.Equals(_templateContext.SelectedTrait);
             }
         }
 
