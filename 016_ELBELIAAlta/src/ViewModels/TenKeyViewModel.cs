@@ -80,8 +80,11 @@ namespace ELBELIA.Alta.ViewModels
                     {
                         // The text is parsed with the current UI culture, so it must follow that
                         // culture's date format.
-                        UpdateDates(Convert.ToDateTime(tb.Text, CultureInfo.CurrentUICulture));
-                        return;
+                        if (DateTime.TryParse(tb.Text, CultureInfo.CurrentUICulture, DateTimeStyles.None, out DateTime parsed))
+                        {
+                            UpdateDates(parsed);
+                            return;
+                        }
                     }
                 }
 
@@ -152,6 +155,11 @@ namespace ELBELIA.Alta.ViewModels
 
 
                 }
+                else if (FindParent<ComboBox>(fe) == null)
+                {
+                    ShowListSelector = false;
+                    ShowDecimalKey = false;
+                }
             }
             else
             {
@@ -167,6 +175,11 @@ namespace ELBELIA.Alta.ViewModels
                     {
                         ShowPickListSelector();
                     }
+                }
+                else if (FindParent<ComboBox>(fe) == null)
+                {
+                    ShowListSelector = false;
+                    ShowDecimalKey = false;
                 }
             } 
         }
@@ -1102,7 +1115,7 @@ namespace ELBELIA.Alta.ViewModels
                         editor.StringValue = CurrentListItem;
                         return;
                     }
-                    else if (fe.DataContext is ComboBox comboBox && comboBox.IsEditable)
+                    else if (FindParent<ComboBox>(fe) is ComboBox comboBox && comboBox.IsEditable)
                     {
                         if(comboBox.Text != CurrentListItem)
                         {
