@@ -26,6 +26,7 @@ namespace ELBELIA.Alta.Views.Controls
 		bool _mouseDown;
 		bool holdFired;
 		ContentPresenter mainRect;
+		DispatcherTimer holdTimer;
 
 		public ClickAndHoldButtonWrapper()
 		{
@@ -144,13 +145,15 @@ namespace ELBELIA.Alta.Views.Controls
 			_mouseDown = true;
 			holdFired = false;
 
-			// A new one-shot timer starts on every press; a timer from an earlier press can still
-			// tick during a later press.
+			// A new one-shot timer starts on every press; the timer from an earlier press is stopped
+			// first.
+			holdTimer?.Stop();
 			var timer = new DispatcherTimer()
 			{
 				Interval = TimeSpan.FromSeconds(HoldTime)
 			};
 			timer.Tick += timer_Tick;
+			holdTimer = timer;
 			timer.Start();
 		}
 
