@@ -21,13 +21,13 @@ namespace ELBELIA.Alta.Views.Controls
 			DependencyProperty.Register("IsActive", typeof(bool), typeof(ImageButton), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsRender));
 
 		public static readonly DependencyProperty MainTextProperty =
-			DependencyProperty.Register("MainText", typeof(string), typeof(ImageButton), new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.AffectsRender));
+			DependencyProperty.Register("MainText", typeof(string), typeof(ImageButton), new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.AffectsRender, OnTextChanged));
 
 		public static readonly DependencyProperty ShowWaitImageProperty =
 		DependencyProperty.Register("ShowWaitImage", typeof(bool), typeof(ImageButton), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsRender));
 
 		public static readonly DependencyProperty SubTextProperty =
-			DependencyProperty.Register("SubText", typeof(string), typeof(ImageButton), new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.AffectsRender));
+			DependencyProperty.Register("SubText", typeof(string), typeof(ImageButton), new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.AffectsRender, OnTextChanged));
 
 		private TextBlock _largeTextBlock;
 
@@ -65,8 +65,8 @@ namespace ELBELIA.Alta.Views.Controls
 		}
 
 		/// <summary>
-		/// Visibility is adjusted only in the CLR setter, so values set by binding, style or
-		/// SetValue do not collapse or show the block.
+		/// Visibility is adjusted whenever the property changes, including by binding, style or
+		/// SetValue, and again when the template applies.
 		/// </summary>
 		public string MainText
 		{
@@ -139,10 +139,29 @@ namespace ELBELIA.Alta.Views.Controls
 		{
 			base.OnApplyTemplate();
 
-			// Template parts are fetched after the template applies; text set before this does not
-			// touch visibility.
+			// Template parts are fetched after the template applies; visibility is then refreshed
+			// for text set before this.
 			_largeTextBlock = GetTemplateChild("LargeText") as TextBlock;
 			_smallTextBlock = GetTemplateChild("SmallText") as TextBlock;
+			UpdateTextVisibility();
+		}
+
+		private static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		{
+			((ImageButton)d).UpdateTextVisibility();
+		}
+
+		private void UpdateTextVisibility()
+		{
+			if (_largeTextBlock is not null)
+			{
+				_largeTextBlock.Visibility = string.IsNullOrEmpty(MainText) ? Visibility.Collapsed : Visibility.Visible;
+			}
+
+			if (_smallTextBlock is not null)
+			{
+				_smallTextBlock.Visibility = string.IsNullOrEmpty(SubText) ? Visibility.Collapsed : Visibility.Visible;
+			}
 		}
 	}
 }
