@@ -233,10 +233,9 @@ namespace ELBELIA.Alta.Views.Controls
         }
 
         /// <summary>
-        /// Fixed at "DataGrid", so the selection members below always read and write the data grid,
-        /// whatever DisplayType holds.
+        /// Follows DisplayType, so the selection members below read and write the part that is shown.
         /// </summary>
-        private readonly string _displayType = "DataGrid";
+        private string _displayType => DisplayType.ToString();
 
         /// <summary>
         /// Sets the check boxes to false rather than null, so buildFormArray can still read them
@@ -269,6 +268,7 @@ namespace ELBELIA.Alta.Views.Controls
             if (_datagrid != null)
             {
                 _datagrid.Sorting += new DataGridSortingEventHandler(datagridSorting);
+                _datagrid.SelectionChanged += _listbox_SelectionChanged;
             }
 
             _item = GetTemplateChild("Item") as TextBlock;
@@ -277,6 +277,7 @@ namespace ELBELIA.Alta.Views.Controls
             // only when the grid is present. A template with no grid therefore leaves _form null.
             if (_listbox != null)
             {
+                _listbox.SelectionChanged += _listbox_SelectionChanged;
                 _datagrid = GetTemplateChild("InnerDataGrid") as DataGrid;
             }
             if (_datagrid != null)
