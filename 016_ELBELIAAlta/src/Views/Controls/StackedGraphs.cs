@@ -594,7 +594,7 @@ namespace ELBELIA.Alta.Views.Controls
 
         private void ScaleVisibleGraphs()
         {
-            if (_pTransforms == null) return;
+            if (_pTransforms == null || Datasets == null) return;
 
             // Hidden series are not counted, so the visible plots split the full height. With no
             // visible series this divides by zero and the heights become infinite.
@@ -635,6 +635,9 @@ namespace ELBELIA.Alta.Views.Controls
                     graphDataset.VisibilityChanged += UpdateGraph;
                     graphDataset.DatasetUpdated += OnDatasetChanged;
                 }
+
+            _min.Clear();
+            _max.Clear();
 
 
             if (!_isGraphInitialized)
