@@ -41,9 +41,13 @@ public class BitmapToImageSourceConverter : IValueConverter
         BitmapImage bitmapImage = new();
         bitmapImage.BeginInit();
         var ms = new MemoryStream();
-        // The image is saved in its own RawFormat. The stream stays referenced by StreamSource and
+        // The image is saved in its own RawFormat, or as PNG when that format is the in-memory bitmap
+        // format. The stream stays referenced by StreamSource and
         // is not disposed here, since the image may read from it after EndInit.
-        image.Save(ms, image.RawFormat);
+        var format = image.RawFormat.Guid == System.Drawing.Imaging.ImageFormat.MemoryBmp.Guid
+            ? System.Drawing.Imaging.ImageFormat.Png
+            : image.RawFormat;
+        image.Save(ms, format);
         // Rewind so the image reads from the start.
         ms.Seek(0, SeekOrigin.Begin);
         bitmapImage.StreamSource = ms;
