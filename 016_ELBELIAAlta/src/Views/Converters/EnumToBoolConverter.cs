@@ -12,14 +12,16 @@ namespace ELBELIA.Alta.Views.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // An enum parameter is compared directly. A string parameter is parsed as targetType,
-            // ignoring case, and one that does not parse gives false.
+            // An enum parameter is compared directly. A string parameter is parsed as the value's enum type,
+            // ignoring case, and one that does not parse gives false. A non-zero int parameter on a
+            // Flags enum is tested as a mask.
             if (value is Enum enumValue)
             {
                 return parameter switch
                 {
                     Enum parameterEnum => enumValue.Equals(parameterEnum),
-                    string parameterString when Enum.TryParse(targetType, parameterString, true, out var parsedParameter) => enumValue.Equals(parsedParameter),
+                    string parameterString when Enum.TryParse(enumValue.GetType(), parameterString, true, out var parsedParameter) => enumValue.Equals(parsedParameter),
+                    int mask when mask != 0 && enumValue.GetType().IsDefined(typeof(FlagsAttribute), false) => enumValue.HasFlag((Enum)Enum.ToObject(enumValue.GetType(), mask)),
                     _ => false
                 };
             }
@@ -28,12 +30,13 @@ namespace ELBELIA.Alta.Views.Converters
             // checks below.
             if (value is string strValue)
             {
-                if (Enum.TryParse(targetType, strValue, true, out var objValue))
+                var enumType = parameter is Enum parameterType ? parameterType.GetType() : targetType;
+                if (enumType.IsEnum && Enum.TryParse(enumType, strValue, true, out var objValue))
                 {
                     return parameter switch
                     {
                         Enum parameterEnum => objValue.Equals(parameterEnum),
-                        string parameterString when Enum.TryParse(targetType, parameterString, true, out var parsedParameter) => objValue.Equals(parsedParameter),
+                        string parameterString when Enum.TryParse(enumType, parameterString, true, out var parsedParameter) => objValue.Equals(parsedParameter),
                         _ => false
                     };
                 }
