@@ -50,7 +50,10 @@ namespace ELBELIA.Alta.Views
 
         private void OnAnimateGoneComplete(object sender, EventArgs e)
         {
-            this.Visibility = Visibility.Collapsed;
+            if (!this.IsEnabled)
+            {
+                this.Visibility = Visibility.Collapsed;
+            }
         }
 
         private void AnimateVisible()
