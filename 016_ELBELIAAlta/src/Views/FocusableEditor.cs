@@ -184,8 +184,18 @@ public class FocusableEditor : IFocusableEditor
      
     private void OnLostFocus(object sender, RoutedEventArgs e) 
     { 
+        if (sender is DatePicker dp && dp.IsKeyboardFocusWithin) 
+        { 
+            return; 
+        } 
+
         if (sender is ComboBox cb) 
         { 
+            if (cb.IsKeyboardFocusWithin) 
+            { 
+                return; 
+            } 
+
             // Closes an open dropdown when the ComboBox loses focus, so its popup does not remain
             // open after focus leaves.
             if (cb.IsDropDownOpen) 
