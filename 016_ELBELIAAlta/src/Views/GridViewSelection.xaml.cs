@@ -458,8 +458,7 @@ public partial class GridViewSelection
         }));
     }
     /// <summary>
-    /// An existing mapper keeps its configuration and only rebuilds its grid; the mapSize argument
-    /// is used only when the first mapper is created.
+    /// An existing mapper is disposed and a new one is created for the given mapSize.
     /// </summary>
     internal void SetMapSize(MapSize mapSize)
     {
@@ -467,7 +466,8 @@ public partial class GridViewSelection
 
         if (_fieldMapper != null)
         {
-            RecreateMap();
+            DisposeFieldMapper();
+            SetMapSize(mapSize);
         }
         else
         {
