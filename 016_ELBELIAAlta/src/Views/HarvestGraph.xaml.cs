@@ -147,7 +147,7 @@ namespace ELBELIA.Alta.Views
                     _pTransformX.SetScaleStartX(_numPoints - medianDisplayPercentage + 1);
                 }
 
-                for (int i = 0; i < Datasets.Count; i++)
+                for (int i = 0; i < Datasets.Count && i < _plots.Length; i++)
                 {
                     // Collapsed series lose their plot and axes here. They are re-added in the
                     // else branch, where the Contains check stops them being added twice.
