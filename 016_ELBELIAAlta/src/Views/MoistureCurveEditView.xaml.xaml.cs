@@ -160,6 +160,7 @@ public partial class MoistureCurveEditView : UserControl, IView<MoistureCurveEdi
         {
             ViewModel.Disposed -= WhenViewModelDisposed;
             ViewModel.PropertyChanged -= WhenViewModelPropertyChanged;
+            if (ViewModel.Constituents is INotifyCollectionChanged oldConstituents) oldConstituents.CollectionChanged -= OnConstituentsChanged;
         }
 
         if (Dispatcher.CheckAccess())
@@ -171,7 +172,10 @@ public partial class MoistureCurveEditView : UserControl, IView<MoistureCurveEdi
             {
                 viewModel.Disposed += WhenViewModelDisposed;
                 viewModel.PropertyChanged += WhenViewModelPropertyChanged;
+                if (viewModel.Constituents is INotifyCollectionChanged newConstituents) newConstituents.CollectionChanged += OnConstituentsChanged;
             }
+
+            InvalidateConstituents();
         }
         else
         {
@@ -184,7 +188,10 @@ public partial class MoistureCurveEditView : UserControl, IView<MoistureCurveEdi
                 {
                     viewModel.Disposed += WhenViewModelDisposed;
                     viewModel.PropertyChanged += WhenViewModelPropertyChanged;
+                    if (viewModel.Constituents is INotifyCollectionChanged newConstituents) newConstituents.CollectionChanged += OnConstituentsChanged;
                 }
+
+                InvalidateConstituents();
             });
         }
     }
