@@ -38,19 +38,24 @@ namespace ELBELIA.Alta.Views
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            var viewModel = ViewModel;
+            if (viewModel is null)
+            {
+                return;
+            }
             // One-shot: a second Loaded, for example after re-parenting, never reinitializes
             // converters.
             Loaded -= OnLoaded;
             
             // Initialize converters when view is loaded
-            if (ViewModel.PhysicalToDisplayConverter is not null)
+            if (viewModel.PhysicalToDisplayConverter is not null)
             {
                 Dispatcher.Invoke(SetPhysicalToDisplayConverter);
                 return;
             }
             
             // If not already initialized, subscribe to property changed to catch when it's set
-            ViewModel.PropertyChanged += ViewModelPropertyChanged;
+            viewModel.PropertyChanged += ViewModelPropertyChanged;
         }
         #endregion
 
