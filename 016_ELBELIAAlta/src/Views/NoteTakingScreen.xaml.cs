@@ -193,7 +193,7 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
             Width = new GridLength(1.1, GridUnitType.Star),
             MinWidth = RowHeaderBackgroundWidth
         });
-        MainGrid.RowDefinitions.Add(_columnHeaderDefinition = new RowDefinition { MaxHeight = ActualHeight * 0.25, Height = new GridLength(0.0) });
+        MainGrid.RowDefinitions.Add(_columnHeaderDefinition = new RowDefinition { MaxHeight = ActualHeight * 0.25, Height = GridLength.Auto });
         var list = new List<INoteTakingEditor>();
         // Rows, separators and paging buttons are shared by every plot column, so they are added
         // only while the first plot is processed. After that the flag is set and later plots only
@@ -691,7 +691,7 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
         // Focus goes back to the current editor, then the previous one, then the first visible
         // editor on the current plot, and finally the very first editor. The checks against the
         // last index avoid refocusing the final cell, which raises ReachedEnd when it completes.
-        if (_notesNavigator.Current != null && _notesNavigator.ValueEditors.IndexOf(_notesNavigator.Previous) != _notesNavigator.ValueEditors.Count - 1)
+        if (_notesNavigator.Current != null && _notesNavigator.ValueEditors.IndexOf(_notesNavigator.Current) != _notesNavigator.ValueEditors.Count - 1)
         {
             _notesNavigator.Current.SetFocus();
         }
