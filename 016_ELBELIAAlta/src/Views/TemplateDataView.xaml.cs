@@ -167,6 +167,9 @@ public partial class TemplateDataView : UserControl, IView<TemplateDataFormViewM
 			_mainGrid.RowDefinitions.Clear();
 			_mainGrid.ColumnDefinitions.Clear();
 			_headerGrid.ColumnDefinitions.Clear();
+			_plotHeaders.Clear();
+			_traitCells.Clear();
+			_harvestTraitSeparator = null;
 			return;
 		}
 
@@ -328,11 +331,12 @@ public partial class TemplateDataView : UserControl, IView<TemplateDataFormViewM
 			if (Traits != null)
 				expectedTraitCelLCount += Traits.Count;
 
-			// Trims leftover cells when the trait list shrank. It removes one row definition per
-			// removed cell, so row count drops as cells are trimmed in each column.
+			// Trims leftover cells when the trait list shrank. Row definitions are removed only
+			// while more remain than the expected count, so rows are trimmed once for all columns.
 			while (_traitCells[column].Count > expectedTraitCelLCount && _mainGrid.RowDefinitions.Count > 0)
 			{
-				_mainGrid.RowDefinitions.Remove(_mainGrid.RowDefinitions.Last());
+				if (_mainGrid.RowDefinitions.Count > expectedTraitCelLCount)
+					_mainGrid.RowDefinitions.Remove(_mainGrid.RowDefinitions.Last());
 
 				TemplateDataTraitCellView tdtcv = _traitCells[column].Last();
 				_mainGrid.Children.Remove(tdtcv);
