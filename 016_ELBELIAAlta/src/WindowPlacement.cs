@@ -25,9 +25,11 @@ public static class WindowPlacement
     /// </summary>
     public static string GetPlacement(nint windowHandle)
     {
-        // The return value is ignored, so a failed call still serialises whatever the out
-        // structure holds.
-        PInvoke.GetWindowPlacement(windowHandle, out var placement);
+        // A failed call yields no placement, so an empty string is returned instead.
+        if (!PInvoke.GetWindowPlacement(windowHandle, out var placement))
+        {
+            return string.Empty;
+        }
 
         using var memoryStream = new MemoryStream();
         // XmlTextWriter is created with UTF-8 to match the encoding used to turn the bytes back
