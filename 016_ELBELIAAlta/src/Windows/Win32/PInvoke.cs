@@ -22,6 +22,12 @@ internal static partial class PInvoke
     [DllImport("user32.dll", EntryPoint = "SetWindowLongPtrA", ExactSpelling = true)]
     internal static extern long SetWindowLongPtrA(global::System.IntPtr hWnd, int nIndex, long dwNewLong);
 
+    [DllImport("user32.dll", EntryPoint = "GetWindowLongW", ExactSpelling = true)]
+    private static extern int GetWindowLong32W(global::System.IntPtr hWnd, int nIndex);
+
+    [DllImport("user32.dll", EntryPoint = "SetWindowLongW", ExactSpelling = true)]
+    private static extern int SetWindowLong32W(global::System.IntPtr hWnd, int nIndex, int dwNewLong);
+
     [DllImport("user32.dll", EntryPoint = "GetWindowPlacement", ExactSpelling = true)]
     internal static extern unsafe global::Windows.Win32.Foundation.BOOL GetWindowPlacementNative(global::System.IntPtr __hWnd_native, global::Windows.Win32.WINDOWPLACEMENT* __lpwndpl_native);
 
@@ -32,14 +38,14 @@ internal static partial class PInvoke
     internal static extern unsafe global::Windows.Win32.Foundation.BOOL GetVolumeInformationNative(global::Windows.Win32.Foundation.PCWSTR __lpRootPathName_native, global::Windows.Win32.Foundation.PWSTR __lpVolumeNameBuffer_native, uint __nVolumeNameSize_native, uint* __lpVolumeSerialNumber_native, uint* __lpMaximumComponentLength_native, uint* __lpFileSystemFlags_native, global::Windows.Win32.Foundation.PWSTR __lpFileSystemNameBuffer_native, uint __nFileSystemNameSize_native);
 
     /// <summary>
-    /// Chooses the import by process bitness: a 32-bit process calls the A entry point and a 64-bit
-    /// process calls the W entry point. The value is always passed and returned as long.
+    /// Chooses the import by process bitness: a 32-bit process calls the 32-bit W entry point and a 64-bit
+    /// process calls the pointer-sized W entry point. The value is always passed and returned as long.
     /// </summary>
     internal static long SetWindowLongPtr(global::System.IntPtr hWnd, int nIndex, long dwNewLong)
     {
         if (!global::System.Environment.Is64BitProcess)
         {
-            return SetWindowLongPtrA(hWnd, nIndex, dwNewLong);
+            return SetWindowLong32W(hWnd, nIndex, unchecked((int)dwNewLong));
         }
 
         return SetWindowLongPtrW(hWnd, nIndex, dwNewLong);
@@ -53,7 +59,7 @@ internal static partial class PInvoke
     {
         if (!global::System.Environment.Is64BitProcess)
         {
-            return GetWindowLongPtrA(hWnd, nIndex);
+            return GetWindowLong32W(hWnd, nIndex);
         }
 
         return GetWindowLongPtrW(hWnd, nIndex);
