@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
@@ -100,6 +101,13 @@ public sealed class WpfFilePickerService : IFilePickerService
                 // Each surviving filter becomes a save-type choice keyed by its name, so two
                 // filters with the same name make Add throw, which is logged and yields null.
                 filters.Where(f => !f.Extensions.Any(e => e.Contains('*'))).ForEach(f => picker.FileTypeChoices.Add(f.Name, f.Extensions.Select(e => $".{e}").ToList()));
+
+                // FileSavePicker requires at least one file type choice; "." allows any name when
+                // no usable filter remains.
+                if (picker.FileTypeChoices.Count == 0)
+                {
+                    picker.FileTypeChoices.Add("All files", new List<string> { "." });
+                }
 
                 var selected = await picker.PickSaveFileAsync();
 
