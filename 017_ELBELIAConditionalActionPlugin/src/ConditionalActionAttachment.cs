@@ -292,7 +292,7 @@ namespace ELBELIA.ConditionalActionPlugin
                 Logger.Debug(@"HandleEnterPress not evaluated do to collection not enabled.");
                 return;
             }
-            foreach (var statement in ConditionalActions)
+            foreach (var statement in ActiveConditionalActions)
             {
                 if (statement.EvaluationPoint == EvaluationPoint.OnEnterPress.Id)
                 {
