@@ -80,12 +80,14 @@ namespace ELBELIA.ConditionalActionPlugin
             // Walks the conditions in order. A failed Or condition is skipped, a passing Or
             // condition passes the whole rule, and a failed condition of any other kind ends it.
             // With A Or B and A false, B decides alone.
+            var orFailed = false;
             foreach (var condition in Conditions)
             {
                 if (!condition.IsSatisfied(GetEvaluationPoint(), conditionalActionAttachment, observer, cycle, completedCycles, flush))
                 {
                     if (condition.LogicOperator == LogicOperators.Or)
                     {
+                        orFailed = true;
                         continue;
                     }
 
@@ -93,10 +95,17 @@ namespace ELBELIA.ConditionalActionPlugin
                     return Task.CompletedTask;
                 }
 
+                orFailed = false;
                 if (condition.LogicOperator == LogicOperators.Or)
                 {
                     break;
                 }
+            }
+
+            if (orFailed)
+            {
+                conditionalActionAttachment.Logger.InfoFormatted("Conditional action '{0}' did not meet any of its conditions", Name);
+                return Task.CompletedTask;
             }
 
             // we are pausing the polling thread waiting for actuators to complete
@@ -122,8 +131,14 @@ namespace ELBELIA.ConditionalActionPlugin
                 return Task.Run(() =>
                 {
                     conditionalActionAttachment.Logger.DebugFormatted("Executing conditional action async");
-                    Execute(conditionalActionAttachment);
-                    eventHandle?.Set();
+                    try
+                    {
+                        Execute(conditionalActionAttachment);
+                    }
+                    finally
+                    {
+                        eventHandle?.Set();
+                    }
                     conditionalActionAttachment.Logger.DebugFormatted("Completing async conditional action execution");
                 });
             }
