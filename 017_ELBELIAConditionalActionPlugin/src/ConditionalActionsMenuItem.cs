@@ -135,6 +135,7 @@ namespace ELBELIA.ConditionalActionPlugin
         private void DeleteSelected()
         {
             var delete = Selected;
+            Selected = null;
             Delete(delete);            
         }
 
