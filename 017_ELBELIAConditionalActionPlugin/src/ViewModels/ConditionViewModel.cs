@@ -278,7 +278,9 @@ namespace ELBELIA.ConditionalActionPlugin.ViewModels
             _parent.Conditions.Remove(this);
             // Runs after removal so that errors this row added are cleared and the parent
             // re-checks the remaining list.
-            Invalidate();
+            RemoveErrors();
+            _parent.RemoveError(string.Format(Resources.InvalidValueForVariableFormat, Variable));
+            _parent.Invalidate();
         }
 
         public bool IsValidDouble()
@@ -355,14 +357,14 @@ namespace ELBELIA.ConditionalActionPlugin.ViewModels
             {
                 case ELBELIA.ConditionalActionPlugin.ConditionVariables.Weight:
                     double weightValue;
-                    double.TryParse(condition.Value, out weightValue);
+                    double.TryParse(condition.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out weightValue);
                     return Convert.ToString(
                         DevicePropertyFormatter.GetConvertedValueAsStringInDisplayUnits(
                             "0.0#", WeightUnits, weightValue),
                         CultureInfo.InvariantCulture);
                 case ELBELIA.ConditionalActionPlugin.ConditionVariables.TestWeight:
                     double testWeightValue;
-                    double.TryParse(condition.Value, out testWeightValue);
+                    double.TryParse(condition.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out testWeightValue);
                     return Convert.ToString(
                         DevicePropertyFormatter.GetConvertedValueAsStringInDisplayUnits(
                             "0.0#", TestWeightUnits, testWeightValue),
@@ -423,12 +425,12 @@ namespace ELBELIA.ConditionalActionPlugin.ViewModels
         }
 
         /// <summary>
-        /// Removes only the fixed-text messages. The range message is formatted with the variable's
-        /// name, so removing its bare format string does not match a message that was added.
+        /// Removes the value messages for the current variable. The range message is removed where
+        /// the range is checked.
         /// </summary>
         internal void RemoveErrors()
         {
-            _parent.RemoveError(Resources.InvalidDoubleConditionValue);
+            _parent.RemoveError(string.Format(Resources.InvalidDoubleConditionValue, Variable));
             _parent.RemoveError(Resources.CycleCountNumberError);
             _parent.RemoveError(Resources.InvalidBooleanValue);
         }
@@ -463,7 +465,11 @@ namespace ELBELIA.ConditionalActionPlugin.ViewModels
             double doubleValue;
             try
             {
-                doubleValue = Convert.ToDouble(GetDefaultUnitValue(Value));
+                doubleValue = Convert.ToDouble(
+                    GetDefaultUnitValue(Value),
+                    Variable == ELBELIA.ConditionalActionPlugin.ConditionVariables.Moisture
+                        ? CultureInfo.CurrentCulture
+                        : CultureInfo.InvariantCulture);
             }
             catch (Exception e)
             {
@@ -472,7 +478,7 @@ namespace ELBELIA.ConditionalActionPlugin.ViewModels
                 return false;
             }
 
-            _parent.RemoveError(Resources.InvalidValueForVariableFormat);
+            _parent.RemoveError(string.Format(Resources.InvalidValueForVariableFormat, Variable));
             switch (Variable)
             {
                 case ELBELIA.ConditionalActionPlugin.ConditionVariables.Weight:
