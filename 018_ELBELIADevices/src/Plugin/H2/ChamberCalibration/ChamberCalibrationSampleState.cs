@@ -116,6 +116,7 @@ namespace ELBELIA.Devices.Plugin.H2.ChamberCalibration
             {
                 case ChamberCalibrationType.MoistureCurve:
                 case ChamberCalibrationType.MoistureAdjust:
+                case ChamberCalibrationType.M2Adjust:
                     return Devices.Properties.Resource.EnterMoistureToCycle;
                 case ChamberCalibrationType.ScioAdjust:
                     return Devices.Properties.Resource.Enter_constituent_values_to_cycle_;
