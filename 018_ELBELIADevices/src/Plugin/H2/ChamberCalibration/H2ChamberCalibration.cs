@@ -270,6 +270,7 @@ namespace ELBELIA.Devices.Plugin.H2.ChamberCalibration
 
 			BaseCalibration = null;
 			CalibrationType = ChamberCalibrationType.Full;
+			_isRecalibration = false;
 
 			// A fresh calibration always starts Full with no base curve; StartRecalibration sets
 			// Prompt with a base curve instead.
@@ -293,6 +294,9 @@ namespace ELBELIA.Devices.Plugin.H2.ChamberCalibration
 
 		public CalibrationState StartRecalibration(MoistureCurve baseCalibration)
 		{
+			//start with current _grainGage chamber count so user can always cancel and restore this value later on
+			_systemChamberInsertCountInitial = _grainGage.Commands.SystemSettings.InsertCount.Value;
+
 			BaseCalibration = baseCalibration;
 			CalibrationType = ChamberCalibrationType.Prompt;
 			_isRecalibration = true;
