@@ -108,6 +108,7 @@ namespace ELBELIA.Devices.Plugin.H2
             // A fresh calibration has no base curve, so the start state uses GrainModel.None.
             BaseCalibration = null;
             CalibrationType = ChamberCalibrationType.Full;
+            _isRecalibration = false;
             return StartCalibrationInternal();
         }
 
@@ -124,6 +125,8 @@ namespace ELBELIA.Devices.Plugin.H2
         /// </summary>
         public CalibrationState StartRecalibration(MoistureCurve baseCalibration)
         {
+            // Remember the current insert count so CancelCalibration can restore it.
+            _systemChamberInsertCountInitial = _grainGage.Commands.SystemSettings.InsertCount.Value;
             BaseCalibration = baseCalibration;
             CalibrationType = ChamberCalibrationType.Prompt;
             _isRecalibration = true;
