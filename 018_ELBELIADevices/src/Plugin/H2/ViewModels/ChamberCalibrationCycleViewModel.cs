@@ -290,7 +290,13 @@ namespace ELBELIA.Devices.Plugin.H2.ViewModels
                     // really hold; otherwise the entered display name is used.
                     var constituentName = subSamples.Select(s => s.Constituents.Keys.FirstOrDefault(k => string.Equals(k, pair.Key, StringComparison.InvariantCultureIgnoreCase))).FirstOrDefault() ?? pair.Key;
                     cycleInfo.ReferenceConstituents.Add(constituentName, pair.Value);
-                    var avgConstituent = subSamples.Where(s => s.Constituents.ContainsKey(constituentName)).Average(s => Convert.ToDouble(s.Constituents[constituentName]));
+                    var constituentValues = subSamples.Where(s => s.Constituents.ContainsKey(constituentName)).Select(s => Convert.ToDouble(s.Constituents[constituentName])).ToArray();
+                    if (constituentValues.Length == 0)
+                    {
+                        _logger.Warn($"No sub-sample reported constituent {constituentName} for calibration cycle {_state.CycleCount}");
+                        continue;
+                    }
+                    var avgConstituent = constituentValues.Average();
                     cycleInfo.Constituents.Add(constituentName, avgConstituent.ToString("0.##"));
                 }
 
