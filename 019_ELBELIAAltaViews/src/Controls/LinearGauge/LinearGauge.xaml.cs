@@ -410,7 +410,8 @@ namespace ELBELIA.Alta.Views.Controls.LinearGauge
                         MidLineMarker.Margin = new Thickness(0, 0, 0, maxMarkerMargin1);
                         // When the mid and max markers lie closer than the larger half-height,
                         // they would overlap, so only one is shown: the mid marker when max is
-                        // higher, otherwise the max marker. When they are apart, MaxLineMarker
+                        // higher, otherwise the max marker if it is shown, else the mid marker.
+                        // When they are apart, MaxLineMarker
                         // keeps the visibility set above.
                         if (Math.Abs(maxMarkerMargin1 - maxMarkerMargin) < Math.Max(midLineMarkerHeight, maxMarkerHeight))
                         {
@@ -421,8 +422,7 @@ namespace ELBELIA.Alta.Views.Controls.LinearGauge
                             }
                             else
                             {
-                                MidLineMarker.Visibility = Visibility.Collapsed;
-                                MaxLineMarker.Visibility = Visibility.Visible;
+                                MidLineMarker.Visibility = MaxLineMarker.Visibility == Visibility.Visible ? Visibility.Collapsed : Visibility.Visible;
                             }
                         }
                         else
