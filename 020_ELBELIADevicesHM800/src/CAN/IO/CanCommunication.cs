@@ -894,9 +894,9 @@ using System.Collections.ObjectModel;
                             this.RaiseCommandReplyReceived(new HM800CommandReplyEventArgs(canData));
                         } catch(Exception ex) {
                             this.Logger.Error($"receive command {canData.GetUniversalCommandId():X2}:{BitConverter.ToString(canData.Data)} failed. {ex.Message}", ex);
-                            // Rethrowing ends the parsing thread. The next received frame starts a
-                            // new one.
-                            throw;
+                            // The failed frame is skipped and the thread goes on with the next
+                            // one.
+                            continue;
                         }
                     }
                 }
