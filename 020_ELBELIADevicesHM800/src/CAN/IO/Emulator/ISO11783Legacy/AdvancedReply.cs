@@ -113,7 +113,7 @@ namespace ELBELIA.Devices.HM800.CAN.IO.Emulator.ISO11783Legacy
 					lock (_timers)
 					{
 						//There's a timer for that address already, bug out!
-						if (_timers.Count > 0 && request.Receiver != 0xFF)
+						if (_timers.ContainsKey (request.Receiver) && request.Receiver != 0xFF)
 						{
 							emulator.Logger.WarnFormatted ("A command is already pending for CMD:{0:X2} to {1:X2}", CommandId, request.Receiver);
 							return;
