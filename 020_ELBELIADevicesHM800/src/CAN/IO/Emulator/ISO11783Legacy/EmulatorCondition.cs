@@ -54,9 +54,9 @@ namespace ELBELIA.Devices.HM800.CAN.IO.Emulator.ISO11783Legacy
         /// </returns>
         public bool ShouldSerializeLogic()
         {
-            // And is the default value of the enum, so it is left out of the XML and restored as
-            // And when the attribute is absent.
-            return this.Logic != ConditionLogic.And;
+            // None is the default value of the enum, so it is left out of the XML and restored as
+            // None when the attribute is absent.
+            return this.Logic != ConditionLogic.None;
         }
 
         /// <summary>
