@@ -301,7 +301,7 @@ namespace ELBELIA.Devices.HM800.CAN.IO.Emulator.ISO11783Legacy
                             // Fractional bounds such as "0.2-0.8" take this path. Otherwise the
                             // integer draw is used, so a Double range of 1-10 returns whole
                             // numbers only.
-                            if (min > 0 && max < 1)
+                            if (min >= 0 && max < 1)
                             {
 
                                 // This is a fresh draw clamped to [min,max], not scaled into it.
@@ -326,9 +326,8 @@ namespace ELBELIA.Devices.HM800.CAN.IO.Emulator.ISO11783Legacy
                                 return random;
                             }
                             
-                            // This makes a second, independent draw and ignores current. It
-                            // returns a boxed int, not a double.
-                            return _rand.Next((int)min, (int)max);
+                            // The integer draw in current is returned as the value type.
+                            return this.CastToValueType(current);
                         case ParameterValueType.ByteArray:
                             // The whole array is random; the range in Value is ignored for
                             // ByteArray.
@@ -348,12 +347,12 @@ namespace ELBELIA.Devices.HM800.CAN.IO.Emulator.ISO11783Legacy
                     // No previous value, generate a new one around the mean parameter (which becomes last)
                     if (!this._lastRandom.HasValue)
                     {
-                        // This seeds uniformly within mean ± stdDev. It returns a raw double, not
-                        // passed through CastToValueType like later values.
+                        // This seeds uniformly within mean ± stdDev. It is passed through
+                        // CastToValueType like later values.
                         var newEx = (_rand.NextDouble() * 2 - 1) * stdDev + mean;
                         this._lastRandom = newEx;
                         this._lastRandomTime = DateTime.Now;
-                        return newEx;
+                        return this.CastToValueType(newEx);
                     }
 
                     // Wall-clock time is used, so changes to the system clock alter deltaT.
@@ -378,7 +377,7 @@ namespace ELBELIA.Devices.HM800.CAN.IO.Emulator.ISO11783Legacy
                         // Calls within refreshTime milliseconds of the last update (200 by
                         // default) return the same value, so rapid repeated requests see a stable
                         // reading.
-                        return this._lastRandom.Value;
+                        return this.CastToValueType(this._lastRandom.Value);
                     }
 
                     // Scale the deviation by the drift rate, the elapsed time and the mean value
@@ -507,8 +506,7 @@ namespace ELBELIA.Devices.HM800.CAN.IO.Emulator.ISO11783Legacy
                 case ParameterValueType.Byte:
                     return new[] { Convert.ToByte(GetValue(emulator, request)) };
                 case ParameterValueType.Int32:
-                    // These direct unboxing casts require GetValue to return exactly that type. A
-                    // Random Double outside (0,1) returns a boxed int, and this cast throws.
+                    // These direct unboxing casts require GetValue to return exactly that type.
                     return BitConverter.GetBytes((int)GetValue(emulator, request));
                 case ParameterValueType.Int16:
                     return BitConverter.GetBytes(Convert.ToInt16(GetValue(emulator, request)));
