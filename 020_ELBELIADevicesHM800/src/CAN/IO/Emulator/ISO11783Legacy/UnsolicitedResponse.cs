@@ -18,6 +18,7 @@ namespace ELBELIA.Devices.HM800.CAN.IO.Emulator.ISO11783Legacy
         /// <summary>
         /// The list of Actions to take for a response (script, set variable, reply)
         /// </summary>
+        [XmlElement(typeof(ScriptRunner), ElementName = "RunScript")]
         [XmlElement(typeof(VariableSetter), ElementName = "Setter")]
         [XmlElement(typeof(AdvancedReply), ElementName = "AdvancedReply")]
         [XmlElement(typeof(SaveStateAction), ElementName = "SaveState")]
