@@ -45,10 +45,10 @@ namespace ELBELIA.Devices.HM800.CAN.IO.Emulator.ISO11783Legacy
             {
                 if (variable.Name == VariableName)
                 {
-                    // Without a Parameter the start value is 0, so "++" alone always yields 1
-                    // rather than incrementing the current value.
-                    object newValue = 0;
+                    // Without a Parameter the start value is the variable's current value, so "++"
+                    // alone increments it.
                     object priorValue = variable.Value;
+                    object newValue = priorValue;
                     if (Parameter != null)
                     {
                         newValue = Parameter.GetParameterValue(emulator, request);
