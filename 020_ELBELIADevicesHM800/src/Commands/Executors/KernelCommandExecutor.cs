@@ -88,7 +88,7 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
         private bool _receivedMajor;
         /// <summary>
         /// Any failed command also completes the pending RetrieveBuildInfo with a failure, even
-        /// when the failed key is not one of the version parts. Clearing the matching flag stops a
+        /// when the failed key is not one of the version parts. Clearing all three flags stops a
         /// stale part from counting toward a later request.
         /// </summary>
         protected override void WhenCommandFails(object sender, CommandFailedEventArgs<int> e)
@@ -110,6 +110,10 @@ namespace ELBELIA.Devices.HM800.Commands.Executors
                 Logger.WarnFormatted("{0} Failed to retrieve patch version: {1}", ModuleName, e.Message);
                 _receivedPatch = false;
             }
+
+            _receivedMajor = false;
+            _receivedMinor = false;
+            _receivedPatch = false;
 
             // This runs after the flag update. The failure is passed through the RetrieveBuildInfo
             // transform, so the caller gets the build info message instead of the raw exception.
