@@ -727,11 +727,11 @@ namespace ELBELIA.Devices.HM800.Commands.Executors {
                 }
             };
 
-            // If the first step finished synchronously, its result is returned and callbackProc is
-            // never registered, so the remaining commands do not run.
+            // If the first step finished synchronously, callbackProc is run directly with its
+            // result, so the remaining commands still run.
             if (!firstResult.IsComplete)
                 CommandProcessor.RegisterCallback(key, callbackProc);
-            else return firstResult;
+            else callbackProc(firstResult);
 
             return finalResult;
         }
