@@ -50,7 +50,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
                     return true;
             }
             //// checkCommand == 2 is the response for switching in/out of operational mode and from NormalToDiagnostic
-            if (checkCommand != 7 || !(Module is DspModule)) return true;
+            if (checkCommand != 7 || data.Length != 26 || !(Module is DspModule)) return true;
 
             var module = (DspModule) Module;
             // Bytes 0-19 are ten little-endian 16-bit words; bytes 20-24 are single-byte values.
