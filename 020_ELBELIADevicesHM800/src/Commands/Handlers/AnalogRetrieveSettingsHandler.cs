@@ -122,8 +122,8 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
                     return true;
                 }
 
-                // Codes 0x03 and above raise the error but then fall through to decoding below, so
-                // the fields are still parsed.
+                // Codes 0x03 and above raise the error and return without decoding the fields
+                // below.
                 if (responseCode == 0x03)
                 {
                     var invalidControlCodeError = GetPacketError(global::ELBELIA.Devices.Properties.Resource.CommandErrorInvalidControlCode,
@@ -138,6 +138,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
                     Module.Logger.Error(statusCodeError.Message);
                     HandleError(statusCodeError, commandFinalizer);
                 }
+                return true;
             }
 
             try
