@@ -81,12 +81,12 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
             if (!ValidateDataMinimumLength(data, 1, commandFinalizer))
                 return true;
             
-            // A status above 1 raises the error, but execution continues: the properties are still
-            // marked saved and Finalize is called again.
+            // A status above 1 raises the error and ends handling of the reply.
             if (data[0] > 0x01)
             {
                 var error = new DeviceCommandException(Resource.AnalogErrorStoreSettingUnknown);
                 HandleError(error, commandFinalizer);
+                return true;
             }
 
             // Every property written by the store command is marked as saved.
