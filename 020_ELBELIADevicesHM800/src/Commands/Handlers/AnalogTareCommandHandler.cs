@@ -58,13 +58,14 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
             if (!ValidateDataExactLength(data, 1, commandFinalizer))
                 return false;
 
-            // A status above 1 finalizes with an error first. The plain Finalize below still runs.
+            // A status above 1 finalizes with an error only.
             if (data[0] > 0x01)
             {
                 var error = new DeviceCommandException(Resource.AnalogErrorTareUnknown);
                 HandleError(error, commandFinalizer);
+                return true;
             }
-            // Completes the tare command after any error has been reported.
+            // Completes the tare command when no error has been reported.
             commandFinalizer.Finalize(Command.AnalogTare);
             return true;
         }
