@@ -44,9 +44,10 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
         {
             if (data == null)
             {
-                // A null packet is only logged, and no pending command is finalized.
+                // A null packet is logged and fails whichever pending command HandleError selects.
                 var emptyPacketError = GetEmptyPacketError("ParseClassicGrainGageControl");
                 Module.Logger.Error(emptyPacketError.Message);
+                HandleError(emptyPacketError, commandFinalizer);
 
                 return true;
             }
