@@ -219,8 +219,8 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread. The finalizer comes from the first cached group, which may
-        /// belong to a different sync value than the one that timed out.
+        /// Runs on a thread-pool thread. The finalizer comes from the cached group of the sync value
+        /// that timed out.
         /// </summary>
         private void OnWatchdogTimeout(object state)
         {
@@ -241,9 +241,10 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
             lock (_dataDictionary)
             {
                 // Quickly dispose of the timer and capture the command finalizer so that if this takes a while in child classes, we could start over with the next sync
-                if (_dataDictionary.Count > 0)
+                if (_dataDictionary.ContainsKey(syncValue))
                 {
-                    KeyValuePair<int, List<SynchronizableHandlerEventArgs>> firstPair = _dataDictionary.First();
+                    KeyValuePair<int, List<SynchronizableHandlerEventArgs>> firstPair =
+                        new KeyValuePair<int, List<SynchronizableHandlerEventArgs>>(syncValue, _dataDictionary[syncValue]);
 
                     if (firstPair.Value != null && firstPair.Value.Count > 0)
                     {
@@ -264,7 +265,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
             {
                 if (_dataDictionary.ContainsKey(syncValue))
                 {
-                    existingData = _dataDictionary[syncValue];
+                    existingData = new List<SynchronizableHandlerEventArgs>(_dataDictionary[syncValue]);
                 }
             }
 
