@@ -34,8 +34,8 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
             // Any length other than exactly 1 byte is ignored without reporting an error.
             if (data.Length != 1) return true;
 
-            // All four actuators must be present, otherwise the reply is dropped with a warning.
-            if (Module.DspActuator1 == null || Module.DspActuator2 == null || Module.DspActuator3 == null || Module.DspActuator4 == null)
+            // Actuators 1 and 2 must be present, otherwise the reply is dropped with a warning.
+            if (Module.DspActuator1 == null || Module.DspActuator2 == null)
             {
                 // This is a bug, but the field test of 800-039 skipped the step to have the DSP return this status
                 // until AFTER firmware is updated and therefore we are getting this event
