@@ -52,8 +52,8 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
 
             var status = data[0];
 
-            // Status 0 and 1 are accepted. Status 3 and values above 3 report an error but still
-            // fall through and apply the payload below.
+            // Status 0 and 1 are accepted. Status 3 and values above 3 report an error and end
+            // the request.
             if (status > 1)
             {
                 InvalidPacketException exception;
@@ -92,6 +92,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
                                        data, GetType().Name);
                     Module.Logger.Error(exception.Message);
                     HandleError(exception, commandFinalizer);
+                    return true;
                 }
                 else
                 {
@@ -100,6 +101,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
                                        data, GetType().Name);
                     Module.Logger.Error(exception.Message);
                     HandleError(exception, commandFinalizer);
+                    return true;
                 }
             }
 
@@ -122,8 +124,8 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
             Module.TestWeightB = testWeightB;
             Module.TestWeightC = testWeightC;
             Module.TestWeightD = testWeightD;
-            // On the error path above this is a second Finalize for the same request, after
-            // HandleError has already finalized it.
+            _resetting = false;
+            // Error paths above finalize through HandleError and return before this point.
             commandFinalizer.Finalize(CommandKeys.DspRetrieveChassisCalibrations);
             
             return true;
