@@ -156,6 +156,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
 
             // All twelve values are assigned before the command is finalized, so waiting callers
             // see the complete set.
+            _resetting = false;
             commandFinalizer.Finalize(200);
             return true;
         }
