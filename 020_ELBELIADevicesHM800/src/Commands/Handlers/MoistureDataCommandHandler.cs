@@ -103,9 +103,8 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
                                   (int)
                                   EndianAwareBitConverter.ToUInt16(data.SubArray(14, 2), 0, Endianness.Little));
 
-                // The tare check value is updated on a static reading or whenever the first byte
-                // is 2, which is the low byte of the temperature word, not a separate marker.
-                if(commandFinalizer.HasCommand((int)DeviceCommands.GET_STATIC) || data[0] == 2)
+                // The tare check value is updated on a static reading.
+                if(commandFinalizer.HasCommand((int)DeviceCommands.GET_STATIC))
                     Module.TrySetPropertyValue(Module.MoistureTareCheckPropertyName, analogMoisture);
 
                 // Static readings set properties with the extra flag and finish GET_STATIC; every
