@@ -29,12 +29,13 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
 
            
 
-            // A status above 1 reports an error but parsing continues, so the part byte may still
-            // finalize a command.
+            // A status above 1 reports an error; the store commands are failed and the part byte
+            // is not used.
             if (data[0] > 1)
             {
                 var error = new DeviceCommandException(Resource.AnalogErrorStoreCurveUnknown);
                 HandleError(error, commandFinalizer);
+                return true;
             }
 
             byte write = data[1];
