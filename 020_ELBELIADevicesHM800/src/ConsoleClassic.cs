@@ -409,12 +409,16 @@ namespace ELBELIA.Devices.HM800
 				// stored measurements are then cleared before the plot is closed.
 				RaiseErrorOccurred(new ErrorEventArgs(Resource.Classic_LostPlot) { CanAbort = false, CanRetry = false });
 
-				if (GrainMeasurementAggregator != null)
+				lock (_lock)
 				{
-					GrainMeasurementAggregator.Reset(1);
-				}
+					if (GrainMeasurementAggregator != null)
+					{
+						GrainMeasurementAggregator.Reset(1);
+					}
 
-				FinishPlot();
+					FinishPlot();
+					_plotStarted = false;
+				}
 			}
 		}
 
