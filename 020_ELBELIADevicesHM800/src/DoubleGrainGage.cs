@@ -936,8 +936,10 @@ namespace ELBELIA.Devices.HM800
       {
         leftWeightUnits = this.WeightDataSource.DevicePropertyUnits;
         leftWeightDependencies = this.WeightDataSource.Dependencies.ToDictionary(property => property.Name, property => property);
+        LeftGrainGage.WeightDataSource.ValueReceived -= WhenLeftWeightIsRetrieved;
         LeftGrainGage.WeightDataSource.ValueReceived += WhenLeftWeightIsRetrieved;
 
+        RightGrainGage.WeightDataSource.ValueReceived -= WhenRightWeightIsRetrieved;
         RightGrainGage.WeightDataSource.ValueReceived += WhenRightWeightIsRetrieved;
       }
 
@@ -945,16 +947,20 @@ namespace ELBELIA.Devices.HM800
       {
         leftMoistureUnits = this.MoistureDataSource.DevicePropertyUnits;
         leftMoistureDependencies = this.MoistureDataSource.Dependencies.ToDictionary(property => property.Name, property => property);
+        LeftGrainGage.MoistureDataSource.ValueReceived -= WhenLeftMoistureIsRetrieved;
         LeftGrainGage.MoistureDataSource.ValueReceived += WhenLeftMoistureIsRetrieved;
 
+        RightGrainGage.MoistureDataSource.ValueReceived -= WhenRightMoistureIsRetrieved;
         RightGrainGage.MoistureDataSource.ValueReceived += WhenRightMoistureIsRetrieved;
       }
       if (this.TestWeightDataSource != null)
       {
         leftTestWeightUnits = this.TestWeightDataSource.DevicePropertyUnits;
         leftTestWeightDependencies = this.TestWeightDataSource.Dependencies.ToDictionary(property => property.Name, property => property);
+        LeftGrainGage.TestWeightDataSource.ValueReceived -= WhenLeftTestWeightIsRetrieved;
         LeftGrainGage.TestWeightDataSource.ValueReceived += WhenLeftTestWeightIsRetrieved;
 
+        RightGrainGage.TestWeightDataSource.ValueReceived -= WhenRightTestWeightIsRetrieved;
         RightGrainGage.TestWeightDataSource.ValueReceived += WhenRightTestWeightIsRetrieved;
       }
 
