@@ -330,7 +330,7 @@ namespace ELBELIA.Devices.HM800
                 return;
             }
 
-            // The halt is reported, but the flush command below is still sent.
+            // The halt is reported and the flush command below is not sent.
             if (CycleStartLocked || WeighBucketLocked)
             {
                 IsPlotInProgress = false;
@@ -340,6 +340,7 @@ namespace ELBELIA.Devices.HM800
                 CollectionHaltedMessage = Resources.Classic_Cycle_Flush_cycle_locked_by_Sub_Sampler;
                 IsCollectionHalted = true;
                 RaiseIsCollectionHaltedChanged();
+                return;
             }
 
             ConsoleModule.FlushClassic(false, FlushCallback);
@@ -1262,7 +1263,7 @@ namespace ELBELIA.Devices.HM800
 
                 RetryActuation(actuator, e.ActuationType, !args.Retry);
                 
-            }, CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Default, CultureInfo.CurrentUICulture);
+            }, CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Default);
         }
 
         
