@@ -61,11 +61,11 @@ namespace ELBELIA.Devices.HM800
                 // detects are missing. The wait is bounded by ModulePingTimeout, and its result is
                 // not checked.
                 AnalogModule.CommandExecutor.RetrieveLevelReadings().CommandWaitHandle.WaitOne(ModulePingTimeout);
-                // When the left level detect is missing, the branches below are not reached, so
-                // LevelTripTrigger is only changed while the left detect is present. With both
+                // When both level detects are missing, the branches below are not reached, so
+                // LevelTripTrigger is only changed while at least one detect is present. With both
                 // detects missing, a warning is raised, but the device still reports that it is
                 // enabled.
-                if (AnalogModule.IsLeftLevelDetectMissing)
+                if (AnalogModule.IsLeftLevelDetectMissing && AnalogModule.IsRightLevelDetectMissing)
                 {
                     Logger.Warn("No level detect appears to be connected");
                     if (AnalogModule.IsRightLevelDetectMissing)
@@ -136,8 +136,11 @@ namespace ELBELIA.Devices.HM800
             base.StopCollection();
             // The handler is removed before cleanup, so a transition raised during shutdown does
             // not install a new state.
-            State.StateChanged -= WhenStateChanges;
-            State.CleanupState();
+            if (State != null)
+            {
+                State.StateChanged -= WhenStateChanges;
+                State.CleanupState();
+            }
         }
 
         protected override void WhenClearDelayTriggers(object sender, EventArgs e)
