@@ -57,6 +57,18 @@ namespace ELBELIA.Devices.HM800
         /// <param name="context">The streaming context.</param>
         protected HM800DeviceHandlerException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
+            this.ErrorCode = info.GetInt32("ErrorCode");
+        }
+
+        /// <summary>
+        /// Writes the exception data, including the error code, to the serialization info.
+        /// </summary>
+        /// <param name="info">The serialization info.</param>
+        /// <param name="context">The streaming context.</param>
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("ErrorCode", this.ErrorCode);
         }
 
         /// <summary>
