@@ -534,6 +534,9 @@ namespace ELBELIA.Devices.HM800
 				}
 				return;
 			}
+			if (communicationException != null) {
+				HandleEnableError(communicationException.Message, communicationException);
+			}
 			// CAN health is checked only on enabled modules and only after firmware validation has
 			// passed.
 			var enabledModules = new List<HM800Module>(this.Device.DeviceModules.OfType<HM800Module>().Where(m => m.IsEnabled));
