@@ -177,16 +177,21 @@ namespace ELBELIA.Devices.HM800 {
             // If the grainGage still doesnt respond, then come up with an error, but dont throw an exception as this is usually called from the enabled event
             var commandHandlerWaitResult = Devices.Commands.CommandHandler.WaitOnResult(commandResult, false, 8000);
 
-            // On an abort, the first call marks the result as handled and calls itself once with a
-            // fresh command; a second abort of that call finds its own new result unhandled too,
-            // so retries repeat until one does not abort.
+            // On an abort, the first call marks the result as handled and retries once with a
+            // fresh command; if that retry does not complete, the refresh fails.
             if (commandHandlerWaitResult == Devices.Commands.CommandHandlerWaitResult.Aborted) {
                 // See if we should handle this ourselves.
                 if (!commandResult.ErrorDecisionHandled) {
                     _device.Logger.Warn("Retrying refresh of graingage moisture curve");
                     //Command aborted, we are handling it, set handled to true and retry the refresh.
                     commandResult.ErrorDecisionHandled = true;
-                    return RefreshActiveCurve();
+                    var retryWaitResult = Devices.Commands.CommandHandler.WaitOnResult(_device.MoistureCurveProvider.RetrieveMoistureCurve(null), false, 8000);
+                    if (retryWaitResult != Devices.Commands.CommandHandlerWaitResult.Completed) {
+                        _device.Logger.ErrorFormatted("Failed to refresh active moisture curve from graingage: {0}", retryWaitResult);
+                        return false;
+                    }
+
+                    return true;
                 }
 
                 // Another handler took the decision, so this counts as success even though no
