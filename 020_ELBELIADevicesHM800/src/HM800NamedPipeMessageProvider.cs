@@ -676,6 +676,18 @@ namespace ELBELIA.Devices.HM800
 					}
 				}
 			}
+			catch (Exception exception)
+			{
+				IsListening = false;
+				if (!_stopListening)
+				{
+					_logger.Error("An error occurred while reading from the named pipe.", exception);
+					DisconnectDeviceHandler();
+					RaiseErrorOccurred(exception);
+					RaiseDisconnected(new DisabledEventArgs(null, Resources.HM800NamedPipeMessageProvider_ListeningThread_An_error_occurred_while_reading_from_the_named_pipe_, true, false));
+					CleanupSchedulers();
+				}
+			}
 			finally
 			{
 				lock (_pipeLock)
