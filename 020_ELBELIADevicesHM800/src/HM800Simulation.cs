@@ -32,9 +32,9 @@ namespace ELBELIA.Devices.HM800
 
                     //Wait and then send the level detect threshold again.
                     Thread.Sleep(closeDelay);
-                    // Sends the same threshold again after closeDelay; the level is not restored
-                    // to any other value here.
-                    device.AnalogModule.CommandExecutor.AnalogCommands.SetLevelDetectThreshold(device.AnalogModule.LeftLevelTare - 100, 0, 0, TripTrigger.Left);
+                    // Restores the threshold to the left tare plus the configured left threshold
+                    // after closeDelay so that the level returns.
+                    device.AnalogModule.CommandExecutor.AnalogCommands.SetLevelDetectThreshold(device.AnalogModule.LeftLevelTare + device.AnalogModule.LeftLevelThreshold, 0, 0, TripTrigger.Left);
                 },
                 CancellationToken.None,
                 TaskCreationOptions.None,
