@@ -450,6 +450,7 @@ namespace ELBELIA.Devices.HM800
                     // evaluates what comes next.
                     _flushRequested = false;
                     Logger.Debug("Cycle Script Completed evaluating smart flush.");
+                    EvaluateSmartFlush(e);
                     base.WhenCycleScriptCompletes(sender, e);
                     break;
                 }
