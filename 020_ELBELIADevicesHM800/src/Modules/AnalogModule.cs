@@ -644,7 +644,7 @@ namespace ELBELIA.Devices.HM800.Modules
                 // Only treat the value as missing if the connection is available.
                 if (!ConnectionAvailable)
                 {
-                    return true;
+                    return false;
                 }
 
                 return IsLevelDetectMissing(RightLevelReading);
@@ -664,7 +664,7 @@ namespace ELBELIA.Devices.HM800.Modules
                 // Only treat the value as missing if the connection is available.
                 if (!ConnectionAvailable)
                 {
-                    return true;
+                    return false;
                 }
 
                 return IsLevelDetectMissing(LeftLevelReading);
@@ -1867,8 +1867,12 @@ namespace ELBELIA.Devices.HM800.Modules
                 // In that case ClearDelayTriggered is not raised for a delay that was cancelled
                 // while this tick was starting.
                 clearDelayEnabled = DisableClearDelay();
-                // The level trigger is cancelled while the gate is still held. No trip can then
-                // re-enable a clear delay between the expiry and the cancel.
+            }
+
+            // The level trigger is cancelled outside the gate, because it issues a device
+            // command, and only when the delay was still running.
+            if (clearDelayEnabled)
+            {
                 DisableLevelTrigger();
             }
 
