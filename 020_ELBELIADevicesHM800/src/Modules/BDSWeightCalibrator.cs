@@ -198,8 +198,8 @@ namespace ELBELIA.Devices.HM800.Modules
         /// <summary>
         /// Callers reach this only while a step is pending, so the null branch is not taken from
         /// these call sites. The finish steps have no message of their own and fall through to
-        /// ArgumentOutOfRangeException. That exception is thrown out of the requesting method
-        /// instead of coming back in a result.
+        /// ArgumentOutOfRangeException. That exception comes back in the completed result of the
+        /// requesting method.
         /// </summary>
         private Exception GetInvalidStepException()
         {
@@ -218,7 +218,7 @@ namespace ELBELIA.Devices.HM800.Modules
                     return new DeviceCommandException(Resource.BDSWeightCalibratorWaitingForAccelerometer);
             }
 
-            throw new ArgumentOutOfRangeException();
+            return new ArgumentOutOfRangeException();
         }
 
         #endregion Private Methods
