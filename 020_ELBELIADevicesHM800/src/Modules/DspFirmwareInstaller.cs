@@ -264,7 +264,13 @@ namespace ELBELIA.Devices.HM800.Modules
                     throw new DspFirmwareUpdateRequiredException(this, new List<IDeviceModule> { _h2Device.DspModule }, VersionRequirement.RequiredVersion);
                 }
 
-                // If all four attempts read 0.0.0, the loop ends without throwing.
+                // If all four attempts read 0.0.0, the version cannot be verified and the method throws.
+                if (retries >= 4)
+                {
+                    ParentDevice.Logger.Error("DSP Core firmware version was not reported.");
+                    throw new DspFirmwareUpdateRequiredException(this, new List<IDeviceModule> { _h2Device.DspModule }, VersionRequirement.RequiredVersion);
+                }
+
                 ParentDevice.Logger.InfoFormatted("DSP firmware version not yet available.  Attempt {0}", retries);
             }
         }
