@@ -1026,7 +1026,7 @@ namespace ELBELIA.Devices.HM800.Modules
                     _dspFirmwareUpdater = null;
                 }
 
-                FirmwareUpdateInProgress = false;
+                FirmwareUpdateInProgress = _m2FirmwareUpdater != null;
             }
         }
 
@@ -1050,7 +1050,7 @@ namespace ELBELIA.Devices.HM800.Modules
                     _m2FirmwareUpdater = null;
                 }
 
-                FirmwareUpdateInProgress = false;
+                FirmwareUpdateInProgress = _dspFirmwareUpdater != null;
             }
         }
 
