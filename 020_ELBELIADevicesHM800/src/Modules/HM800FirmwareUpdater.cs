@@ -99,6 +99,7 @@ namespace ELBELIA.Devices.HM800.Modules
                 {
                     _resetTimer.Dispose();
                     _resetTimer = null;
+                    _updateInProgress = false;
 
                     RaiseUpdateStatusChanged(new FirmwareUpdateStatusChangedEventArgs(100d, FirmwareUpdateStatus.Completed));
                 }
@@ -341,6 +342,7 @@ namespace ELBELIA.Devices.HM800.Modules
         private void RaiseError(Exception error)
         {
             CleanUp();
+            _updateInProgress = false;
             RaiseUpdateStatusChanged(new FirmwareUpdateStatusChangedEventArgs(error));
         }
 
