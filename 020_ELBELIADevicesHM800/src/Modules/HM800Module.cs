@@ -22,7 +22,7 @@ namespace ELBELIA.Devices.HM800.Modules
         private readonly KernelCommandExecutor _kernelCommands;
         /// <summary>
         /// Guards _firmwareUpdater while a firmware reply or a reset is being handled. Start, stop
-        /// and dispose lock the executor's Gate instead, so these paths do not exclude each other.
+        /// and dispose lock the executor's Gate and also take this lock when they clear the updater.
         /// </summary>
         private readonly object _firmwareUpdateGate = new object();
         /// <summary>
@@ -428,10 +428,13 @@ namespace ELBELIA.Devices.HM800.Modules
 
                 // The updater is disposed here without unsubscribing
                 // WhenFirmwareUpdateStatusChanges.
-                if (_firmwareUpdater != null)
+                lock (_firmwareUpdateGate)
                 {
-                    _firmwareUpdater.Dispose();
-                    _firmwareUpdater = null;
+                    if (_firmwareUpdater != null)
+                    {
+                        _firmwareUpdater.Dispose();
+                        _firmwareUpdater = null;
+                    }
                 }
 
                 _waitingForReset = false;
@@ -578,11 +581,14 @@ namespace ELBELIA.Devices.HM800.Modules
         /// </summary>
         private void CleanUpFirmwareUpdater()
         {
-            if (_firmwareUpdater != null)
+            lock (_firmwareUpdateGate)
             {
-                _firmwareUpdater.UpdateStatusChanged -= WhenFirmwareUpdateStatusChanges;
-                _firmwareUpdater.Dispose();
-                _firmwareUpdater = null;
+                if (_firmwareUpdater != null)
+                {
+                    _firmwareUpdater.UpdateStatusChanged -= WhenFirmwareUpdateStatusChanges;
+                    _firmwareUpdater.Dispose();
+                    _firmwareUpdater = null;
+                }
             }
             FirmwareUpdateInProgress = false;
         }
