@@ -197,7 +197,7 @@ namespace ELBELIA.Devices.HM800.Modules
                 throw new System.InvalidOperationException("The module does not contain firmware from this installer.");
             }
 
-            return dspModule.DspFirmwareVersion == firmwareVersion.Version;
+            return dspModule.M2FirmwareVersion == firmwareVersion.Version;
         }
 
         #endregion
@@ -888,6 +888,8 @@ namespace ELBELIA.Devices.HM800.Modules
                     return new DeviceCommandException(ELBELIA.Devices.Properties.Resource.BDSWeightCalibratorWaitingForWeightedCup);
                 case TestWeightCalibrationStep.CalibrateAccelerometer:
                     return new DeviceCommandException(ELBELIA.Devices.Properties.Resource.BDSWeightCalibratorWaitingForAccelerometer);
+                case TestWeightCalibrationStep.WeightFinish:
+                    return new DeviceCommandException("Waiting for the weight calibration settings to be saved.");
                 default:
                     throw new System.ArgumentOutOfRangeException();
             }
