@@ -315,6 +315,11 @@ namespace ELBELIA.Devices.HM800.Modules {
 
                     // The invalid-command case reads a second byte for the rejected command id, so
                     // it needs at least two data bytes.
+                    if (data.Length < 2)
+                    {
+                        break;
+                    }
+
                     var commandId = data[1];
 
                     var ix = new HM800Exception(
