@@ -57,7 +57,7 @@ namespace ELBELIA.ServiceApp.Commands
                 }
 
                 result.Complete();
-            });
+            }).ContinueWith(t => result.Complete(t.Exception.GetBaseException(), false), TaskContinuationOptions.OnlyOnFaulted);
             return result;
         }
 
