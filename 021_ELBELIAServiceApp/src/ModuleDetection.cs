@@ -32,6 +32,7 @@ namespace ELBELIA.ServiceApp
 			private readonly AutoResetEventAsync _moduleUpdatedEvent;
 			private readonly ICanPortManager _portManager;
 			private readonly IViewHelper _viewHelper;
+			private readonly object _sync = new object();
 			private ICanPort _can;
 
 			public ModuleDetector(ICanPortManager portManager, Action<ModuleViewModel> detectionCallback, IViewHelper viewHelper, OpenFileDialog firmwareDialog, IDeviceLogger logger)
@@ -77,7 +78,14 @@ namespace ELBELIA.ServiceApp
 						await AwaitDetectionAsync(timeout);
 
 						// We invoke anything that we haven't yet since we know we've waited for a while...
-						foreach (var pair in _modules.Where(m => !m.Value.DetectionCallbackInvoked))
+						List<KeyValuePair<byte, ModuleInfo>> late;
+						lock (_sync)
+						{
+							late = _modules.Where(m => !m.Value.DetectionCallbackInvoked).ToList();
+							late.ForEach(p => p.Value.DetectionCallbackInvoked = true);
+						}
+
+						foreach (var pair in late)
 						{
 							// Modules that never sent everything still get a view model once the
 							// timeout ends, so none are dropped.
@@ -88,7 +96,10 @@ namespace ELBELIA.ServiceApp
 
 						// Construct the modules by address order (prevents crappy writing to the registry causing module to appear in different orders
 						// on different computers (even though they technically were the same).
-						return _modules.Values.OrderBy(m => m.Address).Select(m => m.ViewModel).ToArray();
+						lock (_sync)
+						{
+							return _modules.Values.OrderBy(m => m.Address).Select(m => m.ViewModel).ToArray();
+						}
 					}
 				}
 				catch (Exception ex)
@@ -117,8 +128,11 @@ namespace ELBELIA.ServiceApp
 				{
 					// error example:
 					// Multiple Modules with ID 100 found!  Packet Lost, Packet Type: ReservedPdo2, Sender: 54, Receiver:100, Index:1, Subindex: 0, Payload: Nothing
-					var info = GetOrCreateModuleInfo(e.Sender);
-					info.AddressConflict = true;
+					lock (_sync)
+					{
+						var info = GetOrCreateModuleInfo(e.Sender);
+						info.AddressConflict = true;
+					}
 				}
 			}
 
@@ -135,9 +149,12 @@ namespace ELBELIA.ServiceApp
 					{
 						// We haven't gotten all of the modules.  Once a second we check if we've got the ones
 						// we already know about...
-						if (_modules.Values.All(m => m.HasAll))
+						lock (_sync)
 						{
-							break;
+							if (_modules.Values.All(m => m.HasAll))
+							{
+								break;
+							}
 						}
 					}
 
@@ -170,6 +187,9 @@ namespace ELBELIA.ServiceApp
 					_logger.Debug(string.Format("Got detect response: {0}.", args.Data));
 				}
 
+				ModuleViewModel createdModel = null;
+				lock (_sync)
+				{
 				if (!_modules.ContainsKey(sender8))
 				{
 					// The first packet from a new address triggers a read of object 0x3001
@@ -227,8 +247,14 @@ namespace ELBELIA.ServiceApp
 				{
 					info.ViewModel = CreateViewModel(info);
 					info.DetectionCallbackInvoked = true;
+					createdModel = info.ViewModel;
+				}
+				}
+
+				if (createdModel != null)
+				{
 					_logger.Debug(string.Format("Invoking detection callback for {0:X}.", sender8));
-					_detectionCallback?.Invoke(info.ViewModel);
+					_detectionCallback?.Invoke(createdModel);
 				}
 
 				_moduleUpdatedEvent.Set();
