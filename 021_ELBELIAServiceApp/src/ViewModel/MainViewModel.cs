@@ -138,9 +138,9 @@ namespace ELBELIA.ServiceApp.ViewModel
         {
             viewModel.OnLoad();
             View = ViewFactory.GetView<ModuleView>();
-            // If a reused module view already has a data context, it keeps that one even though
-            // _openModule is set to the new view model.
-            if (View.DataContext == null)
+            // A reused module view that already has a data context is given the new view model,
+            // matching _openModule.
+            if (View.DataContext != viewModel)
                 View.DataContext = viewModel;
 
             _openModule = viewModel;
