@@ -138,7 +138,7 @@ public sealed class NoteTakingNavigationSequenceProvider : ISpatialProvider
     // Collector and next-piece cells return before the storage lookup, so they never show
     // custom-data colouring.
     if (_navigator is not null
-      && _navigator.CurrentCollectorPiece.Collectors.Contains(position))
+      && _navigator.CurrentCollectorPiece?.Collectors.Contains(position) == true)
     {
       if (_mapStorageAccess.MapContext.MapType == MapType.Serpentine
         && position.Row % 2 == 0)
