@@ -165,7 +165,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 					spatialStyle.BorderThickness = 4;
 					return spatialStyle;
 				}
-				if (Navigator.CurrentCollectorPiece!.Collectors.Contains(plotPosition))
+				if (Navigator.CurrentCollectorPiece?.Collectors.Contains(plotPosition) == true)
 				{
 					spatialStyle.BorderThickness = 3;
 					if (CurrentMapContext.MapType == MapType.Search)
@@ -205,7 +205,7 @@ namespace ELBELIA.Alta.ViewModels.Spatial
 					spatialStyle.BorderThickness = 4;
 					return spatialStyle;
 				}
-				if (Navigator.CurrentCollectorPiece!.Collectors.Contains(plotPosition))
+				if (Navigator.CurrentCollectorPiece?.Collectors.Contains(plotPosition) == true)
 				{
 					spatialStyle.BorderThickness = 3;
 					if (CurrentMapContext.MapType == MapType.Search)
