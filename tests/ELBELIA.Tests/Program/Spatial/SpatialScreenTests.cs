@@ -123,6 +123,17 @@ public sealed class SpatialScreenTests : IDisposable
     }
 
     [Fact]
+    public void After_zooming_in_from_the_fitted_map_the_map_zooms_out_again()
+    {
+        var zoom = new ELBELIA.Alta.ViewModels.Spatial.Zoom { MaximumZoom = 10, MinimumZoom = 1 };
+        zoom.SetZoomToExtent(2, 2);
+
+        Assert.True(zoom.ZoomIn(4));
+        Assert.True(zoom.ZoomOut(3));
+        Assert.Equal(3, zoom.CurrentZoom);
+    }
+
+    [Fact]
     public async Task A_plot_position_typed_inside_the_map_or_sub_map_moves_the_screen_s_navigator_there()
     {
         NavSounds.Disable = true;
