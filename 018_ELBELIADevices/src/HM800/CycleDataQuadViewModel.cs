@@ -541,13 +541,13 @@ namespace ELBELIA.Devices.HM800
 
                 System.Windows.Application.Current.BeginInvokeOnUI(() =>
                 {
-                    // Side 2 fills the second columns of the latest plot row; it is skipped if
-                    // there is no plot row yet.
-                    if (e.Observer == 2)
+                    // Side 2 fills the second columns of the latest plot row if that row has no
+                    // side 2 values yet. Otherwise side 2 gets its own row with only the second columns.
+                    var lastData = e.Observer == 2
+                        ? CycleData.LastOrDefault(info => info.Type == CycleInfo.CycleType.Plot)
+                        : null;
+                    if (lastData != null && string.IsNullOrEmpty(lastData.DisplayCycleNumber2))
                     {
-                        var lastData = CycleData.LastOrDefault(info => info.Type == CycleInfo.CycleType.Plot);
-                        if (lastData == null)
-                            return;
                         lastData.DisplayCycleNumber2 = data.DisplayCycleNumber;
                         lastData.Weight2 = data.Weight;
                         lastData.Moisture2 = data.Moisture;
@@ -555,6 +555,15 @@ namespace ELBELIA.Devices.HM800
                     }
                     else
                     {
+                        if (e.Observer == 2)
+                        {
+                            data.DisplayCycleNumber2 = data.DisplayCycleNumber;
+                            data.Weight2 = data.Weight;
+                            data.Moisture2 = data.Moisture;
+                            data.TestWeight2 = data.TestWeight;
+                            data.Weight = data.Moisture = data.TestWeight = null;
+                            data.Observer = 1;
+                        }
                         CycleData.Add(data);
                         // The list is capped at 500 rows by dropping the oldest one. For example,
                         // adding row 501 removes row 1.
@@ -588,19 +597,29 @@ namespace ELBELIA.Devices.HM800
 
             System.Windows.Application.Current.BeginInvokeOnUI(() =>
             {
-                // Side 2 values are written into the latest cycle row, which assumes the side 1
-                // save for this cycle came first.
-                if (e.Observer == 2)
+                // Side 2 values are written into the latest cycle row with the same label if that
+                // row has no side 2 values yet. Otherwise side 2 gets its own row with only the
+                // second columns.
+                var lastData = e.Observer == 2
+                    ? CycleData.LastOrDefault(p => p.Type == CycleInfo.CycleType.Cycle
+                                                   && p.DisplayCycleNumber == cycleData.DisplayCycleNumber)
+                    : null;
+                if (lastData != null && string.IsNullOrEmpty(lastData.Weight2))
                 {
-                    var lastData = CycleData.LastOrDefault(p => p.Type == CycleInfo.CycleType.Cycle);
-                    if (lastData == null)
-                        return;
                     lastData.Weight2 = cycleData.Weight;
                     lastData.Moisture2 = cycleData.Moisture;
                     lastData.TestWeight2 = cycleData.TestWeight;
                 }
                 else
                 {
+                    if (e.Observer == 2)
+                    {
+                        cycleData.Weight2 = cycleData.Weight;
+                        cycleData.Moisture2 = cycleData.Moisture;
+                        cycleData.TestWeight2 = cycleData.TestWeight;
+                        cycleData.Weight = cycleData.Moisture = cycleData.TestWeight = null;
+                        cycleData.Observer = 1;
+                    }
                     CycleData.Add(cycleData);
                     if (CycleData.Count > 500)
                     {
