@@ -404,13 +404,11 @@ namespace ELBELIA.Devices.HM800
 
             Application.Current.BeginInvokeOnUI(() =>
             {
-               // Observer 2 data fills the second column of the last plot row; it is skipped if no
-               // plot row exists yet.
-               if (e.Observer == 2)
+               // Observer 2 data fills the second column of the last plot row if that row has none
+               // yet; otherwise it gets its own row with only the second column.
+               var d = e.Observer == 2 ? CycleData.LastOrDefault(info => info.Type == CycleInfo.CycleType.Plot) : null;
+               if (d != null && string.IsNullOrEmpty(d.DisplayCycleNumber2))
                {
-                  var d = CycleData.LastOrDefault(info => info.Type == CycleInfo.CycleType.Plot);
-                  if (d == null)
-                     return;
                   d.DisplayCycleNumber2 = data.DisplayCycleNumber;
                   d.Weight2 = data.Weight;
                   d.Moisture2 = data.Moisture;
@@ -418,6 +416,15 @@ namespace ELBELIA.Devices.HM800
                }
                else
                {
+                  if (e.Observer == 2)
+                  {
+                     data.DisplayCycleNumber2 = data.DisplayCycleNumber;
+                     data.Weight2 = data.Weight;
+                     data.Moisture2 = data.Moisture;
+                     data.TestWeight2 = data.TestWeight;
+                     data.Weight = data.Moisture = data.TestWeight = null;
+                     data.Observer = 1;
+                  }
                   CycleData.Add(data);
                   // Keeps the history bounded: adding the 501st row removes the oldest.
                   if (CycleData.Count > 500)
@@ -436,20 +443,27 @@ namespace ELBELIA.Devices.HM800
 
          Application.Current.BeginInvokeOnUI(() =>
          {
-            // Observer 2 cycle data goes into the second column of the most recent cycle row
-            // rather than a new row.
-            if (e.Observer == 2)
+            // Observer 2 cycle data goes into the second column of the latest row of the same cycle
+            // if that row has none yet; otherwise it gets its own row with only the second column.
+            var last = e.Observer == 2
+               ? CycleData.LastOrDefault(p => p.Type == CycleInfo.CycleType.Cycle && p.DisplayCycleNumber == cycleData.DisplayCycleNumber)
+               : null;
+            if (last != null && string.IsNullOrEmpty(last.Weight2))
             {
-               var last = CycleData.LastOrDefault(p => p.Type == CycleInfo.CycleType.Cycle);
-               if (last == null)
-                  return;
-
                last.Weight2 = cycleData.Weight;
                last.Moisture2 = cycleData.Moisture;
                last.TestWeight2 = cycleData.TestWeight;
             }
             else
             {
+               if (e.Observer == 2)
+               {
+                  cycleData.Weight2 = cycleData.Weight;
+                  cycleData.Moisture2 = cycleData.Moisture;
+                  cycleData.TestWeight2 = cycleData.TestWeight;
+                  cycleData.Weight = cycleData.Moisture = cycleData.TestWeight = null;
+                  cycleData.Observer = 1;
+               }
                CycleData.Add(cycleData);
                if (CycleData.Count > 500)
                   CycleData.Remove(CycleData.First());
