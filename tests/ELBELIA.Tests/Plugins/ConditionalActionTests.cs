@@ -95,4 +95,21 @@ public sealed class ConditionalActionTests : IDisposable
         moisture.Initialize(_attachment);
         Assert.Throws<InvalidOperationException>(() => flushAtPlotEnd.Initialize(_attachment));
     }
+
+    [Fact]
+    public async Task A_rule_does_not_act_when_its_last_condition_fails_and_is_joined_by_or()
+    {
+        // The last row's logic operator is hidden in the designer but keeps its value, as after
+        // removing the second row of "A Or B".
+        var rule = Rule(EvaluationPoint.AfterCycleCompletes,
+            new Condition { Variable = ConditionVariables.CycleCount, Operator = ConditionOperators.Equal, Value = "5", LogicOperator = LogicOperators.Or },
+            new ConditionalAction { Type = ConditionalActionType.Cycle, PrimaryValue = "0" });
+        var gauge = Fake<IHMGrainGage>.Create((m, _) => m.Name == "get_CollectionEnabled" ? true : null);
+        _attachment.AttachToCollector(gauge);
+
+        await rule.Run(_attachment, 1, 2, 1, false);
+
+        await Task.Delay(300);
+        Assert.DoesNotContain("Cycle", Fake<IHMGrainGage>.Of(gauge).Calls);
+    }
 }
