@@ -73,12 +73,13 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
             if (!ValidateDataExactLength(data, 1, commandFinalizer))
                 return false;
 
-            // Status 0 and 1 are accepted. A higher status first finalizes both commands with an
-            // error through HandleError, and the plain Finalize calls below still run afterwards.
+            // Status 0 and 1 are accepted. A higher status finalizes both commands with an error
+            // through HandleError only.
             if (data[0] > 0x01)
             {
                 var error = new DeviceCommandException(global::ELBELIA.Devices.Properties.Resource.AnalogErrorRestoreDefaultsUnknown);
                 HandleError(error, commandFinalizer);
+                return true;
             }
             // update both commands (only one may have been outstanding
             commandFinalizer.Finalize(Command.AnalogResetModuleDefaults);
