@@ -174,6 +174,25 @@ namespace ELBELIA.Tests.Devices.HM800
             Assert.True(alignment.CompletedSuccessfully, alignment.Exception?.Message);
         }
 
+        [Fact]
+        public void ASettingsReplyWithAnErrorStatusFailsTheReadAndLeavesTheSettings()
+        {
+            var analog = new CanModuleBuilder(_can, new TraceDeviceLogger("HM800")).BuildAnalogModule();
+            var executor = (ModuleCommandExecutor)((ICanModule)analog).CommandExecutor;
+            var loadCells = analog.LoadCellCount;
+            var request = executor.ExecuteCommand(Command.AnalogRetrieveSettings, null, () => CommandExecutionState.Success);
+
+            // Status 3 (invalid control code); the rest of the reply is not settings.
+            var reply = new byte[43];
+            reply[0] = 0x03;
+            reply[2] = 4;
+            executor.Parse(120, false, reply);
+
+            Assert.True(request.CommandWaitHandle.WaitOne(2000));
+            Assert.False(request.CompletedSuccessfully);
+            Assert.Equal(loadCells, analog.LoadCellCount);
+        }
+
         private sealed class NoDeviceChanges : IDeviceChangeNotifier
         {
             public event EventHandler<DeviceChangedEventArgs> DeviceChanged { add { } remove { } }
