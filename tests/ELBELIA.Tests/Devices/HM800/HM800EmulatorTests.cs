@@ -193,6 +193,22 @@ namespace ELBELIA.Tests.Devices.HM800
             Assert.Equal(loadCells, analog.LoadCellCount);
         }
 
+        [Fact]
+        public void AReplyListenerThatFailsLeavesLaterRepliesDelivered()
+        {
+            var failOnce = 1;
+            _can.CommandReplyReceived += (s, e) =>
+            {
+                if (Interlocked.Exchange(ref failOnce, 0) == 1)
+                    throw new InvalidOperationException("listener failed");
+            };
+
+            Send(CanKernelCommandIds.GetFirmwareBuildNumber);
+            var reply = Send(CanKernelCommandIds.GetFirmwareBuildNumber);
+
+            Assert.Equal(CanKernelCommandIds.GetFirmwareBuildNumber, reply.CommandId);
+        }
+
         private sealed class NoDeviceChanges : IDeviceChangeNotifier
         {
             public event EventHandler<DeviceChangedEventArgs> DeviceChanged { add { } remove { } }
