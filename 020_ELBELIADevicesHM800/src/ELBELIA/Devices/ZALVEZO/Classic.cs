@@ -500,7 +500,11 @@ namespace ELBELIA.Devices.HM800
 
                 // Closes the lost plot and clears the cycle and flush counters so the restarted
                 // state machine begins from cycle zero.
-                FinishPlot();
+                lock (_lock)
+                {
+                    FinishPlot();
+                    _plotStarted = false;
+                }
             }
         }
 
