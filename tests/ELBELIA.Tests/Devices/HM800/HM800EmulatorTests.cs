@@ -209,6 +209,24 @@ namespace ELBELIA.Tests.Devices.HM800
             Assert.Equal(CanKernelCommandIds.GetFirmwareBuildNumber, reply.CommandId);
         }
 
+        [Fact]
+        public void AStoreOfPart3TheModuleRefusesFailsAndKeepsTheModulesCurve()
+        {
+            var dsp = (DspModule)new CanH2ModuleBuilder(_can, new TraceDeviceLogger("HM800")).BuildAnalogModule();
+            var retrieve = dsp.RetrieveMoistureCurve();
+            Assert.True(retrieve.CommandWaitHandle.WaitOne(5000));
+            Assert.Equal("Corn", dsp.MoistureCurve?.Name);
+            var executor = (ModuleCommandExecutor)((ICanModule)dsp).CommandExecutor;
+            var store = executor.ExecuteCommand((int)DeviceCommands.STORE_CURVE_PART3, null, () => CommandExecutionState.Success);
+
+            // Status 2 (error) for part 3.
+            executor.Parse(0x77, false, new byte[] { 2, 3 });
+
+            Assert.True(store.CommandWaitHandle.WaitOne(2000));
+            Assert.False(store.CompletedSuccessfully);
+            Assert.Equal("Corn", dsp.MoistureCurve?.Name);
+        }
+
         private sealed class NoDeviceChanges : IDeviceChangeNotifier
         {
             public event EventHandler<DeviceChangedEventArgs> DeviceChanged { add { } remove { } }
