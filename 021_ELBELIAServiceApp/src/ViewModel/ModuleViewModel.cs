@@ -317,16 +317,18 @@ namespace ELBELIA.ServiceApp.ViewModel
         /// <returns>True if the action was executed, false if IsBusy was set.</returns>
         protected async Task<bool> PerformIo(string failMessage, Func<Task> action)
         {
+            var acquired = false;
             try
             {
                 // The check and set happen under the lock, so two overlapping calls cannot both
                 // start IO.
                 lock (_lock)
                 {
-                    // When the call returns false here, the finally block still runs and clears
-                    // IsBusy set by the other, running call.
+                    // When the call returns false here, the finally block still runs but leaves
+                    // IsBusy of the other, running call alone.
                     if (IsBusy) return false;
                     IsBusy = true;
+                    acquired = true;
                 }
 
                 await action();
@@ -341,7 +343,7 @@ namespace ELBELIA.ServiceApp.ViewModel
             }
             finally
             {
-                IsBusy = false;
+                if (acquired) IsBusy = false;
             }
         }
 
