@@ -131,7 +131,7 @@ namespace ELBELIA.ServiceApp.ViewModel
 				key = new ViewModelKey(onCreateAction(vm), token, actualType);
 			}
 
-			onCreateAction?.Invoke(vm);
+			if (context != jsa.ViewContext.Any) onCreateAction?.Invoke(vm);
 			_viewModels.Add(key, vm);
 
 			return vm;
