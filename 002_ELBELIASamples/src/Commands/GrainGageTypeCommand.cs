@@ -85,7 +85,7 @@ namespace ELBELIA.Samples.Commands
                 }
 
                 result.Complete();
-            });
+            }).ContinueWith(t => result.Complete(t.Exception.GetBaseException()), TaskContinuationOptions.OnlyOnFaulted);
 
             return result;
         }
