@@ -157,7 +157,7 @@ namespace ELBELIA.Samples.ViewModel
         {
             viewModel.OnLoad();
             View = ViewFactory.GetView<Views.Controls.ModuleView>();
-            if( View.DataContext == null )
+            if( View.DataContext != viewModel )
                 View.DataContext = viewModel;
 
             _openModule = viewModel;
