@@ -46,6 +46,7 @@ namespace ELBELIA.Samples
 
             private readonly ICanPortManager _portManager;
             private readonly OpenFileDialog _firmwareDialog;
+            private readonly object _sync = new object();
 
             private ICanPort _can;
 
@@ -96,7 +97,14 @@ namespace ELBELIA.Samples
 
                         // Modules that never reached HasAll still get a view model and callback
                         // here, so callers always see every module that answered.
-                        foreach (var missing in _modules.Where(m => !m.Value.DetectionCallbackInvoked))
+                        List<KeyValuePair<byte, ModuleInfo>> late;
+                        lock (_sync)
+                        {
+                            late = _modules.Where(m => !m.Value.DetectionCallbackInvoked).ToList();
+                            late.ForEach(m => m.Value.DetectionCallbackInvoked = true);
+                        }
+
+                        foreach (var missing in late)
                         {
                             _logger.Debug($"Late invoking detection callback for {missing.Value.Address:X}.");
                             missing.Value.ViewModel = CreateViewModel(missing.Value);
@@ -106,7 +114,10 @@ namespace ELBELIA.Samples
                         // This runs before the handle is disposed and the finally block
                         // unsubscribes, so late packets cannot change the result after it is
                         // built.
-                        return _modules.Values.OrderBy(m => m.Address).Select(m => m.ViewModel).ToArray();
+                        lock (_sync)
+                        {
+                            return _modules.Values.OrderBy(m => m.Address).Select(m => m.ViewModel).ToArray();
+                        }
                     }
                 }
                 catch (Exception e)
@@ -137,8 +148,11 @@ namespace ELBELIA.Samples
                 {
                     if (e.Exception.Message.Contains("Multiple Modules with ID"))
                     {
-                        var module = GetOrCreateModuleInfo(e.Sender);
-                        module.AddressConflict = true;
+                        lock (_sync)
+                        {
+                            var module = GetOrCreateModuleInfo(e.Sender);
+                            module.AddressConflict = true;
+                        }
                     }
                 }
             }
@@ -159,9 +173,12 @@ namespace ELBELIA.Samples
                      */
                     if (timer.ElapsedMilliseconds >= 1000)
                     {
-                        if (_modules.Values.All(m => m.HasAll))
+                        lock (_sync)
                         {
-                            return;
+                            if (_modules.Values.All(m => m.HasAll))
+                            {
+                                return;
+                            }
                         }
                     }
 
@@ -207,6 +224,9 @@ namespace ELBELIA.Samples
                     _logger.Debug($"Got detect response: {args.Data}.");
                 }
 
+                ModuleViewModel createdModel = null;
+                lock (_sync)
+                {
                 // The first packet from an unknown address triggers one SDO read of 0x3001 sub 2;
                 // its reply supplies PatchVersion.
                 if (!_modules.ContainsKey(address))
@@ -273,8 +293,14 @@ namespace ELBELIA.Samples
                 {
                     module.ViewModel = CreateViewModel(module);
                     module.DetectionCallbackInvoked = true;
+                    createdModel = module.ViewModel;
+                }
+                }
+
+                if (createdModel != null)
+                {
                     _logger.Debug($"Invoking detection callback for {address:X}.");
-                    _detectionCallback?.Invoke(module.ViewModel);
+                    _detectionCallback?.Invoke(createdModel);
                 }
 
                 _moduleUpdatedEvent.Set();
