@@ -227,6 +227,19 @@ namespace ELBELIA.Tests.Devices.HM800
             Assert.Equal("Corn", dsp.MoistureCurve?.Name);
         }
 
+        [Fact]
+        public void ALimitSwitchReplySetsGates1And2OfADspWithTwoGates()
+        {
+            var dsp = (DspModule)new CanH2ModuleBuilder(_can, new TraceDeviceLogger("HM800")) { AdditionalDspActuators = false }.BuildAnalogModule();
+            var executor = (ModuleCommandExecutor)((ICanModule)dsp).CommandExecutor;
+
+            // 0x06: gate 1 closed switch, gate 2 open switch.
+            executor.Parse(DspCommands.LimitSwitch, true, new byte[] { 0x06 });
+
+            Assert.True(dsp.DspActuator1.CloseLimitSwitchActive);
+            Assert.True(dsp.DspActuator2.OpenLimitSwitchActive);
+        }
+
         private sealed class NoDeviceChanges : IDeviceChangeNotifier
         {
             public event EventHandler<DeviceChangedEventArgs> DeviceChanged { add { } remove { } }
