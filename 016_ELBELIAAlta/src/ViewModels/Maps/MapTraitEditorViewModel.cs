@@ -92,7 +92,7 @@ public partial class MapTraitEditorViewModel : ScreenViewModel<MapTraitEditorMes
     private void AddPickListValue()
     {
         var value = Convert.ToString(DefaultValue, CultureInfo.CurrentCulture);
-        if (DefaultValue is null || PickListValues.Any(string.IsNullOrWhiteSpace))
+        if (DefaultValue is null || (string.IsNullOrWhiteSpace(value) && PickListValues.Any(string.IsNullOrWhiteSpace)))
         {
             return;
         }
