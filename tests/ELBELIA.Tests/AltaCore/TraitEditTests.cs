@@ -2,7 +2,10 @@ using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.Storage.System;
 using ELBELIA.Alta.ViewModels;
+using ELBELIA.Alta.ViewModels.Maps;
+using FakeItEasy;
 using JS.Common.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
 namespace ELBELIA.Tests.AltaCore;
@@ -68,5 +71,18 @@ public class TraitEditTests
         editor.AddDefaultValueCommand.Execute(null);
 
         Assert.Equal(new[] { "", "Low" }, editor.PickListValues.Select(item => item.Value));
+    }
+
+    [Fact]
+    public async Task A_map_pick_list_with_a_blank_entry_saves_a_further_value()
+    {
+        var trait = new Trait(Trait.PickListPrefix + "Lodging", "Lodging", DataType.String) { PickListValues = new List<string> { "" } };
+        var editor = new MapTraitEditorViewModel(A.Fake<IMapStorageAccess>(), NullLoggerFactory.Instance);
+        editor.Edit(trait);
+
+        editor.DefaultValue = "Low";
+        await editor.Save();
+
+        Assert.Equal(new[] { "", "Low" }, trait.PickListValues);
     }
 }
