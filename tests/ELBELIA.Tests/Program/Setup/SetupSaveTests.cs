@@ -2,6 +2,7 @@ using System.Configuration;
 using DorneBex.Mvvm;
 using DorneBex.Mvvm.Notification;
 using ELBELIA.Alta.Plugins;
+using ELBELIA.Alta.Setup;
 using ELBELIA.Alta.ViewModels.Setup;
 using ELBELIA.Devices.DeviceProperties;
 using FakeItEasy;
@@ -70,4 +71,38 @@ public sealed class SetupSaveTests : IDisposable
         Assert.True(page.MetricChecked);
     }
 
+    internal sealed class SettingsTree(IAsyncDispatcher dispatcher, IEnumerable<ISettingPanelItem> root)
+        : SetupViewModelBase<ISettingPanelItem>(dispatcher, NullLoggerFactory.Instance)
+    {
+        public override string Title => "";
+        public override string SubTitle => "";
+        public override IEnumerable<DorneBex.Wpf.ViewModels.IconButtonViewModel> Buttons => [];
+        protected override IEnumerable<ISettingPanelItem> GetRootSettings() => root;
+    }
+
+    private static ISettingPanelItem Item(string name, params ISettingPanelItem[] children)
+    {
+        var item = A.Fake<ISettingPanelItem>();
+        A.CallTo(() => item.Name).Returns(name);
+        A.CallTo(() => item.HasChildren).Returns(children.Length > 0);
+        A.CallTo(() => item.Children).Returns(children);
+        return item;
+    }
+
+    [Fact]
+    public async Task Selecting_a_top_level_item_from_inside_a_group_shows_the_top_level_list()
+    {
+        var dispatcher = A.Fake<IAsyncDispatcher>();
+        A.CallTo(() => dispatcher.Invoke(A<Action>._)).Invokes((Action action) => action());
+        var group = Item("Devices", Item("Scale"));
+        var units = Item("Units");
+        var setup = new SettingsTree(dispatcher, new[] { group, units });
+        await setup.OnSelected(null);
+        await setup.SelectItem(group);
+
+        await setup.SelectItem(units);
+
+        Assert.Equal(new[] { group, units }, setup.Settings);
+        Assert.Same(units, setup.SelectedItem);
+    }
 }
