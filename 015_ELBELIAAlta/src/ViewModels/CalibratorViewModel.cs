@@ -286,8 +286,7 @@ namespace ELBELIA.Alta.ViewModels
                     var dsvm = DeviceSettingViewModel.GetViewModel(setting, SettingWatcher,
                         _settingsProviderDescriptionProvider, _logger);
                     dsvm.ValueChanged += OnSettingViewModelValueChanged;
-                    var tmp = (IPersistableSetupItem)dsvm;
-                    SettingProperties.Add(new Tuple<IDeviceSetting, IPersistableSetupItem>(setting, tmp));
+                    SettingProperties.Add(new Tuple<IDeviceSetting, IPersistableSetupItem>(setting, dsvm));
                 }
 
             RaisePropertyChanged(() => HasSettings);
