@@ -95,7 +95,7 @@ namespace ELBELIA.Alta.ViewModels.Setup
 
         public override int GetHashCode()
         {
-            return (this.Curve != null ) ? ((object)Curve).GetHashCode() : 0;
+            return (this.Curve != null ) ? Curve.GetHashCode() : 0;
         }
 
         public event PropertyChangingEventHandler PropertyChanging;
