@@ -145,9 +145,9 @@ namespace ELBELIA.Alta
       {
         var serializer = JsonSerializer.Create();
 
-        var temp = serializer.Deserialize<Dictionary<string, string>>(jsonReader);
+        var settings = serializer.Deserialize<Dictionary<string, string>>(jsonReader);
 
-        return new ApplicationSettingsProvider(temp);
+        return new ApplicationSettingsProvider(settings);
       }
     }
   }

@@ -49,10 +49,10 @@ namespace ELBELIA.Alta.Messaging
         /// </summary>
         public static TitleBarMessage SetTitleBar(string titleBarText)
         {
-            var t = _titleBarPostfix != null ? titleBarText + _titleBarPostfix : titleBarText;
+            var titleWithPostfix = _titleBarPostfix != null ? titleBarText + _titleBarPostfix : titleBarText;
             _lastTitle = titleBarText;
 
-            var result = new TitleBarMessage(t);
+            var result = new TitleBarMessage(titleWithPostfix);
 
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(result);
             return result;

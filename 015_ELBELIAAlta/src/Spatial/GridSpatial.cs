@@ -202,13 +202,13 @@ namespace ELBELIA.Alta.Spatial
             if (plotKey.PlotRow > mapContext.Rows) plotKey.PlotRow = mapContext.Rows;
             else if (plotKey.PlotRow < 1) plotKey.PlotRow = 1;
 
-            var odd = string.Empty;
+            var rowSuffix = string.Empty;
             var displayPlot = converter.CalculateDisplayPosition(new PlotPosition(plotKey.PlotRange, plotKey.PlotRow));
             // On four-row maps even physical rows get an "x" suffix, e.g. row 4 shown as "2x" if
             // the converter maps it to row 2.
-            if (mapContext.MapType == MapType.FourRow && plotKey.PlotRow % 2 == 0) odd = "x";
+            if (mapContext.MapType == MapType.FourRow && plotKey.PlotRow % 2 == 0) rowSuffix = "x";
             return new Tuple<string, string>(displayPlot.Range.ToString(CultureInfo.InvariantCulture),
-                                             displayPlot.Row + odd);
+                                             displayPlot.Row + rowSuffix);
         }
 
         public static bool IsOutSideSubMap(PlotKey plotKey, MapContext subMapContext)

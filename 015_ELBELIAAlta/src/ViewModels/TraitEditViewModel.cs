@@ -199,18 +199,18 @@ namespace ELBELIA.Alta.ViewModels
             get { return _length; }
             set
             {
-                var temp = value;
+                var length = value;
                 // For a list trait Length never drops below its longest pick-list value. For
                 // example, a value of 8 with entries "abc" and "abcdefghij" gives Length 10.
                 if(IsListTrait)
                 {
                     foreach (var item in PickListValues)
                     {
-                        if (temp < item.Value.Length)
-                            temp = item.Value.Length;
+                        if (length < item.Value.Length)
+                            length = item.Value.Length;
                     }
                 }
-                _length = temp;
+                _length = length;
                 RaisePropertyChanged(() => Length);
                 IsLengthInvalid = !IsValidLength();
                 // The default value's validity depends on Length, so the binding is told to

@@ -208,10 +208,10 @@ namespace ELBELIA.Alta.Views.Converters
                 }
                 if (brush == null && vm.IsSelected)
                 {
-                    Brush t = Application.Current.FindResource(SelectedForegroundResourceKey) as Brush;
-                    if (t != null)
+                    Brush selectedBrush = Application.Current.FindResource(SelectedForegroundResourceKey) as Brush;
+                    if (selectedBrush != null)
                     {
-                        brush = t;
+                        brush = selectedBrush;
                     }
                 }
             }
