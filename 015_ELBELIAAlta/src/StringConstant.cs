@@ -35,10 +35,7 @@ namespace ELBELIA.Alta
         /// unlike the rest.
         /// </summary>
         public const string LanguageCodeChinese = "zh-chs";
-        /// <summary>
-        /// The value is a colon, despite the name.
-        /// </summary>
-        public const string SemiColon = ":";
+        public const string Colon = ":";
         public const string Space = " ";
         public const string MelbevoTitle = "Melbevo";
         public const string Zero = "0";
