@@ -559,7 +559,7 @@ namespace ELBELIA.Alta.Map.Excel
             double min = Convert.ToDouble(minNumber);
             double max = Convert.ToDouble(maxNumber);
 
-            int iDivs = 9;
+            int iDivs = HeatMapColorProvider.DEFAULT_COLOR_RANGES;
             double diff = HeatMapColorProvider.GetIncrement(min, max, iDivs);
 
             // if minimum is close we need to make slightly less divs to handle 'sparse' map data
@@ -583,7 +583,7 @@ namespace ELBELIA.Alta.Map.Excel
                 while (HeatMapColorProvider.GetIncrement(min, max, iDivs) > 30)
                 {
                     iDivs += 1;
-                    if (iDivs >= 16) // 16 total divs is it or enough!
+                    if (iDivs >= HeatMapColorProvider.MAX_COLOR_RANGES) // 16 total divs is it or enough!
                         break;
                 }
             }
@@ -732,7 +732,7 @@ namespace ELBELIA.Alta.Map.Excel
         {
             // The yield map always uses nine fixed colour divisions, unlike the heat map, which
             // sizes its divisions from the data through GetColors.
-            var colors = HeatMapColorProvider.CreateColors(minYield, maxYield, 9);
+            var colors = HeatMapColorProvider.CreateColors(minYield, maxYield, HeatMapColorProvider.DEFAULT_COLOR_RANGES);
             var yieldProvider = new YieldProvider(_storage, units, settings);
 
             AddMap(worksheet, startingRow, startingColumn, (cell, physical, row, column) =>
@@ -747,7 +747,7 @@ namespace ELBELIA.Alta.Map.Excel
                 var value = yield.Value;
                 cell.SetValue(_sigFigFormatter.Convert(value)).SetAlignment(ContentAlignment.MiddleCenter);
 
-                var cellColor = HeatMapColorProvider.GetColor(value, minYield, maxYield, colors, _interpolate, 9);
+                var cellColor = HeatMapColorProvider.GetColor(value, minYield, maxYield, colors, _interpolate, HeatMapColorProvider.DEFAULT_COLOR_RANGES);
                 cell.SetBackground(cellColor.ToDrawingColor())
                     .SetFontColor(HeatMapColorProvider.GetTextColor(cellColor).ToDrawingColor());
             });
@@ -883,7 +883,7 @@ namespace ELBELIA.Alta.Map.Excel
         /// <returns>The legend colors with their labels</returns>
         private IEnumerable<Tuple<System.Drawing.Color, string>> CreateLegend(DevicePropertyUnits units, double min, double max, SigFigFormatter formatter)
         {
-            var increment = HeatMapColorProvider.GetIncrement(min, max, 9);
+            var increment = HeatMapColorProvider.GetIncrement(min, max, HeatMapColorProvider.DEFAULT_COLOR_RANGES);
             var legend = new List<Tuple<System.Drawing.Color, string>>();
 
             foreach (var pair in GetColors(min, max, _interpolate))
