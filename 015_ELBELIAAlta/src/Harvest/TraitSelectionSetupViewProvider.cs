@@ -92,7 +92,7 @@ namespace ELBELIA.Alta.Harvest
                 return ViewModel != null
                        && ViewModel.TraitSelector.SelectedTraits != null
                        && ViewModel.TraitSelector.SelectedTraits.Count > 0
-                       && ViewModel.TraitSelector.SelectedTraits.Count <= 30;
+                       && ViewModel.TraitSelector.SelectedTraits.Count <= TraitSelectorViewModel.MaxTraits;
             }
         }
 
