@@ -815,7 +815,7 @@ namespace ELBELIA.Alta.ViewModels
                 Resource
                     .MoistureCurveEditViewModel_M2GrainModelProperty_The_grain_model_used_for_H2_Moisture_2_0_calculation__Set_to_the_type_of_Grain_being_harvested_,
                     null,
-                new EnumValidator<GrainModel>((GrainModel) GrainModel.Low), new GrainModelPickList()));
+                new EnumValidator<GrainModel>(GrainModel.Low), new GrainModelPickList()));
 
         private DeviceProperty _m2OffsetProperty;
 
