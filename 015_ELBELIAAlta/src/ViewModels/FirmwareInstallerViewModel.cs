@@ -100,7 +100,7 @@ namespace ELBELIA.Alta.ViewModels {
                 try {
                     // Reading the firmware file can throw; the catch below logs the error and
                     // shows a load error instead of installing.
-                    var hfw = _firmwareInstaller.GetFirmwareVersion(openFileDialog.FileName);
+                    var fileFirmwareVersion = _firmwareInstaller.GetFirmwareVersion(openFileDialog.FileName);
                     
                     // Only enabled modules are passed to the installer.
                     var moduleToUpdate = Modules
@@ -112,20 +112,20 @@ namespace ELBELIA.Alta.ViewModels {
                     var modulesWithWrongFirmware = Modules
                         .Select(module => module.Module)
                         .Where(m => m.IsEnabled 
-                            && _firmwareInstaller.GetInstalledVersion(m).Version.Major != hfw.Version.Major).ToList();
+                            && _firmwareInstaller.GetInstalledVersion(m).Version.Major != fileFirmwareVersion.Version.Major).ToList();
 
                     // Any major mismatch asks the user first; answering No does nothing, and Yes
                     // installs to all enabled modules, not just the mismatched ones.
                     if (modulesWithWrongFirmware.Count > 0) {
                         UserNotification.SendError(string.Format(CultureInfo.CurrentCulture,
-                            Properties.Resource.PossibleIncompatibleFirmwareFile, hfw),
+                            Properties.Resource.PossibleIncompatibleFirmwareFile, fileFirmwareVersion),
                                                    Properties.Resource.FirmwareUpdatingViewModel_PromptUpdateFirmware_Update_Firmware, 
-                                                   UserNotificationAction.ForAction( () => FirmwareUpdatingViewModel.PromptUpdateFirmware(_firmwareInstaller, moduleToUpdate, hfw,
+                                                   UserNotificationAction.ForAction( () => FirmwareUpdatingViewModel.PromptUpdateFirmware(_firmwareInstaller, moduleToUpdate, fileFirmwareVersion,
                                                                   openFileDialog.FileName), Properties.Resource.Yes_Button_Text),
                                                   UserNotificationAction.NoOp(Properties.Resource.No_Button_Text));
                     }
                     else {
-                        FirmwareUpdatingViewModel.PromptUpdateFirmware(_firmwareInstaller, moduleToUpdate, hfw,
+                        FirmwareUpdatingViewModel.PromptUpdateFirmware(_firmwareInstaller, moduleToUpdate, fileFirmwareVersion,
                                                                   openFileDialog.FileName);
                     }
                     
