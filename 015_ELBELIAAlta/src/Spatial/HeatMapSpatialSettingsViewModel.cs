@@ -330,22 +330,22 @@ namespace ELBELIA.Alta.Spatial
 
             var validator = GetDefaultValidator(trait);
 
-            var validd = validator as DecimalPropertyValueValidator;
-            if (validd != null)
+            var decimalValidator = validator as DecimalPropertyValueValidator;
+            if (decimalValidator != null)
             {
                 // Unbounded or near-unbounded minimum values default to 0 rather than an extreme
                 // value on the colour scale.
-                if (Double.MinValue.Equals(validd.MinimumValue) || validd.MinimumValue <= Single.MinValue)
+                if (Double.MinValue.Equals(decimalValidator.MinimumValue) || decimalValidator.MinimumValue <= Single.MinValue)
                     return 0;
-                return validd.MinimumValue;
+                return decimalValidator.MinimumValue;
             }
 
-            var validn = validator as NumericPropertyValueValidator;
-            if (validn != null)
+            var numericValidator = validator as NumericPropertyValueValidator;
+            if (numericValidator != null)
             {
-                if (Int32.MinValue.Equals(validn.MinimumValue))
+                if (Int32.MinValue.Equals(numericValidator.MinimumValue))
                     return 0;
-                return validn.MinimumValue;
+                return numericValidator.MinimumValue;
             }
 
             return 0;
@@ -370,10 +370,10 @@ namespace ELBELIA.Alta.Spatial
                 defaultMax += 9;
             }
 
-            var validD = GetDefaultValidator(trait) as DecimalPropertyValueValidator;
+            var decimalValidator = GetDefaultValidator(trait) as DecimalPropertyValueValidator;
             // A validator maximum smaller than that value takes precedence.
-            if (validD != null && validD.MaximumValue < defaultMax)
-                return validD.MaximumValue;
+            if (decimalValidator != null && decimalValidator.MaximumValue < defaultMax)
+                return decimalValidator.MaximumValue;
 
             return defaultMax;
         }
