@@ -139,8 +139,7 @@ namespace ELBELIA.Alta.Graphing
         /// </summary>
         public ReadOnlyCollection<double?> GetYDataList()
         {
-            var readonlylist = new ReadOnlyCollection<double?>(_yValues);
-            return readonlylist;
+            return new ReadOnlyCollection<double?>(_yValues);
         }
 
     }
