@@ -22,18 +22,18 @@ namespace ELBELIA.Alta.Storage.Map
     {
         public PlotKey PlotKey { get; private set; }
         public string Note { get; private set; }
-        public QuickNoteChangedEventArgs(PlotKey p, string n)
+        public QuickNoteChangedEventArgs(PlotKey plotKey, string note)
         {
-            PlotKey = p;
-            Note = n;
+            PlotKey = plotKey;
+            Note = note;
         }
     }
     public class IdentifierSavedEventArgs : EventArgs
     {
         public Identifier Identifier { get; private set; }
-        public IdentifierSavedEventArgs(Identifier i)
+        public IdentifierSavedEventArgs(Identifier identifier)
         {
-            Identifier = i;
+            Identifier = identifier;
         }
     }
     /// <summary>
@@ -79,9 +79,9 @@ namespace ELBELIA.Alta.Storage.Map
     public class PlotSavedEventArgs : EventArgs
     {
         public Plot Plot { get; private set; }
-        public PlotSavedEventArgs(Plot p)
+        public PlotSavedEventArgs(Plot plot)
         {
-            Plot = p;
+            Plot = plot;
         }
     }
     /// <summary>

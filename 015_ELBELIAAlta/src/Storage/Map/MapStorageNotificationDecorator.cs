@@ -786,8 +786,8 @@ namespace ELBELIA.Alta.Storage.Map {
         /// <summary>
         /// PlotSaved always carries a Plot instance, never just a key, unlike PlotDeleted.
         /// </summary>
-        private void RaisePlotSaved(Plot p) {
-            PlotSaved?.Invoke(this, new PlotSavedEventArgs(p));
+        private void RaisePlotSaved(Plot plot) {
+            PlotSaved?.Invoke(this, new PlotSavedEventArgs(plot));
         }
 
         private void RaiseQuickNoteDeleted(PlotKey plotKey) {
