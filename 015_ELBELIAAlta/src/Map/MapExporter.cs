@@ -432,28 +432,28 @@ namespace ELBELIA.Alta.Map
             return ExportAttributes.Select(a => (a.DisplayName ?? a.Name) + AddMeasurementUnit(a)).ToList();
         }
 
-        private static string AddMeasurementUnit(SpatialAttribute a)
+        private static string AddMeasurementUnit(SpatialAttribute spatialAttribute)
         {
             string attributeString = string.Empty;
 
             /*UOM Addition Starts Here*/
-            var att = a.Attribute as Trait;
+            var trait = spatialAttribute.Attribute as Trait;
 
-            if (att != null)
+            if (trait != null)
             {
                 if (DevicePropertyFormatter.DisplayUnits == Units.English)
                 {
-                    if (!string.IsNullOrWhiteSpace(att.EnglishUnit?.ToShortString()))
+                    if (!string.IsNullOrWhiteSpace(trait.EnglishUnit?.ToShortString()))
                     {
-                        attributeString = " (" + att.EnglishUnit?.ToShortString() + ")";
+                        attributeString = " (" + trait.EnglishUnit?.ToShortString() + ")";
                     }
                 }
 
                 if (DevicePropertyFormatter.DisplayUnits == Units.Metric)
                 {
-                    if (!string.IsNullOrWhiteSpace(att.MetricUnit?.ToShortString()))
+                    if (!string.IsNullOrWhiteSpace(trait.MetricUnit?.ToShortString()))
                     {
-                        attributeString = " (" + att.MetricUnit?.ToShortString() + ")";
+                        attributeString = " (" + trait.MetricUnit?.ToShortString() + ")";
                     }
                 }
             }
