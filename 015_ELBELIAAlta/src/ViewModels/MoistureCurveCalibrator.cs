@@ -180,11 +180,11 @@ namespace ELBELIA.Alta.ViewModels
                     tarableDevice?.Tare();
                     return new CalibrationStateTransition(new LowSampleState(_calibrator));
                 }
-                catch (Exception flErr)
+                catch (Exception ex)
                 {
                     // A failure is returned as an error transition instead of thrown, so the
                     // wizard can show it.
-                    return new CalibrationStateTransition(flErr.Message, flErr);
+                    return new CalibrationStateTransition(ex.Message, ex);
                 }
             }
         }
@@ -315,9 +315,9 @@ namespace ELBELIA.Alta.ViewModels
 
                     return new CalibrationStateTransition(new GenerationCompleteState(_calibrator));
                 }
-                catch (Exception flErr)
+                catch (Exception ex)
                 {
-                    return new CalibrationStateTransition(flErr.Message, flErr);
+                    return new CalibrationStateTransition(ex.Message, ex);
                 }
             }
         }
@@ -349,9 +349,9 @@ namespace ELBELIA.Alta.ViewModels
                     _calibrator.DryVoltage = (double)UnitConverter.ConvertValue(_calibrator.MoistureCurveConfigurable.MoistureVoltageProperty.Value, Unit.Millivolts, Unit.Volts);
                     return new CalibrationStateTransition(new HighSampleState(_calibrator));
                 }
-                catch (Exception flErr)
+                catch (Exception ex)
                 {
-                    return new CalibrationStateTransition(flErr.Message, flErr);
+                    return new CalibrationStateTransition(ex.Message, ex);
                 }
             }
         }
