@@ -523,18 +523,18 @@ namespace ELBELIA.Devices.VCG.Emulator
                 // Lookup order is: exact index and subindex, then a subindex-only entry registered
                 // with index 0, then an array property for the index, then a multi-index range.
                 // The first match wins.
-                var m1 = new Tuple<int, int>(index, subindex);
-                if (this.SdoProperties.ContainsKey(m1))
+                var specificSubindex = new Tuple<int, int>(index, subindex);
+                if (this.SdoProperties.ContainsKey(specificSubindex))
                 {
-                    return this.SdoProperties[m1].Get(obj);
+                    return this.SdoProperties[specificSubindex].Get(obj);
                 }
 
                 // An entry with index 0 acts as a wildcard for its subindex, answering for any
                 // index that has no exact entry.
-                var m2 = new Tuple<int, int>(0, subindex);
-                if (this.SdoProperties.ContainsKey(m2))
+                var wildcardSubindex = new Tuple<int, int>(0, subindex);
+                if (this.SdoProperties.ContainsKey(wildcardSubindex))
                 {
-                    return this.SdoProperties[m2].Get(obj);
+                    return this.SdoProperties[wildcardSubindex].Get(obj);
                 }
 
                 try
@@ -555,16 +555,16 @@ namespace ELBELIA.Devices.VCG.Emulator
                 // A range covers StartIndex up to but not including StartIndex + Count. With
                 // StartIndex 0x2000 and Count 4, index 0x2002 selects element 2. If ranges
                 // overlap, the first one declared wins.
-                var m3 = this.MultiIndexSdoProperties.FirstOrDefault(t => index >= t.Item1 && index < t.Item1 + t.Item2);
-                if (m3 != null)
+                var multiIndex = this.MultiIndexSdoProperties.FirstOrDefault(t => index >= t.Item1 && index < t.Item1 + t.Item2);
+                if (multiIndex != null)
                 {
-                    var m = ((Array)m3.Item3.Get(obj)).GetValue(index - m3.Item1);
+                    var element = ((Array)multiIndex.Item3.Get(obj)).GetValue(index - multiIndex.Item1);
 
-                    var m4 = this.SubTypeMetadata[m.GetType()];
+                    var elementMetadata = this.SubTypeMetadata[element.GetType()];
 
                     // The nested lookup keeps the full index, so the element type's own properties
                     // must use index 0 or the full index to be found.
-                    return m4.GetSdoValue(index, subindex, m);
+                    return elementMetadata.GetSdoValue(index, subindex, element);
                 }
 
                 // Nothing matched. This reaches the sender as the general abort code, not the
@@ -583,21 +583,21 @@ namespace ELBELIA.Devices.VCG.Emulator
             /// <exception cref="InvalidSdoIndexException"></exception>
             public void SetSdoValue(int index, int subindex, object obj, byte[] value, Func<byte[], Type, object> deserializeProc)
             {
-                var m1 = new Tuple<int, int>(index, subindex);
-                if (this.SdoProperties.ContainsKey(m1))
+                var specificSubindex = new Tuple<int, int>(index, subindex);
+                if (this.SdoProperties.ContainsKey(specificSubindex))
                 {
                     // An exact match converts the payload to SdoType, the wire type, and Set then
                     // converts it to the property's own type.
-                    this.SdoProperties[m1].Set(obj, deserializeProc(value, this.SdoProperties[m1].SdoType));
+                    this.SdoProperties[specificSubindex].Set(obj, deserializeProc(value, this.SdoProperties[specificSubindex].SdoType));
 
                     return;
                 }
 
-                var m2 = new Tuple<int, int>(0, subindex);
-                if (this.SdoProperties.ContainsKey(m2))
+                var wildcardSubindex = new Tuple<int, int>(0, subindex);
+                if (this.SdoProperties.ContainsKey(wildcardSubindex))
                 {
                     // The wildcard path also converts the payload to SdoType, the wire type.
-                    this.SdoProperties[m2].Set(obj, deserializeProc(value, this.SdoProperties[m2].SdoType));
+                    this.SdoProperties[wildcardSubindex].Set(obj, deserializeProc(value, this.SdoProperties[wildcardSubindex].SdoType));
 
                     return;
                 }
@@ -620,14 +620,14 @@ namespace ELBELIA.Devices.VCG.Emulator
                     throw new InvalidSdoSubIndexException(index, subindex);
                 }
 
-                var m3 = this.MultiIndexSdoProperties.FirstOrDefault(t => index >= t.Item1 && index < t.Item1 + t.Item2);
-                if (m3 != null)
+                var multiIndex = this.MultiIndexSdoProperties.FirstOrDefault(t => index >= t.Item1 && index < t.Item1 + t.Item2);
+                if (multiIndex != null)
                 {
-                    var v = ((Array)m3.Item3.Get(obj)).GetValue(index - m3.Item1);
+                    var element = ((Array)multiIndex.Item3.Get(obj)).GetValue(index - multiIndex.Item1);
 
-                    var m = this.SubTypeMetadata[v.GetType()];
+                    var elementMetadata = this.SubTypeMetadata[element.GetType()];
 
-                    m.SetSdoValue(index, subindex, v, value, deserializeProc);
+                    elementMetadata.SetSdoValue(index, subindex, element, value, deserializeProc);
 
                     return;
                 }
