@@ -134,11 +134,11 @@ namespace ELBELIA.Devices.VCG.Commands
         /// </summary>
         private bool SendAndAwait(DeviceCommandResult finalResult, double value, Sdo.ChassisCoefficients sdoSubIndex)
         {
-            var read = Write(value, sdoSubIndex);
+            var writeResult = Write(value, sdoSubIndex);
 
-            if (CommandHandler.Wait(read, true) != CommandHandlerWaitResult.Success)
+            if (CommandHandler.Wait(writeResult, true) != CommandHandlerWaitResult.Success)
             {
-                finalResult.Complete(read.Exception ?? new DeviceCommandException());
+                finalResult.Complete(writeResult.Exception ?? new DeviceCommandException());
                 return false;
             }
 

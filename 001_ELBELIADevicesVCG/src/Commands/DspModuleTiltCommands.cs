@@ -193,17 +193,17 @@ namespace ELBELIA.Devices.VCG.Commands
         /// <returns>Whether the command succeeded or not</returns>
         private bool SendAndAwait(DeviceCommandResult finalResult, double value, ModuleCoefficients sdoSubIndex)
         {
-            var hmit = Write(value, sdoSubIndex);
+            var writeResult = Write(value, sdoSubIndex);
 
             // Each coefficient write gets up to 5000 ms; a full save can therefore take about 65 s
             // (thirteen waits) before it completes.
             const int defsaveTimeout = 5000;
 
-            if (CommandHandler.Wait(hmit, true, defsaveTimeout) != CommandHandlerWaitResult.Success)
+            if (CommandHandler.Wait(writeResult, true, defsaveTimeout) != CommandHandlerWaitResult.Success)
             {
                 // If the write recorded no exception of its own, a generic DeviceCommandException
                 // is used, so callers always get a non-null failure.
-                finalResult.Complete(hmit.Exception ?? new DeviceCommandException());
+                finalResult.Complete(writeResult.Exception ?? new DeviceCommandException());
                 return false;
             }
 
