@@ -1153,9 +1153,9 @@ namespace ELBELIA.Devices.VCG
                     errorMessage.AppendLine(
                         String.Format(
                             ELBELIA.Devices.Properties.Resource.SettingChangeFromFormat,
-                            (object)args2.Property.DisplayName, 
-                            (object)DevicePropertyFormatter.GetConvertedValueAsStringInDisplayUnits(args2.Property, args2.OldValue),
-                            (object)DevicePropertyFormatter.GetConvertedValueAsStringInDisplayUnits(args2.Property, args2.NewValue)
+                            args2.Property.DisplayName, 
+                            DevicePropertyFormatter.GetConvertedValueAsStringInDisplayUnits(args2.Property, args2.OldValue),
+                            DevicePropertyFormatter.GetConvertedValueAsStringInDisplayUnits(args2.Property, args2.NewValue)
                             )
                             );
                 }
