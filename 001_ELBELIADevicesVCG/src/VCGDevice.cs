@@ -1769,11 +1769,11 @@ namespace ELBELIA.Devices.VCG
             }
             List<H2Errors> vcgErrorIds = VcgCommands.Errors.ErrorIdList;
             // Uses the first error id, unless the first is None, in which case the last is used.
-            H2Errors budgetError = vcgErrorIds.Count > 0
+            H2Errors errorToHandle = vcgErrorIds.Count > 0
                 ? (vcgErrorIds.First() == H2Errors.None ? vcgErrorIds.Last() : vcgErrorIds.First())
                 : H2Errors.None;
 
-            if (budgetError == H2Errors.None)
+            if (errorToHandle == H2Errors.None)
             {
                 if (IgnoredVcgErrors.Count > 0)
                 {
@@ -1785,8 +1785,8 @@ namespace ELBELIA.Devices.VCG
                 Logger.Debug("No errors to handle.");
                 return null;
             }
-            Logger.Warn($"{vcgErrorIds.Count} errors detected after initialization. First: {budgetError}");
-            return HandleError(budgetError);
+            Logger.Warn($"{vcgErrorIds.Count} errors detected after initialization. First: {errorToHandle}");
+            return HandleError(errorToHandle);
         }
 
 
