@@ -122,13 +122,13 @@ namespace ELBELIA.Devices.VCG.Commands
             if (actuator != null && actuator.Role != newRole)
             {
                 // Clear role on existing actuator to prepare to assign it to the current ActuatorRole
-                ActuatorCommands currentrole = Device.VcgCommands.ActuatorCommands.Get(newRole);
-                if (currentrole != null)
+                ActuatorCommands currentRoleHolder = Device.VcgCommands.ActuatorCommands.Get(newRole);
+                if (currentRoleHolder != null)
                 {
-                    Logger.Info($"Removing actuator {currentrole.Name} from the role {newRole} and assigning it the role of aux");
+                    Logger.Info($"Removing actuator {currentRoleHolder.Name} from the role {newRole} and assigning it the role of aux");
                     // The previous holder of the role drops to Aux first, so two actuators never
                     // hold the same role at once.
-                    currentrole.SetRole(ActuatorRole.Aux);
+                    currentRoleHolder.SetRole(ActuatorRole.Aux);
                 }
 
                 // Assign role to follow the firmware's knowledge of the ActuatorRole
