@@ -157,10 +157,10 @@ namespace ELBELIA.Devices.VCG.Commands
         /// </summary>
         private void ExecuteGrainGageTypeChange(short sdoIndex, byte subIndex, byte[] data, int timeout, DeviceCommandResult result)
         {
-            var hmc = ((IVCGCommunication)Device).CommandRegistry.Get<HeartbeatCommands>();
+            var heartbeatCommands = ((IVCGCommunication)Device).CommandRegistry.Get<HeartbeatCommands>();
             // Heartbeat timeouts are suppressed during the reset so the reboot is not reported as
             // a lost device; the finally block always restores them.
-            hmc.SuppressHeartbeatTimeout = true;
+            heartbeatCommands.SuppressHeartbeatTimeout = true;
             try
             {
                 foreach (var actuatorCommandse in Device.VcgCommands.ActuatorCommands.Commands)
@@ -198,7 +198,7 @@ namespace ELBELIA.Devices.VCG.Commands
             }
             finally
             {
-                hmc.SuppressHeartbeatTimeout = false;
+                heartbeatCommands.SuppressHeartbeatTimeout = false;
                 result.ErrorDecisionPending = false;
                 // The result is disposed here, so it must not be used after this method returns.
                 result.Dispose();
