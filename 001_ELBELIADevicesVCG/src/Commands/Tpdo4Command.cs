@@ -259,27 +259,27 @@ namespace ELBELIA.Devices.VCG.Commands
          var status= (ModuleStatus)data[3];
          // The status last seen for the same module number is carried into the new entry, so
          // changes between reports can be detected.
-         var aas = new ActuatorModuleStatus(num, address, status, GetPrevious(num));
+         var moduleStatus = new ActuatorModuleStatus(num, address, status, GetPrevious(num));
          // The module number is trusted only if it equals the low nibble of the address plus one;
          // e.g. address 0x23 gives 4. Otherwise, including any number below 1, the entry is
          // rebuilt under that derived number.
-         var altAddress = ByteExtension.GetLowNibble(aas.Address) + 1;
-         if (aas.ModuleNumber < 1 || altAddress != aas.ModuleNumber)
-            aas = new ActuatorModuleStatus(altAddress, aas.Address, aas.Status, GetPrevious(altAddress));
+         var derivedModuleNumber = ByteExtension.GetLowNibble(moduleStatus.Address) + 1;
+         if (moduleStatus.ModuleNumber < 1 || derivedModuleNumber != moduleStatus.ModuleNumber)
+            moduleStatus = new ActuatorModuleStatus(derivedModuleNumber, moduleStatus.Address, moduleStatus.Status, GetPrevious(derivedModuleNumber));
 
-         if (!_actuatorModules.ContainsKey(aas.ModuleNumber))
+         if (!_actuatorModules.ContainsKey(moduleStatus.ModuleNumber))
          {
             // This compares the derived number with the raw reported number, so the warning fires
             // whenever the device reported a number that did not match its address.
-            if (altAddress != num)
-               Logger.Warn($"Connected module {aas.Address:X2} is reporting module number {aas.ModuleNumber}. Custom module mapping is currently unsupported.");
-            _actuatorModules.Add(aas.ModuleNumber, aas);
+            if (derivedModuleNumber != num)
+               Logger.Warn($"Connected module {moduleStatus.Address:X2} is reporting module number {moduleStatus.ModuleNumber}. Custom module mapping is currently unsupported.");
+            _actuatorModules.Add(moduleStatus.ModuleNumber, moduleStatus);
          }
          else
          {
             // A repeat report for a known module replaces its entry, keeping one entry per module
             // number.
-            _actuatorModules[aas.ModuleNumber] = aas;
+            _actuatorModules[moduleStatus.ModuleNumber] = moduleStatus;
          }
 
          // The full current module list is sent after every report, not just the module that
