@@ -243,7 +243,7 @@ namespace ELBELIA.Devices.VCG.Commands
 					break;
 				}
 
-				case 0x06040043:
+				case VCG.SdoBadParameter:
 				{
 					message = Resources.SDOCommand_HandleSdoError_General_parmameter_incompatibility;
 					break;
@@ -315,7 +315,7 @@ namespace ELBELIA.Devices.VCG.Commands
 					break;
 				}
 
-				case 0x06090011:
+				case VCG.SdoBadSubIndex:
 				{
 					message = Resources.SDOCommand_HandleSdoError_Sub_index_does_not_exist_;
 					break;

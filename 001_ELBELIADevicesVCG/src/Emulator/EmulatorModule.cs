@@ -130,7 +130,7 @@ namespace ELBELIA.Devices.VCG.Emulator
                         Logger.Debug($"Error occurred while processing SDO request for {data.Index:X4}:{data.SubIndex:X}: {e}.");
                         // Only a subindex failure gets its own abort code; any other exception,
                         // including an unknown index, is reported with the general code.
-                        var errorCode = e is InvalidSdoSubIndexException ? 0x06090011 : 0x06040043;
+                        var errorCode = e is InvalidSdoSubIndexException ? VCG.SdoBadSubIndex : VCG.SdoBadParameter;
                         var response = CanData.CreateSdoResponse(CanOpenSdoCommandSpecifiers.TransferAbort, data.Index,
                             data.SubIndex, Address, data.Sender, EndianAwareBitConverter.GetBytes(errorCode, Endianness.LittleEndian));
                         Parent.Send(response);
