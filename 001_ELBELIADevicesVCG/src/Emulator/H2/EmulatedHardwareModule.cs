@@ -136,22 +136,22 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
 
         #region SDO Properties
 
-        [Sdo(0x3000, 0x00)]
+        [Sdo(Sdo.ModuleInfoIndex, 0x00)]
         public char[] SerialNumberPart1 { get; set; }
 
-        [Sdo(0x3000, 0x01)]
+        [Sdo(Sdo.ModuleInfoIndex, 0x01)]
         public char[] SerialNumberPart2 { get; set; }
 
-        [Sdo(0x3000, 0x02)]
+        [Sdo(Sdo.ModuleInfoIndex, 0x02)]
         public byte PcbRevision { get; set; }
 
-        [Sdo(0x3000, 0x03)]
+        [Sdo(Sdo.ModuleInfoIndex, 0x03)]
         public byte BomRevision { get; set; }
 
-        [Sdo(0x3000, 0x04)]
+        [Sdo(Sdo.ModuleInfoIndex, 0x04)]
         public byte NodeId => Address;
 
-        [Sdo(0x3000, 0x05)]
+        [Sdo(Sdo.ModuleInfoIndex, 0x05)]
         public int Reset
         {
             set
@@ -169,48 +169,48 @@ namespace ELBELIA.Devices.VCG.Emulator.H2
 
         #region Software Version
 
-        [Sdo(0x3001, 0x00, PersistToFile=false)]
+        [Sdo(Sdo.FirmwareInfoIndex, 0x00, PersistToFile=false)]
         public byte MajorVersion { get; set; }
 
-        [Sdo(0x3001, 0x01, PersistToFile=false)]
+        [Sdo(Sdo.FirmwareInfoIndex, 0x01, PersistToFile=false)]
         public byte MinorVersion { get; set; }
 
-        [Sdo(0x3001, 0x02, PersistToFile=false)]
+        [Sdo(Sdo.FirmwareInfoIndex, 0x02, PersistToFile=false)]
         public byte PatchVersion { get; set; }
 
-        [Sdo(0x3001, 0x03)]
+        [Sdo(Sdo.FirmwareInfoIndex, 0x03)]
         public byte BuildType { get; set; }
 
-        [Sdo(0x3001, 0x04)]
+        [Sdo(Sdo.FirmwareInfoIndex, 0x04)]
         public byte BuildDate { get; set; }
 
-        [Sdo(0x3001, 0x05)]
+        [Sdo(Sdo.FirmwareInfoIndex, 0x05)]
         public byte BuildTime { get; set; }
 
         #endregion
 
         #region Bootloader Version
 
-        [Sdo(0x3002, 0x00)]
+        [Sdo(Sdo.BootloaderInfoIndex, 0x00)]
         public byte BootloaderMajorVersion { get; set; }
 
-        [Sdo(0x3002, 0x01)]
+        [Sdo(Sdo.BootloaderInfoIndex, 0x01)]
         public byte BootloaderMinorVersion { get; set; }
 
         #endregion
 
         #region Diagnostics
 
-        [Sdo(0x3004, 0x00)]
+        [Sdo(Sdo.DiagnosticInfoIndex, 0x00)]
         public byte DiagnosticFlags { get; set; }
 
-        [Sdo(0x3004, 0x01)]
+        [Sdo(Sdo.DiagnosticInfoIndex, 0x01)]
         public byte CrashTask { get; set; }
 
-        [Sdo(0x3004, 0x02)]
+        [Sdo(Sdo.DiagnosticInfoIndex, 0x02)]
         public byte CrashProgramCounter { get; set; }
 
-        [Sdo(0x3004, 0x03)]
+        [Sdo(Sdo.DiagnosticInfoIndex, 0x03)]
         public bool DiagnosticStreamingEnabled { get; set; }
 
         #endregion
