@@ -37,7 +37,7 @@ namespace ELBELIA.Devices.VCG.Commands
 
         /// <inheritdoc />
         public MoistureCurveCommands(IH2GrainGage grainGageDevice)
-            : base(new short[] { 0x5134, 0x5135, 0x5136, 0x513A, 0x5100 }, 10, grainGageDevice)
+            : base(new short[] { 0x5134, 0x5135, 0x5136, 0x513A, Sdo.CanSettingsIndex }, 10, grainGageDevice)
         {
             this.Timeout = 2500;
             this.H2 = grainGageDevice;
@@ -551,7 +551,7 @@ namespace ELBELIA.Devices.VCG.Commands
             _retrievingMoistureCurve = true;
             // Subindex 5 of 0x5100 with the value 1111 triggers the device to push the curve; the
             // data arrives later through ProcessSdoReply.
-            return Write(1111, (byte)5, 0x5100, null);
+            return Write(1111, (byte)Sdo.CanSettings.InitiateMoistureCurveTransfer, Sdo.CanSettingsIndex, null);
         }
 
         public IDeviceCommandResult ResetMoistureCurve(DeviceCommandCallback callback)
@@ -569,7 +569,7 @@ namespace ELBELIA.Devices.VCG.Commands
             {
                 // The decimal cases are the same indices as the hex values in the constructor:
                 // 0x5100, 0x5134, 0x5135, 0x5136 and 0x513A.
-                case 20736:
+                case Sdo.CanSettingsIndex:
                     // this is a request
                     return;
                 case 20788:
