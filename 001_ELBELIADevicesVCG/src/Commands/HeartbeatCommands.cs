@@ -250,7 +250,7 @@ namespace ELBELIA.Devices.VCG.Commands
                     await Task.Delay(100);
                 }
 
-                // ELBELIA-14890:  Too noisy, make it less so...
+                // Too noisy otherwise: logged for the first 3 seconds, then only in seconds 10, 20, 30 and so on.
                 if (elapsed.TotalSeconds < 3D || (int)elapsed.TotalSeconds % 10 == 0)
                 {
                     Logger.WarnFormatted("Heart beat has not been detected for {0} ms", elapsed.TotalMilliseconds);

@@ -1050,7 +1050,7 @@ namespace ELBELIA.Devices.VCG.Commands
             // Trigger: During high speed harvest in plot mode, the system may generate an unexpected alarm. 
             // Justification for Change: Remove untimely alarms.
 
-            // I observed this in log collected from client ticket H2-8334 at around 7:14:00 and at 7:32
+            // I observed this in a log collected from a client at around 7:14:00 and at 7:32
             // where we are in harvest mode, traveling 1.9mph which should be plot collection mode, but
             // colleciton is off, then our commands time out. You can also see our cycle time runs
             // 0.5 seconds too long at around 7:02 but thats another issue.
@@ -1581,7 +1581,7 @@ namespace ELBELIA.Devices.VCG.Commands
                 if (!IsCycleStarted && !FlushPending && !Flushing && !H2.IsFlush)
                 {
                     Logger.Warn(H2.Name + " Device was not already cycling when it was requested to await completion");
-                    // Hmm, this fixes intermittent issue with client ticket 11002, however, I am concerned that we may
+                    // Hmm, this fixes an intermittent issue, however, I am concerned that we may
                     // create a new condition where a cycle could end with only a plot started.
                     // I think I have resolved the issue of where cycle notifications may be sent before plot notifications
                     if (!IsPlotStarted)
