@@ -16,7 +16,7 @@ namespace ELBELIA.Devices.VCG.Commands
         /// The command key comes from VCG.GetKernelCommandKey(address, 0x3000), so each node
         /// address gets its own key for the same 0x3000 index.
         /// </summary>
-        public ModuleInfoKernelCommand(IVCGModule module, byte address) : base(0x3000, VCG.GetKernelCommandKey(address, 0x3000), module)
+        public ModuleInfoKernelCommand(IVCGModule module, byte address) : base(ModuleInfoIndex, VCG.GetKernelCommandKey(address, ModuleInfoIndex), module)
         {
             ReceiverNodeId = address;
             SerialNumberPart1 = RegisterProperty<string>(ModuleInfo.SerialNumberPart1, nameof(SerialNumberPart1), ELBELIA.Devices.VCG.Properties.Resources.ModuleInfoKernelCommand_ModuleInfoKernelCommand_Serial_Number_Part_1,

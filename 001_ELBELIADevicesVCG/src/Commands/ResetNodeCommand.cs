@@ -43,7 +43,7 @@ namespace ELBELIA.Devices.VCG.Commands
         public NodeState? State { get; private set; }
 
         /// <inheritdoc />
-        protected internal override CanData SendData => CanData.CreateSdoRequest(true, 0x3000, 5, 0x132E.GetBytes(Endianness.Little), _module.Address);
+        protected internal override CanData SendData => CanData.CreateSdoRequest(true, Sdo.ModuleInfoIndex, (byte)Sdo.ModuleInfo.Reset, 0x132E.GetBytes(Endianness.Little), _module.Address);
 
         protected override CanCommandType Type => CanCommandType.Acknowledge;
 
