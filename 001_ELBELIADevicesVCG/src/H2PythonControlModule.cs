@@ -57,7 +57,7 @@ namespace ELBELIA.Devices.VCG
         public static bool has_actautor_module_2(VCGDevice device)
         {
             // Module 2 is recognised only by this address value.
-            return device.ActuatorModules.Any(a => (a.Address) == 65);
+            return device.ActuatorModules.Any(a => (a.Address) == VCG.Actuator2NodeId);
         }
 
         public static void validate_actuator_module_2(VCGDevice device)

@@ -430,7 +430,7 @@ namespace ELBELIA.Devices.VCG
                 return FirmwareModuleTarget.Actuator;
             }
 
-            if (module.Address == 0x30 || module.Address == 0x32 || module.Address == 0x38 || module.Address == 0x3A)
+            if (module.Address == VCG.DspNodeId || module.Address == VCG.GatewayNodeId || module.Address == VCG.Dsp2NodeId || module.Address == VCG.Gateway2NodeId)
             {
                 return FirmwareModuleTarget.DSP;
             }

@@ -28,7 +28,7 @@ namespace ELBELIA.Devices.VCG
         {
             // Only addresses 48 and 56 refresh their settings here; every other hardware module
             // logs and leaves its settings to the control unit.
-            if (Address != 48 && Address != 56)
+            if (Address != VCG.DspNodeId && Address != VCG.Dsp2NodeId)
             {
                 Logger.Debug(ModuleName + " settings won't be automatically refreshed because it is a hardware module managed by the VCG");
                 return;

@@ -18,7 +18,7 @@ namespace ELBELIA.Devices.VCG.Commands
         /// </summary>
         protected List<H2Errors> PendingErrorIdList { get; }
 
-        public ErrorPdoCommand(IVCGCommunication module, Byte address = 50) : base(VCG.GetKernelCommandKey(address, VCG.ErrorPdoBase), module)
+        public ErrorPdoCommand(IVCGCommunication module, Byte address = VCG.GatewayNodeId) : base(VCG.GetKernelCommandKey(address, VCG.ErrorPdoBase), module)
         {
             this.ReceiverNodeId = address;
             ErrorIdList = new List<H2Errors>();

@@ -19,7 +19,7 @@ namespace ELBELIA.Devices.VCG.Commands
         /// <summary>
         /// Handler, Not hardware Controllable, Read Only
         /// </summary>
-        public GatewayErrorPdoCommand(IVCGCommunication module, byte address = 50) :
+        public GatewayErrorPdoCommand(IVCGCommunication module, byte address = VCG.GatewayNodeId) :
             base(VCG.GetKernelCommandKey(address, VCG.ErrorPdoBase), module)
         {
             ReceiverNodeId = address;

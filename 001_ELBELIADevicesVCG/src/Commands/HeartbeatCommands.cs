@@ -83,7 +83,7 @@ namespace ELBELIA.Devices.VCG.Commands
                 {
                     nodeState = NodeState.PreOperational;
                 }
-                return CanData.CreateNmtData(new[] { (byte)nodeState }, 52);
+                return CanData.CreateNmtData(new[] { (byte)nodeState }, HostNodeId);
             }
         }
 
@@ -112,10 +112,10 @@ namespace ELBELIA.Devices.VCG.Commands
             }
             // Senders outside this set are either ADC boards or ignored. Senders inside it go on
             // to the DSP address check below.
-            if (args.Data.Sender != 0x32 &&
-                args.Data.Sender != 0x30 &&
-                args.Data.Sender != 0x38 &&
-                args.Data.Sender != 0x3A)
+            if (args.Data.Sender != GatewayNodeId &&
+                args.Data.Sender != DspNodeId &&
+                args.Data.Sender != Dsp2NodeId &&
+                args.Data.Sender != Gateway2NodeId)
             {
                 // *** ADC Board addresses are in the range 0x40-0x4f, 16 possible.
                 if (args.Data.Sender < 0x40 ||

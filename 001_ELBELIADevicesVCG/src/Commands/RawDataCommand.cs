@@ -19,7 +19,7 @@ namespace ELBELIA.Devices.VCG.Commands
         public RawDataCommand(VCGDevice h2) : base(H2VCGCommandKeys.RawData, h2)
         {
             // Node 48 is used both as the receiver and as the address in the request frame.
-            ReceiverNodeId = 48;
+            ReceiverNodeId = VCG.DspNodeId;
             
             Timeout = 3000;
         }
@@ -30,7 +30,7 @@ namespace ELBELIA.Devices.VCG.Commands
         protected internal override CanData SendData
         {
             // The payload ends in 7, and a reply is only accepted when its last byte is 7 as well.
-            get { return new CanData(GetAnalogReading, 48, new byte[] { 0, 0, 7}); }
+            get { return new CanData(GetAnalogReading, VCG.DspNodeId, new byte[] { 0, 0, 7}); }
         }
 
         /// This is an command that gets a reply.
