@@ -487,7 +487,7 @@ namespace ELBELIA.Devices.VCG
                 // script timeout. For example, with 15000 ms and 3 sub-samples the wait is 45000,
                 // raised to the evacuation delay if that is larger, then plus 5000, plus 60000
                 // more when any grain gage attachment is present.
-                if (grainGageDevice != null && timeout <= 15000 && grainGageDevice.MaxSubSampleCount > 1)
+                if (grainGageDevice != null && timeout <= DefaultTimeout && grainGageDevice.MaxSubSampleCount > 1)
                 {
                     timeout = timeout * grainGageDevice.MaxSubSampleCount;
                     if (grainGageDevice.Commands.WeightSensor.EvacuationDelay.Value >= timeout)
@@ -555,7 +555,7 @@ namespace ELBELIA.Devices.VCG
                 if (grainGageDevice != null)
                 {
                     // if it's a default script timeout and multiple subsamples, we'll need to multiple by sub-samples
-                    if (timeout <= 15000 && grainGageDevice.MaxSubSampleCount > 1)
+                    if (timeout <= DefaultTimeout && grainGageDevice.MaxSubSampleCount > 1)
                     {
                         timeout = timeout * grainGageDevice.MaxSubSampleCount;
                     }
