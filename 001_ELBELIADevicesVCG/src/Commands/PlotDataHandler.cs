@@ -84,11 +84,11 @@ namespace ELBELIA.Devices.VCG.Commands
         {
             // Bit 7 of the first byte selects observer 2; when it is clear the observer is 1.
             var observer = data.Data[0].IsBitSet(7) ? 2 : 1;
-            var observerB = H2.VcgCommands.H2StateInfo.IsRightActive ? 2 : 1;
+            var stateInfoObserver = H2.VcgCommands.H2StateInfo.IsRightActive ? 2 : 1;
             // Mismatches are only logged. The value from the frame is always the one returned.
             if (H2.VcgCommands.H2StateInfo.IsRightActive && observer != 2)
             {
-                Logger.Warn($"Data indicated to be for observer {observer} but the TPDO1 state info states it should be for observer {observerB}");
+                Logger.Warn($"Data indicated to be for observer {observer} but the TPDO1 state info states it should be for observer {stateInfoObserver}");
             }
 
             if (H2.CurrentObserver != observer)
