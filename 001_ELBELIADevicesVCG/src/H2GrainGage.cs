@@ -602,8 +602,8 @@ namespace ELBELIA.Devices.VCG
 			}
 
 			var foundLegacyCurves = Directory.GetFiles(legacyCurvesPath).Where(file => !file.EndsWith("DefaultH2.xml", StringComparison.OrdinalIgnoreCase)).ToList();
-			var foundLegacyCountX = foundLegacyCurves.Count;
-			if (foundLegacyCountX <= 0)
+			var foundLegacyCount = foundLegacyCurves.Count;
+			if (foundLegacyCount <= 0)
 			{
 				Logger.DebugFormatted("found no curves for migration at: '" + legacyCurvesPath);
 				return;
@@ -613,7 +613,7 @@ namespace ELBELIA.Devices.VCG
 			var migrateCurvesRequest = new ErrorEventArgs(
 				string.Format(
 					Resources.H2GrainGage_MigrateLegacyGrainGageMoistureCurves_We_found_preexisting_curves__Would_you_like_to_migrate__0__curves_from_the_previous_version__You_will_need_to_perfrom_a_Test_Weight_calibration_before_these_curves_can_be_used__Curves_will_be_archived_either_way_,
-					foundLegacyCountX)
+					foundLegacyCount)
 			)
 			{
 				IsWarning = true,
