@@ -18,7 +18,7 @@ namespace ELBELIA.Devices.VCG.Commands
         /// <param name="module">The module.</param>
         /// <param name="address">Defaulted to the actual gagelink Node ID for an H2Twin pressure module</param>
         public ModuleErrorPdoCommand( IVCGCommunication module, byte address = 50 )
-            : base(VCG.GetKernelCommandKey(address, 0x80), module)
+            : base(VCG.GetKernelCommandKey(address, VCG.ErrorPdoBase), module)
         {
             // The node defaults to 50. The command key is derived from this address with 0x80
             // through GetKernelCommandKey.
