@@ -335,16 +335,16 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
 				// position to the display position.
 				if (MapStorageAccess.MapContext.MapType == MapType.Grid)
 				{
-					var id4String = MapStorageAccess.CachedStorage.AsMapStorage().GetIdentifierData(new IdentifierDataKey("RangeRow", new PlotKey(traitData.PlotKey.PlotRange, traitData.PlotKey.PlotRow)));
-					if (id4String != null)
+					var rangeRowData = MapStorageAccess.CachedStorage.AsMapStorage().GetIdentifierData(new IdentifierDataKey("RangeRow", new PlotKey(traitData.PlotKey.PlotRange, traitData.PlotKey.PlotRow)));
+					if (rangeRowData != null)
 					{
-						var x = id4String.Value.ToString();
+						var fourRowString = rangeRowData.Value.ToString();
 						logEntries = new List<string>
 						{
 							DateTime.Now.ToShortDateString(),
 							DateTime.Now.ToLongTimeString(),
-							PhysicalToDisplayConverter.GetRangeFromFourRowString(x),
-							PhysicalToDisplayConverter.GetRowFromFourRowString(x),
+							PhysicalToDisplayConverter.GetRangeFromFourRowString(fourRowString),
+							PhysicalToDisplayConverter.GetRowFromFourRowString(fourRowString),
 							Trait.Name, value
 						};
 					}
@@ -667,13 +667,13 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
 			if (_delayNextUpdate)
 			{
 				ErrorLogger.DebugFormatted("Starting Lag update for {0} from [{1}] to [{2}]", Trait.Name, StringValue, TraitData.Value);
-				var ui = System.Threading.Tasks.TaskScheduler.Default;
+				var threadPoolScheduler = System.Threading.Tasks.TaskScheduler.Default;
 				System.Threading.Tasks.Task.Factory.StartNew(() =>
 				{
 					System.Threading.Thread.Sleep(275);
 					UpdateValueWithTraitData(TraitData);
 					_delayNextUpdate = false;
-				}, System.Threading.CancellationToken.None, System.Threading.Tasks.TaskCreationOptions.None, ui);
+				}, System.Threading.CancellationToken.None, System.Threading.Tasks.TaskCreationOptions.None, threadPoolScheduler);
 			}
 			else
 			{
