@@ -83,10 +83,10 @@ namespace ELBELIA.Alta.ViewModels.Spatial {
 		}
 		/// <inheritdoc />
 		public async Task Load() {
-			var w = await _storageAccess.CachedStorage.GetTrait(ReservedTraits.Weight);
+			var weightTrait = await _storageAccess.CachedStorage.GetTrait(ReservedTraits.Weight);
 			// A repetitive weight trait marks the trial as forage yield; only then is a repetitive
 			// id passed to the yield calculation.
-			_weightIsRepetitive = w != null && w.Repetitive;
+			_weightIsRepetitive = weightTrait != null && weightTrait.Repetitive;
 			YieldSettings = YieldSpatialSettingsViewModel.GetYieldSettings(_settings) with {
 				RepetitiveId = !_weightIsRepetitive ? null : _settingsViewModel.RepetitiveIds.DisplayValue,
 				IsForageYield = _weightIsRepetitive
@@ -111,9 +111,9 @@ namespace ELBELIA.Alta.ViewModels.Spatial {
 				};
 				_yieldProvider = new YieldProvider(_storageAccess.Storage, DevicePropertyFormatter.DisplayUnits, YieldSettings);
 			}
-			var d = await _yieldProvider.GetDisplayYield(plotKey);
+			var displayYield = await _yieldProvider.GetDisplayYield(plotKey);
 			// Plots with no yield are drawn white instead of taking a heat-map colour.
-			return d is null ? new SpatialStyle(Brushes.White, Colors.White) : StyleMaker.GetSpatialStyle(d.Value);
+			return displayYield is null ? new SpatialStyle(Brushes.White, Colors.White) : StyleMaker.GetSpatialStyle(displayYield.Value);
 		}
 		/// <inheritdoc />
 		public async ValueTask<string?> GetPlotText(PlotKey plotKey) {
