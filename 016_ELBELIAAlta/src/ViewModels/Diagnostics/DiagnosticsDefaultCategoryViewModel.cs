@@ -73,30 +73,30 @@ public sealed class DiagnosticsDefaultCategoryViewModel : DiagnosticsCategoryVie
 	{
 		get
 		{
-            string c = _category.CategoryName;
+            string categoryName = _category.CategoryName;
 			// Exact names are tested before the Contains checks, so the first match wins and a
 			// name holding several keywords takes the earliest icon.
-			if (c == "Weight")
+			if (categoryName == "Weight")
 			{
 				return ButtonIcons.Weight;
 			}
-			else if (c == "Moisture")
+			else if (categoryName == "Moisture")
 			{
 				return ButtonIcons.Moisture;
 			}
-			else if (c == "TestWeight")
+			else if (categoryName == "TestWeight")
 			{
 				return ButtonIcons.HandLeft;
 			}
-			else if (c is not null && c.Contains(ReservedPropertyGroupings.HealthCategoryName))
+			else if (categoryName is not null && categoryName.Contains(ReservedPropertyGroupings.HealthCategoryName))
 			{
 				return ButtonIcons.Health;
 			}
-			else if (c is not null && c.Contains("LevelDetect"))
+			else if (categoryName is not null && categoryName.Contains("LevelDetect"))
 			{
 				return ButtonIcons.Refresh;
 			}
-			else if (c is not null && c.Contains("Actuator"))
+			else if (categoryName is not null && categoryName.Contains("Actuator"))
 			{
 				return ButtonIcons.Wifi;
 			}
