@@ -53,9 +53,9 @@ public partial class PluginViewModel : ViewModelBase, IPlugin, IAsyncDisposable,
     {
         get
         {
-            var p = _plugin;
+            var plugin = _plugin;
             // An action is needed only when the plugin is not loaded and offers a repair function.
-            return p is { LoadState: not PluginLoadState.Loaded, RepairFunction: not null };
+            return plugin is { LoadState: not PluginLoadState.Loaded, RepairFunction: not null };
         }
     }
 
