@@ -227,20 +227,20 @@ public class IdentifierFilterSpatialProvider : ViewModelBase, ISpatialProvider, 
 	/// </summary>
 	private bool StdPlotMatches(int id)
 	{
-		var id1 = id.ToString(System.Globalization.CultureInfo.CurrentCulture);
+		var idText = id.ToString(System.Globalization.CultureInfo.CurrentCulture);
 		
 		// Comparison uses the current-culture string of the number with ordinal string matching.
 		// Any comparison other than Equals or Contains throws.
 		switch (_settings.SelectedFilterComparison)
 		{
 			case StringFilterComparison.Equals:
-				if (id1.Equals(_settings.FilterValue))
+				if (idText.Equals(_settings.FilterValue))
 				{
 					return true;
 				}
 				break;
 			case StringFilterComparison.Contains:
-				if (id1.Contains(_settings.FilterValue))
+				if (idText.Contains(_settings.FilterValue))
 				{
 					return true;
 				}
