@@ -754,15 +754,15 @@ namespace ELBELIA.Alta.ViewModels.Helpers
             // The increments and description are carried over. The new size is the count of
             // distinct values, not the span computed in CreateMapInfoFromFile, so gaps in
             // numbering are not counted.
-            var inc = MapInfo.RangeIncrement;
-            var row = MapInfo.RowIncrement;
+            var rangeIncrement = MapInfo.RangeIncrement;
+            var rowIncrement = MapInfo.RowIncrement;
             var desc = MapInfo.Description;
             MapInfo = new MapInfo(MapName, new MapSize(_rangesList.Count, _rowsList.Count),
                 new PlotPosition(_rangesList[0], _rowsList[0]))
             {
                 Description = desc,
-                RangeIncrement = inc,
-                RowIncrement = row,
+                RangeIncrement = rangeIncrement,
+                RowIncrement = rowIncrement,
             };
         }
 
