@@ -932,7 +932,7 @@ namespace ELBELIA.Alta.ViewModels
             ToggleDeveloperMode()
         {
             var plotCollector =
-                _pluginAccessor.Plugins.PlotCollectors.ActivePlotCollectorInterface as IPlotCollector;
+                _pluginAccessor.Plugins.PlotCollectors.ActivePlotCollectorInterface;
             
             
             // The stored setting decides the direction of the toggle; the active plot collector is
