@@ -389,7 +389,7 @@ public partial class CombineObservationsViewModel : ScreenViewModel<CombineObser
         message.AfterShown(_ => _initializing = false);
 
         _dispatcher.Invoke(() => QuickNote = _quickNote = null);
-        var spatialMessage = (SpatialMessage)SpatialScreen.CreateScreenMessage();
+        var spatialMessage = SpatialScreen.CreateScreenMessage();
 
         await SpatialScreen.OnAppearing(spatialMessage);
         await base.OnAppearing(message);
