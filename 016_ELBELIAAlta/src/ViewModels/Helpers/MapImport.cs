@@ -255,7 +255,7 @@ namespace ELBELIA.Alta.ViewModels.Helpers
                         // The index is converted to double before dividing so the percentage is
                         // not truncated to zero by integer division.
                         var progress = (int)(((index + 0.0) / _lines.Count) * 100);
-                        progressNotifier.UpdateProgress(Progress.FromPercentage((int)progress));
+                        progressNotifier.UpdateProgress(Progress.FromPercentage(progress));
 
                         var currentLine = _lines[index].ToArray();
                         // Lines whose cells are all null or empty are skipped whole, so no plot,
