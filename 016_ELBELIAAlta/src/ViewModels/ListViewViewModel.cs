@@ -526,7 +526,7 @@ public partial class ListViewViewModel : StorageWatchingScreenViewModel<ListView
         if (_navigator.NavigationOrder == e.NavigationOrder)
         {
             // Creating the proxy is the goal here; the return value is not needed.
-            var proxy = await FindProxy(plotKey, true).ConfigureAwait(false);
+            await FindProxy(plotKey, true).ConfigureAwait(false);
         }
     }
 
