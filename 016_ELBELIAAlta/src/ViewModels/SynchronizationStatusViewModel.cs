@@ -72,13 +72,13 @@ nameof(session));
         {
             // The stop happens only if the user picks Yes; No closes the prompt and leaves the
             // session running.
-            BlockingUserNotification obj = await BlockingUserNotification.Show(Resource.SynchronizationSessionViewModel_Would_you_like_to_stop_synchronization_, string.Empty, NotificationSeverity.Info, NotificationPriority.High,
+            BlockingUserNotification notification = await BlockingUserNotification.Show(Resource.SynchronizationSessionViewModel_Would_you_like_to_stop_synchronization_, string.Empty, NotificationSeverity.Info, NotificationPriority.High,
                 new NotificationAction[2]
                 {
                     NotificationAction.ForAction(_session.Cancel, Resource.Yes),
                     NotificationAction.NoOp(Resource.No)
                 });
-            await obj;
+            await notification;
         }
     }
 
