@@ -403,8 +403,8 @@ public partial class CollectionSetupViewModel : SubNavigationScreenViewModel<Col
             // return harvest setup to the user. Hide the message without calling CleanViewContext as that is
             // handled by the HarvestEnableMessage flow.
             await Message.TryHide();
-            HarvestEnableMessage m = new(_payload!);
-            await m.Show();
+            HarvestEnableMessage harvestEnableMessage = new(_payload!);
+            await harvestEnableMessage.Show();
         }
         else
         {
