@@ -166,8 +166,8 @@ namespace ELBELIA.ServiceApp
 
 			private void ProcessPacket(object sender, CanDataReceivedEventArgs args)
 			{
-				var sender8 = args.Data.Sender;
-				switch (sender8)
+				var address = args.Data.Sender;
+				switch (address)
 				{
 					case 0x32: // our own packets but this used to throw off detection because it detected us.
 					case 0x33:
@@ -190,26 +190,26 @@ namespace ELBELIA.ServiceApp
 				ModuleViewModel createdModel = null;
 				lock (_sync)
 				{
-				if (!_modules.ContainsKey(sender8))
+				if (!_modules.ContainsKey(address))
 				{
 					// The first packet from a new address triggers a read of object 0x3001
 					// subindex 2, whose answer supplies the patch version.
-					var data = CanData.CreateSdoRequest(false, 0x3001, 2, new byte[0], sender8);
+					var data = CanData.CreateSdoRequest(false, 0x3001, 2, new byte[0], address);
 					_can.Write(data);
 				}
 
-				var d = args.Data;
-				var info = GetOrCreateModuleInfo(sender8);
+				var packet = args.Data;
+				var info = GetOrCreateModuleInfo(address);
 
 				// Bit 0x80 is masked off so requests and responses with the same command compare
 				// alike, for example 0x8B becomes 0x0B.
-				var cmd = (byte) (d.CommandId & 0x7F);
+				var cmd = (byte) (packet.CommandId & 0x7F);
 
 				// serial number, patch version why not.
 				if (cmd == 0x0B) // bootloader has a 0xB response for sdo.
 				{
 					// Bytes equal to 0xFF are dropped as padding before decoding the serial text.
-					var serialStringBytes = d.Data.Where(b => b != 0xFF).ToArray();
+					var serialStringBytes = packet.Data.Where(b => b != 0xFF).ToArray();
                     var serial = Encoding.UTF8.GetString(serialStringBytes, 0, serialStringBytes.Length).Trim('\0').Trim();
 					// A second, different serial from the same address means two modules share it.
 					if (!string.IsNullOrWhiteSpace(info.SerialNumber) && serial != info.SerialNumber)
@@ -225,7 +225,7 @@ namespace ELBELIA.ServiceApp
 					{
 						info.InBootLoader = false; // otherwise it would respond with a 3 command
 						// Byte 0 is not used; bytes 1 and 2 give the major and minor version.
-						info.FirmwareVersion = new Version(d.Data[1], d.Data[2]);
+						info.FirmwareVersion = new Version(packet.Data[1], packet.Data[2]);
 					}
 				}
 				else if (args.Data.PacketType == PacketType.SdoResponse && args.Data.Index == 0x3001 && args.Data.SubIndex == 2 && args.Data.CommandSpecifier == CanOpenSdoCommandSpecifiers.ReadResponse)
@@ -253,7 +253,7 @@ namespace ELBELIA.ServiceApp
 
 				if (createdModel != null)
 				{
-					_logger.Debug(string.Format("Invoking detection callback for {0:X}.", sender8));
+					_logger.Debug(string.Format("Invoking detection callback for {0:X}.", address));
 					_detectionCallback?.Invoke(createdModel);
 				}
 
