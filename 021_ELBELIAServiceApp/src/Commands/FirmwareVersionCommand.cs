@@ -79,10 +79,10 @@ namespace ELBELIA.ServiceApp.Commands
             var result = new DeviceCommandResult(CommandKey);
             Task.Run(() =>
             {
-                var r1 = Send(false, CanCommandType.Normal, new CanData(9, ReceiverNodeId, new byte[0]));
-                if (CommandHandler.Wait(r1) != CommandHandlerWaitResult.Success)
+                var buildResult = Send(false, CanCommandType.Normal, new CanData(9, ReceiverNodeId, new byte[0]));
+                if (CommandHandler.Wait(buildResult) != CommandHandlerWaitResult.Success)
                 {
-                    result.Complete(r1.Exception ?? new Exception("Failed to retrieve legacy build info."), false);
+                    result.Complete(buildResult.Exception ?? new Exception("Failed to retrieve legacy build info."), false);
                     return;
                 }
                 Logger.Debug($"Got legacy build version for ({ReceiverNodeId}): {Version}.");
@@ -91,10 +91,10 @@ namespace ELBELIA.ServiceApp.Commands
                 // loader, is asked for the patch version through SDO 0x3001 subindex 2.
                 if (Version?.Major >= 7 && !InBootLoader)
                 {
-                    var r2 = Send(false, CanCommandType.Normal, CanData.CreateSdoRequest(false, (short)0x3001, 0x02, ReceiverNodeId, null));
-                    if (CommandHandler.Wait(r2) != CommandHandlerWaitResult.Success)
+                    var patchResult = Send(false, CanCommandType.Normal, CanData.CreateSdoRequest(false, (short)0x3001, 0x02, ReceiverNodeId, null));
+                    if (CommandHandler.Wait(patchResult) != CommandHandlerWaitResult.Success)
                     {
-                        result.Complete(r2.Exception ?? new Exception("Failed to retrieve firmware patch version."), false);
+                        result.Complete(patchResult.Exception ?? new Exception("Failed to retrieve firmware patch version."), false);
                         return;
                     }
                 }
