@@ -51,8 +51,8 @@ namespace ELBELIA.ServiceApp.Commands
 			// subscribes again, does not get duplicate progress events.
 			_firmwareCommands.ProgressChanged -= OnProgressChanged;
 			RaiseFirmwareUpdating(new FirmwareUpdatingEventArgs(e.Exception, _lastModuleStatus));
-			_device.Logger.Error((object)e.Exception.Message, (Exception)e.Exception);
-			_device.NotifyErrorOccurred(new ELBELIA.Devices.ErrorEventArgs(e.Exception.Message, (Exception)e.Exception));
+			_device.Logger.Error(e.Exception.Message, e.Exception);
+			_device.NotifyErrorOccurred(new ELBELIA.Devices.ErrorEventArgs(e.Exception.Message, e.Exception));
 			// The device is disabled after a failed update so no further commands are sent to it.
 			if (_device.IsEnabled)
 			{
@@ -76,7 +76,7 @@ namespace ELBELIA.ServiceApp.Commands
 			}
 			catch (InvalidFirmwareException ex)
 			{
-				ParentDevice.Logger.Error((object)("File " + firmwarePath + " contains invalid firmware: " + ex.Message));
+				ParentDevice.Logger.Error("File " + firmwarePath + " contains invalid firmware: " + ex.Message);
 				throw;
 			}
 		}
@@ -93,11 +93,11 @@ namespace ELBELIA.ServiceApp.Commands
 			// The version is queried only if it is missing or has no build number, and the module
 			// is out of the boot loader with an enabled command processor. A failed or timed out
 			// query leaves the version unknown.
-			if ((vcgHardwareModule.FirmwareVersion?.Version == (Version)null ||
+			if ((vcgHardwareModule.FirmwareVersion?.Version == null ||
 			     vcgHardwareModule.FirmwareVersion.Version.Build < 0) &&
 			    !vcgHardwareModule.IsInBootLoader && (vcgHardwareModule.CommandProcessor?.IsEnabled ?? false))
 			{
-				_device.Logger.Info((object)("Fetching firmware version for " + module.ModuleName));
+				_device.Logger.Info("Fetching firmware version for " + module.ModuleName);
 				// Waits up to 5 seconds for the reply.
 				vcgHardwareModule.FirmwareInfo.RetrieveFirmwareVersion(false).Wait(true, 5000);
 			}
@@ -118,7 +118,7 @@ namespace ELBELIA.ServiceApp.Commands
 			string str = MaybeGetFirmwarePath(version);
 			if (str == null)
 			{
-				_device.Logger.Warn((object)string.Format("Failed to find firmware version {0}", (object)version));
+				_device.Logger.Warn(string.Format("Failed to find firmware version {0}", version));
 				throw new FirmwareUpdateException("Temp Text");
 			}
 
@@ -128,7 +128,7 @@ namespace ELBELIA.ServiceApp.Commands
 		/// <inheritdoc />
 		public override void Install(string firmwarePath, IList<IDeviceModule> modules)
 		{
-			Install(firmwarePath, modules, (FirmwareVersion)null);
+			Install(firmwarePath, modules, null);
 		}
 
 		/// <summary>
@@ -191,8 +191,8 @@ namespace ELBELIA.ServiceApp.Commands
 			switch (list.Count)
 			{
 				case 0:
-					_device.Logger.Debug((object)string.Format("Failed to find a path for firmware version {0}",
-						                  (object)version.Version));
+					_device.Logger.Debug(string.Format("Failed to find a path for firmware version {0}",
+						                  version.Version));
 					return null;
 				case 1:
 					return list.First().Value;
@@ -200,9 +200,9 @@ namespace ELBELIA.ServiceApp.Commands
 				// used.
 				default:
 					KeyValuePair<FirmwareVersion, string> keyValuePair = list.Last();
-					_device.Logger.Info((object)string.Format(
+					_device.Logger.Info(string.Format(
 						                    "Found multiple ({0}) firmware versions that satisfied requirement for {1}. Using {2}",
-						                    (object)list.Count, (object)version.Version, (object)keyValuePair.Key.Version));
+						                    list.Count, version.Version, keyValuePair.Key.Version));
 					return keyValuePair.Value;
 			}
 		}
@@ -282,7 +282,7 @@ namespace ELBELIA.ServiceApp.Commands
 
 				_device.Logger.DebugFormatted(
 					string.Format("VFVR:connected module {0:X} firmwareVersion:'{1}'", vcgHardwareModule.Address,
-						(object)vcgHardwareModule.FirmwareVersion?.Version));
+						vcgHardwareModule.FirmwareVersion?.Version));
 			}
 
 			var tupleArray = array1.Select(module =>
@@ -308,7 +308,7 @@ namespace ELBELIA.ServiceApp.Commands
 				{
 					_device.Logger.DebugFormatted(
 						string.Format("VFVR:Failed to communication to address {0:X}. Try retreive legacy version.",
-							(object)tuple.Item1.Address));
+							tuple.Item1.Address));
 				}
 
 				// The legacy retry queries every module in the filtered set, not just the ones
@@ -329,7 +329,7 @@ namespace ELBELIA.ServiceApp.Commands
 					{
 						_device.Logger.DebugFormatted(
 							string.Format("VFVR:Failed to communication via legacy to address {0:X}. ",
-								(object)tuple.Item1.Address));
+								tuple.Item1.Address));
 						// A module that still fails after the legacy query and is in the boot
 						// loader needs an update, not a communication error.
 						if (tuple.Item1.FirmwareInfo.IsInBootLoader)
@@ -342,7 +342,7 @@ namespace ELBELIA.ServiceApp.Commands
 
 					throw new ModuleCommunicationFailedException(
 						string.Format("Temp Text",
-							(object)string.Join(", ", source1.Select((m => m.Item1.DisplayName)))),
+							string.Join(", ", source1.Select((m => m.Item1.DisplayName)))),
 						source1.Select((m => m.Item1)).Cast<DeviceModule>().ToArray());
 				}
 			}
@@ -371,7 +371,7 @@ namespace ELBELIA.ServiceApp.Commands
 				{
 					_device.Logger.Info(
 						(string.Format("VFVR:Resetting module {0:X} because it reported VCG firmware but did not respond to version SDO read.",
-							(object)m.Address)));
+							m.Address)));
 					DeviceCommandResult deviceCommandResult = m.ResetNode.ResetNodeLegacy();
 					deviceCommandResult.Wait(true, 5000);
 					if (deviceCommandResult.CompletedSuccessfully)
@@ -432,7 +432,7 @@ namespace ELBELIA.ServiceApp.Commands
 				throw new FirmwareUpdateRequiredException(this, list1, VersionRequirement.RequiredVersion);
 			}
 
-			_device.Logger.Info((object)"VFVR: All modules compatiable.");
+			_device.Logger.Info("VFVR: All modules compatiable.");
 		}
 	}
 }
