@@ -152,10 +152,10 @@ namespace ELBELIA.PluginManager
         public BundleType GetBundleType()
         {
             var start = DateTime.Now;
-            var v = GetBundleType(_existingFilePath);
+            var bundleType = GetBundleType(_existingFilePath);
             var delta = DateTime.Now - start;
             Core.Logger.DebugFormatted("Time to determine bundletype: {0} ms", delta.TotalMilliseconds);
-            return v;
+            return bundleType;
         }
 
         public static BundleType GetBundleType(string mppFilePath)
@@ -569,9 +569,9 @@ namespace ELBELIA.PluginManager
                             var completed = 0;
                             var pluginZip = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
                             entry.Extract(pluginZip, ExtractExistingFileAction.OverwriteSilently);
-                            var pluginZipOutlook = Path.Combine(pluginZip, "plugin.zip");
+                            var pluginZipPath = Path.Combine(pluginZip, "plugin.zip");
                             var cancelled = false;
-                            using (var pluginZipFile = new ZipFile(pluginZipOutlook))
+                            using (var pluginZipFile = new ZipFile(pluginZipPath))
                             {
                                 var extractionDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
                                 if (Directory.Exists(extractionDir))
@@ -615,7 +615,7 @@ namespace ELBELIA.PluginManager
                             }
                             if (cancelled)
                             {
-                                File.Delete(pluginZipOutlook);
+                                File.Delete(pluginZipPath);
                                 File.Delete(Path.Combine(Alta.Locations.MelbevoPluginManifests, Manifest.PluginId.ToString()));
                                 var e = new RunWorkerCompletedEventArgs(null, null, true);
                                 ReportInstallCompleted(e);
