@@ -185,11 +185,8 @@ namespace ELBELIA.PluginManager.ViewModels
 		/// </summary>
 		private async void CreatePackage()
 		{
-			// libverify holds the parsed minimum Melbevo version and minMelbevoVersion the parsed
-			// plugin version; the names are swapped relative to their contents, as the manifest
-			// assignments show.
-			Version libverify;
-			if (!Version.TryParse(MinumumMelbevoVersion, out libverify))
+			Version minMelbevoVersion;
+			if (!Version.TryParse(MinumumMelbevoVersion, out minMelbevoVersion))
 			{
 				UserNotification.SendError(
 					Resources.InvalidMelbevoVersion,
@@ -197,8 +194,8 @@ namespace ELBELIA.PluginManager.ViewModels
 				return;
 			}
 
-			Version minMelbevoVersion;
-			if (!Version.TryParse(PluginVersion, out minMelbevoVersion))
+			Version pluginVersion;
+			if (!Version.TryParse(PluginVersion, out pluginVersion))
 			{
 				UserNotification.SendError(
 					Resources.InvalidPluginVersion,
@@ -242,8 +239,8 @@ namespace ELBELIA.PluginManager.ViewModels
 			{
 				PluginName = PluginName,
 				DisplayName = DisplayName,
-				MinumumMelbevoVersion = libverify,
-				PluginVersion = minMelbevoVersion,
+				MinumumMelbevoVersion = minMelbevoVersion,
+				PluginVersion = pluginVersion,
 				FullyQualifiedLoaderName = LoaderName,
 				PluginAssemblyName = AssemblyName,
 				FullyQualifiedTypeName = TypeName,
