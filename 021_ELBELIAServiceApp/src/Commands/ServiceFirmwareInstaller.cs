@@ -115,14 +115,14 @@ namespace ELBELIA.ServiceApp.Commands
 		/// <inheritdoc />
 		public override void Install(FirmwareVersion version, IList<IDeviceModule> modules)
 		{
-			string str = MaybeGetFirmwarePath(version);
-			if (str == null)
+			string firmwarePath = MaybeGetFirmwarePath(version);
+			if (firmwarePath == null)
 			{
 				_device.Logger.Warn(string.Format("Failed to find firmware version {0}", version));
 				throw new FirmwareUpdateException("Temp Text");
 			}
 
-			Install(str, modules, version);
+			Install(firmwarePath, modules, version);
 		}
 
 		/// <inheritdoc />
@@ -138,14 +138,14 @@ namespace ELBELIA.ServiceApp.Commands
 		public void Install(string firmwarePath, IList<IDeviceModule> modules, FirmwareVersion minimumRequirement)
 		{
 			VCGFirmware vcgFirmware = VCGFirmware.FromFile(firmwarePath);
-			IEnumerable<VCGHardwareModule> source = modules.OfType<VCGHardwareModule>();
-			List<Tuple<byte, VCGFirmware>> list = new List<Tuple<byte, VCGFirmware>>();
-			foreach (VCGHardwareModule vcgHardwareModule in source)
+			IEnumerable<VCGHardwareModule> hwModules = modules.OfType<VCGHardwareModule>();
+			List<Tuple<byte, VCGFirmware>> firmwareByAddress = new List<Tuple<byte, VCGFirmware>>();
+			foreach (VCGHardwareModule vcgHardwareModule in hwModules)
 			{
-				list.Add(new Tuple<byte, VCGFirmware>(vcgHardwareModule.Address, vcgFirmware));
+				firmwareByAddress.Add(new Tuple<byte, VCGFirmware>(vcgHardwareModule.Address, vcgFirmware));
 			}
 
-			Install(list);
+			Install(firmwareByAddress);
 		}
 
 		private void Install(IList<Tuple<byte, VCGFirmware>> modules)
@@ -166,12 +166,12 @@ namespace ELBELIA.ServiceApp.Commands
 		{
 			// Candidates must be at least the requested version and share its major number, e.g. a
 			// request for 3.2 accepts 3.2 and 3.5 but not 4.0.
-			var list = FirmwareVersions.Where((f => f.Key.Version >= version.Version &&
+			var matchingVersions = FirmwareVersions.Where((f => f.Key.Version >= version.Version &&
 			                                        f.Key.Version.Major == version.Version.Major)).ToList();
 			// Sorts ascending by version. Equal versions with a known build date and release type
 			// are ordered by release type descending, then by build date ascending, so Last()
 			// picks the newest build of the lowest ranked release type.
-			list.Sort((v1, v2) =>
+			matchingVersions.Sort((v1, v2) =>
 			          {
 				          int num = v1.Key.Version.CompareTo(v2.Key.Version);
 				          if (num != 0 || !v1.Key.BuildDateTime.HasValue || !v1.Key.ReleaseType.HasValue ||
@@ -188,22 +188,22 @@ namespace ELBELIA.ServiceApp.Commands
 
 				          return num;
 			          });
-			switch (list.Count)
+			switch (matchingVersions.Count)
 			{
 				case 0:
 					_device.Logger.Debug(string.Format("Failed to find a path for firmware version {0}",
 						                  version.Version));
 					return null;
 				case 1:
-					return list.First().Value;
+					return matchingVersions.First().Value;
 				// With several candidates the last one after sorting, the highest version, is
 				// used.
 				default:
-					KeyValuePair<FirmwareVersion, string> keyValuePair = list.Last();
+					KeyValuePair<FirmwareVersion, string> newest = matchingVersions.Last();
 					_device.Logger.Info(string.Format(
 						                    "Found multiple ({0}) firmware versions that satisfied requirement for {1}. Using {2}",
-						                    list.Count, version.Version, keyValuePair.Key.Version));
-					return keyValuePair.Value;
+						                    matchingVersions.Count, version.Version, newest.Key.Version));
+					return newest.Value;
 			}
 		}
 
@@ -217,18 +217,18 @@ namespace ELBELIA.ServiceApp.Commands
 		{
 			// Progress addresses are mapped to modules through ModulesWithFirmware; an address
 			// reported for a module not in that list is skipped.
-			VCGHardwareModule[] array = ModulesWithFirmware.OfType<VCGHardwareModule>().ToArray();
+			VCGHardwareModule[] modules = ModulesWithFirmware.OfType<VCGHardwareModule>().ToArray();
 			Dictionary<IDeviceModule, FirmwareUpdateStatusChangedEventArgs>
 				firmwareUpdateStatusChangedEventArgsDictionary =
 					new Dictionary<IDeviceModule, FirmwareUpdateStatusChangedEventArgs>();
-			if (array.Length != 0)
+			if (modules.Length != 0)
 			{
 				foreach (KeyValuePair<byte, FirmwareUpdateProgressEventArgs> item in moduleStatus)
 				{
 					FirmwareUpdateStatusChangedEventArgs eventArgs =
 						new FirmwareUpdateStatusChangedEventArgs(
 							100.0 * item.Value.CurrentFrame / item.Value.TotalFrames, item.Value.Status);
-					VCGHardwareModule module = array.FirstOrDefault(m => m.Address == item.Key);
+					VCGHardwareModule module = modules.FirstOrDefault(m => m.Address == item.Key);
 					if (module == null)
 					{
 						continue;
@@ -264,20 +264,20 @@ namespace ELBELIA.ServiceApp.Commands
 		{
 			// When SupportActuatorModules is false, modules whose address high nibble is 0x40 are
 			// dropped from every check in this method.
-			var array = _device.GetHardwareModules().OfType<VCGHardwareModule>().Where(
+			var modules = _device.GetHardwareModules().OfType<VCGHardwareModule>().Where(
 				m => SupportActuatorModules || (m.Address & 240) != 64).ToArray();
 			// Only address groups 0x30 and 0x40 are queried for their version below; other modules
 			// are checked for boot loader state only. Masking with 240 keeps the high nibble, so
 			// address 0x43 falls in group 0x40.
-			VCGHardwareModule[] array1 = array.Where((m => (m.Address & 240) == 48 || (m.Address & 240) == 64)).ToArray();
-			foreach (VCGHardwareModule vcgHardwareModule in array)
+			VCGHardwareModule[] queriedModules = modules.Where((m => (m.Address & 240) == 48 || (m.Address & 240) == 64)).ToArray();
+			foreach (VCGHardwareModule vcgHardwareModule in modules)
 			{
 				// Any module in the boot loader ends validation at once with an update request
 				// that lists all boot loader modules.
 				if (vcgHardwareModule.FirmwareInfo.IsInBootLoader)
 				{
-					List<IDeviceModule> list = array.Where((m => m.IsInBootLoader)).Cast<IDeviceModule>().ToList();
-					throw new FirmwareUpdateRequiredException(this, list, VersionRequirement.RequiredVersion);
+					List<IDeviceModule> inBootLoader = modules.Where((m => m.IsInBootLoader)).Cast<IDeviceModule>().ToList();
+					throw new FirmwareUpdateRequiredException(this, inBootLoader, VersionRequirement.RequiredVersion);
 				}
 
 				_device.Logger.DebugFormatted(
@@ -285,7 +285,7 @@ namespace ELBELIA.ServiceApp.Commands
 						vcgHardwareModule.FirmwareVersion?.Version));
 			}
 
-			var tupleArray = array1.Select(module =>
+			var versionResults = queriedModules.Select(module =>
 			                               {
 				                               // FailSilently is set before each query, so failures
 				                               // show in the result and not as raised errors.
@@ -298,13 +298,13 @@ namespace ELBELIA.ServiceApp.Commands
 			                               }).ToArray();
 			_device.Logger.DebugFormatted("VFVR:Await results requesting firmware version.");
 			// Waits up to 12 seconds in total for all version queries.
-			tupleArray.Select((t => t.Item2)).ToArray().WaitAll(true, 12000);
-			var source1 =
-				tupleArray.Where((r => !r.Item2.CompletedSuccessfully &&
+			versionResults.Select((t => t.Item2)).ToArray().WaitAll(true, 12000);
+			var noVersion =
+				versionResults.Where((r => !r.Item2.CompletedSuccessfully &&
 				                       !modulesToIgnoreIfMissing.Contains(r.Item1)));
-			if (source1.Any())
+			if (noVersion.Any())
 			{
-				foreach (Tuple<VCGHardwareModule, DeviceCommandResult> tuple in source1)
+				foreach (Tuple<VCGHardwareModule, DeviceCommandResult> tuple in noVersion)
 				{
 					_device.Logger.DebugFormatted(
 						string.Format("VFVR:Failed to communication to address {0:X}. Try retreive legacy version.",
@@ -312,20 +312,20 @@ namespace ELBELIA.ServiceApp.Commands
 				}
 
 				// The legacy retry queries every module in the filtered set, not just the ones
-				// that failed, so tupleArray now covers all of them and the final version check
+				// that failed, so versionResults now covers all of them and the final version check
 				// uses the legacy results.
-				tupleArray = array.Select((module =>
+				versionResults = modules.Select((module =>
 				                           {
 					                           module.FirmwareInfo.FailSilently = true;
 					                           return new Tuple<VCGHardwareModule, DeviceCommandResult>(module,
 						                           module.FirmwareInfo.RetrieveFirmwareVersionLegacy());
 				                           })).ToArray();
-				tupleArray.Select((t => t.Item2)).ToArray().WaitAll(true, 12000);
-				source1 = tupleArray.Where((r => !r.Item2.CompletedSuccessfully &&
+				versionResults.Select((t => t.Item2)).ToArray().WaitAll(true, 12000);
+				noVersion = versionResults.Where((r => !r.Item2.CompletedSuccessfully &&
 				                                 !modulesToIgnoreIfMissing.Contains(r.Item1)));
-				if (source1.Any())
+				if (noVersion.Any())
 				{
-					foreach (Tuple<VCGHardwareModule, DeviceCommandResult> tuple in source1)
+					foreach (Tuple<VCGHardwareModule, DeviceCommandResult> tuple in noVersion)
 					{
 						_device.Logger.DebugFormatted(
 							string.Format("VFVR:Failed to communication via legacy to address {0:X}. ",
@@ -334,31 +334,31 @@ namespace ELBELIA.ServiceApp.Commands
 						// loader needs an update, not a communication error.
 						if (tuple.Item1.FirmwareInfo.IsInBootLoader)
 						{
-							List<IDeviceModule> list = array.Where((m => m.IsInBootLoader)).Cast<IDeviceModule>()
+							List<IDeviceModule> inBootLoader = modules.Where((m => m.IsInBootLoader)).Cast<IDeviceModule>()
 							                                .ToList();
-							throw new FirmwareUpdateRequiredException(this, list, VersionRequirement.RequiredVersion);
+							throw new FirmwareUpdateRequiredException(this, inBootLoader, VersionRequirement.RequiredVersion);
 						}
 					}
 
 					throw new ModuleCommunicationFailedException(
 						string.Format("Temp Text",
-							string.Join(", ", source1.Select((m => m.Item1.DisplayName)))),
-						source1.Select((m => m.Item1)).Cast<DeviceModule>().ToArray());
+							string.Join(", ", noVersion.Select((m => m.Item1.DisplayName)))),
+						noVersion.Select((m => m.Item1)).Cast<DeviceModule>().ToArray());
 				}
 			}
 
 			// Modules whose query failed but were listed in modulesToIgnoreIfMissing are skipped
 			// here, because only successful results are compared with the requirement.
-			List<IDeviceModule> list1 = tupleArray
+			List<IDeviceModule> incompatibilities = versionResults
 			                            .Where((r =>
 				                                    r.Item2.CompletedSuccessfully &&
 				                                    !VersionRequirement.IsSatisfiedBy(
 					                                    r.Item1.FirmwareVersion?.Version)))
 			                            .Select((r => r.Item1)).Cast<IDeviceModule>().ToList();
-			if (list1.Any())
+			if (incompatibilities.Any())
 			{
-				var array2 = list1.OfType<VCGHardwareModule>().ToArray();
-				foreach (VCGHardwareModule vcgHardwareModule in array2)
+				var incompatibleModules = incompatibilities.OfType<VCGHardwareModule>().ToArray();
+				foreach (VCGHardwareModule vcgHardwareModule in incompatibleModules)
 				{
 					_device.Logger.WarnFormatted(
 						$"VFVR:incompatibale module {(($"{vcgHardwareModule.ModuleName} Version: '{vcgHardwareModule.FirmwareVersion?.Version}'"))}");
@@ -366,7 +366,7 @@ namespace ELBELIA.ServiceApp.Commands
 
 				// Only legacy modules that report major version 7 get a reset and a second query;
 				// any other incompatible module goes straight into the exception.
-				foreach (VCGHardwareModule m in array2.Where(
+				foreach (VCGHardwareModule m in incompatibleModules.Where(
 					         (m => m.FirmwareInfo.IsLegacyVersion && m.FirmwareVersion?.Version?.Major == 7)))
 				{
 					_device.Logger.Info(
@@ -384,7 +384,7 @@ namespace ELBELIA.ServiceApp.Commands
 						if (!m.IsInBootLoader && m.FirmwareVersion != null &&
 						    VersionRequirement.IsSatisfiedBy(m.FirmwareVersion.Version))
 						{
-							if (!list1.Remove(m))
+							if (!incompatibilities.Remove(m))
 							{
 								_device.Logger.WarnFormatted(
 									$"VFVR:Unable to remove after retrieve module {(($"{m.ModuleName} Version: '{m.FirmwareVersion?.Version}'"))}");
@@ -415,7 +415,7 @@ namespace ELBELIA.ServiceApp.Commands
 							{
 								_device.Logger.InfoFormatted(
 									$"VFVR:Removing from incompatible list module {(($"{m.ModuleName} Version: '{m.FirmwareVersion?.Version}'"))}");
-								if (!list1.Remove(m))
+								if (!incompatibilities.Remove(m))
 								{
 									_device.Logger.WarnFormatted(
 										$"VFVR:Unable to remove module {(($"{m.ModuleName} Version: '{m.FirmwareVersion?.Version}'"))}");
@@ -427,9 +427,9 @@ namespace ELBELIA.ServiceApp.Commands
 			}
 
 			// Any module still incompatible after the reset attempts requires a firmware update.
-			if (list1.Any())
+			if (incompatibilities.Any())
 			{
-				throw new FirmwareUpdateRequiredException(this, list1, VersionRequirement.RequiredVersion);
+				throw new FirmwareUpdateRequiredException(this, incompatibilities, VersionRequirement.RequiredVersion);
 			}
 
 			_device.Logger.Info("VFVR: All modules compatiable.");
