@@ -32,16 +32,16 @@ namespace ELBELIA.ServiceApp.Commands
                 Send(false, CanCommandType.NoReply, resetData);
 
                 // Wait for heartbeat bootup command to resume.
-                var result1 = await _module.VcgCommands.Heartbeat.AwaitNext(NodeState.BootUp, TimeSpan.FromMilliseconds(5000));
-                if (!result1)
+                var bootedUp = await _module.VcgCommands.Heartbeat.AwaitNext(NodeState.BootUp, TimeSpan.FromMilliseconds(5000));
+                if (!bootedUp)
                 {
                     var e = new TimeoutException("Timeout waiting for module to restart after factory reset.");
                     result.Complete(e, false);
                     return;
                 }
 
-                var result2 = await _module.VcgCommands.Heartbeat.AwaitNext(NodeState.PreOperational, TimeSpan.FromMilliseconds(2000));
-                if (!result2)
+                var enteredPreOperational = await _module.VcgCommands.Heartbeat.AwaitNext(NodeState.PreOperational, TimeSpan.FromMilliseconds(2000));
+                if (!enteredPreOperational)
                 {
                     var e = new TimeoutException("Timeout waiting for module to restart after factory reset.");
                     result.Complete(e, false);
