@@ -52,22 +52,22 @@ namespace ELBELIA.ServiceApp.Commands
                 }
 
                 // Reset analog settings first.
-                var result1 = Send(false, CanCommandType.Normal,
+                var resetSettingsResult = Send(false, CanCommandType.Normal,
                     new CanData(113, ReceiverNodeId, new[] { RestoreDefaultAnalogSettingsControl, (byte)Module.Commands.GrainGageType.GrainGageType }));
                 // Byte 1 carries the gauge type. If it was still the default here, the analog
                 // reset would set the module to the default type.
-                if (result1.Wait(true) != CommandHandlerWaitResult.Success)
+                if (resetSettingsResult.Wait(true) != CommandHandlerWaitResult.Success)
                 {
-                    result.Complete(result1.Exception ?? new System.Exception("Reset settings failed."));
+                    result.Complete(resetSettingsResult.Exception ?? new System.Exception("Reset settings failed."));
                     return;
                 }
 
                 // Reset moisture curve second.
-                var result2 = Send(false, CanCommandType.Normal,
+                var resetMoistureResult = Send(false, CanCommandType.Normal,
                     new CanData(113, ReceiverNodeId, new[] { RestoreDefaultMoistureCurveControl }));
-                if (result2.Wait(true) != CommandHandlerWaitResult.Success)
+                if (resetMoistureResult.Wait(true) != CommandHandlerWaitResult.Success)
                 {
-                    result.Complete(result2.Exception ?? new System.Exception("Reset moisture curve failed."));
+                    result.Complete(resetMoistureResult.Exception ?? new System.Exception("Reset moisture curve failed."));
                     return;
                 }
 
