@@ -173,20 +173,20 @@ namespace ELBELIA.ServiceApp.Commands
 			// picks the newest build of the lowest ranked release type.
 			matchingVersions.Sort((v1, v2) =>
 			          {
-				          int num = v1.Key.Version.CompareTo(v2.Key.Version);
-				          if (num != 0 || !v1.Key.BuildDateTime.HasValue || !v1.Key.ReleaseType.HasValue ||
+				          int comparison = v1.Key.Version.CompareTo(v2.Key.Version);
+				          if (comparison != 0 || !v1.Key.BuildDateTime.HasValue || !v1.Key.ReleaseType.HasValue ||
 				              !v2.Key.BuildDateTime.HasValue || !v2.Key.ReleaseType.HasValue)
 				          {
-					          return num;
+					          return comparison;
 				          }
 
-				          num = v2.Key.ReleaseType.Value.CompareTo(v1.Key.ReleaseType.Value);
-				          if (num == 0)
+				          comparison = v2.Key.ReleaseType.Value.CompareTo(v1.Key.ReleaseType.Value);
+				          if (comparison == 0)
 				          {
 					          return v1.Key.BuildDateTime.Value.CompareTo(v2.Key.BuildDateTime.Value);
 				          }
 
-				          return num;
+				          return comparison;
 			          });
 			switch (matchingVersions.Count)
 			{
@@ -400,18 +400,18 @@ namespace ELBELIA.ServiceApp.Commands
 					{
 						_device.Logger.WarnFormatted(
 							"VFVR: Reset Node didn't complete successfully. compairing major and minor version to see if we can continue ");
-						// A null version gives a null nullable, and the HasValue test keeps it
+						// A null version gives a null moduleVersionPart, and the HasValue test keeps it
 						// from matching a required major of 0.
-						int? nullable = m.FirmwareVersion?.Version.Major;
+						int? moduleVersionPart = m.FirmwareVersion?.Version.Major;
 						int major = VersionRequirement.RequiredVersion.Version.Major;
 						// A failed reset is still accepted when major and minor both match the
 						// required version, so a module that differs only in build or revision
 						// does not force an update.
-						if ((nullable.GetValueOrDefault() == major & nullable.HasValue))
+						if ((moduleVersionPart.GetValueOrDefault() == major & moduleVersionPart.HasValue))
 						{
-							nullable = m.FirmwareVersion?.Version.Minor;
+							moduleVersionPart = m.FirmwareVersion?.Version.Minor;
 							int minor = VersionRequirement.RequiredVersion.Version.Minor;
-							if (nullable.GetValueOrDefault() == minor & nullable.HasValue)
+							if (moduleVersionPart.GetValueOrDefault() == minor & moduleVersionPart.HasValue)
 							{
 								_device.Logger.InfoFormatted(
 									$"VFVR:Removing from incompatible list module {(($"{m.ModuleName} Version: '{m.FirmwareVersion?.Version}'"))}");
