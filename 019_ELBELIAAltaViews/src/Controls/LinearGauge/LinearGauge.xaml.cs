@@ -406,16 +406,16 @@ namespace ELBELIA.Alta.Views.Controls.LinearGauge
                     }
                     else
                     {
-                        var maxMarkerMargin1 = progressBarHeight * midLineMarkerRatio - midLineMarkerHeight;
-                        MidLineMarker.Margin = new Thickness(0, 0, 0, maxMarkerMargin1);
+                        var midMarkerMargin = progressBarHeight * midLineMarkerRatio - midLineMarkerHeight;
+                        MidLineMarker.Margin = new Thickness(0, 0, 0, midMarkerMargin);
                         // When the mid and max markers lie closer than the larger half-height,
                         // they would overlap, so only one is shown: the mid marker when max is
                         // higher, otherwise the max marker if it is shown, else the mid marker.
                         // When they are apart, MaxLineMarker
                         // keeps the visibility set above.
-                        if (Math.Abs(maxMarkerMargin1 - maxMarkerMargin) < Math.Max(midLineMarkerHeight, maxMarkerHeight))
+                        if (Math.Abs(midMarkerMargin - maxMarkerMargin) < Math.Max(midLineMarkerHeight, maxMarkerHeight))
                         {
-                            if (maxMarkerMargin > maxMarkerMargin1)
+                            if (maxMarkerMargin > midMarkerMargin)
                             {
                                 MidLineMarker.Visibility = Visibility.Visible;
                                 MaxLineMarker.Visibility = Visibility.Collapsed;
