@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using ELBELIA.Devices;
+using ELBELIA.Devices.VCG;
 using ELBELIA.ServiceApp.Interfaces;
 using ELBELIA.ServiceApp.ViewModel;
 using Microsoft.Win32;
@@ -194,7 +195,7 @@ namespace ELBELIA.ServiceApp
 				{
 					// The first packet from a new address triggers a read of object 0x3001
 					// subindex 2, whose answer supplies the patch version.
-					var data = CanData.CreateSdoRequest(false, 0x3001, 2, new byte[0], address);
+					var data = CanData.CreateSdoRequest(false, VCG.Sdo.FirmwareInfoIndex, 2, new byte[0], address);
 					_can.Write(data);
 				}
 
@@ -228,7 +229,7 @@ namespace ELBELIA.ServiceApp
 						info.FirmwareVersion = new Version(packet.Data[1], packet.Data[2]);
 					}
 				}
-				else if (args.Data.PacketType == PacketType.SdoResponse && args.Data.Index == 0x3001 && args.Data.SubIndex == 2 && args.Data.CommandSpecifier == CanOpenSdoCommandSpecifiers.ReadResponse)
+				else if (args.Data.PacketType == PacketType.SdoResponse && args.Data.Index == VCG.Sdo.FirmwareInfoIndex && args.Data.SubIndex == 2 && args.Data.CommandSpecifier == CanOpenSdoCommandSpecifiers.ReadResponse)
 				{
 					info.InBootLoader = false;
 					info.PatchVersion = args.Data.Data[0];

@@ -13,7 +13,7 @@ namespace ELBELIA.ServiceApp.Commands
     {
         private readonly ModuleInterface _module;
 
-        public FactoryResetCommand(ModuleInterface module) : base(0x5100, 18, module)
+        public FactoryResetCommand(ModuleInterface module) : base(CanSettingsIndex, 18, module)
         {
             _module = module;
             // Sent to the module's address plus 2, the legacy SDO node offset.
@@ -27,7 +27,7 @@ namespace ELBELIA.ServiceApp.Commands
             {
                 // The reset is sent with NoReply because the module restarts instead of answering;
                 // completion comes from its heartbeat.
-                var resetData = CanData.CreateSdoRequest(true, (short)0x5100, (byte)CanSettings.RestoreDefaults, ReceiverNodeId, EndianAwareBitConverter.GetBytes(8743, Endianness.Little));
+                var resetData = CanData.CreateSdoRequest(true, CanSettingsIndex, (byte)CanSettings.RestoreDefaults, ReceiverNodeId, EndianAwareBitConverter.GetBytes(8743, Endianness.Little));
                 Logger.Info("Executing factory reset.");
                 Send(false, CanCommandType.NoReply, resetData);
 

@@ -50,7 +50,7 @@ namespace ELBELIA.ServiceApp.Commands
                 return;
             }
             // Version 4 hardware responds with the device number and version number.
-            if (args.Data.PacketType == PacketType.SdoResponse && args.Data.Index == 0x3001 && args.Data.SubIndex == 02 && args.Data.CommandSpecifier == CanOpenSdoCommandSpecifiers.ReadResponse)
+            if (args.Data.PacketType == PacketType.SdoResponse && args.Data.Index == VCG.Sdo.FirmwareInfoIndex && args.Data.SubIndex == 02 && args.Data.CommandSpecifier == CanOpenSdoCommandSpecifiers.ReadResponse)
             {
                 InBootLoader = false;
                 // The patch number from the SDO reply is added to the major and minor version
@@ -91,7 +91,7 @@ namespace ELBELIA.ServiceApp.Commands
                 // loader, is asked for the patch version through SDO 0x3001 subindex 2.
                 if (Version?.Major >= 7 && !InBootLoader)
                 {
-                    var patchResult = Send(false, CanCommandType.Normal, CanData.CreateSdoRequest(false, (short)0x3001, 0x02, ReceiverNodeId, null));
+                    var patchResult = Send(false, CanCommandType.Normal, CanData.CreateSdoRequest(false, VCG.Sdo.FirmwareInfoIndex, 0x02, ReceiverNodeId, null));
                     if (CommandHandler.Wait(patchResult) != CommandHandlerWaitResult.Success)
                     {
                         result.Complete(patchResult.Exception ?? new Exception("Failed to retrieve firmware patch version."), false);
