@@ -114,9 +114,9 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
 
                         return true;
                     case 3:
-                        var cienterror = GetPacketError(Resource.CommandErrorInvalidControlCode, data, GetType().Name);
-                        Module.Logger.Error(cienterror.Message);
-                        HandleError(cienterror, commandFinalizer);
+                        var invalidControlCodeError = GetPacketError(Resource.CommandErrorInvalidControlCode, data, GetType().Name);
+                        Module.Logger.Error(invalidControlCodeError.Message);
+                        HandleError(invalidControlCodeError, commandFinalizer);
                         return true;
                     default:
                         var defaulterror = GetPacketError(Resource.CommandErrorStatusCodeGreaterThan1, data, GetType().Name);

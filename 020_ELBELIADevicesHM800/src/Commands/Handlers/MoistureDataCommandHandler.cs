@@ -39,19 +39,19 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
             else
                 commandId = (int)DeviceCommands.BUSHEL_DATA;
 
-            var drfe = commandFinalizer.TransformException(commandId, error);
+            var transformedException = commandFinalizer.TransformException(commandId, error);
             // Every reading that a successful reply would set gets the same error, so no property
             // is left waiting on a query that will never answer.
-            Module.NotifyPropertyQueryError(AnalogModule.ProbeTemperaturePropertyName, drfe);
-            Module.NotifyPropertyQueryError(AnalogModule.SupplyVoltagePropertyName, drfe);
-            Module.NotifyPropertyQueryError(AnalogModule.EMVoltagePropertyName, drfe);
-            Module.NotifyPropertyQueryError(AnalogModule.EMFrequencyPropertyName, drfe);
-            Module.NotifyPropertyQueryError(AnalogModule.MoistureVoltagePropertyName, drfe);
-            Module.NotifyPropertyQueryError(AnalogModule.AbsoluteMoistureVoltagePropertyName, drfe);
-            Module.NotifyPropertyQueryError(AnalogModule.MoistureErrorStatusPropertyName, drfe);
-            Module.NotifyPropertyQueryError(AnalogModule.EMTestWeightPropertyName, drfe);
-            Module.NotifyPropertyQueryError(AnalogModule.MoisturePropertyName, drfe);
-            commandFinalizer.Finalize(commandId, drfe);
+            Module.NotifyPropertyQueryError(AnalogModule.ProbeTemperaturePropertyName, transformedException);
+            Module.NotifyPropertyQueryError(AnalogModule.SupplyVoltagePropertyName, transformedException);
+            Module.NotifyPropertyQueryError(AnalogModule.EMVoltagePropertyName, transformedException);
+            Module.NotifyPropertyQueryError(AnalogModule.EMFrequencyPropertyName, transformedException);
+            Module.NotifyPropertyQueryError(AnalogModule.MoistureVoltagePropertyName, transformedException);
+            Module.NotifyPropertyQueryError(AnalogModule.AbsoluteMoistureVoltagePropertyName, transformedException);
+            Module.NotifyPropertyQueryError(AnalogModule.MoistureErrorStatusPropertyName, transformedException);
+            Module.NotifyPropertyQueryError(AnalogModule.EMTestWeightPropertyName, transformedException);
+            Module.NotifyPropertyQueryError(AnalogModule.MoisturePropertyName, transformedException);
+            commandFinalizer.Finalize(commandId, transformedException);
             return true;
         }
 
