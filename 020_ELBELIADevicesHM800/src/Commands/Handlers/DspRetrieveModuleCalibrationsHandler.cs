@@ -3,6 +3,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
     using System;
     using System.Linq;
     using ELBELIA.Devices;
+    using ELBELIA.Devices.HM800.Commands.Executors;
     using ELBELIA.Devices.HM800.Modules;
     using ELBELIA.Devices.Properties;
     using JetBrains.Annotations;
@@ -35,7 +36,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
         {
             // A reply or error that doesn't belong to pending command 200 is left for other
             // handlers by returning false.
-            if (!commandFinalizer.HasCommand(200))
+            if (!commandFinalizer.HasCommand(DspTiltSettingsCommands.RetrieveModuleCalibration))
             {
                 return false;
             }
@@ -43,7 +44,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
             // Cleared so that the next retrieval after a failure may again try one
             // reset-and-retry.
             _resetting = false;
-            var transformed = commandFinalizer.TransformException(200, error);
+            var transformed = commandFinalizer.TransformException(DspTiltSettingsCommands.RetrieveModuleCalibration, error);
 
             // All twelve values come from one command, so one failure marks every one of them as a
             // query error.
@@ -60,7 +61,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
             Module.NotifyPropertyQueryError(nameof(Module.ModuleCZ), transformed);
             Module.NotifyPropertyQueryError(nameof(Module.ModuleDZ), transformed);
 
-            commandFinalizer.Finalize(200, transformed);
+            commandFinalizer.Finalize(DspTiltSettingsCommands.RetrieveModuleCalibration, transformed);
 
             return true;
         }
@@ -70,7 +71,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
         /// </remarks>
         public override bool Parse(bool unsolicited, byte[] data, IModuleCommandFinalizer commandFinalizer)
         {
-            if (!commandFinalizer.HasCommand(200))
+            if (!commandFinalizer.HasCommand(DspTiltSettingsCommands.RetrieveModuleCalibration))
             {
                 return false;
             }
@@ -157,7 +158,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
             // All twelve values are assigned before the command is finalized, so waiting callers
             // see the complete set.
             _resetting = false;
-            commandFinalizer.Finalize(200);
+            commandFinalizer.Finalize(DspTiltSettingsCommands.RetrieveModuleCalibration);
             return true;
         }
     }

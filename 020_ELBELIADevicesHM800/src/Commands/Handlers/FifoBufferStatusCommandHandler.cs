@@ -17,7 +17,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
 		{
 			// Every buffer property is failed with the same transformed error so no property query
 			// stays open.
-			var transformedException = commandFinalizer.TransformException(41, error);
+			var transformedException = commandFinalizer.TransformException((int)CANConverterCommandKey.GetFifoStatus, error);
 
 			Module.NotifyPropertyQueryError("CANTransmitBufferSize", transformedException);
 			Module.NotifyPropertyQueryError("CANTransmitBufferMax", transformedException);
@@ -43,7 +43,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
 			Module.NotifyPropertyQueryError("RS232RecieveBufferMax", transformedException);
 			Module.NotifyPropertyQueryError("RS232RecieveBufferCurrent", transformedException);
 
-			commandFinalizer.Finalize(41, transformedException);
+			commandFinalizer.Finalize((int)CANConverterCommandKey.GetFifoStatus, transformedException);
 			return true;
 		}
 
@@ -83,7 +83,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
 			Module.RS232RecieveBufferMax = EndianAwareBitConverter.ToUInt16(data, 26, Endianness.Big);
 			Module.RS232RecieveBufferCurrent = EndianAwareBitConverter.ToUInt16(data, 28, Endianness.Big);
 
-			commandFinalizer.Finalize(41);
+			commandFinalizer.Finalize((int)CANConverterCommandKey.GetFifoStatus);
 			return true;
 		}
 	}

@@ -16,7 +16,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
         /// </summary>
         public override bool HandleError(Exception error, IModuleCommandFinalizer commandFinalizer)
         {
-            commandFinalizer.Finalize(64);
+            commandFinalizer.Finalize(Diagnostic.GetMode);
             return false;
         }
 
@@ -39,7 +39,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
             Module.Mode = mode;
             // The same byte sets both the current mode and the last mode the device reported.
             Module.ReceivedMode = mode;
-            commandFinalizer.Finalize(64);
+            commandFinalizer.Finalize(Diagnostic.GetMode);
             return true;
         }
     }

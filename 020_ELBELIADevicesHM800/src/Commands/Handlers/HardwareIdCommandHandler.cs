@@ -26,7 +26,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
 			
 			// Here the exception is transformed only when finalizing; the property errors receive
 			// the raw error.
-			commandFinalizer.Finalize(6, commandFinalizer.TransformException(6, error));
+			commandFinalizer.Finalize(CommandKey.RetrieveHardwareId, commandFinalizer.TransformException(CommandKey.RetrieveHardwareId, error));
 			return true;
 		}
 
@@ -46,7 +46,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
 			// Third byte is BOM Revision
 			Module.BOMRevision = data[2];
 
-			commandFinalizer.Finalize(6);
+			commandFinalizer.Finalize(CommandKey.RetrieveHardwareId);
 			return true;
 		}
 	}

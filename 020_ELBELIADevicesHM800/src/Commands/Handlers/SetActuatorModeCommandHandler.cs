@@ -13,7 +13,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
         {
             // Completes command 63 without the error and returns false. Same pattern as the
             // get-mode handler.
-            commandFinalizer.Finalize(63);
+            commandFinalizer.Finalize(Diagnostic.SetMode);
             return false;
         }
 
@@ -31,7 +31,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
                 return false;
             }
 
-            commandFinalizer.Finalize(63);
+            commandFinalizer.Finalize(Diagnostic.SetMode);
             return true;
         }
     }

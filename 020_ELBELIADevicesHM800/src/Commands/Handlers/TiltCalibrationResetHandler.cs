@@ -2,6 +2,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
 {
     using System;
     using ELBELIA.Devices.Properties;
+    using ELBELIA.Devices.HM800.Commands.Executors;
     using ELBELIA.Devices.HM800.Modules;
     /// <summary>
     /// A <see cref="ModuleCommandReplyHandler{DspModule}"/> for resetting the server tilt calibration registers back to defaults.
@@ -15,17 +16,17 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
         public override bool HandleError(Exception error, IModuleCommandFinalizer commandFinalizer)
         {
             // Command 203 is checked before 202. If both are pending, an error goes to 203 first.
-            if (commandFinalizer.HasCommand(203))
+            if (commandFinalizer.HasCommand(DspTiltSettingsCommands.ResetChassisCalibration))
             {
-                commandFinalizer.Finalize(203,
-                                            commandFinalizer.TransformException(203, error));
+                commandFinalizer.Finalize(DspTiltSettingsCommands.ResetChassisCalibration,
+                                            commandFinalizer.TransformException(DspTiltSettingsCommands.ResetChassisCalibration, error));
                 return true;
             }
 
-            if (commandFinalizer.HasCommand(202))
+            if (commandFinalizer.HasCommand(DspTiltSettingsCommands.ResetModuleCalibration))
             {
-                commandFinalizer.Finalize(202,
-                                            commandFinalizer.TransformException(202, error));
+                commandFinalizer.Finalize(DspTiltSettingsCommands.ResetModuleCalibration,
+                                            commandFinalizer.TransformException(DspTiltSettingsCommands.ResetModuleCalibration, error));
                 return true;
             }
 
@@ -36,7 +37,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
         {
             // Parse routes a reply by whichever command is pending, in the same 203-then-202 order
             // as HandleError.
-            if (commandFinalizer.HasCommand(203))
+            if (commandFinalizer.HasCommand(DspTiltSettingsCommands.ResetChassisCalibration))
             {
                 if (!ValidateDataExactLength(data, 1, commandFinalizer))
                 {
@@ -54,13 +55,13 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
                 }
                 else
                 {
-                    commandFinalizer.Finalize(203);
+                    commandFinalizer.Finalize(DspTiltSettingsCommands.ResetChassisCalibration);
                 }
 
                 return true;
             }
 
-            if (commandFinalizer.HasCommand(202))
+            if (commandFinalizer.HasCommand(DspTiltSettingsCommands.ResetModuleCalibration))
             {
                 if (!ValidateDataExactLength(data, 1, commandFinalizer))
                 {
@@ -76,7 +77,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
                 }
                 else
                 {
-                    commandFinalizer.Finalize(202);
+                    commandFinalizer.Finalize(DspTiltSettingsCommands.ResetModuleCalibration);
                 }
 
                 return true;

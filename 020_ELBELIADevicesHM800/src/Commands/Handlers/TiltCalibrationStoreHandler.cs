@@ -2,6 +2,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
 {
     using System;
     using ELBELIA.Devices.Properties;
+    using ELBELIA.Devices.HM800.Commands.Executors;
     using ELBELIA.Devices.HM800.Modules;
 
     /// <summary>
@@ -17,9 +18,9 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
         {
             // Command 204 covers the plot and test weights, and 205 covers the twelve module
             // calibration values. Only the first pending one receives the error.
-            if(commandFinalizer.HasCommand(204))
+            if(commandFinalizer.HasCommand(DspTiltSettingsCommands.StoreChassisCalibration))
             {
-                var transformed = commandFinalizer.TransformException(204, error);
+                var transformed = commandFinalizer.TransformException(DspTiltSettingsCommands.StoreChassisCalibration, error);
 
                 // Each affected property is marked with a setting error before the command is
                 // finalized, so listeners see the failure before waiting callers resume.
@@ -32,13 +33,13 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
                 Module.NotifyPropertySettingError(nameof(Module.TestWeightC));
                 Module.NotifyPropertySettingError(nameof(Module.TestWeightD));
 
-                commandFinalizer.Finalize(204, transformed);
+                commandFinalizer.Finalize(DspTiltSettingsCommands.StoreChassisCalibration, transformed);
                 return true;
             }
 
-            if (commandFinalizer.HasCommand(205))
+            if (commandFinalizer.HasCommand(DspTiltSettingsCommands.StoreModuleCalibration))
             {
-                var transformed = commandFinalizer.TransformException(205, error);
+                var transformed = commandFinalizer.TransformException(DspTiltSettingsCommands.StoreModuleCalibration, error);
 
                 Module.NotifyPropertySettingError(nameof(Module.ModuleAX));
                 Module.NotifyPropertySettingError(nameof(Module.ModuleAY));
@@ -53,7 +54,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
                 Module.NotifyPropertySettingError(nameof(Module.ModuleCZ));
                 Module.NotifyPropertySettingError(nameof(Module.ModuleDZ));
 
-                commandFinalizer.Finalize(205, transformed);
+                commandFinalizer.Finalize(DspTiltSettingsCommands.StoreModuleCalibration, transformed);
                 return true;
             }
 
@@ -62,7 +63,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
 
         public override bool Parse(bool unsolicited, byte[] data, IModuleCommandFinalizer commandFinalizer)
         {
-            if (commandFinalizer.HasCommand(204))
+            if (commandFinalizer.HasCommand(DspTiltSettingsCommands.StoreChassisCalibration))
             {
                 // Only the status byte is needed. Any extra bytes are ignored.
                 if (!ValidateDataMinimumLength(data, 1, commandFinalizer))
@@ -91,13 +92,13 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
                     Module.NotifyPropertySettingSaved(nameof(Module.TestWeightC));
                     Module.NotifyPropertySettingSaved(nameof(Module.TestWeightD));
 
-                    commandFinalizer.Finalize(204);
+                    commandFinalizer.Finalize(DspTiltSettingsCommands.StoreChassisCalibration);
                 }
 
                 return true;
             }
 
-            if (commandFinalizer.HasCommand(205))
+            if (commandFinalizer.HasCommand(DspTiltSettingsCommands.StoreModuleCalibration))
             {
                 if (!ValidateDataMinimumLength(data, 1, commandFinalizer))
                 {
@@ -128,7 +129,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
                     Module.NotifyPropertySettingSaved(nameof(Module.ModuleCZ));
                     Module.NotifyPropertySettingSaved(nameof(Module.ModuleDZ));
 
-                    commandFinalizer.Finalize(205);
+                    commandFinalizer.Finalize(DspTiltSettingsCommands.StoreModuleCalibration);
                 }
 
                 return true;
