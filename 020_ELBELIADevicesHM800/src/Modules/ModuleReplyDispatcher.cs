@@ -322,11 +322,11 @@ namespace ELBELIA.Devices.HM800.Modules {
 
                     var commandId = data[1];
 
-                    var ix = new HM800Exception(
+                    var invalidCommandException = new HM800Exception(
                         "The command was not supported or unable to be processed by the receiving module.");
                     // A rejected command is failed back to its executor and is not treated as
                     // fatal, since ex stays null.
-                    _commandProviderLookup[moduleAddress].HandleError(commandId, ix);
+                    _commandProviderLookup[moduleAddress].HandleError(commandId, invalidCommandException);
                     break;
 
                 case ModuleErrorCodes.Overflow:

@@ -311,17 +311,17 @@ namespace ELBELIA.Devices.HM800.Commands.Executors {
                     // includes this id, not just those listed under it. The first one that accepts
                     // the error ends the parse as handled, returning true.
                     foreach (var commandhandlers in _parsers.Values) {
-                        foreach (var ooohandler in commandhandlers.OfType<IModuleCommandKeyReplyHandler>()) {
-                            foreach (var id in ooohandler.CommandIds) {
+                        foreach (var keyHandler in commandhandlers.OfType<IModuleCommandKeyReplyHandler>()) {
+                            foreach (var id in keyHandler.CommandIds) {
                                 if (id == command) {
-                                    if (ooohandler.HandleError(notParsedError, this)) {
+                                    if (keyHandler.HandleError(notParsedError, this)) {
                                         Logger.WarnFormatted(
                                             "Found the intended command handler based on commandId lookup but processed command as an error. SOMETHING IS WRONG ON THE DEV SIDE");
                                         return true;
                                     }
 
                                     Logger.WarnFormatted("Handler {0}:{1} exists but failed to handle ID {2:X2}",
-                                                         ooohandler, ooohandler.CommandKey, id);
+                                                         keyHandler, keyHandler.CommandKey, id);
                                 }
                             }
                         }
