@@ -102,8 +102,7 @@ namespace ELBELIA.Devices.HM800.CAN.IO.Emulator.ISO11783Legacy
 			// Evaluated before the DataBytes check, so Delay changes even when no reply is sent.
 			if (VariableDelay != null)
 			{
-				var l = Convert.ToInt32(VariableDelay.GetParameterValue(emulator, request));
-				Delay = l;
+				Delay = Convert.ToInt32(VariableDelay.GetParameterValue(emulator, request));
 			}
 
 			if (DataBytes != null)
