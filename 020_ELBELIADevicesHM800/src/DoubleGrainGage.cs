@@ -1032,7 +1032,7 @@ namespace ELBELIA.Devices.HM800
         var moduleAddresses = LeftGrainGage.Dispatcher.ModuleAddresses.Union(RightGrainGage.Dispatcher.ModuleAddresses).ToArray();
         // A provider that is an ICanCommunication is enabled without an address list; any other
         // provider is given the union of both sides' module addresses.
-        var service = (object)_messageProvider as ICanCommunication;
+        var service = _messageProvider as ICanCommunication;
         if (service != null)
           service.Enable();
         else

@@ -222,8 +222,8 @@ namespace ELBELIA.Devices.HM800.Modules
             // update.
             if (waitResult != ELBELIA.Devices.Commands.CommandHandlerWaitResult.Success || !base.VersionRequirement.IsSatisfiedBy(_h2Device.DspModule.M2FirmwareVersion))
             {
-                ((IDevice)_h2Device).Logger.WarnFormatted("Failed to validate M2 firmware version: {0}", (object)waitResult);
-                throw new M2FirmwareUpdateRequiredException(this, (System.Collections.Generic.IList<IDeviceModule>) new System.Collections.Generic.List<IDeviceModule>()
+                ((IDevice)_h2Device).Logger.WarnFormatted("Failed to validate M2 firmware version: {0}", waitResult);
+                throw new M2FirmwareUpdateRequiredException(this, new System.Collections.Generic.List<IDeviceModule>()
                 {
                   _h2Device.DspModule
                 }, base.VersionRequirement.RequiredVersion);

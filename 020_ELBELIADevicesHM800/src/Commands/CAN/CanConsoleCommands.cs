@@ -160,7 +160,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
             //Control byte 0 = brightness %
             //Control byte 1 = on or off (0 and 1 respectivley)
             //Control byte 2 = color red or green (0 and 1 respectivley)
-            var controls = new[] { (byte)brightness, (byte)(int)state, (byte)(int)color };
+            var controls = new[] { (byte)brightness, (byte)state, (byte)color };
             const ushort timeout = 1250;
 
             return Execute(SetStopGoLightCommand, controls, timeout, CanCommandType.Standard);
