@@ -46,7 +46,7 @@ namespace ELBELIA.Devices.HM800.Modules
 
         private void WhenCommandFails(object sender, CommandFailedEventArgs<int> e)
         {
-            if (e.CommandKey == (int)DeviceCommandId.CalInit)
+            if (e.CommandKey == DeviceCommandId.CalInit)
             {
                 // A failed CalInit leaves no step pending, so the caller can start over.
                 _currentStep = null;
@@ -55,7 +55,7 @@ namespace ELBELIA.Devices.HM800.Modules
         
         private void WhenCommandCompletes(object sender, CommandEventArgs<int> e)
         {
-            if (e.CommandKey == (int)DeviceCommandId.CalInit)
+            if (e.CommandKey == DeviceCommandId.CalInit)
             {
                 _currentStep = null;
             }
@@ -83,7 +83,7 @@ namespace ELBELIA.Devices.HM800.Modules
                         Exception exception = GetInvalidStepException();
                         // The refusal comes back as an already completed result keyed as CalInit,
                         // so the executor is never called.
-                        DeviceCommandResult result = new DeviceCommandResult((int)DeviceCommandId.CalInit);
+                        DeviceCommandResult result = new DeviceCommandResult(DeviceCommandId.CalInit);
                         result.Complete(exception, true);
 
                         return result;
@@ -106,7 +106,7 @@ namespace ELBELIA.Devices.HM800.Modules
                     if (_currentStep.Value != TestWeightCalibrationStep.AccelerometerFinish)
                     {
                         Exception exception = GetInvalidStepException();
-                        DeviceCommandResult result = new DeviceCommandResult((int)DeviceCommandId.CalInit);
+                        DeviceCommandResult result = new DeviceCommandResult(DeviceCommandId.CalInit);
                         result.Complete(exception, true);
 
                         return result;
@@ -127,7 +127,7 @@ namespace ELBELIA.Devices.HM800.Modules
                 if (_currentStep.HasValue && _currentStep.Value != TestWeightCalibrationStep.EmptyCupCalibrate)
                 {
                     Exception exception = GetInvalidStepException();
-                    DeviceCommandResult result = new DeviceCommandResult((int)DeviceCommandId.CalInit);
+                    DeviceCommandResult result = new DeviceCommandResult(DeviceCommandId.CalInit);
                     result.Complete(exception, true);
 
                     return result;
@@ -147,7 +147,7 @@ namespace ELBELIA.Devices.HM800.Modules
                     if (_currentStep.Value != TestWeightCalibrationStep.WeightedCupCalibrate)
                     {
                         Exception exception = GetInvalidStepException();
-                        DeviceCommandResult result = new DeviceCommandResult((int)DeviceCommandId.CalInit);
+                        DeviceCommandResult result = new DeviceCommandResult(DeviceCommandId.CalInit);
                         result.Complete(exception, true);
 
                         return result;
@@ -166,7 +166,7 @@ namespace ELBELIA.Devices.HM800.Modules
         /// </summary>
         public bool ProcessError(int cmdId, Exception exception)
         {
-            if ((cmdId == (int) (DeviceCommandId.CalEmptyWeight)) || (cmdId == (int)(DeviceCommandId.CalWeightedCup)))
+            if ((cmdId == DeviceCommandId.CalEmptyWeight) || (cmdId == DeviceCommandId.CalWeightedCup))
             {
                 _currentStep = null;
                 return true;
@@ -183,7 +183,7 @@ namespace ELBELIA.Devices.HM800.Modules
                     if (_currentStep.Value != TestWeightCalibrationStep.WeightFinish)
                     {
                         Exception exception = GetInvalidStepException();
-                        DeviceCommandResult result = new DeviceCommandResult((int)DeviceCommandId.CalInit);
+                        DeviceCommandResult result = new DeviceCommandResult(DeviceCommandId.CalInit);
                         result.Complete(exception, true);
 
                         return result;
