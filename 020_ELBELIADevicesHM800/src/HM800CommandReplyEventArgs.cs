@@ -65,7 +65,7 @@ namespace ELBELIA.Devices.HM800
 		/// </summary>
 		public short CommandId
 		{
-			get { return (short) CanData.GetUniversalCommandId(); }
+			get { return CanData.GetUniversalCommandId(); }
 		}
 
 		public CanData CanData

@@ -307,7 +307,7 @@ namespace ELBELIA.Devices.HM800
 					_lastCommandFailure = DateTime.Now;
 					var module = sender as HM800Module;
 					var message = module != null
-						? string.Format(Resources.HM800Device_WhenModuleCommandFails_A_command_failed_to_the__0___See_error_log_for_more_details, ((HM800Module) module).DisplayName)
+						? string.Format(Resources.HM800Device_WhenModuleCommandFails_A_command_failed_to_the__0___See_error_log_for_more_details, module.DisplayName)
 						: e.Message;
 					// This reads the informational version attribute, and First throws if the
 					// assembly does not carry one.

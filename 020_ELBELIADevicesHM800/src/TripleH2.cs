@@ -377,7 +377,7 @@ namespace ELBELIA.Devices.HM800
             object[] attributes = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(AssemblyInformationalVersionAttribute), false);
 
             // First() throws if the assembly has no informational version attribute.
-            var latestVersion = (AssemblyInformationalVersionAttribute)(((AssemblyInformationalVersionAttribute[])attributes).First());
+            var latestVersion = ((AssemblyInformationalVersionAttribute[])attributes).First();
 
             _version = latestVersion.InformationalVersion;
 

@@ -31,7 +31,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
             IControlTranslator controller = ControlTranslator.Create(data => data[0], data => data[0]);
             // The translator is registered once per instance, keyed on this module's address, so
             // every ControlActuator reply from this module goes through it.
-            Can.AddControlTranslator(new CanCommandKey(CanAddress, (byte)CanCommandIds.ActuatorSet), controller);
+            Can.AddControlTranslator(new CanCommandKey(CanAddress, CanCommandIds.ActuatorSet), controller);
         }
 
         public CommandExecutionState CloseActuator(int actuatorNumber, ActuatorType actuatorType, int transitionTime, bool useLimitSwitch)
@@ -55,12 +55,12 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
         {
             // The first data byte selects set or get within ActuatorSetControl. Setting the mode
             // appends the mode as a second byte.
-            return Execute(() => Can.SendCommand(CanAddress, (byte)CanCommandIds.ActuatorSetControl, new[] { (byte)CanCommandIds.ActuatorSetControlParameters.SetMode, (byte)mode }));
+            return Execute(() => Can.SendCommand(CanAddress, CanCommandIds.ActuatorSetControl, new[] { (byte)CanCommandIds.ActuatorSetControlParameters.SetMode, (byte)mode }));
         }
 
         public CommandExecutionState GetMode()
         {
-            return Execute(() => Can.SendCommand(CanAddress, (byte)CanCommandIds.ActuatorSetControl, new byte[] { (byte)CanCommandIds.ActuatorSetControlParameters.GetMode }));
+            return Execute(() => Can.SendCommand(CanAddress, CanCommandIds.ActuatorSetControl, new byte[] { (byte)CanCommandIds.ActuatorSetControlParameters.GetMode }));
         }
 
         public CommandExecutionState RetrieveSettings()
@@ -159,7 +159,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
             // The wait is never shorter than the default timeout and grows with long transitions,
             // so the reply is not given up on while the actuator is still moving.
             var timeout = Math.Max(DeviceDefines.DefaultDeviceTimeout, transitionTime + DeviceDefines.TransitionTimeExtension);
-            return Execute(() => Can.SendCommand(CanAddress, (byte)CanCommandIds.ActuatorSet, data, timeout));
+            return Execute(() => Can.SendCommand(CanAddress, CanCommandIds.ActuatorSet, data, timeout));
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
         {
             // This sends the same EnableDfu command as SignalFirmwareReadiness, but with the
             // EnableBootloader sub-parameter and the default timeout.
-            return Execute((byte)CanCommandIds.EnableDfu, new byte[] { (byte)CanCommandIds.EnableDfuParameters.EnableBootloader }, DeviceDefines.DefaultDeviceTimeout, CanCommandType.Default);
+            return Execute(CanCommandIds.EnableDfu, new byte[] { (byte)CanCommandIds.EnableDfuParameters.EnableBootloader }, DeviceDefines.DefaultDeviceTimeout, CanCommandType.Default);
         }
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
         /// <returns>Build number of the firmware.</returns>
         public CommandExecutionState GetBuildNumber()
         {
-            return Execute((byte)CanCommandIds.GetFirmwareBuildNumber);
+            return Execute(CanCommandIds.GetFirmwareBuildNumber);
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
         /// <returns>Time of the firmware build.</returns>
         public CommandExecutionState GetBuildTime()
         {
-            return Execute((byte)CanCommandIds.GetFirmwareBuildTime);
+            return Execute(CanCommandIds.GetFirmwareBuildTime);
         }
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
         /// </summary>
         public CommandExecutionState GetCanStatus()
         {
-            return Execute((byte)CanCommandIds.GetCanStatus);
+            return Execute(CanCommandIds.GetCanStatus);
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
         /// </summary>
         public CommandExecutionState GetHardwareId()
         {
-            return Execute((byte)CanCommandIds.GetHardwareId);
+            return Execute(CanCommandIds.GetHardwareId);
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
         /// <returns>Serial number of the module.</returns>
         public CommandExecutionState GetSerialNumber()
         {
-            return Execute((byte)CanCommandIds.GetSerialNumber);
+            return Execute(CanCommandIds.GetSerialNumber);
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
         public CommandExecutionState ResetHard()
         {
             // Resets use the Reset command type, unlike the plain queries here that use Default.
-            return Execute((byte)CanCommandIds.ResetHard, DeviceDefines.DefaultDeviceTimeout, CanCommandType.Reset);
+            return Execute(CanCommandIds.ResetHard, DeviceDefines.DefaultDeviceTimeout, CanCommandType.Reset);
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
         /// </summary>
         public CommandExecutionState ResetSoft()
         {
-            return Execute((byte)CanCommandIds.ResetSoft, DeviceDefines.DefaultDeviceTimeout, CanCommandType.Reset);
+            return Execute(CanCommandIds.ResetSoft, DeviceDefines.DefaultDeviceTimeout, CanCommandType.Reset);
         }
 
         /// <summary>
@@ -99,7 +99,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
         {
             // A timeout of -1 is passed so that a frame is not bounded by the default timeout.
             // Firmware frames also use the Reset command type.
-            return Execute((byte)CanCommandIds.HandleFirmwareFrame, frame, -1, CanCommandType.Reset);
+            return Execute(CanCommandIds.HandleFirmwareFrame, frame, -1, CanCommandType.Reset);
         }
 
         /// <summary>
@@ -119,9 +119,9 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
                 // are dropped.
                 Encoding.ASCII.GetBytes(serialNumber, 0, 8, data, 0);
             }
-            data[8] = (byte)nodeId;
+            data[8] = nodeId;
 
-            return Execute((byte)CanCommandIds.SetNodeId, data);
+            return Execute(CanCommandIds.SetNodeId, data);
         }
 
         /// <summary>
@@ -131,7 +131,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
         {
             // This also uses a -1 timeout and the Reset type, like the firmware frames that follow
             // it.
-            return Execute((byte)CanCommandIds.EnableDfu, new byte[] { (byte)CanCommandIds.EnableDfuParameters.IndicateFirmwareReadiness }, -1, CanCommandType.Reset);
+            return Execute(CanCommandIds.EnableDfu, new byte[] { (byte)CanCommandIds.EnableDfuParameters.IndicateFirmwareReadiness }, -1, CanCommandType.Reset);
         }
     }
 }
