@@ -54,7 +54,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
 
         protected virtual  ELBELIA.Devices.HM800.Modules.DspModule GetDspAnalogModule()
         {
-            return BuildDspModule(0x30, 1, Logger);
+            return BuildDspModule(HM800ModuleAddresses.DspAnalog, 1, Logger);
         }
 
         protected override AnalogModule GetAnalogModule()

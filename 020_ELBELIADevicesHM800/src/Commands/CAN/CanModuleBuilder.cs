@@ -49,7 +49,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
         {
             // Actuator modules start at bus address 64, so actuator 1 is at 64 and actuator 2 at
             // 65.
-            return GetActuatorModule(64, number);
+            return GetActuatorModule(HM800ModuleAddresses.Actuator1, number);
         }
 
         protected internal virtual ActuatorModule GetActuatorModule(int baseModuleAddress, int number, string namePrefix = "{0}")
@@ -85,7 +85,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
         {
             // The default analog module is at address 48, which matches the translator key
             // registered in CANAnalogCommands.
-            return GetAnalogModule(48, 1, Logger);
+            return GetAnalogModule(HM800ModuleAddresses.Analog, 1, Logger);
         }
 
         protected internal virtual BDSModule GetBDSModule(int baseModuleAddress, int number, IDeviceLogger logger, string namePrefix = "{0}")
@@ -103,13 +103,13 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
         {
             // The default BDS module is at address 80, which matches the translator key registered
             // in CANBDSCommands.
-            return GetBDSModule(80, 1, Logger);
+            return GetBDSModule(HM800ModuleAddresses.BDSHybrid, 1, Logger);
         }
 
         protected override CANConverterModule GetCANConverterModule()
         {
             // The converter is fixed at address 16 and its commands take no address.
-            var commandExecutor = new CANConverterCommandExecutor(new CanConverterCommands(CanCommunication, Logger), 16, Resource.CanConverterModuleName, Logger);
+            var commandExecutor = new CANConverterCommandExecutor(new CanConverterCommands(CanCommunication, Logger), HM800ModuleAddresses.CanConverter, Resource.CanConverterModuleName, Logger);
             return new CANConverterModule(commandExecutor, Logger);
         }
 
@@ -125,7 +125,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
         protected override ConsoleModule GetConsoleModule()
         {
             // The default console is at address 32.
-            return GetConsoleModule(32, 1, Logger);
+            return GetConsoleModule(HM800ModuleAddresses.Console, 1, Logger);
         }
 
         #endregion Get Module Methods
