@@ -18,7 +18,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
         {
             // Replies to SettingsCommand from address 48 are keyed by their first data byte in
             // both directions, so each calibration control value maps to its own reply.
-            this.AddControlTranslator(new CanCommandKey(48, SettingsCommand), new DelegateControlTranslator(data => data[0], data => data[0]));
+            this.AddControlTranslator(new CanCommandKey(HM800ModuleAddresses.Analog, SettingsCommand), new DelegateControlTranslator(data => data[0], data => data[0]));
         }
 
         #region Constants

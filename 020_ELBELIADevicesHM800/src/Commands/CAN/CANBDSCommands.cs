@@ -15,7 +15,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
         {
             // Replies to SettingsCommand from address 80 are keyed by their first data byte, which
             // matches the control value that was sent.
-            AddControlTranslator(new CanCommandKey(80, SettingsCommand), new DelegateControlTranslator(data => data[0], data => data[0]));
+            AddControlTranslator(new CanCommandKey(Modules.HM800ModuleAddresses.BDSHybrid, SettingsCommand), new DelegateControlTranslator(data => data[0], data => data[0]));
         }
 
         #region Constants
