@@ -71,12 +71,12 @@ namespace ELBELIA.Devices.HM800.Modules
 
             RegisterProperties();
             // The mode get and set handlers share reply code 0x76.
-            CommandExecutor.RegisterReplyHandler(0x7f, new ActuatorModuleActuateCommandHandler(this));
-            CommandExecutor.RegisterReplyHandler(0x7c, new LimitSwitchCommandHandler(this));
-            CommandExecutor.RegisterReplyHandler(0x76, new GetActuatorModeCommandHandler(this));
-            CommandExecutor.RegisterReplyHandler(0x76, new SetActuatorModeCommandHandler(this));
-            CommandExecutor.RegisterReplyHandler(120, new ActuatorRetrieveSettingsCommandHandler(this));
-            CommandExecutor.RegisterReplyHandler(0x77, new ActuatorStoreSettingsCommandHandler(this));
+            CommandExecutor.RegisterReplyHandler(Commands.ActuatorCommandIds.ControlActuator, new ActuatorModuleActuateCommandHandler(this));
+            CommandExecutor.RegisterReplyHandler(Commands.ActuatorCommandIds.TrippedLimitSwitch, new LimitSwitchCommandHandler(this));
+            CommandExecutor.RegisterReplyHandler(Commands.ActuatorCommandIds.ControlCmdId, new GetActuatorModeCommandHandler(this));
+            CommandExecutor.RegisterReplyHandler(Commands.ActuatorCommandIds.ControlCmdId, new SetActuatorModeCommandHandler(this));
+            CommandExecutor.RegisterReplyHandler(Commands.ActuatorCommandIds.RetrieveSettings, new ActuatorRetrieveSettingsCommandHandler(this));
+            CommandExecutor.RegisterReplyHandler(Commands.ActuatorCommandIds.StoreSettings, new ActuatorStoreSettingsCommandHandler(this));
 
             if (registerModeRefresh)
             {

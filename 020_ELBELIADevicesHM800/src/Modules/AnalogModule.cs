@@ -389,44 +389,44 @@ namespace ELBELIA.Devices.HM800.Modules
 
             // Register Command Reply Handlers
             CommandExecutor.RegisterReplyHandler(
-                115,
+                Commands.AnalogCommandIds.Calibrate,
                 new AnalogCalibrationCommandHandler(WeightCalibrator));
             CommandExecutor.RegisterReplyHandler(
-                123,
+                Commands.AnalogCommandIds.GetMoistureData,
                 new MoistureDataCommandHandler(this));
             CommandExecutor.RegisterReplyHandler(
-                122,
+                Commands.AnalogCommandIds.GetWeightData,
                 new WeightDataCommandHandler(this));
             CommandExecutor.RegisterReplyHandler(
-                120,
+                Commands.AnalogCommandIds.RetrieveSettings,
                 new AnalogRetrieveSettingsHandler(this));
             CommandExecutor.RegisterReplyHandler(
-                121,
+                Commands.AnalogCommandIds.StoreSettings,
                 new AnalogStoreSettingsHandler(this));
             CommandExecutor.RegisterReplyHandler(
-                119,
+                Commands.AnalogCommandIds.StoreMoistureCurve,
                 new StoreMoistureCurveCommandHandler(this));
             CommandExecutor.RegisterReplyHandler(
-                113,
+                Commands.AnalogCommandIds.RestoreDefaults,
                 new AnalogResetCommandHandler(this));
             CommandExecutor.RegisterReplyHandler(
-                117,
+                Commands.AnalogCommandIds.PerformTare,
                 new AnalogTareCommandHandler(this));
             CommandExecutor.RegisterReplyHandler(
-                118,
+                Commands.AnalogCommandIds.RetrieveMoistureCurve,
                 new RetrieveMoistureCurveCommandHandler(this));
             CommandExecutor.RegisterReplyHandler(
-                126,
+                Commands.AnalogCommandIds.GetAnalogReading,
                 new AnalogReadingsCommandHandler(this));
             // Replies 125 and 124 share the same handler type and differ only in the value passed
             // to it.
             CommandExecutor.RegisterReplyHandler(
-                        125,
+                        Commands.AnalogCommandIds.GetLevelReadings,
                         new LevelReadingsCommandHandler(
                             this,
                             17));
             CommandExecutor.RegisterReplyHandler(
-                        124,
+                        Commands.AnalogCommandIds.SetLevelThreshold,
                         new LevelReadingsCommandHandler(
                             this,
                             13));

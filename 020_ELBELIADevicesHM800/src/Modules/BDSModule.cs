@@ -193,28 +193,28 @@ namespace ELBELIA.Devices.HM800.Modules {
 
             // Register module-specific reply handlers.
             CommandExecutor.RegisterReplyHandler(
-                115, new BDSCalibrationCommandHandler(WeightCalibrator));
+                Commands.BDSCommandIds.Calibrate, new BDSCalibrationCommandHandler(WeightCalibrator));
 
             // Reply codes 106, 118 and 120 all route to BDSSettingsCommandHandler, each with a
             // different first argument (26, 29 and 28). Each settings reply code must stay paired
             // with its own value.
             CommandExecutor.RegisterReplyHandler(
-                126, new BDSDataRequestCommandHandler(this));
+                Commands.BDSCommandIds.DataRequest, new BDSDataRequestCommandHandler(this));
 
             CommandExecutor.RegisterReplyHandler(
-                125, new BDSCheckTareCommandHandler(this));
+                Commands.BDSCommandIds.CheckTare, new BDSCheckTareCommandHandler(this));
 
             CommandExecutor.RegisterReplyHandler(
-                110, new BDSTareLoadCellCommandHandler(this));
+                Commands.BDSCommandIds.TareLoadCell, new BDSTareLoadCellCommandHandler(this));
 
             CommandExecutor.RegisterReplyHandler(
-                106, new BDSSettingsCommandHandler(26, this));
+                Commands.BDSCommandIds.ResetSetup, new BDSSettingsCommandHandler(26, this));
 
             CommandExecutor.RegisterReplyHandler(
-                118, new BDSSettingsCommandHandler(29, this));
+                Commands.BDSCommandIds.PutSetup, new BDSSettingsCommandHandler(29, this));
 
             CommandExecutor.RegisterReplyHandler(
-                120, new BDSSettingsCommandHandler(28, this));
+                Commands.BDSCommandIds.GetSetup, new BDSSettingsCommandHandler(28, this));
 
             // Each actuator reply code maps to exactly one actuator and one direction: 113 opens
             // the cup, 112 closes the cup, 102 opens the wiper and 104 closes the wiper. Swapping

@@ -77,11 +77,11 @@ namespace ELBELIA.Devices.HM800.Modules
          RegisterProperties();
 
          // register the reply handlers
-         CommandExecutor.RegisterReplyHandler(127, new FifoBufferStatusCommandHandler(this));
+         CommandExecutor.RegisterReplyHandler(Commands.CANConverterCommandIds.GetFifoStatus, new FifoBufferStatusCommandHandler(this));
          // Reply 126 goes to a generic handler, while reply 127 carries the buffer status that
          // feeds the properties below. Registering the same reply number again would replace or
          // conflict with these routes.
-         CommandExecutor.RegisterReplyHandler(126, new SimpleCommandHandler(40, this));
+         CommandExecutor.RegisterReplyHandler(Commands.CANConverterCommandIds.ResetFifo, new SimpleCommandHandler(40, this));
       }
       #endregion
 

@@ -230,15 +230,15 @@ namespace ELBELIA.Devices.HM800.Modules
 
             // Settings. Both send and retrieve.
             CommandExecutor.RegisterReplyHandler(
-                74, 
+                DspAnalogCommandIds.ResetTestWeightSetup, 
                 new DspSettingsCommandHandler(57, this));
             
             CommandExecutor.RegisterReplyHandler(
-                86,
+                DspAnalogCommandIds.PutTestWeightSetup,
                 new DspSettingsCommandHandler(59, this));
 
             CommandExecutor.RegisterReplyHandler(
-                88,
+                DspAnalogCommandIds.GetTestWeightSetup,
                 new DspSettingsCommandHandler(55, this));
 
             CommandExecutor.RegisterReplyHandler(

@@ -157,18 +157,18 @@ namespace ELBELIA.Devices.HM800.Modules
             // dispatches replies must tell chassis replies from module replies by more than the
             // code alone.
             _dspModule.CommandExecutor
-                .RegisterReplyHandler(120, new DspRetrieveChassisCalibrationsHandler(this));
+                .RegisterReplyHandler(Commands.CanCommandId.TiltSettingsGet, new DspRetrieveChassisCalibrationsHandler(this));
 
             _dspModule.CommandExecutor
-                .RegisterReplyHandler(120, new DspRetrieveModuleCalibrationsHandler(this));
+                .RegisterReplyHandler(Commands.CanCommandId.TiltSettingsGet, new DspRetrieveModuleCalibrationsHandler(this));
 
             // Reset replies arrive on code 113 and store replies on code 121. These values must
             // match what DspTiltSettingsCommandExecutor sends.
             _dspModule.CommandExecutor
-                .RegisterReplyHandler(113, new TiltCalibrationResetHandler(this));
+                .RegisterReplyHandler(Commands.CanCommandId.TiltSettingsClear, new TiltCalibrationResetHandler(this));
 
             _dspModule.CommandExecutor
-                .RegisterReplyHandler(121, new TiltCalibrationStoreHandler(this));
+                .RegisterReplyHandler(Commands.CanCommandId.TiltSettingsSet, new TiltCalibrationStoreHandler(this));
 
             // Module properties are registered before chassis properties.
             // RegisterPropertiesAsSettings and the status logic in RaiseDevicePropertyChanged look
