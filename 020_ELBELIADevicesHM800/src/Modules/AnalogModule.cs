@@ -424,12 +424,12 @@ namespace ELBELIA.Devices.HM800.Modules
                         Commands.AnalogCommandIds.GetLevelReadings,
                         new LevelReadingsCommandHandler(
                             this,
-                            17));
+                            (int)AnalogCommandKey.RetrieveLevelReadings));
             CommandExecutor.RegisterReplyHandler(
                         Commands.AnalogCommandIds.SetLevelThreshold,
                         new LevelReadingsCommandHandler(
                             this,
-                            13));
+                            (int)AnalogCommandKey.SetLevelDetectThreshold));
 
           
         }

@@ -208,13 +208,13 @@ namespace ELBELIA.Devices.HM800.Modules {
                 Commands.BDSCommandIds.TareLoadCell, new BDSTareLoadCellCommandHandler(this));
 
             CommandExecutor.RegisterReplyHandler(
-                Commands.BDSCommandIds.ResetSetup, new BDSSettingsCommandHandler(26, this));
+                Commands.BDSCommandIds.ResetSetup, new BDSSettingsCommandHandler(BDSPackets.Commands.SettingsApply, this));
 
             CommandExecutor.RegisterReplyHandler(
-                Commands.BDSCommandIds.PutSetup, new BDSSettingsCommandHandler(29, this));
+                Commands.BDSCommandIds.PutSetup, new BDSSettingsCommandHandler(BDSPackets.Commands.SettingsStore, this));
 
             CommandExecutor.RegisterReplyHandler(
-                Commands.BDSCommandIds.GetSetup, new BDSSettingsCommandHandler(28, this));
+                Commands.BDSCommandIds.GetSetup, new BDSSettingsCommandHandler(BDSPackets.Commands.SettingsGet, this));
 
             // Each actuator reply code maps to exactly one actuator and one direction: 113 opens
             // the cup, 112 closes the cup, 102 opens the wiper and 104 closes the wiper. Swapping

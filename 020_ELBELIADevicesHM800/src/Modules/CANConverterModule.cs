@@ -81,7 +81,7 @@ namespace ELBELIA.Devices.HM800.Modules
          // Reply 126 goes to a generic handler, while reply 127 carries the buffer status that
          // feeds the properties below. Registering the same reply number again would replace or
          // conflict with these routes.
-         CommandExecutor.RegisterReplyHandler(Commands.CANConverterCommandIds.ResetFifo, new SimpleCommandHandler(40, this));
+         CommandExecutor.RegisterReplyHandler(Commands.CANConverterCommandIds.ResetFifo, new SimpleCommandHandler((int)CANConverterCommandKey.ResetFifo, this));
       }
       #endregion
 

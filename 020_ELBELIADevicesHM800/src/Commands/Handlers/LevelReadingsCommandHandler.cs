@@ -15,9 +15,9 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
 		{
 			_commandKey = commandKey;
 			// Rejected at construction so Parse never runs with an unknown key.
-			if (_commandKey != 17 && _commandKey != 13)
+			if (_commandKey != (int)AnalogCommandKey.RetrieveLevelReadings && _commandKey != (int)AnalogCommandKey.SetLevelDetectThreshold)
 			{
-				throw new InvalidOperationException(string.Format(Resources.LevelReadingsCommandHandler_LevelReadingsCommandHandler_Unsupported_Level_Readings_command_key__0___Only__1__and__2__are_valid_, commandKey, 17, 13));
+				throw new InvalidOperationException(string.Format(Resources.LevelReadingsCommandHandler_LevelReadingsCommandHandler_Unsupported_Level_Readings_command_key__0___Only__1__and__2__are_valid_, commandKey, (int)AnalogCommandKey.RetrieveLevelReadings, (int)AnalogCommandKey.SetLevelDetectThreshold));
 			}
 		}
 
@@ -56,7 +56,7 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
 				right = EndianAwareBitConverter.ToUInt16(data.SubArray(2, 2), 0, Endianness.Big);
 				if (data.Length >= 6)
 					right2 = EndianAwareBitConverter.ToUInt16(data.SubArray(4, 2), 0, Endianness.Big);
-				if (_commandKey == 13)
+				if (_commandKey == (int)AnalogCommandKey.SetLevelDetectThreshold)
 				{
 					// During level detect, 0 on either side means aborted and 65535 means
 					// cancelled. Either way readings are left unchanged and no event is raised,
