@@ -129,8 +129,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
         public CommandExecutionState BeginWeightCalibration()
         {
             var controls = new[] { BeginWeightCalibrationControl };
-            var state = Execute(SettingsCommand, controls, -1, CanCommandType.Control);
-            return state;
+            return Execute(SettingsCommand, controls, -1, CanCommandType.Control);
         }
 
         /// <summary>

@@ -57,8 +57,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
         public CommandExecutionState GetManualSetup()
         {
             const ushort timeout = 1250;
-            var cmdState = Execute(GetManualSetupCommand, timeout, CanCommandType.Standard);
-            return cmdState;
+            return Execute(GetManualSetupCommand, timeout, CanCommandType.Standard);
         }
 
         /// <summary>
@@ -83,8 +82,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
             var controls = System.Text.Encoding.ASCII.GetBytes(data);
 
             const ushort timeout = 1250;
-            var cmdState = Execute(PrintCommand, controls, timeout, CanCommandType.Standard);
-            return cmdState;
+            return Execute(PrintCommand, controls, timeout, CanCommandType.Standard);
         }
 
         public CommandExecutionState SetManualSetup(ActuationSetup actuator1OpenSetup, ActuationSetup actuator1CloseSetup, ActuationSetup actuator2OpenSetup, ActuationSetup actuator2CloseSetup, ActuationSetup actuator3OpenSetup, ActuationSetup actuator3CloseSetup, ActuationSetup actuator4OpenSetup, ActuationSetup actuator4CloseSetup)
@@ -127,8 +125,7 @@ namespace ELBELIA.Devices.HM800.Commands.CAN
 
             var timeout = 1250;
             // The manual setup goes out as a control-type request with a 1250 ms timeout.
-            var state = Execute(ManualSetupCommand, replacement, timeout, CanCommandType.Control);
-            return state;
+            return Execute(ManualSetupCommand, replacement, timeout, CanCommandType.Control);
         }
 
         internal static MANUAL_SETUP GetManualSetup(ActuationSetup actuator1OpenSetup, ActuationSetup actuator1CloseSetup,
