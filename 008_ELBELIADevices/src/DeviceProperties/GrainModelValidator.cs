@@ -44,7 +44,7 @@ namespace ELBELIA.Devices.DeviceProperties
                 result = value switch
                 {
                     null => null,
-                    GrainModel t0d => t0d,
+                    GrainModel model => model,
                     int i => (GrainModel)i,
                     string named => AvailableGrainTypeInformation.FirstOrDefault(i => i.Name == named)?.GrainModel
                                    ?? AvailableGrainTypeInformation.FirstOrDefault(i => i.InvariantName == named)?.GrainModel
@@ -68,10 +68,10 @@ namespace ELBELIA.Devices.DeviceProperties
             // int forms are checked.
             var errorMessage = value switch
             {
-                GrainModel t0d when t0d == GrainModel.Unknown => "Unknown",
-                GrainModel t0d when t0d == GrainModel.None && !_allowNone => value.ToString(),
-                int t0d when t0d == (int)GrainModel.Unknown => "Unknown",
-                int t0d when t0d == (int)GrainModel.None && !_allowNone => value.ToString(),
+                GrainModel model when model == GrainModel.Unknown => "Unknown",
+                GrainModel model when model == GrainModel.None && !_allowNone => value.ToString(),
+                int number when number == (int)GrainModel.Unknown => "Unknown",
+                int number when number == (int)GrainModel.None && !_allowNone => value.ToString(),
                 _ => null,
             };
 

@@ -25,7 +25,7 @@ namespace ELBELIA.Devices.DeviceProperties
         /// </summary>
         public string GetValueAsString(object? value, Units unit) => value switch
         {
-            GrainModel t0d => AvailableGrainTypeInformation?.FirstOrDefault(i => i.GrainModel == t0d)?.Name,
+            GrainModel model => AvailableGrainTypeInformation?.FirstOrDefault(i => i.GrainModel == model)?.Name,
             _ => null
         } ?? Properties.Resource.CAN_NodeState_Unknown;
 
