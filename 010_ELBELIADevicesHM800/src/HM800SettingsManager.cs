@@ -416,7 +416,7 @@ namespace ELBELIA.Devices.HM800
         {
             while (true)
             {
-                var r = new Microsoft.Win32.SaveFileDialog
+                var dialog = new Microsoft.Win32.SaveFileDialog
                 {
                     InitialDirectory = _moistureCurveConfigurable.MoistureCurveDirectory,
                     FileName = _moistureCurveConfigurable.ActiveCurve.Name,
@@ -425,12 +425,12 @@ namespace ELBELIA.Devices.HM800
                     DefaultExt = "xml",
                     AddExtension = false
                 };
-                var d = r.ShowDialog();
-                if (d.HasValue)
+                var result = dialog.ShowDialog();
+                if (result.HasValue)
                 {
-                    if (d.Value)
+                    if (result.Value)
                     {
-                        var name = Path.GetFileNameWithoutExtension(r.FileName);
+                        var name = Path.GetFileNameWithoutExtension(dialog.FileName);
                         if (name != null && name.Length <= 18)
                         {
                             return name;
