@@ -406,13 +406,13 @@ namespace ELBELIA.Devices.HM800
             {
                // Observer 2 data fills the second column of the last plot row if that row has none
                // yet; otherwise it gets its own row with only the second column.
-               var d = e.Observer == 2 ? CycleData.LastOrDefault(info => info.Type == CycleInfo.CycleType.Plot) : null;
-               if (d != null && string.IsNullOrEmpty(d.DisplayCycleNumber2))
+               var lastData = e.Observer == 2 ? CycleData.LastOrDefault(info => info.Type == CycleInfo.CycleType.Plot) : null;
+               if (lastData != null && string.IsNullOrEmpty(lastData.DisplayCycleNumber2))
                {
-                  d.DisplayCycleNumber2 = data.DisplayCycleNumber;
-                  d.Weight2 = data.Weight;
-                  d.Moisture2 = data.Moisture;
-                  d.TestWeight2 = data.TestWeight;
+                  lastData.DisplayCycleNumber2 = data.DisplayCycleNumber;
+                  lastData.Weight2 = data.Weight;
+                  lastData.Moisture2 = data.Moisture;
+                  lastData.TestWeight2 = data.TestWeight;
                }
                else
                {
