@@ -156,7 +156,7 @@ namespace ELBELIA.Devices.HM800
                     case ModuleConfigurationType.HighCapBds :
                     if (_leftFoundModules.Contains(_hm.LeftGrainGage.ActuatorModule1) &&
                         _leftFoundModules.Contains(_hm.LeftGrainGage.AnalogModule) &&
-                        _leftFoundModules.Contains(((BDSDevice)(object) _hm.LeftGrainGage).BDSModule) &&
+                        _leftFoundModules.Contains(((BDSDevice)_hm.LeftGrainGage).BDSModule) &&
                         _rightFoundModules.Count == 0)
                     {
                         _graingageModuleConfigurationMode = ModuleConfigurationMode.Left;
@@ -165,7 +165,7 @@ namespace ELBELIA.Devices.HM800
 
                     if (_rightFoundModules.Contains(_hm.RightGrainGage.ActuatorModule1) &&
                         _rightFoundModules.Contains(_hm.RightGrainGage.AnalogModule) &&
-                        _rightFoundModules.Contains(((BDSDevice)(object)_hm.RightGrainGage).BDSModule) && _leftFoundModules.Count == 0)
+                        _rightFoundModules.Contains(((BDSDevice)_hm.RightGrainGage).BDSModule) && _leftFoundModules.Count == 0)
                     {
                         _graingageModuleConfigurationMode = ModuleConfigurationMode.Right;
                         return;
@@ -313,7 +313,7 @@ namespace ELBELIA.Devices.HM800
 
             if (CurrentGraingageModuleConfigurationType == ModuleConfigurationType.HighCapBds)
             {
-                var bdsModule = ((BDSDevice)(object) _hm.LeftGrainGage).BDSModule;
+                var bdsModule = ((BDSDevice)_hm.LeftGrainGage).BDSModule;
                 parameters.Add(new ModuleConfiguratation
                                {
                                    CurrentModuleAddress = 80,
@@ -353,7 +353,7 @@ namespace ELBELIA.Devices.HM800
 
             if (CurrentGraingageModuleConfigurationType == ModuleConfigurationType.HighCapBds)
             {
-                var bdsModule = ((BDSDevice)(object)_hm.RightGrainGage).BDSModule;
+                var bdsModule = ((BDSDevice)_hm.RightGrainGage).BDSModule;
                 parameters.Add(new ModuleConfiguratation
                                {
                                    CurrentModuleAddress = 81,
