@@ -20,7 +20,7 @@ namespace ELBELIA.Devices.HM800
         /// <summary>
         /// Prefix that marks a truncated identifier.
         /// </summary>
-        private const string Epsilon2Periods = "..";
+        private const string Ellipsis = "..";
         #endregion
 
 
@@ -149,7 +149,7 @@ namespace ELBELIA.Devices.HM800
                 string id2 = DataPosition.Id2;
                 // Keeps the last 13 characters after "..", so the field is 15 wide at most.
                 if (id2.Length > 13)
-                    id2 = Epsilon2Periods + id2.Substring((id2.Length - 13), 13);
+                    id2 = Ellipsis + id2.Substring((id2.Length - 13), 13);
                 range += id2;
             }
 
@@ -160,7 +160,7 @@ namespace ELBELIA.Devices.HM800
                 string id3 = DataPosition.Id3;
                 // Longer than 23 keeps the last 21 characters after "..", which is exactly 23.
                 if (id3.Length > 23)
-                    id3 = Epsilon2Periods + id3.Substring(id3.Length - 21, 21);
+                    id3 = Ellipsis + id3.Substring(id3.Length - 21, 21);
                 _device.ConsoleModule.Print(id3);
             }
 
@@ -224,7 +224,7 @@ namespace ELBELIA.Devices.HM800
                 else
                 {
                     var id2 = (Identifiers.Id2DisplayName.Length > 12)
-                        ? Identifiers.Id2DisplayName.Substring(0, 12) + Epsilon2Periods
+                        ? Identifiers.Id2DisplayName.Substring(0, 12) + Ellipsis
                         : Identifiers.Id2DisplayName;
                     _device.ConsoleModule.Print(Identifiers.RangeRowDisplayName.PadRight(10) + id2);
 
