@@ -745,7 +745,7 @@ namespace ELBELIA.Devices.HM800
         public class TestCommunication : IHM800Communication
         {
             private TestNamedPipeClient _currentPipeClient;
-            private int _cancommandStatus;
+            private int _canConnectionStatus;
 
             /// <summary>
             /// Initializes a new instance of the <see cref="TestCommunication"/> class.
@@ -781,11 +781,11 @@ namespace ELBELIA.Devices.HM800
             {
                 get
                 {
-                    return _cancommandStatus;
+                    return _canConnectionStatus;
                 }
                 set
                 {
-                    _cancommandStatus = value;
+                    _canConnectionStatus = value;
                 }
             }
 
