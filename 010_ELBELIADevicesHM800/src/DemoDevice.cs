@@ -367,7 +367,7 @@ namespace ELBELIA.Devices.HM800
         {
             // Actuator addresses start at 64, so actuator 1 gets 64 and actuator 3 gets 66. A
             // number of 0 or lower, or one that puts the sum above 255, wraps when cast to a byte.
-            var address = (byte)(64 + number - 1);
+            var address = (byte)(HM800ModuleAddresses.Actuator1 + number - 1);
             var moduleCommands = new Commands.Executors.ActuatorModuleCommandExecutor(
                                     new TestActuatorControl(),
                                     new TestKernelCommands(address),
@@ -387,8 +387,8 @@ namespace ELBELIA.Devices.HM800
             return new AnalogModule(
                         new Commands.Executors.AnalogCommandExecutor(
                             new TestAnalogControl(),
-                            new TestKernelCommands(48),
-                            (byte)48,
+                            new TestKernelCommands(HM800ModuleAddresses.Analog),
+                            HM800ModuleAddresses.Analog,
                             "Analog",
                             _logger),
                          _logger);
@@ -399,8 +399,8 @@ namespace ELBELIA.Devices.HM800
             return new BDSModule(
                         new Commands.Executors.BDSCommandExecutor(
                             new TestBDSCommands(),
-                            new TestKernelCommands(80),
-                            (byte)80,
+                            new TestKernelCommands(HM800ModuleAddresses.BDSHybrid),
+                            HM800ModuleAddresses.BDSHybrid,
                             "BDS",
                             _logger),
                          _logger);
@@ -411,7 +411,7 @@ namespace ELBELIA.Devices.HM800
             // The CAN converter executor takes no kernel command object, unlike the other modules.
             return new CANConverterModule(new Commands.Executors.CANConverterCommandExecutor(
                         new TestCANConverterControl(),
-                        (byte)16,
+                        HM800ModuleAddresses.CanConverter,
                         "CAN Converter",
                         _logger),
                          _logger);
@@ -422,8 +422,8 @@ namespace ELBELIA.Devices.HM800
             return new ConsoleModule(
                         new Commands.Executors.ConsoleCommandExecutor(
                             new TestConsoleCommands(),
-                            new TestKernelCommands(32),
-                            (byte)32,
+                            new TestKernelCommands(HM800ModuleAddresses.Console),
+                            HM800ModuleAddresses.Console,
                             "Console",
                             _logger),
                          _logger);

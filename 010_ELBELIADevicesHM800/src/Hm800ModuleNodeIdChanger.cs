@@ -294,11 +294,11 @@ namespace ELBELIA.Devices.HM800
             var parameters = new List<ModuleConfiguratation>
                              {
                                  new ModuleConfiguratation
-                                     {CurrentModuleAddress = 48, NewModuleAddress = 49, Module = _hm.LeftGrainGage.AnalogModule},
+                                     {CurrentModuleAddress = HM800ModuleAddresses.Analog, NewModuleAddress = 49, Module = _hm.LeftGrainGage.AnalogModule},
                                  new ModuleConfiguratation
-                                     {CurrentModuleAddress = 64, NewModuleAddress = 72, Module = _hm.LeftGrainGage.ActuatorModule1},
+                                     {CurrentModuleAddress = HM800ModuleAddresses.Actuator1, NewModuleAddress = 72, Module = _hm.LeftGrainGage.ActuatorModule1},
                                  new ModuleConfiguratation
-                                     {CurrentModuleAddress = 32, NewModuleAddress = 33, Module = _hm.LeftGrainGage.ConsoleModule}
+                                     {CurrentModuleAddress = HM800ModuleAddresses.Console, NewModuleAddress = 33, Module = _hm.LeftGrainGage.ConsoleModule}
                              };
 
             // The second actuator is readdressed only when it is enabled. Otherwise it keeps its
@@ -306,7 +306,7 @@ namespace ELBELIA.Devices.HM800
             if (_hm.LeftGrainGage.ActuatorModule2.IsEnabled)
             {
                 parameters.Add(new ModuleConfiguratation{
-                    CurrentModuleAddress = 65,
+                    CurrentModuleAddress = HM800ModuleAddresses.Actuator2,
                     NewModuleAddress = 73,
                     Module = _hm.LeftGrainGage.ActuatorModule2});
             }
@@ -316,7 +316,7 @@ namespace ELBELIA.Devices.HM800
                 var bdsModule = ((BDSDevice)_hm.LeftGrainGage).BDSModule;
                 parameters.Add(new ModuleConfiguratation
                                {
-                                   CurrentModuleAddress = 80,
+                                   CurrentModuleAddress = HM800ModuleAddresses.BDSHybrid,
                                    NewModuleAddress = 81,
                                    Module = bdsModule
                                });
@@ -334,11 +334,11 @@ namespace ELBELIA.Devices.HM800
             var parameters = new List<ModuleConfiguratation>
                              {
                                  new ModuleConfiguratation
-                                     {CurrentModuleAddress = 49, NewModuleAddress = 48, Module = _hm.RightGrainGage.AnalogModule},
+                                     {CurrentModuleAddress = 49, NewModuleAddress = HM800ModuleAddresses.Analog, Module = _hm.RightGrainGage.AnalogModule},
                                  new ModuleConfiguratation
-                                     {CurrentModuleAddress = 72, NewModuleAddress = 64, Module = _hm.RightGrainGage.ActuatorModule1},
+                                     {CurrentModuleAddress = 72, NewModuleAddress = HM800ModuleAddresses.Actuator1, Module = _hm.RightGrainGage.ActuatorModule1},
                                  new ModuleConfiguratation
-                                     {CurrentModuleAddress = 33, NewModuleAddress = 32, Module = _hm.RightGrainGage.ConsoleModule}
+                                     {CurrentModuleAddress = 33, NewModuleAddress = HM800ModuleAddresses.Console, Module = _hm.RightGrainGage.ConsoleModule}
                              };
 
             if (_hm.RightGrainGage.ActuatorModule2.IsEnabled)
@@ -346,7 +346,7 @@ namespace ELBELIA.Devices.HM800
                 parameters.Add(new ModuleConfiguratation
                 {
                     CurrentModuleAddress = 73,
-                    NewModuleAddress = 65,
+                    NewModuleAddress = HM800ModuleAddresses.Actuator2,
                     Module = _hm.RightGrainGage.ActuatorModule2
                 });
             }
@@ -357,7 +357,7 @@ namespace ELBELIA.Devices.HM800
                 parameters.Add(new ModuleConfiguratation
                                {
                                    CurrentModuleAddress = 81,
-                                   NewModuleAddress = 80,
+                                   NewModuleAddress = HM800ModuleAddresses.BDSHybrid,
                                    Module = bdsModule
                                });
             }

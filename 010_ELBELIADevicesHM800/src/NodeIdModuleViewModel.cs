@@ -56,7 +56,7 @@ namespace ELBELIA.Devices.HM800
             _module = module;
             _firmwareVersion = firmwareVersion;
             // Address 0x10 always gets quantity 1, whatever is passed.
-            Quantity = _module == 0x10 ? 1 : quantity;
+            Quantity = _module == HM800ModuleAddresses.CanConverter ? 1 : quantity;
             // The new id starts equal to the current address, so HasChanges starts false.
             NewNodeId = _module;
             Serial = serial;
@@ -94,27 +94,27 @@ namespace ELBELIA.Devices.HM800
                 // in the default branch.
                 switch (_module)
                 {
-                    case 0x40:
+                    case HM800ModuleAddresses.Actuator1:
                         {
                             return Devices.Properties.Resource.ActuatorModule1Name;
                         }
-                    case 0x41:
+                    case HM800ModuleAddresses.Actuator2:
                         {
                             return Devices.Properties.Resource.ActuatorModule2Name;
                         }
-                    case 0x30:
+                    case HM800ModuleAddresses.Analog:
                         {
                             return Devices.Properties.Resource.AnalogModuleName;
                         }
-                    case 0x50:
+                    case HM800ModuleAddresses.BDSHybrid:
                         {
                             return Devices.Properties.Resource.BDSModuleName;
                         }
-                    case 0x10:
+                    case HM800ModuleAddresses.CanConverter:
                         {
                             return Devices.Properties.Resource.CanConverterModuleName;
                         }
-                    case 0x20:
+                    case HM800ModuleAddresses.Console:
                         {
                             return Devices.Properties.Resource.ConsoleModuleName;
                         }
@@ -133,7 +133,7 @@ namespace ELBELIA.Devices.HM800
                             {
                                 // Other actuator addresses are numbered from 0x40, for example
                                 // 0x43 gives number 4.
-                                int actuatorNumber = _module - 0x40 + 1;
+                                int actuatorNumber = _module - HM800ModuleAddresses.Actuator1 + 1;
                                 return $"{Devices.Properties.Resource.Actuator} {actuatorNumber}";
                                 
                             }
@@ -268,22 +268,22 @@ namespace ELBELIA.Devices.HM800
                 // it.
                 if (HM800ModuleAddresses.IsActuatorModule(OriginalAddress))
                 {
-                    return 0x40;
+                    return HM800ModuleAddresses.Actuator1;
                 }
 
                 if (HM800ModuleAddresses.IsAnalogModule(OriginalAddress))
                 {
-                    return 0x30;
+                    return HM800ModuleAddresses.Analog;
                 }
 
                 if (HM800ModuleAddresses.IsConsoleModule(OriginalAddress))
                 {
-                    return 0x20;
+                    return HM800ModuleAddresses.Console;
                 }
 
                 if (HM800ModuleAddresses.IsBDSModule(OriginalAddress))
                 {
-                    return 0x50;
+                    return HM800ModuleAddresses.BDSHybrid;
                 }
 
                 return 0;
@@ -425,7 +425,7 @@ namespace ELBELIA.Devices.HM800
         {
             // Moving an actuator above 0x41 needs confirmation. Wait() blocks until the
             // notification finishes, and continueUpdate stays false unless the Yes action runs.
-            if (HM800ModuleAddresses.IsActuatorModule(OriginalAddress) && NewNodeId > 0x41)
+            if (HM800ModuleAddresses.IsActuatorModule(OriginalAddress) && NewNodeId > HM800ModuleAddresses.Actuator2)
             {
                 //NOTE:We are sending this warning from a ViewModel. This is a bad practice but ok for the moment
                 bool continueUpdate = false;
