@@ -86,11 +86,11 @@ namespace ELBELIA.Devices.HM800
                         // later than that are not listed.
                         System.Threading.Thread.Sleep(200);
 
-                        CanData onCanData = new CanData((byte) 9, (byte) 1, (byte) 0, (byte) 255, null);
+                        CanData onCanData = new CanData(CanKernelCommandIds.GetFirmwareBuildNumber, (byte) 1, CanData.HM800HostAddress, (byte) 255, null);
                         c.SendFrame(CanFrame.CreateDataFrames(onCanData).First());
                         System.Threading.Thread.Sleep(200);
 
-                        CanData onGetModulePresent = new CanData((byte) 11, (byte) 2, (byte) 0, (byte) 255, new byte[] {255});
+                        CanData onGetModulePresent = new CanData(CanKernelCommandIds.GetSerialNumber, (byte) 2, CanData.HM800HostAddress, (byte) 255, new byte[] {255});
                         c.SendFrame(CanFrame.CreateDataFrames(onGetModulePresent).First());
                         System.Threading.Thread.Sleep(400);
 
@@ -111,9 +111,9 @@ namespace ELBELIA.Devices.HM800
                                         // More than one reply with sequence number 1 for the same
                                         // address means several modules share that node number;
                                         // the count is kept so saving can refuse such entries.
-                                        quantity = replies.Count(reply => reply != null && reply.Address == module && reply.CanData.SequenceNumber == 1 && reply.CommandId == 9);
-                                        deviceIdReply = replies.FirstOrDefault(reply => reply != null && reply.Address == module && reply.CommandId == 9);
-                                        deviceVersionReply = replies.FirstOrDefault(reply => reply != null && reply.Address == module && reply.CommandId == 11);
+                                        quantity = replies.Count(reply => reply != null && reply.Address == module && reply.CanData.SequenceNumber == 1 && reply.CommandId == CanKernelCommandIds.GetFirmwareBuildNumber);
+                                        deviceIdReply = replies.FirstOrDefault(reply => reply != null && reply.Address == module && reply.CommandId == CanKernelCommandIds.GetFirmwareBuildNumber);
+                                        deviceVersionReply = replies.FirstOrDefault(reply => reply != null && reply.Address == module && reply.CommandId == CanKernelCommandIds.GetSerialNumber);
                                     }
                                     Version version = null;
                                     if (deviceIdReply != null)
