@@ -103,8 +103,8 @@ namespace ELBELIA.Devices.HM800
                             List<NodeIdModuleViewModel> modules = c.ConnectedModules.Select(module =>
                                 {
                                     int quantity;
-                                    HM800CommandReplyEventArgs deviceIdReply;
-                                    HM800CommandReplyEventArgs deviceVersionReply;
+                                    HM800CommandReplyEventArgs versionReply;
+                                    HM800CommandReplyEventArgs serialNumberReply;
                                     // Thread safe access to replies collection
                                     lock (replies)
                                     {
@@ -112,13 +112,13 @@ namespace ELBELIA.Devices.HM800
                                         // address means several modules share that node number;
                                         // the count is kept so saving can refuse such entries.
                                         quantity = replies.Count(reply => reply != null && reply.Address == module && reply.CanData.SequenceNumber == 1 && reply.CommandId == CanKernelCommandIds.GetFirmwareBuildNumber);
-                                        deviceIdReply = replies.FirstOrDefault(reply => reply != null && reply.Address == module && reply.CommandId == CanKernelCommandIds.GetFirmwareBuildNumber);
-                                        deviceVersionReply = replies.FirstOrDefault(reply => reply != null && reply.Address == module && reply.CommandId == CanKernelCommandIds.GetSerialNumber);
+                                        versionReply = replies.FirstOrDefault(reply => reply != null && reply.Address == module && reply.CommandId == CanKernelCommandIds.GetFirmwareBuildNumber);
+                                        serialNumberReply = replies.FirstOrDefault(reply => reply != null && reply.Address == module && reply.CommandId == CanKernelCommandIds.GetSerialNumber);
                                     }
                                     Version version = null;
-                                    if (deviceIdReply != null)
+                                    if (versionReply != null)
                                     {
-                                        byte[] data = deviceIdReply.GetData();
+                                        byte[] data = versionReply.GetData();
                                         // Bytes 1 and 2 of the command 9 reply become major and
                                         // minor, for example data {x, 2, 5} gives version 2.5.
                                         version = new Version(data[1], data[2]);
@@ -133,12 +133,12 @@ namespace ELBELIA.Devices.HM800
                                     }
                                     else
                                     {
-                                        if (deviceVersionReply != null)
+                                        if (serialNumberReply != null)
                                         {
                                             // Bytes equal to 255 are removed before ASCII
                                             // decoding, and NUL and whitespace are trimmed; a
                                             // reply made only of 255 bytes gives an empty string.
-                                            byte[] data = deviceVersionReply.GetData().Where(b => b != 255).ToArray();
+                                            byte[] data = serialNumberReply.GetData().Where(b => b != 255).ToArray();
                                             deviceId = Encoding.ASCII.GetString(data, 0, data.Length).Trim('\u0000').Trim();
                                         }
                                     }
