@@ -216,9 +216,9 @@ namespace ELBELIA.Devices.HM800
         /// Each Notify value setter writes through SetPropertyValue using the matching property's
         /// name, so the name must stay in step with the property it targets.
         /// </summary>
-        public void NotifyMoisture(double d)
+        public void NotifyMoisture(double value)
         {
-            SetPropertyValue(nameof(Moisture), d);
+            SetPropertyValue(nameof(Moisture), value);
         }
 
         /// <summary>
