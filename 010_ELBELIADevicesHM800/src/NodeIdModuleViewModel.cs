@@ -411,7 +411,7 @@ namespace ELBELIA.Devices.HM800
         {
             // Only a command 5 reply from the new id releases the wait; replies from the old
             // address are ignored.
-            if (args.CommandId == 5 && args.Address == NewNodeId)
+            if (args.CommandId == CanKernelCommandIds.SetNodeId && args.Address == NewNodeId)
             {
                 _waitForReply.Set();
             }
@@ -451,7 +451,7 @@ namespace ELBELIA.Devices.HM800
             _waitForReply.Reset();
             // Sent to the original address, because the module still answers there until the
             // change takes effect.
-            can.SendCommand(OriginalAddress, 5, data, 1250, CanCommandType.Normal);
+            can.SendCommand(OriginalAddress, CanKernelCommandIds.SetNodeId, data, CanCommunication.DefaultCanCommandTimeout, CanCommandType.Normal);
             // Waits at most two seconds. The result is ignored, so Update returns the same way on
             // a timeout as on a reply.
             _waitForReply.WaitOne(TimeSpan.FromSeconds(2));
