@@ -260,7 +260,7 @@ namespace ELBELIA.Devices.HM800
             var basepath = Path.Combine(_settingsRoot, TiltSettingsFileName);
             // The backup name includes the trimmed analog module serial, e.g.
             // dspAlignmentSetting_1234.xml, so each module keeps its own history.
-            basepath = basepath += "_" + device.AnalogModule.SerialNumber.Trim() + TiltSettingsExtension;
+            basepath += "_" + device.AnalogModule.SerialNumber.Trim() + TiltSettingsExtension;
             var i = 1;
             var path = basepath;
 
