@@ -31,7 +31,7 @@ namespace ELBELIA.Devices
         public CanFrame CanConverterPingPacket => IsoCanFrame.Create(CanFrame.HM800PduFormat, 16, new byte[] { 8, CheckConnectionSequenceNumber });
 
         public CanFrame BroadcastPingPacket =>
-            CanFrame.CreateDataFrames(new CanData(9, CheckConnectionSequenceNumber, 0, byte.MaxValue, null)).First();
+            CanFrame.CreateDataFrames(new CanData(9, CheckConnectionSequenceNumber, CanData.HM800HostAddress, byte.MaxValue, null)).First();
 
         public byte CheckConnectionSequenceNumber => 0;
 
