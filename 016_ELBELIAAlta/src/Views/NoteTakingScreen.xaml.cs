@@ -131,23 +131,23 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
     private void AddPaginateDownButton()
     {
         MainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(36d) });
-        NoteTakingPaginationButton value = new()
+        NoteTakingPaginationButton button = new()
         {
             RenderTransformOrigin = new Point(0.5, 0.5),
             RenderTransform = new ScaleTransform { ScaleY = -1d },
             Command = PaginateDownCommand
         };
         // The button spans the row-header column plus one column per plot.
-        Grid.SetColumnSpan(value, CollectorPiece.Collectors.Count + 1);
-        Grid.SetRow(value, MainGrid.RowDefinitions.Count - 1);
-        Panel.SetZIndex(value, 1);
-        MainGrid.Children.Add(value);
+        Grid.SetColumnSpan(button, CollectorPiece.Collectors.Count + 1);
+        Grid.SetRow(button, MainGrid.RowDefinitions.Count - 1);
+        Panel.SetZIndex(button, 1);
+        MainGrid.Children.Add(button);
         // The separator line is only drawn when the list is actually paged.
         if (!RequiresPagination)
         {
             return;
         }
-        var value2 = new Rectangle
+        var separator = new Rectangle
         {
             VerticalAlignment = VerticalAlignment.Top,
             Height = 1d,
@@ -155,23 +155,23 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
             StrokeThickness = 0.5,
             Opacity = 0.6
         };
-        Grid.SetColumnSpan(value2, CollectorPiece.Collectors.Count + 1);
-        Grid.SetRow(value2, MainGrid.RowDefinitions.Count - 1);
-        Grid.SetColumn(value2, 1);
-        Panel.SetZIndex(value2, 2);
-        MainGrid.Children.Add(value2);
+        Grid.SetColumnSpan(separator, CollectorPiece.Collectors.Count + 1);
+        Grid.SetRow(separator, MainGrid.RowDefinitions.Count - 1);
+        Grid.SetColumn(separator, 1);
+        Panel.SetZIndex(separator, 2);
+        MainGrid.Children.Add(separator);
     }
 
     private void AddPaginateUpButton()
     {
         MainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(36d) });
-        NoteTakingPaginationButton value = new() { Command = PaginateUpCommand };
-        Grid.SetColumnSpan(value, CollectorPiece.Collectors.Count + 1);
-        Grid.SetRow(value, 1);
+        NoteTakingPaginationButton button = new() { Command = PaginateUpCommand };
+        Grid.SetColumnSpan(button, CollectorPiece.Collectors.Count + 1);
+        Grid.SetRow(button, 1);
         // A high z-order keeps the up button above the editors and row headers that share the
         // grid.
-        Panel.SetZIndex(value, 99);
-        MainGrid.Children.Add(value);
+        Panel.SetZIndex(button, 99);
+        MainGrid.Children.Add(button);
     }
 
     /// <summary>
@@ -198,7 +198,7 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
         // Rows, separators and paging buttons are shared by every plot column, so they are added
         // only while the first plot is processed. After that the flag is set and later plots only
         // add their own column.
-        var flag = false;
+        var sharedRowsAdded = false;
 
         foreach (var collector in CollectorPiece.Collectors)
         {
@@ -206,7 +206,7 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
             var num = 0;
             if (RequiresPagination)
             {
-                if (!flag)
+                if (!sharedRowsAdded)
                 {
                     AddPaginateUpButton();
                 }
@@ -249,10 +249,10 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
                 }
                 else
                 {
-                    if (!flag)
+                    if (!sharedRowsAdded)
                     {
                         MainGrid.RowDefinitions.Add(new RowDefinition());
-                        var value2 = new Rectangle
+                        var rowSeparator = new Rectangle
                         {
                             VerticalAlignment = VerticalAlignment.Top,
                             Height = 1d,
@@ -260,10 +260,10 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
                             StrokeThickness = 0.5,
                             Opacity = 0.6
                         };
-                        Grid.SetColumnSpan(value2, CollectorPiece.Collectors.Count + 1);
-                        Grid.SetRow(value2, MainGrid.RowDefinitions.Count - 1);
-                        Grid.SetColumn(value2, 1);
-                        MainGrid.Children.Add(value2);
+                        Grid.SetColumnSpan(rowSeparator, CollectorPiece.Collectors.Count + 1);
+                        Grid.SetRow(rowSeparator, MainGrid.RowDefinitions.Count - 1);
+                        Grid.SetColumn(rowSeparator, 1);
+                        MainGrid.Children.Add(rowSeparator);
                     }
                 }
 
@@ -271,7 +271,7 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
                 task.SafeFireAndForget();
             }
 
-            var value3 = new Rectangle
+            var columnSeparator = new Rectangle
             {
                 HorizontalAlignment = HorizontalAlignment.Right,
                 Width = 1d,
@@ -281,17 +281,17 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
             };
             // This vertical separator spans the column header plus every trait row, whether or not
             // those rows are visible.
-            Grid.SetRowSpan(value3, TraitsToCollect.Count + 1);
-            Grid.SetColumn(value3, MainGrid.ColumnDefinitions.Count - 1);
-            Grid.SetRow(value3, 1);
-            MainGrid.Children.Add(value3);
+            Grid.SetRowSpan(columnSeparator, TraitsToCollect.Count + 1);
+            Grid.SetColumn(columnSeparator, MainGrid.ColumnDefinitions.Count - 1);
+            Grid.SetRow(columnSeparator, 1);
+            MainGrid.Children.Add(columnSeparator);
 
-            if (RequiresPagination && !flag)
+            if (RequiresPagination && !sharedRowsAdded)
             {
                 AddPaginateDownButton();
             }
 
-            flag = true;
+            sharedRowsAdded = true;
         }
 
         _notesNavigator.ValueEditors = list;
@@ -354,7 +354,7 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
         var currentIdWidget = new NoteTakingIdSelector();
         var idViewModel = ViewModel.ViewModelLocator.GetViewModel<IdentifierSelectionViewModel>(DorneBex.Mvvm.ViewContextHub.CurrentContext);
         var values = await _viewBuilder.InitializeViewWithLifecycle(currentIdWidget, idViewModel);
-        var task2 = values.Item2;
+        var idSelectorTask = values.Item2;
 
         MainGrid.Children.Add(currentIdWidget);
 
@@ -362,7 +362,7 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
         // and trait lists.
         _notesNavigator.ValueEditors[0].SetFocus();
 
-        task2.SafeFireAndForget();
+        idSelectorTask.SafeFireAndForget();
 
         return result;
     }
