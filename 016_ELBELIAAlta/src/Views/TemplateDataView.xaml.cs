@@ -338,9 +338,9 @@ public partial class TemplateDataView : UserControl, IView<TemplateDataFormViewM
 				if (_mainGrid.RowDefinitions.Count > expectedTraitCelLCount)
 					_mainGrid.RowDefinitions.Remove(_mainGrid.RowDefinitions.Last());
 
-				TemplateDataTraitCellView tdtcv = _traitCells[column].Last();
-				_mainGrid.Children.Remove(tdtcv);
-				_traitCells[column].Remove(tdtcv);
+				TemplateDataTraitCellView lastCell = _traitCells[column].Last();
+				_mainGrid.Children.Remove(lastCell);
+				_traitCells[column].Remove(lastCell);
 			}
 
 			column++;

@@ -323,19 +323,19 @@ namespace ELBELIA.Alta.Views.Controls
         /// </summary>
         private string[] buildFormArray()
         {
-            string[] arry = new string[10];
+            string[] formArray = new string[10];
 
-            arry[0] = _nameBox.Text;
-            arry[1] = _descriptionBox.Text;
-            arry[2] = _checkbox1.IsChecked.Value.ToString();
-            arry[3] = _checkbox2.IsChecked.Value.ToString();
-            arry[4] = _checkbox3.IsChecked.Value.ToString();
-            arry[5] = _checkbox4.IsChecked.Value.ToString();
-            arry[6] = _lengthBox.Text;
-            arry[7] = _precisionBox.Text;
-            arry[8] = _repetativeBox.Text;
-            arry[9] = _lengthBox.Text;
-            return arry;
+            formArray[0] = _nameBox.Text;
+            formArray[1] = _descriptionBox.Text;
+            formArray[2] = _checkbox1.IsChecked.Value.ToString();
+            formArray[3] = _checkbox2.IsChecked.Value.ToString();
+            formArray[4] = _checkbox3.IsChecked.Value.ToString();
+            formArray[5] = _checkbox4.IsChecked.Value.ToString();
+            formArray[6] = _lengthBox.Text;
+            formArray[7] = _precisionBox.Text;
+            formArray[8] = _repetativeBox.Text;
+            formArray[9] = _lengthBox.Text;
+            return formArray;
         }
 
         private void datagridSorting(Object sender, DataGridSortingEventArgs e)
