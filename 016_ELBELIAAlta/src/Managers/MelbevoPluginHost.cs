@@ -75,12 +75,12 @@ public partial class MelbevoPluginHost : PluginHost
 	{
 		(string? key, string? value)? categoryInfo = plugin.PluginInterfaceType switch
 		{
-			Type ipct when ipct == typeof(IPlotCollector) => (DevicesGroupName, Properties.Resource.Devices),
-			Type ipct when ipct == typeof(IHMGrainGage) => (DevicesGroupName, Properties.Resource.Devices),
-			Type ipct when ipct == typeof(IObservationWedge) => (ObservationWedgesGroupName, Properties.Resource.ObservationWedges),
-			Type ipct when ipct == typeof(IPlotCollectorAttachment) => (GrainGageAttachmentsGroupName, Properties.Resource.GrainGageAttachments),
-			Type ipct when ipct == typeof(IDevice) => (DevicesGroupName, Properties.Resource.Devices),
-			Type ipct when ipct == typeof(IServicePlugin) => null,
+			Type interfaceType when interfaceType == typeof(IPlotCollector) => (DevicesGroupName, Properties.Resource.Devices),
+			Type interfaceType when interfaceType == typeof(IHMGrainGage) => (DevicesGroupName, Properties.Resource.Devices),
+			Type interfaceType when interfaceType == typeof(IObservationWedge) => (ObservationWedgesGroupName, Properties.Resource.ObservationWedges),
+			Type interfaceType when interfaceType == typeof(IPlotCollectorAttachment) => (GrainGageAttachmentsGroupName, Properties.Resource.GrainGageAttachments),
+			Type interfaceType when interfaceType == typeof(IDevice) => (DevicesGroupName, Properties.Resource.Devices),
+			Type interfaceType when interfaceType == typeof(IServicePlugin) => null,
 			_ => (PluginGroupName, Properties.Resource.Plugins),
 		};
 
