@@ -103,25 +103,25 @@ namespace ELBELIA.Alta.Views.Converters
 			switch (name)
 			{
 				case "Weight":
-					var avi = new AppIconView { Icon = JIcon.BoxSeam };
+					var weightIcon = new AppIconView { Icon = JIcon.BoxSeam };
 					// A resource reference, not a fixed brush, so the colour follows theme
 					// changes.
-					avi.SetResourceReference(AppIconView.IconColorProperty, "Alta.Brush.Weight");
-					return avi;
+					weightIcon.SetResourceReference(AppIconView.IconColorProperty, "Alta.Brush.Weight");
+					return weightIcon;
 				// Both spellings map to the same icon and brush.
 				case "TestWeight":
 				case "Test Weight":
-					var avi2 = new AppIconView { Icon = JIcon.BoxSeam };
-					avi2.SetResourceReference(AppIconView.IconColorProperty, "Alta.Brush.TestWeight");
-					return avi2;
+					var testWeightIcon = new AppIconView { Icon = JIcon.BoxSeam };
+					testWeightIcon.SetResourceReference(AppIconView.IconColorProperty, "Alta.Brush.TestWeight");
+					return testWeightIcon;
 				case "Moisture":
-					var avi3 = new AppIconView { Icon = JIcon.MoisturePercent };
-					avi3.SetResourceReference(AppIconView.IconColorProperty, "Alta.Brush.Moisture");
-					return avi3;
+					var moistureIcon = new AppIconView { Icon = JIcon.MoisturePercent };
+					moistureIcon.SetResourceReference(AppIconView.IconColorProperty, "Alta.Brush.Moisture");
+					return moistureIcon;
 				case "Current Traits":
-					var avi4 = new AppIconView { Icon = JIcon.BinocularsFill };
-					avi4.SetResourceReference(AppIconView.IconColorProperty, "Alta.Brush.CurrentTraits");
-					return avi4;
+					var currentTraitsIcon = new AppIconView { Icon = JIcon.BinocularsFill };
+					currentTraitsIcon.SetResourceReference(AppIconView.IconColorProperty, "Alta.Brush.CurrentTraits");
+					return currentTraitsIcon;
 			}
 
 			return DefaultIcon;
