@@ -37,7 +37,7 @@ namespace ELBELIA.Alta.Views
 		}
 		#endregion
 
-		#region Implementation of IView<USerNotificationViewModel>
+		#region Implementation of IView<UserNotificationViewModel>
 
 		/// <summary>
 		/// Returns the <see cref="IViewModel"/> bound to this View.

@@ -143,7 +143,7 @@ namespace ELBELIA.Alta.Views
         }
         #endregion
 
-        #region IVinView
+        #region IWinView
         /// <summary>
         /// Each IWinView member forwards straight to the control's own property or event.
         /// </summary>

@@ -103,7 +103,7 @@ namespace ELBELIA.Alta.Views
             if (sender is not HeatMapSpatialSettingsViewModel viewModel) return;
         }
         #endregion
-        #region IVinView
+        #region IWinView
 
         /// <summary>
         /// These members forward directly to the UserControl's own properties and events.
