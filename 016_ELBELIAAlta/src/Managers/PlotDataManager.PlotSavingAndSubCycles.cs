@@ -247,16 +247,14 @@ public sealed partial class PlotDataManager : IPlotDataStorage, IPlotDataPersist
         {
             var logger = _backupLogManager.Logger;
             var now = DateTime.Now;
-            var plotDataObj = plotData;
-            var plot = currentPlot;
             var converter = _mapProjectManager.MapAccess.PlotDisplayConverter;
             // The identifier value is looked up per plot key before the entry is written. If this
             // await throws, nothing is written to the backup log for this plot.
             var id2Value = await _identifierContext.GetId2Value(plotKey).ConfigureAwait(false);
             logger.LogPlotTotal(
                 now,
-                plotDataObj,
-                plot,
+                plotData,
+                currentPlot,
                 converter,
                 id2Value);
         }
@@ -445,16 +443,14 @@ public sealed partial class PlotDataManager : IPlotDataStorage, IPlotDataPersist
         }
         var logger = _backupLogManager.Logger;
         var now = DateTime.Now;
-        var cycleData = subCycleData;
         var cycleNumber = subCycleData.CycleNumber;
-        var plot = plotPosition;
         var converter = _mapProjectManager.MapAccess.PlotDisplayConverter;
         var id2Value = await _identifierContext.GetId2Value(plotKey).ConfigureAwait(false);
         logger.LogCycle(
             now,
-            cycleData,
+            subCycleData,
             cycleNumber,
-            plot,
+            plotPosition,
             converter,
             id2Value);
     }
