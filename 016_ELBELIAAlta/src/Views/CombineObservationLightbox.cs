@@ -31,14 +31,14 @@ namespace ELBELIA.Alta.Views {
             for (int i = 0; (i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(obj)); i++) {
                 System.Windows.DependencyObject child = System.Windows.Media.VisualTreeHelper.GetChild(obj, i);
                 T childAsT;
-                if (((object)(child) != null)) {
+                if ((child != null)) {
                     childAsT = child as T;
-                    if (((object)(childAsT) != null)) {
+                    if ((childAsT != null)) {
                         list.Add(childAsT);
                     }
                     else {
                         System.Collections.Generic.List<T> returnedList = CombineObservationLightbox.FindVisualChildren<T>(child);
-                        if (((object)(returnedList) != null)) {
+                        if ((returnedList != null)) {
                             list.AddRange(returnedList);
                         }
                     }
@@ -49,7 +49,7 @@ namespace ELBELIA.Alta.Views {
         
         protected void OnObservationMouseDown(object sender, System.Windows.RoutedEventArgs args) {
             System.Windows.FrameworkElement element = sender as System.Windows.FrameworkElement;
-            if (((object)(element) != null)) {
+            if ((element != null)) {
                 ELBELIA.Alta.ViewModels.CombineObservationViewModel observationVM = (element.DataContext as ELBELIA.Alta.ViewModels.CombineObservationViewModel);
                 if ((((observationVM != null) 
                             && (observationVM.HasFocus == false)) 
