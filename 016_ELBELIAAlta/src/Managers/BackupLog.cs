@@ -658,13 +658,13 @@ namespace ELBELIA.Alta.Managers
 
         public static IList<string> GetDefaultHeader()
         {
-            var temp = new List<string> {"__Date/Time", "Range", "Row"};
+            var header = new List<string> {"__Date/Time", "Range", "Row"};
 
             // These flags are static, so every BackupLog instance shares one header layout.
             // GetHeaderColumnsFromTemplate and Initialize change it for all of them.
             if (_hasWeight || _hasCycleData)
             {
-                temp.Add("Cycle");
+                header.Add("Cycle");
             }
 
             if (_hasWeight)
@@ -673,21 +673,21 @@ namespace ELBELIA.Alta.Managers
                 // "Weight:3/14/2024". GetAdjustedColumn removes it again when matching columns.
                 // The date comes from DateTime.Now, so a header built on a different day gets
                 // differently named columns.
-                temp.Add("Weight" + GetRepId());
+                header.Add("Weight" + GetRepId());
 
                 if (_hasMoisture)
                 {
-                    temp.Add("Moisture" + GetRepId());
+                    header.Add("Moisture" + GetRepId());
                 }
 
                 if (_hasTestWeight)
                 {
                     // TestWeight never gets a date suffix, unlike Weight and Moisture.
-                    temp.Add("TestWeight");
+                    header.Add("TestWeight");
                 }
             }
 
-            return temp;
+            return header;
         }
 
         public static IList<string> GetEndingHeaders()

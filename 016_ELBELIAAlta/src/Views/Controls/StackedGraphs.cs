@@ -339,12 +339,12 @@ namespace ELBELIA.Alta.Views.Controls
                             // These are the last hidden point and the first visible one. When the
                             // x start falls between them, the line segment joining them is partly
                             // on screen.
-                            double? d = yDataCopy[yDataCopy.Count - numberOfPointsToSkip - 1];
-                            double? d1 = yDataCopy[yDataCopy.Count - numberOfPointsToSkip];
-                            if (d != null && d1 != null)
+                            double? lastHidden = yDataCopy[yDataCopy.Count - numberOfPointsToSkip - 1];
+                            double? firstVisible = yDataCopy[yDataCopy.Count - numberOfPointsToSkip];
+                            if (lastHidden != null && firstVisible != null)
                             {
-                                double leftInvisible = (double)d;
-                                double rightVisible = (double)d1;
+                                double leftInvisible = (double)lastHidden;
+                                double rightVisible = (double)firstVisible;
                                 // This gives the segment's y value at the fractional left edge.
                                 // E.g. with hidden 33.3 and skip 33, left 10 and right 20, it
                                 // gives 20 - 0.3*10 = 17, so the visible part of the line is not
