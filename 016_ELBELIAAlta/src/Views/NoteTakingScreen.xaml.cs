@@ -845,7 +845,7 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
             if (!string.IsNullOrWhiteSpace(hasExistingData.TraitData.StringValue) || hasExistingData.TraitData.IsDelayed)
             {
                 var value = hasExistingData.TraitData.IsDelayed
-                    ? (object)hasExistingData.TraitData.CurrentTraitData?.Value!
+                    ? hasExistingData.TraitData.CurrentTraitData?.Value!
                     : hasExistingData.TraitData.StringValue;
                 if (value == null)
                 {
