@@ -203,7 +203,7 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
         foreach (var collector in CollectorPiece.Collectors)
         {
             MainGrid.ColumnDefinitions.Add(new ColumnDefinition());
-            var num = 0;
+            var rowOffset = 0;
             if (RequiresPagination)
             {
                 if (!sharedRowsAdded)
@@ -211,7 +211,7 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
                     AddPaginateUpButton();
                 }
 
-                num++;
+                rowOffset++;
             }
 
             foreach (var trait in TraitsToCollect)
@@ -234,11 +234,11 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
                 // UpdateAndRecycleExistingForm walks the list with that same order, so both loops
                 // must stay in step.
                 list.Add(editor);
-                // num already counts the up-button row when paging, so the first trait lands in
+                // rowOffset already counts the up-button row when paging, so the first trait lands in
                 // row 2 when paged and row 1 otherwise.
-                Grid.SetRow(editor, num + 1);
+                Grid.SetRow(editor, rowOffset + 1);
                 Grid.SetColumn(editor, MainGrid.ColumnDefinitions.Count - 1);
-                num++;
+                rowOffset++;
 
                 // Editors for traits off the current page are still created but collapsed. This
                 // keeps the navigator's list complete for every trait, so paging only toggles
