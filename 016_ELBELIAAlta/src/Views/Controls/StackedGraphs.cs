@@ -202,8 +202,8 @@ namespace ELBELIA.Alta.Views.Controls
 
             if (numberOfPointsToSkip > MAX_POINTS)
                 numberOfPointsToSkip = MAX_POINTS;
-            if (numberOfPointsHidden > 500)
-                numberOfPointsHidden = 500;
+            if (numberOfPointsHidden > MAX_POINTS)
+                numberOfPointsHidden = MAX_POINTS;
 
             _pTransformX.AutoScale(Datasets[0], 0, 1);
             
