@@ -105,11 +105,11 @@ namespace ELBELIA.Alta.Views
 
         // The tint is always given alpha 200, whatever alpha the border brush had. Brushes that
         // are not solid colours leave PressedFill unchanged.
-        var value = new Color { A = 200, R = (byte)r, G = (byte)g, B = (byte)b };
+        var tint = new Color { A = 200, R = (byte)r, G = (byte)g, B = (byte)b };
         var fill  = PressedFill as SolidColorBrush;
         // Writes only when the colour differs, which avoids replacing the brush with an equal one.
-        if (fill is null || fill.Color != value)
-          SetValue(PressedFillProperty, new SolidColorBrush(value));
+        if (fill is null || fill.Color != tint)
+          SetValue(PressedFillProperty, new SolidColorBrush(tint));
       }
     }
   }
