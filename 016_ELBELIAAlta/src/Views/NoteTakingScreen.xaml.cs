@@ -194,7 +194,7 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
             MinWidth = RowHeaderBackgroundWidth
         });
         MainGrid.RowDefinitions.Add(_columnHeaderDefinition = new RowDefinition { MaxHeight = ActualHeight * 0.25, Height = GridLength.Auto });
-        var list = new List<INoteTakingEditor>();
+        var valueEditors = new List<INoteTakingEditor>();
         // Rows, separators and paging buttons are shared by every plot column, so they are added
         // only while the first plot is processed. After that the flag is set and later plots only
         // add their own column.
@@ -233,7 +233,7 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
                 // for plot p and trait t therefore sits at index p * traitCount + t.
                 // UpdateAndRecycleExistingForm walks the list with that same order, so both loops
                 // must stay in step.
-                list.Add(editor);
+                valueEditors.Add(editor);
                 // rowOffset already counts the up-button row when paging, so the first trait lands in
                 // row 2 when paged and row 1 otherwise.
                 Grid.SetRow(editor, rowOffset + 1);
@@ -294,7 +294,7 @@ public partial class NoteTakingScreen : IView<NoteTakingScreenViewModel>, IWinVi
             sharedRowsAdded = true;
         }
 
-        _notesNavigator.ValueEditors = list;
+        _notesNavigator.ValueEditors = valueEditors;
 
         _columnHeaders = new();
 
