@@ -108,7 +108,7 @@ namespace ELBELIA.ConditionalActionPlugin
                         }
                         // Runs only after a real actuator was found, so matching is never null
                         // inside.
-                        HandleBug3174(conditionalActionAttachment, statement, matching, action);
+                        EnsureActuatorTypeIsNotNone(conditionalActionAttachment, statement, matching, action);
                         break;
                 }
             }
@@ -118,11 +118,10 @@ namespace ELBELIA.ConditionalActionPlugin
         /// Rejects an actuator whose ActuatorType reads "none"; the property is looked up by name
         /// because not every actuator exposes it.
         /// </summary>
-        private static void HandleBug3174(ConditionalActionAttachment conditionalActionAttachment, IConditionalActionStatement statement, IActuator matching, ConditionalAction action)
+        private static void EnsureActuatorTypeIsNotNone(ConditionalActionAttachment conditionalActionAttachment, IConditionalActionStatement statement, IActuator matching, ConditionalAction action)
         {
             try
             {
-                //Bug 3174
                 const string propertyName = "ActuatorType";
                 if (matching is ComponentContainer)
                 {
