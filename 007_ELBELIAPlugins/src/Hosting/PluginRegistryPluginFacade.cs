@@ -195,16 +195,16 @@ namespace ELBELIA.Plugins.Hosting
                 return;
             }
 
-            var p = sender as IPlugin<T>;
+            var typedPlugin = sender as IPlugin<T>;
 
             // Only a change into Loaded is reported. A plugin that reloads raises PluginLoaded
             // each time it reaches Loaded.
-            if (p == null || p.LoadState != PluginLoadState.Loaded)
+            if (typedPlugin == null || typedPlugin.LoadState != PluginLoadState.Loaded)
             {
                 return;
             }
 
-            ProcessPluginLoad(p);
+            ProcessPluginLoad(typedPlugin);
         }
 
         #endregion Methods

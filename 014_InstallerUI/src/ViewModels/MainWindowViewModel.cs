@@ -75,16 +75,16 @@ namespace InstallerUI.ViewModels
 			// true only if one survives the kill and the wait. The installer's own process is
 			// skipped by id, because its name can match too.
 			var stillRunning = false;
-			var c = Process.GetCurrentProcess();
-			MelbevoInstaller.Logger.InfoFormatted($"CurrentProcess Name: {c.ProcessName} ID: {c.Id} SessionID:{c.SessionId}");
+			var currentProcess = Process.GetCurrentProcess();
+			MelbevoInstaller.Logger.InfoFormatted($"CurrentProcess Name: {currentProcess.ProcessName} ID: {currentProcess.Id} SessionID:{currentProcess.SessionId}");
 			var melbevoProcs = Process.GetProcesses().ToList().Where(p => p.ProcessName.Contains("Melbevo")).ToList();
 			foreach (var melbevoProc in melbevoProcs)
 			{
 				MelbevoInstaller.Logger.InfoFormatted("Process Name: '{0}' id: {1} session: {2}", melbevoProc.ProcessName,
 					melbevoProc.Id,melbevoProc.SessionId);
-				if (melbevoProc.ProcessName.Contains("Melbevo") && melbevoProc.Id != c.Id)
+				if (melbevoProc.ProcessName.Contains("Melbevo") && melbevoProc.Id != currentProcess.Id)
 				{
-					MelbevoInstaller.Logger.InfoFormatted("Melbevo id({1}) is running and will attempt to kill it. CurrentProcess.id:{0} process.count{2}",c.Id,melbevoProc.Id,melbevoProcs.Count);
+					MelbevoInstaller.Logger.InfoFormatted("Melbevo id({1}) is running and will attempt to kill it. CurrentProcess.id:{0} process.count{2}",currentProcess.Id,melbevoProc.Id,melbevoProcs.Count);
 					try
 					{
 						melbevoProc.Kill();
@@ -103,9 +103,9 @@ namespace InstallerUI.ViewModels
 			foreach (var melbevoProc in melbevoProcs)
 			{
 				MelbevoInstaller.Logger.InfoFormatted("Process: {0} id: {1}", melbevoProc.ProcessName, melbevoProc.Id);
-				if (melbevoProc.ProcessName.Contains("Melbevo") && melbevoProc.Id != c.Id)
+				if (melbevoProc.ProcessName.Contains("Melbevo") && melbevoProc.Id != currentProcess.Id)
 				{
-					MelbevoInstaller.Logger.InfoFormatted("Melbevo is still running after trying to kill it. CurrentProcess.id:{0} process.id{1},process.count{2}", c.Id, melbevoProc.Id,melbevoProcs.Count);
+					MelbevoInstaller.Logger.InfoFormatted("Melbevo is still running after trying to kill it. CurrentProcess.id:{0} process.id{1},process.count{2}", currentProcess.Id, melbevoProc.Id,melbevoProcs.Count);
 					stillRunning = true;
 				}
 			}
