@@ -33,7 +33,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
         {
             Id = plotId;
             Range = GetRangeFromId(plotId);
-            Row = GetRowFromid(plotId);
+            Row = GetRowFromId(plotId);
             // ReSharper disable VirtualMemberCallInConstructor
             HarvestSequenceNumber = 0;
             NoteTakingSequenceNumber = 0;
@@ -72,7 +72,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
             return id/10000;
         }
 
-        private static int GetRowFromid(int id)
+        private static int GetRowFromId(int id)
         {
             // For example an Id of 120034 gives row 34.
             return id%10000;
@@ -139,7 +139,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
 
         public static PlotKey GetPlotKey(int id)
         {
-            return new PlotKey(GetRangeFromId(id), GetRowFromid(id));
+            return new PlotKey(GetRangeFromId(id), GetRowFromId(id));
         }
     }
 }

@@ -311,12 +311,12 @@ namespace ELBELIA.ConditionalActionPlugin
                 Logger.Debug(@"PostCycleHook not evaluated do to collection not enabled.");
                 return;
             }
-            bool hasCyceStartCondition = false;
+            bool hasCycleStartCondition = false;
             foreach (var statement in ActiveConditionalActions)
             {
                 if (statement.EvaluationPoint == EvaluationPoint.OnCycleStart.Id)
                 {
-                    hasCyceStartCondition = true;
+                    hasCycleStartCondition = true;
                 }
                 if (statement.EvaluationPoint == EvaluationPoint.AfterCycleCompletes.Id)
                 {
@@ -325,7 +325,7 @@ namespace ELBELIA.ConditionalActionPlugin
             }
             // Cycle-start actions need the StartCycle lock held before each cycle. PreCycleHook
             // clears it, so it is set again here after every cycle.
-            if (hasCyceStartCondition)
+            if (hasCycleStartCondition)
             {
                 if (!LockAsserted.HasFlag(CycleLock.StartCycle))
                 {

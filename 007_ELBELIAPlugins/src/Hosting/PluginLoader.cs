@@ -112,7 +112,7 @@ namespace ELBELIA.Plugins.Hosting
         /// reached Loaded, or a known shared component. A null installed list always
         /// counts as missing.
         /// </summary>
-        private bool EnsureDependencyInstalled(PluginConfiguration dependancy, IEnumerable<IPlugin> installedPlugins, IEnumerable<PluginConfiguration> sharedPlugins, IEnumerable<PluginConfiguration> pythonPluginConfigurations)
+        private bool EnsureDependencyInstalled(PluginConfiguration dependency, IEnumerable<IPlugin> installedPlugins, IEnumerable<PluginConfiguration> sharedPlugins, IEnumerable<PluginConfiguration> pythonPluginConfigurations)
         {
             if (installedPlugins == null)
             {
@@ -121,17 +121,17 @@ namespace ELBELIA.Plugins.Hosting
 
             // Python plugins are loaded only after all other plugins, so they are taken as present
             // here; otherwise a dependent would wait on them forever.
-            if (pythonPluginConfigurations.Any(plugin => plugin.PluginManifest.PluginId == dependancy.PluginManifest.PluginId))
+            if (pythonPluginConfigurations.Any(plugin => plugin.PluginManifest.PluginId == dependency.PluginManifest.PluginId))
             {
                 return true;
             }
 
-            if (installedPlugins.Any(plugin => plugin.LoadState == PluginLoadState.Loaded && plugin.Manifest.PluginId == dependancy.PluginManifest.PluginId))
+            if (installedPlugins.Any(plugin => plugin.LoadState == PluginLoadState.Loaded && plugin.Manifest.PluginId == dependency.PluginManifest.PluginId))
             {
                 return true;
             }
 
-            return sharedPlugins.Any(sharedPluginConfig => sharedPluginConfig.PluginManifest.PluginId == dependancy.PluginManifest.PluginId);
+            return sharedPlugins.Any(sharedPluginConfig => sharedPluginConfig.PluginManifest.PluginId == dependency.PluginManifest.PluginId);
         }
 
         /// <summary>
@@ -177,7 +177,7 @@ namespace ELBELIA.Plugins.Hosting
                     if (configuration.Dependencies != null && configuration.Dependencies.Count > 0 && pluginRegistry != null)
                     {
                         // See if we can load this plugin yet; the registry may not have any dependencies yet
-                        if (configuration.Dependencies.Any(dependancy => !EnsureDependencyInstalled(dependancy, pluginRegistry.RegisteredPlugins.ToList(), sharedPlugins, pythonPluginConfigurations)))
+                        if (configuration.Dependencies.Any(dependency => !EnsureDependencyInstalled(dependency, pluginRegistry.RegisteredPlugins.ToList(), sharedPlugins, pythonPluginConfigurations)))
                         {
                             deferredPlugins.Add(configuration);
                             _logger.Debug(configuration.PluginManifest.PluginName + " requires dependencies that have not yet been loaded");

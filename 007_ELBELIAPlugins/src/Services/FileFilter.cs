@@ -72,9 +72,9 @@ namespace ELBELIA.Plugins.Services
             var filterData = new System.Collections.Generic.List<FileFilter>();
             var sb = new StringBuilder();
             sb.Append(Resource.FileFilter_GetFilterString_Supported_File_Types_);
-            // Despite its name, isfirst turns true once the first pattern is written, so later
+            // anyPatternWritten turns true once the first pattern is written, so later
             // patterns get a ';' before them.
-            bool isfirst = false;
+            bool anyPatternWritten = false;
             foreach (FileFilter filter in filters)
             {
                 // Duplicate filters are listed once below, but their patterns are still repeated
@@ -86,13 +86,13 @@ namespace ELBELIA.Plugins.Services
 
                 foreach (string pattern in filter.FilterPatterns)
                 {
-                    if (isfirst)
+                    if (anyPatternWritten)
                     {
                         sb.AppendFormat(";{0}", pattern);
                     }
                     else
                     {
-                        isfirst = true;
+                        anyPatternWritten = true;
                         sb.AppendFormat("{0}", pattern);
                     }
                 }

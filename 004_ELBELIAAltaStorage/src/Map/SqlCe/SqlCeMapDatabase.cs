@@ -4794,7 +4794,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
                 {
                     while (resultSet.Read())
                     {
-                        dependencyTraits.Add(_traitDependenciesTableMapper.GetDependendencyTraitName(resultSet));
+                        dependencyTraits.Add(_traitDependenciesTableMapper.GetDependencyTraitName(resultSet));
                     }
                 }
             }

@@ -48,7 +48,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
         /// <returns>
         /// The name of the trait to use for <paramref name="record" />.
         /// </returns>
-        public string GetDependendencyTraitName(IDataRecord record)
+        public string GetDependencyTraitName(IDataRecord record)
         {
             return DbDataHandler.GetString(DependencyTraitNameOrdinal, record);
         }
