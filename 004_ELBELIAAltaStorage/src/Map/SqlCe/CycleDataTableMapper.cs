@@ -58,7 +58,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
             // Drops sub-second precision, e.g. 10:15:30.750 is stored as 10:15:30, so values read
             // back compare equal to what was written at second resolution.
             DateTime dateTime = new DateTime(value.Year, value.Month, value.Day, value.Hour, value.Minute, value.Second);
-            record.SetDateTime(5, dateTime);
+            record.SetDateTime(DateDataOrdinal, dateTime);
             SetTimeStamp(record);
         }
 
@@ -75,7 +75,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
 
         public void FillDecimalRecord(ISettableRecord record, double value)
         {
-            record.SetDouble(4, value);
+            record.SetDouble(DecimalDataOrdinal, value);
             SetTimeStamp(record);
         }
 
@@ -88,7 +88,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
 
         public void FillNumericRecord(ISettableRecord record, int value)
         {
-            record.SetInt32(3, value);
+            record.SetInt32(NumericDataOrdinal, value);
             SetTimeStamp(record);
         }
 
@@ -107,11 +107,11 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
         {
             if (!stringDataId.HasValue)
             {
-                record.SetValue(6, null);
+                record.SetValue(StringDataIdOrdinal, null);
             }
             else
             {
-                record.SetGuid(6, stringDataId.Value);
+                record.SetGuid(StringDataIdOrdinal, stringDataId.Value);
             }
             SetTimeStamp(record);
         }
@@ -125,22 +125,22 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
 
         public int GetCycle(IDataRecord dataRecord)
         {
-            return DbDataHandler.GetInt32(2, dataRecord);
+            return DbDataHandler.GetInt32(CycleOrdinal, dataRecord);
         }
 
         public DateTime GetDateData(IDataRecord record)
         {
-            return DbDataHandler.GetDateTime(5, record);
+            return DbDataHandler.GetDateTime(DateDataOrdinal, record);
         }
 
         public double GetDecimalData(IDataRecord record)
         {
-            return DbDataHandler.GetDouble(4, record);
+            return DbDataHandler.GetDouble(DecimalDataOrdinal, record);
         }
 
         public int GetNumericData(IDataRecord record)
         {
-            return DbDataHandler.GetInt32(3, record);
+            return DbDataHandler.GetInt32(NumericDataOrdinal, record);
         }
 
         /// <summary>
@@ -149,7 +149,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
         /// </summary>
         public Guid GetPlotId(IDataRecord record)
         {
-            Guid? plotId = DbDataHandler.GetNullableGuid(0, record);
+            Guid? plotId = DbDataHandler.GetNullableGuid(PlotIdOrdinal, record);
             if (plotId.HasValue)
             {
                 return plotId.Value;
@@ -159,7 +159,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
 
         public Guid? GetStringDataId(IDataRecord record)
         {
-            return DbDataHandler.GetNullableGuid(6, record);
+            return DbDataHandler.GetNullableGuid(StringDataIdOrdinal, record);
         }
 
         /// <summary>
@@ -183,7 +183,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
 
         public string GetTraitName(IDataRecord record)
         {
-            return DbDataHandler.GetString(1, record);
+            return DbDataHandler.GetString(TraitNameOrdinal, record);
         }
 
         /// <summary>
@@ -215,10 +215,10 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
             {
                 throw new ArgumentNullException("traitName");
             }
-            settableRecord.SetGuid(0, plotId);
-            settableRecord.SetString(1, traitName);
-            settableRecord.SetInt32(2, cycle);
-            settableRecord.SetDateTime(8, repetitiveId);
+            settableRecord.SetGuid(PlotIdOrdinal, plotId);
+            settableRecord.SetString(TraitNameOrdinal, traitName);
+            settableRecord.SetInt32(CycleOrdinal, cycle);
+            settableRecord.SetDateTime(RepIdOrdinal, repetitiveId);
         }
     }
 }

@@ -37,7 +37,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
         public void FillDateTimeRecord(ISettableRecord record, DateTime value)
         {
             DateTime dateTime = new DateTime(value.Year, value.Month, value.Day, value.Hour, value.Minute, value.Second);
-            record.SetDateTime(4, dateTime);
+            record.SetDateTime(DateDataOrdinal, dateTime);
         }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
 
         public void FillDecimalRecord(ISettableRecord record, double value)
         {
-            record.SetDouble(3, value);
+            record.SetDouble(DecimalDataOrdinal, value);
         }
 
         public void FillDecimalRecord(ISettableRecord record, Guid plotId, string traitName, double value)
@@ -62,7 +62,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
 
         public void FillNumericRecord(ISettableRecord record, int value)
         {
-            record.SetInt32(2, value);
+            record.SetInt32(NumericDataOrdinal, value);
         }
 
         public void FillNumericRecord(ISettableRecord record, Guid plotId, string traitName, int value)
@@ -78,10 +78,10 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
         {
             if (!stringDataId.HasValue)
             {
-                record.SetValue(5, null);
+                record.SetValue(StringDataIdOrdinal, null);
                 return;
             }
-            record.SetGuid(5, stringDataId.Value);
+            record.SetGuid(StringDataIdOrdinal, stringDataId.Value);
         }
 
         public void FillStringRecord(ISettableRecord record, Guid plotId, string traitName, Guid? stringDataId)
@@ -92,17 +92,17 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
 
         public DateTime GetDateData(IDataRecord record)
         {
-            return DbDataHandler.GetDateTime(4, record);
+            return DbDataHandler.GetDateTime(DateDataOrdinal, record);
         }
 
         public double GetDecimalData(IDataRecord record)
         {
-            return DbDataHandler.GetDouble(3, record);
+            return DbDataHandler.GetDouble(DecimalDataOrdinal, record);
         }
 
         public int GetNumericData(IDataRecord record)
         {
-            return DbDataHandler.GetInt32(2, record);
+            return DbDataHandler.GetInt32(NumericDataOrdinal, record);
         }
 
         /// <summary>
@@ -110,7 +110,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
         /// </summary>
         public Guid GetPlotId(IDataRecord record)
         {
-            Guid? plotId = DbDataHandler.GetNullableGuid(0, record);
+            Guid? plotId = DbDataHandler.GetNullableGuid(PlotIdOrdinal, record);
             if (plotId.HasValue)
             {
                 return plotId.Value;
@@ -120,12 +120,12 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
 
         public Guid? GetStringDataId(IDataRecord record)
         {
-            return DbDataHandler.GetNullableGuid(5, record);
+            return DbDataHandler.GetNullableGuid(StringDataIdOrdinal, record);
         }
 
         public string GetIdentifierName(IDataRecord record)
         {
-            return DbDataHandler.GetString(1, record);
+            return DbDataHandler.GetString(IdentifierNameOrdinal, record);
         }
 
         /// <summary>
@@ -141,8 +141,8 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
             {
                 throw new ArgumentNullException("identifierName");
             }
-            settableRecord.SetGuid(0, plotId);
-            settableRecord.SetString(1, identifierName);
+            settableRecord.SetGuid(PlotIdOrdinal, plotId);
+            settableRecord.SetString(IdentifierNameOrdinal, identifierName);
         }
     }
 }

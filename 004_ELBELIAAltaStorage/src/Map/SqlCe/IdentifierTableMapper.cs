@@ -31,12 +31,12 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
             {
                 throw new ArgumentNullException("record");
             }
-            string name = DbDataHandler.GetString(0, record);
-            string displayName = DbDataHandler.GetString(1, record);
+            string name = DbDataHandler.GetString(NameOrdinal, record);
+            string displayName = DbDataHandler.GetString(DisplayNameOrdinal, record);
             // Enum.ToObject does not check that the stored number is a defined DataType member;
             // unknown values pass through as raw numbers.
-            DataType dataType = (DataType)Enum.ToObject(typeof(DataType), DbDataHandler.GetInt16(2, record));
-            int sortOrder = DbDataHandler.GetInt32(3, record);
+            DataType dataType = (DataType)Enum.ToObject(typeof(DataType), DbDataHandler.GetInt16(TypeOrdinal, record));
+            int sortOrder = DbDataHandler.GetInt32(SortOrderOrdinal, record);
             Identifier identifier = new Identifier(name, dataType)
             {
                 DisplayName = displayName,
@@ -65,22 +65,22 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
             }
             if (newRecord)
             {
-                settableRecord.SetString(0, identifier.Name);
-                settableRecord.SetString(1, identifier.DisplayName);
+                settableRecord.SetString(NameOrdinal, identifier.Name);
+                settableRecord.SetString(DisplayNameOrdinal, identifier.DisplayName);
             }
             // The cast to short requires every DataType value to fit in 16 bits.
-            settableRecord.SetInt16(2, (short)identifier.DataType);
-            settableRecord.SetInt32(3, identifier.SortOrder);
+            settableRecord.SetInt16(TypeOrdinal, (short)identifier.DataType);
+            settableRecord.SetInt32(SortOrderOrdinal, identifier.SortOrder);
         }
 
         public string GetIdentifierName(IDataRecord record)
         {
-            return DbDataHandler.GetString(0, record);
+            return DbDataHandler.GetString(NameOrdinal, record);
         }
 
         public DataType GetIdentifierType(IDataRecord record)
         {
-            return (DataType)Enum.ToObject(typeof(DataType), DbDataHandler.GetInt16(2, record));
+            return (DataType)Enum.ToObject(typeof(DataType), DbDataHandler.GetInt16(TypeOrdinal, record));
         }
     }
 }

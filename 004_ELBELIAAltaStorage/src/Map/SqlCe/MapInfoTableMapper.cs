@@ -65,29 +65,29 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
 
         public MapInfo ConvertRecord(IDataRecord record)
         {
-            string name = DbDataHandler.GetString(0, record);
-            string description = DbDataHandler.GetString(1, record);
+            string name = DbDataHandler.GetString(NameOrdinal, record);
+            string description = DbDataHandler.GetString(DescriptionOrdinal, record);
             // Enum values are stored as 16-bit integers and converted without range checks.
-            MapType mapType = (MapType)Enum.ToObject(typeof(MapType), DbDataHandler.GetInt16(2, record));
-            int rowsWide = DbDataHandler.GetInt32(3, record);
-            int rangesDeep = DbDataHandler.GetInt32(4, record);
-            int rowIncrement = DbDataHandler.GetInt32(5, record);
-            int rangeIncrement = DbDataHandler.GetInt32(6, record);
-            int startRange = DbDataHandler.GetInt32(7, record);
-            int startRow = DbDataHandler.GetInt32(8, record);
-            int plotsPerRep = DbDataHandler.GetInt32(9, record);
-            int startingPlotIdentifier = DbDataHandler.GetInt32(10, record);
-            int repIncrement = DbDataHandler.GetInt32(11, record);
-            int plotIncrement = DbDataHandler.GetInt32(12, record);
-            LayoutPattern layoutPattern = (LayoutPattern)Enum.ToObject(typeof(LayoutPattern), DbDataHandler.GetInt16(13, record));
-            PatternDirection patternDirection = (PatternDirection)Enum.ToObject(typeof(PatternDirection), DbDataHandler.GetInt16(14, record));
-            double baseLeftLatitude = DbDataHandler.GetDouble(21, record);
-            double baseLeftLongitude = DbDataHandler.GetDouble(22, record);
-            double baseRightLatitude = DbDataHandler.GetDouble(23, record);
-            double baseRightLongitude = DbDataHandler.GetDouble(24, record);
-            double plotWidth = DbDataHandler.GetDouble(25, record);
-            double plotLength = DbDataHandler.GetDouble(26, record);
-            double alleyLength = DbDataHandler.GetDouble(27, record);
+            MapType mapType = (MapType)Enum.ToObject(typeof(MapType), DbDataHandler.GetInt16(TypeOrdinal, record));
+            int rowsWide = DbDataHandler.GetInt32(RowsWideOrdinal, record);
+            int rangesDeep = DbDataHandler.GetInt32(RangesDeepOrdinal, record);
+            int rowIncrement = DbDataHandler.GetInt32(RowIncrementOrdinal, record);
+            int rangeIncrement = DbDataHandler.GetInt32(RangeIncrementOrdinal, record);
+            int startRange = DbDataHandler.GetInt32(StartRangeOrdinal, record);
+            int startRow = DbDataHandler.GetInt32(StartRowOrdinal, record);
+            int plotsPerRep = DbDataHandler.GetInt32(PlotsPerRepOrdinal, record);
+            int startingPlotIdentifier = DbDataHandler.GetInt32(StartingStdPlotIdOrdinal, record);
+            int repIncrement = DbDataHandler.GetInt32(RepIncrementOrdinal, record);
+            int plotIncrement = DbDataHandler.GetInt32(PlotIncrementOrdinal, record);
+            LayoutPattern layoutPattern = (LayoutPattern)Enum.ToObject(typeof(LayoutPattern), DbDataHandler.GetInt16(LayoutPatternOrdinal, record));
+            PatternDirection patternDirection = (PatternDirection)Enum.ToObject(typeof(PatternDirection), DbDataHandler.GetInt16(PatternDirectionOrdinal, record));
+            double baseLeftLatitude = DbDataHandler.GetDouble(BaseLeftLatitudeOrdinal, record);
+            double baseLeftLongitude = DbDataHandler.GetDouble(BaseLeftLongitudeOrdinal, record);
+            double baseRightLatitude = DbDataHandler.GetDouble(BaseRightLatitudeOrdinal, record);
+            double baseRightLongitude = DbDataHandler.GetDouble(BaseRightLongitudeOrdinal, record);
+            double plotWidth = DbDataHandler.GetDouble(PlotWidthOrdinal, record);
+            double plotLength = DbDataHandler.GetDouble(PlotDepthOrdinal, record);
+            double alleyLength = DbDataHandler.GetDouble(AlleyDepthOrdinal, record);
             // MapSize takes ranges before rows while the table holds rows at 3 and ranges at 4;
             // swapping either order transposes the map.
             MapInfo mapInfo = new MapInfo(name, new MapSize(rangesDeep, rowsWide), new PlotPosition(startRange, startRow))
@@ -131,30 +131,30 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
             {
                 throw new ArgumentException("The map info name cannot be null.");
             }
-            record.SetString(0, mapInfo.Name);
-            record.SetString(1, mapInfo.Description);
-            record.SetInt16(2, (short)mapInfo.MapType);
-            record.SetInt32(3, mapInfo.MapSize.RowsWide);
-            record.SetInt32(4, mapInfo.MapSize.RangesDeep);
-            record.SetInt32(5, mapInfo.RowIncrement);
-            record.SetInt32(6, mapInfo.RangeIncrement);
+            record.SetString(NameOrdinal, mapInfo.Name);
+            record.SetString(DescriptionOrdinal, mapInfo.Description);
+            record.SetInt16(TypeOrdinal, (short)mapInfo.MapType);
+            record.SetInt32(RowsWideOrdinal, mapInfo.MapSize.RowsWide);
+            record.SetInt32(RangesDeepOrdinal, mapInfo.MapSize.RangesDeep);
+            record.SetInt32(RowIncrementOrdinal, mapInfo.RowIncrement);
+            record.SetInt32(RangeIncrementOrdinal, mapInfo.RangeIncrement);
             // Start position is stored range first at 7, row at 8, matching the read order in
             // ConvertRecord.
-            record.SetInt32(7, mapInfo.StartPlotPosition.Range);
-            record.SetInt32(8, mapInfo.StartPlotPosition.Row);
-            record.SetInt32(9, mapInfo.PlotsPerRep);
-            record.SetInt32(10, mapInfo.StartingPlotIdentifier);
-            record.SetInt32(11, mapInfo.RepIncrement);
-            record.SetInt32(12, mapInfo.PlotIncrement);
-            record.SetInt16(13, (short)mapInfo.LayoutPattern);
-            record.SetInt16(14, (short)mapInfo.PatternDirection);
-            record.SetDouble(21, mapInfo.BaseLeftLatitude);
-            record.SetDouble(22, mapInfo.BaseLeftLongitude);
-            record.SetDouble(23, mapInfo.BaseRightLatitude);
-            record.SetDouble(24, mapInfo.BaseRightLongitude);
-            record.SetDouble(25, mapInfo.PlotWidth);
-            record.SetDouble(26, mapInfo.PlotLength);
-            record.SetDouble(27, mapInfo.AlleyLength);
+            record.SetInt32(StartRangeOrdinal, mapInfo.StartPlotPosition.Range);
+            record.SetInt32(StartRowOrdinal, mapInfo.StartPlotPosition.Row);
+            record.SetInt32(PlotsPerRepOrdinal, mapInfo.PlotsPerRep);
+            record.SetInt32(StartingStdPlotIdOrdinal, mapInfo.StartingPlotIdentifier);
+            record.SetInt32(RepIncrementOrdinal, mapInfo.RepIncrement);
+            record.SetInt32(PlotIncrementOrdinal, mapInfo.PlotIncrement);
+            record.SetInt16(LayoutPatternOrdinal, (short)mapInfo.LayoutPattern);
+            record.SetInt16(PatternDirectionOrdinal, (short)mapInfo.PatternDirection);
+            record.SetDouble(BaseLeftLatitudeOrdinal, mapInfo.BaseLeftLatitude);
+            record.SetDouble(BaseLeftLongitudeOrdinal, mapInfo.BaseLeftLongitude);
+            record.SetDouble(BaseRightLatitudeOrdinal, mapInfo.BaseRightLatitude);
+            record.SetDouble(BaseRightLongitudeOrdinal, mapInfo.BaseRightLongitude);
+            record.SetDouble(PlotWidthOrdinal, mapInfo.PlotWidth);
+            record.SetDouble(PlotDepthOrdinal, mapInfo.PlotLength);
+            record.SetDouble(AlleyDepthOrdinal, mapInfo.AlleyLength);
         }
     }
 }

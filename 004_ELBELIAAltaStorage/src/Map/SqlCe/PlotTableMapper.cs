@@ -51,19 +51,19 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
 
         public Plot ConvertRecord(IDataRecord record)
         {
-            int range = DbDataHandler.GetInt32(1, record);
-            int row = DbDataHandler.GetInt32(2, record);
-            int subRange = DbDataHandler.GetInt32(3, record);
-            int subRow = DbDataHandler.GetInt32(4, record);
-            PlotStatus status = (PlotStatus)Enum.ToObject(typeof(PlotStatus), DbDataHandler.GetInt16(5, record));
-            double latitude = DbDataHandler.GetDouble(6, record);
-            double longitude = DbDataHandler.GetDouble(7, record);
-            int harvestSequenceNumber = DbDataHandler.GetInt32(8, record);
-            int cycles = DbDataHandler.GetInt32(9, record);
-            int flushCycles = DbDataHandler.GetInt32(10, record);
+            int range = DbDataHandler.GetInt32(RangeOrdinal, record);
+            int row = DbDataHandler.GetInt32(RowOrdinal, record);
+            int subRange = DbDataHandler.GetInt32(SubRangeOrdinal, record);
+            int subRow = DbDataHandler.GetInt32(SubRowOrdinal, record);
+            PlotStatus status = (PlotStatus)Enum.ToObject(typeof(PlotStatus), DbDataHandler.GetInt16(StatusOrdinal, record));
+            double latitude = DbDataHandler.GetDouble(LatitudeOrdinal, record);
+            double longitude = DbDataHandler.GetDouble(LongitudeOrdinal, record);
+            int harvestSequenceNumber = DbDataHandler.GetInt32(HarvestSequenceNumberOrdinal, record);
+            int cycles = DbDataHandler.GetInt32(CycleCountOrdinal, record);
+            int flushCycles = DbDataHandler.GetInt32(FlushCountOrdinal, record);
             // The observer is stored as a 16-bit integer and widened to int on read.
-            int observer = DbDataHandler.GetInt16(11, record);
-            int noteTakingSequenceNumber = DbDataHandler.GetInt32(12, record);
+            int observer = DbDataHandler.GetInt16(ObserverOrdinal, record);
+            int noteTakingSequenceNumber = DbDataHandler.GetInt32(NoteTakingSequenceNumberOrdinal, record);
             Plot plot = new Plot(range, row, subRange, subRow)
             {
                 Status = status,
@@ -96,15 +96,15 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
             {
                 throw new ArgumentException("The plot's position cannot be null.");
             }
-            record.SetInt32(1, plot.Position.Range);
-            record.SetInt32(2, plot.Position.Row);
+            record.SetInt32(RangeOrdinal, plot.Position.Range);
+            record.SetInt32(RowOrdinal, plot.Position.Row);
             // A plot without a sub-position stores 0 for both sub-range and sub-row, so such a
             // plot reads back with sub-position 0,0.
-            record.SetInt32(3, plot.SubPosition == null ? 0 : plot.SubPosition.Range);
-            record.SetInt32(4, plot.SubPosition == null ? 0 : plot.SubPosition.Row);
-            record.SetInt16(5, (short)plot.Status);
-            record.SetDouble(6, plot.Latitude);
-            record.SetDouble(7, plot.Longitude);
+            record.SetInt32(SubRangeOrdinal, plot.SubPosition == null ? 0 : plot.SubPosition.Range);
+            record.SetInt32(SubRowOrdinal, plot.SubPosition == null ? 0 : plot.SubPosition.Row);
+            record.SetInt16(StatusOrdinal, (short)plot.Status);
+            record.SetDouble(LatitudeOrdinal, plot.Latitude);
+            record.SetDouble(LongitudeOrdinal, plot.Longitude);
         }
 
         /// <summary>
@@ -120,18 +120,18 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
             {
                 throw new ArgumentNullException("plot");
             }
-            record.SetGuid(0, plotId);
+            record.SetGuid(IdOrdinal, plotId);
             FillRecord(record, plot);
         }
 
         public int GetCycleCount(IDataRecord record)
         {
-            return DbDataHandler.GetInt32(9, record);
+            return DbDataHandler.GetInt32(CycleCountOrdinal, record);
         }
 
         public int GetFlushCount(IDataRecord record)
         {
-            return DbDataHandler.GetInt32(10, record);
+            return DbDataHandler.GetInt32(FlushCountOrdinal, record);
         }
 
         /// <summary>
@@ -140,51 +140,51 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
         /// </summary>
         public int? GetHarvestSequenceNumber(IDataRecord record)
         {
-            return DbDataHandler.GetNullableInt32(8, record);
+            return DbDataHandler.GetNullableInt32(HarvestSequenceNumberOrdinal, record);
         }
 
         public int? GetNoteTakingSequenceNumber(IDataRecord record)
         {
-            return DbDataHandler.GetNullableInt32(12, record);
+            return DbDataHandler.GetNullableInt32(NoteTakingSequenceNumberOrdinal, record);
         }
 
         public int GetObserver(IDataRecord record)
         {
-            return DbDataHandler.GetInt16(11, record);
+            return DbDataHandler.GetInt16(ObserverOrdinal, record);
         }
 
         public Guid? GetPlotId(IDataRecord record)
         {
-            return DbDataHandler.GetNullableGuid(0, record);
+            return DbDataHandler.GetNullableGuid(IdOrdinal, record);
         }
 
         public PlotKey GetPlotKey(IDataRecord record)
         {
-            int range = DbDataHandler.GetInt32(1, record);
-            int row = DbDataHandler.GetInt32(2, record);
-            int subRange = DbDataHandler.GetInt32(3, record);
-            int subRow = DbDataHandler.GetInt32(4, record);
+            int range = DbDataHandler.GetInt32(RangeOrdinal, record);
+            int row = DbDataHandler.GetInt32(RowOrdinal, record);
+            int subRange = DbDataHandler.GetInt32(SubRangeOrdinal, record);
+            int subRow = DbDataHandler.GetInt32(SubRowOrdinal, record);
             return new PlotKey(range, row, subRange, subRow);
         }
 
         public void SetCycleCount(ISettableRecord record, int cycleCount)
         {
-            record.SetInt32(9, cycleCount);
+            record.SetInt32(CycleCountOrdinal, cycleCount);
         }
 
         public void SetFlushCount(ISettableRecord record, int flushCount)
         {
-            record.SetInt32(10, flushCount);
+            record.SetInt32(FlushCountOrdinal, flushCount);
         }
 
         public void SetHarvestSequenceNumber(ISettableRecord record, int sequenceNumber)
         {
-            record.SetInt32(8, sequenceNumber);
+            record.SetInt32(HarvestSequenceNumberOrdinal, sequenceNumber);
         }
 
         public void SetNoteTakingSequenceNumber(ISettableRecord record, int sequenceNumber)
         {
-            record.SetInt32(12, sequenceNumber);
+            record.SetInt32(NoteTakingSequenceNumberOrdinal, sequenceNumber);
         }
 
         /// <summary>
@@ -192,7 +192,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
         /// </summary>
         public void SetObserver(ISettableRecord record, int observer)
         {
-            record.SetInt16(11, (short)observer);
+            record.SetInt16(ObserverOrdinal, (short)observer);
         }
     }
 }

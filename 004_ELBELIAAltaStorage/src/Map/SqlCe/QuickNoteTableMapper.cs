@@ -25,7 +25,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
         /// </summary>
         public void FillRecord(ISettableRecord record, Guid plotId, Guid? stringDataId)
         {
-            record.SetGuid(0, plotId);
+            record.SetGuid(PlotIdOrdinal, plotId);
             FillRecord(record, stringDataId);
         }
 
@@ -34,15 +34,15 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
             // A null id writes a database null rather than Guid.Empty.
             if (!stringDataId.HasValue)
             {
-                record.SetValue(1, null);
+                record.SetValue(StringDataIdOrdinal, null);
                 return;
             }
-            record.SetGuid(1, stringDataId.Value);
+            record.SetGuid(StringDataIdOrdinal, stringDataId.Value);
         }
 
         public Guid? GetStringDataId(IDataRecord record)
         {
-            return DbDataHandler.GetNullableGuid(1, record);
+            return DbDataHandler.GetNullableGuid(StringDataIdOrdinal, record);
         }
     }
 }
