@@ -270,7 +270,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
 
          // The type is looked up with Type 1, the identifier kind. A name with no descriptor falls
          // back to String and passes this check.
-         if (GetDescriptorType(identifierName, 1) != DataType.String)
+         if (GetDescriptorType(identifierName, PlotDataDescriptor.IdentifierType) != DataType.String)
          {
             throw new StorageException("The data type does not match the specified identifier.");
          }
@@ -345,7 +345,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
       public IList<Identifier> GetAllIdentifiers()
       {
          return
-            GetAllOrderedAscending<PlotDataDescriptor, int?>(d => d.Type == 1, d => d.SortOrder)
+            GetAllOrderedAscending<PlotDataDescriptor, int?>(d => d.Type == PlotDataDescriptor.IdentifierType, d => d.SortOrder)
                .Select(d => d.ToIdentifier())
                .ToList();
       }
@@ -364,7 +364,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
 
       public IList<Trait> GetAllTraits()
       {
-         return GetAll<PlotDataDescriptor>(d => d.Type == 0)
+         return GetAll<PlotDataDescriptor>(d => d.Type == PlotDataDescriptor.TraitType)
             .Select(d => d.ToTrait())
             .ToList();
       }
@@ -491,7 +491,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
 
       public Identifier GetIdentifier(string identifierName)
       {
-         var desc = GetOrNull<PlotDataDescriptor>(d => d.Name == identifierName && d.Type == 1);
+         var desc = GetOrNull<PlotDataDescriptor>(d => d.Name == identifierName && d.Type == PlotDataDescriptor.IdentifierType);
 
          return desc?.ToIdentifier();
       }
@@ -500,7 +500,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
       {
          // The type comes from the descriptor table, cached, and falls back to String when no
          // identifier of that name exists.
-         var descriptorType = GetDescriptorType(identifierDataKey.IdentifierName, 1);
+         var descriptorType = GetDescriptorType(identifierDataKey.IdentifierName, PlotDataDescriptor.IdentifierType);
          return GetIdentifierData(identifierDataKey, descriptorType);
       }
 
@@ -807,14 +807,14 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
 
       public Trait GetTrait(string traitName)
       {
-         var desc = GetOrNull<PlotDataDescriptor>(d => d.Name == traitName && d.Type == 0);
+         var desc = GetOrNull<PlotDataDescriptor>(d => d.Name == traitName && d.Type == PlotDataDescriptor.TraitType);
 
          return desc?.ToTrait();
       }
 
       public TraitData GetTraitData(TraitDataKey traitDataKey)
       {
-         var descriptorType = GetDescriptorType(traitDataKey.TraitName, 0);
+         var descriptorType = GetDescriptorType(traitDataKey.TraitName, PlotDataDescriptor.TraitType);
          return GetTraitData(traitDataKey, descriptorType);
       }
 
@@ -1686,7 +1686,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
 
       private IdentifierData GetIdentifierData(PlotData plotData)
       {
-         var descriptorType = GetDescriptorType(plotData.DescriptorName, 1);
+         var descriptorType = GetDescriptorType(plotData.DescriptorName, PlotDataDescriptor.IdentifierType);
          return plotData.ToIdentifierData(descriptorType);
       }
 
@@ -1781,7 +1781,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
 
       private TraitData GetTraitData(PlotData plotData)
       {
-         var descriptorType = GetDescriptorType(plotData.DescriptorName, 0);
+         var descriptorType = GetDescriptorType(plotData.DescriptorName, PlotDataDescriptor.TraitType);
          return plotData.ToTraitData(descriptorType);
       }
 
