@@ -69,13 +69,13 @@ namespace ELBELIA.ConditionalActionPlugin
                     // A missing ID is treated as empty text, so Equal with an empty Value matches
                     // it.
                     var idValue = conditionalActionAttachment.GetIdValue(GetIdNumber(Variable)) ?? string.Empty;
-                    var value1 = Value ?? string.Empty;
+                    var conditionValue = Value ?? string.Empty;
 
                     switch (Operator)
                     {
                         case ConditionOperators.Equal:
                             // Ordinal, case-sensitive comparison.
-                            return value1.Equals(idValue);
+                            return conditionValue.Equals(idValue);
                         case ConditionOperators.GreaterThan:
                         case ConditionOperators.LessThan:
                         case ConditionOperators.GreaterThanOrEqual:
@@ -83,9 +83,9 @@ namespace ELBELIA.ConditionalActionPlugin
                             // Both sides have to be numeric; an ID such as "A12" makes every
                             // ordering comparison false instead of throwing.
                             if (!double.TryParse(idValue, out var idValueNumeric) ||
-                                !double.TryParse(value1, out var valueNumeric))
+                                !double.TryParse(conditionValue, out var valueNumeric))
                             {
-                                conditionalActionAttachment.Logger.WarnFormatted("ID value '{0}' was not numeric for comparison operator '{1}' and value '{2};", idValue, Operator, value1);
+                                conditionalActionAttachment.Logger.WarnFormatted("ID value '{0}' was not numeric for comparison operator '{1}' and value '{2};", idValue, Operator, conditionValue);
                                 return false;
                             }
 
@@ -93,9 +93,9 @@ namespace ELBELIA.ConditionalActionPlugin
                             // which uses the current culture.
                             return IsDoubleConditionSatisfied(idValueNumeric);
                         case ConditionOperators.NotEqual:
-                            return !idValue.Equals(value1);
+                            return !idValue.Equals(conditionValue);
                         case ConditionOperators.Contains:
-                            return idValue.Contains(value1);
+                            return idValue.Contains(conditionValue);
                         default:
                             throw new ArgumentOutOfRangeException();
                     }

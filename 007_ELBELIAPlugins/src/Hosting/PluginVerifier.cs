@@ -33,9 +33,9 @@ namespace ELBELIA.Plugins.Hosting
             this.CheckManifestDataFiles(pluginConfiguration.PluginManifest, pluginConfiguration.PluginRoot, pluginConfiguration.FileSystem);
             if (!(pluginConfiguration.Dependencies is null))
             {
-                foreach (PluginConfiguration pluginConfiguration2 in pluginConfiguration.Dependencies)
+                foreach (PluginConfiguration dependencyConfiguration in pluginConfiguration.Dependencies)
                 {
-                    this.CheckManifestDataFiles(pluginConfiguration2.PluginManifest, pluginConfiguration.GetDependencyRoot(pluginConfiguration2), pluginConfiguration.FileSystem);
+                    this.CheckManifestDataFiles(dependencyConfiguration.PluginManifest, pluginConfiguration.GetDependencyRoot(dependencyConfiguration), pluginConfiguration.FileSystem);
                 }
             }
         }
@@ -91,12 +91,12 @@ namespace ELBELIA.Plugins.Hosting
             }
             if (!(configuration.Dependencies is null) && !(configuration.PluginManifest.Dependencies is null))
             {
-                ComponentDependency[] array = (from dependency in configuration.PluginManifest.Dependencies
+                ComponentDependency[] missingDependencies = (from dependency in configuration.PluginManifest.Dependencies
                                                where configuration.Dependencies.FirstOrDefault((PluginConfiguration d) => d.PluginManifest.PluginId == dependency.ComponentId) is null
                                                select dependency).ToArray<ComponentDependency>();
-                if (array.Length != 0)
+                if (missingDependencies.Length != 0)
                 {
-                    throw new PluginMissingDependencyException(Resource.PluginVerifier_VerifyManifest_The_plugin_is_missing_some_files_and_needs_to_be_repaired_, array);
+                    throw new PluginMissingDependencyException(Resource.PluginVerifier_VerifyManifest_The_plugin_is_missing_some_files_and_needs_to_be_repaired_, missingDependencies);
                 }
             }
         }
@@ -126,19 +126,19 @@ namespace ELBELIA.Plugins.Hosting
             if ((manifest.PluginDataFiles is null) || (string.IsNullOrEmpty(pluginRoot)))
                 return;
 
-            List<string> list = manifest.PluginDataFiles.Select(file => fileSystem.Path.Combine(pluginRoot, file)).Where(path => !fileSystem.File.Exists(path)).ToList();
+            List<string> missingFiles = manifest.PluginDataFiles.Select(file => fileSystem.Path.Combine(pluginRoot, file)).Where(path => !fileSystem.File.Exists(path)).ToList();
 
-            if (list.Count > 0)
+            if (missingFiles.Count > 0)
             {
                 _logger.ErrorFormatted("Plugin {0} is missing files:", manifest.PluginName);
-                foreach (string missingFile in list)
+                foreach (string missingFile in missingFiles)
                 {
                     _logger.Error(missingFile);
                 }
 
                 throw new PluginCorruptException(Resource.PluginVerifier_CheckManifestDataFiles_The_plugin_is_missing_files_in_the_plugin_directory_, manifest)
                 {
-                    MissingFiles = list
+                    MissingFiles = missingFiles
                 };
             }
         }
