@@ -523,7 +523,7 @@ namespace InstallerUI.ViewModels
 
             // Windows Installer error 1602 means the user cancelled, so it becomes UserExit rather
             // than Failure. This runs after RaiseError.
-            _installer.InstallResult = e.ErrorCode == 1602 ? ActionResult.UserExit : ActionResult.Failure;
+            _installer.InstallResult = e.ErrorCode == (int)ActionResult.UserExit ? ActionResult.UserExit : ActionResult.Failure;
         }
 
         private void WhenExecuteComplete(object sender, ExecuteCompleteEventArgs e)
