@@ -47,7 +47,7 @@ namespace SELVEREN.Installation
             this.Bootstrapper.DetectTargetMsiPackage += this.WhenTargetMsiPackageIsDetected;
             this.Bootstrapper.DetectForwardCompatibleBundle += this.WhenForwardCompatibleBundleIsDetected;
             this.Bootstrapper.DetectUpdateBegin += this.WhenUpdateDetectionBegins;
-            this.Bootstrapper.DetectUpdateComplete += this.WhenUpdatedetectionCompletes;
+            this.Bootstrapper.DetectUpdateComplete += this.WhenUpdateDetectionCompletes;
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace SELVEREN.Installation
             this.Bootstrapper.DetectTargetMsiPackage -= this.WhenTargetMsiPackageIsDetected;
             this.Bootstrapper.DetectForwardCompatibleBundle -= this.WhenForwardCompatibleBundleIsDetected;
             this.Bootstrapper.DetectUpdateBegin -= this.WhenUpdateDetectionBegins;
-            this.Bootstrapper.DetectUpdateComplete -= this.WhenUpdatedetectionCompletes;
+            this.Bootstrapper.DetectUpdateComplete -= this.WhenUpdateDetectionCompletes;
         }
 
         /// <summary>
@@ -161,7 +161,7 @@ namespace SELVEREN.Installation
         {
         }
 
-        protected virtual void WhenUpdatedetectionCompletes(object sender, DetectUpdateCompleteEventArgs e)
+        protected virtual void WhenUpdateDetectionCompletes(object sender, DetectUpdateCompleteEventArgs e)
         {
         }
     }

@@ -145,9 +145,9 @@ namespace InstallerUI
 			_logger.InfoFormatted("Update detection result: {0}", e.Result);
 		}
 
-		protected override void WhenUpdatedetectionCompletes(object sender, DetectUpdateCompleteEventArgs e)
+		protected override void WhenUpdateDetectionCompletes(object sender, DetectUpdateCompleteEventArgs e)
 		{
-			base.WhenUpdatedetectionCompletes(sender, e);
+			base.WhenUpdateDetectionCompletes(sender, e);
 			_logger.Info("Completed update detection.");
 			_logger.InfoFormatted("Update location: {0}", e.UpdateLocation);
 			_logger.InfoFormatted("Update detection status: {0}", e.Status);
