@@ -170,9 +170,7 @@ namespace SELVEREN.Installation
             _logger.Info("Data");
             foreach (var o in e.Data)
             {
-                // The cast assumes every data item is a string; any other type throws
-                // InvalidCastException.
-                _logger.Info((string)o);
+                _logger.Info(o);
             }
             _logger.InfoFormatted("Display Parameters: {0}", e.DisplayParameters);
             _logger.InfoFormatted("Package Id: {0}", e.PackageId);
