@@ -26,7 +26,7 @@ namespace ELBELIA.Alta.Storage.System.SqlCe
     public SqlCeSystemDatabase CreateSystemData(string file)
     {
       SqlCeSystemDatabase database = CreateDatabase(file);
-      ((Database)database).Open();
+      database.Open();
       return database;
     }
 
@@ -36,7 +36,7 @@ namespace ELBELIA.Alta.Storage.System.SqlCe
     public SqlCeSystemDatabase OpenSystemData(string file)
     {
       SqlCeSystemDatabase database = new SqlCeSystemDatabase(file);
-      ((Database)database).Open();
+      database.Open();
       return database;
     }
 
