@@ -318,7 +318,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
                pd =>
                   pd.PlotId == plotId &&
                   (pd.DescriptorName == "Weight" || pd.DescriptorName == "Moisture" ||
-                   pd.DescriptorName == "TestWeight") && pd.RepId == null && pd.Cycle == 0);
+                   pd.DescriptorName == "TestWeight") && pd.RepId == null && pd.Cycle == PlotData.TotalCycle);
          double? weight = null;
          double? moisture = null;
          double? testWeight = null;
@@ -510,7 +510,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
 
          // No descriptor kind is filtered here. Trait rows with Cycle 0 are also returned as
          // IdentifierData.
-         return GetAll<PlotData>(pd => pd.PlotId == plotId && pd.Cycle == 0).Select(GetIdentifierData).ToList();
+         return GetAll<PlotData>(pd => pd.PlotId == plotId && pd.Cycle == PlotData.TotalCycle).Select(GetIdentifierData).ToList();
       }
 
       public int GetLastSequenceNumber(NavigationOrder navigationOrder)
@@ -833,14 +833,14 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
       {
          var plotId = InternalPlot.GetId(plotKey);
 
-         return GetAll<PlotData>(pd => pd.PlotId == plotId && pd.Cycle == 0).Select(GetTraitData).ToList();
+         return GetAll<PlotData>(pd => pd.PlotId == plotId && pd.Cycle == PlotData.TotalCycle).Select(GetTraitData).ToList();
       }
 
       public IList<TraitData> GetUnExportedTraitData()
       {
          // Rows with a null cycle are treated the same as base cycle 0. Cycle readings numbered 1
          // and above are not reported as unexported.
-         return GetAll<PlotData>(pd => (pd.Exported == null || pd.Exported == false) && (pd.Cycle == null || pd.Cycle == 0)).Select(GetTraitData).ToList();
+         return GetAll<PlotData>(pd => (pd.Exported == null || pd.Exported == false) && (pd.Cycle == null || pd.Cycle == PlotData.TotalCycle)).Select(GetTraitData).ToList();
       }
 
       public IList<TraitData> GetUnExportedTraitDataForPlot(PlotKey plotKey)
@@ -850,7 +850,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
          return
             GetAll<PlotData>(
                   pd =>
-                     pd.PlotId == plotId && (pd.Exported == null || pd.Exported == false) && (pd.Cycle == null || pd.Cycle == 0))
+                     pd.PlotId == plotId && (pd.Exported == null || pd.Exported == false) && (pd.Cycle == null || pd.Cycle == PlotData.TotalCycle))
                .Select(GetTraitData)
                .ToList();
       }
@@ -1039,13 +1039,13 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
          {
             task =
                connection.ExecuteAsync("UPDATE PlotData SET Exported = 1 WHERE PlotId = ? AND DescriptorName = ? AND RepId IS NULL AND Cycle = ?",
-                  plotId, traitDataKey.TraitName, 0);
+                  plotId, traitDataKey.TraitName, PlotData.TotalCycle);
          }
          else
          {
             task =
                connection.ExecuteAsync("UPDATE PlotData SET Exported = 1 WHERE PlotId = ? AND DescriptorName = ? AND RepId = ? AND Cycle = ?", plotId,
-                  traitDataKey.TraitName, AdjustRepId(traitDataKey.RepetitiveId), 0);
+                  traitDataKey.TraitName, AdjustRepId(traitDataKey.RepetitiveId), PlotData.TotalCycle);
          }
 
          task.Wait();
@@ -1516,7 +1516,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
          connection.DeleteAsync<T>(pk).Wait();
       }
 
-      private void DeletePlotData(int plotId, string descriptorName, DateTime? repId = null, int cycle = 0)
+      private void DeletePlotData(int plotId, string descriptorName, DateTime? repId = null, int cycle = PlotData.TotalCycle)
       {
          var connection = GetAsyncConnection();
          Task<int> task;
@@ -1653,7 +1653,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
       }
 
       private int GetExclusiveDescriptorDataCount(PlotKey plotKey, IEnumerable<string> descriptorNames, DateTime? repId = null,
-         int cycle = 0)
+         int cycle = PlotData.TotalCycle)
       {
          // The args order matches the placeholders: the fixed parameters first, then one name per
          // "?" in the list.
@@ -1679,7 +1679,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
          var plotId = InternalPlot.GetId(identifierDataKey.PlotKey);
 
          // Identifiers are stored without a RepId and only in cycle 0.
-         var data = Get<PlotData>(pd => pd.PlotId == plotId && pd.DescriptorName == identifierDataKey.IdentifierName && pd.RepId == null && pd.Cycle == 0);
+         var data = Get<PlotData>(pd => pd.PlotId == plotId && pd.DescriptorName == identifierDataKey.IdentifierName && pd.RepId == null && pd.Cycle == PlotData.TotalCycle);
 
          return data?.ToIdentifierData(descriptorType);
       }
@@ -1691,7 +1691,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
       }
 
       private int GetAllInclusiveDescriptorDataCount(PlotKey plotKey, IEnumerable<string> descriptorNames, DateTime? repId = null,
-         int cycle = 0)
+         int cycle = PlotData.TotalCycle)
       {
          var enumerable = descriptorNames as string[] ?? descriptorNames.ToArray();
          var parameterList = BuildInclusiveParameterList(enumerable);
@@ -1711,7 +1711,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
       }
 
       private int GetAnyInclusiveDescriptorDataCount(PlotKey plotKey, IEnumerable<string> descriptorNames, DateTime? repId = null,
-         int cycle = 0)
+         int cycle = PlotData.TotalCycle)
       {
          var enumerable = descriptorNames as string[] ?? descriptorNames.ToArray();
          var parameterList = BuildInclusiveParameterList(enumerable);
@@ -1765,7 +1765,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
          return task.Result;
       }
 
-      private TraitData GetTraitData(TraitDataKey traitDataKey, DataType descriptorType, int cycle = 0)
+      private TraitData GetTraitData(TraitDataKey traitDataKey, DataType descriptorType, int cycle = PlotData.TotalCycle)
       {
          var plotId = InternalPlot.GetId(traitDataKey.PlotKey);
 
@@ -1785,7 +1785,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
          return plotData.ToTraitData(descriptorType);
       }
 
-      private bool HasDataForAllDescriptors(PlotKey plotKey, IList<string> descriptorNames, DateTime? repId = null, int cycle = 0)
+      private bool HasDataForAllDescriptors(PlotKey plotKey, IList<string> descriptorNames, DateTime? repId = null, int cycle = PlotData.TotalCycle)
       {
          // Each name is expected to have at most one row for a given plot, RepId and cycle.
          // Duplicate rows or duplicate names would make this equality give the wrong answer.
@@ -1793,12 +1793,12 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
       }
 
       private bool HasDataForAnyDescriptors(PlotKey plotKey, IEnumerable<string> descriptorNames, DateTime? repId = null,
-         int cycle = 0)
+         int cycle = PlotData.TotalCycle)
       {
          return GetAnyInclusiveDescriptorDataCount(plotKey, descriptorNames, repId, cycle) > 0;
       }
 
-      private bool HasPlotData(PlotKey plotKey, string descriptorName, DateTime? repId = null, int cycle = 0)
+      private bool HasPlotData(PlotKey plotKey, string descriptorName, DateTime? repId = null, int cycle = PlotData.TotalCycle)
       {
          if (!repId.HasValue)
          {
@@ -1823,7 +1823,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
          _allTraitDescriptors = null;
       }
 
-      private void SetIdentifierData(IdentifierDataKey dataKey, Action<PlotData> setAction, int cycle = 0)
+      private void SetIdentifierData(IdentifierDataKey dataKey, Action<PlotData> setAction, int cycle = PlotData.TotalCycle)
       {
          if (setAction == null)
          {
@@ -1868,7 +1868,7 @@ namespace ELBELIA.Alta.Storage.Map.SQLite
          UpdateOrInsert(kv);
       }
 
-      private void SetTraitData(TraitDataKey dataKey, Action<PlotData> setAction, int cycle = 0)
+      private void SetTraitData(TraitDataKey dataKey, Action<PlotData> setAction, int cycle = PlotData.TotalCycle)
       {
          if (setAction == null)
          {
