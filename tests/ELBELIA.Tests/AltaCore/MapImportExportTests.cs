@@ -85,7 +85,7 @@ public sealed class MapImportExportTests : IDisposable
     public void A_four_row_export_of_a_map_without_data_ends_at_once()
     {
         var map = System.Reflection.DispatchProxy.Create<IMapStorage, EmptyMap>();
-        ((EmptyMap)(object)map).Info = new MapInfo("Empty", new MapSize(2, 2), new PlotPosition(1, 1));
+        ((EmptyMap)map).Info = new MapInfo("Empty", new MapSize(2, 2), new PlotPosition(1, 1));
         var lines = new MapDataEnumerable(map, null, new List<SpatialAttribute>(), _logger, ExportType.FourRowData);
 
         var moved = Task.Run(() => lines.GetEnumerator().MoveNext());
