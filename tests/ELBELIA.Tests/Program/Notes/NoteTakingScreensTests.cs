@@ -48,7 +48,7 @@ public sealed class NoteTakingScreensTests : IDisposable
         Assert.Equal(("Height", DataType.Float), (kept.Name, kept.DataType));
         Assert.True(selection.OkCommand.CanExecute(null));
 
-        for (var i = 0; i < 30; i++) selection.SelectedTraits.Add(new Trait("T" + i, DataType.Int));
+        for (var i = 0; i < TraitSelectorViewModel.MaxTraits; i++) selection.SelectedTraits.Add(new Trait("T" + i, DataType.Int));
         Assert.False(selection.OkCommand.CanExecute(null));
     }
 }
