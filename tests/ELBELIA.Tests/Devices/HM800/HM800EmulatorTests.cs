@@ -23,7 +23,7 @@ namespace ELBELIA.Tests.Devices.HM800
     /// </summary>
     public class HM800EmulatorTests : IDisposable
     {
-        private const byte Analog = 0x30;
+        private const byte Analog = HM800ModuleAddresses.Analog;
         private readonly CanCommunication _can;
         private readonly BlockingCollection<HM800CommandReplyEventArgs> _replies = new BlockingCollection<HM800CommandReplyEventArgs>();
         private readonly BlockingCollection<HM800CommandErrorEventArgs> _errors = new BlockingCollection<HM800CommandErrorEventArgs>();
@@ -80,8 +80,8 @@ namespace ELBELIA.Tests.Devices.HM800
         [Fact]
         public void WeightAndMoistureRepliesDecodeToTheEmulatedReadings()
         {
-            var weight = Send(0x7A, 0x03, 0xE8).GetData();
-            var moisture = Send(0x7B).GetData();
+            var weight = Send(AnalogCommandIds.GetWeightData, 0x03, 0xE8).GetData();
+            var moisture = Send(AnalogCommandIds.GetMoistureData).GetData();
 
             Assert.Equal(5.5f, EndianAwareBitConverter.ToSingle(weight, 0, Endianness.Little));
             Assert.Equal(1550, EndianAwareBitConverter.ToInt16(moisture, 12, Endianness.Little));
@@ -90,7 +90,7 @@ namespace ELBELIA.Tests.Devices.HM800
         [Fact]
         public void MoistureCurvePartIsChosenByTheRequestedPart()
         {
-            var part2 = Send(0x76, 2).GetData();
+            var part2 = Send(AnalogCommandIds.RetrieveMoistureCurve, 2).GetData();
 
             Assert.Equal(2, part2[0]);
             Assert.Equal(1000, EndianAwareBitConverter.ToInt16(part2, 1, Endianness.Little));
@@ -99,10 +99,10 @@ namespace ELBELIA.Tests.Devices.HM800
         [Fact]
         public void CommandTheEmulatorDoesNotAnswerFailsWithATimeout()
         {
-            Assert.Equal((int)HM800CommandCode.CommandAccepted, _can.SendCommand(Analog, 0x7C, new byte[6], 200));
+            Assert.Equal((int)HM800CommandCode.CommandAccepted, _can.SendCommand(Analog, AnalogCommandIds.SetLevelThreshold, new byte[6], 200));
 
             Assert.True(_errors.TryTake(out var error, 3000));
-            Assert.Equal(0x7C, error.CommandId);
+            Assert.Equal(AnalogCommandIds.SetLevelThreshold, error.CommandId);
             Assert.Equal((int)HM800CommandCode.AcknowledgeTimedOut, error.HMErrorCode);
         }
 
@@ -186,7 +186,7 @@ namespace ELBELIA.Tests.Devices.HM800
             var reply = new byte[43];
             reply[0] = 0x03;
             reply[2] = 4;
-            executor.Parse(120, false, reply);
+            executor.Parse(AnalogCommandIds.RetrieveSettings, false, reply);
 
             Assert.True(request.CommandWaitHandle.WaitOne(2000));
             Assert.False(request.CompletedSuccessfully);
@@ -220,7 +220,7 @@ namespace ELBELIA.Tests.Devices.HM800
             var store = executor.ExecuteCommand((int)DeviceCommands.STORE_CURVE_PART3, null, () => CommandExecutionState.Success);
 
             // Status 2 (error) for part 3.
-            executor.Parse(0x77, false, new byte[] { 2, 3 });
+            executor.Parse(AnalogCommandIds.StoreMoistureCurve, false, new byte[] { 2, 3 });
 
             Assert.True(store.CommandWaitHandle.WaitOne(2000));
             Assert.False(store.CompletedSuccessfully);
