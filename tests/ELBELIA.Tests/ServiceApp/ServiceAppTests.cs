@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using ELBELIA.Devices;
 using ELBELIA.Devices.HM800.CAN.IO;
+using ELBELIA.Devices.HM800.Modules;
 using ELBELIA.Devices.VCG;
 using ELBELIA.Devices.VCG.Emulator.H2;
 using ELBELIA.ServiceApp;
@@ -121,7 +122,7 @@ namespace ELBELIA.Tests.ServiceApp
         {
             var logger = new TraceDeviceLogger("ServiceApp");
             _bus = new CanCommunication.DefaultCanPortProvider().GetEmulatedPort(null, logger, EmulatorFile());
-            _module = new ModuleInterface(0x30, new EmulatorPortManager(_bus), logger);
+            _module = new ModuleInterface(HM800ModuleAddresses.Analog, new EmulatorPortManager(_bus), logger);
         }
 
         public void Dispose() => _bus.Dispose();
