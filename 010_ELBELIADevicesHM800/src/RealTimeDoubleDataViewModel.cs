@@ -64,7 +64,7 @@ namespace ELBELIA.Devices.HM800
         /// The palette has 9 steps spread between Min and Max; for example, with Min 0 and Max 8
         /// the steps fall every 1 unit.
         /// </summary>
-        protected SortedDictionary<double, Color> Colors => _colors ?? (_colors = HeatMapColorProvider.CreateColors(Min, Max, 9));
+        protected SortedDictionary<double, Color> Colors => _colors ?? (_colors = HeatMapColorProvider.CreateColors(Min, Max, HeatMapColorProvider.DEFAULT_COLOR_RANGES));
 
         private void WhenSettingChanges(object sender, SettingChangedEventArgs e)
         {
@@ -155,7 +155,7 @@ namespace ELBELIA.Devices.HM800
 
         private Brush GetColor(double value)
         {
-            return new SolidColorBrush(HeatMapColorProvider.GetColor(value, Min, Max, Colors, true, 9));
+            return new SolidColorBrush(HeatMapColorProvider.GetColor(value, Min, Max, Colors, true, HeatMapColorProvider.DEFAULT_COLOR_RANGES));
         }
 
         /// <summary>

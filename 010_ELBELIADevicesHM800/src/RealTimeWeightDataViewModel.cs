@@ -60,7 +60,7 @@ namespace ELBELIA.Devices.HM800
         protected double TripWeightThreshold => (HM800Device as IWeightTripDevice)?.TripWeightThreshold ?? 0;
         protected double FullBucketThreshold => 0;
         protected double MinWeightThreshold => HM800Device?.MinimumWeightThreshold ?? 0;
-        protected SortedDictionary<double, Color> Colors => _colors ?? (_colors = HeatMapColorProvider.CreateColors(Min, Max, 9));
+        protected SortedDictionary<double, Color> Colors => _colors ?? (_colors = HeatMapColorProvider.CreateColors(Min, Max, HeatMapColorProvider.DEFAULT_COLOR_RANGES));
 
         private void WhenCollectorPieceMoves(object sender, CurrentCollectorPieceChangedEventArgs e)
         {
@@ -167,7 +167,7 @@ namespace ELBELIA.Devices.HM800
 
         private Brush GetColor(double value)
         {
-            return new SolidColorBrush(HeatMapColorProvider.GetColor(value, Min, Max, Colors, true, 9));
+            return new SolidColorBrush(HeatMapColorProvider.GetColor(value, Min, Max, Colors, true, HeatMapColorProvider.DEFAULT_COLOR_RANGES));
         }
         
         private void Hook()

@@ -85,7 +85,7 @@ namespace ELBELIA.Devices.Plugin.H2.ViewModels
         /// <summary>
         /// Nine colour bands between Min and Max; rebuilt lazily after the range settings change.
         /// </summary>
-        protected SortedDictionary<double, Color> Colors => _colors ?? (_colors = HeatMapColorProvider.CreateColors(Min, Max, 9));
+        protected SortedDictionary<double, Color> Colors => _colors ?? (_colors = HeatMapColorProvider.CreateColors(Min, Max, HeatMapColorProvider.DEFAULT_COLOR_RANGES));
 
         private void WhenCollectorPieceMoves(object sender, CurrentCollectorPieceChangedEventArgs e)
         {
@@ -173,7 +173,7 @@ namespace ELBELIA.Devices.Plugin.H2.ViewModels
 
         private Brush GetColor(double value)
             => new SolidColorBrush(
-                    HeatMapColorProvider.GetColor(value, Min, Max, Colors, true, 9));
+                    HeatMapColorProvider.GetColor(value, Min, Max, Colors, true, HeatMapColorProvider.DEFAULT_COLOR_RANGES));
 
         private void Hook()
         {
