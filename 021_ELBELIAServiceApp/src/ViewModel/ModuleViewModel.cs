@@ -78,7 +78,7 @@ namespace ELBELIA.ServiceApp.ViewModel
 
             // This uses DisplayName, so it depends on AddressInputViewModel being set above. It is
             // decided once from the starting address and is not re-evaluated after a save.
-            _firmwareUpdateSupported = module.Address != 0x10 &&
+            _firmwareUpdateSupported = module.Address != HM800ModuleAddresses.CanConverter &&
                                        DisplayName != "CCI" &&
                                        DisplayName != "VCG";
             // Progress events write Progress and BusyStatus directly. The bound view may need them
@@ -416,19 +416,19 @@ namespace ELBELIA.ServiceApp.ViewModel
         {
             switch (address)
             {
-                case 0x40:
+                case HM800ModuleAddresses.Actuator1:
                     return "Actuator 1";
-                case 0x41:
+                case HM800ModuleAddresses.Actuator2:
                     return "Actuator 2";
 
-                case 0x30:
+                case HM800ModuleAddresses.Analog:
                     return "Analog/DSP";
-                case 0x50:
+                case HM800ModuleAddresses.BDSHybrid:
                     return "BDS";
-                case 0x10:
+                case HM800ModuleAddresses.CanConverter:
                     return "CAN Converter";
 
-                case 0x20:
+                case HM800ModuleAddresses.Console:
                     return "Console";
 
                 default:
@@ -437,7 +437,7 @@ namespace ELBELIA.ServiceApp.ViewModel
                     if (HM800ModuleAddresses.IsActuatorModule(address))
                     {
                         // Actuator numbers start at 1, so 0x43 gives "Actuator 4".
-                        var offset = address - 0x40 + 1;
+                        var offset = address - HM800ModuleAddresses.Actuator1 + 1;
                         return string.Format("Actuator {0}", offset);
                     }
                     else if (HM800ModuleAddresses.IsAnalogModule(address))
@@ -458,17 +458,17 @@ namespace ELBELIA.ServiceApp.ViewModel
                         }
 
                         // This gives, for example, 0x31 = "Analog 2".
-                        var offset = address - 0x30 + 1;
+                        var offset = address - HM800ModuleAddresses.Analog + 1;
                         return string.Format(name, string.Format("Analog {0}", offset));
                     }
                     else if (HM800ModuleAddresses.IsConsoleModule(address))
                     {
-                        var offset = address - 0x20 + 1;
+                        var offset = address - HM800ModuleAddresses.Console + 1;
                         return string.Format(name, string.Format("Unknown Console {0}", offset));
                     }
                     else if (HM800ModuleAddresses.IsBDSModule(address))
                     {
-                        var offset = address - 0x50 + 1;
+                        var offset = address - HM800ModuleAddresses.BDSHybrid + 1;
                         return string.Format(name, string.Format("BDS {0}", offset));
                     }
                     else
