@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using ELBELIA.Devices;
+using ELBELIA.Devices.HM800;
 using ELBELIA.Devices.VCG;
 using ELBELIA.ServiceApp.Interfaces;
 using ELBELIA.ServiceApp.ViewModel;
@@ -63,8 +64,8 @@ namespace ELBELIA.ServiceApp
 
 						var commands = new[]
 						{
-							new CanData(9, 1, 0, 0xFF, null),
-							new CanData(11, 2, 0, 0xFF, new byte[] {0xFF})
+							new CanData(CanKernelCommandIds.GetFirmwareBuildNumber, 1, CanData.HM800HostAddress, 0xFF, null),
+							new CanData(CanKernelCommandIds.GetSerialNumber, 2, CanData.HM800HostAddress, 0xFF, new byte[] {0xFF})
 						};
 
 						foreach (var d in commands)
@@ -207,7 +208,7 @@ namespace ELBELIA.ServiceApp
 				var cmd = (byte) (packet.CommandId & 0x7F);
 
 				// serial number, patch version why not.
-				if (cmd == 0x0B) // bootloader has a 0xB response for sdo.
+				if (cmd == CanKernelCommandIds.GetSerialNumber) // bootloader has a 0xB response for sdo.
 				{
 					// Bytes equal to 0xFF are dropped as padding before decoding the serial text.
 					var serialStringBytes = packet.Data.Where(b => b != 0xFF).ToArray();
@@ -220,7 +221,7 @@ namespace ELBELIA.ServiceApp
 
 					info.SerialNumber = serial;
 				}
-				else if (cmd == 0x09)
+				else if (cmd == CanKernelCommandIds.GetFirmwareBuildNumber)
 				{
 					if (args.Data.Data.Length >= 4) // we get a weird response to this of all 0s (like junk data?)
 					{

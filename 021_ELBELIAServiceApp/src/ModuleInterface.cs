@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using ELBELIA.Devices;
+using ELBELIA.Devices.HM800;
 using ELBELIA.Devices.VCG;
 using ELBELIA.Devices.VCG.Commands;
 using ELBELIA.ServiceApp.Commands;
@@ -155,7 +156,7 @@ namespace ELBELIA.ServiceApp
 		{
 			// Bootloader request sent to the current Address with a single 0x01 payload byte; no
 			// reply is awaited.
-			var data = new CanData(3, 0xFF, 0x00, Address, new byte[] { 0x01 });
+			var data = new CanData(CanKernelCommandIds.EnableDfu, 0xFF, CanData.HM800HostAddress, Address, new byte[] { 0x01 });
 			await PerformIo(() => { CommandProcessor.CanPort.Write(data); return Task.CompletedTask; });
 		}
 

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using ELBELIA.Devices;
+using ELBELIA.Devices.HM800;
 using ELBELIA.Devices.Commands;
 using ELBELIA.Devices.VCG;
 
@@ -36,7 +37,7 @@ namespace ELBELIA.ServiceApp.Commands
             if (args.Data.Sender != ReceiverNodeId) return;
 
             // The legacy hardware responds with the build version information
-            if ((args.Data.CommandId & ~0x80) == 9)
+            if ((args.Data.CommandId & ~0x80) == CanKernelCommandIds.GetFirmwareBuildNumber)
             {
                 // Replies shorter than 4 bytes are ignored; bytes 1 and 2 give the major and minor
                 // version.
@@ -79,7 +80,7 @@ namespace ELBELIA.ServiceApp.Commands
             var result = new DeviceCommandResult(CommandKey);
             Task.Run(() =>
             {
-                var buildResult = Send(false, CanCommandType.Normal, new CanData(9, ReceiverNodeId, new byte[0]));
+                var buildResult = Send(false, CanCommandType.Normal, new CanData(CanKernelCommandIds.GetFirmwareBuildNumber, ReceiverNodeId, new byte[0]));
                 if (CommandHandler.Wait(buildResult) != CommandHandlerWaitResult.Success)
                 {
                     result.Complete(buildResult.Exception ?? new Exception("Failed to retrieve legacy build info."), false);

@@ -1,5 +1,6 @@
 using System;
 using ELBELIA.Devices;
+using ELBELIA.Devices.HM800;
 
 namespace ELBELIA.ServiceApp.Commands
 {
@@ -30,7 +31,7 @@ namespace ELBELIA.ServiceApp.Commands
             // Only the boot message from the expected node completes the command, so boot messages
             // from other modules on the bus are ignored.
             if (args.Data.Sender == _expectedNodeID &&
-                (args.Data.CommandId & 0x7F) == 8)
+                (args.Data.CommandId & 0x7F) == CanKernelCommandIds.StatusReport)
             {
                 args.Handled = true;
                 CompleteCommand(false);
@@ -44,7 +45,7 @@ namespace ELBELIA.ServiceApp.Commands
             // the reset.
             _expectedNodeID = expectedNodeId ?? address ?? Module.Address;
 
-            var data = new CanData(1, address ?? Module.Address, Array.Empty<byte>());
+            var data = new CanData(CanKernelCommandIds.ResetHard, address ?? Module.Address, Array.Empty<byte>());
             // The 5000 ms timeout covers the whole reboot, not just a reply.
             return Send(false, CanCommandType.Normal, data, 5000);
         }

@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Threading.Tasks;
 using ELBELIA.Devices;
+using ELBELIA.Devices.HM800;
 using ELBELIA.Devices.Commands;
 
 namespace ELBELIA.ServiceApp.Commands
@@ -35,7 +36,7 @@ namespace ELBELIA.ServiceApp.Commands
 
 			// Only the low four bits of the sender are compared, so a reply from 0x15 matches a
 			// requested id of 0x05; the upper bits of the reply are kept as the actual id.
-			if ((args.Data.Sender & 0xF) == (_newNodeId & 0xF) && (args.Data.CommandId & 0x7F) == 5)
+			if ((args.Data.Sender & 0xF) == (_newNodeId & 0xF) && (args.Data.CommandId & 0x7F) == CanKernelCommandIds.SetNodeId)
 			{
 				_responseNodeId = args.Data.Sender;
 				args.Handled = true;
@@ -72,7 +73,7 @@ namespace ELBELIA.ServiceApp.Commands
 				Array.Copy(serial, serialData, Math.Min(serial.Length, 8));
 				serialData[8] = value;
 				var sendResult = Send(false, CanCommandType.Normal,
-					new CanData((byte)5, Module.Address, serialData));
+					new CanData(CanKernelCommandIds.SetNodeId, Module.Address, serialData));
 				try
 				{
 					await sendResult.AsTask().ConfigureAwait(false);

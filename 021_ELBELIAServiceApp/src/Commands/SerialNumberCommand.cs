@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using ELBELIA.Devices;
+using ELBELIA.Devices.HM800;
 
 namespace ELBELIA.ServiceApp.Commands
 {
@@ -34,7 +35,7 @@ namespace ELBELIA.ServiceApp.Commands
 
 			// The reply id is masked with 0x7F, so the top bit is ignored when matching 0x0B or
 			// 15.
-			if ((args.Data.CommandId & 0x7F) == 0x0B)
+			if ((args.Data.CommandId & 0x7F) == CanKernelCommandIds.GetSerialNumber)
 			{
 				RawSerial = Encoding.ASCII.GetString(args.Data.Data);
 				// An empty char array trims only whitespace, which removes the space padding that
@@ -55,7 +56,7 @@ namespace ELBELIA.ServiceApp.Commands
 		public IDeviceCommandResult RetrieveSerial()
 		{
 			return Send(false, CanCommandType.Normal,
-				new CanData((byte)0x0B, ReceiverNodeId, new byte[0] { }));
+				new CanData(CanKernelCommandIds.GetSerialNumber, ReceiverNodeId, new byte[0] { }));
 		}
 
 		public IDeviceCommandResult SetSerial(string serial)

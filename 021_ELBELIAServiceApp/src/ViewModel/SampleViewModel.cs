@@ -4,6 +4,7 @@ using GalaSoft.MvvmLight.Command;
 namespace ELBELIA.ServiceApp.ViewModel
 {
 	using global::ELBELIA.Devices;
+	using global::ELBELIA.Devices.HM800;
 	using global::ELBELIA.Devices.HM800.Modules;
 	using global::ELBELIA.Devices.VCG;
 	using ELBELIA.ServiceApp.Interfaces;
@@ -169,7 +170,7 @@ namespace ELBELIA.ServiceApp.ViewModel
 		{
 			using PortHandle portHandle = await _portManager.GetPortAsync();
 
-			CanData setBootLoader = new CanData(3, 255, 0, 255, new byte[] { 1 });
+			CanData setBootLoader = new CanData(CanKernelCommandIds.EnableDfu, 255, CanData.HM800HostAddress, 255, new byte[] { 1 });
 			portHandle.Port.Write(setBootLoader);
 
 			// Re-detection starts 250 ms after the frame is written.
