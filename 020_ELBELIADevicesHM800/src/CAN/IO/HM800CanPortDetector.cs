@@ -30,7 +30,7 @@ namespace ELBELIA.Devices.HM800.CAN.IO
 			get
 			{
 				// Command 9 broadcast to address 255; only the first frame is used.
-				return CanFrame.CreateDataFrames(new CanData(9, CheckConnectionSequenceNumber, 0, byte.MaxValue, null)).First();
+				return CanFrame.CreateDataFrames(new CanData(9, CheckConnectionSequenceNumber, CanData.HM800HostAddress, byte.MaxValue, null)).First();
 			}
 		}
 
