@@ -34,7 +34,7 @@ namespace ELBELIA.Devices.VCG.Commands
         public DeviceCommandResult ResetNodeLegacy()
         {
             // The legacy path sends an empty payload with id 1 to the module's address.
-            return Send(handler: false, type: CanCommandType.Request, sendData: new CanData(1, _module.Address, new byte[0]));
+            return Send(handler: false, type: CanCommandType.Request, sendData: new CanData(HM800.CanKernelCommandIds.ResetHard, _module.Address, new byte[0]));
         }
 
         /// <summary>
