@@ -1,4 +1,5 @@
 using ELBELIA.Devices;
+using ELBELIA.Devices.HM800.Commands;
 using ELBELIA.Devices.VCG;
 using JS.Common;
 
@@ -40,7 +41,7 @@ namespace ELBELIA.ServiceApp.Commands
         {
             // Request byte 0 is the control byte (4). The reply is matched only on command id and
             // length, not on this byte.
-            var data = new CanData(120, ReceiverNodeId, new[] { RetrieveChassisCalibrationControl });
+            var data = new CanData(CanCommandId.TiltSettingsGet, ReceiverNodeId, new[] { RetrieveChassisCalibrationControl });
             return Send(false, CanCommandType.Normal, data, 250);
         }
 
@@ -61,7 +62,7 @@ namespace ELBELIA.ServiceApp.Commands
             SerializeCoefficient(bytes, 25, coefficients.Ct);
             SerializeCoefficient(bytes, 29, coefficients.Dt);
 
-            var data = new CanData(121, ReceiverNodeId, bytes);
+            var data = new CanData(CanCommandId.TiltSettingsSet, ReceiverNodeId, bytes);
             return Send(false, CanCommandType.Normal, data, 250);
         }
 
@@ -74,7 +75,7 @@ namespace ELBELIA.ServiceApp.Commands
             // The low 7 bits of CommandId hold the command number, and the top bit is masked off.
             // A read reply is accepted only at exactly 33 bytes, the same layout as the store
             // payload.
-            if ((args.Data.CommandId & 0x7F) == 120 && 
+            if ((args.Data.CommandId & 0x7F) == CanCommandId.TiltSettingsGet && 
                 args.Data.Data.Length == 33)
             {
                 // The reply writes into the _coefficients field. If ChassisCoefficients is a
@@ -91,7 +92,7 @@ namespace ELBELIA.ServiceApp.Commands
                 args.Handled = true;
                 CompleteCommand(false);
             }
-            else if ((args.Data.CommandId & 0x7F) == 121 &&
+            else if ((args.Data.CommandId & 0x7F) == CanCommandId.TiltSettingsSet &&
                 args.Data.Data.Length >= 2)
             {
                 // Check for our control byte.

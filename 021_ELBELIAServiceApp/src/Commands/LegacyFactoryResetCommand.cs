@@ -1,5 +1,6 @@
 using System;
 using ELBELIA.Devices;
+using ELBELIA.Devices.HM800.Commands;
 using ELBELIA.Devices.Commands;
 using ELBELIA.Devices.VCG;
 
@@ -53,7 +54,7 @@ namespace ELBELIA.ServiceApp.Commands
 
                 // Reset analog settings first.
                 var resetSettingsResult = Send(false, CanCommandType.Normal,
-                    new CanData(113, ReceiverNodeId, new[] { RestoreDefaultAnalogSettingsControl, (byte)Module.Commands.GrainGageType.GrainGageType }));
+                    new CanData(AnalogCommandIds.RestoreDefaults, ReceiverNodeId, new[] { RestoreDefaultAnalogSettingsControl, (byte)Module.Commands.GrainGageType.GrainGageType }));
                 // Byte 1 carries the gauge type. If it was still the default here, the analog
                 // reset would set the module to the default type.
                 if (resetSettingsResult.Wait(true) != CommandHandlerWaitResult.Success)
@@ -64,7 +65,7 @@ namespace ELBELIA.ServiceApp.Commands
 
                 // Reset moisture curve second.
                 var resetMoistureResult = Send(false, CanCommandType.Normal,
-                    new CanData(113, ReceiverNodeId, new[] { RestoreDefaultMoistureCurveControl }));
+                    new CanData(AnalogCommandIds.RestoreDefaults, ReceiverNodeId, new[] { RestoreDefaultMoistureCurveControl }));
                 if (resetMoistureResult.Wait(true) != CommandHandlerWaitResult.Success)
                 {
                     result.Complete(resetMoistureResult.Exception ?? new System.Exception("Reset moisture curve failed."));
@@ -81,7 +82,7 @@ namespace ELBELIA.ServiceApp.Commands
             // Replies are matched on command id alone, because both reset steps share command 113.
             if (!IsPending) return;
 
-            if ((args.Data.CommandId & 0x7F) != 113) return;
+            if ((args.Data.CommandId & 0x7F) != AnalogCommandIds.RestoreDefaults) return;
             if (args.Data.Data.Length < 1) return;
 
             // Byte 0 is the status, and only 1 counts as success. A failure returns without

@@ -1,4 +1,5 @@
 using ELBELIA.Devices;
+using ELBELIA.Devices.HM800.Commands;
 using ELBELIA.Devices.VCG;
 using JS.Common;
 
@@ -29,7 +30,7 @@ namespace ELBELIA.ServiceApp.Commands
 
         public IDeviceCommandResult RetrieveType()
         {
-            var data = new CanData(120, ReceiverNodeId, new[] { ControlAnalogSettings });
+            var data = new CanData(AnalogCommandIds.RetrieveSettings, ReceiverNodeId, new[] { ControlAnalogSettings });
             return Send(false, CanCommandType.Normal, data);
         }
 
@@ -47,7 +48,7 @@ namespace ELBELIA.ServiceApp.Commands
 
             // The analog-settings reply is accepted only at exactly 45 bytes, and the gauge type
             // is taken from byte 1.
-            if ((args.Data.CommandId & 0x7F) == 120 && args.Data.Data.Length == 45)
+            if ((args.Data.CommandId & 0x7F) == AnalogCommandIds.RetrieveSettings && args.Data.Data.Length == 45)
             {
                 GrainGageType = (GrainGageType)args.Data.Data[1];
                 args.Handled = true;

@@ -1,4 +1,5 @@
 using ELBELIA.Devices;
+using ELBELIA.Devices.HM800.Commands;
 using ELBELIA.Devices.VCG;
 using JS.Common;
 
@@ -37,7 +38,7 @@ namespace ELBELIA.ServiceApp.Commands
 
         public IDeviceCommandResult Retrieve()
         {
-            var data = new CanData(120, ReceiverNodeId, new[] { RetrieveModuleCalibrationControl });
+            var data = new CanData(CanCommandId.TiltSettingsGet, ReceiverNodeId, new[] { RetrieveModuleCalibrationControl });
             return Send(false, CanCommandType.Normal, data, 250);
         }
 
@@ -63,7 +64,7 @@ namespace ELBELIA.ServiceApp.Commands
                 System.Array.Copy(serialized, 0, bytes, (1 + (4 * i)), 4);
             }
 
-            var data = new CanData(121, ReceiverNodeId, bytes);
+            var data = new CanData(CanCommandId.TiltSettingsSet, ReceiverNodeId, bytes);
             return Send(false, CanCommandType.Normal, data, 250);
         }
 
@@ -74,7 +75,7 @@ namespace ELBELIA.ServiceApp.Commands
 
             // A read reply must be exactly 81 bytes. Only the first 49 bytes are decoded, at the
             // same offsets as the store payload, and bytes 49 to 80 are ignored.
-            if ((args.Data.CommandId & 0x7F) == 120 &&
+            if ((args.Data.CommandId & 0x7F) == CanCommandId.TiltSettingsGet &&
                 args.Data.Data.Length == 81)
             {
                 _coefficients.Ax = EndianAwareBitConverter.ToSingle(args.Data.Data, 1, Endianness.Little);
@@ -93,7 +94,7 @@ namespace ELBELIA.ServiceApp.Commands
                 args.Handled = true;
                 CompleteCommand(false);
             }
-            else if ((args.Data.CommandId & 0x7F) == 121 &&
+            else if ((args.Data.CommandId & 0x7F) == CanCommandId.TiltSettingsSet &&
                 args.Data.Data.Length >= 2)
             {
                 // Check for our control byte.
