@@ -157,7 +157,7 @@ namespace ELBELIA.Alta.ViewModels
 
             // OK is refused when there is no selection list or when more than 30 traits are
             // chosen. An empty list is accepted.
-            if (TraitSelector.SelectedTraits == null || TraitSelector.SelectedTraits.Count > 30)
+            if (TraitSelector.SelectedTraits == null || TraitSelector.SelectedTraits.Count > TraitSelectorViewModel.MaxTraits)
             {
                 return false;
             }
