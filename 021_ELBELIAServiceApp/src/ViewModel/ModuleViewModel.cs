@@ -2,6 +2,7 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using ELBELIA.Devices;
 using ELBELIA.Devices.HM800.Modules;
+using ELBELIA.Devices.VCG;
 using ELBELIA.Devices.VCG.Commands;
 using ELBELIA.ServiceApp.Interfaces;
 using Mvvm.Overlay.Notification;
@@ -442,7 +443,7 @@ namespace ELBELIA.ServiceApp.ViewModel
                     }
                     else if (HM800ModuleAddresses.IsAnalogModule(address))
                     {
-                        if ((address == 0x32) || (address == 0x3a))
+                        if ((address == VCG.GatewayNodeId) || (address == VCG.Gateway2NodeId))
                         {
                             return "VCG";
                         }
@@ -452,7 +453,7 @@ namespace ELBELIA.ServiceApp.ViewModel
                             return "CCI";
                         }
 
-                        if (address == 0x38)
+                        if (address == VCG.Dsp2NodeId)
                         {
                             return "DSP (Secondary)";
                         }
