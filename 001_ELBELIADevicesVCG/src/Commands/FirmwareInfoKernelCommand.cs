@@ -303,7 +303,7 @@ namespace ELBELIA.Devices.VCG.Commands
             // Sends the legacy build-number request (command 0x09) as a PDO. The reply is parsed
             // by ParseBuildNumber.
             return base.Send(false, CanCommandType.Pdo,
-                new CanData(0x09, 0xFF, 0x00, ReceiverNodeId));
+                new CanData(HM800.CanKernelCommandIds.GetFirmwareBuildNumber, 0xFF, CanData.HM800HostAddress, ReceiverNodeId));
         }
 
         public override void Reset()
