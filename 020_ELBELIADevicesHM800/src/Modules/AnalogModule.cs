@@ -2304,9 +2304,8 @@ namespace ELBELIA.Devices.HM800.Modules
             var shortValidator = new NumericPropertyValueValidator(short.MinValue, short.MaxValue);
             // Level thresholds, and the level close threshold, are limited to 0..2000.
             var levelValidator = new NumericPropertyValueValidator(0, 2000);
-            // The clear delay, hopper delay and weight hold-off time all share a 0..9000 range, so
-            // zero is accepted despite the name.
-            var levelValidatorGreaterThanZero = new NumericPropertyValueValidator(0, 9000);
+            // The clear delay, hopper delay and weight hold-off time all share a 0..9000 range.
+            var delayValidator = new NumericPropertyValueValidator(0, 9000);
             // The moisture tare warning is limited to
             // MoistureTareWarningLow..MoistureTareWarningHigh (0.3 to 2.0 percent) with 3
             // decimals.
@@ -2359,7 +2358,7 @@ namespace ELBELIA.Devices.HM800.Modules
                 LevelClearDelayPropertyName,
                 new DevicePropertyMetadata(
                     Resource.AnalogLevelClearDelayPropertyDisplayName, Resource.LevelClearDelay_Description),
-                new DevicePropertyValueMetadata(levelValidatorGreaterThanZero, clearDelayUnitOfMeasurement))
+                new DevicePropertyValueMetadata(delayValidator, clearDelayUnitOfMeasurement))
                 .AsSetting(ReservedPropertyGroupings.LevelSensorGrouping);
 
             RegisterProperty(
@@ -2468,7 +2467,7 @@ namespace ELBELIA.Devices.HM800.Modules
                 HopperDelayPropertyName,
                 new DevicePropertyMetadata(
                     Resource.AnalogHopperDelayPropertyDisplayName, Resource.HopperDelay_Description),
-                new DevicePropertyValueMetadata(levelValidatorGreaterThanZero, weighTimeUnit))
+                new DevicePropertyValueMetadata(delayValidator, weighTimeUnit))
                 .AsSetting(ReservedPropertyGroupings.LevelSensorGrouping);
 
             RegisterProperty(
@@ -2483,7 +2482,7 @@ namespace ELBELIA.Devices.HM800.Modules
                 new DevicePropertyMetadata(
                     Resource.AnalogWeightHoldOffPropertyDisplayName,
                     Resource.WeightHoldOffTimer_description),
-                new DevicePropertyValueMetadata(levelValidatorGreaterThanZero, weighTimeUnit))
+                new DevicePropertyValueMetadata(delayValidator, weighTimeUnit))
                 .AsSetting(ReservedPropertyGroupings.WeightSensorGrouping);
         }
 
