@@ -24,7 +24,7 @@ namespace ELBELIA.Alta.Views.Controls
         private readonly List<double> _min = new List<double>();
         private bool _isGraphInitialized;
         private double _lastSizeDraw;
-        private int _lastVisiblePoints;
+        private int _lastHiddenPoints;
         private int _numPoints;
         private SimplePlot[] _plots;
         private CartesianCoordinates[] _pTransforms;
@@ -182,28 +182,28 @@ namespace ELBELIA.Alta.Views.Controls
             var numberOfPointsGraphed = _numPoints;
             if (numberOfPointsGraphed > MAX_POINTS)
                 numberOfPointsGraphed = MAX_POINTS;
-            // Despite its name this is the count of visible points: PercentDisplayed percent of
+            // The count of visible points: PercentDisplayed percent of
             // the capped total, truncated. E.g. 500 points at 30% gives 150, which is above 120
             // and so forces line mode.
-            var numberOfPointsToSkip = (int)(numberOfPointsGraphed * PercentDisplayed / 100);
-            if (numberOfPointsToSkip > 120)
+            var visiblePointCount = (int)(numberOfPointsGraphed * PercentDisplayed / 100);
+            if (visiblePointCount > 120)
                 GraphType = GraphTypes.Line;
-            // Same share as numberOfPointsToSkip but kept fractional, so the x start can sit
+            // Same share as visiblePointCount but kept fractional, so the x start can sit
             // between two points. E.g. 333 points at 10% gives 33.3 here and 33 in the integer
             // count.
-            var numberOfPointsHidden = numberOfPointsGraphed * PercentDisplayed / 100;
+            var visiblePointShare = numberOfPointsGraphed * PercentDisplayed / 100;
             // Never show fewer than four points, so a tiny percentage still leaves something to
             // draw.
-            if (numberOfPointsToSkip < 4)
+            if (visiblePointCount < 4)
             {
-                numberOfPointsToSkip = 4;
-                numberOfPointsHidden = 4;
+                visiblePointCount = 4;
+                visiblePointShare = 4;
             }
 
-            if (numberOfPointsToSkip > MAX_POINTS)
-                numberOfPointsToSkip = MAX_POINTS;
-            if (numberOfPointsHidden > MAX_POINTS)
-                numberOfPointsHidden = MAX_POINTS;
+            if (visiblePointCount > MAX_POINTS)
+                visiblePointCount = MAX_POINTS;
+            if (visiblePointShare > MAX_POINTS)
+                visiblePointShare = MAX_POINTS;
 
             _pTransformX.AutoScale(Datasets[0], 0, 1);
             
@@ -217,7 +217,7 @@ namespace ELBELIA.Alta.Views.Controls
                 // With median scaling the x range starts where the visible share begins. The +1
                 // keeps the last point at the right edge, e.g. 200 points showing 50 starts at
                 // 151.
-                _pTransformX.SetScaleStartX(_numPoints - numberOfPointsHidden + 1);
+                _pTransformX.SetScaleStartX(_numPoints - visiblePointShare + 1);
                 if (GraphType == GraphTypes.Bar)
                     _pTransformX.ScaleStopX += .5;
             }
@@ -275,8 +275,8 @@ namespace ELBELIA.Alta.Views.Controls
                 }
                 else if (UseMedianScaling)
                 {
-                    numberPointsToSkip = Datasets[i].NumberDatapoints - Convert.ToInt32(numberOfPointsHidden);
-                    _pTransforms[i].SetScaleStartX(Datasets[i].NumberDatapoints - numberOfPointsHidden + 1);
+                    numberPointsToSkip = Datasets[i].NumberDatapoints - Convert.ToInt32(visiblePointShare);
+                    _pTransforms[i].SetScaleStartX(Datasets[i].NumberDatapoints - visiblePointShare + 1);
                     if (GraphType == GraphTypes.Bar)
                         _pTransforms[i].ScaleStopX += .5;
                 }
@@ -296,7 +296,7 @@ namespace ELBELIA.Alta.Views.Controls
 
                     // If the numPoints is greater than the max points for which the graph was 
                     // originally scaled, rescale it
-                    else if(_lastVisiblePoints != numberOfPointsGraphed - numberOfPointsToSkip)
+                    else if(_lastHiddenPoints != numberOfPointsGraphed - visiblePointCount)
                         didRescale = true;
 
                     // If the start values haven't been set to a full-fledged guess (every x value still has the min/max-versions)
@@ -318,7 +318,7 @@ namespace ELBELIA.Alta.Views.Controls
                         _max[i] = double.MinValue;
 
                         // get the max and min reasonable values from the data
-                        for (int j = yDataCopy.Count - numberOfPointsToSkip; j < yDataCopy.Count; j++)
+                        for (int j = yDataCopy.Count - visiblePointCount; j < yDataCopy.Count; j++)
                         {
                             if (j >= 0 && j < Datasets[i].YData.Length)
                             {
@@ -334,13 +334,13 @@ namespace ELBELIA.Alta.Views.Controls
                         }
                         
                         // Find the max and min of the points outside the allotted range, but partialy visible on the border.
-                        if (numberOfPointsToSkip >= 4 && yDataCopy.Count - numberOfPointsToSkip > 0)
+                        if (visiblePointCount >= 4 && yDataCopy.Count - visiblePointCount > 0)
                         {
                             // These are the last hidden point and the first visible one. When the
                             // x start falls between them, the line segment joining them is partly
                             // on screen.
-                            double? lastHidden = yDataCopy[yDataCopy.Count - numberOfPointsToSkip - 1];
-                            double? firstVisible = yDataCopy[yDataCopy.Count - numberOfPointsToSkip];
+                            double? lastHidden = yDataCopy[yDataCopy.Count - visiblePointCount - 1];
+                            double? firstVisible = yDataCopy[yDataCopy.Count - visiblePointCount];
                             if (lastHidden != null && firstVisible != null)
                             {
                                 double leftInvisible = (double)lastHidden;
@@ -349,7 +349,7 @@ namespace ELBELIA.Alta.Views.Controls
                                 // E.g. with hidden 33.3 and skip 33, left 10 and right 20, it
                                 // gives 20 - 0.3*10 = 17, so the visible part of the line is not
                                 // clipped.
-                                double amountNeededVisible = rightVisible - ((numberOfPointsHidden - numberOfPointsToSkip) * (rightVisible - leftInvisible));
+                                double amountNeededVisible = rightVisible - ((visiblePointShare - visiblePointCount) * (rightVisible - leftInvisible));
                                 if (amountNeededVisible > _max[i])
                                     _max[i] = amountNeededVisible;
                                 if (amountNeededVisible < _min[i])
@@ -454,7 +454,7 @@ namespace ELBELIA.Alta.Views.Controls
 
             // The next pass compares against this to see whether the window size changed and a
             // rescale is needed.
-            _lastVisiblePoints = numberOfPointsGraphed - numberOfPointsToSkip;
+            _lastHiddenPoints = numberOfPointsGraphed - visiblePointCount;
             _xAxis.CalcAutoAxis();
 
             // Drawing failures are only traced, so a bad frame does not bring down the UI thread.
