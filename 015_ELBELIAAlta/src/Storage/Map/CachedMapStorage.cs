@@ -23,7 +23,7 @@
      private ConcurrentLruCache<PlotKey, bool> _hasQuickNoteCache;
      private ConcurrentLruCache<string, bool> _hasSettingCache;
      private ConcurrentLruCache<IdentifierDataKey, IdentifierData> _identifierDataCache;
-     private ConcurrentLruCache<KeyValuePair<PlotKey, NavigationOrder>, int?> _lastSequenceNumberCache;
+     private ConcurrentLruCache<KeyValuePair<PlotKey, NavigationOrder>, int?> _sequenceNumberCache;
      private ConcurrentLruCache<PlotKey, Plot> _plotCache;
      private ConcurrentLruCache<PlotKey, string> _quickNoteCache;
      private ConcurrentLruCache<TraitDataKey, TraitData> _traitDataCache;
@@ -66,7 +66,7 @@
        _hasAnyDataCache.InvalidateAll();
        _hasGrainGageDataCache.InvalidateAll();
        _hasCustomTraitDataCache.InvalidateAll();
-       _lastSequenceNumberCache.InvalidateAll();
+       _sequenceNumberCache.InvalidateAll();
        _hasQuickNoteCache.InvalidateAll();
      }
  
@@ -306,7 +306,7 @@
      {
        // Reads come from the cache. SetSequenceNumber and SequenceNumberChanged both evict the
        // pair for that plot and order.
-       return _lastSequenceNumberCache.Get(new KeyValuePair<PlotKey, NavigationOrder>(key, navigationOrder));
+       return _sequenceNumberCache.Get(new KeyValuePair<PlotKey, NavigationOrder>(key, navigationOrder));
      }
  
      public IList<int> GetSequenceNumbersForSubMap(SubMapInfo submapInfo, NavigationOrder navigationOrder)
@@ -690,7 +690,7 @@
        _storage.SetSequenceNumber(plot, navigationOrder);
        // The pair is evicted here as well as in WhenSequenceNumberChanges, so the next read
        // reloads even if the store raises no event for this call.
-       _lastSequenceNumberCache.Invalidate(new KeyValuePair<PlotKey, NavigationOrder>(new PlotKey(plot), navigationOrder));
+       _sequenceNumberCache.Invalidate(new KeyValuePair<PlotKey, NavigationOrder>(new PlotKey(plot), navigationOrder));
      }
  
      public void UpdateMap(MapInfo mapInfo)
@@ -728,7 +728,7 @@
  
      private void WhenSequenceNumberChanges(object sender, SequenceNumberChangedEventArgs e)
      {
-       _lastSequenceNumberCache.Invalidate(new KeyValuePair<PlotKey, NavigationOrder>(e.PlotKey, e.NavigationOrder));
+       _sequenceNumberCache.Invalidate(new KeyValuePair<PlotKey, NavigationOrder>(e.PlotKey, e.NavigationOrder));
      }
  
      private void DetachStorageNotifications()
@@ -763,9 +763,8 @@
        // The key pairs the plot with an optional repetitive id. A null Value means the check is
        // not tied to one repetitive id.
        _hasGrainGageDataCache = new ConcurrentLruCache<KeyValuePair<PlotKey, DateTime?>, bool>(key => _storage.HasAnyGrainGageData(key.Key, key.Value), 2000);
-       // Despite the field name, this holds each plot's sequence number per navigation order, and
-       // the value can be null.
-       _lastSequenceNumberCache = new ConcurrentLruCache<KeyValuePair<PlotKey, NavigationOrder>, int?>(pair => _storage.GetSequenceNumber(pair.Key, pair.Value), 1000);
+       // Each plot's sequence number per navigation order; the value can be null.
+       _sequenceNumberCache = new ConcurrentLruCache<KeyValuePair<PlotKey, NavigationOrder>, int?>(pair => _storage.GetSequenceNumber(pair.Key, pair.Value), 1000);
        _hasSettingCache = new ConcurrentLruCache<string, bool>(settingName => _storage.HasSetting(settingName), 50);
      }
  
@@ -839,7 +838,7 @@
        _identifierDataCache.Invalidate(key => key.PlotKey == plotKey);
        _quickNoteCache.Invalidate(plotKey);
        _hasGrainGageDataCache.Invalidate(pair => pair.Key == plotKey);
-       _lastSequenceNumberCache.Invalidate(pair => pair.Key == plotKey);
+       _sequenceNumberCache.Invalidate(pair => pair.Key == plotKey);
        // The plot entry is dropped outright, not through InvalidatePlotIfNull, because a cached
        // non-null plot is now stale.
        _plotCache.Invalidate(plotKey);
