@@ -4,6 +4,7 @@ using System.ComponentModel.DataAnnotations;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml;
 using JS.Common;
@@ -280,6 +281,9 @@ namespace ELBELIA.Devices.VCG.Emulator
             {
                 using (var stream = new MemoryStream(Convert.FromBase64String(value)))
                 {
+                    // Only the property's own type and the types of its fields, which are what
+                    // SerializeValue writes for it, may be read back.
+                    _binaryFormatter.Binder = new StoredTypeBinder(type);
                     return _binaryFormatter.Deserialize(stream);
                 }
             }
@@ -402,6 +406,36 @@ namespace ELBELIA.Devices.VCG.Emulator
             }
 
             throw new InvalidOperationException($"Cannot serialize type {type.Name}.");
+        }
+
+        /// <summary>
+        /// Binds only the stored property type and the types of its fields, at any depth; any
+        /// other type named in the data is refused.
+        /// </summary>
+        private sealed class StoredTypeBinder : SerializationBinder
+        {
+            private readonly HashSet<Type> _types = new HashSet<Type>();
+
+            public StoredTypeBinder(Type type)
+            {
+                Add(Nullable.GetUnderlyingType(type) ?? type);
+            }
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                return _types.FirstOrDefault(t => t.FullName == typeName)
+                       ?? throw new SerializationException($"Type {typeName} is not stored in emulator settings.");
+            }
+
+            private void Add(Type type)
+            {
+                if (type == null || !_types.Add(type))
+                    return;
+
+                Add(type.GetElementType());
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                    Add(field.FieldType);
+            }
         }
     }
 
