@@ -48,7 +48,7 @@ namespace ELBELIA.Devices.VCG.Commands
                 validator: numberValidator);
         }
 
-        public DevicePropertyGrouping PropertyGroup { get; }
+        public DevicePropertyGrouping PropertyGroup { get; } = DeviceProperties.VCGPropertyGroups.SystemSettings;
 
         public DeviceSetting<int> TopGate { get; }
 

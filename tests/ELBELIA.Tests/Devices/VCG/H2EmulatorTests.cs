@@ -167,6 +167,14 @@ namespace ELBELIA.Tests.Devices.VCG
         }
 
         [Fact]
+        public void ActuatorMappingsAreListedAmongTheSettings()
+        {
+            using var h2 = new EmulatedH2();
+
+            Assert.True(h2.Device.HasSetting(h2.Device.VcgCommands.ActuatorMapping.TopGate));
+        }
+
+        [Fact]
         public void SubscriberThatThrowsDoesNotStopLaterPlotEvents()
         {
             using var h2 = new EmulatedH2();
