@@ -245,10 +245,9 @@ namespace ELBELIA.Devices.VCG.Commands
                         if (!res.CompletedSuccessfully)
                         {
                             Logger.ErrorFormatted($"Failed to Read Firmware info packets '{command}'. {res.Exception}");
+                            result.Complete(res.Exception, res.CompletedSynchronously);
+                            return;
                         }
-
-                        result.Complete(res.Exception, res.CompletedSynchronously);
-                        return;
                     }
                 }
 
