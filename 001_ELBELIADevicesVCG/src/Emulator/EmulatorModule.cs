@@ -246,11 +246,10 @@ namespace ELBELIA.Devices.VCG.Emulator
             {
                 foreach (var e in evt.OfType<CyclicEvent<T>>().Where(n => n.Value.Equals(value)))
                 {
-                    // With useFilter set, an event is skipped when its filter returns true, the
-                    // opposite of the timer callback, which runs the action only when the filter
-                    // returns true.
+                    // With useFilter set, an event is skipped when its filter returns false, as
+                    // the timer callback runs the action only when the filter returns true.
                     if (useFilter)
-                        if (e.Filter?.Invoke() == true)
+                        if (e.Filter?.Invoke() == false)
                             continue;
 
                     e.Timer.Restart();

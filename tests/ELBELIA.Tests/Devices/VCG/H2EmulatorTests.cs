@@ -175,6 +175,31 @@ namespace ELBELIA.Tests.Devices.VCG
         }
 
         [Fact]
+        public void TriggeredCyclicEventRunsOnlyWhenItsFilterAllows()
+        {
+            using var module = new FilteredEventsModule();
+
+            module.Trigger();
+
+            Assert.Equal((1, 0), (module.Allowed, module.Refused));
+        }
+
+        private sealed class FilteredEventsModule : global::ELBELIA.Devices.VCG.Emulator.EmulatorModule<global::ELBELIA.Devices.VCG.Emulator.Emulator>
+        {
+            public FilteredEventsModule() : base("Filtered", 1, null, null)
+            {
+                RegisterCyclicEvent(1, () => Allowed++, 60000, () => true);
+                RegisterCyclicEvent(1, () => Refused++, 60000, () => false);
+            }
+
+            public int Allowed { get; private set; }
+
+            public int Refused { get; private set; }
+
+            public void Trigger() => TriggerCyclicEvent(1, true);
+        }
+
+        [Fact]
         public void SubscriberThatThrowsDoesNotStopLaterPlotEvents()
         {
             using var h2 = new EmulatedH2();
