@@ -297,11 +297,11 @@ namespace ELBELIA.Devices.VCG.Emulator
                 {
                     if (useFilter)
                     {
-                        // A filter that returns true skips the event when useFilter is set. A
-                        // missing filter never skips. The timer callback treats the same result
-                        // the opposite way, running the action only when the filter returns true
-                        // or is missing.
-                        if (action.Filter?.Invoke() ?? false) continue;
+                        // A filter that returns false skips the event when useFilter is set. A
+                        // missing filter never skips. The timer callback treats the result the
+                        // same way, running the action only when the filter returns true or is
+                        // missing.
+                        if (!(action.Filter?.Invoke() ?? true)) continue;
                     }
                     // The timer is restarted before the action runs, so the next cyclic run is a
                     // full period after this manual trigger.
