@@ -66,8 +66,8 @@ namespace ELBELIA.Devices.VCG.Commands
             var tripFormatter = new EnumPickListValueFormatter<LevelSensorSdoCommands.TripTrigger>(ConvertTripTriggerToDisplay);
 
             // Enabling rebuilds which level properties are registered for the current gage type
-            // before the module is enabled; Enabled then corrects the trip source. Both handlers
-            // are detached in Dispose.
+            // before the module is enabled; Enabled then corrects the trip source where it is not
+            // a setting. Both handlers are detached in Dispose.
             Device.Enabling += WhenDeviceIsEnabling;
             Device.Enabled += WhenDeviceIsEnabled;
 
@@ -367,7 +367,8 @@ namespace ELBELIA.Devices.VCG.Commands
 
         /// <summary>
         /// A gage type change only reshapes the registered properties; the trip source default is
-        /// applied again only on the next Enabled event.
+        /// applied again only on the next Enabled event, and only for a type that has no trip
+        /// source setting.
         /// </summary>
         void IGrainGageTypeMonitor.OnGrainGageTypeChanged(IVCGDevice gg, DevicePropertyChangedEventArgs<GrainGageType> e)
         {
@@ -380,7 +381,9 @@ namespace ELBELIA.Devices.VCG.Commands
         /// </summary>
         private async void WhenDeviceIsEnabled(object sender, EnabledEventArgs e)
         {
-            await SetDefaultLevelTripSource();
+            // Where the trip source is a setting (Twin and Triple), the user's choice is kept.
+            if (!((ComponentContainer)Device).HasSetting(LevelTripSource))
+                await SetDefaultLevelTripSource();
         }
         #endregion IGrainGageTypeMonitor
 

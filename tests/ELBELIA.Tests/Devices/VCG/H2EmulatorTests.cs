@@ -5,6 +5,7 @@ using System.Threading;
 using ELBELIA.Devices;
 using ELBELIA.Devices.VCG;
 using ELBELIA.Devices.VCG.Calibration;
+using ELBELIA.Devices.VCG.Commands;
 using Xunit;
 
 namespace ELBELIA.Tests.Devices.VCG
@@ -172,6 +173,25 @@ namespace ELBELIA.Tests.Devices.VCG
             using var h2 = new EmulatedH2();
 
             Assert.True(h2.Device.HasSetting(h2.Device.VcgCommands.ActuatorMapping.TopGate));
+        }
+
+        [Fact]
+        public void TwinTripSourceChosenByTheUserIsKeptOnEnable()
+        {
+            var root = Path.Combine(Path.GetTempPath(), "h2emu-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(root, "Config"));
+            // A twin gateway whose trip source was set to Left.
+            File.WriteAllText(Path.Combine(root, "Config", "Emulator.xml"),
+                "<EmulatorStorage><General /><Modules><Module Name=\"Gateway\">" +
+                "<Property Name=\"GrainGageType\">3</Property><Property Name=\"LevelTripSource\">1</Property>" +
+                "</Module></Modules></EmulatorStorage>");
+            using var h2 = new EmulatedH2(root);
+            var tripSource = h2.Device.Commands.LevelSensor.LevelTripSource;
+
+            SpinWait.SpinUntil(() => tripSource.QueryAsync().Wait(5000) && tripSource.Value != LevelSensorSdoCommands.TripTrigger.Left, 3000);
+
+            Assert.Equal(GrainGageType.Twin, h2.Device.GrainGageType);
+            Assert.Equal(LevelSensorSdoCommands.TripTrigger.Left, tripSource.Value);
         }
 
         [Fact]
