@@ -11,12 +11,12 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
         }
 
         /// <summary>
-        /// Completes command 64 without passing on the error, and returns false so the error is
-        /// still reported as unhandled.
+        /// Completes command 64 with the error, and returns false so the error is still reported
+        /// as unhandled.
         /// </summary>
         public override bool HandleError(Exception error, IModuleCommandFinalizer commandFinalizer)
         {
-            commandFinalizer.Finalize(Diagnostic.GetMode);
+            commandFinalizer.Finalize(Diagnostic.GetMode, error);
             return false;
         }
 

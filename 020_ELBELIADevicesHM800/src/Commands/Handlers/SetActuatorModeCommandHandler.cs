@@ -11,9 +11,9 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
 
         public override bool HandleError(Exception error, IModuleCommandFinalizer commandFinalizer)
         {
-            // Completes command 63 without the error and returns false. Same pattern as the
-            // get-mode handler.
-            commandFinalizer.Finalize(Diagnostic.SetMode);
+            // Completes command 63 with the error and returns false. Same pattern as the get-mode
+            // handler.
+            commandFinalizer.Finalize(Diagnostic.SetMode, error);
             return false;
         }
 

@@ -194,6 +194,19 @@ namespace ELBELIA.Tests.Devices.HM800
         }
 
         [Fact]
+        public void AnActuatorModeChangeThatTimesOutFailsItsCommand()
+        {
+            var actuators = new CanModuleBuilder(_can, new TraceDeviceLogger("HM800")).BuildActuatorModule(1);
+            var executor = (ModuleCommandExecutor)((ICanModule)actuators).CommandExecutor;
+            var setMode = executor.ExecuteCommand(Diagnostic.SetMode, null, () => CommandExecutionState.Success);
+
+            executor.HandleError(ActuatorCommandIds.ControlCmdId, new DeviceCommandTimedOutException("no reply"));
+
+            Assert.True(setMode.CommandWaitHandle.WaitOne(2000));
+            Assert.False(setMode.CompletedSuccessfully);
+        }
+
+        [Fact]
         public void AReplyListenerThatFailsLeavesLaterRepliesDelivered()
         {
             var failOnce = 1;
