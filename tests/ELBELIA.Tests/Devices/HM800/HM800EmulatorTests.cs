@@ -66,6 +66,15 @@ namespace ELBELIA.Tests.Devices.HM800
         }
 
         [Fact]
+        public void AnEmulatorDirectoryHoldsNoEmulatorSoThePortDoesNotOpen()
+        {
+            var port = new ELBELIA.Devices.HM800.CAN.IO.Emulator.EmulatedCanPort(new TraceDeviceLogger("HM800")) { EmulatorDirectory = Path.GetTempPath() };
+
+            Assert.Throws<DeviceEnableException>(port.Open);
+            Assert.False(port.IsOpen);
+        }
+
+        [Fact]
         public void BuildInfoReplyCarriesAVersionThatMeetsTheFirmwareRequirement()
         {
             var reply = Send(CanKernelCommandIds.GetFirmwareBuildNumber);

@@ -60,11 +60,10 @@ namespace ELBELIA.Devices.HM800.CAN.IO.Emulator
 				}
 			}
 
-			// In directory mode no emulator is created, so Write throws and CheckConnection
-			// reports false.
+			// In directory mode no emulator can be created, so the port does not open.
 			Logger.InfoFormatted("Enabling emulator using directory {0}", EmulatorDirectory);
 
-			IsOpen = true;
+			throw new DeviceEnableException ($"Failed to load emulator from '{EmulatorDirectory}'");
 		}
 
 		public event EventHandler<CanDataReceivedEventArgs> CanDataReceived;
