@@ -298,7 +298,7 @@ namespace ELBELIA.Devices.HM800
             };
 
             // Actuators are read in groups. Actuator 2 is read whenever actuator 1 exists, and
-            // actuators 4 and 5 are read whenever actuator 3 exists.
+            // actuator 4 whenever actuator 3 exists; actuator 5 is read whenever it exists.
             if (dspModule.DspActuator1 != null)
             {
                 settings.Actuator1CloseTransitionTime = dspModule.DspActuator1.CloseTransitionTime;
@@ -316,32 +316,33 @@ namespace ELBELIA.Devices.HM800
                 settings.Actuator2OpenStateTime = dspModule.DspActuator2.OpenStateTime;
                 settings.Actuator2OpenTransitionTime = dspModule.DspActuator2.OpenTransitionTime;
                 settings.Actuator2Type = dspModule.DspActuator2.ActuatorType;
+            }
 
-                // This group sits inside the actuator 1 branch, so actuators 3 to 5 are only read
-                // when actuator 1 is present.
-                if (dspModule.DspActuator3 != null)
-                {
-                    settings.Actuator3CloseTransitionTime = dspModule.DspActuator3.CloseTransitionTime;
-                    settings.Actuator3LimitSwitchOnClose = dspModule.DspActuator3.LimitSwitchOnClose;
-                    settings.Actuator3LimitSwitchOnOpen = dspModule.DspActuator3.LimitSwitchOnOpen;
-                    settings.Actuator3OpenStateTime = dspModule.DspActuator3.OpenStateTime;
-                    settings.Actuator3OpenTransitionTime = dspModule.DspActuator3.OpenTransitionTime;
-                    settings.Actuator3Type = dspModule.DspActuator3.ActuatorType;
+            if (dspModule.DspActuator3 != null)
+            {
+                settings.Actuator3CloseTransitionTime = dspModule.DspActuator3.CloseTransitionTime;
+                settings.Actuator3LimitSwitchOnClose = dspModule.DspActuator3.LimitSwitchOnClose;
+                settings.Actuator3LimitSwitchOnOpen = dspModule.DspActuator3.LimitSwitchOnOpen;
+                settings.Actuator3OpenStateTime = dspModule.DspActuator3.OpenStateTime;
+                settings.Actuator3OpenTransitionTime = dspModule.DspActuator3.OpenTransitionTime;
+                settings.Actuator3Type = dspModule.DspActuator3.ActuatorType;
 
-                    settings.Actuator4CloseTransitionTime = dspModule.DspActuator4.CloseTransitionTime;
-                    settings.Actuator4LimitSwitchOnClose = dspModule.DspActuator4.LimitSwitchOnClose;
-                    settings.Actuator4LimitSwitchOnOpen = dspModule.DspActuator4.LimitSwitchOnOpen;
-                    settings.Actuator4OpenStateTime = dspModule.DspActuator4.OpenStateTime;
-                    settings.Actuator4OpenTransitionTime = dspModule.DspActuator4.OpenTransitionTime;
-                    settings.Actuator4Type = dspModule.DspActuator4.ActuatorType;
+                settings.Actuator4CloseTransitionTime = dspModule.DspActuator4.CloseTransitionTime;
+                settings.Actuator4LimitSwitchOnClose = dspModule.DspActuator4.LimitSwitchOnClose;
+                settings.Actuator4LimitSwitchOnOpen = dspModule.DspActuator4.LimitSwitchOnOpen;
+                settings.Actuator4OpenStateTime = dspModule.DspActuator4.OpenStateTime;
+                settings.Actuator4OpenTransitionTime = dspModule.DspActuator4.OpenTransitionTime;
+                settings.Actuator4Type = dspModule.DspActuator4.ActuatorType;
+            }
 
-                    settings.Actuator5CloseTransitionTime = dspModule.DspActuator5.CloseTransitionTime;
-                    settings.Actuator5LimitSwitchOnClose = dspModule.DspActuator5.LimitSwitchOnClose;
-                    settings.Actuator5LimitSwitchOnOpen = dspModule.DspActuator5.LimitSwitchOnOpen;
-                    settings.Actuator5OpenStateTime = dspModule.DspActuator5.OpenStateTime;
-                    settings.Actuator5OpenTransitionTime = dspModule.DspActuator5.OpenTransitionTime;
-                    settings.Actuator5Type = dspModule.DspActuator5.ActuatorType;
-                }
+            if (dspModule.DspActuator5 != null)
+            {
+                settings.Actuator5CloseTransitionTime = dspModule.DspActuator5.CloseTransitionTime;
+                settings.Actuator5LimitSwitchOnClose = dspModule.DspActuator5.LimitSwitchOnClose;
+                settings.Actuator5LimitSwitchOnOpen = dspModule.DspActuator5.LimitSwitchOnOpen;
+                settings.Actuator5OpenStateTime = dspModule.DspActuator5.OpenStateTime;
+                settings.Actuator5OpenTransitionTime = dspModule.DspActuator5.OpenTransitionTime;
+                settings.Actuator5Type = dspModule.DspActuator5.ActuatorType;
             }
 
             // Any actuator field not filled above keeps its default: zero times, false

@@ -262,6 +262,15 @@ namespace ELBELIA.Tests.Devices.HM800
             Assert.True(dsp.DspActuator2.OpenLimitSwitchActive);
         }
 
+        [Fact]
+        public void TheSettingsOfADspWithoutActuators3And4KeepItsActuator5()
+        {
+            var dsp = (DspModule)new CanH2ModuleBuilder(_can, new TraceDeviceLogger("HM800")) { AdditionalDspActuators = false }.BuildAnalogModule();
+            dsp.DspActuator5.OpenStateTime = 1500;
+
+            Assert.Equal(1500, DspSettings.GetSettingsFromModule(dsp).Actuator5OpenStateTime);
+        }
+
         private sealed class NoDeviceChanges : IDeviceChangeNotifier
         {
             public event EventHandler<DeviceChangedEventArgs> DeviceChanged { add { } remove { } }
