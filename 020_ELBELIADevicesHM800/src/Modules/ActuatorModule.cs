@@ -315,13 +315,13 @@ namespace ELBELIA.Devices.HM800.Modules
                     return _setModeResult;
                 }
 
-                _setModeResult = new DeviceCommandResult(0x3f);
+                DeviceCommandResult result = _setModeResult = new DeviceCommandResult(0x3f);
                 Logger.DebugFormatted("Changing module mode from [{0}] to [{1}]", ReceivedMode, Mode);
-                // The callback is stored after the command is issued, so a completion raised
-                // inside SetMode would run before it is set.
-                this.CommandExecutor.SetMode(WhenSetModeCompletes, this.Mode);
+                // The callback is stored before the command is issued, so a completion raised
+                // inside SetMode calls it, and clears _setModeResult before this returns.
                 _setModeCallback = callback;
-                return _setModeResult;
+                this.CommandExecutor.SetMode(WhenSetModeCompletes, this.Mode);
+                return result;
             }
             else
             {

@@ -13,6 +13,8 @@ using ELBELIA.Devices.HM800.Commands.Executors;
 using ELBELIA.Devices.HM800.Commands.Handlers;
 using ELBELIA.Devices.HM800.Commands.CAN;
 using ELBELIA.Devices.HM800.Modules;
+using ELBELIA.Devices.HM800.Modules.Actuators;
+using ELBELIA.Tests.Plugins;
 using Xunit;
 
 namespace ELBELIA.Tests.Devices.HM800
@@ -216,6 +218,21 @@ namespace ELBELIA.Tests.Devices.HM800
         }
 
         [Fact]
+        public void AModeChangeThatFailsAsItIsSentCallsItsCallbackWithTheFailedResult()
+        {
+            var logger = new TraceDeviceLogger("HM800");
+            var commands = Fake<IActuatorCommands>.Create((method, _) => method.Name == nameof(IActuatorCommands.SetMode) ? new CommandExecutionState(new DeviceCommandException("not sent")) : null);
+            var actuators = new ModeChangingActuatorModule(new ActuatorModuleCommandExecutor(commands, Fake<IKernelCommands>.Create(), 0x40, "Actuator 1", logger), logger);
+            IDeviceCommandResult called = null;
+
+            var result = actuators.ChangeMode(r => called = r);
+
+            Assert.NotNull(result);
+            Assert.Same(result, called);
+            Assert.False(result.CompletedSuccessfully);
+        }
+
+        [Fact]
         public void AReplyListenerThatFailsLeavesLaterRepliesDelivered()
         {
             var failOnce = 1;
@@ -269,6 +286,16 @@ namespace ELBELIA.Tests.Devices.HM800
             dsp.DspActuator5.OpenStateTime = 1500;
 
             Assert.Equal(1500, DspSettings.GetSettingsFromModule(dsp).Actuator5OpenStateTime);
+        }
+
+        private sealed class ModeChangingActuatorModule : ActuatorModule
+        {
+            public ModeChangingActuatorModule(ActuatorModuleCommandExecutor executor, IDeviceLogger logger)
+                : base(executor, new GateActuatorBuilder(executor, logger), logger)
+            {
+            }
+
+            public IDeviceCommandResult ChangeMode(DeviceCommandCallback callback) => SetMode(callback);
         }
 
         private sealed class NoDeviceChanges : IDeviceChangeNotifier
