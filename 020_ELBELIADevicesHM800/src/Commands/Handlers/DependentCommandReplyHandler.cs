@@ -172,8 +172,8 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
         }
 
         /// <summary>
-        /// There is only one timer. If it is already running it is only rescheduled and keeps the
-        /// sync value it was created with, so a timeout reports that first value.
+        /// There is only one timer. If it is already running it is replaced by one for the given
+        /// sync value, so a timeout reports the group that was waited for last.
         /// </summary>
         protected virtual void StartWatchdog(int syncValue)
         {
@@ -192,7 +192,8 @@ namespace ELBELIA.Devices.HM800.Commands.Handlers
                         GetType().Name, syncValue);
                     // The timer fires once, after WatchdogTimeout milliseconds from now, and does
                     // not repeat.
-                    _watchDog.Change(WatchdogTimeout, Timeout.Infinite);
+                    _watchDog.Dispose();
+                    _watchDog = new Timer(OnWatchdogTimeout, syncValue, WatchdogTimeout, Timeout.Infinite);
                 }
                 else if (syncValue > 0)
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -280,6 +281,19 @@ namespace ELBELIA.Tests.Devices.HM800
         }
 
         [Fact]
+        public void AGroupStillIncompleteWhenTheNextGroupBeginsTimesOutWithTheNextGroupsSyncValue()
+        {
+            var analog = new CanModuleBuilder(_can, new TraceDeviceLogger("HM800")).BuildAnalogModule();
+            var handler = new PairedReplyHandler(analog, Fake<ISynchronizableHandler>.Create());
+
+            handler.Receive(1);
+            handler.Receive(2);
+
+            Assert.True(handler.TimedOut.TryTake(out var syncValue, 3000));
+            Assert.Equal(2, syncValue);
+        }
+
+        [Fact]
         public void TheSettingsOfADspWithoutActuators3And4KeepItsActuator5()
         {
             var dsp = (DspModule)new CanH2ModuleBuilder(_can, new TraceDeviceLogger("HM800")) { AdditionalDspActuators = false }.BuildAnalogModule();
@@ -296,6 +310,38 @@ namespace ELBELIA.Tests.Devices.HM800
             }
 
             public IDeviceCommandResult ChangeMode(DeviceCommandCallback callback) => SetMode(callback);
+        }
+
+        /// <summary>A reply whose first byte is its sync value, waiting on one other reply.</summary>
+        private sealed class PairedReplyHandler : DependentCommandReplyHandler<AnalogModule>
+        {
+            public PairedReplyHandler(AnalogModule module, ISynchronizableHandler dependency)
+                : base(1000, AnalogCommandIds.GetWeightData, module, dependency)
+            {
+                WatchdogTimeout = 200;
+            }
+
+            public BlockingCollection<int> TimedOut { get; } = new BlockingCollection<int>();
+
+            public void Receive(byte syncValue) => ParseCanData(false, new CanData(AnalogCommandIds.GetWeightData, Analog, new[] { syncValue }), null);
+
+            protected override bool Parse(bool unsolicited, CanData data, IModuleCommandFinalizer commandFinalizer, out ISynchronizationHandlerData parsedData)
+            {
+                parsedData = new SyncData(data.Data[0]);
+                return true;
+            }
+
+            protected override bool OnWatchdogTimeout(int syncValue, IModuleCommandFinalizer commandFinalizer, List<SynchronizableHandlerEventArgs> partialData)
+            {
+                TimedOut.Add(syncValue);
+                return true;
+            }
+
+            protected override void FinalizeParse(List<SynchronizableHandlerEventArgs> existingData)
+            {
+            }
+
+            private sealed record SyncData(int SynchronizationValue) : ISynchronizationHandlerData;
         }
 
         private sealed class NoDeviceChanges : IDeviceChangeNotifier
