@@ -19,7 +19,7 @@ namespace ELBELIA.Devices.HM800
       public string Convert(IView sender, double value)
       {
          // Always one decimal place with trailing zeroes kept, so 5 displays as "5.0".
-         return DevicePropertyFormatter.GetConvertedValueAsStringInDisplayUnits(new DecimalValueFormatter(1, 1) { ShowTrailingZeroes = true }, _property.DevicePropertyUnits, value);
+         return DevicePropertyFormatter.GetConvertedValueAsStringInDisplayUnits(new DecimalValueFormatter(1, 1) { ShowTrailingZeroes = true }, _property?.DevicePropertyUnits, value);
       }
    }
 }

@@ -43,9 +43,9 @@ namespace ELBELIA.Devices.HM800
             _navigator.CurrentCollectorPieceChanged += WhenCollectorPieceMoves;
             _storageAccess.SettingChanged += WhenSettingChanges;
             // The shared converter is built from the left unit only, so both bars format values
-            // the same way; this throws if no DoubleGrainGage is active when the view model is
-            // constructed.
-            _displayConverter = new DisplayConverter(((HMGrainGage) DoubleDevice.LeftGrainGage).WeightDataSource);
+            // the same way; without an active DoubleGrainGage it has no property and shows values
+            // as they are.
+            _displayConverter = new DisplayConverter(((HMGrainGage) DoubleDevice?.LeftGrainGage)?.WeightDataSource);
             _leftDatasource = new RealTimeDatasource(_displayConverter);
             _rightDatasource = new RealTimeDatasource(_displayConverter);
         }

@@ -43,9 +43,9 @@ namespace ELBELIA.Devices.HM800
 
             _navigator.CurrentCollectorPieceChanged += WhenCollectorPieceMoves;
             _storageAccess.SettingChanged += WhenSettingChanges;
-            // This reads HM800Device in the constructor, so it throws if the active plot collector
-            // is not an IHM800Device.
-            var leftWeightConverter = new DisplayConverter(HM800Device.WeightDataSource);
+            // Without an active IHM800Device the converter has no property and shows values as
+            // they are.
+            var leftWeightConverter = new DisplayConverter(HM800Device?.WeightDataSource);
             _weightDatasource = new RealTimeDatasource(leftWeightConverter);
         }
 

@@ -42,7 +42,7 @@ namespace ELBELIA.Devices.Plugin.H2.ViewModels
 
             _navigator.CurrentCollectorPieceChanged += WhenCollectorPieceMoves;
             _storageAccess.SettingChanged += WhenSettingChanges;
-            var converter = new DisplayConverter(H2.WeightDataSource);
+            var converter = new DisplayConverter(H2?.WeightDataSource);
             _weightDatasource = new RealTimeDatasource(converter);
         }
 
