@@ -420,6 +420,7 @@ namespace ELBELIA.Alta.Map
             }
 
             // At this point if we only found one index return it, convert doubles of the same index back to one, and return double zero if none were found
+            // (both null when there are no Int columns at all)
 
             if (rangePatternIndexMatch >= 0 && rowPatternIndexMatch >= 0)
             {
@@ -436,7 +437,7 @@ namespace ELBELIA.Alta.Map
                 rowPatternIndexMatch = 0;
             }
 
-            return new Tuple<string, string>(candidateColumns[rangePatternIndexMatch], candidateColumns[rowPatternIndexMatch]);
+            return new Tuple<string, string>(candidateColumns.ElementAtOrDefault(rangePatternIndexMatch), candidateColumns.ElementAtOrDefault(rowPatternIndexMatch));
         }
 
         private Tuple<string, string> FindBestPair(IList<string> candidateColumns, int totalPlotEstimate, int tolerance = 1)

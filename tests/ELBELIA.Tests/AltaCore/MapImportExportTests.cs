@@ -82,6 +82,16 @@ public sealed class MapImportExportTests : IDisposable
     }
 
     [Fact]
+    public void A_file_without_whole_numbers_offers_no_range_or_row_column()
+    {
+        var payload = new CsvPayload(new[] { "Entry", "Weight" }, new List<IList<string>> { new[] { "A", "10.5" }, new[] { "B", "11.5" } });
+        var analysis = new CsvImportAnalysis(payload, NullLogger<CsvImportAnalysis>.Instance);
+        analysis.RunAnalysis();
+
+        Assert.Equal(new Tuple<string, string>(null!, null!), analysis.FindBestRangeRowCandidates());
+    }
+
+    [Fact]
     public void A_four_row_export_of_a_map_without_data_ends_at_once()
     {
         var map = System.Reflection.DispatchProxy.Create<IMapStorage, EmptyMap>();
