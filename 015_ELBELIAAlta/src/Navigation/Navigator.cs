@@ -322,7 +322,7 @@ namespace ELBELIA.Alta.Navigation
             // The position comes from the caller in full-map coordinates.
             var anyPositionCollectors = _patternNavigator.MoveToPosition(RemoveSubMapOffset(position));
             if (resetObserver)
-                anyPositionCollectors.Reset();
+                anyPositionCollectors?.Reset();
 
             // Marked as a location change so listeners can tell a jump from a step.
             UpdateCollectorPiece(anyPositionCollectors, true);

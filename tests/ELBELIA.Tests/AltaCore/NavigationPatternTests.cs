@@ -44,6 +44,19 @@ public class NavigationPatternTests
     }
 
     [Fact]
+    public void A_jump_the_pattern_cannot_reach_with_the_observer_reset_reports_no_piece_as_without_the_reset()
+    {
+        var navigator = NewNavigator(NavigationPattern.Serpentine, 3, 2, 1, NavigationOrder.Harvest, NavigationDirection.Right, 1);
+        CurrentCollectorPieceChangedEventArgs? changed = null;
+        navigator.CurrentCollectorPieceChanged += (_, e) => changed = e;
+
+        navigator.MoveToAnyLocation(new PlotPosition(4, 1), true);
+
+        Assert.True(changed!.IsLocationChange);
+        Assert.Null(changed.Current);
+    }
+
+    [Fact]
     public void Circular_comes_back_down_the_far_row_and_closes_in()
     {
         Assert.Equal(new[] { (1, 1), (2, 1), (3, 1), (3, 4), (2, 4), (1, 4), (1, 2), (2, 2), (3, 2), (3, 3), (2, 3), (1, 3) },
