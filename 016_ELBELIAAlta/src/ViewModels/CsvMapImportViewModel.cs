@@ -513,15 +513,6 @@ public partial class CsvMapImportViewModel : ImportViewModel
    }
   }
 
-  // This runs before the import itself, so errorCount is still zero here.
-  if (errorCount > 5)
-  {
-   await ToastNotification.ShowError(
-    string.Format(Resource.Import_file_contained__0__errors__Import_may_have_been_invalid_,
-     errorCount),
-    Resource.Import_Error).ConfigureAwait(false);
-  }
-
   using var abortCancellation = new CancellationTokenSource();
   await using var progressMessage = await ProgressMessage.ShowAsync(null!, null!, true, abortCancellation).ConfigureAwait(false);
   // The delegate passes the chosen range and plot columns and the trait list, which stays null
@@ -539,6 +530,14 @@ public partial class CsvMapImportViewModel : ImportViewModel
 
   var id = await Parent.MapProjectManager.CreateNewMap(request).ConfigureAwait(false);
   Parent.AddCompletedImport(id);
+
+  if (errorCount > 5)
+  {
+   await ToastNotification.ShowError(
+    string.Format(Resource.Import_file_contained__0__errors__Import_may_have_been_invalid_,
+     errorCount),
+    Resource.Import_Error).ConfigureAwait(false);
+  }
 
   await ToastNotification.ShowSuccess(
    string.Format(Resource.ImportSuccessfulFormat, mapInfo.Name),

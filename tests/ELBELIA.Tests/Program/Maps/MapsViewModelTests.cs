@@ -1,8 +1,10 @@
 using DorneBex.Core.IO;
+using DorneBex.Mvvm.Notification;
 using ELBELIA.Alta;
 using ELBELIA.Alta.Builtins;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Plugins;
+using ELBELIA.Alta.Properties;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.ViewModels.Maps;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -56,6 +58,32 @@ public sealed class MapsViewModelTests : IDisposable
         var key = new PlotKey(converter.CalculatePhysicalPosition(new PlotPosition(2, 2)));
         Assert.NotNull(await access.Storage.GetPlot(key));
         Assert.Equal("D", (await access.Storage.GetIdentifierData(new IdentifierDataKey("Entry", key))).Value);
+    }
+
+    [Fact]
+    public async Task CsvFileWithMoreThanFiveBadRowsIsImportedAndItsErrorCountIsShown()
+    {
+        var file = Path.Combine(_projects.Folder, "Trial.csv");
+        // Row 9 is a third row value, so the map is three rows wide and row 9 falls outside it.
+        File.WriteAllLines(file, new[] { "Range,Row,Entry", "1,1,A", "1,2,B", "2,1,C", "2,2,D" }.Concat(Enumerable.Repeat("1,9,X", 3)).Concat(Enumerable.Repeat("2,9,X", 3)));
+        var screen = CreateImportScreen(new BuiltInCsvImportService(NullLoggerFactory.Instance));
+        var errors = new List<string>();
+        EventHandler<NotificationEventArgs<ToastNotification>> handler = (_, e) =>
+        {
+            if (e.Notification.Severity == NotificationSeverity.Error) errors.Add(e.Notification.Message);
+        };
+        NotificationHub.ToastNotificationRequest += handler;
+        try
+        {
+            await screen.Import(new[] { new FilePath(file) }, isSmartImport: true);
+        }
+        finally
+        {
+            NotificationHub.ToastNotificationRequest -= handler;
+        }
+
+        Assert.Single(screen.CompletedImports);
+        Assert.Equal(string.Format(Resource.Import_file_contained__0__errors__Import_may_have_been_invalid_, 6), Assert.Single(errors));
     }
 
     [Fact]
