@@ -79,12 +79,8 @@ namespace ELBELIA.Alta.ViewModels.NoteTaking
                 else
                 {
                     StringValue = null;
-                    // Clearing the date goes through CanSaveValue, which is false for null, so
-                    // nothing is saved or deleted here.
-                    if (CanSaveValue())
-                    {
-                        Save();
-                    }
+                    // Clearing the date deletes the stored value.
+                    Save();
                 }
 
                 RaisePropertyChanged(() => DateValue);

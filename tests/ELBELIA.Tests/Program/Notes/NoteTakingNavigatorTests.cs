@@ -66,6 +66,21 @@ public sealed class NoteTakingNavigatorTests : IDisposable
     }
 
     [Fact]
+    public async Task A_saved_date_that_is_cleared_is_deleted_from_the_map()
+    {
+        var sown = new Trait("Sown", DataType.DateTime);
+        _map.SaveTrait(sown);
+        var vm = new NoteTakingTraitValueViewModel(_access, A.Fake<INoteTakingNavigator>(), A.Fake<IIdentifierContext>(), A.Fake<IBackupLog>());
+        await vm.Update(new PlotPosition(1, 1), sown, A.Fake<INoteTakingNavigator>());
+        var date = (DateTimeTraitData)vm.TraitData;
+        date.DateValue = new DateTime(2024, 5, 1);
+
+        date.DateValue = null;
+
+        Assert.Null(_map.GetTraitData(new TraitDataKey("Sown", new PlotKey(1, 1)))?.Value);
+    }
+
+    [Fact]
     public async Task The_map_s_collection_order_is_applied_and_a_change_is_saved_back()
     {
         _map.SaveSetting(ReservedSettings.CollectionOrder, "TraitFirst");
