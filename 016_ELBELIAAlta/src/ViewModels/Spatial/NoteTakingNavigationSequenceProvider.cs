@@ -277,15 +277,10 @@ public sealed class NoteTakingNavigationSequenceProvider : ISpatialProvider
 
   private void OnCollectorPieceChanged(object? sender, CurrentCollectorPieceChangedEventArgs e)
   {
-    // The previous piece is repainted only once a next list exists, which the constructor always
-    // attempts.
-    if (_nextPlots is not null)
+    if (e.Previous is not null)
     {
-      if (e.Previous is not null)
-      {
-        var previousKeys = e.Previous.Collectors.Select((plot) => new PlotKey(plot)).ToArray();
-        NotifyPlotsInvalidated(previousKeys);
-      }
+      var previousKeys = e.Previous.Collectors.Select((plot) => new PlotKey(plot)).ToArray();
+      NotifyPlotsInvalidated(previousKeys);
     }
 
     GetNextList();

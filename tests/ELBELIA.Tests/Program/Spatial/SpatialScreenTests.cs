@@ -5,9 +5,12 @@ using ELBELIA.Alta.Navigation;
 using ELBELIA.Alta.Spatial;
 using ELBELIA.Alta.Storage.Map;
 using ELBELIA.Alta.Storage.Map.SQLite;
+using ELBELIA.Alta.NoteTaking;
 using ELBELIA.Alta.ViewModels;
+using ELBELIA.Alta.ViewModels.Spatial;
 using ELBELIA.Devices.DeviceProperties;
 using ELBELIA.Plugins.Services;
+using DorneBex.Mvvm;
 using FakeItEasy;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
@@ -120,6 +123,23 @@ public sealed class SpatialScreenTests : IDisposable
         var expected = (10000 + 9 * 75.0 / 85 / 0.0009) / 2 / 1000;
         Assert.Equal(expected.ToString("0.###"), statistics.YieldAverage);
         Assert.True(statistics.ShowAverageYield);
+    }
+
+    [Fact]
+    public void Leaving_the_last_collector_piece_of_the_note_taking_sequence_repaints_its_plots()
+    {
+        var navigator = A.Fake<INavigator>();
+        A.CallTo(() => navigator.PeekNextCollectorPiece()).Returns(null);
+        var provider = new NoteTakingNavigationSequenceProvider(_access, navigator, A.Fake<INoteTakingNavigator>(), A.Fake<INavigatorChangeWatcher>(),
+            A.Fake<IIdentifierContext>(), A.Fake<IAsyncDispatcher>(), NullLogger<NoteTakingNavigationSequenceProvider>.Instance);
+        var repainted = new List<PlotKey>();
+        provider.PlotInvalidated += (_, e) => repainted.AddRange(e.InvalidatedPlots);
+        var last = A.Fake<ICollectorPiece>();
+        A.CallTo(() => last.Collectors).Returns(new[] { new PlotPosition(2, 3) });
+
+        navigator.CurrentCollectorPieceChanged += Raise.With(new CurrentCollectorPieceChangedEventArgs(last, null));
+
+        Assert.Equal(new[] { new PlotKey(2, 3) }, repainted);
     }
 
     [Fact]
