@@ -133,8 +133,8 @@ public class TraitIconProvider : ITraitVisualRegistry, IDisposable
 
     public void RegisterTraitColor(string traitName, Color color)
     {
-        // A later registration overwrites the colour, but a brush already cached for that name in
-        // DatasourceToBrush keeps the old colour.
+        // A later registration overwrites the colour; GetTraitBrush then replaces a brush already
+        // cached for that name in DatasourceToBrush.
         if (DatasourceToColor.TryAdd(traitName, color)) return;
 
         _logger.LogInformation("Updating trait {TraitName} from color {OldColor} to {NewColor}",
@@ -199,11 +199,17 @@ public class TraitIconProvider : ITraitVisualRegistry, IDisposable
 
     private SolidColorBrush GetTraitBrush(string traitName)
     {
-        // Cached brushes are never evicted, so a name keeps its first computed colour even after
-        // the template or palette changes.
+        // A cached brush is replaced once the name's colour changes, e.g. after the template or
+        // palette loads or the colour is registered again.
+        var color = GetTraitColor(traitName);
+        if (DatasourceToBrush.TryGetValue(traitName, out var cached) && cached.Color != color)
+        {
+            DatasourceToBrush.Remove(traitName);
+        }
+
         return DatasourceToBrush.GetOrAdd(traitName, () =>
                                                      {
-                                                         var brush = new SolidColorBrush(GetTraitColor(traitName));
+                                                         var brush = new SolidColorBrush(color);
                                                          // Frozen so the shared brush can be used from any
                                                          // thread and by many icons.
                                                          brush.Freeze();
