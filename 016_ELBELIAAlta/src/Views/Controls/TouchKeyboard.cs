@@ -38,11 +38,9 @@ internal interface IFrameworkInputPane
     [PreserveSig]
     int Advise([In] IntPtr pWindow, [In] uint @event, [Out] out uint adviseCookie);
     [PreserveSig]
-    int Unadvise([In] uint adviseCookie);
-    [PreserveSig]
     int AdviseWithHresult([In] IntPtr pWindow, [In] uint @event, [Out] out uint adviseCookie);
     [PreserveSig]
-    int UnadviseWithHresult([In] uint adviseCookie);
+    int Unadvise([In] uint adviseCookie);
     /// <summary>
     /// This is the Windows.Foundation.Rect, not the WPF one; callers convert it.
     /// </summary>
