@@ -81,14 +81,14 @@ namespace ELBELIA.Alta.Views.Controls
                 return;
             }
 
-            var visible = location.Width > 0 && location.Height > 0;
+            var visible = location.Right > location.Left && location.Bottom > location.Top;
             _keyboard?.UpdateState(visible);
 
             var occluded = Rect.Empty;
             var shift = 0d;
             if (visible)
             {
-                occluded = new Rect(PointFromScreen(new Point(location.X, location.Y)), PointFromScreen(new Point(location.X + location.Width, location.Y + location.Height)));
+                occluded = new Rect(PointFromScreen(new Point(location.Left, location.Top)), PointFromScreen(new Point(location.Right, location.Bottom)));
                 if (_textFocused && Keyboard.FocusedElement is FrameworkElement focused && IsAncestorOf(focused))
                 {
                     // The field's place without the current shift decides how far the content must move.

@@ -42,10 +42,10 @@ internal interface IFrameworkInputPane
     [PreserveSig]
     int Unadvise([In] uint adviseCookie);
     /// <summary>
-    /// This is the Windows.Foundation.Rect, not the WPF one; callers convert it.
+    /// The native RECT: screen edges in pixels, not a WPF Rect; callers convert it.
     /// </summary>
     [PreserveSig]
-    int GetLocation([Out] out global::Windows.Foundation.Rect prcInputPane);
+    int GetLocation([Out] out RECT prcInputPane);
 }
 
 /// <summary>
