@@ -88,6 +88,15 @@ namespace ELBELIA.Tests.Storage
         }
 
         [Fact]
+        public void SqlCeMapIsCreatedWithItsMapInfo()
+        {
+            using (IMapStorage map = new SqlCeMapFactory().CreateMap(new MapInfo("Direct", new MapSize(4, 6), new PlotPosition(1, 1)), Path.Combine(_folder, "Direct.sdf")))
+            {
+                Assert.Equal(new MapSize(4, 6), map.GetMapInfo()?.MapSize);
+            }
+        }
+
+        [Fact]
         public void OlderSqlCeMapIsUpdatedWhenOpened()
         {
             string file = Path.Combine(_folder, "Old.sdf");

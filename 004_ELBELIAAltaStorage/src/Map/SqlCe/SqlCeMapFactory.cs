@@ -36,8 +36,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
         /// <returns>An <see cref="IMapStorage"/> that provides access to the map.</returns>
         public IMapStorage CreateMap(MapInfo mapInfo, string file)
         {
-            // Create makes the new database file. The map information in mapInfo is not passed to
-            // it here.
+            // Create makes the new database file. The map information is stored once it is open.
             var database = SqlCeMapDatabase.Create(file);
 
             // The parameters have to be assigned before Open so that the connection is built with
@@ -48,6 +47,7 @@ namespace ELBELIA.Alta.Storage.Map.SqlCe
             }
 
             database.Open();
+            database.UpdateMapInfo(mapInfo);
 
             return database;
         }
