@@ -670,7 +670,7 @@ namespace ELBELIA.PluginManager
                 }
                 Core.Logger.Error(ex.Message, ex);
                 Core.Logger.Info("Uninstalling failed install");
-                Uninstall();//clean up a failed install
+                Uninstall(false);//clean up a failed install, keeping the package file it came from
                 var e = new RunWorkerCompletedEventArgs(null, ex, token.IsCancellationRequested);
                 ReportInstallCompleted(e);
                 throw;

@@ -67,6 +67,18 @@ public sealed class SilentPluginManagerTests : IDisposable
     }
 
     [Fact]
+    public void AnInstallThatFailsPartwayKeepsThePackageFile()
+    {
+        var package = Package(new Version(1, 0, 0, 0));
+        var pkg = new MelbevoPluginPackage(package);
+        pkg.Open();
+        pkg.InstallProgressChanged += (s, e) => throw new IOException("Disk full");
+
+        Assert.Throws<IOException>(() => pkg.Install(CancellationToken.None));
+        Assert.True(File.Exists(package));
+    }
+
+    [Fact]
     public void ValidateReportsAnUnlicensedPluginAsInvalid()
     {
         Core.HandleSilentAppStart(new[] { "-s", "-i", Package(new Version(1, 0, 0, 0)) });
