@@ -91,6 +91,8 @@ namespace ELBELIA.Samples.Commands
 
         public IDeviceCommandResult Store(ChassisCoefficients coefficients)
         {
+            _coefficients = coefficients;
+
             // 1 control byte plus 8 × 4-byte floats makes 33 bytes, matching the retrieve reply
             // layout.
             var param = new byte[33];

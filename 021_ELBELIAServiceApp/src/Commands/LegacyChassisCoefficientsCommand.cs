@@ -47,6 +47,8 @@ namespace ELBELIA.ServiceApp.Commands
 
         public IDeviceCommandResult Store(ChassisCoefficients coefficients)
         {
+            _coefficients = coefficients;
+
             // The buffer is 1 control byte plus 8 floats of 4 bytes each: 1 + 8 * 4 = 33. The P
             // coefficients go at offsets 1 to 13 and the T coefficients at offsets 17 to 29.
             var bytes = new byte[33];

@@ -92,6 +92,15 @@ namespace ELBELIA.Tests.ServiceApp
         }
 
         [Fact]
+        public void ALegacyStoreKeepsTheStoredChassisCoefficients()
+        {
+            var stored = new ChassisCoefficients(0.5, 1, 2, 3, 0.25, 4, 5, 6);
+            _dsp.LegacyCommands.ChassisCoefficients.Store(stored);
+
+            Assert.Equal(stored, _dsp.LegacyCommands.ChassisCoefficients.Coefficients);
+        }
+
+        [Fact]
         public async Task ModuleCoefficientsAreStoredAndReadBack()
         {
             await _dsp.RefreshFirmwareVersion();
