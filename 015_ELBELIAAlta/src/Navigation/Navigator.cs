@@ -260,7 +260,7 @@ namespace ELBELIA.Alta.Navigation
             {
                 // With offsets in use, this returns a fresh converted copy each time, so changes
                 // to it do not reach the navigator.
-                if (_subMapRangeOffest == 0 && _subMapRowOffset == 0)
+                if (this.Collectors == null || (_subMapRangeOffest == 0 && _subMapRowOffset == 0))
                     return this.Collectors;
                 else
                     return new CollectorPiece(
@@ -305,7 +305,7 @@ namespace ELBELIA.Alta.Navigation
 
             // Reached when there is no piece or the pattern has ended. The same piece is reported
             // as both previous and current so that listeners refresh.
-            RaisePlotChanged(new PlotChangedEventArgs(true, this.CurrentCollectorPiece.CurrentCollector));
+            RaisePlotChanged(new PlotChangedEventArgs(true, this.CurrentCollectorPiece?.CurrentCollector));
             _soundPlayer.Play(NavSounds.Sound.End);
             RaiseCurrentCollectorPieceChanged(new CurrentCollectorPieceChangedEventArgs(this.CurrentCollectorPiece, this.CurrentCollectorPiece, false));
 

@@ -57,6 +57,26 @@ public class NavigationPatternTests
     }
 
     [Fact]
+    public void Moving_to_the_next_piece_with_no_piece_set_reports_the_end_of_the_path()
+    {
+        var start = new PlotPosition(2, 2);
+        foreach (var navigator in new[]
+        {
+            NewNavigator(NavigationPattern.Serpentine, 3, 2, 1, NavigationOrder.Harvest, NavigationDirection.Right, 1),
+            new Navigator(new NavigationSoundPlayer(), new MapSize(4, 4), new MapDimensions(start, new PlotPosition(3, 3)),
+                NavigationPattern.Serpentine, 1, NavigationOrder.Harvest, start, start, start, NavigationDirection.Up, NavigationDirection.Right, null, null),
+        })
+        {
+            var completed = false;
+            navigator.NavigationPathCompleted += (_, _) => completed = true;
+            navigator.MoveToAnyLocation(new PlotPosition(9, 1));
+
+            Assert.False(navigator.MoveCollectorPieceNext());
+            Assert.True(completed);
+        }
+    }
+
+    [Fact]
     public void Circular_comes_back_down_the_far_row_and_closes_in()
     {
         Assert.Equal(new[] { (1, 1), (2, 1), (3, 1), (3, 4), (2, 4), (1, 4), (1, 2), (2, 2), (3, 2), (3, 3), (2, 3), (1, 3) },
