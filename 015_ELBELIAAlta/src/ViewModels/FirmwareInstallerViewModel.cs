@@ -72,17 +72,23 @@ namespace ELBELIA.Alta.ViewModels {
         /// </summary>
         private async void Load() {
             var msg = ProgressOverlayMessage.Show(null, true);
-            await Task.Run(delegate {
-                var moduleList = _firmwareInstaller.ModulesWithFirmware.Select(module =>
-                        new ModuleFirmwareViewModel(module, _firmwareInstaller.GetInstalledVersion(module), _firmwareInstaller))
-                    .ToList();
+            try {
+                await Task.Run(delegate {
+                    var moduleList = _firmwareInstaller.ModulesWithFirmware.Select(module =>
+                            new ModuleFirmwareViewModel(module, _firmwareInstaller.GetInstalledVersion(module), _firmwareInstaller))
+                        .ToList();
 
-                // Modules is assigned inside the worker task, so its change notification is raised
-                // from that thread.
-                Modules = moduleList;
-            });
+                    // Modules is assigned inside the worker task, so its change notification is raised
+                    // from that thread.
+                    Modules = moduleList;
+                });
+            }
+            catch (Exception ex) {
+                ErrorLogger.Error(ex.Message, ex);
+                UserNotification.SendError(ex.Message, Properties.Resource.FirmwareLoadErrorCaptionMessage);
+            }
 
-            // This runs only after the background scan has completed.
+            // This runs only after the background scan has completed or failed.
             msg.RequestHide(OverlayMessageResult.None);
 
         }
