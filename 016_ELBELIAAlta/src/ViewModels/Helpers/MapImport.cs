@@ -258,10 +258,11 @@ namespace ELBELIA.Alta.ViewModels.Helpers
                         progressNotifier.UpdateProgress(Progress.FromPercentage(progress));
 
                         var currentLine = _lines[index].ToArray();
-                        // Lines whose cells are all null or empty are skipped whole, so no plot,
-                        // RangeRow entry or data is written for them.
+                        // Lines whose cells are all null or empty, or whose range or row does not
+                        // parse (as sizing skips them), are skipped whole, so no plot, RangeRow
+                        // entry or data is written for them.
                         var allEmpty = currentLine.All(string.IsNullOrEmpty);
-                        if (!allEmpty)
+                        if (!allEmpty && int.TryParse(currentLine[_rangeIndex], out _) && int.TryParse(currentLine[_rowIndex], out _))
                         {
                             var currentPlot = await CreatePlot(mapStorage, currentLine).ConfigureAwait(false);
                             // An empty-string value is saved under the "RangeRow" identifier for
@@ -768,8 +769,8 @@ namespace ELBELIA.Alta.ViewModels.Helpers
 
         private async Task<Plot> CreatePlot(IGeoMapStorage mapStorage, string[] currentLine)
         {
-            // The range and row cells are parsed with the invariant culture. A line that was
-            // skipped during sizing because it did not parse will throw here.
+            // The range and row cells are parsed with the invariant culture. Lines whose range or
+            // row does not parse are skipped before they reach here.
             var range = int.Parse(currentLine[_rangeIndex], CultureInfo.InvariantCulture);
             var row = int.Parse(currentLine[_rowIndex], CultureInfo.InvariantCulture);
 

@@ -1,3 +1,4 @@
+using DorneBex.Core.Csv;
 using DorneBex.Core.IO;
 using DorneBex.Mvvm.Notification;
 using ELBELIA.Alta;
@@ -5,8 +6,11 @@ using ELBELIA.Alta.Builtins;
 using ELBELIA.Alta.Map;
 using ELBELIA.Alta.Plugins;
 using ELBELIA.Alta.Properties;
+using ELBELIA.Alta.Storage;
 using ELBELIA.Alta.Storage.Map;
+using ELBELIA.Alta.ViewModels.Helpers;
 using ELBELIA.Alta.ViewModels.Maps;
+using JS.Common.Csv;
 using Microsoft.Extensions.Logging.Abstractions;
 using NetTopologySuite.Features;
 using NetTopologySuite.Geometries;
@@ -99,6 +103,25 @@ public sealed class MapsViewModelTests : IDisposable
         var id = Assert.Single(screen.CompletedImports);
         using var access = await _projects.OpenMapProject(id, SubMapIdentifier.None);
         Assert.Equal("A", (await access.Storage.GetIdentifierData(new IdentifierDataKey("Id 2", new PlotKey(new PlotPosition(2, 1))))).Value);
+    }
+
+    [Fact]
+    public async Task RangeRowLineWithoutARangeIsSkippedOnImportAsWhenSizingTheMap()
+    {
+        var file = Path.Combine(_projects.Folder, "Trial.csv");
+        File.WriteAllText(file, string.Empty);
+        var lines = new List<IList<string>> { new[] { "1", "1", "A" }, new[] { "1", "2", "B" }, new[] { "", "", "Total" } };
+        var importer = new MapImport(new CsvExtraction(new CsvPayload(new[] { "Range", "Row", "Entry" }, lines), null), NullLogger<MapImport>.Instance)
+        {
+            ImportFile = file,
+            MapName = "Trial",
+        };
+        importer.GetImportFileInfo();
+
+        var id = await _projects.CreateNewMap(new CreateMapRequest(importer.MapInfo, null, (storage, progress) => importer.ImportRangeRow(storage, null!, null!, progress)));
+
+        using var access = await _projects.OpenMapProject(id, SubMapIdentifier.None);
+        Assert.Equal("B", (await access.Storage.GetIdentifierData(new IdentifierDataKey("Entry", new PlotKey(1, 2)))).Value);
     }
 
     [Fact]
