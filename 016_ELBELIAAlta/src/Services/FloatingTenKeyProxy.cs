@@ -37,7 +37,7 @@ namespace ELBELIA.Alta.Services
 
                 window.BindViewModel(_lazyViewModel.Value);
                 // OnLoad runs only once, when the window is first created.
-                _lazyViewModel.Value.OnLoad();
+                dispatcher.Invoke(() => _lazyViewModel.Value.OnLoad());
                 return window;
             });
         }
