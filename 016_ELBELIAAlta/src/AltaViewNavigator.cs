@@ -90,6 +90,20 @@ namespace ELBELIA.Alta
                 return null;
             }
 
+            MainWindow? mainWindow;
+            // Application.MainWindow belongs to the UI thread, so a call from another thread
+            // reads it through a synchronous Dispatcher.Invoke. The window and its view model are
+            // read before taking the lock, which the UI thread may be waiting for.
+            if (!Application.Current.Dispatcher.CheckAccess())
+            {
+                mainWindow = Application.Current.Dispatcher.Invoke(() => Application.Current.MainWindow) as MainWindow;
+            }
+            else
+            {
+                mainWindow = Application.Current.MainWindow as MainWindow;
+            }
+            var mainViewModel = mainWindow?.ViewModel;
+
             lock (_navLock)
             {
                 if (_mainNavigation != null)
@@ -97,21 +111,9 @@ namespace ELBELIA.Alta
                     return _mainNavigation;
                 }
 
-                MainWindow? mainWindow;
-                // Application.MainWindow belongs to the UI thread, so a call from another thread
-                // reads it through a synchronous Dispatcher.Invoke.
-                if (!Application.Current.Dispatcher.CheckAccess())
-                {
-                    mainWindow = Application.Current.Dispatcher.Invoke(() => Application.Current.MainWindow) as MainWindow;
-                }
-                else
-                {
-                    mainWindow = Application.Current.MainWindow as MainWindow;
-                }
-
                 // A null result is not cached, so the lookup repeats until the main window has a
                 // view model; after that the reference is fixed.
-                _mainNavigation = mainWindow?.ViewModel;
+                _mainNavigation = mainViewModel;
                 if (_mainNavigation != null)
                 {
                     // Subscribed only once, when the reference is first cached, so each main
