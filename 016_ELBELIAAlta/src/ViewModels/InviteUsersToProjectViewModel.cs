@@ -84,9 +84,9 @@ namespace ELBELIA.Alta.ViewModels
         [RelayCommand]
         private async Task SelectOk()
         {
-            // Only selected users still in the filtered list are returned, so a selection hidden
-            // by the current search is not sent.
-            Message.SelectedUsers = FilteredUsers.Where(x => x.IsSelected).ToList();
+            // Every selected user is returned, including those the current search hides, as the
+            // selection count shows.
+            Message.SelectedUsers = _allUsers.Where(x => x.IsSelected).ToList();
             await Message.TryHide();
         }
 

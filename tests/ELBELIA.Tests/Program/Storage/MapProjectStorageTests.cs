@@ -125,6 +125,26 @@ public sealed class MapProjectStorageTests : IDisposable
         Assert.NotNull(consumer.Extractor);
     }
 
+    [Fact]
+    public async Task InvitedUsersIncludeSelectedUsersTheSearchHides()
+    {
+        var dispatcher = Fake<IAsyncDispatcher>.Create((m, args) => { if (m.Name == "BeginInvoke") ((Action)args[0])(); return null; });
+        var invite = new ELBELIA.Alta.ViewModels.InviteUsersToProjectViewModel(Fake<DorneBex.Licensing.Subscription.Interfaces.IAccountManager>.Create(),
+            Fake<ICloudProjectManager>.Create(), Fake<ELBELIA.Alta.Licensing.ICloudProjectUsersManager>.Create(), dispatcher, NullLoggerFactory.Instance);
+        await invite.OnAppeared(new ELBELIA.Alta.ViewModels.InviteUsersToProjectMessage(new LocalStorageInfo("Cloud", "s1", "p1", false, "", "u1", null, null)));
+        foreach (var email in new[] { "ann@example.com", "bob@example.com" })
+        {
+            invite.SearchText = email;
+            invite.AddUserByEmailCommand.Execute(null);
+        }
+
+        invite.SearchText = "ann";
+        await invite.SelectOkCommand.ExecuteAsync(null);
+
+        Assert.Equal(2, invite.NumberOfSelectedUsers);
+        Assert.Equal(new[] { "ann@example.com", "bob@example.com" }, invite.Message.SelectedUsers.Select(u => u.Email));
+    }
+
     private sealed class MapDataConsumer : IMapDataConsumer
     {
         public IMapDataExtractor Extractor { get; set; }
