@@ -339,7 +339,7 @@ namespace ELBELIA.PluginManager
                 if (File.Exists(existingFilePath))
                     File.Delete(existingFilePath);
 
-                foreach (var file in Directory.GetFiles(Locations.MelbevoPluginManifests, string.Format("{0}*{1}", manifest.PluginName, Extension)))
+                foreach (var file in Directory.GetFiles(Locations.MelbevoPluginManifests, string.Format("{0}-*{1}", manifest.PluginName, Extension)).Where(f => Version.TryParse(Path.GetFileNameWithoutExtension(f).Substring(manifest.PluginName.Length + 1), out _)))
                 {
                     try
                     {

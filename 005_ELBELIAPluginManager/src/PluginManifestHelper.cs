@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 using ELBELIA.PluginManager.ViewModels;
 
@@ -105,9 +106,10 @@ namespace ELBELIA.PluginManager
                 File.Delete(manifestFile);
             }
 
-            // Stored packages are matched by name prefix, so "Foo" also matches "FooBar1.mpb". A
-            // failed delete is logged and the remaining packages are still tried.
-            foreach (var installPackage in Directory.GetFiles(Alta.Locations.MelbevoPluginManifests, $"{manifest.PluginName}*.mpb"))
+            // Stored packages are named "<PluginName>-<PluginVersion>.mpb", so only files whose part
+            // after "Foo-" is a version are matched. A failed delete is logged and the remaining
+            // packages are still tried.
+            foreach (var installPackage in Directory.GetFiles(Alta.Locations.MelbevoPluginManifests, $"{manifest.PluginName}-*.mpb").Where(f => Version.TryParse(Path.GetFileNameWithoutExtension(f).Substring(manifest.PluginName.Length + 1), out _)))
             {
                 try
                 {

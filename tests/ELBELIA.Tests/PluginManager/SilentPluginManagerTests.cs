@@ -127,6 +127,24 @@ public sealed class SilentPluginManagerTests : IDisposable
         Assert.Equal(Arguments.StartupAction.None, new Arguments(new[] { "-s" }).Action);
     }
 
+    [Fact]
+    public void UninstallingAPluginKeepsTheStoredPackageOfOneItsNamePrefixes()
+    {
+        var tare = Package(new Version(1, 0, 0, 0));
+        Core.HandleSilentAppStart(new[] { "-s", "-i", tare });
+        Core.HandleSilentAppStart(new[] { "-s", "-i", Package(new Version(1, 0, 0, 0), "Tare-Big") });
+        var kept = Path.Combine(AltaLocations.MelbevoPluginManifests, "Tare-Big-1.0.0.0.mpb");
+
+        Core.HandleSilentAppStart(new[] { "-s", "-u", tare });
+        Assert.True(File.Exists(kept));
+
+        Core.HandleSilentAppStart(new[] { "-s", "-i", tare });
+        var pkg = new MelbevoPluginPackage(tare);
+        pkg.Open();
+        pkg.Uninstall();
+        Assert.True(File.Exists(kept));
+    }
+
     /// <summary>
     /// Packages a one-script plugin through the silent output action (-o) from a manifest and its data file (-d).
     /// </summary>
