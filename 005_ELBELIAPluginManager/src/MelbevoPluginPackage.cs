@@ -383,7 +383,7 @@ namespace ELBELIA.PluginManager
                 multiBundle.ExtractAll(destFolder);
             }
             //We've extracted the contents now lets get the actual .mpb in the folder, and make sure that sucessful.
-            var filesInFolder = Directory.GetFiles(destFolder);
+            var filesInFolder = Directory.GetFiles(destFolder, "*", SearchOption.AllDirectories);
             var progress = 0;
             foreach (var filePath in filesInFolder)
             {

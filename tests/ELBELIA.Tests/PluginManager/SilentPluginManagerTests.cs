@@ -145,6 +145,16 @@ public sealed class SilentPluginManagerTests : IDisposable
         Assert.True(File.Exists(kept));
     }
 
+    [Fact]
+    public void AMultiBundleInstallsEachPackageItHolds()
+    {
+        var multi = Path.Combine(_source, "both.mpb");
+        MelbevoPluginPackage.CreateMultiBundle(multi, new[] { Package(new Version(1, 0, 0, 0)), Package(new Version(1, 0, 0, 0), "Lamp") });
+
+        Assert.Equal(0, Core.HandleSilentAppStart(new[] { "-s", "-i", multi }));
+        Assert.Equal(2, PluginManifestHelper.GetInstalledManifests().Count);
+    }
+
     /// <summary>
     /// Packages a one-script plugin through the silent output action (-o) from a manifest and its data file (-d).
     /// </summary>
