@@ -636,6 +636,8 @@ namespace ELBELIA.PluginManager
                     {
                         Manifest.PluginDataFiles = new List<string>();
                     }
+                    if (!Directory.Exists(ExtractionLocation))
+                        Directory.CreateDirectory(ExtractionLocation);
                     foreach (var file in _pluginFiles.First().Value)
                     {
                         var filename = Path.GetFileName(file);

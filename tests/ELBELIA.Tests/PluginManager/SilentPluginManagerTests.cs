@@ -155,6 +155,15 @@ public sealed class SilentPluginManagerTests : IDisposable
         Assert.Equal(2, PluginManifestHelper.GetInstalledManifests().Count);
     }
 
+    [Fact]
+    public void AManifestWithItsFilesInstallsIntoAFolderNotYetMade()
+    {
+        Package(new Version(1, 0, 0, 0));
+
+        Assert.Equal(0, Core.HandleSilentAppStart(new[] { "-s", "-i", Path.Combine(_source, "Tare.json"), "-d", Path.Combine(_source, "tare.py") }));
+        Assert.True(File.Exists(Path.Combine(AltaLocations.MelbevoPluginDirectory, "Tare", "tare.py")));
+    }
+
     /// <summary>
     /// Packages a one-script plugin through the silent output action (-o) from a manifest and its data file (-d).
     /// </summary>
