@@ -814,7 +814,7 @@ namespace ELBELIA.PluginManager
                     ext = ext.ToLower();
                     if (ext == ".zip")
                     {
-                        File.Copy(bundle._pluginFiles[bundle.Manifest][0], tempZipPath);
+                        File.Copy(bundle._pluginFiles[bundle.Manifest][0], tempZipPath, true);
                         return tempZipPath;
                     }
                 }

@@ -164,6 +164,24 @@ public sealed class SilentPluginManagerTests : IDisposable
         Assert.True(File.Exists(Path.Combine(AltaLocations.MelbevoPluginDirectory, "Tare", "tare.py")));
     }
 
+    [Fact]
+    public void AOneZipPackageSavesAfterAnEarlierSaveFailedValidation()
+    {
+        Package(new Version(1, 0, 0, 0));
+        var manifest = PluginManifest.FromFile(Path.Combine(_source, "Tare.json"));
+        var zip = Path.Combine(_source, "tare.zip");
+        using (var archive = System.IO.Compression.ZipFile.Open(zip, System.IO.Compression.ZipArchiveMode.Create))
+            archive.CreateEntry("tare.py");
+        manifest.PluginFileType = PluginFileType.Dll;
+        var pkg = new MelbevoPluginPackage(manifest, zip);
+        var saved = Path.Combine(_source, "saved.mpb");
+        Assert.Throws<InvalidOperationException>(() => pkg.Save(saved));
+
+        manifest.PluginFileType = PluginFileType.Python;
+        pkg.Save(saved);
+        Assert.True(File.Exists(saved));
+    }
+
     /// <summary>
     /// Packages a one-script plugin through the silent output action (-o) from a manifest and its data file (-d).
     /// </summary>
