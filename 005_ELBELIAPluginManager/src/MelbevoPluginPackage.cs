@@ -776,7 +776,7 @@ namespace ELBELIA.PluginManager
                 );
             }
 
-            Manifest.PluginDataFiles = filenames.ToArray();
+            Manifest.PluginDataFiles = filenames;
             ValidateManifest();
             SavePackageFile(filepath, packagedFiles);
             _existingFilePath = filepath;

@@ -182,6 +182,17 @@ public sealed class SilentPluginManagerTests : IDisposable
         Assert.True(File.Exists(saved));
     }
 
+    [Fact]
+    public void AFileCanBeAddedToAPackageAfterItIsSaved()
+    {
+        Package(new Version(1, 0, 0, 0));
+        var pkg = new MelbevoPluginPackage(PluginManifest.FromFile(Path.Combine(_source, "Tare.json")), Path.Combine(_source, "tare.py"));
+        pkg.Save(Path.Combine(_source, "saved.mpb"));
+
+        pkg.AddFile(Path.Combine(_source, "lamp.py"));
+        Assert.Contains("lamp.py", pkg.Manifest.PluginDataFiles);
+    }
+
     /// <summary>
     /// Packages a one-script plugin through the silent output action (-o) from a manifest and its data file (-d).
     /// </summary>
