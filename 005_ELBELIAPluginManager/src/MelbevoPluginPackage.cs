@@ -616,7 +616,7 @@ namespace ELBELIA.PluginManager
                             if (cancelled)
                             {
                                 File.Delete(pluginZipPath);
-                                File.Delete(Path.Combine(Alta.Locations.MelbevoPluginManifests, Manifest.PluginId.ToString()));
+                                File.Delete(PluginManifestHelper.GetInstallPath(Manifest));
                                 var e = new RunWorkerCompletedEventArgs(null, null, true);
                                 ReportInstallCompleted(e);
                                 token.ThrowIfCancellationRequested();
@@ -657,7 +657,7 @@ namespace ELBELIA.PluginManager
                             {
                                 File.Delete(del);
                             }
-                            File.Delete(Path.Combine(Alta.Locations.MelbevoPluginManifests, Manifest.PluginId.ToString()));
+                            File.Delete(PluginManifestHelper.GetInstallPath(Manifest));
                             token.ThrowIfCancellationRequested();//force cancellation, also false positives from RunWorkerCompletedEventArgs.cs
                             return new RunWorkerCompletedEventArgs(null, null, token.IsCancellationRequested);
                         }

@@ -193,6 +193,18 @@ public sealed class SilentPluginManagerTests : IDisposable
         Assert.Contains("lamp.py", pkg.Manifest.PluginDataFiles);
     }
 
+    [Fact]
+    public void ACancelledInstallLeavesThePluginUninstalled()
+    {
+        var pkg = new MelbevoPluginPackage(Package(new Version(1, 0, 0, 0)));
+        pkg.Open();
+        var cancel = new CancellationTokenSource();
+        pkg.InstallProgressChanged += (s, e) => cancel.Cancel();
+
+        Assert.ThrowsAny<OperationCanceledException>(() => pkg.Install(cancel.Token));
+        Assert.Empty(PluginManifestHelper.GetInstalledManifests());
+    }
+
     /// <summary>
     /// Packages a one-script plugin through the silent output action (-o) from a manifest and its data file (-d).
     /// </summary>
