@@ -29,6 +29,7 @@ namespace ELBELIA.Devices.VCG
         /// get_plot_data wait until a cycle-start handler sets it.
         /// </summary>
         private static readonly ManualResetEvent _canContinue = new ManualResetEvent(false);
+        private static volatile bool _cycleStarted;
         public const int DefaultTimeout = 15000;
 
         // array modes
@@ -711,15 +712,24 @@ namespace ELBELIA.Devices.VCG
                 var sw = Stopwatch.StartNew();
                 Device.Logger.InfoFormatted("requesting cycle start via script with evac lock {0} timeout: {1}", lockEvac, timeout);
                 // The handler is attached before the cycle request is sent, so a start event
-                // raised right after the send is not missed.
+                // raised right after the send is not missed. A release left over from an earlier
+                // call that timed out is cleared first.
+                _canContinue.Reset();
+                _cycleStarted = false;
                 Device.VcgCommands.H2StateInfo.VCGCycleStart += H2StateInfo_OnVCGCycleStart;
                 // The request always uses DefaultTimeout. The timeout parameter is not passed to
                 // it.
                 CommandHandler.Wait(Device.VcgCommands.H2ControlCommands.Send(Rpdo1Command.Commands.CycleRequest), true, DefaultTimeout);
 
-                // This waits with no timeout. It is released only by the Task started from the
-                // cycle-start event, so if no event with IsStart arrives, the script blocks
-                // forever. Reset after the wait re-arms the shared static event for the next call.
+                // This waits for the Task started from the cycle-start event. If no event with
+                // IsStart arrives within timeout, the script is aborted; a cycle that has started
+                // is waited for until its data is in. Reset after the wait re-arms the shared
+                // static event for the next call.
+                if (!_canContinue.WaitOne(timeout) && !_cycleStarted)
+                {
+                    Device.VcgCommands.H2StateInfo.VCGCycleStart -= H2StateInfo_OnVCGCycleStart;
+                    RaiseScriptTimeout(Resources.H2Control_wait_cycle_complete_Script_timed_out_while_waiting_for_cycle_data_);
+                }
                 _canContinue.WaitOne();
                 _canContinue.Reset();
                 Device.Logger.InfoFormatted("script cycle request completed in {0} ms", sw.ElapsedMilliseconds);
@@ -731,6 +741,7 @@ namespace ELBELIA.Devices.VCG
                 
                 if (e.IsStart)
                 {
+                    _cycleStarted = true;
                     Task.Run(() =>
                     {
                         // The argument fills the observer parameter, not a timeout.

@@ -333,5 +333,18 @@ namespace ELBELIA.Tests.Devices.VCG
                 Directory.Delete(directory, true);
             }
         }
+
+        [Fact]
+        public void PlotDataRequestWithoutACycleStartEndsAtItsTimeout()
+        {
+            using var h2 = new EmulatedH2();
+            var control = new H2PythonControlModule.H2Control(h2.Device, h2.Device.Logger);
+            h2.Device.Disable().Wait(TimeSpan.FromSeconds(30));
+
+            var call = System.Threading.Tasks.Task.Run(() => control.get_plot_data(false, 1000));
+
+            Assert.True(call.ContinueWith(t => { }).Wait(TimeSpan.FromSeconds(20)));
+            Assert.IsType<global::ELBELIA.Devices.Scripting.ScriptException>(call.Exception?.InnerException);
+        }
     }
 }
