@@ -30,6 +30,8 @@ namespace ELBELIA.Samples.ViewModel
 		public virtual void Reset()
 		{
 			Value = SavedValue;
+			// Every property is raised, so members of Value bound on their own are read again.
+			RaisePropertyChanged(string.Empty);
 		}
 
 		public bool HasChanges
@@ -80,6 +82,7 @@ namespace ELBELIA.Samples.ViewModel
 			// difference before it settles.
 			Value = value;
 			SavedValue = value;
+			RaisePropertyChanged(string.Empty);
 		}
 
 		public virtual T Value

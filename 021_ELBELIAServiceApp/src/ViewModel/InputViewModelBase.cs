@@ -59,6 +59,8 @@ namespace ELBELIA.ServiceApp.ViewModel
         public virtual void Reset()
         {
             Value = SavedValue;
+            // Every property is raised, so members of Value bound on their own are read again.
+            RaisePropertyChanged(string.Empty);
         }
 
         public bool HasChanges
@@ -100,6 +102,7 @@ namespace ELBELIA.ServiceApp.ViewModel
         {
             Value = value;
             SavedValue = value;
+            RaisePropertyChanged(string.Empty);
         }
 
         protected void InvalidateHasChanges()

@@ -210,5 +210,34 @@ namespace ELBELIA.Tests.ServiceApp
             Assert.True(coefficients.ResetCommand.CanExecute(null));
             Assert.Equal(1, refreshed);
         }
+
+        [Fact]
+        public void ResettingEditedModuleCoefficientsRefreshesTheirFields()
+        {
+            var coefficients = new ModuleCoefficientsInputViewModel("Module", ModuleCoefficients.Default);
+            coefficients.Ax = 2.5;
+            var raised = new System.Collections.Generic.List<string>();
+            coefficients.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+
+            coefficients.Reset();
+
+            Assert.Equal(ModuleCoefficients.Default.Ax, coefficients.Ax);
+            Assert.Contains(raised, name => string.IsNullOrEmpty(name) || name == nameof(coefficients.Ax));
+        }
+
+        [Fact]
+        public void ModuleCoefficientsReadFromTheModuleRefreshTheirFields()
+        {
+            var coefficients = new ModuleCoefficientsInputViewModel("Module", ModuleCoefficients.Default);
+            var read = ModuleCoefficients.Default;
+            read.Ax = 2.5;
+            var raised = new System.Collections.Generic.List<string>();
+            coefficients.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+
+            coefficients.UpdateSaved(read);
+
+            Assert.Equal(2.5, coefficients.Ax);
+            Assert.Contains(raised, name => string.IsNullOrEmpty(name) || name == nameof(coefficients.Ax));
+        }
     }
 }
