@@ -57,6 +57,15 @@ namespace ELBELIA.Samples.Commands
 					this.Logger.Info($"Changing node ID for module from {this.Module.Address:X} to {value:X}.");
 					this._newNodeId = value;
 
+					// The serial is read back first, so it keeps the zero padding the module may
+					// store; a serial from detection or from SetSerial has its padding trimmed.
+					var serialCommand = this.Module.LegacyCommands.SerialNumber.RetrieveSerial();
+					if (CommandHandler.Wait(serialCommand, true, 5000) != CommandHandlerWaitResult.Success)
+					{
+						result.Complete(new Exception("Set NodeID command failed to refresh the serial number.", serialCommand.Exception), false);
+						return;
+					}
+
 					// The message carries the module serial padded to 8 ASCII bytes followed by
 					// the new ID, 9 bytes in all, so only the module with that serial takes the
 					// change.
