@@ -433,8 +433,8 @@ namespace ELBELIA.Samples.ViewModel
                             });
                     canPort.CommandReplyReceived += replyEvent;
                     canPort.Enable();
-                    // Firmware below version 7 sends nothing here, yet the success toast is still
-                    // shown.
+                    // Firmware below version 7 has no factory reset request here, so it is reported
+                    // as a failure, not as completed.
                     if (FirmwareVersion.Major >= 7)
                     {
                         var payload = new byte[]
@@ -449,6 +449,10 @@ namespace ELBELIA.Samples.ViewModel
                         // Pause between CAN requests, so the next frame or the closing of the port
                         // does not follow the previous request immediately.
                         Thread.Sleep(50);
+                    }
+                    else
+                    {
+                        throw new NotSupportedException("Factory Reset needs firmware version 7 or later on " + DisplayName);
                     }
                 }
                 ToastNotification.SendSuccess("Factory Reset Completed on " + DisplayName, "Factory Reset complete");
