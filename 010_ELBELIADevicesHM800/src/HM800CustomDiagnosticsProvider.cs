@@ -320,14 +320,14 @@ namespace ELBELIA.Devices.HM800
                     // The overlay is hidden once the tare finishes, whether or not it failed.
                     ProgressOverlayMessage progress = ProgressOverlayMessage.Show(Resource.Cal_TaringTransitionMessage,
                         true);
-                    if (_gg.IsDiagnosticsEnabled)
-                    {
-                        // Diagnostics are turned off for the tare and turned on again after it.
-                        _gg.DisableDiagnostics();
-                    }
-
                     try
                     {
+                        if (_gg.IsDiagnosticsEnabled)
+                        {
+                            // Diagnostics are turned off for the tare and turned on again after it.
+                            _gg.DisableDiagnostics();
+                        }
+
                         _gg.Tare();
                     }
                     catch (Exception ex)

@@ -235,14 +235,14 @@ namespace ELBELIA.Devices.Plugin.H2
                     {
                         var msg = Mvvm.Overlay.ProgressOverlayMessage.Show(string.Format(Resource.Taring__0__, gg.DisplayName), true);
 
-                        // Data diagnostics are switched off during a tare on attached devices
-                        // only; the H2 gateway itself is left as is.
-                        if (gg.IsDiagnosticsEnabled && gateway == null)
-                        {
-                            gg.DisableDiagnostics();
-                        }
                         try
                         {
+                            // Data diagnostics are switched off during a tare on attached devices
+                            // only; the H2 gateway itself is left as is.
+                            if (gg.IsDiagnosticsEnabled && gateway == null)
+                            {
+                                gg.DisableDiagnostics();
+                            }
                             // Glean mode is left for the tare and entered again afterwards, so the
                             // gauge ends in the mode it started in.
                             var isGleanModeActive = gg.IsGleanModeActive;
