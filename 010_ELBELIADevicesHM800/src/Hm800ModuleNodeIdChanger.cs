@@ -205,8 +205,7 @@ namespace ELBELIA.Devices.HM800
 
         /// <summary>
         /// With no gage passed, one is built for the current type and enabled. A passed gage is
-        /// used as given and is not enabled here. CreateSelectedDevice builds nothing for H2 or
-        /// HighCapBds, so _hm must already be set for those types.
+        /// used as given and is not enabled here.
         /// </summary>
         public void ScanForModules(DoubleGrainGage grainGage = null)
         {  
@@ -397,9 +396,9 @@ namespace ELBELIA.Devices.HM800
         }
 
         /// <summary>
-        /// Builds a gage only for HighCap, and only when none exists yet. Setup steps are skipped
-        /// because the gage is used only to reach modules by address. The CAN communication object
-        /// is created even on paths that build no gage.
+        /// Builds a gage for HighCap, H2 or HighCapBds, and only when none exists yet. Setup steps
+        /// are skipped because the gage is used only to reach modules by address. The CAN
+        /// communication object is created even on paths that build no gage.
         /// </summary>
         private void CreateSelectedDevice()
         {
@@ -410,6 +409,11 @@ namespace ELBELIA.Devices.HM800
                     default :
                     return;
                     case ModuleConfigurationType.H2:
+                    if (_hm == null)
+                    {
+                        _hm = new DoubleGrainGage(hm800CanCommunication, new SingleH2LeftBuilder(), new SingleH2RightBuilder(), _logger) {SkipModuleValidation = true, SkipInitialization = true};
+                        _hm.SkipSettingsRefresh = true;
+                    }
                     return;
 
                     case ModuleConfigurationType.HighCap :
@@ -421,6 +425,11 @@ namespace ELBELIA.Devices.HM800
                     return;
 
                     case ModuleConfigurationType.HighCapBds:
+                    if (_hm == null)
+                    {
+                        _hm = new DoubleGrainGage(hm800CanCommunication, new SingleBdsLeftBuilder(), new SingleBdsRightBuilder(), _logger) {SkipModuleValidation = true, SkipInitialization = true};
+                        _hm.SkipSettingsRefresh = true;
+                    }
                     return;
             }
         }

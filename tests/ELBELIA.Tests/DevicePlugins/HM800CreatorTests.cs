@@ -179,4 +179,18 @@ public sealed class HM800CreatorTests
             creator.DestroyPlugin();
         }
     }
+
+    [Theory]
+    [InlineData(ModuleConfigurationType.H2)]
+    [InlineData(ModuleConfigurationType.HighCapBds)]
+    public void A_node_id_scan_given_no_gauge_builds_one_of_its_type_and_finds_none_on_an_empty_bus(ModuleConfigurationType type)
+    {
+        var changer = new Hm800ModuleNodeIdChanger(type, new TraceDeviceLogger("HM800"));
+
+        changer.ScanForModules();
+
+        Assert.Equal(AltaResource.NoGrainGageFound, changer.ErrorStatusMessage);
+        // A new type releases the gauge the scan built.
+        changer.CurrentGraingageModuleConfigurationType = ModuleConfigurationType.HighCap;
+    }
 }
