@@ -10,7 +10,7 @@ namespace Mvvm.Overlay.Lightboxes
     /// </summary>
     public class LightboxResult : OverlayResult<BundleEventArgs>
     {
-        public LightboxResult(OverlayMessageResult result, BundleEventArgs data) : base(result, data)
+        public LightboxResult(OverlayMessageResult result, BundleEventArgs data) : base(result, data ?? BundleEventArgs.Empty)
         {
         }
 

@@ -129,5 +129,29 @@ namespace ELBELIA.Tests.Views
             Assert.Equal(NotificationSeverity.Error, error.Severity);
             Assert.Null(host.CurrentLightbox);
         }
+
+        private sealed class OkViewModel : LightboxViewModel<TestMessage>
+        {
+            protected override void OnLightboxLoad(TestMessage msg)
+            {
+            }
+
+            public void Ok() => HideLightbox(OverlayMessageResult.OK);
+        }
+
+        [Fact]
+        public void HideLightbox_WithAResultButNoBundle_SendsTheEmptyBundle()
+        {
+            var message = new TestMessage(NotificationPriority.Normal);
+            LightboxResult received = null;
+            message.ResultReceived += (s, r) => received = r;
+            var viewModel = new OkViewModel();
+            viewModel.OnLoad(message);
+
+            viewModel.Ok();
+
+            Assert.Equal(OverlayMessageResult.OK, received.Result);
+            Assert.Same(BundleEventArgs.Empty, received.Data);
+        }
     }
 }
