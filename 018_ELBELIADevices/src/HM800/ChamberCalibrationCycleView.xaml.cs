@@ -92,11 +92,8 @@ namespace ELBELIA.Devices.HM800
 
                 // Header order here sets column indexes 1..n, and RebuildItemTemplate uses the
                 // same list order, so headers and row cells stay aligned.
-                if (vm.HasTestWeight)
-                {
-                    AddDynamicColumn(
-                        CreateImageColumn("Weight", null, Brushes.LimeGreen, new Weight()));
-                }
+                AddDynamicColumn(
+                    CreateImageColumn("Weight", null, Brushes.LimeGreen, new Weight()));
 
                 if (vm.HasMoisture)
                 {
