@@ -333,9 +333,8 @@ namespace ELBELIA.Devices.HM800.Modules
 
         private void WhenSetModeCompletes(IDeviceCommandResult devicecommandresult)
         {
-            // Synchronous completion or an exception finishes the pending result; otherwise the
-            // command is still running and only the confirmed mode is updated, leaving the result
-            // pending.
+            // Synchronous completion or an exception finishes the pending result; a reply that
+            // confirms the mode also updates the confirmed mode before finishing it.
             if (devicecommandresult.CompletedSynchronously || devicecommandresult.Exception != null)
             {
                 _setModeResult.Complete(devicecommandresult.Exception, devicecommandresult.CompletedSynchronously);
@@ -348,6 +347,12 @@ namespace ELBELIA.Devices.HM800.Modules
             else
             {
                 ReceivedMode = Mode;
+                _setModeResult.Complete(false);
+                if (_setModeCallback != null)
+                {
+                    _setModeCallback(_setModeResult);
+                }
+                _setModeResult = null;
             }
         }
 

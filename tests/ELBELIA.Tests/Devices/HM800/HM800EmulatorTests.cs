@@ -234,6 +234,22 @@ namespace ELBELIA.Tests.Devices.HM800
         }
 
         [Fact]
+        public void AModeChangeTheModuleConfirmsCompletesAndCallsItsCallback()
+        {
+            var logger = new TraceDeviceLogger("HM800");
+            var executor = new ActuatorModuleCommandExecutor(Fake<IActuatorCommands>.Create(), Fake<IKernelCommands>.Create(), 0x40, "Actuator 1", logger);
+            var actuators = new ModeChangingActuatorModule(executor, logger);
+            IDeviceCommandResult called = null;
+
+            var result = actuators.ChangeMode(r => called = r);
+            executor.Parse(ActuatorCommandIds.ControlCmdId, false, new byte[] { 7, 0 });
+
+            Assert.True(result.CommandWaitHandle.WaitOne(2000));
+            Assert.True(result.CompletedSuccessfully);
+            Assert.Same(result, called);
+        }
+
+        [Fact]
         public void AReplyListenerThatFailsLeavesLaterRepliesDelivered()
         {
             var failOnce = 1;
