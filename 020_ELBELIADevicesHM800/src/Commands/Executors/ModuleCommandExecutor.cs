@@ -426,10 +426,10 @@ namespace ELBELIA.Devices.HM800.Commands.Executors {
                     if ((!result.IsDisposed) && result.ErrorDecisionPending) {
                         Logger.WarnFormatted("Awaiting error decision after command {0}:{1} failure: {2}", result.CommandKey,
                                              ((IDeviceCommandResult)result).GetHashCode(), result.Exception);
-                        // This waits without a limit until the consumer decides what to do after
-                        // an error. A retry or ignore decision made during the wait is therefore
-                        // respected before the timeout is applied.
-                        result.ErrorDecisionWaitHandle.WaitOne();
+                        // This waits up to one more timeout for the consumer to decide what to do
+                        // after an error. A retry or ignore decision made during the wait is
+                        // therefore respected before the timeout is applied.
+                        result.ErrorDecisionWaitHandle.WaitOne(timeout);
                     }
 
 

@@ -250,6 +250,20 @@ namespace ELBELIA.Tests.Devices.HM800
         }
 
         [Fact]
+        public void AWatchdogCommandThatWaitedForItsKeyAndGetsNoReplyTimesOut()
+        {
+            var logger = new TraceDeviceLogger("HM800");
+            var executor = new ActuatorModuleCommandExecutor(Fake<IActuatorCommands>.Create(), Fake<IKernelCommands>.Create(), 0x40, "Actuator 1", logger);
+            executor.ExecuteCommand(Diagnostic.SetMode, null, () => CommandExecutionState.Success);
+            var watched = executor.ExecuteCommandWithWatchdog(Diagnostic.SetMode, null, () => CommandExecutionState.Success, 200);
+
+            executor.Finalize(Diagnostic.SetMode);
+
+            Assert.True(watched.CommandWaitHandle.WaitOne(3000));
+            Assert.False(watched.CompletedSuccessfully);
+        }
+
+        [Fact]
         public void AReplyListenerThatFailsLeavesLaterRepliesDelivered()
         {
             var failOnce = 1;
