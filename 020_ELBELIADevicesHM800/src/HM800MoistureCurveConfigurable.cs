@@ -95,9 +95,12 @@ namespace ELBELIA.Devices.HM800 {
             // Skips the download when the device already holds an equal curve, so repeated
             // activation costs no device traffic.
             if (_device.MoistureCurveProvider.MoistureCurve == null || !MoistureCurve.AreSame(_device.MoistureCurveProvider.MoistureCurve, curve)) {
-                // Waits up to 5000 ms; the result of the wait is not checked, so a timeout or
-                // failure gives no error to the caller.
-                Devices.Commands.CommandHandler.WaitOnResult(_device.MoistureCurveProvider.LoadMoistureCurve(curve, null), false, 5000);
+                // Waits up to 5000 ms; a timeout or failure throws, so the caller does not take the
+                // curve as active.
+                IDeviceCommandResult result = _device.MoistureCurveProvider.LoadMoistureCurve(curve, null);
+                if (Devices.Commands.CommandHandler.WaitOnResult(result, false, 5000) != Devices.Commands.CommandHandlerWaitResult.Success) {
+                    throw new DeviceCommandException(Devices.Properties.Resource.AnalogErrorLoadMoistureCurve, result.Exception);
+                }
             } else {
                 _device.Logger.InfoFormatted("The active curve is already set to {0}", curve.Name);
             }

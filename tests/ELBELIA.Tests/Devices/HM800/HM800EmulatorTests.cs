@@ -264,6 +264,16 @@ namespace ELBELIA.Tests.Devices.HM800
         }
 
         [Fact]
+        public void ACurveTheDeviceFailsToLoadIsNotTakenAsActivated()
+        {
+            var provider = Fake<IMoistureCurveProvider>.Create((method, _) => method.Name == nameof(IMoistureCurveProvider.LoadMoistureCurve) ? DeviceCommandResult.Failed(new DeviceCommandException("not stored")) : null);
+            var device = Fake<IHM800Device>.Create((method, _) => method.Name == "get_" + nameof(IHM800Device.MoistureCurveProvider) ? provider : null);
+            using var configurable = new HM800MoistureCurveConfigurable(device, Path.GetTempPath());
+
+            Assert.Throws<DeviceCommandException>(() => configurable.ActivateCurve(new MoistureCurve { Name = "Corn" }));
+        }
+
+        [Fact]
         public void AReplyListenerThatFailsLeavesLaterRepliesDelivered()
         {
             var failOnce = 1;
