@@ -9,6 +9,7 @@ using ELBELIA.Devices;
 using ELBELIA.Devices.HM800;
 using ELBELIA.Devices.Commands;
 using ELBELIA.Devices.HM800.CAN.IO;
+using ELBELIA.Devices.HM800.CAN.IO.Emulator.ISO11783Legacy;
 using ELBELIA.Devices.HM800.Commands;
 using ELBELIA.Devices.HM800.Commands.Executors;
 using ELBELIA.Devices.HM800.Commands.Handlers;
@@ -271,6 +272,21 @@ namespace ELBELIA.Tests.Devices.HM800
             using var configurable = new HM800MoistureCurveConfigurable(device, Path.GetTempPath());
 
             Assert.Throws<DeviceCommandException>(() => configurable.ActivateCurve(new MoistureCurve { Name = "Corn" }));
+        }
+
+        [Fact]
+        public void AnEmulatorHandlerWhoseConditionsAreJoinedByOrMatchesWhenOneOfThemHolds()
+        {
+            EmulatorCondition FirstDataByteIs(string value, ConditionLogic logic) => new EmulatorCondition
+            {
+                Logic = logic,
+                LeftParameter = new EmulatorParameter { Type = ParameterType.ByteIndex, ValueType = ParameterValueType.Byte, Value = "2" },
+                Operator = ConditionOperator.Equals,
+                RightParameter = new EmulatorParameter { Type = ParameterType.Number, ValueType = ParameterValueType.Byte, Value = value },
+            };
+            var handler = new EmulatorCommandHandler { CommandId = "76", Conditions = new List<EmulatorCondition> { FirstDataByteIs("1", ConditionLogic.None), FirstDataByteIs("2", ConditionLogic.Or) } };
+
+            Assert.True(handler.ProcessRequest(new CanData(0x76, Analog, new byte[] { 2 }), null));
         }
 
         [Fact]

@@ -185,7 +185,12 @@ namespace ELBELIA.Devices.HM800.CAN.IO.Emulator.ISO11783Legacy
 			if (Conditions == null)
 				return true;
 
-			return Conditions.All(condition => condition.IsMet(_emulator, request));
+			// Each condition after the first joins the result so far by its Logic: Or, or else And.
+			var met = true;
+			for (var i = 0; i < Conditions.Count; i++)
+				met = i > 0 && Conditions[i].Logic == ConditionLogic.Or ? met || Conditions[i].IsMet(_emulator, request) : met && Conditions[i].IsMet(_emulator, request);
+
+			return met;
 		}
 
 		private void WhenDelayExpires (object state)
